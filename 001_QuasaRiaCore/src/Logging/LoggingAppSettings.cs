@@ -1,0 +1,20 @@
+namespace QuasaRia.Core.Logging
+{
+    public class LoggingAppSettings
+    {
+        /// <summary>
+        /// Name of the configuration section that binds to this class.
+        /// </summary>
+        public const string SettingKey = "Logging";
+
+        public string LogLevel { get; set; }
+
+        public string OtherLibrariesLogLevel { get; set; }
+        
+        public string LogFilePath { get; set; }
+
+        public bool EnableFileLogging { get; set; }
+
+        public string BlobSasUrlEncrypted { get; set; }
+    }
+}

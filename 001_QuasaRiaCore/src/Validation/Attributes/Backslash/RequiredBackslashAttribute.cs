@@ -1,0 +1,25 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace QuasaRia.Core.Validation.Attributes.Backslash
+{
+    public sealed class RequiredBackslashAttribute : ValidationAttribute
+    {
+        private const string searchChar = "\\";
+
+        public override bool IsValid(object value)
+        {
+            var str = (string)value;
+            bool isValid = true;
+            if (!string.IsNullOrEmpty(str))
+            {
+                if (!str.Contains(searchChar))
+                {
+                    isValid = false;
+                }
+            }
+
+            return isValid;
+        }
+
+    }
+}

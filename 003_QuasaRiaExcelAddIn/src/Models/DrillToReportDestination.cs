@@ -1,0 +1,14 @@
+namespace QuasaRia.Excel.AddIn.Models
+{
+    /// <summary>
+    /// Defines where reports should be opened when drilled into.
+    /// </summary>
+    public enum DrillToReportDestination
+    {
+        /// <summary>
+        /// Starts at 1, so an uninitialized value of 0 is not a valid destination.
+        /// </summary>
+        CurrentWorkbook = 1,
+        NewWorkbook = 2,
+    }
+}

@@ -1,0 +1,12 @@
+namespace QuasaRia.Core.Olap.Reports.Formatting.Borders
+{
+    /// <summary>
+    /// Inherit is first, so it is the default value and takes the outer style.
+    /// </summary>
+    public enum BorderLineStyle
+    {
+        Inherit,
+        Continuous,
+        Double
+    }
+}

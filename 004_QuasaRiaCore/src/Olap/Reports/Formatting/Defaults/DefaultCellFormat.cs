@@ -1,0 +1,9 @@
+using Newtonsoft.Json;
+
+namespace QuasaRia.Core.Olap.Reports.Formatting.Defaults
+{
+    [JsonObject(MemberSerialization.OptIn)]
+    public class DefaultCellFormat : DefaultFormat
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace QuasaRia.Core.Olap.Schema.EventArgs
+{
+    public interface IHasCubeUniqueName
+    {
+        string CubeUniqueName { get; }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using Newtonsoft.Json;
+
+namespace QuasaRia.Core.Olap.Selections.ValueSelections
+{
+	[JsonObject(MemberSerialization = MemberSerialization.OptIn)]
+	public class NotEqualToValueSelection : SingleValueSelection
+	{
+		/// <summary>
+		/// Gets a user friendly description of the ValueSelection's state.
+		/// </summary>
+		public override string Description
+		{
+			get { return String.Format("Not Equals {0}", Value); }
+		}
+
+		/// <summary>
+		/// Evaluates to true if the given value is not equal to the current Value;
+		/// </summary>
+		/// <param name="value">Value to be evaluated against.</param>
+		/// <returns>True if the ValueSelection Contains the given value.</returns>
+		public override bool Contains(decimal value)
+		{
+			// Contains everything except exactly Value.
+			return (this.value != value);
+		}
+	}
+
+}

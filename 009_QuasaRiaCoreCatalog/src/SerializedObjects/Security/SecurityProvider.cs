@@ -1,0 +1,14 @@
+using QuasaRia.Core.Catalog.SerializedObjects.TypedProviders;
+using System.Diagnostics;
+using System.Xml.Serialization;
+
+namespace QuasaRia.Core.Catalog.SerializedObjects.Security
+{
+    [XmlRoot(
+        Namespace = CatalogProvider.XmlNamespace)]
+    [DebuggerDisplay("{GetType().FullName,nq}")]
+    public class SecurityProvider : TypedProvider
+    {
+
+    }
+}

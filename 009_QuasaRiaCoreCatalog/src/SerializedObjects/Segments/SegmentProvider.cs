@@ -1,0 +1,13 @@
+using QuasaRia.Core.Catalog.SerializedObjects.TypedProviders;
+using System.Diagnostics;
+using System.Xml.Serialization;
+
+namespace QuasaRia.Core.Catalog.SerializedObjects.Segments
+{
+    [XmlRoot(
+       Namespace = CatalogProvider.XmlNamespace)]
+    [DebuggerDisplay("{GetType().FullName,nq}")]
+    public class SegmentProvider : TypedProvider
+    {
+    }
+}

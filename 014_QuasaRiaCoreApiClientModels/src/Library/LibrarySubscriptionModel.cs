@@ -1,0 +1,16 @@
+using System;
+using QuasaRia.Core.Library;
+using Newtonsoft.Json;
+
+namespace QuasaRia.Core.ApiClient.Models.Library
+{
+    /// <summary>
+    /// With opt-in serialization, only members marked for JSON take part.
+    /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    public class LibrarySubscriptionModel
+    {
+        public LibraryObjectProvider LibraryObjectProvider { get; set; }
+        public Guid RepositoryObjectId { get; set; }
+    }
+}

@@ -1,0 +1,24 @@
+using QuasaRia.Core.Applications;
+using System.ComponentModel.DataAnnotations;
+
+namespace QuasaRia.Core.ApiClient.Models.Security.Authentication
+{
+    /// <summary>
+    /// Encapsulates a login request model for the API, using a previously received PriteNex refreshtoken
+    /// </summary>
+    public class LoginRequestPritenexTokensModel
+    {
+        /// <summary>
+        /// Gets or sets the application code, corresponding to the software against which the user's authentication is being made (e.g. Desktop).
+        /// </summary>
+        [Required]
+        public QuasaRiaApplication ApplicationCode { get; set; }
+
+        /// <summary>
+        /// Refresh token issued at an earlier login, traded for new tokens without sending
+        /// credentials again.
+        /// </summary>
+        [Required]
+        public string RefreshToken { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using QuasaRia.Core.Data.Connections.DataSources;
+using QuasaRia.Core.Data.Parameters;
+
+namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Pritenex.PritenexQuerySyntax.Where.Conjunctions
+{
+    /// <summary>
+    /// Renders its clauses as "$and". With a single clause, that clause is returned unwrapped.
+    /// </summary>
+    public class PritenexAnd : PritenexConjunction
+    {
+        public PritenexAnd()
+        {
+            this.Operator = "and";
+        }
+    }
+
+}

@@ -1,0 +1,97 @@
+using System;
+using QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections;
+using QuasaRia.Core.Contracts;
+
+namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite
+{
+    /// <summary>
+    /// DataSource properties that apply specifically to SQLite databases.
+    /// </summary>
+    public class SQLiteDatabaseProperties : DatabaseConnectionDataSourceProperties
+    {
+        public override string CurrentDateQuery
+        {
+            get
+            {
+                // Returns the date in UTC as text, with no time part.
+                return "SELECT date('now');";
+            }
+        }
+
+        public override string MultipleCharacterWildCard
+        {
+            get
+            {
+                return "%"; 
+            }
+        }
+
+        public override string SingleCharacterWildCard
+        {
+            get
+            {
+                return "_"; 
+            }
+        }
+
+        public SQLiteDatabaseProperties()
+        {
+            // Square brackets quote identifiers; SQLite accepts this form for compatibility.
+            IdentifierFormatString = "[{0}]";
+            StringColumnDelimiter = "'";
+            BooleanColumnDelimiter = "'";
+        }
+
+        public override string Template(DataSourceFunctions function)
+        {
+            switch (function)
+            {
+                case DataSourceFunctions.IsNotNull:
+                    return "{0} IS NOT NULL";
+                case DataSourceFunctions.IsNull:
+                    return "{0} IS NULL";
+                case DataSourceFunctions.Length:
+                    // LEN is not a built-in SQLite function, so queries using this template fail
+                    // at run time unless the function is registered.
+                    return "LEN({0})";
+                case DataSourceFunctions.Trim:
+                    return "RTRIM(LTRIM({0}))";
+                case DataSourceFunctions.Like:
+                    return "{0} LIKE {1}"; //omit carriage return at end so that we can adjust query as necessary for indidividual queries
+                case DataSourceFunctions.Between:
+                    return "{0} BETWEEN {1} AND {2}";
+                case DataSourceFunctions.StripTime:
+                    // DATE() returns yyyy-MM-dd text, so comparing it with other values is a
+                    // comparison of strings.
+                    return "DATE({0})";
+                default:
+                    throw new NotImplementedException("Set function has not been implemented: " + function.ToString());
+            }
+        }
+
+        public override string Template(SetFunction function)
+        {
+            switch (function)
+            {
+                case SetFunction.Sum:
+                    return "SUM({0})";
+                default:
+                    throw new NotImplementedException("DataSource function has not been implemented: " + function.ToString());
+            }
+        }
+
+        public override string ApplyDelimitersToDateTime(DateTime value)
+        {
+            // Dates are formatted with the current culture, so stored text dates only compare
+            // correctly when the formats match.
+            return string.Format("'{0}'", value);
+        }
+
+        public override string FormatCommandParameterName(string parameterName)
+        {
+            Contract.RequiresNotNullOrEmpty(parameterName, "parameterName");
+
+            return string.Format("@{0}", parameterName);
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using QuasaRia.Core.Contracts;
+using QuasaRia.Core.Engine.DataProviders.ApiDataProviders.EpicorServiceLayer;
+using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders;
+using QuasaRia.Core.Olap.DataProviders;
+using QuasaRia.Core.Data.Parameters;
+using QuasaRia.Core.ERP.Generic.Segments;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Threading;
+using System.Linq;
+using QuasaRia.Core.Data.Entities;
+
+namespace QuasaRia.Core.ERP.Epicor.Segments
+{
+  /// <summary>
+  /// Reads chart-of-accounts segments through either a direct database provider or the Epicor
+  /// service layer; subclasses choose the schema per ERP version.
+  /// </summary>
+  public abstract class EpicorSegmentProvider : ISegmentProvider
+  {
+    private IDataProvider dataProvider;
+    private DatabaseDataProvider databaseDataProvider;
+
+    /// <summary>
+    /// Schema name is spliced into the SQL and also passed to the service layer as the table's
+    /// schema, so both paths must agree on it.
+    /// </summary>
+    protected virtual string Schema => "erp";
+
+    public string FeatureName => "Segments";
+
+    public string FeatureShortCode => "S";
+
+    public EpicorSegmentProvider(IDataProvider dataProvider)
+    {
+      Contract.RequiresNotNull((object) dataProvider, nameof (dataProvider));
+      this.dataProvider = dataProvider;
+      this.databaseDataProvider = this.dataProvider as DatabaseDataProvider;
+    }
+
+    public IEnumerable<Segment> GetSegments()
+    {
+      List<EpicorSegment> epicorSegmentList = new List<EpicorSegment>();
+      string sql = "Select Company, COACode, SegmentNbr, SegmentName, Dynamic, RefEntity, SummaryBal, DetailBal from [" + this.Schema + "].[COASegment] order by Company, COACode, SegmentNbr";
+      // The null-conditional only shields the Rows access; a null table still throws in the
+      // foreach, so the query helper must return a table.
+      foreach (DataRow row in this.ExecuteSimpleQuery(sql, "COASegment")?.Rows)
+      {
+        // Row.Field<int> throws on a DB null SegmentNbr, while the boolean flags go through
+        // Convert.ToBoolean, which treats DBNull as false.
+        EpicorSegment epicorSegment = new EpicorSegment()
+        {
+          Company = row.Field<string>("Company"),
+          ChartOfAccountsCode = row.Field<string>("COACode"),
+          SegmentNumber = row.Field<int>("SegmentNbr"),
+          SegmentName = row.Field<string>("SegmentName"),
+          IsDyanmic = Convert.ToBoolean(row["Dynamic"]),
+          DynamicSegmentRefrenceEntity = row.Field<string>("RefEntity"),
+          IncludeInSummaryBalances = Convert.ToBoolean(row["SummaryBal"]),
+          IncludeInDetailBalances = Convert.ToBoolean(row["DetailBal"])
+        };
+        epicorSegmentList.Add(epicorSegment);
+      }
+      // Rows come back ordered by company, chart code and segment number, so callers see segments
+      // in that order.
+      return (IEnumerable<Segment>) epicorSegmentList;
+    }
+
+    /// <summary>
+    /// Dispatches on the concrete provider type; the service-layer path also needs the schema and
+    /// table name to resolve the entity. Any other provider throws NotImplementedException.
+    /// </summary>
+    protected DataTable ExecuteSimpleQuery(string sql, string tableName)
+    {
+      switch (this.dataProvider)
+      {
+        case DatabaseDataProvider databaseDataProvider:
+          QueryParameterCollection queryParameterCollection = new QueryParameterCollection(((DataProvider) databaseDataProvider).DataSource);
+          return ((DataProvider) databaseDataProvider).ExecuteQuery(sql, queryParameterCollection, CancellationToken.None);
+        case EpicorServiceLayerDataProvider _:
+          QueryParameterCollection collection = new QueryParameterCollection(this.dataProvider.DataSource);
+          return ((EpicorServiceLayerDataProvider) this.dataProvider).ExecuteQuery(sql, collection, CancellationToken.None, (Entity) new Table(this.Schema, tableName));
+        default:
+          throw new NotImplementedException("Unknown data provider: " + this.dataProvider.GetType().FullName);
+      }
+    }
+  }
+}
