@@ -12,7 +12,7 @@ namespace QuasaRia.Core.ClassMappings
         /// Each call resolves IMapper from the container, so IocContainer.Instance must be set up
         /// with a registered IMapper first.
         /// </summary>
-        public static Dest Map<Dest>(object obj)
+        public static Dest Map<Dest>(this object obj)
         {
             return IocContainer.Instance.Get<IMapper>().Map<Dest>(obj);
         }

@@ -5,7 +5,7 @@ namespace QuasaRia.Core.Contracts
 	using System.Diagnostics.CodeAnalysis;
 	using System.Linq;
 
-	public class Contract
+	public static class Contract
 	{
 		/// <summary>
 		/// This is a plain substring replacement. It returns the text unchanged if the substring is
@@ -46,7 +46,7 @@ namespace QuasaRia.Core.Contracts
 			RequiresNonNegative<ArgumentException>(value, message);
 		}
 
-		public static void RequiresNotNull(object obj, string message)
+		public static void RequiresNotNull(this object obj, string message)
 		{
 			RequiresNotNull<ArgumentNullException>(obj, message);
 		}
@@ -56,7 +56,7 @@ namespace QuasaRia.Core.Contracts
 			Requires<T>(obj != null, message);
 		}
 
-		public static void RequiresNotNullOrEmpty(string obj, string message)
+		public static void RequiresNotNullOrEmpty(this string obj, string message)
 		{
 			RequiresNotNullOrEmpty<ArgumentException>(obj, message);
 		}

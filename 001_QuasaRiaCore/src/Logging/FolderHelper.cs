@@ -1,5 +1,4 @@
 using System.IO;
-using QuasaRia.Core.Configuration;
 using QuasaRia.Core.ApplicationPaths;
 using QuasaRia.Core.CommonInterfaces.Application;
 using QuasaRia.Core.IoC;

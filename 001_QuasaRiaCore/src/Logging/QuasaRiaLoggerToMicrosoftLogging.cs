@@ -1,8 +1,8 @@
 using System;
-using QuasaRia.Core.Configuration;
 using QuasaRia.Core.CommonInterfaces.Application;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.IoC;
+using Microsoft.Extensions.Logging;
 
 
 namespace QuasaRia.Core.Logging

@@ -1,4 +1,3 @@
-using QuasaRia.Core.Collections.Lists;
 using QuasaRia.Core.Validation;
 using Humanizer;
 using Newtonsoft.Json;

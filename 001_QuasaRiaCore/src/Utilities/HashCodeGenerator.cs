@@ -16,5 +16,10 @@ namespace QuasaRia.Core.Utilities
             int newHashCode = hashCode;
             return (newHashCode != 0) ? newHashCode : baseHashCode;
         }
+
+        public static int Generate(params object[] objects)
+        {
+            return Generate((IEnumerable<object>)objects, 1);
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
             // ValuesToSubmit. A changed cell with no value becomes ValuesToClear, or InvalidValues
             // when invalid input text was passed.
             Category = hasChanged ? planningCell.NewValue.HasValue ? SubmissionCategory.ValuesToSubmit : invalidValue == null ? SubmissionCategory.ValuesToClear : SubmissionCategory.InvalidValues : SubmissionCategory.UnchangedValues;
-            CategoryDescription = Category.GetEnumDescription();
+            CategoryDescription = Category.ToDescription();
             // The cell location is relative to the report, so offsets shift it to the sheet. For
             // example, location (2,3) with colOffset 1 and rowOffset 4 becomes column 3, row 7.
             LocationAsExcel = ExcelCellReferenceConverter.ToExcelA1StyleReference(new Point(planningCell.Location.X + colOffset, planningCell.Location.Y + rowOffset));

@@ -57,11 +57,14 @@ namespace QuasaRia.Core.CommonInterfaces.Application
 					case QuasaRiaApplication.Admin:
 					case QuasaRiaApplication.Agent:
 					case QuasaRiaApplication.Reader:
+					case QuasaRiaApplication.Designer:
+					case QuasaRiaApplication.ExcelAddIn:
 						return true;
 
 					case QuasaRiaApplication.ClientAdmin:
 					case QuasaRiaApplication.ClientAccountExec:
 					case QuasaRiaApplication.AdvancedReader:
+					case QuasaRiaApplication.ReaderWebApp:
 						return false;
 
 					default:

@@ -151,7 +151,7 @@ namespace QuasaRia.Core.DSLs.DataTypes
             if (v.HasError)
             {
                 value = null;
-                error = new DslError(DslDataTypeHelper.ErrorCodeFromVariant(v));
+                error = new DslError(DslDataTypeHelper.ErrorCodeFromVariant(v), "No further error information available.");
             }
             else if (v.HasValue)
             {

@@ -12,7 +12,7 @@ namespace QuasaRia.Core.Repository.Folders
         /// </summary>
         /// <param name="type">FolderType with which to get the <see cref="Description"/>.</param>
         /// <returns>The <see cref="FolderType"/>'s <see cref="Description"/>.</returns>
-        public static string Description(this FolderType type) => type.GetEnumDescription();
+        public static string Description(this FolderType type) => type.ToDescription();
 
         /// <summary>
         /// True if this folder is not <see cref="FolderType.NormalFolder"/>.

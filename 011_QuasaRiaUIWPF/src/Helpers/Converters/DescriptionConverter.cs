@@ -17,7 +17,7 @@ namespace QuasaRia.UI.WPF.Helpers.Converters
             if (value != null)
             {
                 if (typeof(Enum).IsAssignableFrom(value.GetType()))
-                    result = ((Enum)value).GetEnumDescription();
+                    result = ((Enum)value).ToDescription();
                 else if (value is Type)
                     result = ((Type)value).GetTypeDescription();
                 else

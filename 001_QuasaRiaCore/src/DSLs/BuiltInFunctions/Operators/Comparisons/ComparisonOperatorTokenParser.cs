@@ -69,7 +69,7 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.Operators.Comparisons
             Contract.RequiresNotNull(firstOperand, nameof(firstOperand));
 
             // Make sure the next token is a comma token
-            parser.DiscardCommaToken(this.commaToken, operatorToken);
+            parser.DiscardCommaToken(this.commaToken, operatorToken, "left operand");
 
             // Build the second argument expression - the right side of the comparison
             Expression secondOperand = parser.ParseNextToken();

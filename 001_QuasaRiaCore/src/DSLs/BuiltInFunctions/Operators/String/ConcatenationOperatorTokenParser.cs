@@ -61,7 +61,7 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.Operators.String
             Expression left = parser.ParseNextTokenToDslString();
 
             // Make sure the next token is a comma token
-            parser.DiscardCommaToken(this.commaToken, operatorToken);
+            parser.DiscardCommaToken(this.commaToken, operatorToken, "left operand");
 
             // Build the Dsl token expression we need to concatenate from
             Expression right = parser.ParseNextTokenToDslString();
