@@ -18,7 +18,7 @@ namespace QuasaRia.Core.Gateway
         /// </summary>
         public override void Load(IServiceCollection services)
         {
-            var gatewayServicesCollection = new QuasaRiaGatewayServicesCollection(FolderType.GatewayServices, new SystemUser());
+            var gatewayServicesCollection = new QuasaRiaGatewayServicesCollection(FolderType.GatewaysFolder, new SystemUser());
             services.AddSingleton(gatewayServicesCollection);
         }
     }

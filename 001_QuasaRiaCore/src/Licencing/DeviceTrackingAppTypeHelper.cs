@@ -14,7 +14,7 @@ namespace QuasaRia.Core.Licencing
         {
             switch (quasaRiaApplication)
             {
-                case QuasaRiaApplication.WebReader:
+                case QuasaRiaApplication.ReaderWebApp:
                     return DeviceTrackingAppType.WebClient;
                 case QuasaRiaApplication.WindowsFormsReader:
                 case QuasaRiaApplication.WindowsWorkbench:

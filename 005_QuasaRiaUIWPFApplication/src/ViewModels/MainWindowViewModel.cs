@@ -1098,7 +1098,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
                 claimTypes.Unsecured,
                 p =>
                 {
-                    ExportSpecialReports(FolderType.Templates);
+                    ExportSpecialReports(FolderType.ReportTemplates);
                 },
                 p =>
                 {
@@ -2470,7 +2470,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
             SaveReportAsSpecialReport(
                 reportViewModel,
                 CurrentFolderKey.SaveAsTemplatePage,
-                FolderType.Templates,
+                FolderType.ReportTemplates,
                 ReportType.Template,
                 "Save Report Template");
         }

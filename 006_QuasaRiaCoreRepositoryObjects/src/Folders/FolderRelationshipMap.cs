@@ -1,4 +1,5 @@
 using QuasaRia.Core.Repository.Folders;
+using System;
 using System.Collections.Generic;
 
 namespace QuasaRia.Core.RepositoryObjects.Folders {
@@ -21,6 +22,33 @@ namespace QuasaRia.Core.RepositoryObjects.Folders {
         public const string RelationshipKey = "RELATIONSHIP_KEY_PLACEHOLDER";
 
         public IEnumerable<FolderRelationship> Relationships { get; private set; }
+
+        /// <summary>
+        /// Every special folder sits in the root, except the benchmark and regression test
+        /// folders, which sit in Playlists, and ReportTemplates, which sits in its group.
+        /// </summary>
+        public FolderRelationshipMap () {
+
+            var relationships = new List<FolderRelationship>();
+
+            foreach (FolderType folderType in Enum.GetValues(typeof(FolderType))) {
+                if (folderType == FolderType.Root || folderType == FolderType.NormalFolder) {
+                    continue;
+                }
+
+                var parent = FolderType.Root;
+                if (folderType == FolderType.PlaylistBenchmark || folderType == FolderType.RegressionTests) {
+                    parent = FolderType.Playlists;
+                }
+                else if (folderType == FolderType.ReportTemplates) {
+                    parent = FolderType.ReportTemplatesGroup;
+                }
+
+                relationships.Add(new FolderRelationship(parent, folderType));
+            }
+
+            Relationships = relationships;
+        }
 
         public IEnumerable<FolderType> AsEnumerable () {
 

@@ -25,7 +25,7 @@ namespace QuasaRia.Core.Repository.ImportExport
         private readonly ImportConflictResolutions importConflictResolution;
 
         public ImportExportResult Result { get; } = new ImportExportResult ();
-        public FolderType RootFolderType { get; set; } = FolderType.Folder;
+        public FolderType RootFolderType { get; set; } = FolderType.NormalFolder;
 
         public RepositoryImporter (IQuasaRiaRepository sourceRepository, IQuasaRiaRepository destinationRepository, IRepositoryUser sourceRepositoryUser, IRepositoryUser destinationRepositoryUser, ImportConflictResolutions importConflictResolution)
         {
@@ -198,7 +198,7 @@ namespace QuasaRia.Core.Repository.ImportExport
                     IocContainer.Instance.Get<IOldLogger> ().Debug<RepositoryImporter> ($"Creating folder '{sourceFolder.Name}' in folder '{parentFolderContents.FolderName}' (Id: {parentFolderContents.Path})");
                     try
                     {
-                        destinationFolder = destinationRepository.Folders.Create (parentFolderContents.Path, sourceFolder.Name, destinationRepositoryUser, FolderType.Folder, sourceFolder.Description);
+                        destinationFolder = destinationRepository.Folders.Create (parentFolderContents.Path, sourceFolder.Name, destinationRepositoryUser, FolderType.NormalFolder, sourceFolder.Description);
                     }
                     catch (Exception e)
                     {

@@ -28,7 +28,7 @@ namespace QuasaRia.SharedClientServices.Logging
 
         public RepositoryLogEventSink()
         {
-            Contract.Requires(ApplicationInfo.Instance.ApplicationCode == QuasaRiaApplication.Server,
+            Contract.Requires(ApplicationInfo.Instance.ApplicationCode == QuasaRiaApplication.QuasaRiaServer,
                 $"{nameof(RepositoryLogEventSink)} should only be used by QuasaRia Server.");
         }
 

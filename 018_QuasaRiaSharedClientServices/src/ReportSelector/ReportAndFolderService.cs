@@ -55,7 +55,7 @@ namespace QuasaRia.SharedClientServices.ReportSelector
             RemoveEmptyRepositoryRootFolders(ref repositoryFolders);
             // Pruning order matters: objects are filtered before folders, so folders that only
             // held filtered-out objects are dropped too.
-            PruneRepoObjectsNotInSpecialFolders(ref repositoryObjects, repositoryFolders, new[] { FolderType.Report, FolderType.UserReports, FolderType.UserData });
+            PruneRepoObjectsNotInSpecialFolders(ref repositoryObjects, repositoryFolders, new[] { FolderType.Reports, FolderType.UserReports, FolderType.UserData });
             PruneFoldersWithNoRepositoryObjects(ref repositoryFolders, repositoryObjects);
 
             // Each view model is built once and then shared by the tree, favourites and recent

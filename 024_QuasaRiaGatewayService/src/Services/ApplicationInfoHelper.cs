@@ -11,7 +11,7 @@ static class ApplicationInfoHelper
     internal static void ConfigureApplicationInfo()
     {
         // Gateway application with no claim set.
-        var applicationInfo = new ApplicationInfo(Core.Applications.QuasaRiaApplication.Gateway,
+        var applicationInfo = new ApplicationInfo(Core.Applications.QuasaRiaApplication.GatewayService,
                                                   "QuasaRia Gateway Service",
                                                   "Gateway Service",
                                                    false,

@@ -142,7 +142,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Library
             }
 
             var api = IocContainer.Instance.Get<QuasaRiaServerApi>();
-            var libraryFolderResult = api.Folders.GetSpecialFolder(FolderType.Library);
+            var libraryFolderResult = api.Folders.GetSpecialFolder(FolderType.CommonLibraries);
 
             if (libraryFolderResult.ResultOk)
             {

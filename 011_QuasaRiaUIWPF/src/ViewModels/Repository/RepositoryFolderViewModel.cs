@@ -93,7 +93,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Repository
             }
         }
 
-        public bool IsTemplatesFolder => Folder.FolderType == FolderType.Templates;
+        public bool IsTemplatesFolder => Folder.FolderType == FolderType.ReportTemplates;
 
 
         public override bool CanChangePermissions => Folder.CanChangePermissions;
@@ -366,7 +366,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Repository
                 {
                     // Only plain folders may be deleted; any selected folder of another type, such
                     // as templates, blocks the whole selection.
-                    canDelete = folders.All(f => f.Folder.FolderType == FolderType.Folder);
+                    canDelete = folders.All(f => f.Folder.FolderType == FolderType.NormalFolder);
                 }
                 if (canDelete == true)
                 {

@@ -99,7 +99,7 @@ namespace QuasaRia.Core.Repository.Database.Maintenance
 								FolderType.CommonLibraries,
 								FolderType.Playlists,
 								FolderType.Emails,
-								FolderType.Templates,
+								FolderType.ReportTemplates,
 								FolderType.Themes,
 								FolderType.DataSources,
 								FolderType.Services

@@ -184,7 +184,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
             if (connFolder == null || connFolder.Deleted)
             {
                 // Create connection folder
-                connFolder = repository.Folders.Create(cacheFolder.Id.ToString(), connectionId.ToString(), sysUser, FolderType.Standard, null, connFolder?.Id);
+                connFolder = repository.Folders.Create(cacheFolder.Id.ToString(), connectionId.ToString(), sysUser, FolderType.NormalFolder, null, connFolder?.Id);
             }
 
             // Guards against Create returning null, in which case the save is skipped without

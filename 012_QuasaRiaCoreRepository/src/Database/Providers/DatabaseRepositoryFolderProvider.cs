@@ -51,7 +51,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
             RepositoryFolder specialUserRootFolder = GetSpecialFolder(FolderType.Users);
             // The parent is read as the system user because a new user cannot yet read the users
             // root folder.
-            RepositoryFolder userFolder = new RepositoryFolder {Name = newUser.Name, FolderType = FolderType.Data, ModifiedBy = createdBy.Name, ParentFolder = GetFolder(specialUserRootFolder.Id, new SystemUser(), securityProvider), DateModified = DateTime.UtcNow};
+            RepositoryFolder userFolder = new RepositoryFolder {Name = newUser.Name, FolderType = FolderType.NormalFolder, ModifiedBy = createdBy.Name, ParentFolder = GetFolder(specialUserRootFolder.Id, new SystemUser(), securityProvider), DateModified = DateTime.UtcNow};
             using (DbConnection connection = this.repository.GetConnection()) {
                 connection.Open();
                 using (DbTransaction transaction = connection.BeginTransaction()) {
@@ -92,7 +92,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
             return userFolder;
         }
 
-        public override RepositoryFolder Create(string parentFolderId, string name, IRepositoryUser user, FolderType folderType = FolderType.Data, string description = null, Guid? id = null) {
+        public override RepositoryFolder Create(string parentFolderId, string name, IRepositoryUser user, FolderType folderType = FolderType.NormalFolder, string description = null, Guid? id = null) {
             Contract.RequiresNotNullOrEmpty(parentFolderId, "parentFolderId");
             CheckNameContract(name);
             Guid parentFolderGuid = Guid.Parse(parentFolderId);
@@ -261,7 +261,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                 throw new RepositoryException(user.Name + " does not have permissions to alter the target folder.", null, LogLevel.Warning);
             }
             RepositoryFolder folder = this.Get(path, user);
-            if (folder.FolderType != FolderType.Data) {
+            if (folder.FolderType != FolderType.NormalFolder) {
                 throw new RepositoryException("You cannot move a system folder, you can only move its contents.", null, LogLevel.Warning);
             }
             // The name is made unique in the target folder so the move never leaves two folders
@@ -306,7 +306,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                 throw new RepositoryException(user.Name + " does not have permissions to alter the target folder.", null, LogLevel.Warning);
             }
             RepositoryFolder folder = this.Get(path, user);
-            if (folder.FolderType != FolderType.Data) {
+            if (folder.FolderType != FolderType.NormalFolder) {
                 throw new RepositoryException("You cannot copy a system folder, you can only copy its contents.", null, LogLevel.Warning);
             }
             string newFolderName = this.GenerateUniqueName(newPath, folder);
@@ -569,7 +569,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
         }
 
         private RepositoryFolder GetSpecialFolderUncached(FolderType folderType) {
-            Contract.Requires<ArgumentException>(folderType != FolderType.Data, "folderType");
+            Contract.Requires<ArgumentException>(folderType != FolderType.NormalFolder, "folderType");
             RepositoryFolder folder = null;
             RepositorySecurityProvider repositorySecurityProvider = repository.RepositorySecurityProvider();
             ScriptProvider scriptProvider = new ScriptProvider();
@@ -800,7 +800,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                                    DbTransaction transaction, RepositorySecurityProvider repositorySecurityProvider) {
             // Each copied folder gets a new id and its parent's permissions through CreateFolder,
             // and is always created as a Data folder.
-            RepositoryFolder newFolder = this.CreateFolder(parentFolderId, null, newFolderName, user, FolderType.Data, description,
+            RepositoryFolder newFolder = this.CreateFolder(parentFolderId, null, newFolderName, user, FolderType.NormalFolder, description,
                                                                 connection, transaction, repositorySecurityProvider);
             foreach (CopyTree tree in copyTree.Folders) {
                 // Subfolders keep their source names, since only the top copied folder can collide

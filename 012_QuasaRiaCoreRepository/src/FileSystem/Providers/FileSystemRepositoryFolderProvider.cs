@@ -15,7 +15,7 @@ namespace QuasaRia.Core.Repository.FileSystem.Providers
         /// The id and user are ignored and the returned folder has no id; only a directory is
         /// created, and it may already exist.
         /// </summary>
-        public override RepositoryFolder Create(string parentFolderPath, string name, IRepositoryUser user, FolderType folderType = FolderType.UserDefined, string description = null, Guid? id = null)
+        public override RepositoryFolder Create(string parentFolderPath, string name, IRepositoryUser user, FolderType folderType = FolderType.NormalFolder, string description = null, Guid? id = null)
         {
             Contract.RequiresNotNullOrEmpty(parentFolderPath, "parentFolderPath");
             CheckNameContract(name);

@@ -665,7 +665,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                 view.ViewModel.CurrentFolderPreferenceKey = CurrentFolderKey.RegressionTests;
 
                 var topFolder = new RepositoryFolderViewModel(
-                    IocContainer.Instance.Get<SpecialRepositoryFolders>().SpecialFolder(FolderType.Playlist_Root),
+                    IocContainer.Instance.Get<SpecialRepositoryFolders>().SpecialFolder(FolderType.Playlists),
                     view.ViewModel, null);
 
                 view.ViewModel.TopFolders = new[] { topFolder };

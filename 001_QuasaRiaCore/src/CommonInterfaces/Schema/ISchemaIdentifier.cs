@@ -1,0 +1,12 @@
+namespace QuasaRia.Core.CommonInterfaces.Schema
+{
+    /// <summary>
+    /// Names a schema and its version.
+    /// </summary>
+    public interface ISchemaIdentifier
+    {
+        string Name { get; }
+
+        double Version { get; }
+    }
+}
