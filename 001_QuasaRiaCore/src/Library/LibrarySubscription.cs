@@ -1,6 +1,5 @@
 using System;
 using QuasaRia.Core.Contracts;
-using QuasaRia.Core.Metadata;
 using QuasaRia.Core.Reports;
 using QuasaRia.Core.Serialization.Reports;
 using Newtonsoft.Json;
