@@ -36,12 +36,12 @@ namespace QuasaRia.Core.Playlists.Playlists
 		[JsonProperty]
 		public string Name { get; set; }
 
-		[EnumerableRepositoryRelationship(RelationshipType.SecurityItem)]
+		[EnumerableRepositoryRelationship(RelationshipType.PlaylistItem)]
 		private IEnumerable<Guid> RelatedPlaylistItemIds => playListItems.Select(p => p.ItemId);
 
 		public IEnumerable<PlaylistItem> PlaylistItems { get { return playListItems; } }
 
-		[EnumerableRepositoryRelationship(RelationshipType.UpgradeRelationship)]
+		[EnumerableRepositoryRelationship(RelationshipType.PlaylistItemBenchmark)]
 		public IEnumerable<Guid> BenchmarkIds => playListItems.Select(pli => pli.BenchmarkId).Where(id => id != Guid.Empty);
 
 		#endregion

@@ -158,31 +158,31 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                     {
                         retVal = Result.Exception.Message;
                     }
-                    else if (StatusCode == StatusCode.ReportRunOk)
+                    else if (StatusCode == StatusCode.RunOK)
                     {
                         retVal = GetSuccessfulMessage(Result.ReportResults);
                     }
-                    else if (StatusCode == StatusCode.ReportColumnDefinitionsNotTheSame)
+                    else if (StatusCode == StatusCode.ColumnsDifferent)
                     {
                         retVal = "There are differences in the column definitons between the report and the benchmark.";
                         showVersionMessage = true;
                     }
-                    else if (StatusCode == StatusCode.ReportDataNotTheSame)
+                    else if (StatusCode == StatusCode.DataDifferent)
                     {
                         retVal = "There are differences in the data returned by the report and the benchmark.";
                         showVersionMessage = true;
                     }
-                    else if (StatusCode == StatusCode.ReportRunMessagesAreNotTheSame)
+                    else if (StatusCode == StatusCode.ValidationMessagesChanged)
                     {
                         retVal = "There are differences in the validation messages between the report and the benchmark.";
                         showVersionMessage = true;
                     }
-                    else if (StatusCode == StatusCode.ReportRowHierarchyNotTheSame)
+                    else if (StatusCode == StatusCode.HierarchyDifferent)
                     {
                         retVal = "There are differences in the hierarchy data between the report and the benchmark.";
                         showVersionMessage = true;
                     }
-                    else if (StatusCode == StatusCode.ReportDeleted)
+                    else if (StatusCode == StatusCode.PlaylistItemDeleted)
                     {
                         if (Result.DateDeleted.HasValue)
                         {
@@ -193,7 +193,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                             retVal = "The report was deleted from the repository.";
                         }
                     }
-                    else if (StatusCode == StatusCode.ReportFormattingNotTheSame)
+                    else if (StatusCode == StatusCode.FormattingDifferent)
                     {
                         retVal = "There are differences in the formatting between the report and the benchmark.";
                     }
@@ -260,7 +260,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
             RaisePropertyChanged(() => HasBenchmarkDisplayString);
             // Result is used without a null check, so this may only be called after a run has set
             // Result; accepting a new benchmark marks the current run as passing.
-            Result.StatusCode = StatusCode.ReportRunOk;
+            Result.StatusCode = StatusCode.RunOK;
             OnResultChanged();
         }
 
@@ -326,7 +326,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                         // so the result still records what was last on the server.
                         if (serverReportDescriptor.Deleted || !serverReportDescriptor.Exists)
                         {
-                            StatusCode = StatusCode.ReportDeleted;
+                            StatusCode = StatusCode.PlaylistItemDeleted;
                         }
                         else
                         {
@@ -342,7 +342,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                                 var olapReportSerializer = new OlapReportSerializer();
                                 var appServices = IocContainer.Instance.Get<ISecurityInfo>();
                                 var olapReport = SerializedObject.Deserialize<OlapReport>(serverReportDescriptor.Id.ToString(), serverReportDescriptor.Name, serverReportDescriptor.SerializedObject, olapReportSerializer, appServices, out IEnumerable<ValidationMessage> validationMessages);
-                                StatusCode = StatusCode.ReportRunning;
+                                StatusCode = StatusCode.Running;
                                 // Validation messages come from deserialization, not from the run,
                                 // and are kept so they can be compared with the benchmark's
                                 // messages.
@@ -351,7 +351,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                                 // the benchmark comparison are excluded from Duration.
                                 stopWatch.Start();
                                 result.ReportResults = olapReportRunner.RunSync(olapReport, new NullNotifyProgress(), threadCancellationToken);
-                                result.StatusCode = StatusCode.ReportRunOk;
+                                result.StatusCode = StatusCode.RunOK;
                                 stopWatch.Stop();
 
                                 var logMessage = ReportRunLog.CreateLogMessage(olapReport.Name, olapReport.ReportType, result.ReportResults as OlapQueryResult);
@@ -360,10 +360,10 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
 
                                 // The report has already run and been logged; a cancellation
                                 // noticed now skips the benchmark comparison and marks the result
-                                // as Unknown instead of comparing partial output.
+                                // as NotRun instead of comparing partial output.
                                 if (threadCancellationToken.IsCancellationRequested)
                                 {
-                                    result.StatusCode = StatusCode.Unknown;
+                                    result.StatusCode = StatusCode.NotRun;
                                 }
                                 else
                                 {
@@ -411,7 +411,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                                     // differing runs keep their data for inspection. The callback
                                     // is called without a null check, so it must be supplied
                                     // whenever a run reaches this point.
-                                    if (Result.StatusCode == StatusCode.ReportRunOk && clearResultsIfRunOk())
+                                    if (Result.StatusCode == StatusCode.RunOK && clearResultsIfRunOk())
                                     {
                                         ((OlapQueryResult)Result.ReportResults)?.Clear();
                                         Result.ReportResults = null;
@@ -434,13 +434,13 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                                 // after a completed or cancelled run the stored result always
                                 // reads ReportRunOk, while the view model's StatusCode carries the
                                 // outcome.
-                                result.StatusCode = StatusCode.ReportRunOk;
+                                result.StatusCode = StatusCode.RunOK;
                             }
                         }
                     }
                     else
                     {
-                        StatusCode = StatusCode.ReportRunFailed;
+                        StatusCode = StatusCode.RunWithErrors;
                         var msg = descriptorRequest.GetErrorMessage(null);
                         result.Exception = new Exception(msg);
                         IocContainer.Instance.Get<IOldLogger>().Error<RepositoryFolderViewModel>(msg, null);
@@ -455,7 +455,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                         stopWatch.Stop();
                         result.Duration = stopWatch.Elapsed;
                     }
-                    result.StatusCode = StatusCode.ReportRunFailed;
+                    result.StatusCode = StatusCode.RunWithErrors;
                     result.Exception = ex;
                 }
                 OnResultChanged();
@@ -502,7 +502,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
             var olapResult = queryResult as OlapQueryResult;
             // Summary text appears only for successful OLAP results; other result types give an
             // empty message.
-            if (StatusCode == StatusCode.ReportRunOk && olapResult != null)
+            if (StatusCode == StatusCode.RunOK && olapResult != null)
             {
                 var messageBuilder = new StringBuilder();
                 messageBuilder.AppendFormat("Rows: {0}, Columns: {1}.", olapResult.ResultsView.Count, olapResult.ResultsView.ColumnCount);

@@ -328,8 +328,8 @@ namespace QuasaRia.Core.Engine.InMemory
 			if (this.dimToKeyIndex.ContainsKey(colname))
 			{
 				// Keeps the stored members of this dimension that the scoped member contains,
-				// comparing self and ancestors.
-				foreach (var cacheMember in this.membersByDimension[member.Dimension].Where(k => member.Contains(k, RelatedMemberVariableComparison.SelfAndAncestors)))
+				// comparing the member itself, then its effective member.
+				foreach (var cacheMember in this.membersByDimension[member.Dimension].Where(k => member.Contains(k, RelatedMemberVariableComparison.Both)))
 				{
 					retrievalKeys.Add(this.memberToID[cacheMember]);
 				}
