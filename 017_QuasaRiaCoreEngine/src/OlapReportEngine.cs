@@ -383,7 +383,7 @@ namespace QuasaRia.Core.Engine
 
                 // Unlike the other checks, the planning licence is checked without the user's
                 // principal.
-                EnsureLicenced(LicencedFeature.Pons, message, null);
+                EnsureLicenced(LicencedFeature.Planning, message, null);
             }
 
             //Did the user ask us to use dimension security, but the feature isn't licenced?

@@ -139,7 +139,7 @@ namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration
             // Only MatchHierarchyDimension is used here, so the other enum cases are never reached
             // from this class.
             var expression = CoalesceExpressionForHierarchy(hierarchy, hierarchyColumn, factTableAlias, matchingBehavior);
-            substituteCodeColumn.Expressions.Add(SqlDialect.Sql2008, expression);
+            substituteCodeColumn.Expressions.Add(SqlDialect.TSql, expression);
 
             // Associate the new calculated column with the hierarchy's code column
             if (hierarchySubstituteColumns == null)

@@ -99,7 +99,7 @@ namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SapHana
 
         public override SqlDialect SqlDialect
         {
-            get { return SqlDialect.Hana1; }
+            get { return SqlDialect.Hana; }
         }
 
         // SAP HANA treating everything as a timestamp

@@ -107,7 +107,7 @@ namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SqlServer
         {
             get
             {
-                return SqlDialect.SqlServer2012;
+                return SqlDialect.TSql;
             }
         }
         public override bool CanStripTimeValuesInQuery

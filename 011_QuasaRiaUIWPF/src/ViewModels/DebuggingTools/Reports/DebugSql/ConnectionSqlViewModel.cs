@@ -196,7 +196,7 @@ namespace QuasaRia.UI.WPF.ViewModels.DebuggingTools.Reports.DebugSql
             // Formatting applies only to the Microsoft SQL Server dialect, and never to Epicor
             // service layer sources.
             var hasSqlDialect = dataProvider.DataSource as IHasSqlDialect;
-            return hasSqlDialect != null && hasSqlDialect.SqlDialect == SqlDialect.MicrosoftSQLServer
+            return hasSqlDialect != null && hasSqlDialect.SqlDialect == SqlDialect.TSql
                 && !(hasSqlDialect is EpicorServiceLayerDataSource);
         }
 

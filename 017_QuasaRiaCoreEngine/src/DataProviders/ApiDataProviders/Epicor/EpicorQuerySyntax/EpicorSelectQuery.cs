@@ -262,7 +262,7 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Epicor.EpicorQuery
                 {
                     // A view is rebuilt as a BAQ sub-query from its SQL in the data-source
                     // dialect.
-                    string query = view.Expressions[SqlDialect.DataSourceDialect];
+                    string query = view.Expressions[this.epicorServiceLayerDataSource.SqlDialect];
 
                     // We have to identify any columns from the parent table. These columns must then be selected in the sub-query if they are also selected in the outer query selection below
                     HashSet<string> mainColumnList = new HashSet<string>(this.selectColumns.Where(sc => sc.Table == view && !sc.IsCalculated).Select(sc => sc.ColumnName));

@@ -103,7 +103,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
         }
 
         public override bool CanStripTimeValuesInQuery { get { return false; } }
-        public virtual SqlDialect SqlDialect => SqlDialect.SqlServer2014;
+        public virtual SqlDialect SqlDialect => SqlDialect.TSql;
 
         /// <summary>
         /// The SQL Server properties make AdjustQuery and the SQL dialect helpers treat queries as
@@ -255,7 +255,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
                             // SqlDialect. Parse errors are not checked; a script that does not
                             // parse breaks in TableListFromView.
                             TSql140Parser parser = new TSql140Parser(false);
-                            TSqlScript script = parser.Parse(new StringReader(view.Expressions[SqlDialect.SqlServer2014]), out parseErrors) as TSqlScript;
+                            TSqlScript script = parser.Parse(new StringReader(view.Expressions[SqlDialect.TSql]), out parseErrors) as TSqlScript;
 
                             List<Table> tableList = this.TableListFromView(script);
                             Dictionary<string, string> viewColumnData = this.ColumnListFromView(script, tableList);

@@ -426,7 +426,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.SapBusinessO
 		[JsonProperty]
 		public string TemporaryPassword { get; set; }
 
-		public virtual SqlDialect SqlDialect => SqlDialect.TransactSql;
+		public virtual SqlDialect SqlDialect => SqlDialect.TSql;
 
 
 		private async Task<bool> Authenticate()

@@ -282,8 +282,8 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
 
                 // Only the T-SQL expression is rewritten. The indexer throws if no TransactSql
                 // expression is present.
-                string ccExpr = cc2.Expressions[SqlDialect.TransactSql];
-                cc2.Expressions[SqlDialect.TransactSql] = ccExpr.Replace("%%FactTableAlias%%", factTable.Alias);
+                string ccExpr = cc2.Expressions[SqlDialect.TSql];
+                cc2.Expressions[SqlDialect.TSql] = ccExpr.Replace("%%FactTableAlias%%", factTable.Alias);
 
                 subCol = cc2;
             }
