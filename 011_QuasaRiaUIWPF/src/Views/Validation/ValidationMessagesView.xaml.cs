@@ -13,7 +13,6 @@ using QuasaRia.UI.WPF.ViewModels.Validation;
 using QuasaRia.Core.Validation;
 using QuasaRia.UI.WPF.Helpers;
 using QuasaRia.UI.WPF.Helpers.Controls.ListViews;
-using Xceed.Wpf.Toolkit.Primitives;
 
 namespace QuasaRia.UI.WPF.Views.Validation
 {

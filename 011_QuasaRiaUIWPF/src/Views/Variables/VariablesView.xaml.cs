@@ -5,7 +5,6 @@ using System.Windows.Markup;
 using System.Globalization;
 using System.Data;
 
-using Xceed.Wpf.Toolkit.Primitives;
 
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.UI.WPF.ViewModels.Variables;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using ActiproSoftware.Windows.Media;
 using ActiproSoftware.Windows.Extensions;
 
 namespace QuasaRia.UI.WPF.Helpers.Controls.ListViews

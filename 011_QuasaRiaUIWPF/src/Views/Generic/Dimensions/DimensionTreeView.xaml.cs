@@ -16,7 +16,6 @@ using QuasaRia.UI.WPF.Helpers;
 using QuasaRia.UI.WPF.Helpers.Commands;
 using QuasaRia.UI.WPF.ViewModels.Generic.Dimensions.DimensionTreeView;
 using QuasaRia.UI.WPF.Views.DataDictionary;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
