@@ -24,7 +24,8 @@ namespace QuasaRia.Core.Gateway
     {
         private static readonly TimeSpan HttpClientTimeout = TimeSpan.FromMinutes(2);
         private const string HealthCheckUrl = "Status";
-        private const string PingUrl = "Ping";
+        // The gateway answers reachability on its anonymous Status route; it has no Ping route.
+        private const string PingUrl = "Status";
         private const string TestAuthenticationUrl = "DataSource/TestAuthentication";
         private const string TableMetadataUrl = "DataSource/TableMetadata";
         private const string ExecuteQueryUrl = "DataSource/ExecuteQuery";

@@ -174,7 +174,7 @@ namespace QuasaRia.Core.Scheduler
 			}
 			else
 			{
-				workflowStatus = WorkflowStatus.Finished;
+				workflowStatus = WorkflowStatus.Success;
 			}
 			return workflowStatus;
 		}

@@ -332,7 +332,7 @@ namespace QuasaRia.Core.Helpers.Excel
                 // The column header default is changed in place, so the bold/italic, size 12 and
                 // fill defaults set below stay on that shared FormatStyle.
                 var colHeaderFormat = report.Formatting.DefaultFormats
-                    .First(df => df.FormatType == DefaultFormatType.ColumnHeader)
+                    .First(df => df.FormatType == DefaultFormatType.DefaultColumnHeader)
                     ?.FormatStyle;
                 if (colHeaderFormat == null)
                 {
@@ -535,7 +535,7 @@ namespace QuasaRia.Core.Helpers.Excel
                             Type columnDataType = typeof(decimal);
                             // Query columns take their number format from the first dimension's
                             // data type. All other columns default to decimal.
-                            if (header.CellType == CellType.Query)
+                            if (header.CellType == CellType.Label)
                             {
                                 var metaData = header.Tuple.OfType<Dimension>().First();
                                 columnDataType = metaData.DataSourceDataType;
@@ -612,7 +612,7 @@ namespace QuasaRia.Core.Helpers.Excel
                 int rowIdx = topLeftPoint.X - 1;
                 var view = results.Result.ResultsView;
                 var defaultRowFormat = results.Report.Formatting.DefaultFormats
-                   .FirstOrDefault(f => f.FormatType == DefaultFormatType.Data);
+                   .FirstOrDefault(f => f.FormatType == DefaultFormatType.ValueColumn);
 
                 for (var rowCounter = 0; rowCounter < view.Count(); rowCounter++)
                 {
@@ -718,10 +718,10 @@ namespace QuasaRia.Core.Helpers.Excel
             if (results.Result.SizeOfResult > 0)
             {
                 var dataFormat = results.Report.Formatting.DefaultFormats
-                    .FirstOrDefault(f => f.FormatType == DefaultFormatType.Data);
+                    .FirstOrDefault(f => f.FormatType == DefaultFormatType.ValueColumn);
 
                 var rowValueFormat = results.Report.Formatting.DefaultFormats
-                    .FirstOrDefault(f => f.FormatType == DefaultFormatType.Row);
+                    .FirstOrDefault(f => f.FormatType == DefaultFormatType.LabelColumn);
 
                 // Columns are grouped into runs of the same CellType. Value runs get the Data
                 // default and all other runs get the Row default.
@@ -878,7 +878,7 @@ namespace QuasaRia.Core.Helpers.Excel
             foreach (var columnHeader in view.ColumnHeaders)
             {
                 data[0, columnIdx] = columnHeader.Caption;
-                if (columnHeader.CellType == CellType.Query)
+                if (columnHeader.CellType == CellType.Label)
                 {
                     var metaData = columnHeader.Tuple.OfType<Dimension>().First();
                     // Date-typed query columns are written as text so the sheet does not turn

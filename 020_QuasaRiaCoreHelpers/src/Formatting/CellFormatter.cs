@@ -48,7 +48,7 @@ namespace QuasaRia.Core.Helpers.Formatting
             // Array cells and decimal cells get grouping and two decimals, so 1234.5 shows as
             // "1,234.50" under an en-US culture. Other cells get a format only when their
             // dimension is date-typed.
-            bool defineDefaultNumberFormat = cell.CellType == CellType.Array || cell.DataType == VariantType.Decimal;
+            bool defineDefaultNumberFormat = cell.CellType == CellType.Value || cell.DataType == VariantType.Decimal;
 
             // Go for date format for all cells and date formatstring for date attribute members if using the default formatting
             string dotNetDisplayFormat = null;
@@ -92,7 +92,7 @@ namespace QuasaRia.Core.Helpers.Formatting
             object valueToDisplay = null;
 
             // To be an array cell (and not just a label or a variable cell).
-            if (cell.CellType == CellType.Array && !cell.IsHierarchyLabelRow)
+            if (cell.CellType == CellType.Value && !cell.IsHierarchyLabelRow)
             {
                 // String values (usually exceptions like Account Sign etc.) - if the format is via the Value format properties.
                 if (variantValue.HasValue && variantValue.DataType == VariantType.String)
@@ -112,11 +112,11 @@ namespace QuasaRia.Core.Helpers.Formatting
                         bool isRollupColumn = cell.Tuple.IsRollupColumnTuple();
                         bool isRollup = isRollupRow || isRollupColumn;
                         // Excludes individual rollups, but covers existing functionality that returns the rollup aggregation (apply show zeros)
-                        var isPartial = isRollupRow && cell is DataCellView dcv && dcv.GetRollupAggregation() == Olap.Elements.Hierarchies.Aggregation.PartialCustom;
+                        var isPartial = isRollupRow && cell is DataCellView dcv && dcv.GetRollupAggregation() == Olap.Elements.Hierarchies.Aggregation.None;
 
                         // A rollup row follows ShowZerosInRowTotals and a rollup column follows
                         // ShowZerosInColumnTotals; for a cell that is both, either flag is enough.
-                        // A row rollup with PartialCustom aggregation always hides its zero.
+                        // A row rollup whose measure has no aggregation (None) always hides its zero.
                         // Detail cells follow ShowZerosInDetailRows.
                         bool showSpecialRollupZero = ((isRollupRow && zeroHandling.ShowZerosInRowTotals) || (isRollupColumn && zeroHandling.ShowZerosInColumnTotals)) && !isPartial;
                         bool showDetailNonZeroZeros = !isRollup && zeroHandling.ShowZerosInDetailRows;

@@ -34,9 +34,9 @@ namespace QuasaRia.Core.Scheduler.Helpers
             var saveDirectory = new DirectoryInfo(targetDirectory);
             var fileData = generatedFile.FileData;
             var fileName = GenerateFileNameForNamingStrategy(generatedFile, saveDirectory, namingStrategy);
-            // WriteAllBytes overwrites an existing file, so BaseName and the stamped strategies
+            // WriteAllBytes overwrites an existing file, so ItemName and the stamped strategies
             // replace a same-named file.
-            File.WriteAllBytes(fileName, fileData);
+            System.IO.File.WriteAllBytes(fileName, fileData);
         }
 
         /// <summary>
@@ -57,18 +57,18 @@ namespace QuasaRia.Core.Scheduler.Helpers
             string result;
             switch (namingStrategy)
             {
-                case FileNamingStrategy.BaseName:
+                case FileNamingStrategy.ItemName:
                     result = safeFileName;
                     break;
-                case FileNamingStrategy.Increment:
+                case FileNamingStrategy.AppendIncrementingNumber:
                     result = GenerateFileNameWithIncrementAppended(safeFileName, targetDirectory, generatedFile.FileType);
                     break;
-                case FileNamingStrategy.Datestamped:
+                case FileNamingStrategy.AppendDate:
                     // Stamps use the machine's local time, not UTC.
                     var date = DateTime.Now.ToString(DateFormat);
                     result = $"{safeFileName} - {date}";
                     break;
-                case FileNamingStrategy.DatetimeStamped:
+                case FileNamingStrategy.AppendDateTime:
                     var datetime = DateTime.Now.ToString(DateTimeFormat);
                     result = $"{safeFileName} - {datetime}";
                     break;
@@ -98,7 +98,7 @@ namespace QuasaRia.Core.Scheduler.Helpers
             for (int i = startingIncrement; i < 10000; i++)
             {
                 var attemptText = $"{safeFileName} - {i.ToString("D5")}";
-                bool fileExist = File.Exists(GenerateFullPath(attemptText, targetDirectory, fileType));
+                bool fileExist = System.IO.File.Exists(GenerateFullPath(attemptText, targetDirectory, fileType));
                 if (!fileExist)
                 {
                     result = attemptText;

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 
 using QuasaRia.Core.Olap.Reports.Formatting.Fonts;
+using Font = QuasaRia.Core.Olap.Reports.Formatting.Fonts.Font;
 
 namespace QuasaRia.Core.Helpers.Excel.Wrappers
 {

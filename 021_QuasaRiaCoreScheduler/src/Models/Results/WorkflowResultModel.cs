@@ -23,8 +23,8 @@ namespace QuasaRia.Core.Scheduler.Models.Results
         public WorkflowResultModel(Guid workflowResultId, ScheduledWorkflow scheduledWorkflow, string workerService, DateTime scheduledStart, bool runNow)
         {
             Id = workflowResultId;
-            // New results always start as Pending.
-            Status = WorkflowStatus.Pending;
+            // New results start as queued on this worker service; the engine marks them Running.
+            Status = WorkflowStatus.QueuedOnWorkerService;
             ScheduledWorkflow = scheduledWorkflow;
             WorkerService = workerService;
             DateScheduled = scheduledStart;

@@ -99,7 +99,7 @@ public class RunWorkflowService
             workerServiceApi.MarkScheduledWorkflowRunFinished(
                                                               model.WorkflowResultId,
                                                               DateTime.UtcNow,
-                                                              WorkflowStatus.Failed);
+                                                              WorkflowStatus.Error);
         }
     }
 

@@ -7,6 +7,10 @@ namespace QuasaRia.Core.Olap.Reports.Formatting.Borders
     {
         Inherit,
         Continuous,
-        Double
+        Double,
+        /// <summary>
+        /// No line is drawn.
+        /// </summary>
+        None
     }
 }
