@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway.Models;
+using QuasaRia.Core.Data.Connections.DataSources.Errors;
+using QuasaRia.Core.Gateway.Errors;
+using QuasaRia.Core.Gateway.Models;
+using Newtonsoft.Json.Linq;
+
+namespace QuasaRia.Core.Gateway.Integrations.Acumatica
+{
+    /// <summary>
+    /// Acumatica ERP through its OData v4 service (ODatav4/ below the endpoint URL).
+    /// </summary>
+    public class AcumaticaIntegration : ODataIntegrationV2
+    {
+        private const string ODataRoot = "ODatav4/";
+        private const string TokenEndpoint = "identity/connect/token";
+
+        public AcumaticaIntegration(GatewayCommandModel model) : base(model)
+        {
+        }
+
+        /// <summary>
+        /// Reads the OData service document; a refused sign-in throws a GatewayException holding
+        /// the service's answer.
+        /// </summary>
+        public override async Task<DataSourceResultModel> Authenticate()
+        {
+            await APIGetCall(ODataRoot);
+            return new DataSourceResultModel { Success = true, Message = "Authentication succeeded." };
+        }
+
+        /// <summary>
+        /// Gets a bearer token for the user through the OAuth 2.0 password grant. The
+        /// authentication data holds the client as "clientId:clientSecret".
+        /// </summary>
+        public override async Task DoOAuth2(HttpClient client)
+        {
+            var clientData = DecryptPassword(DatasourceConfig.EncryptedAuthenticationData).Split(new[] { ':' }, 2);
+            var form = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "grant_type", "password" },
+                { "client_id", clientData[0] },
+                { "client_secret", clientData.Length > 1 ? clientData[1] : string.Empty },
+                { "username", DatasourceConfig.Username },
+                { "password", DecryptPassword(DatasourceConfig.EncryptedPassword) },
+                { "scope", "api" }
+            });
+
+            var response = await client.PostAsync(TokenEndpoint, form);
+            var body = await response.Content.ReadAsStringAsync();
+            if (!response.IsSuccessStatusCode)
+            {
+                throw new GatewayException($"Error: {response.StatusCode} Endpoint: {TokenEndpoint} Reason: {response.ReasonPhrase} Message: {body}");
+            }
+
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", JObject.Parse(body).Value<string>("access_token"));
+        }
+
+        /// <summary>
+        /// The endpoint names an entity set, or an entity type as "Namespace_Type" (dots written as
+        /// underscores, as base types are).
+        /// </summary>
+        public override Dictionary<string, string> ReadTableSchema(Table table)
+        {
+            var elements = metadata.Descendants().ToList();
+            var entitySet = elements.FirstOrDefault(e => e.Name.LocalName == "EntitySet" && (string)e.Attribute("Name") == table.Endpoint);
+            var typeName = ((string)entitySet?.Attribute("EntityType") ?? table.Endpoint).Replace('.', '_');
+            var entityType = elements.FirstOrDefault(e => e.Name.LocalName == "EntityType" &&
+                ((string)e.Attribute("Name") == typeName || ((string)e.Parent?.Attribute("Namespace") + "_" + (string)e.Attribute("Name")).Replace('.', '_') == typeName));
+
+            if (entityType == null)
+            {
+                throw new DataSourceException("Unable to find " + table.Endpoint + " in the metadata", DatasourceConfig.GatewayIdentifier);
+            }
+
+            return ReadTableSchema(entityType);
+        }
+    }
+}
