@@ -1,5 +1,4 @@
 using QuasaRia.Core.IO;
-using QuasaRia.Core.Scheduler.Reports;
 using System;
 using System.IO;
 

@@ -38,8 +38,7 @@ namespace QuasaRia.Core.Scheduler.Tasks.Endpoint
             var reports = this.GetReportResultsToProcess(runArgs.WorkflowResult.TaskRunResults, this.fileType);
 
             var settings = new QuasaRiaServerSettingsApi(runArgs.ApiConnection);
-            // Reads .Result without checking whether the call succeeded.
-            var targetDirectory = settings.PublishedReportEndpointSetting().Result;
+            var targetDirectory = this.GetResponseOrThrowError(settings.PublishedReportEndpointSetting());
             
             // The return value is ignored, so unlike the other file tasks an empty result set
             // completes without error and without writing a file.

@@ -1,5 +1,4 @@
 using QuasaRia.Core.Attributes;
-using QuasaRia.Core.Models;
 using QuasaRia.Core.Validation;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;

@@ -1,12 +1,6 @@
 using QuasaRia.Core.Attributes;
-using QuasaRia.Core.CacheStore;
-using QuasaRia.Core.Faker;
-using QuasaRia.Core.Files;
 using QuasaRia.Core.Logging;
-using QuasaRia.Core.Logging.Extensions;
-using QuasaRia.Core.Models;
 using QuasaRia.Core.Scheduler.Models;
-using QuasaRia.Core.Scheduler.Tasks.Common;
 using QuasaRia.Core.Serialization;
 using QuasaRia.Core.Validation;
 using Microsoft.Extensions.Logging;

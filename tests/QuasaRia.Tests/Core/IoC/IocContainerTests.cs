@@ -4,6 +4,7 @@ using Xunit;
 
 namespace QuasaRia.Tests.Core.IoC
 {
+    [Collection("Static IoC container")]
     public class IocContainerTests
     {
         private class Service
