@@ -1,4 +1,4 @@
-using QuasaRia.Core.Data.Connections.DataSources.APIDataSources.Gateway;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway.Models;
 using QuasaRia.Core.Data.Entities;
 using QuasaRia.Core.QuasaRiaServerApi;

@@ -1,10 +1,10 @@
 namespace QuasaRia.Core.Data
 {
     /// <summary>
-    /// Aggregates passed to AggregateColumn.
+    /// Aggregates passed to AggregateColumn; None is a measure with no aggregator.
     /// </summary>
     public enum SetFunction
     {
-        Sum, Count
+        Sum, Count, None, Max
     }
 }

@@ -21,7 +21,7 @@ namespace QuasaRia.Core.Utilities
         /// <param name="baseUri">The base URI.</param>
         /// <param name="relativeUri">The relative URI.</param>
         /// <returns>A full uri.</returns>
-        public static Uri CreateUri(string baseUri, string? relativeUri)
+        public static Uri CreateUri(this string baseUri, string? relativeUri)
         {
             Contract.RequiresNotNullOrEmpty(baseUri, nameof(baseUri));
 

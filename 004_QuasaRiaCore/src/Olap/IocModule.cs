@@ -1,5 +1,5 @@
 using QuasaRia.Core.CommonInterfaces.Schema;
-using QuasaRia.Core.Data.Connections.DataSources.APIDataSources.PriteNex;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex;
 using QuasaRia.Core.IO;
 using QuasaRia.Core.IoC;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats;

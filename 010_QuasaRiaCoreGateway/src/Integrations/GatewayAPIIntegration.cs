@@ -90,7 +90,7 @@ namespace QuasaRia.Core.Gateway.Integrations
         {
             // The Basic header is set again on each post, so a changed username or password takes
             // effect on the next call.
-            if (DatasourceConfig.GatewayAuthenticationType == GatewayAuthenticationTypeEnum.BasicAuthentication)
+            if (DatasourceConfig.GatewayAuthenticationType == GatewayAuthenticationTypeEnum.BasicAuth)
             {
                 var authString = DatasourceConfig.Username + ":" + DecryptPassword(DatasourceConfig.EncryptedPassword);
                 // Basic credentials are "user:password" in Base64. ASCII encoding turns any

@@ -69,9 +69,9 @@ namespace QuasaRia.Core.Gateway.Integrations
                 try
                 {
                     // Non-schema queries always load fact data. Schema queries load it only when
-                    // an ERP endpoint is NoCache, because only then is the table not already
+                    // an ERP endpoint is DontCache, because only then is the table not already
                     // filled in the working database.
-                    if (!model.IsSchemaQuery || model.ErpTables.Any(et => et.Endpoints.Any(ep => ep.Cache == CacheBehaviourEnum.NoCache)))
+                    if (!model.IsSchemaQuery || model.ErpTables.Any(et => et.Endpoints.Any(ep => ep.Cache == CacheBehaviourEnum.DontCache)))
                         sqlToExecute = await RunReport(model, sqlConnection);
 
                     logger.LogDebug("Running query against SQL db");
@@ -377,12 +377,12 @@ namespace QuasaRia.Core.Gateway.Integrations
             var cacheTable = true;
             if (isFact)
             {
-                // Fact tables are downloaded only when their cache is InMemory. Lookup tables are
-                // downloaded unless their cache is NoCache. Cache values are compared as text.
-                if (cache != (CacheBehaviourEnum.InMemory).GetValueAsText()) // FACTS when Table Cache is not InMem
+                // Fact tables are downloaded only when their cache is OnStart. Lookup tables are
+                // downloaded unless their cache is DontCache. Cache values are compared as text.
+                if (cache != (CacheBehaviourEnum.OnStart).GetValueAsText()) // FACTS when Table Cache is not OnStart
                     cacheTable = false;
             }
-            else if (cache == (CacheBehaviourEnum.NoCache).GetValueAsText()) // Lookups when Table Cache != No
+            else if (cache == (CacheBehaviourEnum.DontCache).GetValueAsText()) // Lookups when Table Cache is DontCache
                 cacheTable = false;
             return cacheTable;
         }
@@ -533,7 +533,7 @@ namespace QuasaRia.Core.Gateway.Integrations
             connectionStringBuilder.InitialCatalog = WorkingDBNameWithPrefix;
             // Any authentication type other than SqlServerAuthentication uses integrated security.
             // A username and password are set only for SQL authentication.
-            connectionStringBuilder.IntegratedSecurity = sqlServerConfig.AuthenticationType != SecurityMode.SqlServerAuthentication;
+            connectionStringBuilder.IntegratedSecurity = sqlServerConfig.AuthenticationType != SecurityMode.SpecificUsernameAndPassword;
             if (!connectionStringBuilder.IntegratedSecurity)
             {
                 connectionStringBuilder.UserID = sqlServerConfig.Username;

@@ -123,7 +123,7 @@ namespace QuasaRia.Core.Gateway.Integrations
             httpClient.DefaultRequestHeaders.Accept.Clear();
             httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-            if (DatasourceConfig.GatewayAuthenticationType == GatewayAuthenticationTypeEnum.Basic)
+            if (DatasourceConfig.GatewayAuthenticationType == GatewayAuthenticationTypeEnum.BasicAuth)
             {
                 string authenticationCredentials = DatasourceConfig.Username + ":" + DecryptPassword(DatasourceConfig.EncryptedPassword);
                 authenticationCredentials = Convert.ToBase64String(Encoding.ASCII.GetBytes(authenticationCredentials));

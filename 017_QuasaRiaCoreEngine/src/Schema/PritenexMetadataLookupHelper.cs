@@ -1,6 +1,6 @@
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex.Errors;
-using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.PriteNex.Models;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex.Models;
 using QuasaRia.Core.Data.Connections.DataSources.ExpressionParsing;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.Olap;

@@ -20,7 +20,7 @@ namespace QuasaRia.Core.Data.Entities
 	/// <summary>
 	///     Abstract class for all database objects like Views and Tables.
 	/// </summary>
-	public abstract class Entity : IQueryableObject, ICloneable
+	public abstract class Entity : IQueryableObject, IEntity, ICloneable
 	{
 		#region Data Members
 

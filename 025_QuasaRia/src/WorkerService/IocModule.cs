@@ -2,7 +2,7 @@ using QuasaRia.Core.ApiClient;
 using QuasaRia.Core.ApiClient.Helpers;
 using QuasaRia.Core.Catalog;
 using QuasaRia.Core.Data;
-using QuasaRia.Core.Data.Connections.DataSources.APIDataSources.Gateway;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway;
 using QuasaRia.Core.Data.Connections.DatabaseConnections.SapHana;
 using QuasaRia.Core.Dates;
 using QuasaRia.Core.Gateway;

@@ -11,7 +11,7 @@ using QuasaRia.Core.ApiClient;
 using QuasaRia.Core.ApiClient.Helpers;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Connections.DatabaseConnections.SapHana;
-using QuasaRia.Core.Data.Connections.DataSources.APIDataSources.Gateway;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex;
 using QuasaRia.Core.Gateway;
 using QuasaRia.Core.Helpers.Excel.Wrappers;

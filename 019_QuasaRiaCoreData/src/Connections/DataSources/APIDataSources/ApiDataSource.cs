@@ -1,4 +1,4 @@
-using QuasaRia.Core.Data.Connections.DataSources.APIDataSources;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources;
 using QuasaRia.Core.Data.Connections.DataSources.Errors;
 using QuasaRia.Core.Data.Entities;
 using QuasaRia.Core.Contracts;

@@ -2,7 +2,7 @@ using System.Net.Http;
 using QuasaRia.Core.Extensions;
 using Newtonsoft.Json;
 
-namespace QuasaRia.Core.Data.Connections.DataSources.APIDataSources
+namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources
 {
     public class ApiPasswordService
     {

@@ -1,5 +1,6 @@
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections;
+using QuasaRia.Core.Extensions;
 using QuasaRia.Core.IoC;
 using Newtonsoft.Json;
 using System;

@@ -2,7 +2,6 @@ using System;
 using QuasaRia.Core.Data.Entities;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using static QuasaRia.Core.Data.SqlTranspiler.TSqlExpressionBuilder;
 using QuasaRia.Core.Data.Parameters;
 
 namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor

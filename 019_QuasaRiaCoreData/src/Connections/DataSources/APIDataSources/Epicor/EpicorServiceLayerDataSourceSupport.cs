@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using QuasaRia.Core.Data.Columns;
-using QuasaRia.Core.Data.Connections.DataSources.APIDataSources;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources;
 using QuasaRia.Core.Data.Connections.DataSources.Errors;
 using QuasaRia.Core.Data.Entities;
 
@@ -91,8 +91,8 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
                 case VariantType.String:
                     result = "nvarchar";
                     break;
-                // Float is mapped to decimal, so float values are sent in decimal form.
-                case VariantType.Float:
+                // Double is mapped to decimal, so double values are sent in decimal form.
+                case VariantType.Double:
                     result = "decimal";
                     break;
                 case VariantType.Decimal:

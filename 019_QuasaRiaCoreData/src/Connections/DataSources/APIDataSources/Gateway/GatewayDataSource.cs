@@ -7,11 +7,13 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway
     using System.Threading.Tasks;
     using QuasaRia.Core.Data.Columns;
     using QuasaRia.Core.Data.Columns.Calculated;
-    using QuasaRia.Core.Data.Connections.DataSources.APIDataSources.Gateway;
+    using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway;
     using QuasaRia.Core.Data.Connections.DatabaseConnections.SqlServer;
     using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway.Models;
     using QuasaRia.Core.Data.Entities;
+    using QuasaRia.Core.Data.Parameters;
     using QuasaRia.Core.IoC;
+    using QuasaRia.Core.Serialization;
     using Newtonsoft.Json;
 
     /// <summary>
@@ -136,6 +138,18 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway
             return task.Result;
         }
 
+
+        /// <summary>
+        /// The query is a gateway command as JSON (what the gateway query syntax writes); this data
+        /// source's settings are filled in before it is sent to the Gateway Service.
+        /// </summary>
+        protected override async Task<string> ExecuteQueryAsync(string query, QueryParameterCollection queryParameters, CancellationToken cancellationToken)
+        {
+            var commandModel = new GenericJsonSerializer<GatewayQueryCommandModel>().Deserialize(query, out _);
+            InitialiseGatewayCommandModel(commandModel);
+            var client = IocContainer.Instance.Get<IGatewayServiceApiClient>();
+            return await client.ExecuteQueryAsync(commandModel, cancellationToken);
+        }
 
         public override string? ViewExpression(View? view)
         {

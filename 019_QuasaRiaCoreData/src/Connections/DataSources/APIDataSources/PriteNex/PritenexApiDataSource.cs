@@ -6,13 +6,12 @@ using QuasaRia.Core.Data.Columns.Api.ComponentFields;
 using QuasaRia.Core.Data.Columns.Calculated;
 using QuasaRia.Core.Data.Connections;
 using QuasaRia.Core.Data.Connections.DataSources;
-using QuasaRia.Core.Data.Connections.DataSources.APIDataSources.PriteNex;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex.Errors;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex.ResultParsers;
-using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.PriteNex.Models;
-using QuasaRia.Core.Data.Conversion;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex.Models;
 using QuasaRia.Core.Data.Entities;
 using QuasaRia.Core.Data.Entities.Api;
 using QuasaRia.Core.Data.Parameters;
@@ -33,7 +32,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
-using Variant = QuasaRia.Core.Data.Conversion.Variant;
+using Variant = QuasaRia.Core.Data.Variant;
 
 
 namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex

@@ -1,5 +1,5 @@
 using QuasaRia.Core.CommonInterfaces;
-using QuasaRia.Core.Data.Connections.DataSources.APIDataSources.PriteNex.Models;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex.Models;
 using QuasaRia.Core.Settings;
 using Newtonsoft.Json;
 using System;

@@ -2,12 +2,12 @@ using System;
 using System.Net.Http;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex.Errors;
-using QuasaRia.Core.Data.Connections.DataSources.APIDataSources.PriteNex.Models;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex.Models;
 using QuasaRia.Core.Settings;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
-namespace QuasaRia.Core.Data.Connections.DataSources.APIDataSources.PriteNex
+namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex
 {
     public class PritenexAuthServiceFactory
     {

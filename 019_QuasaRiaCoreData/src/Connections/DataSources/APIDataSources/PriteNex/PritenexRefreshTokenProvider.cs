@@ -22,7 +22,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex
 			{
 				AuthenticationType authenticationType = AuthenticationHelper.GetClientAuthenticationMethod(user);
 				// A refresh token is only accepted when the user signed in through Pritenex.
-				Contract.Assert(AuthenticationType.Pritenex, authenticationType);
+				Contract.Assert(AuthenticationType.PritenexTokens, authenticationType);
 
 				RefreshToken = jwtSecurityTokenHandler.ReadJwtToken(refreshTokenJwtString);
 			}

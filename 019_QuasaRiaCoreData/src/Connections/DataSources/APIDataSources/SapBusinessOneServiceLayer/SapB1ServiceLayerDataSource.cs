@@ -514,10 +514,10 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.SapBusinessO
 							var columnName = columnElement.NameAttributeValue();
 
 							// Columns with no dataType attribute, or one that cannot be parsed,
-							// default to NVarChar.
-							VariantType variantType = VariantType.NVarChar;
+							// default to String.
+							VariantType variantType = VariantType.String;
 
-							var dataTypeAttribute = columnElement.Attribute(XName.Get("dataType", "http://www.quasaria.example/Catalog"));
+							var dataTypeAttribute = columnElement.Attribute(XName.Get("dataType", CatalogXmlNavigator.XmlNamespace));
 
 							VariantType parsedDataType;
 

@@ -49,13 +49,13 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.SapBusinessO
         }
 
         /// <summary>
-        /// Only SetFunction.None has a template, and it maps to SUM; any other value throws.
+        /// Only SetFunction.Sum has a template; any other value throws.
         /// </summary>
         public override string Template(SetFunction function)
         {
             switch (function)
             {
-                case SetFunction.None: return "SUM({0})";
+                case SetFunction.Sum: return "SUM({0})";
                 default: throw new InvalidOperationException("Set function has not been implemented: " + function.ToString());
             }
         }

@@ -7,6 +7,7 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using QuasaRia.Core.Collections;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Data.Columns;
@@ -16,7 +17,6 @@ using QuasaRia.Core.Data.Parameters;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.IoC;
 using QuasaRia.Core.Logging;
-using QuasaRia.Core.Queries;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 
@@ -349,7 +349,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             string valueColumn = databaseConnection.DataSourceProperties.FormatIdentifier(PropertiesTableValueColumnName);
             string propertiesTableQuery = "SELECT " + keyColumn + ", " + valueColumn + " FROM " + propertiesTable;
             var queryParameterCollection = new QueryParameterCollection(databaseConnection);
-            var properties = databaseConnection.ExecuteQuery(propertiesTableQuery, queryParameterCollection, transaction: transaction);
+            var properties = databaseConnection.ExecuteQuery(propertiesTableQuery, queryParameterCollection, false, CancellationToken.None, transaction);
 
             // Retrieve the values from the properties table.
             var result = new PlanningDatabaseProperties();
@@ -467,7 +467,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             sql.AppendLine("  VALUES (" + StringExtensions.JoinNonNullOrWhitespace(values, ", ") + ")");
             sql.AppendLine("END");
             var query = sql.ToString();
-            databaseConnection.ExecuteNonSelectQuery(query, queryParameterCollection);
+            databaseConnection.ExecuteNonSelectQuery(query, queryParameterCollection, CancellationToken.None);
 
             // Log the fact we added the scenario.
             logger.LogDebugOnly(() => "Added scenario '" + scenario.Code + "' using connection '" + databaseConnection.Name + "'.");
@@ -501,7 +501,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             var setStatement = StringExtensions.JoinNonNullOrWhitespace(setStatementNameValuePairs.Select(s => databaseConnection.DataSourceProperties.FormatIdentifier(s[0]) + " = " + s[1]), ", ");
 
             var sql = "UPDATE " + tableIdentifier + " SET " + setStatement + " WHERE " + codeColumn + " = " + codeParameter;
-            databaseConnection.ExecuteNonSelectQuery(sql, queryParameterCollection);
+            databaseConnection.ExecuteNonSelectQuery(sql, queryParameterCollection, CancellationToken.None);
 
             // Log the fact we updated the scenario.
             logger.LogDebugOnly(() => "Updated scenario '" + scenario.Code + "' using connection '" + databaseConnection.Name + "'.");
@@ -560,7 +560,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
                 string tableName = databaseConnection.DataSourceProperties.FormatTableIdentifier(table);
                 string scenarioIdColumn = databaseConnection.DataSourceProperties.FormatIdentifier(ScenarioCodeColumnName);
                 string sql = "DELETE FROM " + tableName + " WHERE " + scenarioIdColumn + " = " + scenarioIdParameter;
-                int rows = databaseConnection.ExecuteNonSelectQuery(sql, queryParameterCollection);
+                int rows = databaseConnection.ExecuteNonSelectQuery(sql, queryParameterCollection, CancellationToken.None);
                 
                 // Log the fact we deleted submissions for this scenario in this table.
                 logger.LogDebugOnly(() => $"Deleted {rows} rows of planning submissions for scenario {scenario.Code} from table {table.Name} using connection '{databaseConnection.Name}'.");
@@ -633,7 +633,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             
             // Execute the stored procedure.
             // We ignore the results here. It's not needed.
-            databaseConnection.ExecuteNonSelectQuery(storedProcedureName, queryParameterCollection, isStoredProcedure: true);
+            databaseConnection.ExecuteNonSelectQuery(storedProcedureName, queryParameterCollection, CancellationToken.None, isStoredProcedure: true);
         }
 
         /// <summary>
@@ -666,7 +666,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             string mergeQuery = GenerateMergeQuery(databaseConnection, table, sourceQueryParameter);
             
             // Execute the merge query and return the results.
-            var result = databaseConnection.ExecuteQuery(mergeQuery, queryParameterCollection, transaction: transaction);
+            var result = databaseConnection.ExecuteQuery(mergeQuery, queryParameterCollection, false, CancellationToken.None, transaction);
 
             // Log how long it took to insert a merge query.
             logger.LogDebugOnly(() => $"Generated and ran merge query on table {table.Name} using connection '{databaseConnection.Name}' in {timer.ElapsedMilliseconds} ms.");
@@ -696,17 +696,17 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             
             // Create a query for the planning table.
             string sql = GenerateCreateTableQuery(databaseConnection, planningTable, dataTypeSpecification);
-            databaseConnection.ExecuteNonSelectQuery(sql, new QueryParameterCollection(databaseConnection));
+            databaseConnection.ExecuteNonSelectQuery(sql, new QueryParameterCollection(databaseConnection), CancellationToken.None);
 
             // Create the type.
             sql = GenerateCreateTypeForTableQuery(databaseConnection, planningTable, dataTypeSpecification);
-            databaseConnection.ExecuteNonSelectQuery(sql, new QueryParameterCollection(databaseConnection));
+            databaseConnection.ExecuteNonSelectQuery(sql, new QueryParameterCollection(databaseConnection), CancellationToken.None);
             
             // If the table is not a fact table, we need to create a merge procedure.
             if (!isFactTable)
             {
                 sql = GenerateCreateMergeProcedureForTableQuery(databaseConnection, planningTable);
-                databaseConnection.ExecuteNonSelectQuery(sql, new QueryParameterCollection(databaseConnection));
+                databaseConnection.ExecuteNonSelectQuery(sql, new QueryParameterCollection(databaseConnection), CancellationToken.None);
             }
             
             // Add the entry to the planning cubes table.
@@ -744,7 +744,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
                 // Delete every row from the table.
                 string sql = "DELETE FROM " + tableName;
                 var queryParameterCollection = new QueryParameterCollection(databaseConnection);
-                int count = databaseConnection.ExecuteNonSelectQuery(sql, queryParameterCollection);
+                int count = databaseConnection.ExecuteNonSelectQuery(sql, queryParameterCollection, CancellationToken.None);
 
                 // Log the fact we deleted rows.
                 logger.LogDebugOnly(()=>$"Deleted {count} rows from table {tableName} using connection '{databaseConnection.Name}'.");
@@ -772,23 +772,23 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
                 // Drop procedure query.
                 string mergeProcedureName = dataSourceProperties.FormatIdentifier(MergeProcedureNameForTable(table));
                 var dropSql = "DROP PROCEDURE IF EXISTS " + schemaQualifier + mergeProcedureName;
-                databaseConnection.ExecuteNonSelectQuery(dropSql, parameterCollection, transaction: transaction);
+                databaseConnection.ExecuteNonSelectQuery(dropSql, parameterCollection, CancellationToken.None, isStoredProcedure: false, transaction: transaction);
             }
 
             // Recreate the user defined type.
             string typeName = dataSourceProperties.FormatIdentifier(TypeNameForTable(table));
             var dropTypeSql = "DROP TYPE IF EXISTS " + schemaQualifier + typeName;
-            databaseConnection.ExecuteNonSelectQuery(dropTypeSql, parameterCollection, transaction: transaction);
+            databaseConnection.ExecuteNonSelectQuery(dropTypeSql, parameterCollection, CancellationToken.None, isStoredProcedure: false, transaction: transaction);
             
             // Create a query for the type.
             var sql = GenerateCreateTypeForTableQuery(databaseConnection, table, dataTypeSpecification);
-            databaseConnection.ExecuteNonSelectQuery(sql, parameterCollection, transaction: transaction);
+            databaseConnection.ExecuteNonSelectQuery(sql, parameterCollection, CancellationToken.None, isStoredProcedure: false, transaction: transaction);
             
             if (!isFactTable)
             {
                 // Create the merge procedure
                 sql = GenerateCreateMergeProcedureForTableQuery(databaseConnection, table);
-                databaseConnection.ExecuteNonSelectQuery(sql, parameterCollection, transaction: transaction);
+                databaseConnection.ExecuteNonSelectQuery(sql, parameterCollection, CancellationToken.None, isStoredProcedure: false, transaction: transaction);
             }
         }
 
@@ -819,7 +819,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             // Step 2: Create the new planning table.
             logger.LogDebugOnly(() => $"Creating new planning table '{desiredPlanningTable}'.");
             string createTableQuery = GenerateCreateTableQuery(databaseConnection, desiredPlanningTable, dataTypeSpecification);
-            databaseConnection.ExecuteNonSelectQuery(createTableQuery, new QueryParameterCollection(databaseConnection), transaction: transaction);
+            databaseConnection.ExecuteNonSelectQuery(createTableQuery, new QueryParameterCollection(databaseConnection), CancellationToken.None, isStoredProcedure: false, transaction: transaction);
 
             // Step 3: Copy the rows from the old planning table to the new planning table.
             logger.LogDebugOnly(() => $"Copying rows from old planning table '{currentPlanningTable}' to new table '{desiredPlanningTable}'.");
@@ -901,7 +901,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
 
             // Create the schema on the planning database.
             var queryParameterCollection = new QueryParameterCollection(databaseConnection);
-            databaseConnection.ExecuteNonSelectQuery(stringBuilder.ToString(), queryParameterCollection);
+            databaseConnection.ExecuteNonSelectQuery(stringBuilder.ToString(), queryParameterCollection, CancellationToken.None);
         }
 
         /// <summary>
@@ -920,7 +920,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             Table propertiesTableDefinition = PropertiesTableDefinition(databaseConnection);
             string createPropertiesTableQuery = GenerateCreateTableQuery(databaseConnection, propertiesTableDefinition, databaseConnection.DataSourceProperties.DataTypeSpecification);
             var queryParameterCollection = new QueryParameterCollection(databaseConnection);
-            databaseConnection.ExecuteNonSelectQuery(createPropertiesTableQuery, queryParameterCollection);
+            databaseConnection.ExecuteNonSelectQuery(createPropertiesTableQuery, queryParameterCollection, CancellationToken.None);
             
             // Insert the properties.
             InsertIntoPropertiesTable(databaseConnection, PropertiesTablePlanningSchemaVersionKey, PlanningSchemaCurrentVersion.ToString());
@@ -956,11 +956,11 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
 
             // Delete first to get rid of any old rows.
             var deleteQuery = "DELETE FROM " + propertiesTable + " WHERE " + keyColumn + " = " + keyParameter;
-            databaseConnection.ExecuteNonSelectQuery(deleteQuery, queryParameterCollection, transaction: transaction);
+            databaseConnection.ExecuteNonSelectQuery(deleteQuery, queryParameterCollection, CancellationToken.None, isStoredProcedure: false, transaction: transaction);
 
             // Insert the row into the properties table.
             var insertQuery = "INSERT INTO " + propertiesTable + " (" + keyColumn + ", " + valueColumn + ") VALUES (" + keyParameter + ", " + valueParameter + ")";
-            databaseConnection.ExecuteNonSelectQuery(insertQuery, queryParameterCollection, transaction: transaction);
+            databaseConnection.ExecuteNonSelectQuery(insertQuery, queryParameterCollection, CancellationToken.None, isStoredProcedure: false, transaction: transaction);
             
             // Log the fact we inserted a row
             logger.LogDebugOnly(() => "Added/updated key '" + propertyKey + "' with value '" + propertyValue + "' in planning properties table using connection '" + databaseConnection.Name + "'.");
@@ -1008,7 +1008,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             Table scenariosTableDefinition = ScenariosTableDefinition((PlanningDatabaseConnection)databaseConnection);
             string createScenariosTableQuery = GenerateCreateTableQuery(databaseConnection, scenariosTableDefinition, databaseConnection.DataSourceProperties.DataTypeSpecification);
             var queryParameterCollection = new QueryParameterCollection(databaseConnection);
-            databaseConnection.ExecuteNonSelectQuery(createScenariosTableQuery, queryParameterCollection);
+            databaseConnection.ExecuteNonSelectQuery(createScenariosTableQuery, queryParameterCollection, CancellationToken.None);
 
             // Insert the ERP scenario into the scenarios table if it is not already there.
             logger.LogDebugOnly(() => "Ensuring ERP scenario code exists using connection '" + databaseConnection.Name + "'.");
@@ -1022,7 +1022,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             stringBuilder.AppendLine("END");
             var insertScenariosTableQuery = stringBuilder.ToString();
             queryParameterCollection = new QueryParameterCollection(databaseConnection);
-            return ((databaseConnection.ExecuteNonSelectQuery(insertScenariosTableQuery, queryParameterCollection)) > 0);
+            return ((databaseConnection.ExecuteNonSelectQuery(insertScenariosTableQuery, queryParameterCollection, CancellationToken.None)) > 0);
         }
 
         /// <summary>
@@ -1076,7 +1076,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             var queryParameterCollection = new QueryParameterCollection(databaseConnection);
             string codeParameter = queryParameterCollection.AddParameter(new Variant(scenario.Code), typeof(string));
             var deleteQuery = "DELETE FROM " + tableIdentifier + " WHERE " + codeColumn + " = " + codeParameter;
-            databaseConnection.ExecuteNonSelectQuery(deleteQuery, queryParameterCollection);
+            databaseConnection.ExecuteNonSelectQuery(deleteQuery, queryParameterCollection, CancellationToken.None);
 
             // Log the fact we deleted a planning scenario.
             logger.LogDebugOnly(() => "Deleted scenario '" + scenario.Code + "' using connection '" + databaseConnection.Name + "'.");
@@ -1097,7 +1097,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             Table cubeTablesTableDefinition = CubeTablesTableDefinition((PlanningDatabaseConnection)databaseConnection);
             string query = GenerateCreateTableQuery(databaseConnection, cubeTablesTableDefinition, databaseConnection.DataSourceProperties.DataTypeSpecification);
             var queryParameterCollection = new QueryParameterCollection(databaseConnection);
-            databaseConnection.ExecuteNonSelectQuery(query, queryParameterCollection);
+            databaseConnection.ExecuteNonSelectQuery(query, queryParameterCollection, CancellationToken.None);
         }
 
         /// <summary>
@@ -1166,7 +1166,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             stringBuilder.Append(cubeNameParameter + ", " + tableNameParameter + ", " + createDateParameter + ", " + createUserParameter + ", " + createDateParameter + ", " + createUserParameter);
             stringBuilder.AppendLine(") END");
             var insertQuery = stringBuilder.ToString();
-            databaseConnection.ExecuteNonSelectQuery(insertQuery, queryParameterCollection);
+            databaseConnection.ExecuteNonSelectQuery(insertQuery, queryParameterCollection, CancellationToken.None);
             
             // Log the fact we added a table for a cube to the cubes table.
             logger.LogDebugOnly(() => "Added table " + tableName + " for cube " + cubeName + " to cubes table using connection '" + databaseConnection.Name + "'.");
@@ -1287,7 +1287,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             var cubesFromScenariosTableSql = "SELECT DISTINCT " + cubeColumnInScenariosTable + " FROM " + scenarioTableIdentifier;
             var sql = "DELETE FROM " + cubeTableIdentifier + " WHERE " + cubeColumnInCubesTable + " NOT IN (" + cubesFromScenariosTableSql + ")";
             var queryParameterCollection = new QueryParameterCollection(databaseConnection);
-            int count = databaseConnection.ExecuteNonSelectQuery(sql, queryParameterCollection);
+            int count = databaseConnection.ExecuteNonSelectQuery(sql, queryParameterCollection, CancellationToken.None);
 
             // Log the fact we deleted unused tables.
             logger.LogDebugOnly(() => $"Deleted {count} unused tables using connection '{databaseConnection.Name}'.");
@@ -1536,7 +1536,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             
             // Execute the drop.
             var queryParameterCollection = new QueryParameterCollection(databaseConnection);
-            databaseConnection.ExecuteNonSelectQuery(sql.ToString(), queryParameterCollection);
+            databaseConnection.ExecuteNonSelectQuery(sql.ToString(), queryParameterCollection, CancellationToken.None);
         }
 
         /// <summary>
@@ -1561,7 +1561,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             
             // Execute the drop.
             var queryParameterCollection = new QueryParameterCollection(databaseConnection);
-            databaseConnection.ExecuteNonSelectQuery(sql.ToString(), queryParameterCollection);
+            databaseConnection.ExecuteNonSelectQuery(sql.ToString(), queryParameterCollection, CancellationToken.None);
         }
 
         /// <summary>
@@ -1584,7 +1584,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             
             // Execute the drop.
             var queryParameterCollection = new QueryParameterCollection(databaseConnection);
-            databaseConnection.ExecuteNonSelectQuery(sql.ToString(), queryParameterCollection);
+            databaseConnection.ExecuteNonSelectQuery(sql.ToString(), queryParameterCollection, CancellationToken.None);
         }
 
         /// <summary>
@@ -1601,7 +1601,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             string fullyQualifiedObjectName = schemaName.Length == 0 ? table.Name : schemaName + "." + table.Name;
             queryParameterCollection.AddParameter("objname", fullyQualifiedObjectName, typeof(string));
             queryParameterCollection.AddParameter("newname", newTableName, typeof(string));
-            databaseConnection.ExecuteNonSelectQuery("sp_rename", queryParameterCollection, isStoredProcedure: true, transaction: transaction);
+            databaseConnection.ExecuteNonSelectQuery("sp_rename", queryParameterCollection, CancellationToken.None, isStoredProcedure: true, transaction: transaction);
         }
         
         /// <summary>
@@ -1647,7 +1647,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             sql.AppendLine("FROM " + fromTable);
 
             var queryParameterCollection = new QueryParameterCollection(databaseConnection);
-            databaseConnection.ExecuteNonSelectQuery(sql.ToString(), queryParameterCollection, transaction: transaction);
+            databaseConnection.ExecuteNonSelectQuery(sql.ToString(), queryParameterCollection, CancellationToken.None, isStoredProcedure: false, transaction: transaction);
         }
     }
 }

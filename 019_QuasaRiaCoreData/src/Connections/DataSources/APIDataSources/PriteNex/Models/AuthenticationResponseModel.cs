@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace QuasaRia.Core.Data.Connections.DataSources.APIDataSources.PriteNex.Models
+namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex.Models
 {
 	using System.Net.Http;
 

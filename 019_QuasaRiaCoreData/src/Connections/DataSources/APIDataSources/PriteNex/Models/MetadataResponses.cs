@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.PriteNex.Models.JsonConverters;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex.Models.JsonConverters;
 
-namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.PriteNex.Models
+namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex.Models
 {
     /// <summary>
     /// Request body for metadata: one type plus the keys to look up, serialized under camelCase

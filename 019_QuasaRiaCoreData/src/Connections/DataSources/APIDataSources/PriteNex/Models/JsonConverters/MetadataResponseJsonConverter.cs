@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 using QuasaRia.Core.Logging;
 using QuasaRia.Core.IoC;
 
-namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.PriteNex.Models.JsonConverters
+namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex.Models.JsonConverters
 {
     public class MetadataResponseJsonConverter : JsonConverter
     {
