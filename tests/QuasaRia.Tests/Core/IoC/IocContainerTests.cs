@@ -4,6 +4,7 @@ using Xunit;
 
 namespace QuasaRia.Tests.Core.IoC
 {
+    [Collection("IocContainer")]
     public class IocContainerTests
     {
         private class Service

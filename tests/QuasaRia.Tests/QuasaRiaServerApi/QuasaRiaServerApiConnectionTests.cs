@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using QuasaRia.Core.QuasaRiaServerApi;
+using QuasaRia.Core.Web;
+using Xunit;
+
+namespace QuasaRia.Tests.QuasaRiaServerApi
+{
+    /// <summary>
+    /// The session against the server stand-in: the login's tokens, renewal with the refresh token, a refused one.
+    /// </summary>
+    public class QuasaRiaServerApiConnectionTests
+    {
+        [Fact]
+        public async Task RenewsTheAccessTokenWithTheRefreshTokenAndDropsARefusedOne()
+        {
+            string dataFolder = Path.Combine(Path.GetTempPath(), "ApiConnectionTests-" + Guid.NewGuid().ToString("N"));
+            var app = QuasaRiaServer.Program.CreateApp(new[] { "--urls", "http://127.0.0.1:0", "--QuasaRiaServer:DataFolder=" + dataFolder, "--QuasaRiaServer:AdminPassword=Test-Passw0rd" });
+            await app.StartAsync();
+            try
+            {
+                var connection = new QuasaRiaServerApiConnection();
+#pragma warning disable CS0618
+                connection.ChangeBaseUri(new ServerUrl { Url = app.Urls.First() });
+#pragma warning restore CS0618
+                var login = new StringContent(JsonConvert.SerializeObject(new { Username = "Admin", Password = "Test-Passw0rd" }), Encoding.UTF8, "application/json");
+                var loginResult = JObject.Parse(await (await connection.HttpClient.PostAsync(connection.BaseUri + "/Api/Authentication/Login", login)).Content.ReadAsStringAsync());
+                connection.SaveTokens(loginResult["TokenSet"].ToObject<TokenSetModel>());
+                string firstToken = connection.ApiCredentials.AccessToken;
+
+                await connection.Reauthenticate();
+
+                Assert.True(connection.IsAuthenticated);
+                Assert.NotEqual(firstToken, connection.ApiCredentials.AccessToken);
+                Assert.Equal(HttpStatusCode.OK, (await connection.HttpClient.GetAsync(connection.BaseUri + "/Api/Authentication/MyClaims")).StatusCode);
+
+                connection.SaveTokens(new TokenSetModel { RefreshToken = "not-a-token" });
+                await connection.ReauthenticateIfNeeded();
+
+                Assert.False(connection.IsAuthenticated);
+            }
+            finally
+            {
+                await app.StopAsync();
+                Directory.Delete(dataFolder, true);
+            }
+        }
+    }
+}
