@@ -75,6 +75,8 @@ namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite
             {
                 case SetFunction.Sum:
                     return "SUM({0})";
+                case SetFunction.Max:
+                    return "MAX({0})";
                 default:
                     throw new NotImplementedException("DataSource function has not been implemented: " + function.ToString());
             }

@@ -60,6 +60,8 @@ namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SapHana
             {
                 case SetFunction.Sum:
                     return "SUM({0})";
+                case SetFunction.Max:
+                    return "MAX({0})";
                 default:
                     throw new InvalidOperationException("Set function has not been implemented: " + function.ToString());
             }

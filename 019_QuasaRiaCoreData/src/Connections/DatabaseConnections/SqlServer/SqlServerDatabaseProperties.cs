@@ -91,6 +91,8 @@ namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SqlServer
             {
                 case SetFunction.Sum:
                     return "SUM({0})";
+                case SetFunction.Max:
+                    return "MAX({0})";
                 default:
                     throw new InvalidOperationException("DataSource function has not been implemented: " + function.ToString());
             }

@@ -435,7 +435,7 @@ namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySpecs.Dimensio
             // would also drop parent rows that have no match.
             if (RelationshipToParent != null)
             {
-                if (RelationshipToParent.JoinType != JoinType.Outer)
+                if (RelationshipToParent.JoinType != JoinType.Left)
                 {
                     SingleDimensionSelection singleDimensionSelection = selection as SingleDimensionSelection;
                     if (singleDimensionSelection == null && selection is CompoundSelection asCompoundSelection

@@ -71,7 +71,7 @@ namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Columns
 
 			if (dataColumn.VariantType == VariantType.DateTime)
 			{
-				result = String.Format(dataSource.FunctionTemplate(DataSourceFunctions.DateOnly), columnIdentifier);
+				result = String.Format(dataSource.FunctionTemplate(DataSourceFunctions.StripTime), columnIdentifier);
 			}
 
 			return result;

@@ -57,7 +57,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
 
             Join joinClause = query.QuerySyntaxFactory.Joins.Join();
 
-            // The join type comes from the relationship to the parent. A Default type becomes
+            // The join type comes from the relationship to the parent. An Auto type becomes
             // inner when any descendant filters rows, otherwise left outer; see GetJoinType.
             joinClause.JoinType = GetJoinType(querySpec.RelationshipToParent.JoinType, querySpec.ChildrenHaveWhereClause);
             joinClause.To = querySpec.Table;
@@ -109,7 +109,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
         public static bool ChildrenHaveWhereClause(IRelatableQuerySpec querySpec)
         {
             // This walks the whole subtree. A filter at any depth counts, which is what turns
-            // Default joins into inner joins on the path down to it.
+            // Auto joins into inner joins on the path down to it.
             return querySpec.ChildQuerySpecs.Any(c => c.HasWhereClause || c.ChildrenHaveWhereClause);
         }
 
@@ -367,9 +367,9 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
         {
             JoinType jt = joinType;
 
-            // Only Default is resolved here. An explicit join type from the relationship is always
+            // Only Auto is resolved here. An explicit join type from the relationship is always
             // kept as given.
-            if (joinType == JoinType.Default)
+            if (joinType == JoinType.Auto)
             {
                 if (childrenHaveWhereClause)
                 {
@@ -377,7 +377,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
                 }
                 else
                 {
-                    jt = JoinType.LeftOuter;
+                    jt = JoinType.Left;
                 }
             }
 

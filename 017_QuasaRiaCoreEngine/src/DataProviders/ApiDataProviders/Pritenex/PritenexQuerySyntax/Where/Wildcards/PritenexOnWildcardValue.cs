@@ -27,7 +27,7 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Pritenex.PritenexQ
                 string column = this.CodeColumn.ToQuery(dataSource, parameterCollection);
                 string value = dataSource.DataSourceProperties.QuoteValue(this.CodeColumn.DataSourceDataType, new Variant(codeValue));
 
-                function = string.Format(dataSource.FunctionTemplate(DataSourceFunctions.WildcardMatch), column, value);
+                function = string.Format(dataSource.FunctionTemplate(DataSourceFunctions.Like), column, value);
             }
 
             // This check runs after the filter text has been built, but any '?' still makes the

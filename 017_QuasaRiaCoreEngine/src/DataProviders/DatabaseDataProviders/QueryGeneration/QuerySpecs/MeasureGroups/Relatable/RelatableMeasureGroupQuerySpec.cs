@@ -327,7 +327,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
 		{
 			// Only inner and left joins to the parent become a filtering sub-query; right joins
 			// throw below, and any other join type adds nothing.
-			if (RelationshipToParent.JoinType == JoinType.Inner || RelationshipToParent.JoinType == JoinType.LeftOuter)
+			if (RelationshipToParent.JoinType == JoinType.Inner || RelationshipToParent.JoinType == JoinType.Left)
 			{
 				// Requires at least one filter here or below, since a sub-query with no filter
 				// only repeats the join.
@@ -442,7 +442,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
 					Table.Alias = originalTableAlias;
 				}
 			}
-			else if (RelationshipToParent.JoinType == JoinType.RightOuter)
+			else if (RelationshipToParent.JoinType == JoinType.Right)
 			{
 				throw new NotImplementedException(
 					"Right joins are not yet supported between fact tables.  You could swap the order of the tables and use a Left join instead.");
