@@ -8,8 +8,6 @@ namespace QuasaRia.Core.Data
     /// </summary>
     public interface IDataSource : IDisposable
     {
-        Guid Id { get; }
-
         string Name { get; }
     }
 }
