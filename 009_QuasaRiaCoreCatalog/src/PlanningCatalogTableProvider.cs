@@ -1,13 +1,10 @@
 using QuasaRia.Core.Catalog.SerializedObjects;
-using QuasaRia.Core.Catalog.SerializedObjects.Components;
 using QuasaRia.Core.Catalog.SerializedObjects.DataSources;
 using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities;
 using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Relationships;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures;
-using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Calculated;
 using QuasaRia.Core.Data;
-using QuasaRia.Core.Data.Measures.Cube;
 
 namespace QuasaRia.Core.Catalog
 {

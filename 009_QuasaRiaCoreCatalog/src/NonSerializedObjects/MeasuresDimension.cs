@@ -1,5 +1,4 @@
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions;
-using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.Hierarchies;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures;
 using Humanizer;
 using System.Collections.Generic;

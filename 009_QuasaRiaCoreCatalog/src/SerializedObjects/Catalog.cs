@@ -2,28 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Xml.Serialization;
-using QuasaRia.Core.Catalog.Pstc.Serialization;
 using QuasaRia.Core.Catalog.SerializedObjects.DataDictionary;
 using QuasaRia.Core.Catalog.SerializedObjects.DataSources;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions;
-using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.ExpressionDimensions;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.Lookups;
-using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.ManyToMany;
-using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.Scenario;
-using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.Security;
-using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.Time;
-using QuasaRia.Core.Catalog.SerializedObjects.MdxScripts;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures;
-using QuasaRia.Core.Catalog.SerializedObjects.Measures.ExpressionMeasures;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatable;
-using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Securable;
-using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.SlowChanging;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Standalone;
 using QuasaRia.Core.Catalog.SerializedObjects.Modules;
-using QuasaRia.Core.Catalog.SerializedObjects.RelationshipProviders;
 using QuasaRia.Core.Catalog.SerializedObjects.Security;
-using QuasaRia.Core.Catalog.SerializedObjects.Translations;
-using QuasaRia.Core.Configuration;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.CommonInterfaces;
 using QuasaRia.Core.Xml;
@@ -36,7 +23,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects
     // Cubes contain the definition of the measures and dimensions
     // that a user can use.
     //------------------------------------------------------------
-    [XmlRoot(Namespace = "http://www.quasaria.example/Catalog")]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [DebuggerDisplay("Name = {Name}, Version = {Version}")]
     public class Catalog : CatalogObject, IXmlSerializableObject, INameable
     {

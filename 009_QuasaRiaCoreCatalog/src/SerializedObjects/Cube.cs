@@ -23,7 +23,7 @@ using System.Xml.Serialization;
 
 namespace QuasaRia.Core.Catalog.SerializedObjects
 {
-    [XmlRoot(Namespace = CatalogProvider.XmlNamespace)]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [DebuggerDisplay("Name = {Name}")]
     public class Cube : CatalogObject
     {

@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 namespace QuasaRia.Core.Catalog.SerializedObjects
 {
     [XmlType(
-        Namespace = CatalogProvider.XmlNamespace)]
+        Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class MemberCaption : CatalogObject, ICloneable
     {
         [XmlAttribute(AttributeName = "codeColumn")]

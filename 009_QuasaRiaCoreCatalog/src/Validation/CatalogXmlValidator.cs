@@ -30,7 +30,7 @@ namespace QuasaRia.Core.Catalog.Validation
         public CatalogXmlValidator(string catalogXml)
         {
             Contract.RequiresNotNullOrEmpty(catalogXml, nameof(catalogXml));
-            this.CatalogNavigator = new CatalogXmlNavigator(catalogXml, trimNamespaces: false);
+            this.CatalogNavigator = new CatalogXmlNavigator(catalogXml, validateAgainstSchema: false);
         }
 
         public CatalogXmlValidator(CatalogXmlNavigator catalogNavigator)

@@ -7,13 +7,10 @@ using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Columns;
 using QuasaRia.Core.CommonInterfaces.Schema;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions;
-using QuasaRia.Core.Catalog.SerializedObjects.DynamicSecurity;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Columns;
 using QuasaRia.Core.Data.Connections.DataSources;
 using QuasaRia.Core.Data.Entities;
-using QuasaRia.Core.Data.SQL;
-using QuasaRia.Core.Database;
 using QuasaRia.Core.GenericClasses;
 namespace QuasaRia.Core.Catalog.NonSerializedObjects.Attributes
 {

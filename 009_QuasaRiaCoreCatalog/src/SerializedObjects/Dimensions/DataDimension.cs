@@ -1,8 +1,7 @@
-using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.Attributes;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.MemberSelections;
 using QuasaRia.Core.Catalog.SerializedObjects.Hierarchies;
-using QuasaRia.Core.Catalog.NonSerializedObjects.Database;
+using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks.Criteria;
 using QuasaRia.Core.CommonInterfaces;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Columns;
@@ -23,7 +22,7 @@ using Criteria = QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLin
 
 namespace QuasaRia.Core.Catalog.SerializedObjects.Dimensions
 {
-    [XmlRoot(Namespace = @"http://www.quasaria.example/Catalog")]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [DebuggerDisplay("Name = {Name}, Caption = {Caption}, Table = {Table}")]
     public class DataDimension : Dimension, ICloneable, DimensionLinks.IHasDimensionLinks, IHasTableName, IAllowsDimensionSecurity, IHasMemberCaptions, INameable
     {

@@ -9,7 +9,7 @@ using Attribute = QuasaRia.Core.Catalog.NonSerializedObjects.Attributes.Attribut
 
 namespace QuasaRia.Core.Catalog.SerializedObjects.Dimensions
 {
-    [XmlType(Namespace = @"http://www.quasaria.example/Catalog")]
+    [XmlType(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [DebuggerDisplay("Name = {Name}, Caption = {Caption}")]
     public abstract class Dimension : CatalogObject, ICloneable, IEquatable<Dimension>
     {

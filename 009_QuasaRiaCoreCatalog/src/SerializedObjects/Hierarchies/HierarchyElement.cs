@@ -9,7 +9,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Hierarchies
     /// <summary>
     /// Container for the hierarchy importers of a dimension, kept as its own XML element.
     /// </summary>
-    [XmlRoot(Namespace = @"http://www.quasaria.example/Catalog")]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class HierarchyElement : CatalogObject, ICloneable
     {
         [XmlArray(IsNullable = false)]

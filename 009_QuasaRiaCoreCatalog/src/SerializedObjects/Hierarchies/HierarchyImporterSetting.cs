@@ -7,7 +7,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Hierarchies
     /// Names an importer by assembly and type; the strings are stored only and nothing here loads
     /// them.
     /// </summary>
-    [XmlRoot(Namespace = @"http://www.quasaria.example/Catalog")]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class HierarchyImporterSetting : CatalogObject, ICloneable
     {
         [XmlAttribute(AttributeName = "assemblyName")]

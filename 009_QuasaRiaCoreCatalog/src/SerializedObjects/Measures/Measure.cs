@@ -11,7 +11,7 @@ using System.Xml.Serialization;
 
 namespace QuasaRia.Core.Catalog.SerializedObjects.Measures
 {
-    [XmlRoot(Namespace = CatalogProvider.XmlNamespace)]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [DebuggerDisplay("Name = {Name}, Column = {Column}, Aggregator = {Aggregator}, Caption = {Caption}")]
     public class Measure : CatalogObject, IEquatable<Measure>, ICloneable
     {

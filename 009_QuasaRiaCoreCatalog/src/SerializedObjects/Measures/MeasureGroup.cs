@@ -17,7 +17,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Measures
     /// <summary>
     /// A MeasureGroup contains a set of related <see cref="Measure"/>s.
     /// </summary>
-    [XmlRoot(Namespace = "http://www.catalog-schema.example/Catalog")]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [System.Diagnostics.DebuggerDisplay("Name = {Name}, Caption = {Caption}")]
     public abstract class MeasureGroup : CatalogObject
     {

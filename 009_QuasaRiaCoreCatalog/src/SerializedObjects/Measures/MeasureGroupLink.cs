@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 namespace QuasaRia.Core.Catalog.SerializedObjects.Measures
 {
     [XmlType(
-        Namespace = CatalogProvider.XmlNamespace)]
+        Namespace = CatalogXmlNavigator.XmlNamespace)]
     [DebuggerDisplay("RelationshipName = {RelationshipName}")]
     public class MeasureGroupLink : CatalogObject
     {

@@ -2,7 +2,7 @@ using System;
 
 namespace QuasaRia.Core.Catalog.SerializedObjects.Measures
 {
-    [System.Xml.Serialization.XmlType(Namespace = CatalogProvider.XmlNamespace)]
+    [System.Xml.Serialization.XmlType(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [System.Diagnostics.DebuggerDisplay("ColumnName = {ColumnName}")]
     public class MeasureGroupReference : CatalogObject, ICloneable
     {

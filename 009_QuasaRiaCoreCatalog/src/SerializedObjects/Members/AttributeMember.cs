@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 
 namespace QuasaRia.Core.Catalog.SerializedObjects.Members
 {
-    [XmlRoot(Namespace = CatalogProvider.XmlNamespace)]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [DebuggerDisplay("AttributeDimension = {AttributeDimension}")]
     public class AttributeMember : ICloneable
     {

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 
 namespace QuasaRia.Core.Catalog.SerializedObjects.Members
 {
-    [XmlRoot(Namespace = CatalogProvider.XmlNamespace)]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class Member : ICloneable
     {
         [XmlArray(ElementName = "Attributes")]

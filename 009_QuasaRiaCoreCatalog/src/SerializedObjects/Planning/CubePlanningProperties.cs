@@ -9,7 +9,7 @@ using QuasaRia.Core.Catalog.SerializedObjects.Dimensions;
 namespace QuasaRia.Core.Catalog.SerializedObjects.Planning
 {
     [XmlType(
-        Namespace = CatalogProvider.XmlNamespace)]
+        Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class CubePlanningProperties
     {
         [XmlAttribute(AttributeName = "cubeSupportsPlanning")]

@@ -4,8 +4,8 @@ using System.Xml.Serialization;
 namespace QuasaRia.Core.Catalog.SerializedObjects.Planning
 {
     [XmlRoot(
-        Namespace = CatalogProvider.XmlNamespace, ElementName = "HeaderDimension")]
-    [XmlType(Namespace = CatalogProvider.XmlNamespace)]
+        Namespace = CatalogXmlNavigator.XmlNamespace, ElementName = "HeaderDimension")]
+    [XmlType(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class PlanningHeaderDimension
     {
         [XmlAttribute(AttributeName = "dimension")]

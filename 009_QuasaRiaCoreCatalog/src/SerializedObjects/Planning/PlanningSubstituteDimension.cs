@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 namespace QuasaRia.Core.Catalog.SerializedObjects.Planning
 {
     [XmlRoot(
-        Namespace = CatalogProvider.XmlNamespace)]
+        Namespace = CatalogXmlNavigator.XmlNamespace)]
     [DebuggerDisplay("Name = {Name}, Caption = {Caption}, Table = {Table}")]
     public class PlanningSubstituteDimension : DataDimension
     {

@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 
 namespace QuasaRia.Core.Catalog.SerializedObjects.Planning
 {
-    [XmlType(Namespace = CatalogProvider.XmlNamespace)]
+    [XmlType(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [DebuggerDisplay("Dimension = {DimensionName}")]
     public class PlanningSubstituteDimensionLink
     {

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 namespace QuasaRia.Core.Catalog.SerializedObjects.Security
 {
     [XmlRoot(
-        Namespace = CatalogProvider.XmlNamespace)]
+        Namespace = CatalogXmlNavigator.XmlNamespace)]
     [DebuggerDisplay("{GetType().FullName,nq}")]
     public class SecurityProvider : TypedProvider
     {

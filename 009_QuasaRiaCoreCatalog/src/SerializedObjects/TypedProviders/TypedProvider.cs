@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 
 namespace QuasaRia.Core.Catalog.SerializedObjects.TypedProviders
 {
-    [XmlRoot(Namespace = CatalogProvider.XmlNamespace)]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [DebuggerDisplay("{GetType().FullName,nq}")]
     public class TypedProvider
     {

@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 namespace QuasaRia.Core.Catalog.SerializedObjects.Variables
 {
     [XmlRoot(
-        Namespace = CatalogProvider.XmlNamespace)]
+        Namespace = CatalogXmlNavigator.XmlNamespace)]
     [DebuggerDisplay("Name = {Name}, Caption = {Caption}")]
     public class Variable
     {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Columns;
-using QuasaRia.Core.Catalog.SerializedObjects.DynamicSecurity;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Data.Columns;
 using QuasaRia.Core.Data.Entities;
-using QuasaRia.Core.Data.SQL;
 using System.Xml.Serialization;
 namespace QuasaRia.Core.Catalog.NonSerializedObjects.Attributes.MeasureGroups
 {

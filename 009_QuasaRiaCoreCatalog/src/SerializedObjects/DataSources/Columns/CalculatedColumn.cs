@@ -6,7 +6,7 @@ using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Sql;
 namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Columns
 {
     [DebuggerDisplay("Name = {Name}, DataType = {DataType}")]
-    [XmlType(Namespace = XmlNamespace.Catalog)]
+    [XmlType(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class CalculatedColumn : Column
     {
         /// <summary>

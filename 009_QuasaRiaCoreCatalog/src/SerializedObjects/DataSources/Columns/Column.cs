@@ -8,7 +8,7 @@ using Humanizer;
 namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Columns
 {
     [DebuggerDisplay("Name = {Name}, Caption = {Caption}")]
-    [XmlType(Namespace = XmlNamespace.Catalog)]
+    [XmlType(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class Column : CatalogObject, ICloneable
     {
         [XmlAttribute(AttributeName = "name")]

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Columns
 {
     [DebuggerDisplay("ColumnName = {ColumnName}")]
-    [XmlType(Namespace = XmlNamespace.Catalog)]
+    [XmlType(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class ColumnReference : CatalogObject
     {
         [XmlAttribute(AttributeName = "name")]

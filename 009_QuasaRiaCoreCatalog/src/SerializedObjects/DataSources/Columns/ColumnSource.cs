@@ -8,7 +8,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Columns
     /// <summary>
     /// Points at one column of a catalog table. Column is resolved at runtime and not serialized.
     /// </summary>
-    [XmlRoot(Namespace = XmlNamespace.Catalog)]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class ColumnSource : CatalogObject, ICloneable
     {
         [XmlAttribute(AttributeName = "table")]

@@ -12,7 +12,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities
     /// exclusions.
     /// </summary>
     [DebuggerDisplay("Name = {Name}, ColumnCount={Columns.Count}")]
-    [XmlRoot(Namespace = XmlNamespace.Catalog)]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class Entity : CatalogObject
     {
         [XmlAttribute(AttributeName = "name")]
@@ -29,10 +29,10 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities
         [XmlArray]
         [XmlArrayItem(ElementName = "Column", Type = typeof(Column))]
         [XmlArrayItem(ElementName = "CalculatedColumn", Type = typeof(CalculatedColumn))]
-        [XmlArrayItem(ElementName = "ApiEntityField", Type = typeof(Catalog.SerializedObjects.DataSources.Columns.Api.ApiEntityField))]
-        [XmlArrayItem(ElementName = "ApiComponentField", Type = typeof(Catalog.SerializedObjects.DataSources.Columns.Api.ComponentFields.ApiComponentField))]
-        [XmlArrayItem(ElementName = "ApiEntityMultiValueField", Type = typeof(Catalog.SerializedObjects.DataSources.Columns.Api.ApiEntityMultiValueField))]
-        [XmlArrayItem(ElementName = "PritenexCurrencyField", Type = typeof(Catalog.SerializedObjects.DataSources.Columns.Api.Pritenex.PritenexCurrencyField))]
+        [XmlArrayItem(ElementName = "ApiEntityField", Type = typeof(Core.Catalog.SerializedObjects.DataSources.Columns.Api.ApiEntityField))]
+        [XmlArrayItem(ElementName = "ApiComponentField", Type = typeof(Core.Catalog.SerializedObjects.DataSources.Columns.Api.ComponentFields.ApiComponentField))]
+        [XmlArrayItem(ElementName = "ApiEntityMultiValueField", Type = typeof(Core.Catalog.SerializedObjects.DataSources.Columns.Api.ApiEntityMultiValueField))]
+        [XmlArrayItem(ElementName = "PritenexCurrencyField", Type = typeof(Core.Catalog.SerializedObjects.DataSources.Columns.Api.Pritenex.PritenexCurrencyField))]
         public List<Column> Columns { get; set; } = new List<Column>();
 
         [XmlArray]

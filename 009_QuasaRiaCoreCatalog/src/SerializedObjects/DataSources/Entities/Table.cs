@@ -9,7 +9,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities
     /// name.
     /// </summary>
     [DebuggerDisplay("Name = {Name}, Schema={Schema}, TableName={TableName}, ColumnCount={Columns.Count}")]
-    [XmlRoot(Namespace = XmlNamespace.Catalog)]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class Table : Entity
     {
         [XmlAttribute(AttributeName = "schema")]

@@ -7,7 +7,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities
     /// Endpoint and cache settings for one table that a view reads from.
     /// </summary>
     [DebuggerDisplay("TableEndpoint = {TableName}")]
-    [XmlType(Namespace = XmlNamespace.Catalog)]
+    [XmlType(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class TableEndpoint
     {
         [XmlAttribute(AttributeName = "tableName")]

@@ -10,7 +10,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities
     /// Entity defined by SQL clauses rather than a single table.
     /// </summary>
     [DebuggerDisplay("Name = {Name}, ColumnCount={Columns.Count}")]
-    [XmlRoot(Namespace = XmlNamespace.Catalog)]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class View : Entity
     {
         [XmlArray]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using QuasaRia.Core.Catalog.SerializedObjects.Cubes;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups;
 using QuasaRia.Core.Contracts;
@@ -13,7 +12,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Queries
     /// Base for query groups. MeasureGroups is rebuilt from the serialized references on load and
     /// is never written to XML.
     /// </summary>
-    [XmlRoot(Namespace = XmlNamespace.Catalog)]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public abstract class QueryGroup : CatalogObject
     {
         [XmlArray(ElementName = "MeasureGroups")]

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Xml.Serialization;
-using QuasaRia.Core.Catalog.NonSerializedObjects.Database;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks.Criteria;
 using QuasaRia.Core.Data;
@@ -14,7 +13,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Relationships
     /// elements.
     /// </summary>
     [DebuggerDisplay("Name = {Name}")]
-    [XmlRoot(Namespace = XmlNamespace.Catalog)]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class Relationship : CatalogObject, ICloneable, IHasTableName
     {
         [XmlAttribute(AttributeName = "name")]

@@ -20,11 +20,11 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Dimensions.Lookups
         public string Caption { get; set; }
 
         /// <summary>
-        /// DefaultValue keeps VarChar out of the XML, so the initializer must match it or a round
+        /// DefaultValue keeps String out of the XML, so the initializer must match it or a round
         /// trip changes the type.
         /// </summary>
-        [XmlAttribute(AttributeName = "dataType"), System.ComponentModel.DefaultValue(VariantType.VarChar)]
-        public VariantType DataType { get; set; } = VariantType.VarChar;
+        [XmlAttribute(AttributeName = "dataType"), System.ComponentModel.DefaultValue(VariantType.String)]
+        public VariantType DataType { get; set; } = VariantType.String;
 
         /// <summary>
         /// Shallow copy; every member is a string or an enum value.

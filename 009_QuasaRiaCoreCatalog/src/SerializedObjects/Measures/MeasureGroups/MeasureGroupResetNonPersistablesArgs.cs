@@ -1,5 +1,4 @@
 using QuasaRia.Core.Catalog.NonSerializedObjects;
-using QuasaRia.Core.Catalog.NonSerializedObjects.Attributes.Dimensions;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Collections;

@@ -1,4 +1,3 @@
-using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Columns.Api.Comparisons;
 using System.Diagnostics;
 using System.Xml.Serialization;
 namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Columns.Api

@@ -6,7 +6,7 @@ using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Columns.Api;
 namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities.Api
 {
     [DebuggerDisplay("Name = {Name}, ColumnCount={Columns.Count}")]
-    [XmlRoot(Namespace = XmlNamespace.Catalog)]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class ApiEntity : Entity
     {
         [XmlAttribute(AttributeName = "id")]

@@ -8,7 +8,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Queries.Measures
     /// Combines measure groups through MeasureGroupLinks and applies filters. The base class
     /// resolves the measure group references.
     /// </summary>
-    [XmlRoot(Namespace = XmlNamespace.Catalog)]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class MeasuresQueryGroup : QueryGroup
     {
         [XmlArray]

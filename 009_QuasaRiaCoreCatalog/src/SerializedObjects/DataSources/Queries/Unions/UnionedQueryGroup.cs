@@ -12,7 +12,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Queries.Unions
     /// Unions the queries of several measure groups into the single group named by
     /// UnionedMeasureGroupName.
     /// </summary>
-    [XmlRoot(Namespace = XmlNamespace.Catalog)]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class UnionedQueryGroup : QueryGroup
     {
         [XmlAttribute(AttributeName = "unionedMeasureGroup")]
@@ -73,7 +73,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Queries.Unions
     /// One branch of the union: a source measure group, an optional foreign group joined through a
     /// named relationship, and filter criteria.
     /// </summary>
-    [XmlRoot(Namespace = XmlNamespace.Catalog)]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     public class UnionQuery
     {
         [XmlAttribute(AttributeName = "measureGroup")]

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Columns;
-using QuasaRia.Core.Data.VariantConversion;
 using QuasaRia.Core.Utilities;
 
 namespace QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks.Criteria

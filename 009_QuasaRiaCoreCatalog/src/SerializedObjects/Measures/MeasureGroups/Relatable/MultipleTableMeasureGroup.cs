@@ -20,7 +20,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatab
     /// <summary>
     /// A MeasureGroup that can be constructed from more than one table.
     /// </summary>
-    [XmlRoot(Namespace = "http://www.catalog-schema.example/Catalog")]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [System.Diagnostics.DebuggerDisplay("Name = {Name}, Caption = {Caption}")]
     public class MultipleTableMeasureGroup : RelatableMeasureGroup
     {

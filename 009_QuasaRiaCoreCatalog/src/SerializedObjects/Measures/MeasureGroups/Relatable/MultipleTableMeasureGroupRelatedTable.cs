@@ -9,7 +9,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatab
     /// <summary>
     /// Tables that are related to <see cref="RelatableMeasureGroup.TableName"/> and make up this MeasureGroup.
     /// </summary>
-    [XmlRoot(Namespace = "http://www.catalog-schema.example/Catalog")]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [System.Diagnostics.DebuggerDisplay("RelatedTable = {RelatedTableName}, Relationship = {RelationshipName}")]
     public class MultipleTableMeasureGroupRelatedTable : CatalogObject, ICloneable
     {

@@ -2,7 +2,6 @@ using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Columns;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks.Criteria;
 using QuasaRia.Core.Catalog.NonSerializedObjects.Attributes.MeasureGroups;
-using QuasaRia.Core.Catalog.NonSerializedObjects.Database;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Columns;
@@ -20,7 +19,7 @@ using Column = QuasaRia.Core.Data.Columns.Column;
 
 namespace QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatable
 {
-    [XmlRoot(Namespace = @"http://www.quasaria.example/Catalog")]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [DebuggerDisplay("Name = {Name}, Caption = {Caption}")]
     public abstract class RelatableMeasureGroup
         : MeasureGroup, IHasTableName, IHasDimensionLinks, ICloneable

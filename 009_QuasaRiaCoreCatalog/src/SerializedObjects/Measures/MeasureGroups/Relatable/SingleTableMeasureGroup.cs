@@ -8,7 +8,7 @@ using QuasaRia.Core.Catalog.SerializedObjects.Dimensions;
 
 namespace QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatable
 {
-    [XmlRoot(Namespace = @"http://www.quasaria.example/Catalog")]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [DebuggerDisplay("Name = {Name}, Caption = {Caption}")]
     public class SingleTableMeasureGroup : RelatableMeasureGroup
     {

@@ -17,7 +17,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Standal
     /// <summary>
     /// Represents a measure group that's comprised of multiple other measure groups.
     /// </summary>
-    [XmlRoot(Namespace = "http://www.catalog-schema.example/Catalog")]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [System.Diagnostics.DebuggerDisplay("Name = {Name}, Caption = {Caption}")]
     public class UnionedMeasureGroup : StandaloneMeasureGroup
     {
