@@ -52,6 +52,8 @@ using CoreExtensions = QuasaRia.Core.Extensions;
 using Column = QuasaRia.Core.Data.Columns.Column;
 using Entity = QuasaRia.Core.Data.Entities.Entity;
 using CoreCalculatedColumn = QuasaRia.Core.Data.Columns.Calculated.CalculatedColumn;
+using Table = QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities.Table;
+using View = QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities.View;
 
 namespace QuasaRia.Core.Catalog
 {
@@ -1088,7 +1090,7 @@ namespace QuasaRia.Core.Catalog
 		{
 			// Only entities that map to Table are checked for accessibility. Views and API
 			// entities are not checked here.
-			var tables = AllTables().OfType<Table>();
+			var tables = AllCatalogTables().OfType<Table>();
 			var totalTables = tables.Count();
 			var currentTableNumber = 1;
 			foreach (var table in tables)

@@ -45,7 +45,7 @@ namespace QuasaRia.Core.Catalog
     {
       // The scenario table and dimension are registered before tableProvider is replaced, so
       // FCScenarios gets its schema here rather than from the planning table provider.
-      var planningSchemaName = PlanningDatabaseSchema.PlanningSchemaName(dataSource);
+      var planningSchemaName = PlanningDatabaseSchema.PlanningSchemaName((Data.Connections.DatabaseConnections.DatabaseConnection)dataSource);
       AddScenariosTable(planningSchemaName);
       AddPlanningScenarioDimension();
 
@@ -258,7 +258,7 @@ namespace QuasaRia.Core.Catalog
       // Dialect should ALWAYS be native
       if (referencingClauses.Any())
       {
-        var updatedSchema = PlanningDatabaseSchema.PlanningSchemaQualifier(DataSource);
+        var updatedSchema = PlanningDatabaseSchema.PlanningSchemaQualifier((Data.Connections.DatabaseConnections.DatabaseConnection)DataSource);
         var updatedExpressions = new List<SqlClause>();
         foreach (var e in referencingClauses)
         {
@@ -388,7 +388,7 @@ namespace QuasaRia.Core.Catalog
             Name = headerDimension.RelationshipName,
             TableName = headerDimension.DetailTableName,
             ForeignTableName = headerDimension.TableName,
-            JoinType = JoinType.Unconstrained,
+            JoinType = JoinType.Auto,
             LinkCriteria = new List<LinkCriteria> { detailCriteria, scenarioCriteria },
           };
           substituteRelationship.ResetNonPersistables(this, null);
@@ -423,7 +423,7 @@ namespace QuasaRia.Core.Catalog
       if (entity is ApiEntity)
       {
         // We never create locations of ApiEntities
-        databaseEntity = new QuasaRia.Core.Data.Entities.Table(PlanningDatabaseSchema.PlanningSchemaName(DataSource), entity.Name);
+        databaseEntity = new QuasaRia.Core.Data.Entities.Table(PlanningDatabaseSchema.PlanningSchemaName((Data.Connections.DatabaseConnections.DatabaseConnection)DataSource), entity.Name);
         databaseEntity.AutoDiscoverFields = entity.AutoDiscoverFields;
       }
       else

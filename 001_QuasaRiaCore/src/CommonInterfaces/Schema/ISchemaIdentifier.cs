@@ -5,8 +5,8 @@ namespace QuasaRia.Core.CommonInterfaces.Schema
     /// </summary>
     public interface ISchemaIdentifier
     {
-        string Name { get; }
+        string Name { get; set; }
 
-        double Version { get; }
+        double Version { get; set; }
     }
 }

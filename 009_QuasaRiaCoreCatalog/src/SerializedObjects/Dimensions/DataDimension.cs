@@ -134,7 +134,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Dimensions
 
         public void DiscoverAttributes(ICatalogProvider catalogProvider, List<DimensionLink> dimensionLinks)
         {
-            var cp = (Catalog.CatalogProvider)catalogProvider;
+            var cp = (Core.Catalog.CatalogProvider)catalogProvider;
 
             var dimensionTable = cp.Table(TableName);
 

@@ -37,9 +37,9 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Measures
         {
             get
             {
-                // Numeric is used when no source has a resolved column; otherwise the first
+                // Decimal is used when no source has a resolved column; otherwise the first
                 // resolved column decides the type.
-                VariantType type = VariantType.Numeric;
+                VariantType type = VariantType.Decimal;
                 var source = this.Sources.FirstOrDefault(s => s.Column != null);
                 if (source != null)
                 {

@@ -91,7 +91,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatab
                 i.ResetNonPersistables(catalogProvider, this);
             }
 
-            ((Catalog.CatalogProvider)catalogProvider).DiscoverDimensionRelationships(this, persistState);
+            ((Core.Catalog.CatalogProvider)catalogProvider).DiscoverDimensionRelationships(this, persistState);
         }
 
         public override void SetSourceColumns(ICatalogProvider catalogProvider, IEnumerable<Measure> measures,
@@ -185,7 +185,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatab
             Cube cube, Dimension parentDimension, Dictionary<string, MeasureGroupAttribute> result,
             Dictionary<string, ColumnSource> columnSources)
         {
-            var cp = (Catalog.CatalogProvider)catalogProvider;
+            var cp = (Core.Catalog.CatalogProvider)catalogProvider;
 
             var schemaTable = cp.Table(tableName);
 
