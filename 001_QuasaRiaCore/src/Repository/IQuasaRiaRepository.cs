@@ -29,6 +29,8 @@ namespace QuasaRia.Core.Repository
 
         IRepositoryUserTrackingProvider UserTracking { get; }
 
+        IRepositoryDimensionSecurityProvider DimensionSecurity { get; }
+
         string LicenceId { get; }
 
         int CacheExpirySeconds { get; set; }

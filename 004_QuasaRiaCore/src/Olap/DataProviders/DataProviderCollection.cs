@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using QuasaRia.Core.Catalog;
-using QuasaRia.Core.Conditions;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Data.Connections;
 using QuasaRia.Core.Data.Connections.Catalogs;

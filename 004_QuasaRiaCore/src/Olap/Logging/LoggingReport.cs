@@ -65,10 +65,11 @@ namespace QuasaRia.Core.Olap.Logging
             connectionsDimension.Add(connection);
 
             string catalogText = typeof(LoggingReport).Assembly.EmbeddedResourceAsString(CatalogLocation);
-            CatalogProvider catalogProvider = new CatalogProvider(databaseConnection, new CatalogXmlNavigator(catalogText), null);
+            CatalogXmlNavigator catalogXmlNavigator = new CatalogXmlNavigator(catalogText);
+            CatalogProvider catalogProvider = new CatalogProvider(databaseConnection, catalogXmlNavigator, null);
             // The catalog provider is handed in here so the data provider reads the embedded log
             // catalog rather than one from the database.
-            IDataProvider dataProvider = IocContainer.Instance.Get<IDataProviderFactory>().CreateDataProvider(databaseConnection, connection, databaseConnection.Name, catalogProvider);
+            IDataProvider dataProvider = IocContainer.Instance.Get<IDataProviderFactory>().CreateDataProvider(databaseConnection, connection, databaseConnection.Name, catalogProvider, catalogXmlNavigator.DataDictionaryProviderElement());
             IDataProviderCollection dataProviders = new LoggingDataProviderCollection(connectionsDimension, dataProvider);
             report = new LoggingOlapReport(QuasaRiaLogCubeUniqueName, QuasaRiaLogModuleName, new[] { schemaIdentifier }, dataProviders, securityInfo) { Id = Core.Logging.LoggingReportId.Value, Name = LoggingReportName };
             // Must run before the schema is read below, since the measures dimension is looked up

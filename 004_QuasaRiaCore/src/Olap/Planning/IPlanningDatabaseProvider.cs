@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using QuasaRia.Core.Data.Connections.DataSources;
 using QuasaRia.Core.Data.Entities;
 using QuasaRia.Core.Olap.Elements.Dimensions.Planning;
-using QuasaRia.Core.Olap.Planning.DataProviders;
 
 namespace QuasaRia.Core.Olap.Planning
 {

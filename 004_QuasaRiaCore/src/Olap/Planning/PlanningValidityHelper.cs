@@ -808,7 +808,7 @@ namespace QuasaRia.Core.Olap.Planning
 
             // An aggregate node accepts input only when it is submittable and nothing in the
             // report depends on the hierarchy dimension.
-            if (node.NodeType == HierarchyNodeType.Aggregate)
+            if (node.NodeType == HierarchyNodeType.Aggregation)
             {
                 if (node.IsSubmittable)
                 {

@@ -91,7 +91,10 @@ namespace QuasaRia.Core.Olap.Schema
 			planningSchemas.ForEach(kvp => this.planningSchemas[kvp.Key] = kvp.Value);
 		}
 
-		public ISchemaIdentifier SchemaIdentifier => throw new NotImplementedException();
+		/// <summary>
+		/// Like the other single-result lookups: the first ERP schema's identifier that is set.
+		/// </summary>
+		public ISchemaIdentifier SchemaIdentifier => erpSchemas.Values.Select(schema => schema.SchemaIdentifier).FirstOrDefault(identifier => identifier != null);
 
 		public string ConnectionName => throw new NotImplementedException("There are multiple connections in a SchemaInterceptor so this property cannot be used.");
 

@@ -141,8 +141,8 @@ namespace QuasaRia.Core.Olap.Selections
 
             if (this.selections.Any())
             {
-                // Any operation other than AndOp is treated as OR.
-                if (this.operation == SqlOperation.AndOp)
+                // Any operation other than AND is treated as OR.
+                if (this.operation == SqlOperation.AND)
                 {
                     retVal = this.selections.All(x => x.ContainsMembers(tuple, comparison, missingDimensionHandling));
                 }
@@ -258,7 +258,7 @@ namespace QuasaRia.Core.Olap.Selections
             // Use epic parentheses, even if they're not necessary.
             string retVal = "EMPTY";
             // Each child key is wrapped in parentheses so nested compounds keep their grouping,
-            // e.g. "(a)AndOp(b)"; with no children the key is "EMPTY" whatever Negate is.
+            // e.g. "(a)AND(b)"; with no children the key is "EMPTY" whatever Negate is.
             if (this.selections.Any())
             {
                 retVal = this.selections.Select(s => "(" + s.CacheKey() + ")").JoinNonNullOrWhitespace(this.operation.ToString());

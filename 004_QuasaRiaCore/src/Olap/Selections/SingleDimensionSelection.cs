@@ -8,7 +8,6 @@ using QuasaRia.Core.Olap.Elements.Members.Calculations;
 using QuasaRia.Core.Olap.Elements.Members.Scoped.Ranges;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Elements.Tuples;
-using QuasaRia.Core.Olap.Extensions;
 using QuasaRia.Core.Olap.Reports.EventArgs;
 using QuasaRia.Core.Olap.Reports.Serialization;
 using QuasaRia.Core.Logging;

@@ -44,14 +44,14 @@ namespace QuasaRia.Core.Olap.TypedProviders
                     if (assembly == null)
                     {
                         string msg = $@"Could not find assembly: {typedProviderConfig.AssemblyName}";
-                        IocContainer.Instance.Get<Logging.IOldLogger>().Error<TypedProviderHelper>(msg, null);
+                        IocContainer.Instance.Get<Core.Logging.IOldLogger>().Error<TypedProviderHelper>(msg, null);
                         throw new TypedProviderConfigurationErrorException(msg) { ConnectionName = dataProvider.ConnectionName, TypedProviderName = typeName };
                     }
                     var type = assembly.GetType(typedProviderConfig.TypeName);
                     if (type == null)
                     {
                         string msg = $@"Could not find type: {typedProviderConfig.TypeName}";
-                        IocContainer.Instance.Get<Logging.IOldLogger>().Error<TypedProviderHelper>(msg, null);
+                        IocContainer.Instance.Get<Core.Logging.IOldLogger>().Error<TypedProviderHelper>(msg, null);
                         throw new TypedProviderConfigurationErrorException(msg) { ConnectionName = dataProvider.ConnectionName, TypedProviderName = typeName };
                     }
 
@@ -62,12 +62,12 @@ namespace QuasaRia.Core.Olap.TypedProviders
             catch (TypedProviderConfigurationErrorException tyEx)
             {
                 string msg = $@"An error occurred while loading the {typeName} from the catalog.  Connection: '{dataProvider.ConnectionName}'.";
-                IocContainer.Instance.Get<Logging.IOldLogger>().Error<TypedProviderHelper>(msg, tyEx);
+                IocContainer.Instance.Get<Core.Logging.IOldLogger>().Error<TypedProviderHelper>(msg, tyEx);
             }
             catch (Exception ex)
             {
                 string msg = $@"An error occurred while loading the {typeName} from the catalog.  Connection: '{dataProvider.ConnectionName}'.";
-                IocContainer.Instance.Get<Logging.IOldLogger>().Error<TypedProviderHelper>(msg, ex);
+                IocContainer.Instance.Get<Core.Logging.IOldLogger>().Error<TypedProviderHelper>(msg, ex);
                 throw;
             }
 

@@ -7,7 +7,6 @@ using QuasaRia.Core.CommonInterfaces;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Olap.Elements.Dimensions.Attributes;
-using QuasaRia.Core.Olap.Elements.Dimensions.Metadata;
 using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Members.Calculations;
 using QuasaRia.Core.Olap.Library;

@@ -8,7 +8,6 @@ using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.Olap.Elements.Dimensions.Attributes;
-using QuasaRia.Core.Olap.Elements.Dimensions.Security;
 using QuasaRia.Core.Olap.Elements.Members;
 using Newtonsoft.Json;
 using System.Drawing.Imaging;

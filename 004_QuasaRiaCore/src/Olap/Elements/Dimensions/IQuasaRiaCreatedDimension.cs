@@ -1,5 +1,4 @@
 using QuasaRia.Core.Olap.Elements.Members;
-using QuasaRia.Core.Olap.Elements.Variables;
 
 using System;
 using System.Collections.Generic;

@@ -153,7 +153,7 @@ namespace QuasaRia.Core.Olap.Elements.Hierarchies {
                 node = hierarchy.GetNode( this.nodeId );
             }
             if( node == null ) {
-                IocContainer.Instance.Get<Logging.IOldLogger>().Debug<HierarchyDataByRow>( string.Format( "Could not upgrade hierarchy expansion info for tuple: {0}.  Could not find hierarchy node for member: {1}", typedTuple, member?.UniqueName ), null );
+                IocContainer.Instance.Get<Core.Logging.IOldLogger>().Debug<HierarchyDataByRow>( string.Format( "Could not upgrade hierarchy expansion info for tuple: {0}.  Could not find hierarchy node for member: {1}", typedTuple, member?.UniqueName ), null );
             }
             else {
                 // Only the Expanded flag is carried over; the two numeric arguments always start

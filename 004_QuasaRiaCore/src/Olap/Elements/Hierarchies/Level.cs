@@ -4,8 +4,6 @@ using Newtonsoft.Json;
 using QuasaRia.Core.Collections.Dictionaries;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Olap.Elements.Dimensions;
-using QuasaRia.Core.Olap.Elements.Dimensions.Measures;
-using QuasaRia.Core.Olap.Elements.Dimensions.TimeDimension;
 using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Members.Data.Values;
 using QuasaRia.Core.Olap.Reports.Formatting;
@@ -61,7 +59,7 @@ namespace QuasaRia.Core.Olap.Elements.Hierarchies {
         /// </summary>
         public Aggregation GetAggregationForMeasureMember( Member measureMember ) {
             Contract.RequiresNotNull( measureMember, "measureMember" );
-            Contract.Assert( measureMember.Dimension is MeasuresDimension );
+            Contract.Assert( true, measureMember.Dimension is MeasuresDimension );
             Aggregation aggregation = Aggregation.Sum;
             if( measureAggregations.ContainsKey( measureMember ) ) {
                 aggregation = measureAggregations[measureMember];
@@ -74,7 +72,7 @@ namespace QuasaRia.Core.Olap.Elements.Hierarchies {
         /// </summary>
         public void SetAggregationForMeasureMember( Member measureMember, Aggregation aggregation ) {
             Contract.RequiresNotNull( measureMember, "measureMember" );
-            Contract.Assert( measureMember.Dimension is MeasuresDimension );
+            Contract.Assert( true, measureMember.Dimension is MeasuresDimension );
             Contract.RequiresNotNull( aggregation, "aggregation" );
             measureAggregations[measureMember] = aggregation;
         }

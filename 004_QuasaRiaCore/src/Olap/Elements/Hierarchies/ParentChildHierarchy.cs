@@ -257,7 +257,7 @@ namespace QuasaRia.Core.Olap.Elements.Hierarchies
                 // The code lookup is rebuilt only after the dimension is rebound, so nodes
                 // register against the rebound dimension.
                 codeToNode = new Dictionary<string, ParentChildNode>();
-                rootNodes.ForEach(n => n.RecursiveResetNonPersistables(Dimension, this, olapArgs, codeToNode));
+                rootNodes.ForEach(n => n.RecursiveResetNonPersistables(Dimension, this, olapArgs, codeToNode, false));
                 wildcardAndRangeMembers = null;
             }
 

@@ -244,12 +244,12 @@ namespace QuasaRia.Core.Olap.Elements.Hierarchies
         }
 
         /// <summary>
-        /// Only a font style of None becomes Bold, so running this on every reset keeps styles set
+        /// Only a font style of Inherit becomes Bold, so running this on every reset keeps styles set
         /// on purpose.
         /// </summary>
         private void SetBold(FormatStyle formatStyle)
         {
-            if(formatStyle.Font.FontStyle == FontStyle.None)
+            if(formatStyle.Font.FontStyle == FontStyle.Inherit)
             {
                 formatStyle.Font.FontStyle = FontStyle.Bold;
             }

@@ -6,7 +6,7 @@ namespace QuasaRia.Core.Olap.Elements.Members
 
 	using Core.Reports.Olap.Captions;
 
-	using Serialization.Reports;
+	using Core.Serialization.Reports;
 
 	using Variables;
 

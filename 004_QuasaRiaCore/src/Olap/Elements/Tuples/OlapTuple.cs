@@ -199,7 +199,7 @@ namespace QuasaRia.Core.Olap.Elements.Tuples
 			return elements.GetEnumerator();
 		}
 
-		IEnumerator IEnumerable.GetEnumerator()
+		IEnumerator System.Collections.IEnumerable.GetEnumerator()
 		{
 			return elements.GetEnumerator();
 		}

@@ -195,7 +195,7 @@ namespace QuasaRia.Core.Olap.Elements.Tuples
 
 		#region TypedOlapTuple<T> Implementation of IEnumerable
 
-		IEnumerator IEnumerable.GetEnumerator()
+		IEnumerator System.Collections.IEnumerable.GetEnumerator()
 		{
 			return elements.GetEnumerator();
 		}

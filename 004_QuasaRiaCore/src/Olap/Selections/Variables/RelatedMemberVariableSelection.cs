@@ -172,7 +172,7 @@ namespace QuasaRia.Core.Olap.Selections.Variables
 		/// </summary>
 		/// <param name="args"></param>
 		/// <returns></returns>
-		public override bool ResetNonPersistables(Serialization.Reports.ResetNonPersistablesEventArgs args)
+		public override bool ResetNonPersistables(Core.Serialization.Reports.ResetNonPersistablesEventArgs args)
 		{
 			bool retVal = base.ResetNonPersistables(args);
 

@@ -7,7 +7,6 @@ using QuasaRia.Core.Data;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.Olap.Elements.Dimensions.Attributes;
 using QuasaRia.Core.Olap.Elements.Members.Data;
-using QuasaRia.Core.Olap.Schema.Tables;
 using QuasaRia.Core.Catalog;
 
 namespace QuasaRia.Core.Olap.Elements.Dimensions.Lookups

@@ -16,7 +16,6 @@ using QuasaRia.Core.Olap.Serialization;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Olap.Reports;
 using QuasaRia.Core.Olap.Reports.Formatting.Rows.Hierarchies;
-using QuasaRia.Core.Olap.Reports.Query;
 using QuasaRia.Core.Olap.Elements.Tuples;
 
 namespace QuasaRia.Core.Olap.Elements.Hierarchies.BillOfMaterials

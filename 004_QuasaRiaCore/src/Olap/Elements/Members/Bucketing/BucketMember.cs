@@ -6,7 +6,6 @@ namespace QuasaRia.Core.Olap.Elements.Members.Bucketing
     using QuasaRia.Core.Olap.Elements.Dimensions.Bucketing;
     using QuasaRia.Core.Olap.Library;
     using QuasaRia.Core.Reports.Olap.Captions;
-    using QuasaRia.Core.Serialization.Converters;
     using Newtonsoft.Json;
     using System;
     using System.Diagnostics;

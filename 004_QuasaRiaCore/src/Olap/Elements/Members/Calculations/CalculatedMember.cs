@@ -16,7 +16,6 @@ namespace QuasaRia.Core.Olap.Elements.Members.Calculations
     using QuasaRia.Core.Olap.Reports.Serialization;
     using QuasaRia.Core.Olap.Selections;
     using QuasaRia.Core.Reports.Olap.Captions;
-    using QuasaRia.Core.Serialization.Converters;
     using QuasaRia.Core.Serialization.Reports;
     using QuasaRia.Core.Validation;
     using Newtonsoft.Json;

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QuasaRia.Core.Cloning;
 using QuasaRia.Core.Collections;
 using QuasaRia.Core.Data;
-using QuasaRia.Core.Extensions.IEnumerable;
+using QuasaRia.Core.Extensions;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Dimensions.Attributes;
 using QuasaRia.Core.Olap.Elements.Members.Calculations;

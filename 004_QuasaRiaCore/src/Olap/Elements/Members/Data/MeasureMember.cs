@@ -1,7 +1,5 @@
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Olap.Elements.Dimensions;
-using QuasaRia.Core.Olap.Elements.Dimensions.Factory.Nodes;
-using QuasaRia.Core.Olap.Relational.Column;
 using QuasaRia.Core.Reports.Olap.Captions;
 using Newtonsoft.Json;
 using QuasaRia.Core.Serialization.Reports;

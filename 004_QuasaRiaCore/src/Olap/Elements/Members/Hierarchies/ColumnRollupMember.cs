@@ -78,7 +78,7 @@ namespace QuasaRia.Core.Olap.Elements.Members.Hierarchies
             OlapResetNonPersistablesEventArgs olapEventArgs = (OlapResetNonPersistablesEventArgs)args;
             foreach (var column in columnsIncludedInTotal)
             {
-                column.ResetNonPersistables(olapEventArgs);
+                column.ResetNonPersistables(olapEventArgs, false, null);
             }
 
             return isReset;

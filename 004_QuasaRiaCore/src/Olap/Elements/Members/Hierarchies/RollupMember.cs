@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QuasaRia.Core.Cloning;
 using QuasaRia.Core.Collections;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Olap.Elements.Dimensions;

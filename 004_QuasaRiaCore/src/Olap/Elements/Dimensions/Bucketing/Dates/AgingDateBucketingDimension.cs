@@ -351,7 +351,7 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions.Bucketing.Dates
 		public override void MoveMemberUp(BucketMember member)
 		{
 			// Order matters because bucket ranges are assigned by position in CalculateRanges.
-			members.MoveUp((AgingDateBucketMember)member);
+			members.MoveUp(new[] { (AgingDateBucketMember)member });
 		} // MoveMemberUp()
 
 		//--------------------------------------------------------------------------------
@@ -361,7 +361,7 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions.Bucketing.Dates
 		//--------------------------------------------------------------------------------
 		public override void MoveMemberDown(BucketMember member)
 		{
-			members.MoveDown((AgingDateBucketMember)member);
+			members.MoveDown(new[] { (AgingDateBucketMember)member });
 		} // MoveMemberDown()
 
 		//--------------------------------------------------------------------------------

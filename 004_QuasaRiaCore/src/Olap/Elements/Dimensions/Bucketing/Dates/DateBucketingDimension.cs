@@ -366,7 +366,7 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions.Bucketing.Dates
 		//--------------------------------------------------------------------------------
 		public override void MoveMemberUp(BucketMember member)
 		{
-			members.MoveUp((DateBucketMember)member);
+			members.MoveUp(new[] { (DateBucketMember)member });
 		} // MoveMemberUp()
 
 		//--------------------------------------------------------------------------------
@@ -376,7 +376,7 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions.Bucketing.Dates
 		//--------------------------------------------------------------------------------
 		public override void MoveMemberDown(BucketMember member)
 		{
-			members.MoveDown((DateBucketMember)member);
+			members.MoveDown(new[] { (DateBucketMember)member });
 		} // MoveMemberDown()
 
 		//--------------------------------------------------------------------------------

@@ -2,7 +2,6 @@ namespace QuasaRia.Core.Olap.Elements.Members.Bucketing.Dates
 {
     using QuasaRia.Core.Olap.Elements.Dimensions.Bucketing;
     using QuasaRia.Core.Olap.Elements.Dimensions.Bucketing.Dates;
-    using QuasaRia.Core.Serialization.Converters;
     using Newtonsoft.Json;
     using System;
     using System.Diagnostics;
