@@ -9,8 +9,6 @@ namespace QuasaRia.Core.Repository
     {
         int RepositoryVersion { get; }
 
-        int RequiredRepositoryVersion { get; }
-
         bool RepositoryVersionOk { get; }
 
         IRepositoryObjectProvider RepositoryObjects { get; }
@@ -30,6 +28,8 @@ namespace QuasaRia.Core.Repository
         IRepositoryUserTrackingProvider UserTracking { get; }
 
         IRepositoryDimensionSecurityProvider DimensionSecurity { get; }
+
+        IRepositoryDataSourceSchemaCacheProvider DataSourceSchemaCache { get; }
 
         string LicenceId { get; }
 
