@@ -5,6 +5,6 @@ namespace QuasaRia.Core.CommonInterfaces
     /// </summary>
     public interface INameable
     {
-        string Name { get; set; }
+        string Name { get; }
     }
 }

@@ -1,3 +1,5 @@
+using System.Threading.Tasks;
+
 namespace QuasaRia.Core.Reports.ReportProgress
 {
     /// <summary>
@@ -5,5 +7,10 @@ namespace QuasaRia.Core.Reports.ReportProgress
     /// </summary>
     public interface INotifyProgress
     {
+        /// <summary>
+        /// Notifies the listener of the progress of the report run.
+        /// </summary>
+        /// <param name="progressMessage">Text message to notify the listener of the progress.</param>
+        Task UpdateReportProgressAsync(string progressMessage);
     }
 }

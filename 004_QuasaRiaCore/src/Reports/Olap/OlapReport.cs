@@ -195,7 +195,7 @@ namespace QuasaRia.Core.Reports.Olap {
             }
         }
 
-        [EnumerableRepositoryRelationship(RelationshipType.GetsReferencedBy)]
+        [EnumerableRepositoryRelationship(RelationshipType.DrillThrough)]
         public IEnumerable<Guid> DrillThroughTargetReportIds {
             get {
                 var ids = new List<Guid>();
@@ -209,7 +209,7 @@ namespace QuasaRia.Core.Reports.Olap {
             }
         }
 
-        [EnumerableRepositoryRelationship(RelationshipType.UsedBy)]
+        [EnumerableRepositoryRelationship(RelationshipType.SubscribedLibraryItem)]
         public IEnumerable<Guid> RelatedLibraryObjectIds {
             get {
                 var ids = new List<Guid>();

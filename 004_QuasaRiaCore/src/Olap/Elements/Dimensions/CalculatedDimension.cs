@@ -7,7 +7,6 @@ using QuasaRia.Core.CommonInterfaces;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Olap.Elements.Dimensions.Attributes;
-using QuasaRia.Core.Olap.Elements.Dimensions.Metadata;
 using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Members.Calculations;
 using QuasaRia.Core.Olap.Library;
@@ -25,7 +24,7 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions
     /// after loading.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public class CalculatedDimension : Dimension, IQuasaRiaCreatedDimension
+    public class CalculatedDimension : Dimension, IQuasaRiaCreatedDimension, ILibraryObject, INameable
     {
         [JsonProperty] private Guid id = Guid.NewGuid();
 

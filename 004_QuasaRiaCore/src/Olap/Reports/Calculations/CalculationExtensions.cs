@@ -386,7 +386,7 @@ namespace QuasaRia.Core.Olap.Reports.Calculations
 
         #region lookup helper methods
 
-        public static OlapElement FindOlapElement(OlapReportSpec reportSpec, string uniqueName)
+        public static OlapElement FindOlapElement(this OlapReportSpec reportSpec, string uniqueName)
         {
             // Lookup order is calculated dimensions, then calculation dependencies, then constant
             // variables, then grid and selection dimensions; the first match wins. Variables
@@ -399,7 +399,7 @@ namespace QuasaRia.Core.Olap.Reports.Calculations
             return result;
         }
 
-        public static OlapElement FindOlapElement(ISchemaProvider schemaProvider, string cubeUniqueName, string uniqueName)
+        public static OlapElement FindOlapElement(this ISchemaProvider schemaProvider, string cubeUniqueName, string uniqueName)
         {
             OlapElement result = schemaProvider.GetDimension(cubeUniqueName, uniqueName);
 

@@ -95,7 +95,7 @@ namespace QuasaRia.Core.Olap.Reports.DrillThroughs
             this.criteriaCollection = new List<DrillThroughCriteria>();
         }
 
-        public override bool ResetNonPersistables(Serialization.Reports.ResetNonPersistablesEventArgs args)
+        public override bool ResetNonPersistables(Core.Serialization.Reports.ResetNonPersistablesEventArgs args)
         {
             // Criteria are reset after the base conditions; all are processed regardless of
             // earlier failures.

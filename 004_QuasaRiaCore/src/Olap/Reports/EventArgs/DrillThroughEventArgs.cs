@@ -1,7 +1,6 @@
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Tuples;
-using QuasaRia.Core.Olap.Reports.Connectivity;
 using QuasaRia.Core.Olap.Reports.DrillThroughs;
 using QuasaRia.Core.Olap.Selections;
 using QuasaRia.Core.Reports.Olap;

@@ -114,12 +114,12 @@ namespace QuasaRia.Core.Olap.Reports.Formatting
                 f.fillColorArgb = other.fillColorArgb;
             }
 
-            if (this.horizontalAlignment == HorizontalAlignment.Default)
+            if (this.horizontalAlignment == HorizontalAlignment.Inherit)
             {
                 f.horizontalAlignment = other.horizontalAlignment;
             }
 
-            if (this.verticalAlignment == VerticalAlignment.Default)
+            if (this.verticalAlignment == VerticalAlignment.Inherit)
             {
                 f.verticalAlignment = other.verticalAlignment;
             }

@@ -11,7 +11,7 @@ using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Hierarchies;
 using QuasaRia.Core.Olap.Elements.Tuples;
 using QuasaRia.Core.Olap.Reports.Formatting.Alignment;
-using QuasaRia.Core.Olap.Reports.Formatting.Booleans;
+using QuasaRia.Core.Olap.Reports.Formatting.DataFormats.Booleans;
 using QuasaRia.Core.Olap.Reports.Formatting.Cells;
 using QuasaRia.Core.Olap.Reports.Formatting.Columns;
 using QuasaRia.Core.Olap.Reports.Formatting.Conditionals;
@@ -522,7 +522,7 @@ namespace QuasaRia.Core.Olap.Reports.Formatting
 							FormatStyle rowFormatStyle = resultsRow.AppliedFormatStyle;
 
 							//hide data format for default columns. [MR - 4024]
-							if (rowFormatStyle != null && columnHeader.CellType == CellType.Default)
+							if (rowFormatStyle != null && columnHeader.CellType == CellType.Label)
 							{
 								rowFormatStyle = (FormatStyle)rowFormatStyle.Clone();
 								rowFormatStyle.DataFormat = null;
@@ -550,14 +550,14 @@ namespace QuasaRia.Core.Olap.Reports.Formatting
 								effectiveFormatStyle.ColumnWidth = columnFormat.ColumnWidth.Value;
 
 							if (defaultLabelColumn.FormatStyle.Border.HasBorder &&
-								columnHeader.CellType == CellType.Default)
+								columnHeader.CellType == CellType.Label)
 							{
 								effectiveFormatStyle.ApplyDefaultLabelBorder(
 									defaultLabelColumn.FormatStyle.Border,
 									firstRow,
 									lastRow,
-									firstColumn || olapQueryResult.ColumnHeaders[columnIndex - 1].CellType != CellType.Default,
-									lastColumn || olapQueryResult.ColumnHeaders[columnIndex + 1].CellType != CellType.Default);
+									firstColumn || olapQueryResult.ColumnHeaders[columnIndex - 1].CellType != CellType.Label,
+									lastColumn || olapQueryResult.ColumnHeaders[columnIndex + 1].CellType != CellType.Label);
 							}
 
 							if (defaultValueColumn.FormatStyle.Border.HasBorder && columnHeader.CellType == CellType.Value)

@@ -10,7 +10,6 @@ namespace QuasaRia.Core.Olap.Reports.Plugins
     using Core.Extensions;
     using Core.Olap.Elements.Dimensions;
     using Core.Olap.Elements.Dimensions.Bucketing;
-    using Core.Olap.Elements.Dimensions.Calculations;
     using Core.Olap.Elements.Dimensions.Variables;
     using Core.Olap.Elements.Hierarchies;
     using Core.Olap.Elements.Hierarchies.BillOfMaterials;
@@ -26,11 +25,9 @@ namespace QuasaRia.Core.Olap.Reports.Plugins
     using Core.Olap.Reports.DrillThroughs;
     using Core.Olap.Reports.DrillThroughs.Criteria;
     using Core.Olap.Reports.EventArgs;
-    using Core.Olap.Reports.Subsets;
     using Core.Olap.Schema;
     using Core.Olap.Selections;
     using Core.Olap.Selections.Variables;
-    using Core.Olap.Selections.Visitors;
     using Core.Reports.Olap;
     using Core.Reports.Olap.Plugins;
     using Core.Reports.Plugins;

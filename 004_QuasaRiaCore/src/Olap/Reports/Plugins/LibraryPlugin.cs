@@ -13,7 +13,6 @@ using QuasaRia.Core.Reports.Plugins;
 using QuasaRia.Core.Reports;
 using QuasaRia.Core.Serialization.Reports;
 using QuasaRia.Core.Security.SecurityInfo;
-using QuasaRia.Core.Tasks.Progressable;
 using QuasaRia.Core.Validation;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;

@@ -8,14 +8,12 @@ using QuasaRia.Core.Olap.Elements.Members.Connections;
 using QuasaRia.Core.Olap.Elements.Members.Scoped;
 using QuasaRia.Core.Olap.Exceptions;
 using QuasaRia.Core.Olap.Planning;
-using QuasaRia.Core.Olap.Planning.Data;
 using QuasaRia.Core.Olap.Schema;
 using QuasaRia.Core.Olap.Schema.EventArgs;
 using QuasaRia.Core.Olap.Selections;
 using QuasaRia.Core.Reports;
 using QuasaRia.Core.Reports.EventArgs;
 using QuasaRia.Core.Reports.Olap;
-using QuasaRia.Core.Reports.Olap.OlapQuery;
 using QuasaRia.Core.Reports.Olap.Plugins;
 using QuasaRia.Core.Reports.Olap.Results;
 using QuasaRia.Core.Reports.Plugins;
@@ -120,7 +118,7 @@ namespace QuasaRia.Core.Olap.Reports.Plugins
 		{
 			// Takes the planning schema of the first data provider that has planning support; with
 			// none, the result is an empty sequence rather than null.
-			IPlanningSchemaProvider schemaInfo = OlapReport.DataProviderCollection.GetAll().FirstOrDefault(dp => dp.PlanningDataProvider != null)?.PlanningDataProvider.Schema;
+			IPlanningSchemaProvider schemaInfo = OlapReport.DataProviderCollection.GetAll().FirstOrDefault(dp => dp.PlanningDataProvider != null)?.PlanningDataProvider.Schema as IPlanningSchemaProvider;
 			// The scenario coded "ERP" is never offered.
 			var planningScenarios = schemaInfo?.PlanningScenarios.Where(s => s.Code != "ERP").ToList();
 			return planningScenarios ?? Enumerable.Empty<PlanningScenario>();
@@ -197,8 +195,8 @@ namespace QuasaRia.Core.Olap.Reports.Plugins
 			// Set on every run, so a disabled plugin actively excludes planning data sources
 			// rather than leaving the previous mode.
 			reportSpec.DataSourceInclusionMode = IsEnabled
-				? OlapReportSpec.InclusionMode.Include
-				: OlapReportSpec.InclusionMode.Exclude;
+				? OlapReportSpec.InclusionMode.ErpAndPlanning
+				: OlapReportSpec.InclusionMode.ErpOnly;
 
 			// A scenario dimension on the grid satisfies the rule by itself; otherwise the filter
 			// must pick exactly one plain member.

@@ -111,49 +111,49 @@ namespace QuasaRia.Core.Olap.Reports.Results
         }
 
         /// <summary>
-        /// Fills in only the borders that are still DiagonalNone, and only from default borders
+        /// Fills in only the borders that are still Inherit, and only from default borders
         /// that are set. Outer edges take the matching outer border, and interior cells take the
         /// inside border on their bottom or right side. Assumes a combined style exists.
         /// </summary>
         public void ApplyDefaultLabelBorder(Border defaultBorder, bool isFirstRow, bool isLastRow, bool isFirstColumn, bool isLastColumn)
         {
             // Apply the row borders
-            if (isFirstRow && this.combinedFormatStyle.Border.TopBorder.LineStyle == BorderLineStyle.DiagonalNone
-                && defaultBorder.TopBorder.LineStyle != BorderLineStyle.DiagonalNone)
+            if (isFirstRow && this.combinedFormatStyle.Border.TopBorder.LineStyle == BorderLineStyle.Inherit
+                && defaultBorder.TopBorder.LineStyle != BorderLineStyle.Inherit)
             {
                 this.combinedFormatStyle.Border.TopBorder.Merge(defaultBorder.TopBorder);
             }
 
-            if (isLastRow && this.combinedFormatStyle.Border.BottomBorder.LineStyle == BorderLineStyle.DiagonalNone
-                && defaultBorder.BottomBorder.LineStyle != BorderLineStyle.DiagonalNone)
+            if (isLastRow && this.combinedFormatStyle.Border.BottomBorder.LineStyle == BorderLineStyle.Inherit
+                && defaultBorder.BottomBorder.LineStyle != BorderLineStyle.Inherit)
             {
                 this.combinedFormatStyle.Border.BottomBorder.Merge(defaultBorder.BottomBorder);
             }
 
             // A single-row cell is both first and last, so it never receives the inside border.
             if (!isFirstRow && !isLastRow 
-                && defaultBorder.InsideHorizontalBorder.LineStyle != BorderLineStyle.DiagonalNone
-                && this.combinedFormatStyle.Border.BottomBorder.LineStyle == BorderLineStyle.DiagonalNone)
+                && defaultBorder.InsideHorizontalBorder.LineStyle != BorderLineStyle.Inherit
+                && this.combinedFormatStyle.Border.BottomBorder.LineStyle == BorderLineStyle.Inherit)
             {
                 this.combinedFormatStyle.Border.BottomBorder.Merge(defaultBorder.InsideHorizontalBorder);
             }
 
 
             // Apply the column borders
-            if (isFirstColumn && this.combinedFormatStyle.Border.LeftBorder.LineStyle == BorderLineStyle.DiagonalNone
-                && defaultBorder.LeftBorder.LineStyle != BorderLineStyle.DiagonalNone)
+            if (isFirstColumn && this.combinedFormatStyle.Border.LeftBorder.LineStyle == BorderLineStyle.Inherit
+                && defaultBorder.LeftBorder.LineStyle != BorderLineStyle.Inherit)
             {
                 this.combinedFormatStyle.Border.LeftBorder.Merge(defaultBorder.LeftBorder);
             }
 
-            if (isLastColumn && this.combinedFormatStyle.Border.RightBorder.LineStyle == BorderLineStyle.DiagonalNone
-                && defaultBorder.RightBorder.LineStyle != BorderLineStyle.DiagonalNone)
+            if (isLastColumn && this.combinedFormatStyle.Border.RightBorder.LineStyle == BorderLineStyle.Inherit
+                && defaultBorder.RightBorder.LineStyle != BorderLineStyle.Inherit)
             {
                 this.combinedFormatStyle.Border.RightBorder.Merge(defaultBorder.RightBorder);
             }
 
-            if (!isFirstColumn && !isLastColumn && defaultBorder.InsideVerticalBorder.LineStyle != BorderLineStyle.DiagonalNone
-                && this.combinedFormatStyle.Border.RightBorder.LineStyle == BorderLineStyle.DiagonalNone)
+            if (!isFirstColumn && !isLastColumn && defaultBorder.InsideVerticalBorder.LineStyle != BorderLineStyle.Inherit
+                && this.combinedFormatStyle.Border.RightBorder.LineStyle == BorderLineStyle.Inherit)
             {
                 this.combinedFormatStyle.Border.RightBorder.Merge(defaultBorder.InsideVerticalBorder);
             }
@@ -295,7 +295,7 @@ namespace QuasaRia.Core.Olap.Reports.Results
 
         /// <summary>
         /// The row border wins on each side that is set. Where the row leaves a side as
-        /// DiagonalNone, the column border fills it. Edge columns use the outer left or right
+        /// Inherit, the column border fills it. Edge columns use the outer left or right
         /// border, and interior sides use the inside vertical border.
         /// </summary>
         private void SetBorderFromRowFormat(Border border)
@@ -305,7 +305,7 @@ namespace QuasaRia.Core.Olap.Reports.Results
 
             if (this.isFirstColumn)
             {
-                if (this.rowFormatStyle.Border.LeftBorder.LineStyle == BorderLineStyle.DiagonalNone)
+                if (this.rowFormatStyle.Border.LeftBorder.LineStyle == BorderLineStyle.Inherit)
                 {
                     border.LeftBorder.Merge(this.columnFormatStyle.Border.LeftBorder);
                 }
@@ -314,7 +314,7 @@ namespace QuasaRia.Core.Olap.Reports.Results
                     border.LeftBorder.Merge(this.rowFormatStyle.Border.LeftBorder);
                 }
 
-                if (this.rowFormatStyle.Border.InsideVerticalBorder.LineStyle == BorderLineStyle.DiagonalNone)
+                if (this.rowFormatStyle.Border.InsideVerticalBorder.LineStyle == BorderLineStyle.Inherit)
                 {
                     border.RightBorder.Merge(this.columnFormatStyle.Border.RightBorder);
                 }
@@ -325,7 +325,7 @@ namespace QuasaRia.Core.Olap.Reports.Results
             }
             else if (this.isLastColumn)
             {
-                if (this.rowFormatStyle.Border.RightBorder.LineStyle == BorderLineStyle.DiagonalNone)
+                if (this.rowFormatStyle.Border.RightBorder.LineStyle == BorderLineStyle.Inherit)
                 {
                     border.RightBorder.Merge(this.columnFormatStyle.Border.RightBorder);
                 }
@@ -334,7 +334,7 @@ namespace QuasaRia.Core.Olap.Reports.Results
                     border.RightBorder.Merge(this.rowFormatStyle.Border.RightBorder);
                 }
 
-                if (this.rowFormatStyle.Border.InsideVerticalBorder.LineStyle == BorderLineStyle.DiagonalNone)
+                if (this.rowFormatStyle.Border.InsideVerticalBorder.LineStyle == BorderLineStyle.Inherit)
                 {
                     border.LeftBorder.Merge(this.columnFormatStyle.Border.LeftBorder);
                 }
@@ -345,7 +345,7 @@ namespace QuasaRia.Core.Olap.Reports.Results
             }
             else
             {
-                if (this.rowFormatStyle.Border.InsideVerticalBorder.LineStyle == BorderLineStyle.DiagonalNone)
+                if (this.rowFormatStyle.Border.InsideVerticalBorder.LineStyle == BorderLineStyle.Inherit)
                 {
                     border.LeftBorder.Merge(this.columnFormatStyle.Border.LeftBorder);
                     border.RightBorder.Merge(this.columnFormatStyle.Border.RightBorder);
@@ -364,7 +364,7 @@ namespace QuasaRia.Core.Olap.Reports.Results
         /// </summary>
         private void SetBottomBorderFromRowFormat(Border border)
         {
-            if (this.rowFormatStyle.Border.BottomBorder.LineStyle == BorderLineStyle.DiagonalNone)
+            if (this.rowFormatStyle.Border.BottomBorder.LineStyle == BorderLineStyle.Inherit)
             {
                 if (this.isLastRow)
                 {
@@ -387,7 +387,7 @@ namespace QuasaRia.Core.Olap.Reports.Results
         /// </summary>
         private void SetTopBorderFromRowFormat(Border border)
         {
-            if (this.rowFormatStyle.Border.TopBorder.LineStyle == BorderLineStyle.DiagonalNone)
+            if (this.rowFormatStyle.Border.TopBorder.LineStyle == BorderLineStyle.Inherit)
             {
                 if (this.isFirstRow)
                 {

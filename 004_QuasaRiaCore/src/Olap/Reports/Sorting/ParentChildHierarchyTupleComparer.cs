@@ -11,7 +11,6 @@ using QuasaRia.Core.Reports.Olap.Captions;
 using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Tuples;
 using QuasaRia.Core.Olap.Elements.Dimensions;
-using QuasaRia.Core.Elements.Metrics;
 
 
 namespace QuasaRia.Core.Olap.Reports.Sorting

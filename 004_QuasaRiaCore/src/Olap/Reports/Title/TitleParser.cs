@@ -54,51 +54,51 @@ namespace QuasaRia.Core.Olap.Reports.Title
         public TitleParser(OlapReport report) : base(TitleToken.SequenceTerminator, TitleToken.Whitespace)
         {
             this.currentDateTokenParser = new CurrentDateTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis
             );
             this.nowTokenParser = new NowTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis
             );
             this.concatTokenParser = new ConcatenateTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis,
-                comma                 : TitleToken.Comma
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis,
+                commaToken            : TitleToken.Comma
             );
             this.substringTokenParser = new SubstringTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis,
-                comma                 : TitleToken.Comma
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis,
+                commaToken            : TitleToken.Comma
             );
             this.coalesceTokenParser = new CoalesceTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis,
-                comma                 : TitleToken.Comma
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis,
+                commaToken            : TitleToken.Comma
             );
             this.nameTokenParser = new NameTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis
+                openSquareBracketToken : TitleToken.OpenParenthesis,
+                closeSquareBracketToken: TitleToken.CloseParenthesis
             );
             this.captionTokenParser = new CaptionTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis
             );
             this.nameAndCaptionTokenParser = new NameAndCaptionTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis
+                openSquareBracketToken : TitleToken.OpenParenthesis,
+                closeSquareBracketToken: TitleToken.CloseParenthesis
             );
             this.variableCaptionTokenParser = new VariableCaptionTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis
+                openSquareBracketToken : TitleToken.OpenParenthesis,
+                closeSquareBracketToken: TitleToken.CloseParenthesis
             );
             this.variableCaptionAndValueTokenParser = new VariableCaptionAndValueTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis
+                openSquareBracketToken : TitleToken.OpenParenthesis,
+                closeSquareBracketToken: TitleToken.CloseParenthesis
             );
             this.dimensionAndMemberCaptionsTokenParser = new DimensionAndMemberCaptionsTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis
             );
 
             // Field and item identifiers are resolved against the report, so an identifier the
@@ -107,20 +107,19 @@ namespace QuasaRia.Core.Olap.Reports.Title
                 report                : report
             );
 
-            // A filter placeholder accepts only field or item identifiers inside its parentheses.
-            // Axis, grid and any-filtered placeholders are excluded there, so they cannot be
-            // nested inside a filter.
+            // A filter placeholder takes a field or item identifier inside its parentheses, or an
+            // axis, grid or any-filtered placeholder standing for a list of dimensions.
             this.selectionTokenParser = new FilterTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis,
-                includingTypes        : new TitleToken[] { TitleToken.FieldOrItemIdentifier },
-                excludingTypes        : new TitleToken[] { TitleToken.DownAxis, TitleToken.AcrossAxis, TitleToken.OnGrid, TitleToken.OffGrid, TitleToken.AnyFiltered },
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis,
+                dimensionTokens       : new TitleToken[] { TitleToken.FieldOrItemIdentifier },
+                otherListTokens       : new TitleToken[] { TitleToken.DownAxis, TitleToken.AcrossAxis, TitleToken.OnGrid, TitleToken.OffGrid, TitleToken.AnyFiltered },
                 report                : report
             );
 
             this.reportNameTokenParser = new ReportNameTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis,
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis,
                 report                : report
             );
 
@@ -128,50 +127,50 @@ namespace QuasaRia.Core.Olap.Reports.Title
             // differs, so swapping DownAxis and AcrossAxis here would swap what the two
             // placeholders return.
             this.downAxisTokenParser = new AxisTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis,
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis,
                 axis                  : report.DownAxis
             );
             this.acrossAxisTokenParser = new AxisTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis,
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis,
                 axis                  : report.AcrossAxis
             );
             this.offGridTokenParser = new OffGridTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis,
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis,
                 report                : report
             );
             this.onGridTokenParser = new OnGridTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis,
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis,
                 report                : report
             );
             this.anyFilteredTokenParser = new AnyFilteredTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis,
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis,
                 report                : report
             );
             // The as-of date is parsed to return a member rather than a plain date, so it can be
             // followed by functions such as Name or Caption like any other element.
             this.asOfDateTokenParser = new AsOfDateTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis,
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis,
                 returnType            : AsOfDateTokenParser<TitleToken>.ReturnType.Member,
                 report                : report
             );
             // Bucketing date also returns a member. Unlike as-of date it takes no report, so it
             // does not depend on report state.
             this.bucketingDateTokenParser = new BucketingDateTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis,
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis,
                 returnType            : BucketingDateTokenParser<TitleToken>.ReturnType.Member
             );
             // Current user is read from the report's security info when the parser is built, not
             // from any ambient context.
             this.currentUserTokenParser = new CurrentUserTokenParser<TitleToken>(
-                openParenthesis       : TitleToken.OpenParenthesis,
-                closeParenthesis      : TitleToken.CloseParenthesis,
+                openParenthesisToken  : TitleToken.OpenParenthesis,
+                closeParenthesisToken : TitleToken.CloseParenthesis,
                 securityInfo          : report.SecurityInfo
             );
 

@@ -9,6 +9,7 @@ namespace QuasaRia.Core.Reports.Olap.Captions
     {
         [Description("Caption")] Caption,
         [Description("Code")] Code,
-        [Description("Code and Caption")] CodeAndCaption
+        [Description("Code and Caption")] CodeAndCaption,
+        [Description("None")] None
     }
 }

@@ -37,7 +37,7 @@ namespace QuasaRia.Core.Reports.Olap.Captions
             get
             {
                 var result = false;
-                if (CaptionType == CaptionType.Empty)
+                if (CaptionType == CaptionType.None)
                 {
                     result = true;
                 }

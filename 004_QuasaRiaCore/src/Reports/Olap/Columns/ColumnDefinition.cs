@@ -96,7 +96,7 @@ namespace QuasaRia.Core.Reports.Olap.Columns
         /// </summary>
         public ColumnHeader ToColumnHeader(System.Collections.Generic.Dictionary<OlapTuple, MemberCaption> memberCaptions)
         {
-            CellType cellType = ColumnType == ColumnType.Value ? CellType.Number : CellType.Text;
+            CellType cellType = ColumnType == ColumnType.Value ? CellType.Value : CellType.Label;
             var tupleCaption = CaptionsPlugin.DefaultTupleCaption(Tuple, memberCaptions);
 
             var result = new ColumnHeader()

@@ -13,8 +13,6 @@ using QuasaRia.Core.Serialization;
 using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Dimensions.Attributes;
 using Newtonsoft.Json.Serialization;
-using QuasaRia.Core.Olap.Reports.Serialization.Interfaces;
-using QuasaRia.Core.Olap.Elements.Measures;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Reports.EventArgs;
 using QuasaRia.Core.Olap.Reports;

@@ -22,7 +22,6 @@ using QuasaRia.Core.Olap.Elements.Members.Data;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Elements.Tuples;
 using QuasaRia.Core.Olap.Library;
-using QuasaRia.Core.Olap.NameConversion;
 using QuasaRia.Core.Olap.Reports;
 using QuasaRia.Core.Olap.Reports.Calculations;
 using QuasaRia.Core.Olap.Reports.Calculations.Exceptions;
@@ -31,7 +30,6 @@ using QuasaRia.Core.Olap.Reports.Plugins;
 using QuasaRia.Core.Olap.Reports.Serialization;
 using QuasaRia.Core.Olap.Schema.EventArgs;
 using QuasaRia.Core.Olap.Selections;
-using QuasaRia.Core.Olap.Templates.Reporting;
 using QuasaRia.Core.Reports.Olap.Plugins;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Validation;
@@ -183,7 +181,7 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
             subsystemCalculatedMembers.AddRange(subsystemCalcs);
         }
 
-        public void ClearSubsystemCalcs(IEnumerable<CalculationOwner> owners)
+        public void ClearSubsystemCalcs(params CalculationOwner[] owners)
         {
             // The matches are copied first because removing from subsystemCalculatedMembers while
             // enumerating it would throw.
@@ -425,14 +423,14 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
         private void HandleCalculationLoadingError(ResetNonPersistablesEventArgs args, CalculatedMember member, Exception ex)
         {
             args.AddValidationMessage("The calculated member " + member.UniqueName + " could not be loaded.  Reason: " + ex.Message,
-                                      ValidationLevel.Low);
+                                      ValidationLevel.Warning);
             CalculatedMembers.Remove(member);
         }
 
         private void HandleCalculationLoadingError(ResetNonPersistablesEventArgs args, CalculatedDimension dim, Exception ex)
         {
             args.AddValidationMessage("The calculated dimension " + dim.UniqueName + " could not be loaded.  Reason: " + ex.Message,
-                                      ValidationLevel.Low);
+                                      ValidationLevel.Warning);
             calculatedDimensions.Remove(dim);
         }
 
@@ -764,7 +762,7 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
             var removedDims = dimsInOrder.Except(calculatedDimensions).ToList();
             if (removedDims.Any())
             {
-                e.AddValidationMessage("There are calculations which depend on the following calculated dimensions which are not available: " + StringExtensions.JoinNonNullOrWhitespace(removedDims.Select(d => d.Name), ", "), ValidationLevel.High);
+                e.AddValidationMessage("There are calculations which depend on the following calculated dimensions which are not available: " + StringExtensions.JoinNonNullOrWhitespace(removedDims.Select(d => d.Name), ", "), ValidationLevel.Error);
             }
             foreach (var dim in dependencies.RequiredDimensions)
             {

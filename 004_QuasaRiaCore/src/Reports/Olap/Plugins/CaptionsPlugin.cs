@@ -102,7 +102,7 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
 
         public IEnumerable<LibraryObjectProvider> LibraryProviders
         {
-            get { return GetType().GetLibraryObjectProviders(); }
+            get { return LibraryObjectProviderAttribute.GetLibraryObjectProviders(GetType()); }
         }
 
         public CaptionsPlugin(OlapReport report, ISecurityInfo securityInfo)

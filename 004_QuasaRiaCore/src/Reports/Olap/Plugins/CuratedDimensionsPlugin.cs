@@ -16,7 +16,6 @@ using QuasaRia.Core.Olap.Elements.Dimensions.Lookups;
 using QuasaRia.Core.Olap.Elements.Members.Data;
 using QuasaRia.Core.Olap.Reports.EventArgs;
 using QuasaRia.Core.Olap.Reports.Serialization;
-using QuasaRia.Core.Olap.Reports.Validation;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Serialization.Reports;
 using QuasaRia.Core.IoC;

@@ -1,10 +1,8 @@
 using QuasaRia.Core.Library;
 using QuasaRia.Core.Olap.Library;
-using QuasaRia.Core.Olap.Reports.BaseData;
 using QuasaRia.Core.Olap.Reports.Formatting;
 using QuasaRia.Core.Olap.Reports.Formatting.Defaults;
 using QuasaRia.Core.Olap.Reports.Serialization;
-using QuasaRia.Core.Reports.Olap.Formatting.Defaults;
 using QuasaRia.Core.Reports.Plugins;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Serialization.Reports;

@@ -533,7 +533,7 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
             {
                 if (CanAddHierarchyToLibrary(hierarchy))
                 {
-                    availableObjects.Add(new AvailableLibraryObject(hierarchy, libraryObjectProvider));
+                    availableObjects.Add(new AvailableLibraryObject((ParentChildHierarchy)hierarchy, libraryObjectProvider));
                 }
             }
 
@@ -875,7 +875,7 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
             {
                 // The bill-of-materials dimension is found by equality among the returned data
                 // dimensions.
-                if (args.Result.OfType<DataDimension>().ToDictionary(d=>d).TryGetValue(bomHierarchy.Dimension, out DataDimension existingDim))
+                if (args.Result.OfType<DataDimension>().ToDictionary(d=>(Dimension)d).TryGetValue(bomHierarchy.Dimension, out DataDimension existingDim))
                 {
                     //hierarchy.Dimension is a clone of the obj in cube, so we're fine to modify it and inject att dims
                     DataDimension dim = (DataDimension)existingDim.Clone();

@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using QuasaRia.Core.Olap.Elements.Hierarchies;
 using QuasaRia.Core.Security.SecurityInfo;
-using QuasaRia.Core.Serialization.Reports.Collections;
-using QuasaRia.Core.Annotations;
 using QuasaRia.Core.Reports.Plugins;
 using QuasaRia.Core.Collections.Dictionaries;
 

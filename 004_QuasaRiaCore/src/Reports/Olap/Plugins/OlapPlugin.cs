@@ -1,8 +1,6 @@
 using System;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Serialization.Reports;
-using QuasaRia.Core.Serialization.Reports.Collections;
-using QuasaRia.Core.Reports.Olap.Grids;
 using Newtonsoft.Json;
 using QuasaRia.Core.Olap.Reports.Serialization;
 using QuasaRia.Core.Contracts;

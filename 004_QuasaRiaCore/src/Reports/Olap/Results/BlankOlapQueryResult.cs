@@ -9,7 +9,6 @@ using QuasaRia.Core.Olap.Reports.Results;
 using QuasaRia.Core.Olap.Reports.Results.Grid;
 using QuasaRia.Core.Reports.Olap.Captions;
 using QuasaRia.Core.Reports.Olap.Columns;
-using QuasaRia.Core.Reports.Olap.Formatting;
 using QuasaRia.Core.Reports.Olap.Plugins;
 using System.Linq;
 

@@ -19,7 +19,7 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions.Bucketing
     /// are written and read.
     /// </summary>
     [JsonObject(MemberSerialization = MemberSerialization.OptIn)]
-    public abstract class BucketingDimension : Dimension, IQuasaRiaCreatedDimension
+    public abstract class BucketingDimension : Dimension, IQuasaRiaCreatedDimension, ILibraryObject
     {
         /// <summary>
         /// The dimension caption which is used by the TableData.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QuasaRia.Core.Catalog.Data;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.DSLs.DataTypes;
 using QuasaRia.Core.Extensions;

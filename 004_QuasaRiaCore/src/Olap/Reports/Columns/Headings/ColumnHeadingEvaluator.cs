@@ -3,7 +3,6 @@ using QuasaRia.Core.Contracts;
 using QuasaRia.Core.DSLs;
 using QuasaRia.Core.Olap.Elements.Tuples;
 using QuasaRia.Core.Reports.Olap;
-using QuasaRia.Core.Utils.Extensions;
 
 
 namespace QuasaRia.Core.Olap.Reports.Columns.Headings

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuasaRia.Core.Attributes;
-using QuasaRia.Core.Catalog.Data.Reports.Stylings.Definitions;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Logging;
 using QuasaRia.Core.Olap.Elements.Dimensions;
@@ -21,8 +20,6 @@ using QuasaRia.Core.Olap.Elements.Members.Scoped.WildCards;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Reports.EventArgs;
 using QuasaRia.Core.Olap.Selections;
-using QuasaRia.Core.Olap.Utils;
-using QuasaRia.Core.Plugins.Database.Query.Definitions.Per;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Reports.Olap.Plugins;
 using QuasaRia.Core.Serialization.Reports;
@@ -372,7 +369,7 @@ namespace QuasaRia.Core.Olap.Reports.DrillThroughs.Criteria
                 {
                     // Target variables are updated only when the target already has a value for
                     // this variable.
-                    args.TargetReport.UpdateVariables(variableMember);
+                    args.TargetReport.UpdateVariables(new[] { variableMember });
                     retVal = variableValue;
                 }
             }

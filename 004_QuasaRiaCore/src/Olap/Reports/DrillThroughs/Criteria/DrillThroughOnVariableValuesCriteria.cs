@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using QuasaRia.Core.Attributes;
-using QuasaRia.Core.Catalog.Data.Reports.Stylings.Definitions;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Logging;
 using QuasaRia.Core.Olap.Elements.Dimensions;
@@ -18,8 +17,6 @@ using QuasaRia.Core.Olap.Elements.Members.Scoped.WildCards;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Reports.EventArgs;
 using QuasaRia.Core.Olap.Selections;
-using QuasaRia.Core.Olap.Utils;
-using QuasaRia.Core.Plugins.Database.Query.Definitions.Per;
 using QuasaRia.Core.Reports.Olap.Plugins;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Validation;

@@ -1,6 +1,5 @@
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.DSLs;
-using QuasaRia.Core.DSLs.Components.Concat;
 using QuasaRia.Core.Olap.Elements.Tuples;
 using QuasaRia.Core.Reports.Olap;
 

@@ -1,7 +1,6 @@
 #region
 
 using QuasaRia.Core.DSLs;
-using QuasaRia.Core.DSLs.BuiltInFunctions.BuiltInFunction;
 using QuasaRia.Core.DSLs.BuiltInFunctions.Conditional;
 using QuasaRia.Core.DSLs.BuiltInFunctions.String;
 using QuasaRia.Core.Extensions;
@@ -11,7 +10,6 @@ using QuasaRia.Core.Olap.Reports.Parsers.Elements;
 using QuasaRia.Core.Olap.Reports.Parsers.Elements.Other;
 using QuasaRia.Core.Olap.Reports.Parsers.Selections;
 using QuasaRia.Core.Olap.Selections;
-using QuasaRia.Core.Olap.Utilities;
 using QuasaRia.Core.Reports.Olap;
 
 #endregion

@@ -6,7 +6,6 @@ using System.Reflection;
 using QuasaRia.Core.DSLs;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Tuples;
-using QuasaRia.Core.Olap.Utilities;
 
 #endregion
 

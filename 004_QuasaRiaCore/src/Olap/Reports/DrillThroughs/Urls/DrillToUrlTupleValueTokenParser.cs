@@ -7,7 +7,6 @@ using QuasaRia.Core.DSLs;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Tuples;
-using QuasaRia.Core.Olap.Utilities;
 
 #endregion
 

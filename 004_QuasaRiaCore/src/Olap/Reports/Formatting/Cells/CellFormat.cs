@@ -2,7 +2,6 @@ using System;
 using Newtonsoft.Json;
 using QuasaRia.Core.Olap.Reports.Results.Grid;
 using QuasaRia.Core.Reports.Olap.Results;
-using QuasaRia.Core.Olap.Reports.Serialization.Json;
 
 namespace QuasaRia.Core.Olap.Reports.Formatting.Cells
 {

@@ -6,19 +6,15 @@ using Newtonsoft.Json;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Olap.Elements;
 using QuasaRia.Core.Olap.Elements.Dimensions;
-using QuasaRia.Core.Olap.Elements.Members.Cubes.Dimensions.Shared;
 using QuasaRia.Core.Olap.Elements.Members.Data.Values;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Elements.Tuples;
-using QuasaRia.Core.Olap.Metadata.Reports;
-using QuasaRia.Core.Olap.Metadata.Reports.Formatting;
 using QuasaRia.Core.Olap.Reports.Formatting.Conditionals;
 using QuasaRia.Core.Olap.Reports.Formatting.Defaults;
 using QuasaRia.Core.Olap.Reports.Results.Grid;
 using QuasaRia.Core.Olap.Reports.Serialization;
 using QuasaRia.Core.Reports.Olap.Results;
 using QuasaRia.Core.Serialization.Reports;
-using QuasaRia.Core.Olap.Reports.Serialization.Json;
 using QuasaRia.Core.Utilities;
 
 namespace QuasaRia.Core.Olap.Reports.Formatting.Columns

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Members;
-using QuasaRia.Core.Olap.Elements.Members.Cubes.Dimensions.Shared;
 using QuasaRia.Core.Olap.Elements.Members.Data.Values;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Elements.Tuples;
@@ -15,7 +14,6 @@ using QuasaRia.Core.Olap.Selections;
 using QuasaRia.Core.Olap.Selections.ValueSelections;
 using QuasaRia.Core.Reports.Olap.Results;
 using QuasaRia.Core.Serialization.Reports;
-using QuasaRia.Core.Olap.Reports.Serialization.Json;
 using QuasaRia.Core.Utilities;
 
 namespace QuasaRia.Core.Olap.Reports.Formatting.Conditionals

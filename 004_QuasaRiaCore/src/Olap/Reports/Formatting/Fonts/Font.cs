@@ -127,13 +127,12 @@ namespace QuasaRia.Core.Olap.Reports.Formatting.Fonts
                 fontColorArgb = other.fontColorArgb;
             }
 
-            // Only NotSet is replaced here; Inherit is kept as it is.
-            if (fontStyle == FontStyle.NotSet)
+            if (fontStyle == FontStyle.Inherit)
             {
                 fontStyle = other.fontStyle;
             }
 
-            if (underlineType == UnderlineType.NotSet)
+            if (underlineType == UnderlineType.Inherit)
             {
                 underlineType = other.UnderlineType;
             }

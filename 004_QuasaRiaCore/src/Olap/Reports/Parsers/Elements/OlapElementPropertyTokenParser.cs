@@ -12,8 +12,6 @@ using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Dimensions.Variables;
 using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
-using QuasaRia.Core.Olap.Reports.Parsers.Exceptions;
-using QuasaRia.Core.Reports.Olap.Expressions;
 using QuasaRia.Core.Reports.Olap.Captions;
 
 namespace QuasaRia.Core.Olap.Reports.Parsers.Elements

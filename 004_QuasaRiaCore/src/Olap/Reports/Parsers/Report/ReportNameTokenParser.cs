@@ -4,10 +4,8 @@ using QuasaRia.Core.DSLs;
 using Humanizer;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Members;
-using QuasaRia.Core.Olap.Elements.Members.Captions;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Reports.Olap.Captions;
-using QuasaRia.Core.Reports.Olap.Exceptions;
 
 
 namespace QuasaRia.Core.Olap.Reports.Parsers.Report

@@ -4,7 +4,6 @@ using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Hierarchies;
 using QuasaRia.Core.Olap.Reports.Results.Grouping.Keys;
 using QuasaRia.Core.Olap.Reports.Serialization;
-using QuasaRia.Core.Olap.Writeback;
 using QuasaRia.Core.Serialization.Reports;
 using Newtonsoft.Json;
 using System;

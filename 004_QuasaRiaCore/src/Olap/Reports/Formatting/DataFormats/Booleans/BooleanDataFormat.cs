@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using QuasaRia.Core.Attributes;
-using QuasaRia.Core.Olap.Reports.Serialization.Json;
 using QuasaRia.Core.Utilities;
 using QuasaRia.Core.Data;
 

@@ -151,17 +151,17 @@ namespace QuasaRia.Core.Olap.Reports.Formatting.DataFormats.Numerics
 
             if (numericFormat != null)
             {
-                if (negativeValueIndicator == NegativeValueIndicator.Default)
+                if (negativeValueIndicator == NegativeValueIndicator.Inherit)
                 {
                     negativeValueIndicator = numericFormat.negativeValueIndicator;
                 }
 
-                if (zeroValueIndicator == ZeroValueIndicator.Default)
+                if (zeroValueIndicator == ZeroValueIndicator.Inherit)
                 {
                     zeroValueIndicator = numericFormat.zeroValueIndicator;
                 }
 
-                if (numericDivisor == NumericDivisior.Default)
+                if (numericDivisor == NumericDivisior.Inherit)
                 {
                     numericDivisor = numericFormat.numericDivisor;
                 }

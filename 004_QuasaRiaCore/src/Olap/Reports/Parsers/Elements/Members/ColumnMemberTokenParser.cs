@@ -3,7 +3,6 @@ using QuasaRia.Core.DSLs;
 using QuasaRia.Core.Olap.Elements;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Members;
-using QuasaRia.Core.Olap.Elements.Members.Data.Constants;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Elements.Tuples;
 using QuasaRia.Core.Olap.Reports.Calculations;
