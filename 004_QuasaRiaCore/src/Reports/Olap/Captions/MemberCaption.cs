@@ -103,7 +103,7 @@ namespace QuasaRia.Core.Reports.Olap.Captions
 					result = ColumnHeadingToken.NameAndCaption;
 					break;
 				default:
-					// Empty has no heading token, so an empty caption cannot be turned into a
+					// None has no heading token, so an empty caption cannot be turned into a
 					// macro.
 					throw new NotImplementedException($"Unknown caption type: {CaptionType}");
 			}
