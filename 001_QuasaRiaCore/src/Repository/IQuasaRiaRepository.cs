@@ -9,8 +9,6 @@ namespace QuasaRia.Core.Repository
     {
         int RepositoryVersion { get; }
 
-        int RequiredRepositoryVersion { get; }
-
         bool RepositoryVersionOk { get; }
 
         IRepositoryObjectProvider RepositoryObjects { get; }
@@ -28,6 +26,10 @@ namespace QuasaRia.Core.Repository
         IRepositorySchedulerProvider Scheduler { get; }
 
         IRepositoryUserTrackingProvider UserTracking { get; }
+
+        IRepositoryDimensionSecurityProvider DimensionSecurity { get; }
+
+        IRepositoryDataSourceSchemaCacheProvider DataSourceSchemaCache { get; }
 
         string LicenceId { get; }
 

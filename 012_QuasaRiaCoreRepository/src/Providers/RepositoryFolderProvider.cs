@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
-using QuasaRia.Core.Auditing;
-using QuasaRia.Core.Auditing.AuditEvents;
-using QuasaRia.Core.Auditing.AuditTrail;
-using QuasaRia.Core.Auditing.AuditTypes;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.Repository.Folders;
-using QuasaRia.Core.Repository.ObjectModels;
 
 namespace QuasaRia.Core.Repository.Providers
 {

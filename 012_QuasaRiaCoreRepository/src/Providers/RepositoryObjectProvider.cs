@@ -1,9 +1,5 @@
 using System;
 using System.Collections.Generic;
-using QuasaRia.Core.Auditing;
-using QuasaRia.Core.Auditing.AuditEvents;
-using QuasaRia.Core.Auditing.AuditTrail;
-using QuasaRia.Core.Auditing.AuditTypes;
 using QuasaRia.Core.CommonInterfaces;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Reports.Serialization;

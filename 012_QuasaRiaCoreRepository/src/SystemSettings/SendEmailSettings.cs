@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using QuasaRia.Core.CommonInterfaces.Collections;
 using QuasaRia.Core.Repository.Email;
 using Newtonsoft.Json;
 

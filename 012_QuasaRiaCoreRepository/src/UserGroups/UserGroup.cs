@@ -5,13 +5,11 @@ using System.Linq;
 using QuasaRia.Core.CommonInterfaces;
 using QuasaRia.Core.CommonInterfaces.Claims;
 using QuasaRia.Core.Contracts;
-using QuasaRia.Core.Olap.Connection;
 using QuasaRia.Core.Olap.DimensionSecurity;
 using QuasaRia.Core.Repository.Providers;
 using QuasaRia.Core.Repository.Providers.Security;
 using QuasaRia.Core.Security;
 using QuasaRia.Core.Security.Claims;
-using QuasaRia.Core.Security.SchemaSecurity;
 using QuasaRia.Core.Utilities;
 using Newtonsoft.Json;
 

@@ -106,5 +106,80 @@ namespace QuasaRia.Core.Repository.FileSystem.Providers
             }
             file.WriteAllText(path, jsonObject);
         }
+
+        /// <summary>
+        /// An object's path is its file: the folder path joined with its name.
+        /// </summary>
+        public override string GetPathByName<T>(string name, string repositoryFolderPath, IRepositoryUser user)
+        {
+            return Path.Combine(repositoryFolderPath, name);
+        }
+
+        /// <summary>
+        /// Every file directly in the folder, read as T; property filters are not supported.
+        /// </summary>
+        public override IEnumerable<T> GetAll<T>(string path, out IEnumerable<ValidationMessage> validationMessages, string propertyName = null, string propertyValue = null)
+        {
+            var items = new List<T>();
+            var messages = new List<ValidationMessage>();
+            var directory = IocContainer.Instance.Get<IDirectory>();
+            if (directory.Exists(path))
+            {
+                foreach (var filePath in directory.GetFiles(path))
+                {
+                    items.Add(Get<T>(filePath, null, out var fileMessages));
+                    messages.AddRange(fileMessages);
+                }
+            }
+            validationMessages = messages;
+            return items;
+        }
+
+        public override void RenameRepositoryObject(string path, string newName, IRepositoryUser user)
+        {
+            CheckNameContract(newName);
+            IocContainer.Instance.Get<IFile>().Move(path, Path.Combine(Path.GetDirectoryName(path), newName));
+        }
+
+        /// <summary>
+        /// Moves the file into the folder newPath, keeping its name.
+        /// </summary>
+        public override void MoveRepositoryObject(string path, string newPath, IRepositoryUser user)
+        {
+            IocContainer.Instance.Get<IFile>().Move(path, Path.Combine(newPath, Path.GetFileName(path)));
+        }
+
+        /// <summary>
+        /// Copies the file into the folder newPath, keeping its name.
+        /// </summary>
+        public override void CopyRepositoryObject(string path, string newPath, IRepositoryUser user)
+        {
+            IocContainer.Instance.Get<IFile>().Copy(path, Path.Combine(newPath, Path.GetFileName(path)));
+        }
+
+        public override IEnumerable<RepositoryObjectDescriptor> History(string path, IRepositoryUser user, bool includeSerializedObject, int version) => throw Unsupported("History");
+
+        public override RepositoryObjectDescriptor GetRepositoryObjectDescriptor(string path, bool includeSerializedObject) => throw Unsupported("Descriptors");
+
+        public override RepositoryObjectDescriptor GetRepositoryObjectDescriptor(string parentFolderPath, string objectName, bool includeSerializedObject) => throw Unsupported("Descriptors");
+
+        public override IEnumerable<RepositoryObjectDescriptor> GetRepositoryObjectDescriptors(IEnumerable<string> paths, bool includeSerializedObject) => throw Unsupported("Descriptors");
+
+        public override int GetRepositoryObjectMaxVersion() => throw Unsupported("Versions");
+
+        public override IEnumerable<RepositoryObjectDescriptor> FindRepositoryObjectsByType(string type, bool includeSerializedObject) => throw Unsupported("Descriptors");
+
+        public override void Import(IEnumerable<RepositoryObjectDescriptor> objects, IRepositoryUser user) => throw Unsupported("Import");
+
+        public override void UpdateLastAccessedDates(IEnumerable<string> ids) => throw Unsupported("Last Accessed Dates");
+
+        /// <summary>
+        /// Files carry no descriptors, versions or history: calls on them fail loudly, as the
+        /// repository's own unsupported providers do.
+        /// </summary>
+        private static NotSupportedException Unsupported(string feature)
+        {
+            return new NotSupportedException("FileSystemRepository does not support " + feature + ".");
+        }
     }
 }
