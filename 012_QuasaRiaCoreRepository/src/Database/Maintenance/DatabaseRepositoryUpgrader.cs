@@ -115,7 +115,7 @@ namespace QuasaRia.Core.Repository.Database.Maintenance
 							{
 								FolderContents contents = repository.Folders.ListContents(rootFolder.Id.ToString(), new SystemUser());
 								
-								SetPermissionsForEveryoneGroupsRecursive(contents, PermissionType.Write);
+								SetPermissionsForEveryoneGroupsRecursive(contents, PermissionType.CreateModify);
 
 								logger.LogInformation(string.Format("Finished setting permissions for the Everyone group on system folder '{0}'.", folderType));
 							}
@@ -291,7 +291,7 @@ namespace QuasaRia.Core.Repository.Database.Maintenance
 			{
 				if (!securityProvider.IsAMemberOfGroup(userDescriptor.Id, EveryoneGroup.EveryoneGroupId))
 				{
-					var relationship = new Relationship(EveryoneGroup.EveryoneGroupId, userDescriptor.Id, RelationshipType.RepositoryObjectToRepositoryObject);
+					var relationship = new Relationship(EveryoneGroup.EveryoneGroupId, userDescriptor.Id, RelationshipType.Member);
 					repository.Relationships.Create(relationship, systemUser, Comments);
 				}
 			}

@@ -38,7 +38,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
             var securityProvider = repository.RepositorySecurityProvider();
             // A unique list keeps the user and each group once even when the group tree reaches a
             // group by several paths.
-            var ids = new Collections.UniqueList<System.Guid>();
+            var ids = new QuasaRia.Core.Collections.UniqueList<System.Guid>();
             ids.Add(userId);
             // Every group the visitor reaches is collected and traversal always continues, so
             // nested group memberships are included.

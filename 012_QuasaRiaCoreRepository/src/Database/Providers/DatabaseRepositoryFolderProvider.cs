@@ -64,7 +64,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                             .SetDateModified(userFolder.DateModified)
                             .Update(connection, transaction);
                         Permission permission = new Permission();
-                        permission.PermissionType = PermissionType.Deny;
+                        permission.PermissionType = PermissionType.Denied;
                         permission.RepositoryObjectId = userFolder.Id;
                         permission.ModifiedBy = userFolder.ModifiedBy;
                         permission.DateModified = userFolder.DateModified;
@@ -76,7 +76,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                                          .SetRepositoryObjectId(userFolder.Id)
                                          .SetModifiedBy(createdBy.Name)
                                          .SetDateModified(DateTime.UtcNow)
-                                         .SetPermissionType(PermissionType.Deny)
+                                         .SetPermissionType(PermissionType.Denied)
                                          .Update(connection, transaction);
                         transaction.Commit();
                     } catch (Exception ex) {
@@ -100,7 +100,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
             PermissionType permissionType = repositorySecurityProvider.ObjectPermission(parentFolderGuid, user.Id);
             // This relies on PermissionType ordering, so any level below Modify may not create
             // folders here.
-            if (permissionType < PermissionType.Modify) {
+            if (permissionType < PermissionType.CreateModify) {
                 throw new RepositoryException(user.Name + " does not have permissions to alter this item", null, LogLevel.Warning);
             }
             RepositoryFolder createdFolder = null;
@@ -130,7 +130,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
             bool result = true;
             Guid folderGuid = Guid.Parse(folderId);
             RepositorySecurityProvider repositorySecurityProvider = this.repository.RepositorySecurityProvider();
-            if (!repositorySecurityProvider.HasPermission(user, folderGuid, PermissionType.Modify)) {
+            if (!repositorySecurityProvider.HasPermission(user, folderGuid, PermissionType.CreateModify)) {
                 throw new RepositoryException(user.Name + " does not have permissions to delete this item", null, LogLevel.Warning);
             }
             // Contents are listed as the system user so items the caller cannot read are still
@@ -254,10 +254,10 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                 throw new RepositoryException("Empty folder guid passed to Move.", null, LogLevel.Warning);
             }
             RepositorySecurityProvider securityProvider = this.repository.RepositorySecurityProvider();
-            if (!securityProvider.HasPermission(user, folderGuid, PermissionType.Modify)) {
+            if (!securityProvider.HasPermission(user, folderGuid, PermissionType.CreateModify)) {
                 throw new RepositoryException(user.Name + " does not have permissions to move this item.", null, LogLevel.Warning);
             }
-            if (!securityProvider.HasPermission(user, newParentGuid, PermissionType.Modify)) {
+            if (!securityProvider.HasPermission(user, newParentGuid, PermissionType.CreateModify)) {
                 throw new RepositoryException(user.Name + " does not have permissions to alter the target folder.", null, LogLevel.Warning);
             }
             RepositoryFolder folder = this.Get(path, user);
@@ -299,10 +299,10 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                 throw new RepositoryException("Empty folder guid passed to Copy.", null, LogLevel.Warning);
             }
             RepositorySecurityProvider securityProvider = this.repository.RepositorySecurityProvider();
-            if (!securityProvider.HasPermission(user, folderGuid, PermissionType.Modify)) {
+            if (!securityProvider.HasPermission(user, folderGuid, PermissionType.CreateModify)) {
                 throw new RepositoryException(user.Name + " does not have permissions to copy this item.", null, LogLevel.Warning);
             }
-            if (!securityProvider.HasPermission(user, newParentGuid, PermissionType.Modify)) {
+            if (!securityProvider.HasPermission(user, newParentGuid, PermissionType.CreateModify)) {
                 throw new RepositoryException(user.Name + " does not have permissions to alter the target folder.", null, LogLevel.Warning);
             }
             RepositoryFolder folder = this.Get(path, user);
@@ -342,7 +342,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
             if (folderGuid == Guid.Empty) {
                 throw new RepositoryException("Empty folder guid passed to Rename.", null, LogLevel.Warning);
             }
-            if (!this.repository.RepositorySecurityProvider().HasPermission(user, folderGuid, PermissionType.Modify)) {
+            if (!this.repository.RepositorySecurityProvider().HasPermission(user, folderGuid, PermissionType.CreateModify)) {
                 throw new RepositoryException(user.Name + " does not have permissions to alter this item", null, LogLevel.Warning);
             }
             // Passing null connection and transaction leaves the updater to run the rename outside
@@ -371,7 +371,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
             if (folderGuid == Guid.Empty) {
                 throw new RepositoryException("Empty folder guid passed to Edit.", null, LogLevel.Warning);
             }
-            if (!this.repository.RepositorySecurityProvider().HasPermission(user, folderGuid, PermissionType.Modify)) {
+            if (!this.repository.RepositorySecurityProvider().HasPermission(user, folderGuid, PermissionType.CreateModify)) {
                 throw new RepositoryException(user.Name + " does not have permissions to alter this item", null, LogLevel.Warning);
             }
             new RepositoryFolderUpdater(this.DatabaseConnection, folderGuid).SetName(name)
@@ -498,7 +498,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                         .SetDeletedBy(null)
                         .Update(connection, transaction);
             Permission clonePermission = new Permission {
-                                                            PermissionType = PermissionType.Deny,
+                                                            PermissionType = PermissionType.Denied,
                                                             RepositoryObjectId = folder.Id,
                                                             ModifiedBy = user.Name,
                                                             DateModified = DateTime.UtcNow,
@@ -515,7 +515,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
             if (folderCount > 0) {
                 // Permission is granted only when every folder id comes back from the check, so
                 // one refused folder makes the count differ and blocks the delete.
-                canDelete = securityProvider.HasPermission(user, contents.Folders.Select(f => f.Id), PermissionType.Modify).Count() == folderCount;
+                canDelete = securityProvider.HasPermission(user, contents.Folders.Select(f => f.Id), PermissionType.CreateModify).Count() == folderCount;
             }
             IEnumerator<RepositoryFolder> enumerator = contents.Folders.GetEnumerator();
             // The walk stops at the first refusal, so deeper folders are not listed once the
@@ -526,7 +526,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
             }
             int objectCount = contents.RepositoryObjects.Count();
             if (canDelete && objectCount > 0) {
-                canDelete = securityProvider.HasPermission(user, contents.RepositoryObjects.Select(o => o.Id), PermissionType.Modify).Count() == objectCount;
+                canDelete = securityProvider.HasPermission(user, contents.RepositoryObjects.Select(o => o.Id), PermissionType.CreateModify).Count() == objectCount;
             }
             return canDelete;
         }
@@ -764,7 +764,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                 List<RepositoryObjectDescriptor> copy = new List<RepositoryObjectDescriptor>(folderContents.RepositoryObjects.Count());
                 if (folderContents.RepositoryObjects.Any()) {
                     IEnumerable<Guid> ids = folderContents.RepositoryObjects.Select(r => r.Id);
-                    IEnumerable<Guid> canModify = securityProvider.HasPermission(user, ids, PermissionType.Modify);
+                    IEnumerable<Guid> canModify = securityProvider.HasPermission(user, ids, PermissionType.CreateModify);
                     copy.AddRange(folderContents.RepositoryObjects.Where(r => canModify.Contains(r.Id)));
                 }
                 this.RepositoryObjects = copy;

@@ -60,7 +60,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
             bool deleteSuccess = true;
             Guid id = Guid.Parse(repositoryObjectId);
 
-            if (!repository.RepositorySecurityProvider().HasPermission(user, id, PermissionType.Write))
+            if (!repository.RepositorySecurityProvider().HasPermission(user, id, PermissionType.CreateModify))
             {
                 throw new RepositoryException(user.Name + " does not have permissions to modify this item");
             }
@@ -651,7 +651,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
                 throw new RepositoryException($"Cannot copy: user '{user.Name}' does not have permission to read the source object with ID '{idToCopy}')");
             }
 
-            if (!repSecurityProvider.HasPermission(user, pathToCopyTo, PermissionType.Write))
+            if (!repSecurityProvider.HasPermission(user, pathToCopyTo, PermissionType.CreateModify))
             {
                 throw new RepositoryException($"Cannot copy: user '{user.Name}' does not have permission to create objects in the destination folder with ID '{pathToCopyTo}'");
             }
@@ -696,7 +696,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
             Guid id = Guid.Parse(path);
 
             //Check Write item
-            if (!repository.RepositorySecurityProvider().HasPermission(user, id, PermissionType.Write))
+            if (!repository.RepositorySecurityProvider().HasPermission(user, id, PermissionType.CreateModify))
             {
                 throw new RepositoryException(user.Name + " does not have permissions to alter this item");
             }
@@ -732,11 +732,11 @@ namespace QuasaRia.Core.Repository.Database.Providers
             // Check source item
             if (modifyingExistingSavedObject)
             {
-                if (!security.HasPermission(user, saveItem.Id, PermissionType.Write))
+                if (!security.HasPermission(user, saveItem.Id, PermissionType.CreateModify))
                     throw new RepositoryException(user.Name + " does not have permissions to modify this item");
             }
             //Check destination folder
-            else if (!security.HasPermission(user, new Guid(folderId), PermissionType.Write))
+            else if (!security.HasPermission(user, new Guid(folderId), PermissionType.CreateModify))
             {
                 throw new RepositoryException(user.Name + " does not have permissions to add to this folder");
             }
@@ -855,7 +855,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
                             {
                                 Permission permission = new Permission
                                 {
-                                    PermissionType = PermissionType.Administrator,
+                                    PermissionType = PermissionType.FullControl,
                                     RepositoryObjectId = saveItem.Id,
                                     ModifiedBy = user.Name,
                                     DateModified = DateTime.UtcNow,
@@ -1089,7 +1089,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
             Guid pathGuid = Guid.Parse(newPath);
 
             //Check Write item
-            if (!repository.RepositorySecurityProvider().HasPermission(user, id, PermissionType.Write))
+            if (!repository.RepositorySecurityProvider().HasPermission(user, id, PermissionType.CreateModify))
             {
                 throw new RepositoryException(user.Name + " does not have permissions to move this item.");
             }
