@@ -1,88 +1,89 @@
 using System;
-using System.Collections.Concurrent;
+using System.Runtime.Caching;
 
 namespace QuasaRia.Core.Caching
 {
     /// <summary>
-    /// A keyed in-memory cache that many threads may use at once. Entries added with Add expire a
-    /// fixed number of seconds after they were added; entries made by AddOrGetItem expire after
-    /// the given number of minutes without access.
+    /// An in-memory cache keyed by string whose entries expire a given number of seconds after
+    /// they are added. Null values are not stored.
     /// </summary>
     public class ThreadSafeMemoryCache : IDisposable
     {
-        private class Entry
+        private readonly object sync = new object();
+
+        private MemoryCache cache = new MemoryCache(Guid.NewGuid().ToString());
+
+        public void Add(string key, object value, int expirationSeconds)
         {
-            public object Value;
-            public DateTime Expires;
-            public TimeSpan Sliding;
+            if (value == null)
+            {
+                Remove(key);
+                return;
+            }
+
+            lock (sync)
+            {
+                cache.Set(key, value, DateTimeOffset.UtcNow.AddSeconds(expirationSeconds));
+            }
         }
 
-        private readonly ConcurrentDictionary<string, Entry> entries = new ConcurrentDictionary<string, Entry>();
-
-        /// <summary>
-        /// Adds or replaces the entry for the key; it expires expirySeconds from now.
-        /// </summary>
-        public void Add(string key, object value, int expirySeconds)
-        {
-            this.entries[key] = new Entry { Value = value, Expires = DateTime.UtcNow.AddSeconds(expirySeconds) };
-        }
-
-        /// <summary>
-        /// True with the value when an unexpired entry of type T is held for the key.
-        /// </summary>
         public bool TryGetValue<T>(string key, out T value)
         {
+            object item;
+            lock (sync)
+            {
+                item = cache.Get(key);
+            }
+
+            if (item is T typedItem)
+            {
+                value = typedItem;
+                return true;
+            }
+
             value = default(T);
-            if (!this.entries.TryGetValue(key, out Entry entry))
-            {
-                return false;
-            }
-            if (entry.Expires <= DateTime.UtcNow)
-            {
-                this.entries.TryRemove(key, out _);
-                return false;
-            }
-            if (entry.Sliding > TimeSpan.Zero)
-            {
-                entry.Expires = DateTime.UtcNow.Add(entry.Sliding);
-            }
-            if (!(entry.Value is T typed))
-            {
-                return false;
-            }
-            value = typed;
-            return true;
+            return false;
         }
 
         /// <summary>
-        /// Returns the held value for the key, or calls getItem and holds its result with a
-        /// sliding expiry of slidingExpirationMinutes.
+        /// Returns the cached value, or makes it with valueFunc and caches it.
         /// </summary>
-        public T AddOrGetItem<T>(string key, Func<T> getItem, int slidingExpirationMinutes)
+        public T AddOrGetItem<T>(string key, Func<T> valueFunc, int expirationSeconds)
         {
-            if (this.TryGetValue(key, out T value))
+            if (TryGetValue(key, out T value))
             {
                 return value;
             }
-            value = getItem();
-            var sliding = TimeSpan.FromMinutes(slidingExpirationMinutes);
-            this.entries[key] = new Entry { Value = value, Expires = DateTime.UtcNow.Add(sliding), Sliding = sliding };
+
+            value = valueFunc();
+            Add(key, value, expirationSeconds);
             return value;
         }
 
         public void Remove(string key)
         {
-            this.entries.TryRemove(key, out _);
+            lock (sync)
+            {
+                cache.Remove(key);
+            }
         }
 
         public void Clear()
         {
-            this.entries.Clear();
+            lock (sync)
+            {
+                var old = cache;
+                cache = new MemoryCache(Guid.NewGuid().ToString());
+                old.Dispose();
+            }
         }
 
         public void Dispose()
         {
-            this.entries.Clear();
+            lock (sync)
+            {
+                cache.Dispose();
+            }
         }
     }
 }
