@@ -10,7 +10,10 @@ namespace QuasaRia.Core.Repository
     /// </summary>
     public abstract class Repository : IQuasaRiaRepository
     {
-        public int RepositoryVersion { get; protected set; }
+        /// <summary>
+        /// The stored schema version; -1 until read, which marks a new, empty store.
+        /// </summary>
+        public int RepositoryVersion { get; protected set; } = -1;
 
         /// <summary>
         /// True when the stored version is the one this build requires.

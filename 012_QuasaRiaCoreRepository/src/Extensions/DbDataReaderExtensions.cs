@@ -62,6 +62,12 @@ namespace QuasaRia.Core.Extensions
             return value == DBNull.Value ? 0 : Convert.ToInt32(value);
         }
 
+        public static long GetInt64(this DbDataReader reader, string name)
+        {
+            object value = reader[name];
+            return value == DBNull.Value ? 0 : Convert.ToInt64(value);
+        }
+
         /// <summary>
         /// An enum stored as its number (or its name).
         /// </summary>

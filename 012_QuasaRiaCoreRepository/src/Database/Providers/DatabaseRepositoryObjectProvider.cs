@@ -277,8 +277,8 @@ namespace QuasaRia.Core.Repository.Database.Providers
 
                     if (propertySearch)
                     {
-                        this.CommandParameters.Properties.AddPropertyNameParameter(command, propertyNameParamName, propertyName);
-                        this.CommandParameters.Properties.AddPropertyValueParameter(command, propertyValueParamName, propertyValue);
+                        this.CommandParameters.Properties.AddPropertyNameParameter(command, "propertyName", propertyName);
+                        this.CommandParameters.Properties.AddPropertyValueParameter(command, "propertyValue", propertyValue);
                     }
 
                     connection.Open();

@@ -509,9 +509,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
                     command.Connection = connection;
                     connection.Open();
 
-                    // The cast expects the scalar to be boxed as an Int32; a provider that returns
-                    // the count as Int64 fails with InvalidCastException.
-                    result = (int)command.ExecuteScalar() > 0;
+                    result = Convert.ToInt32(command.ExecuteScalar()) > 0;
 
                     connection.Close();
                 }

@@ -1,0 +1,1 @@
+SELECT f.Id, f.Name, f.ParentId, f.Type, f.Version, f.Description, f.DateModified, f.ModifiedBy, f.Deleted, f.DateDeleted, f.DeletedBy FROM RepositoryFolder f WHERE f.Deleted = 0 AND f.Version = (SELECT MAX(v.Version) FROM RepositoryFolder v WHERE v.Id = f.Id);

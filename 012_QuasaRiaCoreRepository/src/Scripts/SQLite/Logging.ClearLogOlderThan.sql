@@ -1,0 +1,1 @@
+DELETE FROM RepositoryLog WHERE Date < datetime('now', @days || ' days');

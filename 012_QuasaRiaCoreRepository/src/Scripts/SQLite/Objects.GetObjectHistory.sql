@@ -1,0 +1,2 @@
+SELECT Id, Name, Type, Version, ModifiedBy, DateModified, Comments, SerializedObject, CompressedSerializedObject
+FROM RepositoryObject WHERE Id = @id ORDER BY Version DESC;

@@ -1,0 +1,1 @@
+SELECT r.Id FROM RepositoryObject r WHERE r.FolderId = @folderId AND r.Name = @name AND r.Type = @type AND r.Deleted = 0 AND r.Version = (SELECT MAX(v.Version) FROM RepositoryObject v WHERE v.Id = r.Id);

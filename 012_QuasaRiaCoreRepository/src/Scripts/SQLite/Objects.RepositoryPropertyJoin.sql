@@ -1,0 +1,1 @@
+INNER JOIN RepositoryObjectProperty rop ON rop.RepositoryObjectId = r.Id AND rop.PropertyName = {0} AND rop.PropertyValue = {1}

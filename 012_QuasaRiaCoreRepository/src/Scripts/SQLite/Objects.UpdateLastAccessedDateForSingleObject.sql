@@ -1,0 +1,1 @@
+UPDATE RepositoryObject SET DateLastAccessed = datetime('now') WHERE Id = @id;

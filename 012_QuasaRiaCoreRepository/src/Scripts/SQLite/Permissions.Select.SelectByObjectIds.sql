@@ -1,0 +1,1 @@
+SELECT Id, RepositoryObjectId, UserGroupId, PermissionType, Version, DateModified, ModifiedBy, Deleted, DateDeleted, DeletedBy, Comments FROM RepositoryPermission WHERE RepositoryObjectId IN ({0});

@@ -1,0 +1,1 @@
+DELETE FROM RepositoryObjectProperty WHERE RepositoryObjectId = @id;

@@ -1,0 +1,1 @@
+SELECT RepositoryObjectId, PropertyName, PropertyValue FROM RepositoryObjectProperty WHERE RepositoryObjectId IN ({0});

@@ -1,0 +1,1 @@
+INSERT INTO RepositoryObjectProperty (RepositoryObjectId, PropertyName, PropertyValue) VALUES

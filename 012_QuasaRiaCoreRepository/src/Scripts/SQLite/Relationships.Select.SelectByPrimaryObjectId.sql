@@ -1,0 +1,1 @@
+SELECT Id, PrimaryRepositoryObjectId, ForeignRepositoryObjectId, RelationshipType, Version, DateModified, ModifiedBy, Deleted, DateDeleted, DeletedBy, Comments FROM RepositoryRelationship WHERE PrimaryRepositoryObjectId = @primaryRepositoryObjectId;

@@ -1,0 +1,1 @@
+UPDATE ScheduledWorkflowResult SET Status = @NewStatus WHERE Status = @Status;

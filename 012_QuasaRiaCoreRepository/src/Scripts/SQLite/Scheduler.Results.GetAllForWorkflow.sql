@@ -1,0 +1,1 @@
+SELECT Id, ScheduledWorkflowId, DateScheduled, DateFinished, Status, SerializedWorkflow, SchedulerService, RunNow FROM ScheduledWorkflowResult WHERE ScheduledWorkflowId = @ScheduledWorkflowId ORDER BY DateScheduled DESC;

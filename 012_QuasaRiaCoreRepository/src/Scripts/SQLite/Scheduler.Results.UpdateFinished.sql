@@ -1,0 +1,1 @@
+UPDATE ScheduledWorkflowResult SET DateFinished = @DateFinished, Status = @Status WHERE Id = @id;

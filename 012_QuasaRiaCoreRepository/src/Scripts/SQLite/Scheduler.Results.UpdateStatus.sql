@@ -1,0 +1,1 @@
+UPDATE ScheduledWorkflowResult SET Status = @Status WHERE Id = @id;

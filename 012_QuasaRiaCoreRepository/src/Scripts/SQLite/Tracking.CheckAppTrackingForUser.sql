@@ -1,0 +1,1 @@
+SELECT Key FROM UserTracking WHERE UserId = @userId AND Value = 'App';

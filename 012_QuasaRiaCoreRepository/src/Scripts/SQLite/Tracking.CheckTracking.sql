@@ -1,0 +1,1 @@
+SELECT Value FROM UserTracking WHERE UserId = @userId AND Key = @key;

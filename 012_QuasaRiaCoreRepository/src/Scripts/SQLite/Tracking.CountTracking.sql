@@ -1,0 +1,1 @@
+SELECT CAST(COUNT(*) AS TEXT) FROM UserTracking WHERE Key = @key;

@@ -1,0 +1,1 @@
+SELECT UserId, Key FROM UserTracking WHERE Value = 'App';

@@ -1,0 +1,1 @@
+INSERT OR REPLACE INTO UserTracking (UserId, Key, Value) VALUES (@userId, @key, @value);
