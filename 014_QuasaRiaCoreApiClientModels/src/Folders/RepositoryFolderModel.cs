@@ -1,9 +1,7 @@
 using QuasaRia.Core.ApiClient.Models.Permissions;
 using QuasaRia.Core.ClassMappings;
-using QuasaRia.Core.Collections.Extensions;
 using QuasaRia.Core.CommonInterfaces;
 using QuasaRia.Core.Extensions;
-using QuasaRia.Core.Newtonsoft;
 using QuasaRia.Core.Repository;
 using QuasaRia.Core.Repository.Folders;
 using Newtonsoft.Json;
