@@ -3,29 +3,28 @@ using System;
 namespace QuasaRia.Core.Extensions
 {
     /// <summary>
-    /// Moves schedule times between UTC and the wall-clock time of a time zone.
+    /// Converts between UTC and the wall-clock time of a time zone.
     /// </summary>
     public static class DateTimeExtensions
     {
         /// <summary>
-        /// The wall-clock time in the zone at the given UTC time.
+        /// The wall-clock time in timeZone of a UTC time (the value's own kind is ignored).
         /// </summary>
-        public static DateTime ConvertUtcToTimeZone(this DateTime utcTime, TimeZoneInfo timeZone)
+        public static DateTime ConvertUtcToTimeZone(this DateTime utcDateTime, TimeZoneInfo timeZone)
         {
-            return TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(utcTime, DateTimeKind.Utc), timeZone);
+            return TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(utcDateTime, DateTimeKind.Utc), timeZone);
         }
 
         /// <summary>
-        /// The UTC time of a wall-clock time in the zone; a time the zone skips (daylight saving)
-        /// throws.
+        /// The UTC time of a wall-clock time in timeZone (the value's own kind is ignored).
         /// </summary>
-        public static DateTime ConvertToUtc(this DateTime timeInZone, TimeZoneInfo timeZone)
+        public static DateTime ConvertToUtc(this DateTime dateTime, TimeZoneInfo timeZone)
         {
-            return TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(timeInZone, DateTimeKind.Unspecified), timeZone);
+            return TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(dateTime, DateTimeKind.Unspecified), timeZone);
         }
 
         /// <summary>
-        /// The same time with seconds and smaller parts dropped.
+        /// The time with its seconds and smaller parts dropped; the kind is kept.
         /// </summary>
         public static DateTime TruncateToMinutes(this DateTime dateTime)
         {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace QuasaRia.Tests.Scheduler
 {
-    [Collection("Static IoC container")]
+    [Collection("IocContainer")]
     public class RecurranceTests
     {
         private class FixedClock : ICurrentDateProvider

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace QuasaRia.Tests.Core.IoC
 {
-    [Collection("Static IoC container")]
+    [Collection("IocContainer")]
     public class IocContainerTests
     {
         private class Service
