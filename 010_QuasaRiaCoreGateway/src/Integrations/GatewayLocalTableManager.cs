@@ -10,7 +10,6 @@ using QuasaRia.Core.Catalog;
 using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities;
 using QuasaRia.Core.Collections;
 using QuasaRia.Core.Data;
-using QuasaRia.Core.Data.Configuration;
 using QuasaRia.Core.Data.Connections.DatabaseConnections.SqlServer;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway.Models;

@@ -14,7 +14,6 @@ using QuasaRia.Core.Data.Connections.DatabaseConnections.SqlServer;
 using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities;
 using QuasaRia.Core.Data.Parameters;
 using QuasaRia.Core.IoC;
-using QuasaRia.Core.IoC.IocCompatibility;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
