@@ -6,7 +6,6 @@ using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Members.Calculations;
 using QuasaRia.Core.Olap.Elements.Members.Data;
 using QuasaRia.Core.Olap.Elements.Members.Data.Values;
-using QuasaRia.Core.Olap.Elements.Members.GeneratedNumbers;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Repository;
 using Humanizer;

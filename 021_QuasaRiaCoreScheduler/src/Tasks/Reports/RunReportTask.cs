@@ -18,7 +18,6 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;
 using QuasaRia.Core.Contracts;
-using QuasaRia.Core.Olap.Licencing;
 
 namespace QuasaRia.Core.Scheduler.Tasks.Reports
 {
