@@ -74,9 +74,8 @@ namespace QuasaRia.Core.Olap.Schema
 
 		public override int GetHashCode()
 		{
-			// Name is hashed with its case as written, so two identifiers that are equal ignoring
-			// case can still hash differently.
-			return HashCodeGenerator.Generate(new object[] { Name, Version }, 1);
+			// Name is hashed without regard to case, in line with Equals.
+			return HashCodeGenerator.Generate(new object[] { Name?.ToUpperInvariant(), Version }, 1);
 		}
 
 		#region ICloneable Members
