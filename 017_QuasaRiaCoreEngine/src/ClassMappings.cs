@@ -6,7 +6,6 @@ using QuasaRia.Core.Catalog.NonSerializedObjects;
 using QuasaRia.Core.Catalog.NonSerializedObjects.Attributes;
 using QuasaRia.Core.Catalog.NonSerializedObjects.Attributes.MeasureGroups;
 using QuasaRia.Core.Catalog.SerializedObjects;
-using QuasaRia.Core.Catalog.SerializedObjects.Cubes;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.Lookups;
 using QuasaRia.Core.Catalog.SerializedObjects.Hierarchies;

@@ -13,7 +13,6 @@ using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Members.Calculations;
 using QuasaRia.Core.Olap.Elements.Members.Hierarchies;
-using QuasaRia.Core.Olap.Elements.Properties;
 using QuasaRia.Core.Olap.Elements.Tuples;
 using QuasaRia.Core.Olap.Reports.Sorting;
 

@@ -41,7 +41,6 @@ using QuasaRia.Core.Olap.Elements.Members.Data.Values;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Elements.Tuples;
 using QuasaRia.Core.Olap.Reports.Calculations;
-using QuasaRia.Core.Olap.Reports.Calculations.Processors;
 using QuasaRia.Core.Olap.Reports.Progress;
 using QuasaRia.Core.Olap.Schema;
 using QuasaRia.Core.Olap.Schema.DataDictionary;

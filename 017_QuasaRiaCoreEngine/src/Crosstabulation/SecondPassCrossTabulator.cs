@@ -20,7 +20,6 @@ using QuasaRia.Core.Olap.Elements.Members.Hierarchies;
 using QuasaRia.Core.Olap.Elements.Members.Scoped;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Elements.Tuples;
-using QuasaRia.Core.Olap.Members.Scoped;
 using QuasaRia.Core.Olap.Reports.Results.Grid;
 using QuasaRia.Core.Olap.Reports.Results.Grouping;
 using QuasaRia.Core.Reports.Olap;

@@ -1,16 +1,12 @@
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex.Errors;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.PriteNex.Models;
-using QuasaRia.Core.Data.Connections.DataSources.ExpressionParsing;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.Olap;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Dimensions.Attributes;
 using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Reports;
-using QuasaRia.Core.Olap.Reports.Dsl;
-using QuasaRia.Core.Olap.Reports.Parsing;
-using QuasaRia.Core.Olap.Reports.Sources;
 using System;
 using System.Collections.Generic;
 using System.Linq;

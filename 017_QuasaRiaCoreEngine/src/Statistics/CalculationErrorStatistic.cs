@@ -1,5 +1,4 @@
 using System.Linq;
-using QuasaRia.Core.Errors;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.Logging;
 using QuasaRia.Core.Statistics;

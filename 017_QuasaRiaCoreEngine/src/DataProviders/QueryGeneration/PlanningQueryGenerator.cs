@@ -18,7 +18,6 @@ using QuasaRia.Core.Olap.Elements.Hierarchies;
 using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Members.Data.Values;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
-using QuasaRia.Core.Olap.Queries;
 using QuasaRia.Core.Olap.Selections;
 using QuasaRia.Core.Reports.Olap;
 

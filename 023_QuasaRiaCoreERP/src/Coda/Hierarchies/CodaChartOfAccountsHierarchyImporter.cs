@@ -6,14 +6,12 @@ using QuasaRia.Core.Olap.Exceptions;
 using QuasaRia.Core.Olap.DataProviders;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Parameters;
-using QuasaRia.Core.Framework.Configuration.LegacyConfigurationManager;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
 using QuasaRia.Core.ERP.Generic.Hierarchies;
-using QuasaRia.Core.Olap.Elements.Dimensions.Builtin;
 using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders;
 using Humanizer;
 

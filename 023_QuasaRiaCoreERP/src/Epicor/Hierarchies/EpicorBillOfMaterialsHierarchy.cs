@@ -12,7 +12,6 @@ using QuasaRia.Core.Olap.DataProviders;
 using QuasaRia.Core.Olap.Selections;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.IoC;
-using QuasaRia.Core.Json;
 using QuasaRia.Core.Utilities;
 using Newtonsoft.Json;
 using System;

@@ -12,7 +12,6 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.EpicorServiceLayer
     using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor;
     using QuasaRia.Core.Data.Entities;
     using QuasaRia.Core.Data.Parameters;
-    using QuasaRia.Core.Data.Tables;
     using QuasaRia.Core.Olap.Elements.Members.Connections;
 
     /// <summary>

@@ -7,8 +7,6 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.EpicorServiceLayer
     using QuasaRia.Core.Contracts;
     using QuasaRia.Core.Data.Columns;
     using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources;
-    using QuasaRia.Core.Data.Conversion;
-    using QuasaRia.Core.Data.Tables;
     using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySpecs.Dimensions;
     using QuasaRia.Core.Extensions;
 

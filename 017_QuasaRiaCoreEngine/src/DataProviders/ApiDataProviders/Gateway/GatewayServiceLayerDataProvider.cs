@@ -6,7 +6,6 @@ using Newtonsoft.Json.Linq;
 
 using QuasaRia.Core.Catalog;
 using QuasaRia.Core.Contracts;
-using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Base;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway.Models;
 using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGeneration;

@@ -10,7 +10,6 @@ using QuasaRia.Core.Catalog;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Reports.Results.Grid;
-using QuasaRia.Core.Data.Variants;
 using DataCell = QuasaRia.Core.Reports.Olap.Results.DataCell;
 using QuasaRia.Core.Olap.Elements.Members.Data.Values;
 using QuasaRia.Core.Olap.Elements.Dimensions.Attributes;
@@ -35,8 +34,6 @@ using QuasaRia.Core.Olap;
 using QuasaRia.Core.Olap.DataProviders;
 using QuasaRia.Core.Olap.Elements.Dimensions.Planning;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
-using QuasaRia.Core.Data.Entities.Generic;
-using QuasaRia.Core.Data.Entities.Special;
 
 namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.Planning
 {

@@ -7,7 +7,6 @@ using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Factories;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Where;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Where.Conjunctions;
-using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Where.Conjunctions.Strategies;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Dimensions.Attributes;
 using QuasaRia.Core.Olap.Elements.Dimensions.Variables;
@@ -19,10 +18,7 @@ using QuasaRia.Core.Olap.Elements.Members.Scoped.Ranges;
 using QuasaRia.Core.Olap.Elements.Members.Scoped.WildCards;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Selections;
-using QuasaRia.Core.Olap.Utils;
 using QuasaRia.Core.Collections;
-using QuasaRia.Core.Diagnostics;
-using QuasaRia.Core.Olap.ExceptionHandling;
 using System;
 
 namespace QuasaRia.Core.Engine.DataProviders.Sql.QueryGeneration

@@ -5,9 +5,7 @@ using QuasaRia.Core.Olap.Elements.Hierarchies;
 using QuasaRia.Core.Olap.Exceptions;
 using QuasaRia.Core.Olap.DataProviders;
 using QuasaRia.Core.Data;
-using QuasaRia.Core.Framework.Configuration.LegacyConfigurationManager;
 using QuasaRia.Core.ERP.Generic.Hierarchies;
-using QuasaRia.Core.Olap.Elements.Dimensions.Builtin;
 using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders;
 
 namespace QuasaRia.Core.ERP.Coda.Hierarchies.v12x

@@ -1,14 +1,11 @@
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities;
 using QuasaRia.Core.Olap.DataProviders;
-using QuasaRia.Core.Olap.Elements.Dimensions.Builtin;
-using QuasaRia.Core.Olap.QueryManagement;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Parameters;
 using System;
 using System.Linq;
 using System.Threading;
-using QuasaRia.Core.Data.Interfaces;
 using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders;
 using QuasaRia.Core.Engine.DataProviders.ApiDataProviders.EpicorServiceLayer;
 

@@ -1,4 +1,3 @@
-using QuasaRia.Core.Olap.DataAccess.Caches.DimensionMemberDataCaches;
 using QuasaRia.Core.Olap.DataProviders;
 
 namespace QuasaRia.Core.ERP.Epicor.DataDictionary.v9x

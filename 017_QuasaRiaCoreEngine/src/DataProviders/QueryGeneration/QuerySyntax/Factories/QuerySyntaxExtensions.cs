@@ -1,7 +1,6 @@
 using QuasaRia.Core.Data.Connections.DataSources;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor;
-using QuasaRia.Core.Data.Connections.DatabaseConnections.Sql;
 using QuasaRia.Core.Data.Connections.DatabaseConnections;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex;
 using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.SqlQuerySyntax;

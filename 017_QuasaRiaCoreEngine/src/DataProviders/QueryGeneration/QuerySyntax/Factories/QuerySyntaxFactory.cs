@@ -3,15 +3,11 @@ using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Relationships;
 using QuasaRia.Core.Data.Columns;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Dimensions.Attributes;
-using QuasaRia.Core.Olap.Elements.Measures;
-using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGeneration.DataTypes;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Factories.Columns;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Factories.Joins;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Factories.Where;
-using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGeneration.QuerySpecs.AdditionalData;
 using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGeneration.QuerySpecs;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySpecs.Dimensions;
-using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySpecs.Attributes.Column;
 
 namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Factories
 {

@@ -6,8 +6,6 @@ using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Columns;
 using QuasaRia.Core.Data.Connections.DataSources;
 using QuasaRia.Core.Data.Entities;
-using QuasaRia.Core.Data.Filters;
-using QuasaRia.Core.Data.Sorting;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Columns;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Where;
 using QuasaRia.Core.Data.Parameters;

@@ -1,8 +1,6 @@
 namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Epicor.EpicorQuerySyntax.Factories
 {
     using QuasaRia.Core.Contracts;
-    using QuasaRia.Core.Data.Connections.Tables.Epicor;
-    using QuasaRia.Core.Data.Expressions;
     using QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Epicor.EpicorQuerySyntax;
     using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGeneration.QuerySpecs;
     using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.SqlQuerySyntax.Factories.Columns;

@@ -5,7 +5,6 @@ using QuasaRia.Core.Olap.Elements.Members.Scoped.WildCards;
 using QuasaRia.Core.Olap.Elements.Dimensions.Attributes;
 using QuasaRia.Core.Data.Columns;
 using QuasaRia.Core.Olap.Elements.Dimensions;
-using QuasaRia.Core.Olap.Elements.Measures;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Data.Entities;
 using QuasaRia.Core.Data.Parameters;

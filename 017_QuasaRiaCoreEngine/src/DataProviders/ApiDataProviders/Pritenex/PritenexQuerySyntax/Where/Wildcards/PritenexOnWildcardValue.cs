@@ -4,7 +4,7 @@ using QuasaRia.Core.Data.Connections.DataSources;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex;
 using QuasaRia.Core.Data.Parameters;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Factories;
-using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Where.Wildcards;
+using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Where;
 using QuasaRia.Core.Olap.Elements.Members.Scoped.WildCards;
 
 namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Pritenex.PritenexQuerySyntax.Where.Wildcards

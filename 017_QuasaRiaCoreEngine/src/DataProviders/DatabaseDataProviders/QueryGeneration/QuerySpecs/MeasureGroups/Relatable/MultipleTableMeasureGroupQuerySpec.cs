@@ -6,7 +6,6 @@ using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks.Criteria;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatable;
-using QuasaRia.Core.Catalog.SerializedObjects.Selections;
 using QuasaRia.Core.Collections;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Data;

@@ -8,7 +8,6 @@ using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatable;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Standalone;
-using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Standalone.Fact;
 using QuasaRia.Core.Collections;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGeneration.QuerySpecs.Helpers;
@@ -92,7 +91,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
                 primaryQuerySpec.RegisterChildQuerySpec(foreignQuerySpec, relationship, schema.CatalogProvider);
             }
         }
-        public override void AddToQuery(QuerySyntax.SelectQuery query, QueryProperties properties)
+        public override void AddToQuery(SelectQuery query, QueryProperties properties)
         {
             // The primary spec writes the base query first, so the foreign join added next has a
             // table to attach to.
@@ -130,7 +129,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
             primaryQuerySpec.AddRelevantDimensionsToSelectColumns(dimensions);
             foreignQuerySpec?.AddRelevantDimensionsToSelectColumns(dimensions);
         }
-        public override void AddSelectColumns(QuerySyntax.SelectQuery query, QueryProperties properties)
+        public override void AddSelectColumns(SelectQuery query, QueryProperties properties)
         {
             primaryQuerySpec.AddSelectColumns(query, properties);
             foreignQuerySpec?.AddSelectColumns(query, properties);
