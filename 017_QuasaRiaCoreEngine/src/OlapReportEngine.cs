@@ -99,7 +99,7 @@ namespace QuasaRia.Core.Engine
                 // An across-axis dimension with no value columns has nothing to pivot into. The
                 // engine is skipped, but the result view is still refreshed and the statistics
                 // recorded below.
-                if (spec.AcrossAxisDimensions.Any() && !spec.ColumnDefinitions.Any(c => c.ColumnType == ColumnType.ValueColumn))
+                if (spec.AcrossAxisDimensions.Any() && !spec.ColumnDefinitions.Any(c => c.ColumnType == ColumnType.Value))
                 {
                     logger.LogDebug("There are no value columns however there are dimensions on the across axis, the report will not be run. Use less restrictive filter criteria so that value columns can be generated.");
                 }
@@ -152,8 +152,8 @@ namespace QuasaRia.Core.Engine
                                 // never change the data that is returned. With
                                 // CalculationIterations = 1 the real objects are used directly and
                                 // nothing is cloned.
-                                var iterationTupleCache = iteration == CalculationIterations -1 ? tupleCache : tupleCache.Clone();
-                                var iterationQueryResult = iteration == CalculationIterations - 1 ? result : result.Clone();
+                                var iterationTupleCache = iteration == CalculationIterations -1 ? tupleCache : (ConsolidatingTupleCache)tupleCache.Clone();
+                                var iterationQueryResult = iteration == CalculationIterations - 1 ? result : (OlapQueryResult)result.Clone();
                                 var calcEngine = new CalculationEngine(
                                                         cancellationToken,
                                                         iterationTupleCache,
@@ -567,7 +567,7 @@ namespace QuasaRia.Core.Engine
                 bool addColumnToResult = true;
                 // With no data, value columns are omitted only when columns without data are
                 // hidden. Non-value columns are always added.
-                if (colDef.ColumnType == ColumnType.ValueColumn && spec.HideColumnsWithoutData)
+                if (colDef.ColumnType == ColumnType.Value && spec.HideColumnsWithoutData)
                 {
                     //Don't add value columns if we had no data to return.
                     addColumnToResult = false;

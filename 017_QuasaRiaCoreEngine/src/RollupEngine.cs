@@ -86,9 +86,9 @@ namespace QuasaRia.Core.Engine
 
                 foreach (ColumnDefinition column in columnDefinitions)
                 {
-                    // Only ColumnRollupTotal columns take part in the cartesian product with row
+                    // Only value columns take part in the cartesian product with row
                     // subtotals.
-                    if (column.ColumnType == ColumnType.ColumnRollupTotal)
+                    if (column.ColumnType == ColumnType.Value)
                     {
                         distinctAcrossTuples.Add(new TypedOlapTuple<Member>(column.Tuple.Cast<Member>()));
                     }
@@ -368,16 +368,16 @@ namespace QuasaRia.Core.Engine
                     // used.
                     Aggregation aggregationForMeasureMember = measures != null
                         ? level.GetAggregationForMeasureMember(measures)
-                        : Aggregation.Aggregate;
+                        : Aggregation.Sum;
 
-                    // Ignore means no cell is written at all, which is different from storing a
+                    // None means no cell is written at all, which is different from storing a
                     // zero.
-                    if (aggregationForMeasureMember != Aggregation.Ignore)
+                    if (aggregationForMeasureMember != Aggregation.None)
                     {
                         // Stays zero when the lookup or the related rows give nothing, so a zero
                         // cell is still stored.
                         decimal valueResult = default(Decimal);
-                        if (aggregationForMeasureMember == Aggregation.Aggregate)
+                        if (aggregationForMeasureMember == Aggregation.Sum)
                         {
                             var valueOfTuple = tupleCache.ValueForTuple(tupleBase, false);
 
@@ -452,8 +452,8 @@ namespace QuasaRia.Core.Engine
                                         valueResult = decimalValues.Max(); break;
                                     case Aggregation.Average:
                                         valueResult = decimalValues.Average(); break;
-                                    case Aggregation.DistinctCount:
-                                        // DistinctCount counts the distinct keys left after
+                                    case Aggregation.Count:
+                                        // Count counts the distinct keys left after
                                         // consolidation, not distinct values; for example keys
                                         // holding 5, 5 and 7 give 3.
                                         valueResult = decimalValues.Count(); break;

@@ -523,7 +523,7 @@ namespace QuasaRia.Core.Engine.Calculations
                 }
                 cancellationToken.ThrowIfCancellationRequested();
 
-                CalculationStatistic.CalculationPass pass = postRollupPass ? CalculationStatistic.CalculationPass.PostRollup : CalculationStatistic.CalculationPass.PreRollup;
+                CalculationStatistic.CalculationPass pass = postRollupPass ? CalculationStatistic.CalculationPass.Second : CalculationStatistic.CalculationPass.First;
                 calcStatistics.Add(
                     new CalculationStatistic
                     {
@@ -690,14 +690,12 @@ namespace QuasaRia.Core.Engine.Calculations
                 // Cell calcs with no operands are skipped without evaluation.
                 if (cellCalc.ValueOperands.Any())
                 {
-                    Variant calcResult = processor.Evaluate(cellCalc, ref error);
-                    // The error object is passed by reference and never reset inside the loop, so
-                    // once set it is recorded again for each later cell.
+                    Variant calcResult = processor.Evaluate(cellCalc, out error);
                     if (error != null)
                     {
                         calcStatistics.Add(new CalculationErrorStatistic
                         {
-                            ExecutionPass = postRollupPass ? CalculationErrorStatistic.CalculationPass.PostRollup : CalculationErrorStatistic.CalculationPass.PreRollup,
+                            ExecutionPass = postRollupPass ? CalculationErrorStatistic.CalculationPass.Second : CalculationErrorStatistic.CalculationPass.First,
                             CalculationUniqueName = calcMember.UniqueName,
                             Error = error
                         });

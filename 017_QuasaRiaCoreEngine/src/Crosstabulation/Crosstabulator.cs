@@ -24,7 +24,7 @@ namespace QuasaRia.Core.Engine.Crosstabulation
             Variant value;
             // A null from the cache means no value for the tuple, and the cell becomes
             // Variant.Null rather than zero.
-            decimal? cacheValue = tupleCache.ValueForTuple(tuple);
+            decimal? cacheValue = tupleCache.ValueForTuple(tuple, true);
             if (cacheValue != null)
             {
                 // Only the first measure in the tuple decides whether the value is treated as a

@@ -102,7 +102,7 @@ namespace QuasaRia.Core.Engine.Crosstabulation
             GenerateColumnHeaders(reportSpec, queryResult);
 
             //Mark data column headers to not have values
-            columnHeadersByTuple.Values.Where(c => c.CellType == CellType.Data).ForEach(c => { c.ColumnHasData = false; });
+            columnHeadersByTuple.Values.Where(c => c.CellType == CellType.Value).ForEach(c => { c.ColumnHasData = false; });
 
             switch (reportSpec.ActiveHierarchy)
             {
@@ -404,7 +404,7 @@ namespace QuasaRia.Core.Engine.Crosstabulation
                 }
             }
 
-            return new DataCell(new OlapTuple(tupleForValue)) { CellType = CellType.Data, Value = value };
+            return new DataCell(new OlapTuple(tupleForValue)) { CellType = CellType.Value, Value = value };
         }
 
         private void CrossTabulateBillOfMaterialsHierarchy(BillOfMaterialsHierarchy hierarchy)
@@ -439,6 +439,15 @@ namespace QuasaRia.Core.Engine.Crosstabulation
 
                 CrossTabulateHierarchyNodeRecursive(node, null, args);
             }
+        }
+
+        /// <summary>
+        /// Adds the row of one bill-of-materials node, its children's rows first through the
+        /// normal node handling; returns whether data was added.
+        /// </summary>
+        private bool CrossTabulateHierarchyNodeRecursive(ParentChildNode node, ParentChildHierarchyRuntimeData parentHierarchyData, HierarchyCrossTabulationArgs args)
+        {
+            return CrossTabulateNormalHierarchyNode(node, parentHierarchyData, args);
         }
 
         private bool CrossTabulateNormalHierarchyNode(ParentChildNode node, ParentChildHierarchyRuntimeData parentHierarchyData, HierarchyCrossTabulationArgs args)

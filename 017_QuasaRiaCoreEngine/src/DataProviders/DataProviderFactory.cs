@@ -7,12 +7,14 @@ using QuasaRia.Core.Data.Connections.DataSources;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.SapBusinessOneServiceLayer;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDatabaseConnections;
 using QuasaRia.Core.Data.Connections.DatabaseConnections;
 using QuasaRia.Core.Engine.DataProviders;
 using QuasaRia.Core.Engine.DataProviders.ApiDataProviders.EpicorServiceLayer;
 using QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Pritenex;
 using QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gateway;
+using QuasaRia.Core.Engine.DataProviders.ApiDataProviders.SapBusinessOneServiceLayer;
 using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders;
 using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.Planning;
 using QuasaRia.Core.Engine.DataProviders.Planning;
@@ -83,6 +85,11 @@ namespace QuasaRia.Core.Engine.DataProviders
             if(dataSource is EpicorServiceLayerDataSource epicorDataSource)
             {
                 dataProvider = new EpicorServiceLayerDataProvider(connectionMember, connectionName, epicorDataSource, catalogProvider);
+            }
+
+            if (dataSource is SapB1ServiceLayerDataSource sapB1DataSource)
+            {
+                dataProvider = new SapB1ServiceLayerDataProvider(connectionMember, connectionName, sapB1DataSource, catalogProvider);
             }
 
             // Any source type not matched above ends up here and throws, so adding a new source

@@ -128,7 +128,7 @@ namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration
                 var catalogDim = Schema.CatalogProvider.Dimension(dataDimension.UniqueName.ToName());
                 if (catalogDim != null)
                 {
-                    var dimQuerySpec = QuerySpecHelper.CreateDimensionQuerySpec(catalogDim, dataDimension, spec, Schema, dataSource.QuerySyntax(), true, null, null, spec.IsSchemaQuery);
+                    var dimQuerySpec = QuerySpecHelper.CreateDimensionQuerySpec(catalogDim, dataDimension, spec, Schema, dataSource.QuerySyntax(), true, null, null, spec.IsSchemaQuery, null);
                     // The cube name is only a placeholder handed to the dependency calculation,
                     // since this path has no cube.
                     const string mockCube = "MockCube";

@@ -50,7 +50,7 @@ namespace QuasaRia.Core.ERP.Coda.Hierarchies
       {
         // Create hierarchy
         var uhierarchy = new ParentChildHierarchy(dimension);
-        uhierarchy.DefaultExpandCollapseBehavior = DefaultExpandCollapseBehavior.CollapsedWithChildren;
+        uhierarchy.DefaultExpandCollapseBehavior = DefaultExpandCollapseBehavior.Collapsed;
         uhierarchy.UniqueName = dimension.CreateChildUniqueName(hierarchy.HierarchyCode);
         // A single root captioned with the pluralized dimension caption, such as "Accounts" for
         // "Account".

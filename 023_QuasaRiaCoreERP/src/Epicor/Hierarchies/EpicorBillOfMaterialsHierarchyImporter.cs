@@ -193,7 +193,7 @@ Drilling to this report will then work.");
                     UniqueName = dimension.CreateChildUniqueName(hierarchyUniqueName),
                     ImportArguments = clonedArgs,
                     ParentFirst = true,
-                    DefaultExpandCollapseBehavior = DefaultExpandCollapseBehavior.PersistState,
+                    DefaultExpandCollapseBehavior = DefaultExpandCollapseBehavior.Expanded,
                 };
 
                 hierarchy.AddLevelOneFormat();
@@ -251,7 +251,7 @@ Drilling to this report will then work.");
             var node = new ParentChildNode()
             {
                 NodeType = HierarchyNodeType.Data,
-                AggregationOperator = HierarchyAggregation.Sum
+                AggregationOperator = HierarchyAggregation.Plus
             };
 
             node.SetHierarchy(hierarchy);

@@ -70,7 +70,7 @@ namespace QuasaRia.Core.ERP.Epicor.Hierarchies
 
                 var hierarchy = new ParentChildHierarchy(dimension)
                 {
-                    DefaultExpandCollapseBehavior = DefaultExpandCollapseBehavior.ExpandAll,
+                    DefaultExpandCollapseBehavior = DefaultExpandCollapseBehavior.Expanded,
                     UniqueName = dimension.CreateChildUniqueName(hierarchyMeta.Caption)
                 };
 

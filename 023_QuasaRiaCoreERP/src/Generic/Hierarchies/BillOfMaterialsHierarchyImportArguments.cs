@@ -11,7 +11,7 @@ namespace QuasaRia.Core.ERP.Generic.Hierarchies
     {
         /// <summary>
         /// Gets/sets the <see cref="HierarchyAggregation"/> to use for aggregated nodes.
-        /// See <see cref="HierarchyAggregation.Sum"/> and <see cref="HierarchyAggregation.Subtract"/> - all others are not valid for bom hierarchies.
+        /// See <see cref="HierarchyAggregation.Plus"/> and <see cref="HierarchyAggregation.Minus"/> - all others are not valid for bom hierarchies.
         /// If the value is not either of those then will keep the current value which defaults to subtract.
         /// </summary>
         public HierarchyAggregation AggregationOperator
@@ -21,8 +21,8 @@ namespace QuasaRia.Core.ERP.Generic.Hierarchies
             // make the operator invalid.
             set
             {
-                if (value == HierarchyAggregation.Sum ||
-                    value == HierarchyAggregation.Subtract)
+                if (value == HierarchyAggregation.Plus ||
+                    value == HierarchyAggregation.Minus)
                 {
                     aggregationOperator = value;
                 }
@@ -34,7 +34,7 @@ namespace QuasaRia.Core.ERP.Generic.Hierarchies
         /// Deserializing therefore skips the property's filtering.
         /// </summary>
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Include)]
-        HierarchyAggregation aggregationOperator = HierarchyAggregation.Subtract;
+        HierarchyAggregation aggregationOperator = HierarchyAggregation.Minus;
 
         /// <summary>
         /// Creates an instance of <see cref="BillOfMaterialsHierarchyImportArguments"/>.

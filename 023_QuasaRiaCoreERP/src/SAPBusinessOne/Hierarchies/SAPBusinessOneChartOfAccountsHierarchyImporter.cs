@@ -54,7 +54,7 @@ namespace QuasaRia.Core.ERP.SAPBusinessOne.Hierarchies
                                       .Values;
 
             var parentChildHierarchy =
-                new ParentChildHierarchy(dimension) {DefaultExpandCollapseBehavior = DefaultExpandCollapseBehavior.ExpandTopLevels};
+                new ParentChildHierarchy(dimension) {DefaultExpandCollapseBehavior = DefaultExpandCollapseBehavior.Expanded};
 
             // The hierarchy name is the pluralized dimension name, made a child of the dimension's
             // unique name.

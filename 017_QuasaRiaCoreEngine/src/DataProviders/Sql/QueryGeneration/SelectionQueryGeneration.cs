@@ -66,10 +66,10 @@ namespace QuasaRia.Core.Engine.DataProviders.Sql.QueryGeneration
 
             switch (compoundSelection.Operation)
             {
-                case SqlOperation.And:
+                case SqlOperation.AND:
                     conjunction = querySyntaxFactory.Where.Conjunctions.And();
                     break;
-                case SqlOperation.Or:
+                case SqlOperation.OR:
                     conjunction = querySyntaxFactory.Where.Conjunctions.Or();
                     break;
                 default:
