@@ -68,6 +68,52 @@ namespace QuasaRia.Core.ERP.Epicor.Segments
     }
 
     /// <summary>
+    /// Reads each segment value mapping with its source and target segment values, ordered by
+    /// mapping and source segment.
+    /// </summary>
+    public IEnumerable<MappedSegment> GetMappedSegments()
+    {
+      List<EpicorMappedSegment> mappedSegmentList = new List<EpicorMappedSegment>();
+      string values = "Company, COACode, SegmentCode, SegmentName, SegmentDesc, Abbreviation, ActiveFlag, Category, SegmentNbr";
+      string sql = "Select m.MapUID, m.DisplayName, m.Description, m.MapType, "
+        + string.Join(", ", values.Split(',').Select(c => "s." + c.Trim() + " as Source" + c.Trim())) + ", "
+        + string.Join(", ", values.Split(',').Select(c => "t." + c.Trim() + " as Target" + c.Trim()))
+        + " from [" + this.Schema + "].[COASegValMap] m"
+        + " join [" + this.Schema + "].[COASegValues] s on s.Company = m.SourceCompany and s.COACode = m.SourceCOACode and s.SegmentNbr = m.SourceSegmentNbr and s.SegmentCode = m.SourceSegmentCode"
+        + " join [" + this.Schema + "].[COASegValues] t on t.Company = m.TargetCompany and t.COACode = m.TargetCOACode and t.SegmentNbr = m.TargetSegmentNbr and t.SegmentCode = m.TargetSegmentCode"
+        + " order by m.MapUID, s.Company, s.COACode, s.SegmentNbr, s.SegmentCode";
+      foreach (DataRow row in this.ExecuteSimpleQuery(sql, "COASegValMap")?.Rows)
+      {
+        mappedSegmentList.Add(new EpicorMappedSegment()
+        {
+          MappingId = Convert.ToInt32(row["MapUID"]),
+          MappingDisplayName = row.Field<string>("DisplayName"),
+          MappingDetailedDescription = row.Field<string>("Description"),
+          MapType = Convert.ToInt32(row["MapType"]),
+          SourceCompany = row.Field<string>("SourceCompany"),
+          SourceCOACode = row.Field<string>("SourceCOACode"),
+          SourceSegmentCode = row.Field<string>("SourceSegmentCode"),
+          SourceSegmentName = row.Field<string>("SourceSegmentName"),
+          SourceSegmentDescription = row.Field<string>("SourceSegmentDesc"),
+          SourceSegmentAbbreviation = row.Field<string>("SourceAbbreviation"),
+          SourceSegmentActiveFlag = Convert.ToBoolean(row["SourceActiveFlag"]),
+          SourceSegmentCategory = row.Field<string>("SourceCategory"),
+          SourceSegmentNumber = Convert.ToInt32(row["SourceSegmentNbr"]),
+          TargetCompany = row.Field<string>("TargetCompany"),
+          TargetCOACode = row.Field<string>("TargetCOACode"),
+          TargetSegmentCode = row.Field<string>("TargetSegmentCode"),
+          TargetSegmentName = row.Field<string>("TargetSegmentName"),
+          TargetSegmentDescription = row.Field<string>("TargetSegmentDesc"),
+          TargetSegmentAbbreviation = row.Field<string>("TargetAbbreviation"),
+          TargetSegmentActiveFlag = Convert.ToBoolean(row["TargetActiveFlag"]),
+          TargetSegmentCategory = row.Field<string>("TargetCategory"),
+          TargetSegmentNumber = Convert.ToInt32(row["TargetSegmentNbr"])
+        });
+      }
+      return (IEnumerable<MappedSegment>) mappedSegmentList;
+    }
+
+    /// <summary>
     /// Dispatches on the concrete provider type; the service-layer path also needs the schema and
     /// table name to resolve the entity. Any other provider throws NotImplementedException.
     /// </summary>
