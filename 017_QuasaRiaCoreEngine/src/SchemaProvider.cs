@@ -1029,7 +1029,7 @@ namespace QuasaRia.Core.Engine
             {
                 // When there is a measures selection, only the measures it contains are returned,
                 // in the dimension's order. With no selection, all measures are returned.
-                members.AddRange(from measure in measures where measureSelection.Contains(measure, RelatedMemberVariableComparison.That) select measure);
+                members.AddRange(from measure in measures where measureSelection.Contains(measure, RelatedMemberVariableComparison.EffectiveMember) select measure);
             }
             else
             {

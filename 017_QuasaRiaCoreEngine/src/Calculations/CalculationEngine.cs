@@ -728,7 +728,7 @@ namespace QuasaRia.Core.Engine.Calculations
             var membersToDelete = new List<Member>();
             foreach (Member storedMember in uniqueMembers)
             {
-                if (! selectionMembersToKeep.Any(sel => sel.Contains(storedMember, RelatedMemberVariableComparison.None)))
+                if (! selectionMembersToKeep.Any(sel => sel.Contains(storedMember, RelatedMemberVariableComparison.Exact)))
                 {
                     membersToDelete.Add(storedMember);
                 }

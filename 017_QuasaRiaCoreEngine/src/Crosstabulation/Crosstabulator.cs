@@ -30,7 +30,7 @@ namespace QuasaRia.Core.Engine.Crosstabulation
                 // Only the first measure in the tuple decides whether the value is treated as a
                 // duration.
                 MeasureMember measure = tuple.OfType<MeasureMember>().FirstOrDefault();
-                if (measure != null && measure.VariantType == VariantType.TimeSpan)
+                if (measure != null && measure.VariantType == VariantType.Timespan)
                 {
                     // Timespans are pushed around as milliseconds which means we might end up dividing by miliseconds and things
                     // Convert to timespan here to make ops across timespans work

@@ -256,7 +256,7 @@ namespace QuasaRia.Core.Engine.Crosstabulation
                                 {
                                     var dependentOnMember = dependentOnEnumerator.Current.FirstOrDefault();
                                     if (dependentOnMember is ScopedMember)
-                                        addRowToGrid = dependentOnMember.Contains(prevMeasureMember, RelatedMemberVariableComparison.Higher);
+                                        addRowToGrid = dependentOnMember.Contains(prevMeasureMember, RelatedMemberVariableComparison.EffectiveMember);
                                     else
                                         addRowToGrid = prevMeasureMember.CodeValue == dependentOnMember.CodeValue;
                                 }

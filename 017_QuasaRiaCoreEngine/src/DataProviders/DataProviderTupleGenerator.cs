@@ -384,7 +384,7 @@ namespace QuasaRia.Core.Engine.DataProviders {
                         // and without a caption override.
                         if (dimension == activeHierarchyParentChildHierarchy.Dimension) {
                             ParentChildNode node = activeHierarchyParentChildHierarchy.GetNode(codeMember);
-                            if (node != null && node.NodeType == HierarchyNodeType.Planning) {
+                            if (node != null && node.NodeType == HierarchyNodeType.Leaf) {
                                 result = node.Member;
                             }
                         }
@@ -617,7 +617,7 @@ namespace QuasaRia.Core.Engine.DataProviders {
             if (selection != null) {
                 // The first selection that covers this dimension decides inclusion. If no
                 // selection covers it, every row is kept.
-                result = selection.Contains(bucketMember, RelatedMemberVariableComparison.EnhancedFiltering);
+                result = selection.Contains(bucketMember, RelatedMemberVariableComparison.Both);
             }
 
             if (result) {
@@ -742,7 +742,7 @@ namespace QuasaRia.Core.Engine.DataProviders {
             if (selection != null) {
                 // Filtering applies after evaluation. An excluded value still costs its evaluation
                 // time and leaves no member in the row.
-                result = selection.Contains(member, RelatedMemberVariableComparison.EnhancedFiltering);
+                result = selection.Contains(member, RelatedMemberVariableComparison.Both);
             }
             if (result) {
                 SetCaptionOverride(member);

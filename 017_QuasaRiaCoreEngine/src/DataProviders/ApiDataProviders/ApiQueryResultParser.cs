@@ -171,7 +171,7 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders
                                     resultCell = ParseBoolean(logger, fieldName, cellValue);
 
                                     break;
-                                case VariantType.Time:
+                                case VariantType.Timespan:
                                     resultCell = ParseTimespan(logger, fieldName, cellValue);
 
                                     break;

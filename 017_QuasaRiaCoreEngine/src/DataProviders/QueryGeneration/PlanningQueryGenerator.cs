@@ -207,9 +207,9 @@ namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration
                 reportSpec.Selections.RemoveAll(s => s.ContainsDimension(attributeDimension));
                 var selection = new SingleDimensionSelection(attributeDimension);
                 var member = NullMember.Get(attributeDimension);
-                // Excluding the null member keeps only the rows that have no hierarchy code, so
+                // Selecting only the null member keeps the rows that have no hierarchy code, so
                 // non-hierarchy reports do not count planning rows that belong to a hierarchy.
-                selection.Add(member, RelatedMemberVariableComparison.Exclude);
+                selection.Add(member, RelatedMemberVariableComparison.Exact);
                 reportSpec.Selections.Add(selection);
             }
         }

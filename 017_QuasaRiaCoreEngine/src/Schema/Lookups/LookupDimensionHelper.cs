@@ -89,7 +89,7 @@ namespace QuasaRia.Core.Engine.Schema.Lookups
 					{
 						// A member must pass the dimension selection and every attribute
 						// selection; the loops stop at the first failure.
-						isAllowed = dimensionMemberSelection.ContainsMembers(new TypedOlapTuple<Member>(lookupDimensionMember), RelatedMemberVariableComparison.MatchCodeExactly, MissingDimensionHandling.NoDimensionMeansAvailable);
+						isAllowed = dimensionMemberSelection.ContainsMembers(new TypedOlapTuple<Member>(lookupDimensionMember), RelatedMemberVariableComparison.Exact, MissingDimensionHandling.Optional);
 					}
 					// check the attribute values
 					for (int selectionIndex = 0; isAllowed && selectionIndex < attributeSelections.Count(); selectionIndex++)
@@ -101,7 +101,7 @@ namespace QuasaRia.Core.Engine.Schema.Lookups
 							if (selection.ContainsDimension(attributeDimension))
 							{
 								Member attributeMember = GetAttributeMember(lookupDimensionMember, attributeDimension);
-								isAllowed = selection.ContainsMembers(new TypedOlapTuple<Member>(attributeMember), RelatedMemberVariableComparison.MatchCodeExactly, MissingDimensionHandling.NoDimensionMeansAvailable);
+								isAllowed = selection.ContainsMembers(new TypedOlapTuple<Member>(attributeMember), RelatedMemberVariableComparison.Exact, MissingDimensionHandling.Optional);
 							}
 						}
 					}
@@ -135,7 +135,7 @@ namespace QuasaRia.Core.Engine.Schema.Lookups
 					ISelection selection = selections[index];
 					if (selection.ContainsDimension(lookupDimension))
 					{
-						allowed = selection.ContainsMembers(new TypedOlapTuple<Member>(lookupMember), RelatedMemberVariableComparison.MatchCodeExactly, MissingDimensionHandling.NoDimensionMeansAvailable);
+						allowed = selection.ContainsMembers(new TypedOlapTuple<Member>(lookupMember), RelatedMemberVariableComparison.Exact, MissingDimensionHandling.Optional);
 					}
 					else
 					{
@@ -145,7 +145,7 @@ namespace QuasaRia.Core.Engine.Schema.Lookups
 							AttributeMember a = attributes.ElementAt(attributeIndex);
 							if (selection.ContainsDimension(a.Dimension))
 							{
-								allowed = selection.ContainsMembers(new TypedOlapTuple<Member>(a), RelatedMemberVariableComparison.MatchCodeExactly, MissingDimensionHandling.NoDimensionMeansAvailable);
+								allowed = selection.ContainsMembers(new TypedOlapTuple<Member>(a), RelatedMemberVariableComparison.Exact, MissingDimensionHandling.Optional);
 							}
 						}
 					}

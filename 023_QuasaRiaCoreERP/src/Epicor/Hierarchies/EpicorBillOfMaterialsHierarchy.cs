@@ -46,7 +46,7 @@ namespace QuasaRia.Core.ERP.Epicor.Hierarchies
                 Caption = "Qty Per",
                 ControlType = ControlType.Unknown,
                 DataSourceDataType = typeof(decimal),
-                VariantType = VariantType.Numeric,
+                VariantType = VariantType.Decimal,
                 ParentDimension = dimension,
                 UniqueName = dimension.UniqueName + ".[QtyPer]"
             };
@@ -57,7 +57,7 @@ namespace QuasaRia.Core.ERP.Epicor.Hierarchies
                 Caption = "Qty Required",
                 ControlType = ControlType.Unknown,
                 DataSourceDataType = typeof(decimal),
-                VariantType = VariantType.Numeric,
+                VariantType = VariantType.Decimal,
                 ParentDimension = dimension,
                 UniqueName = dimension.UniqueName + ".[QtyReq]"
             };
@@ -68,7 +68,7 @@ namespace QuasaRia.Core.ERP.Epicor.Hierarchies
                 Caption = "Est Scrap Type",
                 ControlType = ControlType.Unknown,
                 DataSourceDataType = typeof(string),
-                VariantType = VariantType.Text,
+                VariantType = VariantType.String,
                 ParentDimension = dimension,
                 UniqueName = dimension.UniqueName + ".[EstScrapType]"
             };
@@ -79,7 +79,7 @@ namespace QuasaRia.Core.ERP.Epicor.Hierarchies
                 Caption = "Est Scrap",
                 ControlType = ControlType.Unknown,
                 DataSourceDataType = typeof(decimal),
-                VariantType = VariantType.Numeric,
+                VariantType = VariantType.Decimal,
                 ParentDimension = dimension,
                 UniqueName = dimension.UniqueName + ".[EstScrap]"
             };
@@ -235,7 +235,7 @@ namespace QuasaRia.Core.ERP.Epicor.Hierarchies
             var rootNode = new ParentChildNode()
             {
                 AggregationOperator = HierarchyAggregation.Multiply,
-                NodeType = HierarchyNodeType.Member
+                NodeType = HierarchyNodeType.Aggregation
             };
             rootNode.SetHierarchy(this);
             rootNode.SetMember(rootMember);

@@ -250,7 +250,7 @@ Drilling to this report will then work.");
         {
             var node = new ParentChildNode()
             {
-                NodeType = HierarchyNodeType.Data,
+                NodeType = HierarchyNodeType.Aggregation,
                 AggregationOperator = HierarchyAggregation.Plus
             };
 

@@ -101,7 +101,7 @@ namespace QuasaRia.Core.ERP.Generic.Hierarchies
             // has the same digits.
             member.UniqueName = hierarchy.Dimension.CreateChildUniqueName(codeValue);
             member.Caption = captionValue;
-            member.Owner = CalculationOwner.Expression;
+            member.Owner = CalculationOwner.SystemHierarchy;
             member.CodeValue = new Variant(codeValue);
             member.Dimension = hierarchy.Dimension;
             var node = member;

@@ -48,7 +48,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.Planning
         /// </summary>
         public string DataTypeSpecification(Column column)
         {
-            if (column.VariantType == VariantType.Text)
+            if (column.VariantType == VariantType.String)
             {
                 if (column.MaxLength == 0 || column.MaxLength > 200)
                 {

@@ -360,7 +360,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.Planning
             // variable matching.
             return scenarioSelection == null ||
                    scenarioSelection.IsEmpty ||
-                   scenarioSelection.Contains(((PlanningScenarioDimension) scenarioSelection.Dimension).ErpScenarioMember, RelatedMemberVariableComparison.None);
+                   scenarioSelection.Contains(((PlanningScenarioDimension) scenarioSelection.Dimension).ErpScenarioMember, RelatedMemberVariableComparison.Exact);
         }
 
         public static bool ScenarioSelectionIncludesPlanning(

@@ -451,7 +451,7 @@ namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySpecs.Dimensio
                         var nullMember = NullMember.Get(selectionDimension);
                         // Selections that include the null member are not pushed, because the
                         // parent's link column cannot stand in for rows with no match.
-                        if (!singleDimensionSelection.Contains(nullMember, RelatedMemberVariableComparison.Value))
+                        if (!singleDimensionSelection.Contains(nullMember, RelatedMemberVariableComparison.EffectiveMember))
                         {
                             ColumnAttributeDimension searchAttribute = selectionDimension as ColumnAttributeDimension;
                             if (selectionDimension == this.dataDimension)
