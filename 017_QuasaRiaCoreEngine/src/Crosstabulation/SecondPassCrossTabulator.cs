@@ -495,11 +495,10 @@ namespace QuasaRia.Core.Engine.Crosstabulation
                         queryResult.RawDataGrid.InsertRow(insertPosition, row);
                     else
                         queryResult.RawDataGrid.AddRow(row);
+                    dataAdded = true;
                 }
             }
 
-            // dataAdded is never set after its initial false, so callers see false from this
-            // method whatever was added to the grid.
             return dataAdded;
         }
        
