@@ -2,7 +2,6 @@ using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Columns;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks.Criteria;
 using QuasaRia.Core.Catalog.NonSerializedObjects.Attributes.MeasureGroups;
-using QuasaRia.Core.Catalog.NonSerializedObjects.Database;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Columns;
@@ -20,7 +19,7 @@ using Column = QuasaRia.Core.Data.Columns.Column;
 
 namespace QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatable
 {
-    [XmlRoot(Namespace = @"http://www.quasaria.example/Catalog")]
+    [XmlRoot(Namespace = CatalogXmlNavigator.XmlNamespace)]
     [DebuggerDisplay("Name = {Name}, Caption = {Caption}")]
     public abstract class RelatableMeasureGroup
         : MeasureGroup, IHasTableName, IHasDimensionLinks, ICloneable
@@ -92,7 +91,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatab
                 i.ResetNonPersistables(catalogProvider, this);
             }
 
-            ((Catalog.CatalogProvider)catalogProvider).DiscoverDimensionRelationships(this, persistState);
+            ((Core.Catalog.CatalogProvider)catalogProvider).DiscoverDimensionRelationships(this, persistState);
         }
 
         public override void SetSourceColumns(ICatalogProvider catalogProvider, IEnumerable<Measure> measures,
@@ -186,7 +185,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatab
             Cube cube, Dimension parentDimension, Dictionary<string, MeasureGroupAttribute> result,
             Dictionary<string, ColumnSource> columnSources)
         {
-            var cp = (Catalog.CatalogProvider)catalogProvider;
+            var cp = (Core.Catalog.CatalogProvider)catalogProvider;
 
             var schemaTable = cp.Table(tableName);
 
