@@ -20,7 +20,6 @@ using QuasaRia.Core.Olap.Elements.Members.Hierarchies;
 using QuasaRia.Core.Olap.Elements.Members.Scoped;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Elements.Tuples;
-using QuasaRia.Core.Olap.Members.Scoped;
 using QuasaRia.Core.Olap.Reports.Results.Grid;
 using QuasaRia.Core.Olap.Reports.Results.Grouping;
 using QuasaRia.Core.Reports.Olap;
@@ -103,7 +102,7 @@ namespace QuasaRia.Core.Engine.Crosstabulation
             GenerateColumnHeaders(reportSpec, queryResult);
 
             //Mark data column headers to not have values
-            columnHeadersByTuple.Values.Where(c => c.CellType == CellType.Data).ForEach(c => { c.ColumnHasData = false; });
+            columnHeadersByTuple.Values.Where(c => c.CellType == CellType.Value).ForEach(c => { c.ColumnHasData = false; });
 
             switch (reportSpec.ActiveHierarchy)
             {
@@ -257,7 +256,7 @@ namespace QuasaRia.Core.Engine.Crosstabulation
                                 {
                                     var dependentOnMember = dependentOnEnumerator.Current.FirstOrDefault();
                                     if (dependentOnMember is ScopedMember)
-                                        addRowToGrid = dependentOnMember.Contains(prevMeasureMember, RelatedMemberVariableComparison.Higher);
+                                        addRowToGrid = dependentOnMember.Contains(prevMeasureMember, RelatedMemberVariableComparison.EffectiveMember);
                                     else
                                         addRowToGrid = prevMeasureMember.CodeValue == dependentOnMember.CodeValue;
                                 }
@@ -405,7 +404,7 @@ namespace QuasaRia.Core.Engine.Crosstabulation
                 }
             }
 
-            return new DataCell(new OlapTuple(tupleForValue)) { CellType = CellType.Data, Value = value };
+            return new DataCell(new OlapTuple(tupleForValue)) { CellType = CellType.Value, Value = value };
         }
 
         private void CrossTabulateBillOfMaterialsHierarchy(BillOfMaterialsHierarchy hierarchy)
@@ -440,6 +439,15 @@ namespace QuasaRia.Core.Engine.Crosstabulation
 
                 CrossTabulateHierarchyNodeRecursive(node, null, args);
             }
+        }
+
+        /// <summary>
+        /// Adds the row of one bill-of-materials node, its children's rows first through the
+        /// normal node handling; returns whether data was added.
+        /// </summary>
+        private bool CrossTabulateHierarchyNodeRecursive(ParentChildNode node, ParentChildHierarchyRuntimeData parentHierarchyData, HierarchyCrossTabulationArgs args)
+        {
+            return CrossTabulateNormalHierarchyNode(node, parentHierarchyData, args);
         }
 
         private bool CrossTabulateNormalHierarchyNode(ParentChildNode node, ParentChildHierarchyRuntimeData parentHierarchyData, HierarchyCrossTabulationArgs args)
@@ -487,11 +495,10 @@ namespace QuasaRia.Core.Engine.Crosstabulation
                         queryResult.RawDataGrid.InsertRow(insertPosition, row);
                     else
                         queryResult.RawDataGrid.AddRow(row);
+                    dataAdded = true;
                 }
             }
 
-            // dataAdded is never set after its initial false, so callers see false from this
-            // method whatever was added to the grid.
             return dataAdded;
         }
        

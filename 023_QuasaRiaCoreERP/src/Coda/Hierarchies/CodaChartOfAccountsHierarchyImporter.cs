@@ -6,14 +6,12 @@ using QuasaRia.Core.Olap.Exceptions;
 using QuasaRia.Core.Olap.DataProviders;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Parameters;
-using QuasaRia.Core.Framework.Configuration.LegacyConfigurationManager;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
 using QuasaRia.Core.ERP.Generic.Hierarchies;
-using QuasaRia.Core.Olap.Elements.Dimensions.Builtin;
 using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders;
 using Humanizer;
 
@@ -52,7 +50,7 @@ namespace QuasaRia.Core.ERP.Coda.Hierarchies
       {
         // Create hierarchy
         var uhierarchy = new ParentChildHierarchy(dimension);
-        uhierarchy.DefaultExpandCollapseBehavior = DefaultExpandCollapseBehavior.CollapsedWithChildren;
+        uhierarchy.DefaultExpandCollapseBehavior = DefaultExpandCollapseBehavior.Collapsed;
         uhierarchy.UniqueName = dimension.CreateChildUniqueName(hierarchy.HierarchyCode);
         // A single root captioned with the pluralized dimension caption, such as "Accounts" for
         // "Account".
