@@ -24,7 +24,7 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions
     /// after loading.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public class CalculatedDimension : Dimension, IQuasaRiaCreatedDimension
+    public class CalculatedDimension : Dimension, IQuasaRiaCreatedDimension, ILibraryObject, INameable
     {
         [JsonProperty] private Guid id = Guid.NewGuid();
 
