@@ -14,6 +14,6 @@ public class IocModule : QuasaRiaIocModule
         services.AddApplicationInsightsTelemetry();
 
         // Transient: every resolution gets a new factory instance.
-        services.AddTransient<IHttpClientFactory, HttpClientFactory>();
+        services.AddTransient<QuasaRia.Core.Web.IHttpClientFactory, HttpClientFactory>();
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace QuasaRia.Core.Logging
 {
     public class LoggingAppSettings
@@ -7,7 +9,10 @@ namespace QuasaRia.Core.Logging
         /// </summary>
         public const string SettingKey = "Logging";
 
-        public string LogLevel { get; set; }
+        /// <summary>
+        /// The Logging:LogLevel section: level name by category ("Default" for QuasaRia's own sources).
+        /// </summary>
+        public Dictionary<string, string> LogLevel { get; set; }
 
         public string OtherLibrariesLogLevel { get; set; }
         

@@ -30,7 +30,7 @@ public class EmbedLinkBrowseReportsLiItem : QuasaRiaServicesComponentBase, IDisp
     /// The exact inverse of the report item's condition on ReportIsOpen, so at most one of the two
     /// embed items shows at a time.
     /// </summary>
-    private bool ShowListItem => embeddedModeService.ViewReportMode == QuasaRia.Web.Core.Reports.EmbeddedReport.ViewReportMode.BrowseReports && !activeReportService.ReportIsOpen && CurrentTheme.IsPritenex;
+    private bool ShowListItem => embeddedModeService.ViewReportMode == QuasaRia.Web.Core.Reports.EmbeddedReport.ViewReportMode.Normal && !activeReportService.ReportIsOpen && CurrentTheme.IsPritenex;
 
     #endregion Private Properties
 

@@ -30,7 +30,7 @@ public class EmbedLinkReportLiItem : QuasaRiaServicesComponentBase, IDisposable
     /// Shown only while a report is open, which also lets ShowDialog read
     /// activeReportService.Report without a null check.
     /// </summary>
-    private bool ShowListItem => embeddedModeService.ViewReportMode == QuasaRia.Web.Core.Reports.EmbeddedReport.ViewReportMode.BrowseReports && activeReportService.ReportIsOpen && CurrentTheme.IsPritenex;
+    private bool ShowListItem => embeddedModeService.ViewReportMode == QuasaRia.Web.Core.Reports.EmbeddedReport.ViewReportMode.Normal && activeReportService.ReportIsOpen && CurrentTheme.IsPritenex;
 
     #endregion Private Properties
 

@@ -38,13 +38,13 @@ public class EmbeddedModeService : IAsyncDisposable, IEmbeddedModeService
         {
             // An embedded session shows a single report and hides browsing unless
             // AllowBrowseReports is called afterwards.
-            ViewReportMode = ViewReportMode.Single;
+            ViewReportMode = ViewReportMode.Embedded;
             CanBrowseReports = false;
             logger.LogDebug("New session is embedded in an iframe.");
         }
         else
         {
-            ViewReportMode = ViewReportMode.Browse;
+            ViewReportMode = ViewReportMode.Normal;
             CanBrowseReports = true;
             logger.LogDebug("New session is not embedded in an iframe.");
         }

@@ -23,7 +23,7 @@ public class FullscreenButton : QuasaRia.WebReader.Components.DependencyInjectio
     /// <summary>
     /// Evaluated on every render, so it follows any later change to the embedded mode.
     /// </summary>
-    private bool RenderComponent => embeddedMode.ViewReportMode != ViewReportMode.Single;
+    private bool RenderComponent => embeddedMode.ViewReportMode != ViewReportMode.Embedded;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {

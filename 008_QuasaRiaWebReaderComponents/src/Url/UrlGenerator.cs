@@ -44,7 +44,7 @@ namespace QuasaRia.WebReader.Components.Url
 
             // In this mode the link goes through the token login page, passing the refresh token
             // and repository so the user is signed in before returnUrl opens the report.
-            if (embeddedModeService.ViewReportMode == QuasaRia.Web.Core.Reports.EmbeddedReport.ViewReportMode.EmbeddedWithBrowse2)
+            if (embeddedModeService.ViewReportMode == QuasaRia.Web.Core.Reports.EmbeddedReport.ViewReportMode.Embedded)
             {
                 var qb = new QueryBuilder();
                 qb.Add("returnUrl", openReport);

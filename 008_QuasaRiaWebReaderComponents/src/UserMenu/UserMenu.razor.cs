@@ -113,6 +113,6 @@ public partial class UserMenu
     private void DetermineWhetherToRenderComponent(ClaimsPrincipal claimsPrincipal)
     {
         renderComponent = AuthenticationHelper.IsAuthenticated(claimsPrincipal) &&
-                          embeddedMode.ViewReportMode == Web.Core.Reports.EmbeddedReport.ViewReportMode.Standalone;
+                          embeddedMode.ViewReportMode == Web.Core.Reports.EmbeddedReport.ViewReportMode.Normal;
     }
 }

@@ -1,9 +1,6 @@
 using QuasaRia.Core.CommonInterfaces.Application;
-using QuasaRia.Core.CommonInterfaces.TimeService;
 using QuasaRia.Core.Logging;
 using QuasaRia.Core.RuntimeInfo;
-using QuasaRia.Core.RuntimeInfo.EnvironmentVars;
-using QuasaRia.Core.TimeService;
 using Microsoft.ApplicationInsights.Extensibility.Implementation;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -155,6 +152,8 @@ namespace QuasaRia.SharedClientServices.Logging
                 case Core.Applications.QuasaRiaApplication.Cloud:
                 case Core.Applications.QuasaRiaApplication.CloudModelDevTool:
                 case Core.Applications.QuasaRiaApplication.GatewayService:
+                case Core.Applications.QuasaRiaApplication.WorkerService:
+                case Core.Applications.QuasaRiaApplication.ReaderWebApp:
 
                     this.loggerConfiguration.WriteTo.Conditional(LoggingFilter.ByLoggingLevelSwitches, (c) =>
                     {
@@ -218,17 +217,19 @@ namespace QuasaRia.SharedClientServices.Logging
         }
 
         /// <summary>
-        /// Defaults to Information; accepts a Microsoft LogLevel name first, then a QuasaRia level
-        /// name.
+        /// Reads Logging:LogLevel:Default. Defaults to Information; accepts a Microsoft LogLevel
+        /// name first, then a QuasaRia level name.
         /// </summary>
         private void ConfigureQuasaRiaLogLevel()
         {
             var defaultLevel = LogLevel.Information;
+            string logLevel = null;
+            this.loggingAppSettings.LogLevel?.TryGetValue("Default", out logLevel);
 
-            if (!string.IsNullOrEmpty(this.loggingAppSettings.LogLevel))
+            if (!string.IsNullOrEmpty(logLevel))
             {
                 // Try to parse log level as a Microsoft Logging dotnet Log Level. If success then simply use that. They are a perfect match.
-                if (Enum.TryParse(this.loggingAppSettings.LogLevel, out LogLevel msLogLevel))
+                if (Enum.TryParse(logLevel, out LogLevel msLogLevel))
                 {
                     defaultLevel = msLogLevel;
                 }
@@ -237,12 +238,12 @@ namespace QuasaRia.SharedClientServices.Logging
                     // Next try to parse as a QuasaRia log level.
 
                     // Map onto the FC Log Levels
-                    defaultLevel = this.loggingAppSettings.LogLevel.ToMicrosoftLoggingLevelFromQuasaRia(LogLevel.None);
+                    defaultLevel = logLevel.ToMicrosoftLoggingLevelFromQuasaRia(LogLevel.None);
                     // None is used as the not-recognised sentinel, so an unknown name throws
                     // instead of disabling logging.
                     if (defaultLevel == LogLevel.None)
                     {
-                        throw new InvalidOperationException($"The Logging Level '{ this.loggingAppSettings.LogLevel}' is unrecognized. Valid values are: Trace, Debug, Information, Warning or Error.");
+                        throw new InvalidOperationException($"The Logging Level '{logLevel}' is unrecognized. Valid values are: Trace, Debug, Information, Warning or Error.");
                     }
                 }
             }

@@ -35,13 +35,13 @@ public static class AuthorizationPolicies
         
         // This policy means that the User is in Embedded View Mode of them viewing an embedded report model item
         options.AddPolicy(ViewReportModeIsEmbedded, policy => {
-            policy.AddRequirements(new WebReaderViewReportModeRequirement(ViewReportMode.EmbeddedModel, false));
+            policy.AddRequirements(new WebReaderViewReportModeRequirement(ViewReportMode.Embedded, false));
         });
         
         // If User is ViewMode = Embedded Model, Deny the request, used for preventing a function or action when in embed model
         options.AddPolicy(DenyWhenViewReportModeIsEmbedded, policy =>
         {
-            policy.AddRequirements(new WebReaderViewReportModeRequirement(ViewReportMode.EmbeddedModel, true));
+            policy.AddRequirements(new WebReaderViewReportModeRequirement(ViewReportMode.Embedded, true));
         });
     }
 }

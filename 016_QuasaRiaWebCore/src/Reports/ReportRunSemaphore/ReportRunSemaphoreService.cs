@@ -40,7 +40,7 @@ public class ReportRunSemaphoreService : IReportRunSemaphoreService
         }
 
         var authenticationState = await authenticationStateProvider.GetAuthenticationStateAsync();
-        Guid userId = authenticationState.User.GetUserId();
+        Guid userId = AuthenticationHelper.GetUserId(authenticationState.User);
 
         try
         {
@@ -77,9 +77,9 @@ public class ReportRunSemaphoreService : IReportRunSemaphoreService
 
         // Unauthenticated users are skipped because GetUserId would have no user id to use.
         // WaitForAvailableSlot does not make this check.
-        if (user.IsAuthenticated())
+        if (AuthenticationHelper.IsAuthenticated(user))
         {
-            Guid userId = user.GetUserId();
+            Guid userId = AuthenticationHelper.GetUserId(user);
 
             reportRunSemaphore.Release(userId);
         }
@@ -90,9 +90,9 @@ public class ReportRunSemaphoreService : IReportRunSemaphoreService
         AuthenticationState authenticationState = await authenticationStateProvider.GetAuthenticationStateAsync();
         var user = authenticationState.User;
 
-        if (user.IsAuthenticated())
+        if (AuthenticationHelper.IsAuthenticated(user))
         {
-            Guid userId = user.GetUserId();
+            Guid userId = AuthenticationHelper.GetUserId(user);
 
             reportRunSemaphore.ReleaseAll(userId);
         }
