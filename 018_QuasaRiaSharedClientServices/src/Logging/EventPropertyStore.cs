@@ -48,7 +48,7 @@ namespace QuasaRia.SharedClientServices.Logging
         {
             // These keys are checked only in debug builds; in release builds they are stored
             // without complaint.
-            if (RuntimeInfo.ConfigurationMode.IsDebug)
+            if (Core.RuntimeInfo.ConfigurationMode.IsDebug)
             {
                 // Check for other added properties that we should not be setting here,
                 // because those common properties are added via the LogEventEnricher

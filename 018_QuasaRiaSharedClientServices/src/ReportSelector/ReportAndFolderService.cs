@@ -1,5 +1,3 @@
-using QuasaRia.Core.Cache;
-using QuasaRia.Core.ClientSideUserState;
 using QuasaRia.Core.Collections.Dictionaries;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Extensions;
@@ -39,7 +37,7 @@ namespace QuasaRia.SharedClientServices.ReportSelector
         {
             var repositoryObjectsTask = Task.Factory.StartNew(() => FindOlapReportRepositoryObjects(), cancellationToken);
             var repositoryFoldersTask = Task.Factory.StartNew(() => repository.Folders.All(), cancellationToken);
-            var popularReportsTask = popularUserReportsService.ListAllPopularReports();
+            var popularReportsTask = popularUserReportsService.GetPopularReports();
 
             await Task.WhenAll(repositoryObjectsTask, repositoryFoldersTask, popularReportsTask);
 
