@@ -36,7 +36,7 @@ namespace QuasaRia.SharedClientServices.MemberSelection
             }
             else
             {
-                dateselectionModel.DateTypeSelected = DateMemberSelectionType.Single;
+                dateselectionModel.DateTypeSelected = DateMemberSelectionType.SingleDate;
                 dateselectionModel.SingleDate = DateTime.Today;
             }
 
@@ -53,7 +53,7 @@ namespace QuasaRia.SharedClientServices.MemberSelection
 
             switch (dateselectionModel.DateTypeSelected)
             {
-                case DateMemberSelectionType.Single:
+                case DateMemberSelectionType.SingleDate:
                     result.Add(CalculateSingleDateMember(dimension, dateselectionModel.SingleDate));
                     break;
                 case DateMemberSelectionType.InclusiveDateRange:
@@ -124,7 +124,7 @@ namespace QuasaRia.SharedClientServices.MemberSelection
                     if (range.EndMember.CodeValue.DotNetType == typeof(DateTime))
                     {
                         dateselectionModel.EndDate = range.EndMember.CodeValue.GetValueAsDateTime();
-                        dateselectionModel.InclusiveDateTypeSelected = InclusiveDateMemberSelectionType.Single;
+                        dateselectionModel.InclusiveDateTypeSelected = InclusiveDateMemberSelectionType.SpecificDate;
                     }
                     else if (range.EndMember is TodayMember)
                     {
@@ -149,7 +149,7 @@ namespace QuasaRia.SharedClientServices.MemberSelection
                 }
                 else if (currentlySelectedMember is AttributeMember singleMember)
                 {
-                    dateselectionModel.DateTypeSelected = DateMemberSelectionType.Single;
+                    dateselectionModel.DateTypeSelected = DateMemberSelectionType.SingleDate;
                     dateselectionModel.SingleDate = singleMember.CodeValue.GetValueAsDateTime();
                 }
                 else

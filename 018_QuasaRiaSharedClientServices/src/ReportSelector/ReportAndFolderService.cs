@@ -84,7 +84,7 @@ namespace QuasaRia.SharedClientServices.ReportSelector
                 DateModified = repoObjectDescriptor.DateModified,
                 Id = repoObjectDescriptor.Id,
                 ParentId = repoObjectDescriptor.FolderId,
-                ItemType = ReportSelectorItemType.RepositoryObject,
+                ItemType = ReportSelectorItemType.Report,
                 SearchTextWithId = CreateSearchText(repoObjectDescriptor.Id, repoObjectDescriptor.Name),
                 SearchText = CreateSearchText(repoObjectDescriptor.Name),
                 SummaryText = CreateSummaryText(repoObjectDescriptor.Properties),

@@ -193,7 +193,7 @@ namespace QuasaRia.WebReader.Components.MemberSelection.DateMemberSelection
             builder.AddAttribute(15, "class", "radio-input");
             builder.OpenElement(16, "span");
             builder.AddAttribute(17, "class", "radio-input-inline");
-            AddRadio(builder, 18, "Single", "dateType", DateMemberSelectionType.Single);
+            AddRadio(builder, 18, "Single", "dateType", DateMemberSelectionType.SingleDate);
             builder.AddMarkupContent(19, "<label for=\"Single\">Single Date</label>");
             builder.CloseElement();
             builder.CloseElement();
@@ -202,7 +202,7 @@ namespace QuasaRia.WebReader.Components.MemberSelection.DateMemberSelection
             builder.AddAttribute(21, "class", "col-4 pt-2");
             // The single date input stays editable only while Single is the chosen type. The
             // stored value is kept when another type is picked.
-            AddDateInput(builder, 22, ViewModel.DateType != DateMemberSelectionType.Single, ViewModel.SingleDateTime, value => ViewModel.SingleDateTime = value);
+            AddDateInput(builder, 22, ViewModel.DateType != DateMemberSelectionType.SingleDate, ViewModel.SingleDateTime, value => ViewModel.SingleDateTime = value);
             builder.CloseElement();
             builder.CloseElement();
 
@@ -229,7 +229,7 @@ namespace QuasaRia.WebReader.Components.MemberSelection.DateMemberSelection
             builder.AddAttribute(45, "class", "col-4 pt-2 border-start border-top border-end rounded-top");
             // The bordered box that starts here and continues through the Today and As of Date
             // rows groups the three choices for the range end.
-            AddRadio(builder, 46, "inclusiveSingle", "inclusiveDateType", InclusiveDateMemberSelectionType.Single, isInclusiveDisabled);
+            AddRadio(builder, 46, "inclusiveSingle", "inclusiveDateType", InclusiveDateMemberSelectionType.SpecificDate, isInclusiveDisabled);
             // The end date field is disabled only with the whole range row, not when the end kind
             // is Today or As of Date.
             AddDateInput(builder, 47, isInclusiveDisabled, ViewModel.InclusiveDateRangeEnd, value => ViewModel.InclusiveDateRangeEnd = value);

@@ -56,7 +56,7 @@ namespace QuasaRia.WebReader.Components.MemberSelection.DateMemberSelection
 
             switch (DateType)
             {
-                case DateMemberSelectionType.SpecificDate:
+                case DateMemberSelectionType.SingleDate:
                     SingleDateTime = dateMemberSelectionModel.SingleDate;
                     break;
                 case DateMemberSelectionType.InclusiveDateRange:
@@ -82,7 +82,7 @@ namespace QuasaRia.WebReader.Components.MemberSelection.DateMemberSelection
             dateMemberSelectionModel.DateTypeSelected = DateType;
             switch (DateType)
             {
-                case DateMemberSelectionType.SpecificDate:
+                case DateMemberSelectionType.SingleDate:
                     dateMemberSelectionModel.SingleDate = SingleDateTime;
                     break;
                 case DateMemberSelectionType.InclusiveDateRange:

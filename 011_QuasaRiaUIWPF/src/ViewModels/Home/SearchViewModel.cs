@@ -231,7 +231,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Home
                 var userModel = await reportAndFolderService.GetFoldersAndReportsForUser(CancellationToken.None);
                 // Folder entries are dropped so that only reports are searchable, and the results
                 // are sorted by name.
-                reports = userModel.Reports.Where(x => x.ItemType != ReportSelectorItemType.ReportFolder)
+                reports = userModel.Reports.Where(x => x.ItemType != ReportSelectorItemType.Folder)
                     .Select(CreateRepositoryReportSearchResult).OrderBy(x => x.Name).ToList();
                 folders = userModel.Folders;
                 // This touches the bound collection from whichever thread the await resumes on.

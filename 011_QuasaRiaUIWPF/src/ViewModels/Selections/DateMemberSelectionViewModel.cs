@@ -31,7 +31,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
         private readonly SelectionMode memberSelectionMode;
         private readonly ExpressionParser expressionParser;
         private DateMemberSelectionType dateTypeSelected;
-        private InclusiveDateMemberSelectionType inclusiveDateTypeSelected = InclusiveDateMemberSelectionType.InclusiveOfEndDate;
+        private InclusiveDateMemberSelectionType inclusiveDateTypeSelected = InclusiveDateMemberSelectionType.SpecificDate;
         private Boolean isAsOfDateEnabled;
 
         public MessagePanelViewModel MessagePanelViewModel { get; } = new MessagePanelViewModel();
@@ -85,7 +85,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
         /// The inclusive option applies only to date ranges and only when the report defines an As
         /// Of Date variable.
         /// </summary>
-        public Boolean InclusiveIsAsOfDateEnabled => isAsOfDateEnabled && DateTypeSelected == DateMemberSelectionType.DateRange;
+        public Boolean InclusiveIsAsOfDateEnabled => isAsOfDateEnabled && DateTypeSelected == DateMemberSelectionType.InclusiveDateRange;
 
         public String AsOfDateTooltip
         {
@@ -134,12 +134,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
 
             switch (dateTypeSelected)
             {
-                case DateMemberSelectionType.DateRange:
+                case DateMemberSelectionType.InclusiveDateRange:
                     // Equal start and end dates are accepted; only start after end is an error.
                     if (StartDate > EndDate) messages.Add(ValidationMessage.Error("The start date cannot be after the end date."));
                     break;
 
-                case DateMemberSelectionType.Custom:
+                case DateMemberSelectionType.CustomFilter:
                     // Custom text is parsed here during validation and again when members are
                     // calculated.
                     var parseResult = expressionParser.ParseExpression(CustomFilterText, dimension);
@@ -183,12 +183,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
                     dateSelectionModel.SingleDate = StartDate;
                     break;
 
-                case DateMemberSelectionType.DateRange:
+                case DateMemberSelectionType.InclusiveDateRange:
                     dateSelectionModel.StartDate = StartDate;
                     dateSelectionModel.EndDate = EndDate;
                     break;
 
-                case DateMemberSelectionType.Custom:
+                case DateMemberSelectionType.CustomFilter:
                     dateSelectionModel.CustomFilterText = CustomFilterText;
                     break;
 
@@ -215,12 +215,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
                     StartDate = initialState.SingleDate;
                     break;
 
-                case DateMemberSelectionType.DateRange:
+                case DateMemberSelectionType.InclusiveDateRange:
                     StartDate = initialState.StartDate;
                     EndDate = initialState.EndDate;
                     break;
 
-                case DateMemberSelectionType.Custom:
+                case DateMemberSelectionType.CustomFilter:
                     CustomFilterText = initialState.CustomFilterText;
                     break;
 

@@ -1,0 +1,8 @@
+namespace QuasaRia.SharedClientServices.ReportSelector
+{
+    public enum ReportSelectorItemType
+    {
+        Folder,
+        Report
+    }
+}
