@@ -5,14 +5,6 @@ using System.Data;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using QuasaRia.Core.Catalog.Entities;
-using QuasaRia.Core.Catalog.Entities.Actions;
-using QuasaRia.Core.Catalog.Entities.DataSources;
-using QuasaRia.Core.Catalog.Entities.Dimensions;
-using QuasaRia.Core.Catalog.Entities.Dimensions.Multivalue;
-using QuasaRia.Core.Catalog.Entities.Hierarchies;
-using QuasaRia.Core.Catalog.Entities.LookupTables;
-using QuasaRia.Core.Catalog.Services;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Extensions;
@@ -22,7 +14,6 @@ using QuasaRia.Core.Olap.Elements;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Dimensions.Attributes;
 using QuasaRia.Core.Olap.Elements.Dimensions.Bucketing;
-using QuasaRia.Core.Olap.Elements.Dimensions.Calculations;
 using QuasaRia.Core.Olap.Elements.Dimensions.Connections;
 using QuasaRia.Core.Olap.Elements.Dimensions.Lookups;
 using QuasaRia.Core.Olap.Elements.Hierarchies;
@@ -393,7 +384,7 @@ namespace QuasaRia.Core.Engine.DataProviders {
                         // and without a caption override.
                         if (dimension == activeHierarchyParentChildHierarchy.Dimension) {
                             ParentChildNode node = activeHierarchyParentChildHierarchy.GetNode(codeMember);
-                            if (node != null && node.NodeType == HierarchyNodeType.Planning) {
+                            if (node != null && node.NodeType == HierarchyNodeType.Leaf) {
                                 result = node.Member;
                             }
                         }
@@ -626,7 +617,7 @@ namespace QuasaRia.Core.Engine.DataProviders {
             if (selection != null) {
                 // The first selection that covers this dimension decides inclusion. If no
                 // selection covers it, every row is kept.
-                result = selection.Contains(bucketMember, RelatedMemberVariableComparison.EnhancedFiltering);
+                result = selection.Contains(bucketMember, RelatedMemberVariableComparison.Both);
             }
 
             if (result) {
@@ -751,7 +742,7 @@ namespace QuasaRia.Core.Engine.DataProviders {
             if (selection != null) {
                 // Filtering applies after evaluation. An excluded value still costs its evaluation
                 // time and leaves no member in the row.
-                result = selection.Contains(member, RelatedMemberVariableComparison.EnhancedFiltering);
+                result = selection.Contains(member, RelatedMemberVariableComparison.Both);
             }
             if (result) {
                 SetCaptionOverride(member);
