@@ -388,7 +388,7 @@ namespace QuasaRia.Core.Catalog
             Name = headerDimension.RelationshipName,
             TableName = headerDimension.DetailTableName,
             ForeignTableName = headerDimension.TableName,
-            JoinType = JoinType.Auto,
+            JoinType = JoinType.Unconstrained,
             LinkCriteria = new List<LinkCriteria> { detailCriteria, scenarioCriteria },
           };
           substituteRelationship.ResetNonPersistables(this, null);
