@@ -4,6 +4,7 @@ using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Columns;
 using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Relationships;
 using QuasaRia.Core.Data.Columns;
 using QuasaRia.Core.Utilities;
+using Column = QuasaRia.Core.Data.Columns.Column;
 
 namespace QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks.Criteria
 {
