@@ -41,7 +41,6 @@ using QuasaRia.Core.Olap.Elements.Members.Data.Values;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Elements.Tuples;
 using QuasaRia.Core.Olap.Reports.Calculations;
-using QuasaRia.Core.Olap.Reports.Calculations.Processors;
 using QuasaRia.Core.Olap.Reports.Progress;
 using QuasaRia.Core.Olap.Schema;
 using QuasaRia.Core.Olap.Schema.DataDictionary;
@@ -1030,7 +1029,7 @@ namespace QuasaRia.Core.Engine
             {
                 // When there is a measures selection, only the measures it contains are returned,
                 // in the dimension's order. With no selection, all measures are returned.
-                members.AddRange(from measure in measures where measureSelection.Contains(measure, RelatedMemberVariableComparison.That) select measure);
+                members.AddRange(from measure in measures where measureSelection.Contains(measure, RelatedMemberVariableComparison.EffectiveMember) select measure);
             }
             else
             {
