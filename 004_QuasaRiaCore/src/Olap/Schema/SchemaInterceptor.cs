@@ -108,7 +108,10 @@ namespace QuasaRia.Core.Olap.Schema
 
 		public bool IsPlanningSchemaProvider => false;
 
-		public Core.Catalog.ICatalogProvider CatalogProvider => throw new NotImplementedException();
+		/// <summary>
+		/// Like SchemaIdentifier: the first ERP schema's catalog provider that is set.
+		/// </summary>
+		public Core.Catalog.ICatalogProvider CatalogProvider => erpSchemas.Values.Select(schema => schema.CatalogProvider).FirstOrDefault(provider => provider != null);
 
 
 
