@@ -511,7 +511,7 @@ namespace QuasaRia.Core.Helpers.Excel
                 var memberCaptions = CaptionsPlugin.GetMemberCaptionsFromPlugin(results.Report);
                 colHeaders = results.Report.ColumnDefinitions
                     .Where(c => c.ColumnVisible)
-                    .Select(c => c.ToColumnHeader(memberCaptions));
+                    .Select(c => c.ToColumnHeader(memberCaptions)).ToList();
             }
 
             if (colHeaders.Any())

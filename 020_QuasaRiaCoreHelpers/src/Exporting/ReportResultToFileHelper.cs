@@ -72,10 +72,10 @@ namespace QuasaRia.Core.Helpers.Exporting
 
         private static byte[] CreateXmlFile(IEnumerable<ReportResults> reportAndResultPairs)
         {
-            XDocument doc = ResultsToXmlConverter.ConvertToXml(reportAndResultPairs);
+            XElement doc = ResultsToXmlConverter.ConvertToXml(reportAndResultPairs);
 
-            // SaveOptions.None indents the output. XDocument.ToString omits the XML declaration,
-            // so the bytes start at the root element.
+            // SaveOptions.None indents the output. XElement.ToString writes no XML declaration, so
+            // the bytes start at the root element.
             string xml = doc.ToString(SaveOptions.None);
             return Encoding.UTF8.GetBytes(xml);
         }

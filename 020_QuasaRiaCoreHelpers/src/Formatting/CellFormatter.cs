@@ -139,11 +139,6 @@ namespace QuasaRia.Core.Helpers.Formatting
 
         public static object FormatLabelValue(Variant variantValue)
         {
-            if (variantValue.DataType == VariantType.Image)
-            {
-                return variantValue.ToString();
-            }
-
             // "\n" is replaced before "\r" is removed, so "a\r\nb" becomes "a  b".
             if (variantValue.DataType == VariantType.String)
             {
@@ -151,7 +146,7 @@ namespace QuasaRia.Core.Helpers.Formatting
                 return variantValue.ToString()?.Replace("\n", "  ").Replace("\r", string.Empty);
             }
 
-            if (variantValue.DataType == VariantType.TimeSpan)
+            if (variantValue.DataType == VariantType.Timespan)
             {
                 // Durations become a double number of hours. For example, 1 day 6 hours gives 30.
                 return variantValue.GetValueAsTimeSpan().TotalHours;

@@ -5,7 +5,7 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway.Models;
-using QuasaRia.Core.Data.Connections.DataSources.Errors;
+using QuasaRia.Core.Data;
 using QuasaRia.Core.Gateway.Errors;
 using QuasaRia.Core.Gateway.Models;
 using Newtonsoft.Json.Linq;

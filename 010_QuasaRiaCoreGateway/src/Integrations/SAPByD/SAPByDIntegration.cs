@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Entities;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway.Models;
-using QuasaRia.Core.Data.Connections.DataSources.Errors;
+using QuasaRia.Core.Data;
 using QuasaRia.Core.Gateway.Errors;
 using QuasaRia.Core.Gateway.Models;
 using Newtonsoft.Json;
