@@ -1,0 +1,61 @@
+using System.Linq;
+using Microsoft.Extensions.DependencyInjection;
+using QuasaRia.Core.IoC;
+using QuasaRia.Core.Olap.Reports.DrillThroughs;
+using QuasaRia.Core.Olap.Reports.Serialization;
+using QuasaRia.Core.Olap.Reports.Title;
+using QuasaRia.Core.Reports.Olap;
+using QuasaRia.Core.Validation;
+using Xunit;
+
+namespace QuasaRia.Tests.Olap
+{
+    [Collection("IocContainer")]
+    public class OlapReportTests
+    {
+        public OlapReportTests()
+        {
+            // The report's formatting takes its logger from the container.
+            var services = new ServiceCollection();
+            IocContainerFactory.InitializeStaticIocContainer(services);
+            services.AddLogging();
+            IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
+        }
+
+        [Fact]
+        public void ReportSurvivesSaveAndLoad()
+        {
+            var report = new OlapReport();
+            report.Properties.Summary = "Margins by region";
+            report.Formatting.ShowGridLines = false;
+            var serializer = new OlapReportSerializer();
+
+            string json = serializer.Serialize(report);
+            var loaded = serializer.Deserialize(json, out var messages);
+
+            Assert.Contains("\"QuasaRia.Core.Reports.Olap.OlapReport, QuasaRia.Core.Olap\"", json);
+            Assert.Empty(messages);
+            Assert.Equal((report.Id, "Margins by region", false), (loaded.Id, loaded.Properties.Summary, loaded.Formatting.ShowGridLines));
+        }
+
+        [Fact]
+        public void TitleExpressionIsEvaluatedAgainstTheReport()
+        {
+            var report = new OlapReport { Name = "Margins" };
+
+            string title = new TitleEvaluator(report).ProcessExpression("{ReportName()} by {Substring(\"Quarterly\", 0, 7)}", false);
+
+            Assert.Equal("Margins by Quarter", title);
+        }
+
+        [Fact]
+        public void DrillThroughWithoutTargetReportFailsValidation()
+        {
+            var drillThrough = new DrillThroughToReport { Caption = "Details" };
+
+            var message = drillThrough.Validate(new OlapReport()).Single();
+
+            Assert.Equal((ValidationLevel.Error, "Please select a report to drill to."), (message.Level, message.Message));
+        }
+    }
+}
