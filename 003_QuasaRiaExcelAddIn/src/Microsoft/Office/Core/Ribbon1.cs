@@ -8,12 +8,11 @@ namespace Microsoft.Office.Core {
     #region IRibbonControl
 
     /// <summary>
-    /// Local type-equivalent copies of Office interop types. TypeIdentifier lets them match the
-    /// real Office types by GUID and name, so the interop assembly need not ship.
+    /// Copies of Office interop types, matching the real Office types by GUID and name. The Excel
+    /// stand-in compiles them (without TypeIdentifier, so that every assembly can use them).
     /// </summary>
     [ComImport]
     [Guid("000C0395-0000-0000-C000-000000000046")]
-    [TypeIdentifier()]
     public interface IRibbonControl {
       /// <summary>
       /// DispId values must match the Office type library, or late-bound calls reach the wrong
@@ -34,7 +33,6 @@ namespace Microsoft.Office.Core {
 
     [ComImport]
     [Guid("000C0396-0000-0000-C000-000000000046")]
-    [TypeIdentifier()]
     public interface IRibbonExtensibility {
       /// <summary>
       /// Office calls this with a ribbon id and expects the ribbon XML in return.
@@ -51,7 +49,6 @@ namespace Microsoft.Office.Core {
 
     [ComImport]
     [Guid("000C03A7-0000-0000-C000-000000000046")]
-    [TypeIdentifier()]
     public interface IRibbonUI {
       /// <summary>
       /// Invalidate refreshes every custom control, while InvalidateControl refreshes only the
@@ -73,8 +70,6 @@ namespace Microsoft.Office.Core {
     /// <summary>
     /// These numeric values are fixed by the Office library and must not be renumbered.
     /// </summary>
-    [TypeIdentifier("2df8d04c-5bfa-101b-bde5-00aa0044de52", 
-       "Microsoft.Office.Core.MsoCTPDockPosition")]
     public enum MsoCTPDockPosition {
       msoCTPDockPositionLeft = 0,
       msoCTPDockPositionTop = 1,
@@ -92,19 +87,14 @@ namespace Microsoft.Office.Interop.Excel
     /// Event delegate signatures must match the Excel COM event interface exactly, including
     /// marshalling.
     /// </summary>
-    [TypeIdentifier("00020813-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Excel.AppEvents_WorkbookActivateEventHandler")]
     public delegate void AppEvents_WorkbookActivateEventHandler([In][MarshalAs(UnmanagedType.Interface)] Workbook Wb);
     /// <summary>
     /// Setting Cancel to true stops the workbook from closing.
     /// </summary>
-    [TypeIdentifier("00020813-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Excel.AppEvents_WorkbookBeforeCloseEventHandler")]
     public delegate void AppEvents_WorkbookBeforeCloseEventHandler([In][MarshalAs(UnmanagedType.Interface)] Workbook Wb, [In][Out] ref bool Cancel);
-    [TypeIdentifier("00020813-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Excel.AppEvents_WorkbookAfterSaveEventHandler")]
     public delegate void AppEvents_WorkbookAfterSaveEventHandler([In][MarshalAs(UnmanagedType.Interface)] Workbook Wb, [In] bool Success);
-    [TypeIdentifier("00020813-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Excel.AppEvents_SheetActivateEventHandler")]
     public delegate void AppEvents_SheetActivateEventHandler([In][MarshalAs(UnmanagedType.IDispatch)] object Sh);
 
-    [TypeIdentifier("00020813-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Excel.AppEvents_SheetSelectionChangeEventHandler")]
     public delegate void AppEvents_SheetSelectionChangeEventHandler([In][MarshalAs(UnmanagedType.IDispatch)] object Sh, [In][MarshalAs(UnmanagedType.Interface)] Range Target);
 
 

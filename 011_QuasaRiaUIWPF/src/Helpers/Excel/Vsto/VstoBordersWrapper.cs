@@ -87,7 +87,7 @@ namespace QuasaRia.UI.WPF.Helpers.Excel.Vsto
         }
 
         /// <summary>
-        /// None and Hairline both map to xlHairline; unknown enum values throw instead of silently
+        /// None maps to xlHairline; unknown enum values throw instead of silently
         /// defaulting.
         /// </summary>
         private static Excel.XlBorderWeight ExcelLineWeight(BorderLineWeight lineWeight)
@@ -106,7 +106,6 @@ namespace QuasaRia.UI.WPF.Helpers.Excel.Vsto
                     excelWeight = Excel.XlBorderWeight.xlThick;
                     break;
                 case BorderLineWeight.None:
-                case BorderLineWeight.Hairline:
                     break;
                 default:
                     throw new NotImplementedException("Unknown border line weight: '" + lineWeight.ToString() + "'.");

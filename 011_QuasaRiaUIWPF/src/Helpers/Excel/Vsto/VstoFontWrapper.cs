@@ -64,10 +64,10 @@ namespace QuasaRia.UI.WPF.Helpers.Excel.Vsto
             XlUnderlineStyle underline = XlUnderlineStyle.xlUnderlineStyleNone;
             switch (fontSettings.UnderlineType)
             {
-                case UnderlineType.SingleUnderlineLine:
+                case UnderlineType.Single:
                     underline = XlUnderlineStyle.xlUnderlineStyleSingle;
                     break;
-                case UnderlineType.SingleAccountingUnderlineLine:
+                case UnderlineType.SingleAccounting:
                     underline = XlUnderlineStyle.xlUnderlineStyleSingleAccounting;
                     // Titles get a plain single underline rather than the accounting variant.
                     if (isTitleFormat)
@@ -75,7 +75,7 @@ namespace QuasaRia.UI.WPF.Helpers.Excel.Vsto
                         underline = XlUnderlineStyle.xlUnderlineStyleSingle;
                     }
                     break;
-                case UnderlineType.DoubleAccountingUnderlineLine:
+                case UnderlineType.DoubleAccounting:
                     underline = XlUnderlineStyle.xlUnderlineStyleDoubleAccounting;
                     if (isTitleFormat)
                     {

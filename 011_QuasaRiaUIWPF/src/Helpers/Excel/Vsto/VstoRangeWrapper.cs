@@ -89,7 +89,7 @@ namespace QuasaRia.UI.WPF.Helpers.Excel.Vsto
                 if (valueSelection is BetweenValueSelection betweenValueSelection)
                 {
                     XlFormatConditionOperator betweenOperator = ((!(valueSelection is NotBetweenValueSelection)) ? XlFormatConditionOperator.xlBetween : XlFormatConditionOperator.xlNotBetween);
-                    formatCondition = range.Resource.FormatConditions.Add(XlFormatConditionType.xlCellValue, betweenOperator, betweenValueSelection.StartValue, betweenValueSelection.EndValue);
+                    formatCondition = (FormatCondition)range.Resource.FormatConditions.Add(XlFormatConditionType.xlCellValue, betweenOperator, betweenValueSelection.StartValue, betweenValueSelection.EndValue);
                 }
                 else if (valueSelection is SingleValueSelection singleValueSelection)
                 {
@@ -127,7 +127,7 @@ namespace QuasaRia.UI.WPF.Helpers.Excel.Vsto
                         }
                         comparisonOperator = XlFormatConditionOperator.xlLess;
                     }
-                    formatCondition = range.Resource.FormatConditions.Add(XlFormatConditionType.xlCellValue, comparisonOperator, singleValueSelection.Value);
+                    formatCondition = (FormatCondition)range.Resource.FormatConditions.Add(XlFormatConditionType.xlCellValue, comparisonOperator, singleValueSelection.Value);
                 }
             }
             if (formatCondition != null)

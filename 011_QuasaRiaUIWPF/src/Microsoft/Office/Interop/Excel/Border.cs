@@ -10,7 +10,6 @@ namespace Microsoft.Office.Interop.Excel
 	[ComImport]
 	[InterfaceType(2)]
 	[Guid("00020854-0000-0000-C000-000000000046")]
-	[TypeIdentifier]
 	public interface Border
 	{
 		/// <summary>

@@ -11,7 +11,6 @@ namespace Microsoft.Office.Interop.Excel
 	[ComImport]
 	[Guid("00020855-0000-0000-C000-000000000046")]
 	[InterfaceType(2)]
-	[TypeIdentifier]
 	public interface Borders : IEnumerable
 	{
 		/// <summary>

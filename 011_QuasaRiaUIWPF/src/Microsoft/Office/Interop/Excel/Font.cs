@@ -10,7 +10,6 @@ namespace Microsoft.Office.Interop.Excel
 	[ComImport]
 	[Guid("0002084D-0000-0000-C000-000000000046")]
 	[InterfaceType(2)]
-	[TypeIdentifier]
 	public interface Font
 	{
 		/// <summary>

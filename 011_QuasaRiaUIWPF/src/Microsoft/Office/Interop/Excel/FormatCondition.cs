@@ -9,7 +9,6 @@ namespace Microsoft.Office.Interop.Excel
 	[ComImport]
 	[InterfaceType(2)]
 	[Guid("00024425-0000-0000-C000-000000000046")]
-	[TypeIdentifier]
 	public interface FormatCondition
 	{
 		/// <summary>

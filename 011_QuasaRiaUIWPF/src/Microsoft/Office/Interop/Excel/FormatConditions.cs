@@ -12,7 +12,6 @@ namespace Microsoft.Office.Interop.Excel
 	[DefaultMember("_Default")]
 	[Guid("00024424-0000-0000-C000-000000000046")]
 	[InterfaceType(2)]
-	[TypeIdentifier]
 	public interface FormatConditions : IEnumerable
 	{
 		/// <summary>

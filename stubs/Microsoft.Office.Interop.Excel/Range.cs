@@ -1,0 +1,93 @@
+// Stand-in for Microsoft.Office.Interop.Excel.Range.
+using System.Collections;
+
+namespace Microsoft.Office.Interop.Excel
+{
+    /// <summary>
+    /// A cell or block of cells of a worksheet. Positions are 1-based.
+    /// </summary>
+    public interface Range : IEnumerable
+    {
+        Application Application { get; }
+
+        Worksheet Worksheet { get; }
+
+        /// <summary>
+        /// Returns a cell relative to the range's top-left cell (<c>[row, column]</c>), rows
+        /// (<c>["4:9"]</c>), an address (<c>["B2"]</c>) or, given two cells, the range between them.
+        /// </summary>
+        Range this[object RowIndex, object ColumnIndex = null] { get; }
+
+        Range Cells { get; }
+
+        Range Rows { get; }
+
+        Range Columns { get; }
+
+        Range EntireRow { get; }
+
+        Range EntireColumn { get; }
+
+        int Row { get; }
+
+        int Column { get; }
+
+        int Count { get; }
+
+        string Address { get; }
+
+        /// <summary>
+        /// Gets or sets the value: one value for one cell, a two-dimensional array (from 1) for
+        /// more; setting an array fills the cells from it.
+        /// </summary>
+        object Value { get; set; }
+
+        object Value2 { get; set; }
+
+        object Formula { get; set; }
+
+        object Text { get; }
+
+        object NumberFormat { get; set; }
+
+        object WrapText { get; set; }
+
+        object MergeCells { get; set; }
+
+        object Locked { get; set; }
+
+        object RowHeight { get; set; }
+
+        object ColumnWidth { get; set; }
+
+        object Width { get; }
+
+        object Height { get; }
+
+        object OutlineLevel { get; set; }
+
+        bool ShowDetail { get; set; }
+
+        object HorizontalAlignment { get; set; }
+
+        object VerticalAlignment { get; set; }
+
+        Font Font { get; }
+
+        Interior Interior { get; }
+
+        Borders Borders { get; }
+
+        FormatConditions FormatConditions { get; }
+
+        object Clear();
+
+        object AutoFit();
+
+        void UnMerge();
+
+        object Group(object Start = null, object End = null, object By = null, object Periods = null);
+
+        object ClearOutline();
+    }
+}

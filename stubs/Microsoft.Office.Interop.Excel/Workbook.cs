@@ -1,0 +1,25 @@
+// Stand-in for Microsoft.Office.Interop.Excel.Workbook.
+namespace Microsoft.Office.Interop.Excel
+{
+    /// <summary>
+    /// A workbook: its sheets, names and active sheet.
+    /// </summary>
+    public interface Workbook
+    {
+        Application Application { get; }
+
+        string Name { get; }
+
+        string Path { get; }
+
+        Sheets Sheets { get; }
+
+        Sheets Worksheets { get; }
+
+        Worksheet ActiveSheet { get; }
+
+        Names Names { get; }
+
+        void Activate();
+    }
+}

@@ -1,0 +1,90 @@
+// Stand-in for Microsoft.Office.Interop.Excel.WorksheetClass: an in-memory worksheet.
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+namespace Microsoft.Office.Interop.Excel
+{
+    /// <summary>
+    /// A worksheet of a <see cref="WorkbookClass"/>, holding the cells that have content.
+    /// </summary>
+    public class WorksheetClass : Worksheet
+    {
+        internal const int MaxRows = 1048576;
+        internal const int MaxColumns = 16384;
+
+        private readonly WorkbookClass workbook;
+        private string password;
+
+        internal WorksheetClass(WorkbookClass workbook, string name)
+        {
+            this.workbook = workbook;
+            this.Name = name;
+        }
+
+        public Application Application => this.workbook.Application;
+
+        public object Parent => this.workbook;
+
+        public string Name { get; set; }
+
+        public XlSheetVisibility Visible { get; set; } = XlSheetVisibility.xlSheetVisible;
+
+        public Range Cells => new RangeClass(this, 1, 1, MaxRows, MaxColumns);
+
+        public Range Rows => new RangeClass(this, 1, 1, MaxRows, MaxColumns, RangeClass.Kind.Rows);
+
+        public Range Range => this.Cells;
+
+        public Outline Outline { get; } = new OutlineClass();
+
+        public Hyperlinks Hyperlinks { get; } = new HyperlinksClass();
+
+        internal Dictionary<(int Row, int Column), Cell> CellData { get; } = new Dictionary<(int Row, int Column), Cell>();
+
+        internal WorkbookClass Workbook => this.workbook;
+
+        public Range get_Range(object Cell1, object Cell2 = null) => this.Cells[Cell1, Cell2];
+
+        public void Activate()
+        {
+            Worksheet previous = this.workbook.ActiveSheet;
+            this.workbook.ActiveSheet = this;
+            if (previous != this && this.workbook.Application.ActiveWorkbook == this.workbook)
+            {
+                ((ApplicationClass)this.workbook.Application).OnSheetActivate(this);
+            }
+        }
+
+        public void Delete()
+        {
+            this.workbook.Remove(this);
+        }
+
+        public void Protect(object Password = null, object DrawingObjects = null, object Contents = null, object Scenarios = null, object UserInterfaceOnly = null, object AllowFormattingCells = null, object AllowFormattingColumns = null, object AllowFormattingRows = null)
+        {
+            this.password = (Password as string) ?? string.Empty;
+        }
+
+        /// <summary>
+        /// Removes the protection; a wrong password is refused as Excel does.
+        /// </summary>
+        public void Unprotect(object Password = null)
+        {
+            if (this.password != null && this.password != ((Password as string) ?? string.Empty))
+            {
+                throw new COMException("The password you supplied is not correct.");
+            }
+            this.password = null;
+        }
+
+        /// <summary>
+        /// The content of one cell.
+        /// </summary>
+        internal class Cell
+        {
+            public object Value;
+            public string Formula;
+            public object NumberFormat;
+        }
+    }
+}
