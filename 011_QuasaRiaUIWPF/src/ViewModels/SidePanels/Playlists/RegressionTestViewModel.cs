@@ -192,7 +192,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                 // Hidden when nothing has been timed or any item has not yet run, so a partial
                 // total is never shown.
                 if (Duration.TotalMilliseconds <= 0
-                    || StatusCode == StatusCode.NotYetRun)
+                    || StatusCode == StatusCode.NotRun)
                 {
                     return null; 
                 }
@@ -203,15 +203,15 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
         }
         
         /// <summary>
-        /// The first status in this list that any item has wins. For example, one Failed item and
-        /// nine CompletedSuccessfully items give Failed, and one NotYetRun item outranks everything
+        /// The first status in this list that any item has wins. For example, one RunWithErrors item
+        /// and nine RunOK items give RunWithErrors, and one NotRun item outranks everything
         /// else.
         /// </summary>
         public StatusCode StatusCode
         {
             get
             {
-                var coresToCheck = new[] { StatusCode.NotYetRun, StatusCode.CancelRequested, StatusCode.Running, StatusCode.Failed, StatusCode.CompletedWithWarning, StatusCode.InvalidResults, StatusCode.CompletedSuccessfully };
+                var coresToCheck = new[] { StatusCode.NotRun, StatusCode.Running, StatusCode.RunWithErrors, StatusCode.FormattingDifferent, StatusCode.ValidationMessagesChanged, StatusCode.ColumnsDifferent, StatusCode.DataDifferent, StatusCode.HierarchyDifferent, StatusCode.RunOK };
 
                 foreach (var statusCode in coresToCheck)
                 {
@@ -222,16 +222,16 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                 }
 
                 // Reached only when no item holds a listed status, which includes an empty
-                // playlist; that case falls through to CompletedSuccessfully.
+                // playlist; that case falls through to RunOK.
                 if (PlaylistItems.Any())
                 {
-                    if (PlaylistItems.All(i => i.StatusCode is StatusCode.NotEvaluated))
+                    if (PlaylistItems.All(i => i.StatusCode is StatusCode.PlaylistItemDeleted))
                     {
-                        return StatusCode.NotEvaluated;
+                        return StatusCode.PlaylistItemDeleted;
                     }
                 }
                 
-                return StatusCode.CompletedSuccessfully;
+                return StatusCode.RunOK;
             }
         }
 
