@@ -233,9 +233,9 @@ namespace QuasaRia.Core.Engine.InMemory
                 return tuple;
             };
 
-            // Deleted rows are not filtered here, so the translation function also receives
-            // DeletedStorageValue entries.
-            foreach (var value in valueData)
+            // Deleted rows share DeletedStorageValue's null key and are left out, as RetrieveRows
+            // leaves them out.
+            foreach (var value in valueData.Where(v => v.StorageKey != DeletedStorageValue.StorageKey))
             {
                 f(value);
             }
