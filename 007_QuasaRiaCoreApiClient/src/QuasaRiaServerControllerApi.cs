@@ -43,7 +43,7 @@ namespace QuasaRia.Core.ApiClient
             return await ApiAction<T>(relativeUri, null, HttpMethod.Get);
         }
 
-        protected async Task<QuasaRiaServerApiResult<T>> ApiPostAsync<T>(string relativeUri, object model)
+        protected async Task<QuasaRiaServerApiResult<T>> ApiPostAsync<T>(string relativeUri, object model = null)
         {
             return await ApiAction<T>(relativeUri, model, HttpMethod.Post);
         }

@@ -45,6 +45,11 @@ namespace QuasaRia.Core.Repository
         /// </summary>
         public virtual string LicenceId => null;
 
+        /// <summary>
+        /// The data source the repository is stored in; none for a store that is not one.
+        /// </summary>
+        public virtual IDataSource DataSource => null;
+
         public int CacheExpirySeconds { get; set; }
 
         /// <summary>
