@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 using QuasaRia.Core.Exceptions;
 using Microsoft.Extensions.Logging;
 
@@ -10,11 +11,15 @@ namespace QuasaRia.Core.Repository
     [Serializable]
     public class RepositoryException : QuasaRiaException
     {
+        public RepositoryException() { }
+
         public RepositoryException(string message) : base(message) { }
 
         public RepositoryException(string message, Exception inner, LogLevel severity = LogLevel.Error) : base(message, inner)
         {
             this.ExceptionSeverityLevel = severity;
         }
+
+        protected RepositoryException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }
