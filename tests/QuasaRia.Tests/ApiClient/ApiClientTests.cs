@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using QuasaRia.Core.ApiClient.Commands;
+using QuasaRia.Core.ApiClient.Folders;
+using QuasaRia.Core.ApiClient.Login;
+using QuasaRia.Core.Applications;
+using QuasaRia.Core.CommonInterfaces.Application;
+using QuasaRia.Core.QuasaRiaServerApi;
+using QuasaRia.Core.Repository.Folders;
+using QuasaRia.Core.Web;
+using Xunit;
+
+namespace QuasaRia.Tests.ApiClient
+{
+    /// <summary>
+    /// 007's API classes against the server stand-in on a free localhost port.
+    /// </summary>
+    public class ApiClientTests : IAsyncLifetime
+    {
+        private const string Password = "Test-Passw0rd";
+        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "ApiClientTests-" + Guid.NewGuid().ToString("N"));
+        private readonly QuasaRiaServerApiConnection connection = new QuasaRiaServerApiConnection();
+        private WebApplication app;
+
+        public async Task InitializeAsync()
+        {
+            app = QuasaRiaServer.Program.CreateApp(new[] { "--urls", "http://127.0.0.1:0", "--QuasaRiaServer:DataFolder=" + dataFolder, "--QuasaRiaServer:AdminPassword=" + Password });
+            await app.StartAsync();
+            ApplicationInfo.SetApplicationInfo(new ApplicationInfo(QuasaRiaApplication.Reader, "Reader", "Reader", true, null, null));
+#pragma warning disable CS0618
+            connection.ChangeBaseUri(new ServerUrl { Url = app.Urls.First() });
+#pragma warning restore CS0618
+        }
+
+        public async Task DisposeAsync()
+        {
+            await app.StopAsync();
+            Directory.Delete(dataFolder, true);
+        }
+
+        [Fact]
+        public async Task LogsInCreatesReadsBackAndListsAFolder()
+        {
+            var login = await new LoginApi(connection).DoLoginQuasaRiaAuthenticationAsync("Admin", Password, "test");
+            Assert.True(login.ResultOk);
+            connection.SaveTokens(login.Result.TokenSet);
+
+            var folders = new QuasaRiaServerFolderApi(connection);
+            var root = folders.GetSpecialFolder(FolderType.Root).Result;
+            var created = folders.Create(root.Id.ToString(), "Reports", "Monthly").Result;
+
+            Assert.Equal("Monthly", folders.Get(created.Id.ToString()).Result.Description);
+            Assert.Contains(folders.ListContents(root.Id.ToString()).Result.Folders, f => f.Id == created.Id && f.Name == "Reports");
+            Assert.True((await new QuasaRiaServerCommandApi(connection).PingAuthorized()).ResultOk);
+        }
+
+        [Fact]
+        public async Task RefusesAWrongPasswordAndCallsWithoutAToken()
+        {
+            var login = await new LoginApi(connection).DoLoginQuasaRiaAuthenticationAsync("Admin", "wrong", "test");
+            Assert.False(login.ResultOk);
+            Assert.True(login.ResultOrError.IsError);
+
+            var ping = await new QuasaRiaServerCommandApi(connection).PingAuthorized();
+            Assert.False(ping.ResultOk);
+            Assert.True(ping.RequiresLogin);
+        }
+    }
+}
