@@ -435,7 +435,7 @@ namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySpecs.Dimensio
             // would also drop parent rows that have no match.
             if (RelationshipToParent != null)
             {
-                if (RelationshipToParent.JoinType != JoinType.Outer)
+                if (RelationshipToParent.JoinType != JoinType.Left)
                 {
                     SingleDimensionSelection singleDimensionSelection = selection as SingleDimensionSelection;
                     if (singleDimensionSelection == null && selection is CompoundSelection asCompoundSelection
@@ -451,7 +451,7 @@ namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySpecs.Dimensio
                         var nullMember = NullMember.Get(selectionDimension);
                         // Selections that include the null member are not pushed, because the
                         // parent's link column cannot stand in for rows with no match.
-                        if (!singleDimensionSelection.Contains(nullMember, RelatedMemberVariableComparison.Value))
+                        if (!singleDimensionSelection.Contains(nullMember, RelatedMemberVariableComparison.EffectiveMember))
                         {
                             ColumnAttributeDimension searchAttribute = selectionDimension as ColumnAttributeDimension;
                             if (selectionDimension == this.dataDimension)

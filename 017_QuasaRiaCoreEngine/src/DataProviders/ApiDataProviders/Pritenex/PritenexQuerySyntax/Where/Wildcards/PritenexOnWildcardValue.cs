@@ -4,7 +4,7 @@ using QuasaRia.Core.Data.Connections.DataSources;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex;
 using QuasaRia.Core.Data.Parameters;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Factories;
-using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Where.Wildcards;
+using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Where;
 using QuasaRia.Core.Olap.Elements.Members.Scoped.WildCards;
 
 namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Pritenex.PritenexQuerySyntax.Where.Wildcards
@@ -27,7 +27,7 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Pritenex.PritenexQ
                 string column = this.CodeColumn.ToQuery(dataSource, parameterCollection);
                 string value = dataSource.DataSourceProperties.QuoteValue(this.CodeColumn.DataSourceDataType, new Variant(codeValue));
 
-                function = string.Format(dataSource.FunctionTemplate(DataSourceFunctions.WildcardMatch), column, value);
+                function = string.Format(dataSource.FunctionTemplate(DataSourceFunctions.Like), column, value);
             }
 
             // This check runs after the filter text has been built, but any '?' still makes the
