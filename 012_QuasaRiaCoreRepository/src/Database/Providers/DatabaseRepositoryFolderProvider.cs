@@ -8,16 +8,16 @@ namespace QuasaRia.Core.Repository.Database.Providers {
     using Extensions;
     using IoC;
     using Microsoft.Extensions.Logging;
-    using Repository.Database.Updaters;
+    using QuasaRia.Core.Repository.Database.Updaters;
     using Caching;
     using Core.Data.Connections;
     using Core.Data.Connections.DataSources;
-    using Repository.Folders;
-    using Repository.Providers;
-    using Repository.Scripts;
-    using Repository.Security.Permissions;
-    using Repository.UserGroups;
-    using Repository.Providers.Security;
+    using QuasaRia.Core.Repository.Folders;
+    using QuasaRia.Core.Repository.Providers;
+    using QuasaRia.Core.Repository.Scripts;
+    using QuasaRia.Core.Repository.Security.Permissions;
+    using QuasaRia.Core.Repository.UserGroups;
+    using QuasaRia.Core.Repository.Providers.Security;
     using Core.Security.Permissions;
 
     public class DatabaseRepositoryFolderProvider : RepositoryFolderProvider, IDisposable {
@@ -33,7 +33,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
             get { return this.repository.CommandParameters; }
         }
 
-        private DatabaseConnections.DatabaseConnection DatabaseConnection {
+        private Data.Connections.DatabaseConnections.DatabaseConnection DatabaseConnection {
             get { return this.repository.DatabaseConnection; }
         }
 

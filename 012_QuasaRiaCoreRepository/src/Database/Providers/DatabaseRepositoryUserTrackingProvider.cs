@@ -19,7 +19,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
     {
         private DbCommandParameters CommandParameters => this.repository.CommandParameters;
 
-        private DatabaseConnections.DatabaseConnection DatabaseConnection => this.repository.DatabaseConnection;
+        private Data.Connections.DatabaseConnections.DatabaseConnection DatabaseConnection => this.repository.DatabaseConnection;
 
         public DatabaseRepositoryUserTrackingProvider(DatabaseRepository repository)
         {
