@@ -98,7 +98,7 @@ namespace QuasaRia.Core.Repository.FileSystem.Providers
         public override void Rename(string path, string newName, IRepositoryUser user)
         {
             CheckNameContract(newName);
-            Directory.Move(path, Path.Combine(Path.GetDirectoryName(path), newName));
+            System.IO.Directory.Move(path, Path.Combine(Path.GetDirectoryName(path), newName));
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace QuasaRia.Core.Repository.FileSystem.Providers
         /// </summary>
         public override void Move(string path, string newPath, IRepositoryUser user)
         {
-            Directory.Move(path, Path.Combine(newPath, Path.GetFileName(path)));
+            System.IO.Directory.Move(path, Path.Combine(newPath, Path.GetFileName(path)));
         }
 
         public override RepositoryFolder Copy(string path, string newPath, IRepositoryUser user) => throw Unsupported("copying folders");
