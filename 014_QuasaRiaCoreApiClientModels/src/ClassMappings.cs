@@ -50,7 +50,7 @@ namespace QuasaRia.Core.ApiClient.Models
                 .Ignore(dest => dest.DataSource)
                 .Ignore(dest => dest.PlanningDataSource);
 
-            CreateMap<Catalog, CatalogModel>()
+            CreateMap<Data.Connections.Catalogs.Catalog, CatalogModel>()
                 .ForMember(dest => dest.CatalogFilePath, m => m.MapFrom(src => src.FilePath))
                 .ReverseMap()
                 .ForMember(dest => dest.FilePath, m => m.MapFrom(src => src.CatalogFilePath));
@@ -65,7 +65,7 @@ namespace QuasaRia.Core.ApiClient.Models
         private void CreateRepositoryMappings()
         {
             CreateMap<RepositoryFolder, RepositoryFolderModel>()
-                .ForMember(dest => dest.IsSpecial, m => m.MapFrom(src => src.FolderType != RepositoryFolderType.PersonalFolder))
+                .ForMember(dest => dest.IsSpecial, m => m.MapFrom(src => src.FolderType != FolderType.UserFolder))
                 .Ignore(dest => dest.CanModify)
                 .Ignore(dest => dest.CanChangePermissions)
                 .ReverseMap();

@@ -94,7 +94,7 @@ namespace QuasaRia.Core.ApiClient.Helpers
             IEnumerable<DataSourceModel> dataSourceModels)
         {
             var local_connectionModels = Mappings.Map<IEnumerable<Connection>>(connectionModels);
-            var local_catalogModels = Mappings.Map<IEnumerable<Catalog>>(catalogModels);
+            var local_catalogModels = Mappings.Map<IEnumerable<Data.Connections.Catalogs.Catalog>>(catalogModels);
             var local_dataSources = Mappings.Map<IEnumerable<DataSource>>(dataSourceModels);
 
             // Cleared before loading because PostProcessConnection adds segment providers again.

@@ -9,6 +9,7 @@ using QuasaRia.Core.Extensions;
 using QuasaRia.Core.GenericModels;
 using QuasaRia.Core.IO;
 using QuasaRia.Core.IoC;
+using QuasaRia.Core.Repository.Folders;
 using QuasaRia.Core.Security;
 using QuasaRia.Core.Security.ClaimTypes.Repository.Objects;
 using QuasaRia.Core.Security.SecurityInfo;
@@ -1301,7 +1302,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Repository
                 var folder = (parameter as RepositoryFolderViewModel)?.Folder;
                 // Root folders, which have no parent, and folders that are not Standard cannot be
                 // renamed.
-                returnValue = (folder?.ParentFolder != null) && (folder.FolderType == RepositoryFolderType.Standard) && folder.CanModify;
+                returnValue = (folder?.ParentFolder != null) && (folder.FolderType == FolderType.NormalFolder) && folder.CanModify;
             });
             return returnValue;
         }
@@ -1500,7 +1501,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Repository
             var folder = parameter as RepositoryFolderViewModel;
             // Root folders and folders that are not Standard cannot be deleted. CanModify is not
             // checked here.
-            return folder?.ParentFolder != null && (folder.Folder.FolderType == RepositoryFolderType.Standard);
+            return folder?.ParentFolder != null && (folder.Folder.FolderType == FolderType.NormalFolder);
         }
 
         /// <summary>

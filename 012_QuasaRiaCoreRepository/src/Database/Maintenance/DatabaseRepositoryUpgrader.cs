@@ -262,13 +262,13 @@ namespace QuasaRia.Core.Repository.Database.Maintenance
 			// deleted.
 			if (!contents.RepositoryObjects.Any(ro => ro.Id == EveryoneGroup.EveryoneGroupId))
 			{
-				RepositoryObjectDescriptor descriptor = repository.RepositoryObjects.GetRepositoryObjectDescriptor(EveryoneGroup.EveryoneGroupId.ToString());
+				RepositoryObjectDescriptor descriptor = repository.RepositoryObjects.GetRepositoryObjectDescriptor(EveryoneGroup.EveryoneGroupId.ToString(), false);
 
 				if (!descriptor.Exists || descriptor.Deleted)
 				{
 					repository.RepositoryObjects.Save(securityGroupFolderId, new EveryoneGroup(), systemUser, Comments);
 
-					descriptor = repository.RepositoryObjects.GetRepositoryObjectDescriptor(EveryoneGroup.EveryoneGroupId.ToString());
+					descriptor = repository.RepositoryObjects.GetRepositoryObjectDescriptor(EveryoneGroup.EveryoneGroupId.ToString(), false);
 				}
 
 				// A deleted group that exists but was not brought back still passes this check.

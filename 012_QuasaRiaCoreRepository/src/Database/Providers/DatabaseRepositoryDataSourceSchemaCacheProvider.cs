@@ -46,7 +46,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
             {
                 // Get entity schema cache
                 string qualifiedName = EntitySchemaCache.QualifiedName(schemaName, entityName);
-                var repObj = repository.RepositoryObjects.GetRepositoryObjectDescriptor(connFolder.Id.ToString(), qualifiedName);
+                var repObj = repository.RepositoryObjects.GetRepositoryObjectDescriptor(connFolder.Id.ToString(), qualifiedName, false);
                 if (repObj != null && !repObj.Deleted)
                 {
                     int columnCount;
@@ -83,7 +83,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
             {
                 string qualifiedName = EntitySchemaCache.QualifiedName(schemaName, entityName);
                 // Verify entity schema caches exists in connection folder
-                var entityCacheObj = repository.RepositoryObjects.GetRepositoryObjectDescriptor(connFolder.Id.ToString(), qualifiedName);
+                var entityCacheObj = repository.RepositoryObjects.GetRepositoryObjectDescriptor(connFolder.Id.ToString(), qualifiedName, false);
                 if (entityCacheObj != null && !entityCacheObj.Deleted)
                 {
                     // Does nothing if the entity has no live cache object, so repeated deletes are
@@ -192,7 +192,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
             if (connFolder != null)
             {
                 // Verify entity schema caches exists in connection folder
-                var entityCacheObj = repository.RepositoryObjects.GetRepositoryObjectDescriptor(connFolder.Id.ToString(), cache.Name);
+                var entityCacheObj = repository.RepositoryObjects.GetRepositoryObjectDescriptor(connFolder.Id.ToString(), cache.Name, false);
                 // Reusing the existing object id makes the save overwrite the stored cache instead
                 // of adding a second object with the same name.
                 if (entityCacheObj != null && entityCacheObj.Exists)
