@@ -5,6 +5,7 @@ using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Reports.Serialization;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Serialization;
+using QuasaRia.Core.Utilities;
 using QuasaRia.Core.Validation;
 using Newtonsoft.Json;
 
@@ -28,6 +29,24 @@ namespace QuasaRia.Core.Repository
         public void Validate()
         {
             Contract.Requires<SerializationException>(!string.IsNullOrEmpty(this.WrappedObject), "The serialized object does not contain a wrapped object.");
+        }
+
+        /// <summary>
+        /// The serialized text compressed with the given scheme; scheme 0, GZip, is the only one.
+        /// </summary>
+        public static byte[] Compress(string serializedObject, int compressionScheme)
+        {
+            Contract.Requires<NotSupportedException>(compressionScheme == 0, $"Compression scheme {compressionScheme} is not supported.");
+            return CompressionHelper.Compress(serializedObject);
+        }
+
+        /// <summary>
+        /// The serialized text back from bytes compressed with the given scheme (see Compress).
+        /// </summary>
+        public static string Decompress(byte[] compressedSerializedObject, int compressionScheme)
+        {
+            Contract.Requires<NotSupportedException>(compressionScheme == 0, $"Compression scheme {compressionScheme} is not supported.");
+            return CompressionHelper.Decompress(compressedSerializedObject);
         }
 
         public static T Deserialize<T>(string id, string name, string serializedObject, ISerializer<T> serializer, out IEnumerable<ValidationMessage> validationMessages) where T : IRepositoryObject

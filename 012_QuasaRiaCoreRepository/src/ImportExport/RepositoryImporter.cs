@@ -64,7 +64,7 @@ namespace QuasaRia.Core.Repository.ImportExport
                 var itemIdDictionary = itemIds.ToDictionary (id => id);
                 // Read as the system user so that every existing item is seen for clash checks,
                 // including items the import user cannot access.
-                var destinationFolderContents = destinationRepository.Folders.ListContents (destinationFolder.Id.ToString (), new SystemUser (), searchText: null, filter: null, recurseFolders: true);
+                var destinationFolderContents = destinationRepository.Folders.ListContents (destinationFolder.Id.ToString (), new SystemUser (), null, null, true);
 
                 // Folders go first so their contents are copied recursively before this level's
                 // objects.
@@ -135,7 +135,7 @@ namespace QuasaRia.Core.Repository.ImportExport
         {
             Contract.RequiresNotNull (sourceFolder, nameof (sourceFolder));
 
-            var sourceFolderContents = sourceRepository.Folders.ListContents (sourceFolder.Id.ToString (), sourceRepositoryUser, searchText: null, filter: null, recurseFolders: true);
+            var sourceFolderContents = sourceRepository.Folders.ListContents (sourceFolder.Id.ToString (), sourceRepositoryUser, null, null, true);
             await ImportAsync (itemIds, sourceFolderContents, destinationFolder);
         }
 
@@ -211,7 +211,7 @@ namespace QuasaRia.Core.Repository.ImportExport
             }
 
             // The source folder's full contents are imported into the matching destination folder.
-            var childContents = sourceRepository.Folders.ListContents (sourceFolder.Id.ToString (), sourceRepositoryUser, searchText: null, filter: null, recurseFolders: true);
+            var childContents = sourceRepository.Folders.ListContents (sourceFolder.Id.ToString (), sourceRepositoryUser, null, null, true);
 
             if (childContents != null)
             {

@@ -26,7 +26,7 @@ public interface IRepositoryFolderProvider
     /// This overload narrows the listing by one property name and value pair. The flag decides
     /// whether each item's serialized form is included.
     /// </summary>
-    FolderContents ListContents(string path, IRepositoryUser user, string propertyName, string propertyValue, bool includeSerializedObject);
+    FolderContents ListContents(string path, IRepositoryUser user, string propertyName = null, string propertyValue = null, bool includeSerializedObject = false);
     /// <summary>
     /// Looked up by type alone, with no path or user.
     /// </summary>

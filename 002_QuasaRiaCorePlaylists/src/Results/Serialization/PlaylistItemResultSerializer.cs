@@ -1,5 +1,4 @@
 using QuasaRia.Core.Olap.Serialization;
-using QuasaRia.Core.Reports.Results;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Serialization;
 using QuasaRia.Core.Validation;

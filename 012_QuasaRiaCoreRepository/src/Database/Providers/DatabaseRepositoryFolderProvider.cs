@@ -542,7 +542,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
             // The folder's own id is added so its permissions are fetched in the same call as
             // those of its objects.
             guids.Add(guid);
-            Dictionary<Guid, IEnumerable<IRepositoryPermission>> repositoryObjectPermissions = repository.Permissions.GetPermissions(guids, includeDeleted: false);
+            Dictionary<Guid, IEnumerable<IRepositoryPermission>> repositoryObjectPermissions = repository.Permissions.GetPermissions(guids, includedDeleted: false);
             using (DbConnection connection = this.repository.GetConnection()) {
                 connection.Open();
                 using (DbTransaction transaction = connection.BeginTransaction()) {

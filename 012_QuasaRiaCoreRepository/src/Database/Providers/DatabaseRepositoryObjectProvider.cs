@@ -627,7 +627,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
                 .SetComments("Copied")
                 .Update(connection, transaction);
 
-            ((DatabaseRepositoryPermissionProvider)this.repository.Permissions).ClonePermissions(newParentFolderId, newId, user, connection: connection, transaction: transaction);
+            ((DatabaseRepositoryPermissionProvider)this.repository.Permissions).ClonePermissions(newParentFolderId, newId, user, null, connection: connection, transaction: transaction);
 
             var propertiesToSave = new UniqueList<RepositoryObjectProperty>();
             foreach (var category in descriptor.Properties.Keys)
