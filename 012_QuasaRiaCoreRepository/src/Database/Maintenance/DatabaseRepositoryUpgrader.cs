@@ -85,8 +85,9 @@ namespace QuasaRia.Core.Repository.Database.Maintenance
 						logger.LogInformation("Setting permissions for the Everyone group on all system folders.");
 
 						var folderTypeList = Enum.GetValues(typeof(FolderType)).Cast<FolderType>().ToList();
-						// PostParsingActions is left out of the reset.
-						folderTypeList.Remove(FolderType.PostParsingActions);	
+						// PostParsingActions is left out of the reset, and NormalFolder is no special folder.
+						folderTypeList.Remove(FolderType.PostParsingActions);
+						folderTypeList.Remove(FolderType.NormalFolder);
 						// Folders created in this run have already been handled above and are
 						// skipped here.
 						var folderTypesToReset = folderTypeList.Except(systemFoldersModified);

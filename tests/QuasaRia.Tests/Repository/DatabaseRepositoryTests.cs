@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using QuasaRia.Core.Data;
+using QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite;
+using QuasaRia.Core.IoC;
+using QuasaRia.Core.Repository;
+using QuasaRia.Core.Repository.Database;
+using QuasaRia.Core.Repository.Folders;
+using QuasaRia.Core.Repository.Providers.Security;
+using QuasaRia.Core.Repository.Security.Permissions;
+using QuasaRia.Core.Repository.UserGroups;
+using QuasaRia.Core.Repository.UserGroups.BuiltInGroups;
+using QuasaRia.Core.Security.Permissions;
+using QuasaRia.Core.Settings;
+using QuasaRia.Core.Web;
+using Xunit;
+
+namespace QuasaRia.Tests.Repository
+{
+    /// <summary>
+    /// The database repository over a SQLite file the test makes.
+    /// </summary>
+    [Collection("IocContainer")]
+    public class DatabaseRepositoryTests
+    {
+        internal static DatabaseRepository CreateRepository(string file)
+        {
+            var services = new ServiceCollection();
+            IocContainerFactory.InitializeStaticIocContainer(services);
+            DbProviderFactoryCollection.RegisterInIoC(services);
+            DbProviderFactoryCollection.UseSQLite();
+            services.AddSingleton<IAppSettings>(new AppSettings(new ConfigurationBuilder().Build())).AddLogging();
+            IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
+            var repository = new DatabaseRepository(new SQLiteDatabaseConnection(file));
+            repository.Upgrade();
+            return repository;
+        }
+
+        [Fact]
+        public void UpgradesSavesReadsBackAndChecksPermissions()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
+            try
+            {
+                var repository = CreateRepository(file);
+                Assert.True(repository.RepositoryVersionOk);
+                Assert.True(new DatabaseRepository(new SQLiteDatabaseConnection(file)).RepositoryVersionOk);
+
+                var system = new SystemUser();
+                var root = repository.Folders.GetSpecialFolder(FolderType.Root);
+                var folder = repository.Folders.Create(root.Id.ToString(), "Settings", system);
+                var saved = new ServerUrl { Url = "http://localhost:5101" };
+                repository.RepositoryObjects.Save(folder.Id.ToString(), saved, system, "first");
+
+                Assert.Equal("http://localhost:5101", repository.RepositoryObjects.Get<ServerUrl>(saved.Id.ToString(), system, out _).Url);
+                Assert.Contains(repository.Folders.ListContents(folder.Id.ToString(), system).RepositoryObjects, o => o.Id == saved.Id);
+
+                var user = new User { Name = "ann" };
+                repository.RepositoryObjects.Save(repository.Folders.GetSpecialFolder(FolderType.SecurityUsers).Id.ToString(), user, system);
+                repository.Relationships.Create(new QuasaRia.Core.Repository.Relationships.Relationship(EveryoneGroup.EveryoneGroupId, user.Id, QuasaRia.Core.Repository.Relationships.RelationshipType.Member), system);
+                Assert.False(repository.RepositorySecurityProvider().HasPermission(user, folder.Id, PermissionType.CreateModify));
+                Assert.Throws<RepositoryException>(() => repository.RepositoryObjects.Save(folder.Id.ToString(), new ServerUrl { Url = "x" }, user));
+
+                repository.Permissions.Update(new Permission { RepositoryObjectId = folder.Id, UserGroupId = EveryoneGroup.EveryoneGroupId, PermissionType = PermissionType.CreateModify }, system);
+                var security = new RepositorySecurityProvider(repository);
+                Assert.True(security.HasPermission(user, folder.Id, PermissionType.CreateModify));
+                Assert.False(security.HasPermission(user, folder.Id, PermissionType.FullControl));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
