@@ -14,6 +14,7 @@ using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Columns;
 using QuasaRia.Core.Data.Columns.Calculated;
+using Column = QuasaRia.Core.Data.Columns.Column;
 using QuasaRia.Core.Data.Entities;
 using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGeneration;
 using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGeneration.QuerySpecs.Helpers;
