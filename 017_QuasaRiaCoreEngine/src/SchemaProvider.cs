@@ -10,6 +10,7 @@ using QuasaRia.Core.Caching;
 using QuasaRia.Core.Catalog;
 using QuasaRia.Core.Catalog.NonSerializedObjects.Attributes;
 using QuasaRia.Core.Catalog.SerializedObjects.DataSources.Columns;
+using ColumnSource = QuasaRia.Core.Catalog.SerializedObjects.DataSources.Columns.ColumnSource;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks;
 using QuasaRia.Core.ClassMappings;
 using QuasaRia.Core.Collections;

@@ -823,7 +823,7 @@ namespace QuasaRia.Core.Engine.Calculations
                 UniqueList<MeasureMember> missingMeasures = new UniqueList<MeasureMember>();
                 UniqueList<CalculatedMember> missingCalcMembers = new UniqueList<CalculatedMember>();
 
-                List<MeasureMember> measuresInGrid = spec.Selections.MeasuresSelection();
+                List<MeasureMember> measuresInGrid = spec.Selections.MeasuresSelection()?.SelectedMembers.OfType<MeasureMember>().ToList();
 
                 ParentChildHierarchy parentChildHierarchy = spec.ActiveHierarchy as ParentChildHierarchy;
                 bool isParentChild = parentChildHierarchy != null;

@@ -49,7 +49,6 @@ using QuasaRia.Core.Olap.Selections;
 using QuasaRia.Core.Reports.Olap;
 using Microsoft.Extensions.Logging;
 using CatalogDataDimension = QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DataDimension;
-using Name = QuasaRia.Core.Catalog.SerializedObjects.Name;
 
 namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration
 {
@@ -128,7 +127,7 @@ namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration
                 var catalogDim = Schema.CatalogProvider.Dimension(dataDimension.UniqueName.ToName());
                 if (catalogDim != null)
                 {
-                    var dimQuerySpec = QuerySpecHelper.CreateDimensionQuerySpec(catalogDim, dataDimension, spec, Schema, dataSource.QuerySyntax(), true, null, null, spec.IsSchemaQuery, null);
+                    var dimQuerySpec = (QuerySpec)QuerySpecHelper.CreateDimensionQuerySpec(catalogDim, dataDimension, spec, Schema, dataSource.QuerySyntax(), true, null, null, spec.IsSchemaQuery, null);
                     // The cube name is only a placeholder handed to the dependency calculation,
                     // since this path has no cube.
                     const string mockCube = "MockCube";

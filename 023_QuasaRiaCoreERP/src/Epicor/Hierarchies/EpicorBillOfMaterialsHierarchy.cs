@@ -111,7 +111,7 @@ namespace QuasaRia.Core.ERP.Epicor.Hierarchies
             var partSelection = partSelections.FirstOrDefault(p => p.Dimension == partDimension);
             if (partSelection == null)
             {
-                partSelection = report.Selections.DefaultSelection(partDimension);
+                partSelection = (SingleDimensionSelection)report.Selections.DefaultSelection(partDimension);
                 spec.Selections.Add(partSelection);
             }
             // Clearing first drops any members the user had picked before adding all members.

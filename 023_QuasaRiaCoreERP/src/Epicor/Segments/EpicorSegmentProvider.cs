@@ -1,5 +1,6 @@
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Engine.DataProviders.ApiDataProviders.EpicorServiceLayer;
+using QuasaRia.Core.Engine.DataProviders;
 using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders;
 using QuasaRia.Core.Olap.DataProviders;
 using QuasaRia.Core.Data.Parameters;

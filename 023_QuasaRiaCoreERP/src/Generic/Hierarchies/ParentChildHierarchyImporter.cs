@@ -7,7 +7,6 @@ using QuasaRia.Core.Olap.Elements.Hierarchies;
 using QuasaRia.Core.Olap.Elements.Hierarchies.BillOfMaterials;
 using QuasaRia.Core.Olap.Elements.Members.Calculations;
 using QuasaRia.Core.Reports.Olap;
-using MemberSetting = QuasaRia.Core.Olap.Elements.MemberSetting;
 using Member = QuasaRia.Core.Olap.Elements.Members.Member;
 
 namespace QuasaRia.Core.ERP.Generic.Hierarchies

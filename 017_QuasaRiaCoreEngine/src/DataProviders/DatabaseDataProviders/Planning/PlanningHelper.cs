@@ -33,6 +33,7 @@ using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Olap;
 using QuasaRia.Core.Olap.DataProviders;
 using QuasaRia.Core.Olap.Elements.Dimensions.Planning;
+using PlanningScenarioDimension = QuasaRia.Core.Olap.Elements.Dimensions.Planning.PlanningScenarioDimension;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 
 namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.Planning

@@ -304,7 +304,7 @@ namespace QuasaRia.Core.Engine.DataProviders.Sql.QueryGeneration
             foreach (var member in memberExpressions
                 .Where(m => !m.IsDatabaseMember))
             {
-                if (!member.CodeValue.TryConvert(member.Dimension.VariantType, ref value))
+                if (!member.CodeValue.TryConvert(member.Dimension.VariantType, out value))
                 {
                     throw new SelectionMemberInvalidTypeException(
                         $"Filter criteria '{member.CodeValue}' cannot be converted to the data type {member.Dimension.VariantType} required for dimension {member.Dimension.Caption}. Please check for validation errors, or a calculation which refers to another calculation which is missing.",

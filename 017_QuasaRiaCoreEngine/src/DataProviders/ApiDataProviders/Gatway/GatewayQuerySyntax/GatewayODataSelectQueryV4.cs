@@ -60,7 +60,7 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
                     else
                     {
                         // it will generate something like: "City in ('London','Berlin')"
-                        oDataWhereCondition = columnNamePrefix + onMultipleValues.Column.ColumnName + " in (" + string.Join(",", onMultipleValues.Values.Select(v => string.Format("'{0}'", (v.CodeValue?.ToString() ?? string.Empty).Replace("'", "''")))) + ")";
+                        oDataWhereCondition = columnNamePrefix + onMultipleValues.Column.ColumnName + " in (" + string.Join(",", onMultipleValues.Values.Select(v => string.Format("'{0}'", (v.CodeValue.ToString() ?? string.Empty).Replace("'", "''")))) + ")";
 
                         if (onMultipleValues.Operation == WhereOperator.NotIn)
                         {

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Linq;
 using QuasaRia.Core.Data;
-using QuasaRia.Core.Nullable;
 
 namespace QuasaRia.Core.Engine.InMemory
 {

@@ -1,3 +1,4 @@
+using QuasaRia.Core.Data.Columns;
 using QuasaRia.Core.Data.Columns.Api.Pritenex;
 using QuasaRia.Core.Data.Connections.DataSources;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex;

@@ -16,8 +16,6 @@ using QuasaRia.Core.Olap.Elements;
 using QuasaRia.Core.Olap.Elements.Dimensions.Bucketing;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Where;
 using System.Diagnostics.CodeAnalysis;
-using Id = QuasaRia.Core.Olap.Elements.Dimensions.Identifier;
-using SID = QuasaRia.Core.Olap.Elements.Dimensions.IdentifierWithSegmentation;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups;
 

@@ -22,6 +22,7 @@ using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Dimensions.Attributes;
 using QuasaRia.Core.Olap.Selections;
 using QuasaRia.Core.Reports.Olap;
+using QuasaRia.Core.Olap.Elements;
 
 namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGeneration.QuerySpecs.MeasureGroups.Relatable
 {

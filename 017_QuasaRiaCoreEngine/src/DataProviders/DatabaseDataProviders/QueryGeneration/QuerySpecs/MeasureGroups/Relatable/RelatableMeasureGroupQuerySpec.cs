@@ -385,7 +385,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
 							subSelect.Select(column, column.ColumnName);
 							subSelectProperties.LabelColumnCount++;
 
-							var whereClause = querySyntaxFactory.Where.OnMultipleValues(column, WhereOperator.In, attributeMember);
+							IWhereClause whereClause = querySyntaxFactory.Where.OnMultipleValues(column, WhereOperator.In, new[] { attributeMember });
 
 							if (columnValue is ColumnValueNotEqualTo)
 							{

@@ -15,6 +15,7 @@ using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Factories;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Where;
 using QuasaRia.Core.Olap.Elements.Dimensions;
+using Dimension = QuasaRia.Core.Olap.Elements.Dimensions.Dimension;
 using QuasaRia.Core.Olap.Elements.Dimensions.Attributes;
 using QuasaRia.Core.Olap.Elements.Dimensions.Bucketing;
 using QuasaRia.Core.Olap.Reports.Calculations;
