@@ -118,10 +118,11 @@ namespace QuasaRiaServer
         {
             app.On(store, "POST", "Api/Authentication/Login", c =>
             {
+                // "Invalid Credentials" is the text the clients look for (ClientSignInService).
                 JObject user = Users.OfType<JObject>().FirstOrDefault(u => string.Equals((string)u["Username"], c.B("Username"), StringComparison.OrdinalIgnoreCase));
                 if (user == null || !PasswordMatches(user, c.B("Password")))
                 {
-                    return Json.Fail("The username or password is not correct.");
+                    return Json.Fail("Invalid Credentials");
                 }
 
                 return Json.Ok(new JObject
