@@ -15,7 +15,7 @@ namespace QuasaRia.SharedClientServices.DrillThrough
         {
             var tuple = selectedCell.Tuple;
 
-            if (selectedCell.CellType == CellType.DataCell)
+            if (selectedCell.CellType == CellType.Value)
             {
                 var row = (selectedCell as DataCellView)?.RowView;
                 if (row != null)

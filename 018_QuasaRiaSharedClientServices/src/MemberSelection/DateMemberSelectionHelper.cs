@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuasaRia.Core.Contracts;
+using QuasaRia.Core.Data;
 
 namespace QuasaRia.SharedClientServices.MemberSelection
 {

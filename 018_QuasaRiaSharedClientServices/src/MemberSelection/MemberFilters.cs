@@ -40,7 +40,7 @@ namespace QuasaRia.SharedClientServices.MemberSelection
             bool isVisible = true;
             if (member is CalculatedMember calcMember)
             {
-                isVisible = calcMember.Owner == CalculationOwner.Report;
+                isVisible = calcMember.Owner == CalculationOwner.User;
             }
             isVisible = isVisible && member.Visible;
 

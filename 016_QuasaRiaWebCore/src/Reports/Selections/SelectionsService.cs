@@ -176,8 +176,8 @@ public class SelectionsService
     public IEnumerable<string> SetMembersForRelatedMemberVariable(RelatedMemberVariableSelection relatedMemberVariableSelection,
         IEnumerable<Member> selectedMembers)
     {
-        Contract.RequiresNotNull(relatedMemberVariableSelection);
-        Contract.RequiresNotNull(selectedMembers);
+        Contract.RequiresNotNull(relatedMemberVariableSelection, nameof(relatedMemberVariableSelection));
+        Contract.RequiresNotNull(selectedMembers, nameof(selectedMembers));
 
         // Both zero members and several members are rejected, so Single below cannot throw.
         if (selectedMembers.Count() != 1)
@@ -202,7 +202,7 @@ public class SelectionsService
             // that change is not rolled back.
             variablesPlugin.UpdateRelatedMemberVariableMember(relatedMemberVariableMemberSelected, null);
 
-            report.UpdateVariables(relatedMemberVariableMemberSelected);
+            report.UpdateVariables(new[] { relatedMemberVariableMemberSelected });
             
             UpdateReportWithUpdatedSelection(relatedMemberVariableSelection);
         }
@@ -238,7 +238,7 @@ public class SelectionsService
         {
             var dimension = (BOMPartVariableDimension)bomPartVariableSelection.Dimension;
             dimension.VariableMember.PartMember = partMember;
-            activeReportService.Report!.UpdateVariables(dimension.VariableMember);
+            activeReportService.Report!.UpdateVariables(new[] { dimension.VariableMember });
 
             UpdateReportWithUpdatedSelection(bomPartVariableSelection);
         }
