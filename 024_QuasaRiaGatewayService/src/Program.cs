@@ -142,7 +142,7 @@ public class Program
                                 }, preserveStaticLogger: false, writeToProviders: false);
 
         // NOTE: This is extremely important. RuntimeInfo.IsDebug must always be determined at startup as it is used inside of IoC configuration.
-        RuntimeInfo.ConfigurationMode.DetermineIsDebug(builder.Environment, builder.Configuration);
+        Core.RuntimeInfo.ConfigurationMode.DetermineIsDebug(builder.Environment, builder.Configuration);
     }
 
     /// <summary>

@@ -16,7 +16,6 @@ using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
 using Swashbuckle.AspNetCore.SwaggerGen;
 using QuasaRia.Web.Core;
-using QuasaRia.Web.Core.Logging;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.AspNetCore.Mvc;
 using QuasaRia.SharedClientServices.Logging;
