@@ -9,7 +9,10 @@ internal static class ApplicationInfoHelper
     {
         var applicationInfo = new ApplicationInfo(QuasaRiaApplication.WorkerService,
             "QuasaRia Worker Service",
-            "Worker Service");
+            "Worker Service",
+            false,
+            "",
+            null);
 
         ApplicationInfo.SetApplicationInfo(applicationInfo);
     }

@@ -4,8 +4,6 @@ using QuasaRia.Core.ApiClient.Models.Security.Authentication;
 using QuasaRia.Core.ApiClient.WorkerServices;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Data;
-using QuasaRia.Core.Data.Providers.QuasaRiaProcess;
-using QuasaRia.Core.Engine.Actions;
 using QuasaRia.Core.QuasaRiaServerApi;
 using QuasaRia.Core.GenericClasses;
 using QuasaRia.Core.Helpers;
