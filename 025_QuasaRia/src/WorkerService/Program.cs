@@ -86,7 +86,7 @@ public class Program
         }
         else
         {
-            if (string.IsNullOrEmpty(RuntimeInfo.EnvironmentVars.Azure.Urls))
+            if (string.IsNullOrEmpty(Core.RuntimeInfo.EnvironmentVars.Azure.Urls))
                 builder.WebHost.UseUrls($"http://*:{port}");
 
             builder.WebHost.UseKestrel(options =>
@@ -108,7 +108,7 @@ public class Program
             loggingConfigurator.Configure();
         });
 
-        RuntimeInfo.ConfigurationMode.DetermineIsDebug(builder.Environment, builder.Configuration);
+        Core.RuntimeInfo.ConfigurationMode.DetermineIsDebug(builder.Environment, builder.Configuration);
     }
 
     private static void CalculateCommandLineArgs(string[] args)

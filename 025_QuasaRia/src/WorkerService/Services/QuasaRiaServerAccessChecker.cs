@@ -7,6 +7,7 @@ using QuasaRia.Core.QuasaRiaServerApi;
 using QuasaRia.Core.GenericClasses;
 using QuasaRia.Core.Scheduler.Models;
 using QuasaRia.Core.Web;
+using IResult = QuasaRia.Core.GenericClasses.IResult;
 
 namespace QuasaRia.WorkerService.Services;
 
@@ -38,7 +39,7 @@ public static class QuasaRiaServerAccessChecker
         if (serverVersionInfo.Result.RepositoryRequiresUpgrade)
             return EmptyResult.Error("The repository requires upgrading, please visit QuasaRia Server to do so.");
 
-        var compatible = serverVersionInfo.Result.IsClientCompatible() || RuntimeInfo.ConfigurationMode.IsDebug;
+        var compatible = serverVersionInfo.Result.IsClientCompatible() || Core.RuntimeInfo.ConfigurationMode.IsDebug;
 
         if (!compatible) return EmptyResult.Error(serverVersionInfo.Result.GetWarningMessage());
 
