@@ -36,7 +36,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources
 
     public abstract class DataSource : 
 
-        IDataSource
+        IDataSource, IRepositoryObject
 
     {
 
