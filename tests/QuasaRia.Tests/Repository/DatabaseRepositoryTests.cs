@@ -30,9 +30,10 @@ namespace QuasaRia.Tests.Repository
         {
             var services = new ServiceCollection();
             IocContainerFactory.InitializeStaticIocContainer(services);
+            new IocLoader(services).RegisterServicesFromIocModules(new QuasaRiaIocModule[] { new QuasaRia.Core.Olap.IocModule(), new QuasaRia.Core.Repository.IocModule() });
             DbProviderFactoryCollection.RegisterInIoC(services);
             DbProviderFactoryCollection.UseSQLite();
-            services.AddSingleton<IAppSettings>(new AppSettings(new ConfigurationBuilder().Build())).AddLogging();
+            services.AddSingleton<IAppSettings>(new AppSettings(new ConfigurationBuilder().Build())).AddLogging().AddTransient<QuasaRia.Core.Logging.IOldLogger, QuasaRia.Core.Logging.QuasaRiaLoggerToMicrosoftLogging>();
             IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
             var repository = new DatabaseRepository(new SQLiteDatabaseConnection(file));
             repository.Upgrade();

@@ -53,7 +53,7 @@ namespace QuasaRia.UI.WPF.Helpers.ImportExport
                         var targetFolder = Mappings.Map<RepositoryFolder>(targetFolderModel);
                         var repository = IocContainer.Instance.Get<IQuasaRiaRepository>();
                         
-                        var sqliteFileInterop = new SQLiteFileInterop(ImportConflictResolutions.Replace);
+                        var sqliteFileInterop = new SQLiteFileInterop(ImportConflictResolutions.Overwrite);
                         // The async import runs on the thread pool. Waiting on it here then cannot
                         // deadlock on continuations that need the UI thread. The UI is blocked
                         // meanwhile, and the wait cursor stays up. A failure surfaces from Wait as
@@ -133,7 +133,7 @@ namespace QuasaRia.UI.WPF.Helpers.ImportExport
                     {
                         var repository = IocContainer.Instance.Get<IQuasaRiaRepository>();
 
-                        var sqliteFileInterop = new SQLiteFileInterop(ImportConflictResolutions.Replace);
+                        var sqliteFileInterop = new SQLiteFileInterop(ImportConflictResolutions.Overwrite);
                         // Both log levels are raised to Error for the export, so lower-level
                         // entries it writes are dropped. The finally block restores them even if
                         // the export throws.
