@@ -6,6 +6,13 @@ using Microsoft.AspNetCore.Builder;
 using QuasaRia.Core.ApiClient.Commands;
 using QuasaRia.Core.ApiClient.Folders;
 using QuasaRia.Core.ApiClient.Login;
+using QuasaRia.Core.ApiClient.Models.RepositoryObjects;
+using QuasaRia.Core.ApiClient.RepositoryObjects;
+using QuasaRia.Core.IoC;
+using QuasaRia.Core.Repository.UserGroups;
+using QuasaRia.Core.Settings;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using QuasaRia.Core.Applications;
 using QuasaRia.Core.CommonInterfaces.Application;
 using QuasaRia.Core.QuasaRiaServerApi;
@@ -18,6 +25,7 @@ namespace QuasaRia.Tests.ApiClient
     /// <summary>
     /// 007's API classes against the server stand-in on a free localhost port.
     /// </summary>
+    [Collection("IocContainer")]
     public class ApiClientTests : IAsyncLifetime
     {
         private const string Password = "Test-Passw0rd";
@@ -55,6 +63,15 @@ namespace QuasaRia.Tests.ApiClient
             Assert.Equal("Monthly", folders.Get(created.Id.ToString()).Result.Description);
             Assert.Contains(folders.ListContents(root.Id.ToString()).Result.Folders, f => f.Id == created.Id && f.Name == "Reports");
             Assert.True((await new QuasaRiaServerCommandApi(connection).PingAuthorized()).ResultOk);
+
+            var services = new ServiceCollection();
+            IocContainerFactory.InitializeStaticIocContainer(services);
+            services.AddSingleton<IAppSettings>(new AppSettings(new ConfigurationBuilder().Build()));
+            IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
+            var objects = new QuasaRiaServerRepositoryObjectsApi(connection);
+            string id = Guid.NewGuid().ToString();
+            var save = new SaveRepositoryObjectModel { Id = id, Name = "Sales", Path = created.Id.ToString(), ObjectTypeFullName = "QuasaRia.Core.Web.ServerUrl", SerializedObject = "{\"Url\":\"http://localhost\"}" };
+            Assert.True(objects.Import(new[] { save }, new User { Name = "Admin" }).ResultOk);
         }
 
         [Fact]
