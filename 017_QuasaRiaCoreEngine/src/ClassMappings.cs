@@ -189,6 +189,7 @@ namespace QuasaRia.Core.Engine
 
             CreateMap<DataDimension, Olap.Elements.Dimensions.DataDimension>()
                 .IncludeBase<Dimension, Olap.Elements.Dimensions.Dimension>()
+                .ForMember(dest => dest.VisibleAttributes, m => m.Ignore())
                 .ForMember(dest => dest.Attributes, m => m.MapFrom(src => src.Attributes))
                 .ForMember(dest => dest.CodeAttributeDimension, m => m.Ignore())
                 .ForMember(dest => dest.CaptionAttributeDimension, m => m.Ignore())
@@ -286,11 +287,13 @@ namespace QuasaRia.Core.Engine
                 );
 
             CreateMap<Catalog.SerializedObjects.Planning.PlanningScenarioDimension, Olap.Elements.Dimensions.Planning.PlanningScenarioDimension>()
-                .IncludeBase<DataDimension, Olap.Elements.Dimensions.DataDimension>();
+                .IncludeBase<DataDimension, Olap.Elements.Dimensions.DataDimension>()
+                .ForMember(dest => dest.Members, m => m.Ignore());
 
 
             CreateMap<Catalog.NonSerializedObjects.MeasuresDimension, Olap.Elements.Dimensions.MeasuresDimension>()
                 .IncludeBase<Dimension, Olap.Elements.Dimensions.Dimension>()
+                .ForMember(dest => dest.VisibleAttributes, m => m.Ignore())
                 .ForMember(dest => dest.Members, m => m.MapFrom(src => src.Members))
                 .ForMember(dest => dest.Attributes, m => m.Ignore())
                 .AfterMap((src, dest) =>
@@ -331,6 +334,7 @@ namespace QuasaRia.Core.Engine
                 .ForMember(dest => dest.MeasureGroupCaption, m => m.MapFrom(src => src.MeasureGroupCaption));
 
             CreateMap<Catalog.SerializedObjects.Measures.Measure, MeasureMember>()
+                .ForMember(dest => dest.EffectiveMembers, m => m.Ignore())
                 .ForMember(dest => dest.UniqueName, m => m.MapFrom(src => $"[{src.Name}]"))
                 .ForMember(dest => dest.CodeValue, m => m.MapFrom(src => new Variant(src.Name)))
                 .ForMember(dest => dest.ColumnName, m => m.MapFrom(src => src.ColumnName))
@@ -385,6 +389,7 @@ namespace QuasaRia.Core.Engine
                 .ForMember(dest => dest.TextColorHexCode, m => m.MapFrom(src => src.TextColorHexCode));
 
             CreateMap<Catalog.SerializedObjects.Variables.VariableValue, SqlParameterVariableMember>()
+                .ForMember(dest => dest.EffectiveMembers, m => m.Ignore())
                 .ForMember(dest => dest.UniqueName, m => m.MapFrom(src => $"[{src.Name}]"))
                 .ForMember(dest => dest.CodeValue, m => m.MapFrom(src => new Variant(src.Name)))
                 .ForMember(dest => dest.Visible, m => m.MapFrom(src => true))

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
@@ -41,6 +42,30 @@ namespace QuasaRia.Core.Repository.UserGroups
 
         [JsonProperty]
         public HashingScheme HashScheme { get; set; }
+
+        [JsonProperty]
+        public string TimeZoneId { get; set; }
+
+        [JsonProperty]
+        public string CultureName { get; set; }
+
+        [JsonProperty]
+        public int NumberOfConsecutiveFailedLogins { get; set; }
+
+        [JsonProperty]
+        public DateTimeOffset? LockedUntil { get; set; }
+
+        [JsonProperty]
+        public List<string> PreviousPasswordHashes { get; set; }
+
+        [JsonProperty]
+        public DateTime LastPasswordChangeDate { get; set; }
+
+        [JsonProperty]
+        public bool MustChangePasswordOnNextLogin { get; set; }
+
+        [JsonProperty]
+        public bool LoginsDisabled { get; set; }
 
         /// <summary>
         /// True when the password hashes to the given "salt:hash" value; false for an empty or

@@ -1,0 +1,123 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using QuasaRia.Core.Applications;
+using QuasaRia.Core.Helpers;
+using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace QuasaRia.Tests.GatewayService
+{
+    /// <summary>
+    /// The built GatewayService program started with `dotnet` on a free localhost port, pointed at the
+    /// server stand-in through a configuration posted to it.
+    /// </summary>
+    public class GatewayServiceTests : IAsyncLifetime
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "GatewayServiceTests-" + Guid.NewGuid().ToString("N"));
+        private readonly HttpClient client = new HttpClient();
+        private WebApplication server;
+        private Process gateway;
+        private string serverUrl;
+
+        public async Task InitializeAsync()
+        {
+            serverUrl = $"http://localhost:{FreePort()}";
+            server = QuasaRiaServer.Program.CreateApp(new[] { "--urls", serverUrl, "--QuasaRiaServer:DataFolder=" + folder, "--QuasaRiaServer:AdminPassword=Test-Passw0rd" });
+            await server.StartAsync();
+            int port = FreePort();
+            gateway = Start($"/port={port}", "--RepositoryOptions:ConfigurationFile=" + Path.Combine(folder, "GatewayServiceConfig.fcl"));
+            client.BaseAddress = new Uri($"http://localhost:{port}/");
+            for (int i = 0; i < 300 && !await Answers(); i++)
+            {
+                Assert.False(gateway.HasExited, "The gateway stopped at its start.");
+                await Task.Delay(200);
+            }
+        }
+
+        public async Task DisposeAsync()
+        {
+            gateway.Kill(true);
+            gateway.WaitForExit();
+            await server.StopAsync();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public async Task ShowsItsStatusAndKeepsASignedConfiguration()
+        {
+            Assert.Contains("not been configured", (string)JObject.Parse(await client.GetStringAsync("Status"))["errorMessage"]);
+            Assert.Contains("not been configured", await client.GetStringAsync(""));
+
+            var payload = SignedPayloadHelper.CreateSignedPayloadAndSerializeToJson(new { Name = "Test Gateway", ServerAddress = serverUrl, LogLevel = "Information" }, QuasaRiaApplication.QuasaRiaServer);
+            var set = await client.PostAsync("Configuration/Set", new StringContent(payload, Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.OK, set.StatusCode);
+
+            var page = await client.GetStringAsync("Home");
+            Assert.Contains("Test Gateway", page);
+            Assert.Contains(serverUrl, page);
+            Assert.DoesNotContain("Could not communicate", page);
+            var status = JObject.Parse(await client.GetStringAsync("Status"));
+            Assert.Equal("Test Gateway", (string)status["serviceName"]);
+            Assert.True(File.Exists(Path.Combine(folder, "GatewayServiceConfig.fcl")));
+        }
+
+        [Fact]
+        public async Task RefusesABadSignatureAndABadPort()
+        {
+            var payload = JObject.Parse(SignedPayloadHelper.CreateSignedPayloadAndSerializeToJson(new { Name = "Test Gateway", ServerAddress = serverUrl }, QuasaRiaApplication.QuasaRiaServer));
+            payload["Payload"] = payload["Payload"].ToString().Replace("Test Gateway", "Other Gateway");
+            var set = await client.PostAsync("Configuration/Set", new StringContent(payload.ToString(), Encoding.UTF8, "application/json"));
+
+            Assert.False(set.IsSuccessStatusCode);
+            Assert.Contains("not been configured", await client.GetStringAsync(""));
+
+            using var badPort = Start("/port=abc");
+            Assert.True(badPort.WaitForExit(60000));
+            Assert.NotEqual(0, badPort.ExitCode);
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Runs the program from its build folder (beside its appsettings.json), built in this test's configuration.
+        /// </summary>
+        private static Process Start(params string[] args)
+        {
+            var testFolder = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            var programFolder = Path.Combine(testFolder.Parent.Parent.Parent.Parent.Parent.FullName, "024_QuasaRiaGatewayService", "bin", testFolder.Parent.Name, testFolder.Name);
+            var startInfo = new ProcessStartInfo("dotnet") { WorkingDirectory = programFolder };
+            startInfo.ArgumentList.Add("QuasaRia.GatewayService.dll");
+            foreach (var arg in args)
+            {
+                startInfo.ArgumentList.Add(arg);
+            }
+            return Process.Start(startInfo);
+        }
+
+        private async Task<bool> Answers()
+        {
+            try
+            {
+                return (await client.GetAsync("Status")).IsSuccessStatusCode;
+            }
+            catch (HttpRequestException)
+            {
+                return false;
+            }
+        }
+    }
+}
