@@ -141,6 +141,8 @@ namespace QuasaRiaServer
             }
 
             descriptor["Exists"] = true;
+            // Clients read the properties as a JsonSerializableDictionary: an array of Key/Value pairs.
+            descriptor["Properties"] = new JArray(((stored["Properties"] as JObject) ?? new JObject()).Properties().Select(p => new JObject { ["Key"] = p.Name, ["Value"] = p.Value.DeepClone() }));
             AddRights(descriptor, user);
             return descriptor;
         }
