@@ -1,0 +1,170 @@
+using System;
+using System.IO;
+using System.Data;
+using System.Linq;
+using System.Security.Claims;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using QuasaRia.Core.Applications;
+using QuasaRia.Core.Catalog;
+using QuasaRia.Core.CommonInterfaces.Application;
+using QuasaRia.Core.ClassMappings;
+using QuasaRia.Core.Data;
+using QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite;
+using QuasaRia.Core.Data.Connections;
+using QuasaRia.Core.Data.Connections.DataSources;
+using QuasaRia.Core.Data.Parameters;
+using QuasaRia.Core.Olap.DataProviders;
+using QuasaRia.Core.Olap.Elements.Dimensions;
+using QuasaRia.Core.Olap.Exceptions;
+using QuasaRia.Core.Olap.Schema;
+using QuasaRia.Core.Olap.Selections;
+using QuasaRia.Core.Reports.Olap;
+using QuasaRia.Core.IoC;
+using QuasaRia.Core.Olap.Logging;
+using QuasaRia.Core.Olap.Planning;
+using QuasaRia.Core.Olap.Reports;
+using QuasaRia.Core.Olap.Reports.Serialization;
+using QuasaRia.Core.Reports.ReportProgress;
+using QuasaRia.Core.Repository;
+using QuasaRia.Core.Repository.Database;
+using QuasaRia.Core.Security.SecurityInfo;
+using QuasaRia.Core.Settings;
+using QuasaRia.Core.Threading;
+using QuasaRia.SharedClientServices.Logging;
+using Xunit;
+
+namespace QuasaRia.Tests.Engine
+{
+    /// <summary>
+    /// Reports run through OlapReportRunner and the engine over a SQLite database, with the container set up as the programs do.
+    /// </summary>
+    [Collection("IocContainer")]
+    public class ReportRunTests : IDisposable
+    {
+        private readonly string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
+        private readonly SQLiteDatabaseConnection database;
+
+        public ReportRunTests()
+        {
+            ApplicationInfo.SetApplicationInfo(new ApplicationInfo(QuasaRiaApplication.WorkerService, "Worker Service", "Worker Service", false, "", null));
+            var services = new ServiceCollection();
+            IocContainerFactory.InitializeStaticIocContainer(services);
+            var configuration = new ConfigurationBuilder().Build();
+            services.AddLogging().AddCoreLoggingServices(configuration).AddSingleton<IAppSettings>(new AppSettings(configuration));
+            DbProviderFactoryCollection.RegisterInIoC(services);
+            DbProviderFactoryCollection.UseSQLite();
+            services.AddSingleton(new MappingsBuilder().AddProfile<QuasaRia.Core.Engine.ClassMappings>().Build());
+            new IocLoader(services).RegisterServicesFromIocModules(new QuasaRiaIocModule[] { new QuasaRia.Core.Olap.IocModule(), new QuasaRia.Core.Engine.IocModule() });
+            services.AddTransient<IPlanningSettingsProvider>(_ => null);
+            services.AddColumnProvider(true);
+            services.AddSingleton<IDataProviderCollection>(_ => new ShopDataProviders(this.database));
+            services.AddSingleton<IQuasaRiaRepository>(_ => new DatabaseRepository(this.database));
+            this.database = new SQLiteDatabaseConnection(this.file) { Name = "Repository" };
+            IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
+            ((DatabaseRepository)IocContainer.Instance.Get<IQuasaRiaRepository>()).Upgrade();
+        }
+
+        public void Dispose() => File.Delete(this.file);
+
+        private const string Catalog = @"<Catalog xmlns=""http://www.quasaria.uk/Catalog"" name=""Shop"" version=""1"">
+  <Modules><Module name=""Sales"" caption=""Sales"" shortCode=""SA"" backgroundColorHexCode=""#60f"" textColorHexCode=""#fff"" /></Modules>
+  <PhysicalSchema>
+    <Tables><Table name=""Orders"" table=""Orders"" /><Table name=""Regions"" table=""Regions"" /></Tables>
+    <Relationships>
+      <Relationship name=""Orders_Region"" table=""Orders"" foreignTable=""Regions"" joinType=""Left"">
+        <LinkCriteria><ColumnsEqual leftColumn=""RegionId"" rightColumn=""Id"" /></LinkCriteria>
+      </Relationship>
+    </Relationships>
+  </PhysicalSchema>
+  <Dimensions><DataDimension name=""Region"" table=""Regions""><MemberCaption codeColumn=""Id"" captionColumn=""Name"" /></DataDimension></Dimensions>
+  <MeasureGroups>
+    <SingleTableMeasureGroup name=""OrderFacts"" table=""Orders"">
+      <Measures><Measure name=""Amount"" column=""Amount"" aggregator=""Sum"" /></Measures>
+      <DimensionLinks><DimensionLink dimension=""Region"" relationship=""Orders_Region"" /></DimensionLinks>
+    </SingleTableMeasureGroup>
+  </MeasureGroups>
+  <Cubes>
+    <Cube name=""Sales"" caption=""Sales"">
+      <Modules><Module name=""Sales"" /></Modules>
+      <MeasuresDimensionProperties dimensionName=""Measures"" />
+      <Queries><MeasuresQueryGroup><MeasureGroups><MeasureGroup name=""OrderFacts"" /></MeasureGroups></MeasuresQueryGroup></Queries>
+    </Cube>
+  </Cubes>
+</Catalog>";
+
+        /// <summary>
+        /// The connections, catalog and data source a server would hand out, loaded as the collection loads them.
+        /// </summary>
+        private class ShopDataProviders : DataProviderCollection
+        {
+            private readonly DataSource dataSource;
+
+            public ShopDataProviders(DataSource dataSource) : base(IocContainer.Instance.Get<ColumnProvider>(), IocContainer.Instance.Get<IDataProviderFactory>(), null, NullLogger.Instance)
+            {
+                this.dataSource = dataSource;
+            }
+
+            public override RefreshDataProvidersResult Refresh()
+            {
+                var catalog = new QuasaRia.Core.Data.Connections.Catalogs.Catalog { Name = "Shop", FilePath = "Shop.xml", CatalogXml = Catalog };
+                this.LoadDataProviders(new[] { new Connection { Name = "Shop", CatalogId = catalog.Id, DataSourceId = this.dataSource.Id } }, new[] { catalog }, new[] { this.dataSource });
+                return new RefreshDataProvidersResult { Loaded = true };
+            }
+        }
+
+        private OlapReport SalesReport(bool withRows)
+        {
+            Sql("CREATE TABLE Regions (Id TEXT, Name TEXT); CREATE TABLE Orders (RegionId TEXT, Amount REAL)");
+            Sql("INSERT INTO Regions VALUES ('N', 'North'), ('S', 'South'); INSERT INTO Orders VALUES ('N', 10), ('N', 20.5), ('S', 7)");
+            var dataProviders = IocContainer.Instance.Get<IDataProviderCollection>();
+            dataProviders.Refresh();
+            var user = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, Guid.NewGuid().ToString()), new Claim(ClaimTypes.Name, "ann") }, "Test"));
+            var report = new OlapReport("Sales", "Sales", new[] { new SchemaIdentifier { Name = "Shop", Version = 1 } }, dataProviders, new SecurityInfoStub(user));
+            report.ResetNonPersistables(new OlapResetNonPersistablesEventArgs(report, new SecurityInfoStub(user)));
+            var measures = report.Schema.GetMeasuresDimension("Sales");
+            var down = withRows ? new[] { report.Schema.GetDimension("Sales", "[Region]") } : new Dimension[0];
+            report.Pivot(new Dimension[] { measures }, down, Enumerable.Empty<Dimension>(), new CompoundSelection());
+            report.Selections.SetDefaultSelections(down.Append(measures));
+            return report;
+        }
+
+        [Fact]
+        public void SalesReportSumsAmountsByRegion()
+        {
+            var report = SalesReport(true);
+            var runner = IocContainer.Instance.Get<OlapReportRunner>();
+            var result = runner.RunSync(report, new NullNotifyProgress(), new ThreadCancellationToken());
+
+            var table = result.ResultsView.ToDataTable();
+            var sql = runner.GenerateDebugSql(report);
+            Assert.Equal(new[] { "North|30.5", "South|7" }, table.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
+            Assert.Equal("SELECT SUM([OrderFacts].[Amount]) AS v0, [Region].[Id] AS c0, [Region].[Name] AS c1 FROM [Orders] [OrderFacts] LEFT JOIN [Regions] [Region] ON  [OrderFacts].[RegionId] = [Region].[Id] GROUP BY [Region].[Id], [Region].[Name]", sql["Shop"].Single().Query.Trim());
+        }
+
+        [Fact]
+        public async Task ReportWithoutRowsIsRefusedBeforeAnyQuery()
+        {
+            var report = SalesReport(false);
+
+            await Assert.ThrowsAsync<NoDownAxisDimensionsException>(() => IocContainer.Instance.Get<OlapReportRunner>().RunAsync(report, new NullNotifyProgress(), new ThreadCancellationToken()));
+        }
+
+        private void Sql(string sql) => this.database.ExecuteNonSelectQuery(sql, new QueryParameterCollection(this.database), CancellationToken.None);
+
+        [Fact]
+        public void EventLogReportListsTodaysEntries()
+        {
+            Sql("CREATE TABLE LogView (Id INTEGER, Level TEXT, Date DATETIME, User TEXT, Application TEXT, MachineName TEXT, BuildNumber TEXT, ReportName TEXT, ReportFolder TEXT, Message TEXT, Exception TEXT, Logger TEXT)");
+            Sql($"INSERT INTO LogView VALUES (1, 'Info', '{DateTime.Today.AddDays(-1):s}', 'ann', 'Web', 'm', '1', 'R', 'F', 'old', NULL, 'L'), (2, 'Error', '{DateTime.Today.AddHours(1):s}', 'bob', 'Web', 'm', '1', 'R', 'F', 'new', 'boom', 'L')");
+
+            var report = LoggingReport.Get(this.database, new SecurityInfoStub());
+            var result = IocContainer.Instance.Get<OlapReportRunner>().RunSync(report, new NullNotifyProgress(), new ThreadCancellationToken());
+
+            Assert.Equal(new[] { "new" }, result.ResultsView.ToDataTable().Rows.Cast<DataRow>().Select(r => r["9 - Message"]));
+        }
+    }
+}
