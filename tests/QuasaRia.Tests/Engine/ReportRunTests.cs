@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using QuasaRia.Core.Applications;
 using QuasaRia.Core.Catalog;
@@ -19,11 +20,16 @@ using QuasaRia.Core.Data.Connections.DataSources;
 using QuasaRia.Core.Data.Parameters;
 using QuasaRia.Core.Olap.DataProviders;
 using QuasaRia.Core.Olap.Elements.Dimensions;
+using QuasaRia.Core.Olap.Elements.Hierarchies;
+using QuasaRia.Core.Olap.Elements.Members.Calculations;
 using QuasaRia.Core.Olap.Exceptions;
+using QuasaRia.Core.Olap.Reports.Calculations;
 using QuasaRia.Core.Olap.Schema;
 using QuasaRia.Core.Olap.Selections;
 using QuasaRia.Core.Reports.Olap;
+using QuasaRia.Core.Reports.Olap.Plugins;
 using QuasaRia.Core.IoC;
+using QuasaRia.Core.Logging;
 using QuasaRia.Core.Olap.Logging;
 using QuasaRia.Core.Olap.Planning;
 using QuasaRia.Core.Olap.Reports;
@@ -59,6 +65,7 @@ namespace QuasaRia.Tests.Engine
             DbProviderFactoryCollection.UseSQLite();
             services.AddSingleton(new MappingsBuilder().AddProfile<QuasaRia.Core.Engine.ClassMappings>().Build());
             new IocLoader(services).RegisterServicesFromIocModules(new QuasaRiaIocModule[] { new QuasaRia.Core.Olap.IocModule(), new QuasaRia.Core.Engine.IocModule() });
+            // The programs take planning settings, data providers and the repository from the server API (007, still pending); no planning here, and the rest over SQLite.
             services.AddTransient<IPlanningSettingsProvider>(_ => null);
             services.AddColumnProvider(true);
             services.AddSingleton<IDataProviderCollection>(_ => new ShopDataProviders(this.database));
@@ -66,6 +73,7 @@ namespace QuasaRia.Tests.Engine
             this.database = new SQLiteDatabaseConnection(this.file) { Name = "Repository" };
             IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
             ((DatabaseRepository)IocContainer.Instance.Get<IQuasaRiaRepository>()).Upgrade();
+            StaticLoggerFactory.SetLoggerFactory(IocContainer.Instance.Get<ILoggerFactory>());
         }
 
         public void Dispose() => File.Delete(this.file);
@@ -136,12 +144,19 @@ namespace QuasaRia.Tests.Engine
         public void SalesReportSumsAmountsByRegion()
         {
             var report = SalesReport(true);
+            var hierarchies = report.PluginManager.Get<HierarchiesPlugin>();
+            hierarchies.ActiveHierarchyType = HierarchiesPlugin.ReportActiveHierarchyType.Subtotals;
+            hierarchies.SetSubtotalHierarchy(new SubtotalHierarchy());
+            var measures = report.Schema.GetMeasuresDimension("Sales");
+            var doubled = new CalculatedMember { Dimension = measures, UniqueName = measures.CreateChildUniqueName("Doubled"), CodeValue = new Variant("Doubled"), Caption = "Doubled", DefaultExpression = new ConditionalExpression { Expression = "[Measures].[Amount] * 2" } };
+            report.PluginManager.Get<CalculationPlugin>().SetCalculatedMembers(new[] { doubled });
+            report.Selections.SetDefaultSelections(new[] { measures });
             var runner = IocContainer.Instance.Get<OlapReportRunner>();
             var result = runner.RunSync(report, new NullNotifyProgress(), new ThreadCancellationToken());
 
             var table = result.ResultsView.ToDataTable();
             var sql = runner.GenerateDebugSql(report);
-            Assert.Equal(new[] { "North|30.5", "South|7" }, table.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
+            Assert.Equal(new[] { "North|30.5|61.0", "South|7|14", "Grand Total|37.5|75.0" }, table.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
             Assert.Equal("SELECT SUM([OrderFacts].[Amount]) AS v0, [Region].[Id] AS c0, [Region].[Name] AS c1 FROM [Orders] [OrderFacts] LEFT JOIN [Regions] [Region] ON  [OrderFacts].[RegionId] = [Region].[Id] GROUP BY [Region].[Id], [Region].[Name]", sql["Shop"].Single().Query.Trim());
         }
 
