@@ -45,7 +45,7 @@ public class App : QuasaRiaServicesComponentBase
                         // every routed page and modal receives them.
                         modalBuilder.OpenComponent<Router>(10);
                         modalBuilder.AddComponentParameter(11, "AppAssembly", typeof(App).Assembly);
-                        modalBuilder.AddAttribute(12, "Found", new RenderFragment<RouteData>(routeData => routeBuilder =>
+                        modalBuilder.AddAttribute(12, "Found", new RenderFragment<Microsoft.AspNetCore.Components.RouteData>(routeData => routeBuilder =>
                         {
                             routeBuilder.OpenComponent<AuthorizeRouteView>(13);
                             routeBuilder.AddComponentParameter(14, "RouteData", routeData);

@@ -73,9 +73,9 @@ public static class BorderSegmentToCSSRuleHelper
         {
             // NotSet should have been filtered out as inherited; reaching it here is treated as an
             // invalid state.
-            case BorderLineWeight.NotSet:
+            case BorderLineWeight.Inherit:
                 throw new InvalidOperationException();
-            case BorderLineWeight.Hairline:
+            case BorderLineWeight.None:
                 border = 0;
                 break;
             case BorderLineWeight.Thin: // ie. 1 px
@@ -105,7 +105,7 @@ public static class BorderSegmentToCSSRuleHelper
     {
         switch (lineStyle)
         {
-            case BorderLineStyle.NotSet:
+            case BorderLineStyle.Inherit:
                 throw new InvalidOperationException();
             case BorderLineStyle.Continuous:
                 return "solid";

@@ -186,7 +186,7 @@ namespace QuasaRia.WebReader.Components.CSS
             {
                 // Default adds no rule so any inherited decoration stays; None explicitly removes
                 // inherited underlines.
-                case UnderlineType.Default:
+                case UnderlineType.Inherit:
                     break;
 
                 case UnderlineType.None:
@@ -194,12 +194,12 @@ namespace QuasaRia.WebReader.Components.CSS
                     break;
 
                 case UnderlineType.Single:
-                case UnderlineType.SingleAccountant:
+                case UnderlineType.SingleAccounting:
                     Add(ruleSet, "text-decoration-style", "solid");
                     Add(ruleSet, "text-decoration-line", "underline");
                     break;
 
-                case UnderlineType.Double:
+                case UnderlineType.DoubleAccounting:
                     Add(ruleSet, "text-decoration-style", "double");
                     Add(ruleSet, "text-decoration-line", "underline");
                     break;
@@ -216,8 +216,8 @@ namespace QuasaRia.WebReader.Components.CSS
             switch (fontStyle)
             {
                 // Default and Normal add nothing and rely on inherited weight and style.
-                case Core.Olap.Reports.Formatting.Fonts.FontStyle.Default:
-                case Core.Olap.Reports.Formatting.Fonts.FontStyle.Normal:
+                case Core.Olap.Reports.Formatting.Fonts.FontStyle.Inherit:
+                case Core.Olap.Reports.Formatting.Fonts.FontStyle.Regular:
                     break;
 
                 case Core.Olap.Reports.Formatting.Fonts.FontStyle.Italic:
@@ -245,7 +245,7 @@ namespace QuasaRia.WebReader.Components.CSS
             switch (horizontalAlignment)
             {
                 // General adds no text-align rule so the browser's own alignment applies.
-                case HorizontalAlignment.General:
+                case HorizontalAlignment.Inherit:
                     return null;
 
                 case HorizontalAlignment.Left:
@@ -268,9 +268,9 @@ namespace QuasaRia.WebReader.Components.CSS
             switch (verticalAlignment)
             {
                 // General adds no vertical-align rule; other unmapped values throw.
-                case VerticalAlignment.General: return null;
+                case VerticalAlignment.Inherit: return null;
                 case VerticalAlignment.Top: return "top";
-                case VerticalAlignment.Middle: return "middle";
+                case VerticalAlignment.Center: return "middle";
                 case VerticalAlignment.Bottom: return "bottom";
                 default:
                     throw new NotImplementedException();

@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components;
 using QuasaRia.WebReader.Components.Notifications;
 using QuasaRia.Web.Core.DependencyInjection;
 using QuasaRia.Core.Settings;
-using QuasaRia.Web.Core.Exceptions;
 using QuasaRia.Web.Core.Helpers;
 using Microsoft.Extensions.Logging;
 using System;

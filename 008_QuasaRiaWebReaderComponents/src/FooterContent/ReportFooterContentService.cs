@@ -1,5 +1,4 @@
 using QuasaRia.WebReader.Components.DependencyInjection;
-using QuasaRia.WebReader.Components.Grid.DataGrid;
 using QuasaRia.WebReader.Components.Grid;
 using Microsoft.AspNetCore.Components;
 

@@ -1,3 +1,4 @@
+using QuasaRia.Core.Olap.Elements.Dimensions.Variables;
 using QuasaRia.Core.Olap.Selections;
 using QuasaRia.Core.Olap.Selections.Variables;
 using System;
@@ -45,19 +46,19 @@ namespace QuasaRia.WebReader.Components.Helpers
         private static string GetExpressionConcrete(BOMPartVariableSelection bomPartVariableSelection)
         {
             // Empty string when there is no variable member or no part member.
-            return bomPartVariableSelection.Dimension.VariableMember?.PartMember?.CodeValue.ToString() ?? "";
+            return ((BOMPartVariableDimension)bomPartVariableSelection.Dimension).VariableMember?.PartMember?.CodeValue.ToString() ?? "";
         }
 
         private static string GetExpressionConcrete(BucketingFixedDateVariableSelection selection)
         {
             // Short date pattern of the current culture, for example 3/5/2024 under en-US.
-            return selection.Dimension.VariableMember.CodeValue.GetValueAsDateTime().ToString("d");
+            return ((BucketingFixedDateVariableDimension)selection.Dimension).VariableMember.CodeValue.GetValueAsDateTime().ToString("d");
         }
 
         private static string GetExpressionConcrete(RelatedMemberVariableSelection relatedMemberVariableSelection)
         {
             // Empty string when there is no variable member or no effective member.
-            return relatedMemberVariableSelection.Dimension.VariableMember?.EffectiveMember?.CodeValue.ToString() ?? "";
+            return ((RelatedMemberDimension)relatedMemberVariableSelection.Dimension).VariableMember?.EffectiveMember?.CodeValue.ToString() ?? "";
         }
 
         private static string GetExpressionConcrete(AsOfDateVariableSelection asOfDateVariableSelection)

@@ -1,4 +1,3 @@
-using QuasaRia.Core.Olap.Metadata;
 using Microsoft.AspNetCore.Components;
 
 

@@ -48,7 +48,7 @@ namespace QuasaRia.WebReader.Components.ReportFilters
             {
                 // A failed load leaves the previous preferences in place and is reported rather
                 // than thrown.
-                errorHandler.OnError(e, "Could not load user preferences.");
+                errorHandler.OnError(e, "Could not load user preferences.", true);
             }
         }
 

@@ -1,6 +1,5 @@
 using QuasaRia.Core.Olap.Elements.Dimensions.Variables;
 using QuasaRia.Core.Olap.Selections;
-using QuasaRia.Core.OlapUtilities.Repositories;
 using QuasaRia.Core.Repository;
 using QuasaRia.Core.Reports.Olap.Selections;
 using QuasaRia.SharedClientServices.MemberSelection;
@@ -8,10 +7,8 @@ using Microsoft.AspNetCore.Components;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Members.Data;
-using QuasaRia.Core.Olap.Elements.Queries;
 using QuasaRia.Core.Olap.Schema;
 using QuasaRia.Core.Olap.Selections.Variables;
-using QuasaRia.Core.Reports.Olap.DataLocation;
 using QuasaRia.Web.Core.Reports.Selections;
 using QuasaRia.Web.Core.Reports.ReportRunning;
 using QuasaRia.WebReader.Components.ReportFilters.CollapsedReportFilters;
@@ -111,7 +108,7 @@ namespace QuasaRia.WebReader.Components.ReportFilters
 
                 selectMembersSettings = new SelectMembersSettings(report,
                 relatedVariableMemberDimension.VariableMember.EffectiveMember.Dimension,
-                    selectedMembers, SelectionMode.Inclusive)
+                    selectedMembers, SelectionMode.Single)
                 {
                     RefreshMembersOverrideAction = refreshMembersEventArgs =>
                     {
@@ -145,7 +142,7 @@ namespace QuasaRia.WebReader.Components.ReportFilters
                 // The picker lists the part dimension with the current part preselected.
                 selectMembersSettings = new SelectMembersSettings(
                     report, partVariableDimension.PartDimension,
-                    selectedPart, SelectionMode.Inclusive);
+                    selectedPart, SelectionMode.Single);
             }
             else
             {

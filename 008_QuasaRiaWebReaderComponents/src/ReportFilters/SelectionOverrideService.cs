@@ -1,15 +1,12 @@
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Olap;
 using QuasaRia.Core.Olap.Schema;
-using QuasaRia.Core.Olap.Schema.Netezza;
 using QuasaRia.Core.Validation;
 using QuasaRia.Web.Core.ERP.Pritenex;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Logging;
 using System.Linq;
-using QuasaRia.Core.OlapUtilities.Repositories;
-using QuasaRia.Core.Reports.Olap.DataLocation;
 using QuasaRia.Web.Core.Reports.ReportRunning;
 using QuasaRia.Web.Core.Reports.Selections;
 using QuasaRia.Core.Olap.Elements;

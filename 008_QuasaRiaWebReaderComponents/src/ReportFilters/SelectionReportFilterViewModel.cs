@@ -61,30 +61,30 @@ namespace QuasaRia.WebReader.Components.ReportFilters
         {
             if (selection is SingleDimensionSelection)
             {
-                return typeof(SingleDimensionSelectionReportFilter);
+                return typeof(SingleDimensionSelectionReportFilter.SingleDimensionSelectionReportFilter);
             }
 
             if (selection is AsOfDateVariableSelection)
             {
-                return typeof(AsOfDateVariableSelectionReportFilter);
+                return typeof(AsOfDateVariableSelectionReportFilter.AsOfDateVariableSelectionReportFilter);
             }
         
             if (selection is RelatedMemberVariableSelection)
             {
-                return typeof(VariableSelectionReportFilter);
+                return typeof(VariableSelectionReportFilter.VariableSelectionReportFilter);
             }
 
             if (selection is BucketingFixedDateVariableSelection)
             {
-                return typeof(BucketingFixedDateVariableSelectionReportFilter);
+                return typeof(BucketingFixedDateVariableSelectionReportFilter.BucketingFixedDateVariableSelectionReportFilter);
             }
         
             if (selection is BOMPartVariableSelection)
             {
-                return typeof(VariableSelectionReportFilter);
+                return typeof(VariableSelectionReportFilter.VariableSelectionReportFilter);
             }
 
-            return typeof(NotImplementedReportFilter);
+            return typeof(NotImplementedReportFilter.NotImplementedReportFilter);
         }
 
         private Dictionary<string, object> ReportFilterComponentParameters()

@@ -36,7 +36,7 @@ namespace QuasaRia.WebReader.WebApp.DependencyInjection
 
             // Cloud deployments keep data protection keys in Azure; other deployments use the
             // framework's default key storage.
-            if (RuntimeInfo.EnvironmentVars.QuasaRia.IsCloudDeployment())
+            if (QuasaRia.Core.RuntimeInfo.EnvironmentVars.QuasaRia.IsCloudDeployment())
             {
                 RegisterCloudSpecificServices(builder);
             }

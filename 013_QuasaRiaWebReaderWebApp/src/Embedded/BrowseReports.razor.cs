@@ -42,7 +42,7 @@ namespace QuasaRia.WebReader.WebApp.Embedded
             builder.OpenComponent<CustomErrorBoundary>(9);
             builder.AddAttribute(10, "ChildContent", (RenderFragment)(contentBuilder =>
             {
-                contentBuilder.OpenComponent<SelectReportItemView>(11);
+                contentBuilder.OpenComponent<SelectReportItemViewModalContent>(11);
                 contentBuilder.CloseComponent();
             }));
             builder.CloseComponent();

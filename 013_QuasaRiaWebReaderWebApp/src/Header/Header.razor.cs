@@ -1,7 +1,6 @@
 using QuasaRia.WebReader.Components.DependencyInjection;
 using QuasaRia.WebReader.Components.Initialization;
 using QuasaRia.WebReader.Components.Logo;
-using QuasaRia.WebReader.WebApp.Header.Sections;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

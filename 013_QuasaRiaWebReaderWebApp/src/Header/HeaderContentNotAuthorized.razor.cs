@@ -15,7 +15,7 @@ namespace QuasaRia.WebReader.WebApp.Header
         {
             builder.AddMarkupContent(0, "<span class=\"me-auto\"></span>\n");
             builder.OpenComponent<AboutUIElement>(1);
-            builder.AddComponentParameter(2, "AboutUIElementViewMode", AboutUIElementViewMode.Icon);
+            builder.AddComponentParameter(2, "AboutUIElementViewMode", AboutUIElementViewMode.Button);
             builder.CloseComponent();
         }
     }

@@ -124,7 +124,7 @@ namespace QuasaRia.SharedClientServices.DrillThrough
 
                     if (dimensionMemberLookup.TryGetValue(ruleDimension, out var tupleMember))
                     {
-                        conditionResult = rule.Contains(tupleMember, RelatedMemberVariableComparison.SameOrAncestor);
+                        conditionResult = rule.Contains(tupleMember, RelatedMemberVariableComparison.EffectiveMember);
                     }
                     else
                     {

@@ -22,6 +22,20 @@ namespace QuasaRia.SharedClientServices.SpecialFolders
 			this.logger = logger;
 		}
 
+		/// <summary>
+		/// Forgets the folders of the user signed in before and fetches this user's special folders.
+		/// </summary>
+		public void Initialize()
+		{
+			lock (this.syncRoot)
+			{
+				this.specialFolders.Clear();
+				this.specialFolderRetrieved.Clear();
+			}
+
+			this.SpecialFolders(System.Enum.GetValues(typeof(FolderType)).Cast<FolderType>().Where(ft => ft != FolderType.NormalFolder).ToList());
+		}
+
 		public IEnumerable<RepositoryFolderModel> SpecialFolders(IEnumerable<FolderType> folderTypes)
 		{
 			List<RepositoryFolderModel> foundFolders = new List<RepositoryFolderModel>();

@@ -1,4 +1,3 @@
-using QuasaRia.Core.DependencyInjection;
 
 namespace QuasaRia.WebReader.Components.Grid.CSS;
 

@@ -152,7 +152,7 @@ public class RightClickMenuService
             }
 
             selectedCellsService.UnselectAllCells();
-            dataGridRenderService.RequestStateChanged(requiresParse: true);
+            dataGridRenderService.RequestStateChanged(shouldRecalculateVisibleRows: true);
 
             return Task.CompletedTask;
         };

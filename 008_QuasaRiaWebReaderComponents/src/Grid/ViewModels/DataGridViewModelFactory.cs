@@ -249,7 +249,7 @@ public class DataGridViewModelFactory
 
     private ColumnFormat GetColumnFormat(ColumnHeader columnHeader)
     {
-        var isColumnSelector = columnHeader.ColumnType == ColumnType.ColumnSelector;
+        var isColumnSelector = columnHeader.ColumnType == ColumnType.Value;
         var columnFormat = ReportFormatting.ColumnFormat(columnHeader.Tuple, isColumnSelector);
         return columnFormat;
     }

@@ -39,7 +39,7 @@ namespace QuasaRia.WebReader.Components.MemberSelection.DateMemberSelection
             // As-of-date support depends on the report having a variables plugin that exposes an
             // as-of-date member.
             IsAsOfDateEnabled = selectMembersSettings.Report.PluginManager.GetIfExists<Core.Reports.Olap.Plugins.VariablesPlugin>()?.AsOfDateMember() != null;
-            ShowCustomFilter = selectMembersSettings.SelectionMode == Core.Olap.Selections.SelectionMode.FilterExpression;
+            ShowCustomFilter = selectMembersSettings.SelectionMode == Core.Olap.Selections.SelectionMode.Multiple;
 
             ConfigureInitialStateFromSelectedMembers(selectMembersSettings.CurrentSelectedMembers);
         }

@@ -5,6 +5,7 @@ using QuasaRia.SharedClientServices.MemberSelection;
 using QuasaRia.SharedClientServices.MemberSelection.MemberGrouping;
 using QuasaRia.WebReader.Components.DependencyInjection;
 using QuasaRia.WebReader.Components.ErrorHandling;
+using QuasaRia.WebReader.Components.MemberSelection.SingleMemberSelection;
 using QuasaRia.WebReader.Components.WaitCursor;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

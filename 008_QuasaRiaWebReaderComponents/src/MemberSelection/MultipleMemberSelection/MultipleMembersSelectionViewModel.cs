@@ -1,4 +1,3 @@
-using QuasaRia.Core.Client;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Reports.Olap;

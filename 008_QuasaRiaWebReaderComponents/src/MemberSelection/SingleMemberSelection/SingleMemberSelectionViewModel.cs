@@ -1,7 +1,6 @@
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.SharedClientServices.Helpers;
 using QuasaRia.SharedClientServices.MemberSelection;
-using QuasaRia.Core.Client;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Threading;
 using QuasaRia.Core.Olap.Elements.Members;

@@ -14,7 +14,7 @@ namespace QuasaRia.WebReader.Components.Reports.OpenReport
     /// Shows a loading indicator until the folders and user preferences are loaded, then shows the
     /// report selector inside an error boundary.
     /// </summary>
-    public class SelectReportItemView : QuasaRiaServicesComponentBase, IDisposable
+    public class SelectReportItemViewModalContent : QuasaRiaServicesComponentBase, IDisposable
     {
         /// <summary>
         /// Cancelled on dispose so the folder request stops when the modal closes.

@@ -62,7 +62,7 @@ public class LoginFromTokenService
         // If there is an existing authenticated session, clear the browser cache and sign out
         // before signing in with the new token.
         var authState = await authStateProvider.GetAuthenticationStateAsync();
-        if (authState.User.IsAuthenticated())
+        if (AuthenticationHelper.IsAuthenticated(authState.User))
         {
             await OnUserIsAlreadyAuthenticated();
         }

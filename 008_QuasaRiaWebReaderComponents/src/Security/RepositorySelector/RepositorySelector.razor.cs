@@ -12,6 +12,8 @@ using Microsoft.AspNetCore.Components.Web;
 
 namespace QuasaRia.WebReader.Components.Security.RepositorySelector;
 
+[Route("/")]
+[Route("/" + Url.UrlConstants.Pages.RepositorySelector)]
 public class RepositorySelector : QuasaRiaServicesComponentBase
 {
     [Inject]

@@ -52,7 +52,7 @@ public class IocModule : QuasaRiaIocModule
     public override void Load(IServiceCollection services)
     {
         services  
-            .AddRazorPages();
+            .AddRazorPages(options => options.RootDirectory = "/src/Pages");
         
         services.AddServerSideBlazor( options => 
                                                  {

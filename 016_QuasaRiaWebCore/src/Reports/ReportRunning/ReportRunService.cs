@@ -1,6 +1,5 @@
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Engine.Helpers;
-using QuasaRia.Core.Engine.Report;
 using QuasaRia.Core.Logging;
 using QuasaRia.Core.ReportRunner.Models;
 using QuasaRia.Core.ReportRunner.Services;

@@ -1,0 +1,3 @@
+export function GetBrowserLanguageCode() {
+    return navigator.language;
+}

@@ -1,0 +1,3 @@
+export function IsEmbeddedIframe() {
+    return window.self !== window.top;
+}

@@ -1,0 +1,3 @@
+export function OpenNewTab(url) {
+    window.open(url, "_blank");
+}

@@ -1,0 +1,3 @@
+export function GetUserAgent() {
+    return navigator.userAgent;
+}

@@ -1,0 +1,7 @@
+export function setDocumentWaitCursor() {
+    document.body.style.cursor = "wait";
+}
+
+export function clearDocumentWaitCursor() {
+    document.body.style.cursor = "";
+}
