@@ -6,15 +6,12 @@ using System.Windows.Controls;
 using Microsoft.Extensions.DependencyInjection;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Validation;
-using QuasaRia.UI.WPF.Checkr;
 using QuasaRia.UI.WPF.ViewModels.Messages;
 using QuasaRia.UI.WPF.Views.Messages;
 using QuasaRia.UI.WPF.Dialogs;
-using QuasaRia.UI.WPF.ContentDialogs;
 using QuasaRia.UI.WPF.ViewModels;
 using QuasaRia.UI.WPF.Helpers;
 using sforms = System.Windows.Forms;
-using QuasaRia.UI.WPF.Helpers.ExtensionMethods;
 
 namespace QuasaRia.UI.WPF
 {

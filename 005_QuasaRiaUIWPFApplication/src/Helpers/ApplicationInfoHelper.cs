@@ -44,7 +44,7 @@ namespace QuasaRia.UI.WPF.Application.Helpers
                 QuasaRiaApplication.Designer,
                 "QuasaRia Designer",
                 "QuasaRia Designer",
-                isReaderApplication: false,
+                isReader: false,
                 "pack://application:,,,/QuasaRia.UI.WPF;component/Resources/Images/logo.jpg",
                 claimSet);
 
@@ -61,7 +61,7 @@ namespace QuasaRia.UI.WPF.Application.Helpers
             var applicationInfo = new ApplicationInfo(QuasaRiaApplication.Reader, 
                 "QuasaRia Reader",
                 "QuasaRia Reader",
-                isReaderApplication: true,
+                isReader: true,
                 "pack://application:,,,/QuasaRia.UI.WPF;component/Resources/Images/logo.jpg",
                 claimSet);
 

@@ -1704,11 +1704,11 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
                     // how many were missing a result.
                     if (reports.Count() > 1)
                     {
-                        MessagePanelViewModel.SetInfo("Some reports had not been run, running them now. Export again when complete.", isTransient: true);
+                        MessagePanelViewModel.SetInfo("Some reports had not been run, running them now. Export again when complete.", closeAutomatically: true);
                     }
                     else
                     {
-                        MessagePanelViewModel.SetInfo("The report had not been run, running it now. Export again when complete.", isTransient: true);
+                        MessagePanelViewModel.SetInfo("The report had not been run, running it now. Export again when complete.", closeAutomatically: true);
                     }
                 }
             }
@@ -1788,7 +1788,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
             IEnumerable<string> warnings = reports.Select(r => ExcelHelpers.CheckHierarchyDepth(r.Report));
             if (warnings.Any(w => w != null))
             {
-                MessagePanelViewModel.SetInfo(warnings.JoinNonNullOrWhitespace(", "), isTransient: true);
+                MessagePanelViewModel.SetInfo(warnings.JoinNonNullOrWhitespace(", "), closeAutomatically: true);
             }
         }
 
@@ -2504,7 +2504,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
                     // The solution warning is shown even when the user cancels the save dialog.
                     if (reportType == ReportType.Solution)
                     {
-                        MessagePanelViewModel.SetInfo("Please be aware that changes to Solution reports may get overwritten during system updates. You are advised to save as normal reports", isTransient: true);
+                        MessagePanelViewModel.SetInfo("Please be aware that changes to Solution reports may get overwritten during system updates. You are advised to save as normal reports", closeAutomatically: true);
                     }
                 }
             });
@@ -3146,7 +3146,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
                 RepositoryFolderModel folder = IocContainer.Instance.Get<SpecialRepositoryFolders>().SpecialFolder(folderType);
                 if (folder == null)
                 {
-                    MessagePanelViewModel.SetInfo($"You do not have permissions to read the Report Templates folder.", isTransient: true);
+                    MessagePanelViewModel.SetInfo($"You do not have permissions to read the Report Templates folder.", closeAutomatically: true);
                     return;
                 }
 
@@ -3163,7 +3163,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
                     a.CanContinue = view.ViewModel.SelectedItems.Any();
                     if (!a.CanContinue)
                     {
-                        view.ViewModel.MessagePanelViewModel.SetInfo("Please select an item to export.", isTransient: true);
+                        view.ViewModel.MessagePanelViewModel.SetInfo("Please select an item to export.", closeAutomatically: true);
                     }
                 };
 
@@ -3196,7 +3196,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
                         }
                         else
                         {
-                            MessagePanelViewModel.SetInfo("No templates were selected to be exported.", isTransient: true);
+                            MessagePanelViewModel.SetInfo("No templates were selected to be exported.", closeAutomatically: true);
                         }
                     }
                 }
@@ -3216,7 +3216,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
                 EnsureLoggedIn();
                 if (!isLoggedIn)
                 {
-                    MessagePanelViewModel.SetInfo("Please login to view the QuasaRia Event Log.", isTransient: true);
+                    MessagePanelViewModel.SetInfo("Please login to view the QuasaRia Event Log.", closeAutomatically: true);
                     return;
                 }
 

@@ -512,7 +512,7 @@ public bool ShowReportTitle
 
                         messagePanelViewModel.SetInfo(
                             warning,
-                            setAutoHideTimer: true);
+                            closeAutomatically: true);
                     }
                 }
             }
@@ -1463,7 +1463,7 @@ public ReportViewModel(
 
                 MessagePanelViewModel.SetInfo(
                     noDownDimensionsMessage,
-                    setAutoHideTimer: true);
+                    closeAutomatically: true);
 
                 return;
             }
@@ -2826,7 +2826,7 @@ public void PlanningScenariosChanged(IEnumerable<PlanningScenario> scenarios)
                     this.RunReport();
                     if (result != null && !this.MessagePanelViewModel.IsVisible)
                     {
-                        this.MessagePanelViewModel.SetInfo(result, setAutoHideTimer: false);
+                        this.MessagePanelViewModel.SetInfo(result, closeAutomatically: false);
                     }
                 }
                 else

@@ -5,7 +5,6 @@ using QuasaRia.Core.ApiClient;
 using QuasaRia.Core.ApiClient.Models.RepositoryObjects;
 using QuasaRia.Core.Collections.Dictionaries;
 using QuasaRia.Core.Contracts;
-using QuasaRia.Core.Helpers.ErrorHelpers;
 using QuasaRia.Core.IoC;
 using QuasaRia.Core.Library;
 using QuasaRia.Core.Logging;

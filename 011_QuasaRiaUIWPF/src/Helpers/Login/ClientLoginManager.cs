@@ -731,7 +731,7 @@ namespace QuasaRia.UI.WPF.Helpers.Login
 
             // This needs a non-null SignInResult carrying a principal. Every caller sets
             // SignInResult just before calling.
-            var username = SignInResult.ClaimsPrincipal.GetUsername();
+            var username = AuthenticationHelper.GetUsername(SignInResult.ClaimsPrincipal);
             LoggedInUser = username;
             currentState = UserFlowState.LoggedIn;
         }
@@ -739,7 +739,7 @@ namespace QuasaRia.UI.WPF.Helpers.Login
         private bool HandleRequireChangePassword(LoginViewModel loginViewModel)
         {
             // Popup a new window to ask for the new password
-            var username = SignInResult.ClaimsPrincipal.GetUsername();
+            var username = AuthenticationHelper.GetUsername(SignInResult.ClaimsPrincipal);
 
             logger.LogInformation($"User '{username}' is required change their password before continuing.");
 

@@ -1,4 +1,3 @@
-using QuasaRia.Core.Clipboard;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.IoC;
@@ -7,7 +6,6 @@ using QuasaRia.Core.Olap.Elements;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Dimensions.Bucketing;
 using QuasaRia.Core.Olap.Elements.Dimensions.Bucketing.Dates;
-using QuasaRia.Core.Olap.Elements.Dimensions.Bucketing.Dates.Aging;
 using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Members.Bucketing.Dates;
 using QuasaRia.Core.Olap.Library;

@@ -15,7 +15,6 @@ using QuasaRia.Core.Olap.Reports.Calculations;
 using QuasaRia.Core.Olap.Reports.Calculations.Validation;
 using QuasaRia.Core.Olap.Reports.Plugins;
 using QuasaRia.Core.Reports.Olap;
-using QuasaRia.Core.Resources;
 using QuasaRia.Core.Security.ClaimTypes.ReportDesign.Calculations;
 using QuasaRia.Core.Validation;
 using QuasaRia.UI.WPF.Helpers.Commands;

@@ -1,5 +1,4 @@
 using QuasaRia.Core;
-using QuasaRia.Core.ClientServices.SubsystemDescriptor;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.Helpers;
@@ -9,8 +8,6 @@ using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Members.Calculations;
 using QuasaRia.Core.Olap.Library;
 using QuasaRia.Core.Olap.Reports.Calculations.Validation;
-using QuasaRia.Core.Olap.Reports.PluginNames;
-using QuasaRia.Core.Olap.Reports.RowBanding;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Reports.Olap.Plugins;
 using QuasaRia.Core.Security.ClaimTypes.ReportDesign.Calculations;

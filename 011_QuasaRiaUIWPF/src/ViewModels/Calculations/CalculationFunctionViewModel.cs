@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using QuasaRia.Core;
-using QuasaRia.Core.Resources;
 
 namespace QuasaRia.UI.WPF.ViewModels.Calculations
 {

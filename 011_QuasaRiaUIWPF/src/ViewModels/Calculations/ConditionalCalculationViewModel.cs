@@ -2,11 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using QuasaRia.Core.Enumeration;
-using QuasaRia.Core.Extensions.Reflection;
 using QuasaRia.Core.IoC;
 using QuasaRia.Core.Olap.Elements.Members.Calculations;
-using QuasaRia.Core.Olap.LayoutTree;
 using QuasaRia.Core.Olap.Reports.Calculations.Validation;
 using QuasaRia.Core.Olap.Selections;
 using QuasaRia.Core.Reports.Olap;
@@ -30,7 +27,6 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
     using QuasaRia.Core.Extensions;
     using QuasaRia.Core.Olap.Elements.Dimensions;
     using QuasaRia.Core.Olap.Elements.Members;
-    using QuasaRia.UI.WPF.Helpers.MemberViewSelection;
 
     public class ConditionalCalculationViewModel : CalculationBuilderViewModel, ISearchableConditionViewModel, ISearchableViewModel
     {

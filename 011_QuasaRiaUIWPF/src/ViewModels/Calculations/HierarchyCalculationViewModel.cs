@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using QuasaRia.Core.Contracts;
-using QuasaRia.Core.Enumeration;
 using QuasaRia.Core.Olap.Elements.Hierarchies;
 using QuasaRia.Core.Olap.Elements.Members.Calculations;
-using QuasaRia.Core.Olap.LayoutTree;
 using QuasaRia.Core.Olap.Reports.Calculations.Validation;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Reports.Olap.Plugins;
@@ -17,16 +15,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
     using System.Linq;
     using QuasaRia.Core.Contracts;
     using QuasaRia.Core.Extensions;
-    using QuasaRia.Core.Extensions.Exception;
     using QuasaRia.Core.Olap.Elements.Hierarchies;
     using QuasaRia.Core.Olap.Elements.Members;
     using QuasaRia.Core.Olap.Elements.Members.Calculations;
-    using QuasaRia.Core.Olap.LayoutTree;
     using QuasaRia.Core.Olap.Reports.Calculations.Validation;
     using QuasaRia.Core.Reports.Olap;
     using QuasaRia.Core.Reports.Olap.Plugins;
-    using QuasaRia.UI.WPF.Engines.Query.FlexServices;
-    using QuasaRia.UI.WPF.ViewModels.Hierarchies.Grid;
 
     /// <summary>
     /// Handles the related calcs and the MTH properties.  

@@ -9,8 +9,6 @@ using QuasaRia.Core.Olap.Reports.Columns.Headings;
 using QuasaRia.Core.Olap.Schema;
 using QuasaRia.Core.Reports.Olap.Columns;
 using QuasaRia.UI.WPF.Helpers.Commands;
-using QuasaRia.UI.WPF.Helpers.Commands.Events;
-using QuasaRia.UI.WPF.ViewModels.Connections;
 using QuasaRia.UI.WPF.ViewModels.DataDictionary;
 using QuasaRia.UI.WPF.ViewModels.Messages;
 using QuasaRia.UI.WPF.Views;

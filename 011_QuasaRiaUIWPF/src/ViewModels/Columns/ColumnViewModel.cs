@@ -9,7 +9,6 @@ using QuasaRia.Core.Olap.Elements.Tuples;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.UI.WPF.Helpers;
 using QuasaRia.UI.WPF.Helpers.Commands;
-using QuasaRia.UI.WPF.Helpers.Permissions;
 using QuasaRia.UI.WPF.Views.ColumnHeadings;
 using System;
 using System.Collections.Generic;
@@ -17,8 +16,6 @@ using System.Diagnostics;
 using System.Linq;
 using QuasaRia.Core.Contracts;
 using System.Windows;
-using QuasaRia.UI.WPF.Views.Columns;
-using QuasaRia.Core.Resources;
 
 namespace QuasaRia.UI.WPF.ViewModels.Columns
 {
@@ -150,7 +147,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Columns
             ClaimTypes claimTypes = new ClaimTypes();
             string commandGroup = claimTypes.Unsecured;
 
-            this.BuildHeadingCommand = new RelayCommand("Set Column Caption",commandGroup, runFunction: o => this.BuildColumnHeading());
+            this.BuildHeadingCommand = new RelayCommand("Set Column Caption",commandGroup, execute: o => this.BuildColumnHeading());
              
             this.ColumnDefinition = columnDefinition;
             // Both fields start from the same value, so a new view model never reports a caption

@@ -16,7 +16,6 @@ using QuasaRia.Core.Reports.Olap.Plugins;
 using QuasaRia.Core.Validation;
 using QuasaRia.UI.WPF.Helpers.Commands;
 using QuasaRia.UI.WPF.Helpers.Selections;
-using QuasaRia.UI.WPF.Services.Interfaces;
 using QuasaRia.UI.WPF.ViewModels.Generic.Dimensions.DimensionTreeView;
 using QuasaRia.UI.WPF.ViewModels.Selections;
 using QuasaRia.UI.WPF.Views.Generic.Dimensions;

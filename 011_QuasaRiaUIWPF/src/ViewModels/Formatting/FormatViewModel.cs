@@ -11,7 +11,6 @@ using QuasaRia.Core.Olap.Reports.Formatting.Rows.Conditionals;
 using QuasaRia.Core.Olap.Reports.Formatting.Rows.Hierarchies;
 using QuasaRia.Core.Olap.Reports.Formatting.Rows.Subtotals;
 using QuasaRia.Core.Olap.Reports.Formatting.Title;
-using QuasaRia.Core.Olap.Reports.Rows.Templates;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Reports.Olap.Columns;
 using QuasaRia.UI.WPF.ViewModels.Formatting.Cells;

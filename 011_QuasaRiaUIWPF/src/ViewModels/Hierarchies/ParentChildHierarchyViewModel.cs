@@ -14,7 +14,6 @@ using QuasaRia.UI.WPF.Helpers.Commands;
 using QuasaRia.UI.WPF.Helpers.Clipboard;
 using QuasaRia.UI.WPF.Helpers.DragDrop;
 using QuasaRia.UI.WPF.Helpers.FindReplace;
-using QuasaRia.UI.WPF.Helpers.MessageBox;
 using QuasaRia.UI.WPF.ViewModels.Generic.Dimensions.DimensionTreeView;
 using QuasaRia.UI.WPF.ViewModels.Generic.Members;
 using QuasaRia.UI.WPF.ViewModels.Library;

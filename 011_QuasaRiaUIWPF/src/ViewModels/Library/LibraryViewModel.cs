@@ -12,7 +12,6 @@ using QuasaRia.Core.Repository.Folders;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Security.ClaimTypes;
 using QuasaRia.Core.Serialization;
-using QuasaRia.UI.WPF.Checks;
 using QuasaRia.UI.WPF.Dialogs;
 using QuasaRia.UI.WPF.Helpers.Commands;
 using QuasaRia.UI.WPF.Helpers.MessagePanel;

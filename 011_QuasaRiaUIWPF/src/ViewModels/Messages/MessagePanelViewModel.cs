@@ -141,9 +141,9 @@ namespace QuasaRia.UI.WPF.ViewModels.Messages
         public MessagePanelViewModel()
         {
             var entireReport = new ClaimTypes().Unsecured;
-            this.CopyToClipboardCommand = new RelayCommand(header: "Copy to Clipboard", claimType: entireReport, action: p => CopyToClipboard());
-            this.CloseMessagePanelViewCommand = new RelayCommand(header: "Close", claimType: entireReport, action: p => Clear());
-            this.SendToQuasaRiaSupportCommand = new RelayCommand(header: "Email to Support", claimType: entireReport, action: p => EmailToSupport());
+            this.CopyToClipboardCommand = new RelayCommand(toolTip: "Copy to Clipboard", claimType: entireReport, execute: p => CopyToClipboard());
+            this.CloseMessagePanelViewCommand = new RelayCommand(toolTip: "Close", claimType: entireReport, execute: p => Clear());
+            this.SendToQuasaRiaSupportCommand = new RelayCommand(toolTip: "Email to Support", claimType: entireReport, execute: p => EmailToSupport());
 
             // 10 seconds = 10000 ms. The timer keeps its default AutoReset, so it is stopped
             // inside the handler after the first tick.

@@ -12,9 +12,6 @@ using QuasaRia.Core.GenericModels;
 using QuasaRia.Core.IoC;
 using QuasaRia.Core.Security.Permissions;
 using QuasaRia.Core.Validation;
-using QuasaRia.UI.WPF.Interaction;
-using QuasaRia.UI.WPF.Interaction.Repository;
-using QuasaRia.UI.WPF.ViewModels.MessageBox.Helpers;
 
 namespace QuasaRia.UI.WPF.ViewModels.Permissions
 {

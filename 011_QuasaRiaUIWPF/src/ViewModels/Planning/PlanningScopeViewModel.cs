@@ -7,7 +7,6 @@ using QuasaRia.Core.Olap.Reports.Serialization;
 using QuasaRia.Core.Olap.Selections;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Security.SecurityInfo;
-using QuasaRia.Core.Serialization.Olap;
 using QuasaRia.Core.Serialization.Reports;
 using QuasaRia.Core.Validation;
 using QuasaRia.UI.WPF.ViewModels.Generic.UserGroups;

@@ -8,7 +8,6 @@ using QuasaRia.Core.ApiClient.Models.ServerVersion;
 using QuasaRia.Core.Exceptions;
 using QuasaRia.Core.QuasaRiaServerApi;
 using QuasaRia.Core.Validation;
-using QuasaRia.SharedClientServices.QuasaRiaServer;
 using QuasaRia.UI.WPF.Helpers;
 using QuasaRia.UI.WPF.Helpers.Commands;
 using QuasaRia.UI.WPF.ViewModels.Messages;
@@ -19,7 +18,6 @@ using QuasaRia.Core.RuntimeInfo;
 using QuasaRia.Core.Security.ClaimTypes;
 using QuasaRia.Core.Web;
 using QuasaRia.UI.WPF.Helpers.QuasaRiaServer;
-using QuasaRia.UI.WPF.Interaction;
 
 namespace QuasaRia.UI.WPF.ViewModels.QuasaRiaServerConfiguration
 {

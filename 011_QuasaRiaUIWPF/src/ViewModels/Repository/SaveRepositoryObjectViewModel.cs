@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using QuasaRia.Core.Extensions;
-using QuasaRia.SharedClientServices.Services;
-using QuasaRia.UI.WPF.Enums;
 using QuasaRia.UI.WPF.Helpers.Preferences;
-using QuasaRia.UI.WPF.IoC;
 using QuasaRia.UI.WPF.ViewModels.Repository.Objects;
 using QuasaRia.UI.WPF.ViewModels.Repository.Objects.Reports;
 

@@ -105,10 +105,10 @@ namespace QuasaRia.UI.WPF.ViewModels.Schema
         public ManageHiddenMembersViewModel()
         {
             var entireReport = new ClaimTypes().Unsecured;
-            this.UnhideMemberCommand = new RelayCommand(header: "Unhide Member", claimType: entireReport, action: UnhideMember);
-            this.HideMembersCommand = new RelayCommand(header: "Hide Members", claimType: entireReport, action: p => HideMembers());
-            this.RefreshVisibleMembersCommand = new RelayCommand(header: "Refresh Members", claimType: entireReport, action: RefreshVisibleMembers, canExecute: p => HasSelectedDimension);
-            this.MemberDoubleClickedCommand = new RelayCommand(header: "Hide Member", claimType: entireReport, action: MemberDoubleClicked);
+            this.UnhideMemberCommand = new RelayCommand(toolTip: "Unhide Member", claimType: entireReport, execute: UnhideMember);
+            this.HideMembersCommand = new RelayCommand(toolTip: "Hide Members", claimType: entireReport, execute: p => HideMembers());
+            this.RefreshVisibleMembersCommand = new RelayCommand(toolTip: "Refresh Members", claimType: entireReport, execute: RefreshVisibleMembers, canExecute: p => HasSelectedDimension);
+            this.MemberDoubleClickedCommand = new RelayCommand(toolTip: "Hide Member", claimType: entireReport, execute: MemberDoubleClicked);
         }
 
         /// <summary>

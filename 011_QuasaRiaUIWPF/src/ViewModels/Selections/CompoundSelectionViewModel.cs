@@ -1,6 +1,5 @@
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Controls;
-using QuasaRia.Core.Devices;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.IoC;
 using QuasaRia.Core.Olap;

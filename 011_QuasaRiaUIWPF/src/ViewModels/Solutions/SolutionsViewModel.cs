@@ -14,7 +14,6 @@ using QuasaRia.UI.WPF.Helpers;
 using QuasaRia.UI.WPF.ViewModels.Messages;
 using QuasaRia.SharedClientServices.SpecialFolders;
 using QuasaRia.UI.WPF.ViewModels.Repository;
-using QuasaRia.UI.WPF.ViewModels.Repository.Objects.Queries;
 using QuasaRia.UI.WPF.ViewModels.Repository.Objects.Reports;
 
 using System.Linq.Expressions;

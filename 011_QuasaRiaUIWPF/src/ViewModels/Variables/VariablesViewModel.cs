@@ -101,21 +101,21 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables
         {
             var claims = new VariableClaimTypes();
 
-            CreateNewRelatedMemberVariableDimensionCommand = new RelayCommand("Create new single member variable.", claimType: claims.AddVariableMember, action: parameter => CreateNewRelatedMemberVariable());
-            CreateNewMemberSetVariableDimensionCommand = new RelayCommand("Create new member set variable.", claimType: claims.AddVariableMember, action: parameter => CreateNewMemberSetVariable());
-            CreateNewConstantVariableDimensionCommand = new RelayCommand("Create new constant variable dimension.", claimType: claims.AddVariableDimension, action: parameter => CreateNewConstantVariableDimension());
-            CreateNewSqlParameterVariableDimensionCommand = new RelayCommand("Create new SQL parameter dimension.", claimType: claims.AddVariableDimension, action: parameter => CreateNewSqlParameterVariableDimension());
-            CreateNewAsOfDateVariableDimensionCommand = new RelayCommand("Create new As Of Date parameter dimension", claimType: claims.AddVariableDimension, action: parameter => CreateNewAsOfDateVariableDimension());
-            DeleteDimensionCommand = new RelayCommand("Delete all variables in dimension", claimType: claims.DeleteVariableDimension, action: DeleteDimension, canExecute: parameter => HasSelectedDimension);
-            MoveDimensionUpCommand = new RelayCommand("Move Up", claimType: claims.Unsecured, action: parameter => MoveDimensionUp(), canExecute: parameter => CanMoveDimensionUp());
-            MoveDimensionDownCommand = new RelayCommand("Move Down", claimType: claims.Unsecured, action: parameter => MoveDimensionDown(), canExecute: parameter => CanMoveDimensionDown());
+            CreateNewRelatedMemberVariableDimensionCommand = new RelayCommand("Create new single member variable.", claimType: claims.AddVariableMember, execute: parameter => CreateNewRelatedMemberVariable());
+            CreateNewMemberSetVariableDimensionCommand = new RelayCommand("Create new member set variable.", claimType: claims.AddVariableMember, execute: parameter => CreateNewMemberSetVariable());
+            CreateNewConstantVariableDimensionCommand = new RelayCommand("Create new constant variable dimension.", claimType: claims.AddVariableDimension, execute: parameter => CreateNewConstantVariableDimension());
+            CreateNewSqlParameterVariableDimensionCommand = new RelayCommand("Create new SQL parameter dimension.", claimType: claims.AddVariableDimension, execute: parameter => CreateNewSqlParameterVariableDimension());
+            CreateNewAsOfDateVariableDimensionCommand = new RelayCommand("Create new As Of Date parameter dimension", claimType: claims.AddVariableDimension, execute: parameter => CreateNewAsOfDateVariableDimension());
+            DeleteDimensionCommand = new RelayCommand("Delete all variables in dimension", claimType: claims.DeleteVariableDimension, execute: DeleteDimension, canExecute: parameter => HasSelectedDimension);
+            MoveDimensionUpCommand = new RelayCommand("Move Up", claimType: claims.Unsecured, execute: parameter => MoveDimensionUp(), canExecute: parameter => CanMoveDimensionUp());
+            MoveDimensionDownCommand = new RelayCommand("Move Down", claimType: claims.Unsecured, execute: parameter => MoveDimensionDown(), canExecute: parameter => CanMoveDimensionDown());
 
             var unsecured = new ClaimTypes();
-            CutCommand = new RelayCommand("Cut", claimType: unsecured.Unsecured, action: parameter => Cut(), canExecute: parameter => CanCut());
-            CopyCommand = new RelayCommand("Copy", claimType: unsecured.Unsecured, action: parameter => Copy(), canExecute: parameter => CanCopy());
-            PasteCommand = new RelayCommand("Paste", claimType: unsecured.Unsecured, action: parameter => Paste(), canExecute: parameter => CanPaste());
+            CutCommand = new RelayCommand("Cut", claimType: unsecured.Unsecured, execute: parameter => Cut(), canExecute: parameter => CanCut());
+            CopyCommand = new RelayCommand("Copy", claimType: unsecured.Unsecured, execute: parameter => Copy(), canExecute: parameter => CanCopy());
+            PasteCommand = new RelayCommand("Paste", claimType: unsecured.Unsecured, execute: parameter => Paste(), canExecute: parameter => CanPaste());
 
-            ViewLibraryCommand = new RelayCommand("View Library", claimType: unsecured.Unsecured, action: parameter => ViewLibrary());
+            ViewLibraryCommand = new RelayCommand("View Library", claimType: unsecured.Unsecured, execute: parameter => ViewLibrary());
             
             // Cut, copy and paste are bound to the standard clipboard commands, and each one acts
             // only on the selected dimension.

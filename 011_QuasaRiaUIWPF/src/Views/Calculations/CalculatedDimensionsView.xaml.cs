@@ -1,6 +1,4 @@
-using QuasaRia.Core.Application;
 using QuasaRia.Core.Olap.Elements.Dimensions;
-using QuasaRia.UI.WPF.Classes.Application;
 using QuasaRia.UI.WPF.ViewModels.Calculations;
 using QuasaRia.UI.WPF.Views.Generic.Members;
 using System;

@@ -1,5 +1,3 @@
-using QuasaRia.Core.Application;
-using QuasaRia.UI.WPF.Classes.Application;
 using QuasaRia.UI.WPF.ViewModels.Calculations;
 using System;
 using System.Linq;

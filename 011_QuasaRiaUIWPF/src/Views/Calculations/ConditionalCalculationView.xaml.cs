@@ -1,5 +1,3 @@
-using QuasaRia.Core.Application;
-using QuasaRia.UI.WPF.Classes.Application;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using QuasaRia.Core.Data.ApiClient.Models;
 using QuasaRia.UI.WPF.ViewModels.Selections;
 using System.Windows;
 

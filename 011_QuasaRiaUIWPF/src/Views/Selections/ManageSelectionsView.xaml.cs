@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using QuasaRia.Core.Reports.Olap;
-using QuasaRia.UI.WPF.Utils;
 using QuasaRia.UI.WPF.ViewModels.Selections;
 using QuasaRia.UI.WPF.Views.Generic.Dimensions;
 using QuasaRia.Core.IoC;

@@ -1,7 +1,4 @@
 using System.Windows.Controls;
-using QuasaRia.Common;
-using QuasaRia.Common.WPF.ViewModels;
-using QuasaRia.Core.Data.ApiClient.Models;
 using QuasaRia.UI.WPF.ViewModels.Generic.Members;
 using QuasaRia.UI.WPF.ViewModels.Selections;
 using System.Windows;

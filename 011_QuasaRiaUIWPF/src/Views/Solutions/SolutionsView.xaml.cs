@@ -1,4 +1,3 @@
-using QuasaRia.Core.Data.ApiClient.Models;
 using QuasaRia.UI.WPF.Dialogs;
 using QuasaRia.UI.WPF.ViewModels.Solutions;
 using QuasaRia.UI.WPF.ViewModels.Repository;

@@ -1,7 +1,5 @@
 using System.Windows.Controls;
 using QuasaRia.Core.CommonInterfaces.Application;
-using QuasaRia.Core.CommonInterfaces.Data;
-using QuasaRia.Core.Data.Service;
 using QuasaRia.Core.IoC;
 using QuasaRia.UI.WPF.Views.Solutions;
 using System.Windows;

@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using QuasaRia.UI.WPF.ViewModels.Generic.Dimensions.DimensionTreeView;
-using QuasaRia.UI.WPF.Validation;
 using QuasaRia.UI.WPF.Helpers.Commands;
 using QuasaRia.Core.Security.ClaimTypes;
 using QuasaRia.Core.Olap.Elements.Dimensions;

@@ -4,13 +4,10 @@ using QuasaRia.UI.WPF.ViewModels.Selections.ValueSelections;
 using QuasaRia.Core.Olap.Reports.Formatting.Conditionals;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Reports.Olap.Columns;
-using QuasaRia.Core.Reports.Olap.Rows;
-using QuasaRia.Core.Olap.Mdx.Evaluation;
 using QuasaRia.Core.Olap.Reports.Formatting.Rows;
 using QuasaRia.Core.Olap.Reports.Formatting.Columns;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.Olap.Elements.Dimensions;
-using QuasaRia.Core.Olap.Measures;
 using QuasaRia.Core.Olap.Reports.Formatting;
 using QuasaRia.Core.Reports.Olap.Plugins;
 

@@ -6,7 +6,6 @@ using QuasaRia.UI.WPF.ViewModels.Formatting.ConditionalFormatting;
 using QuasaRia.UI.WPF.ViewModels.Columns;
 using QuasaRia.UI.WPF.ViewModels.Selections.ValueSelections;
 using QuasaRia.Core.Reports.Olap.Columns;
-using QuasaRia.Core.Olap.Mdx.Evaluation;
 using QuasaRia.Core.Olap.Reports.Formatting.Columns;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.Olap.Elements.Dimensions;

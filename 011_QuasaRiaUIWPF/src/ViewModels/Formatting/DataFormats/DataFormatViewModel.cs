@@ -5,7 +5,6 @@ using QuasaRia.Core.Olap.Reports.Formatting.DataFormats.DatesAndTimes;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats.Numerics;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats.Numerics.Currencies;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats.Numerics.Percentages;
-using QuasaRia.Core.Olap.Reports.Formatting.Rows.Templates;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.UI.WPF.ViewModels.Formatting.DataFormats.Booleans;
 using QuasaRia.UI.WPF.ViewModels.Formatting.DataFormats.DateAndTimes;

@@ -1,21 +1,16 @@
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Reports.Formatting;
 using QuasaRia.Core.Olap.Reports.Formatting.Columns;
-using QuasaRia.Core.Olap.Reports.Formatting.ConditionsOverriding.DefaultOverrides.Columns;
 using QuasaRia.Core.Olap.Reports.Formatting.Conditionals;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats;
 using QuasaRia.Core.Olap.Reports.Formatting.Defaults;
-using QuasaRia.Core.Olap.Reports.GridStyles;
-using QuasaRia.UI.WPF.Graphics;
 using QuasaRia.UI.WPF.ViewModels.Formatting.Columns;
 using QuasaRia.UI.WPF.ViewModels.Formatting.ConditionalFormatting;
-using QuasaRia.UI.WPF.ViewModels.Formatting.Core;
 using QuasaRia.UI.WPF.Views.Formatting;
 using System.Windows;
 
 using static QuasaRia.Core.Contracts.Contract;
 using QuasaRia.Core.Reports.Olap;
-using QuasaRia.Core.Reports.Olap.GridStyles;
 using QuasaRia.UI.WPF.ViewModels.Formatting.Rows;
 
 

@@ -1,5 +1,4 @@
 using QuasaRia.Core.Repository.UserGroups;
-using QuasaRia.UI.WPF.Helpers.Extensions;
 using System;
 using System.Collections.Generic;
 

@@ -8,7 +8,6 @@ using QuasaRia.Core.Olap.Elements.Hierarchies;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Reports.Olap.Plugins;
 using QuasaRia.Core.Validation;
-using QuasaRia.UI.WPF.ViewModels.Hierarchies.Members;
 
 namespace QuasaRia.UI.WPF.ViewModels.Hierarchies.Totals
 {

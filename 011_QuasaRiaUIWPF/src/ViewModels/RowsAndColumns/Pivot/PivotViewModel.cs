@@ -1,6 +1,6 @@
 using QuasaRia.UI.WPF.Helpers.Commands;
 using QuasaRia.UI.WPF.ViewModels.Columns;
-using QuasaRia.UI.WPF.Views.Generic.Dimensions.DimensionTreeView;
+using static QuasaRia.UI.WPF.Views.Generic.Dimensions.DimensionTreeView;
 using QuasaRia.Core.Olap.Elements;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Dimensions.Variables;
@@ -111,65 +111,65 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns.Pivot
             AddAvailableDimensionAcrossCommand = new RelayCommand(
                 "Add Available Dimension to Columns",
                 unsecured,
-                commandAction: p => AddDimensionIntoAcrossAxis(selectedAvailableDimension.Dimension),
-                commandCanExecuteFunc: p => CanAddAvailableDimensionIntoAcrossAxis());
+                execute: p => AddDimensionIntoAcrossAxis(selectedAvailableDimension.Dimension),
+                canExecute: p => CanAddAvailableDimensionIntoAcrossAxis());
 
             AddAvailableDimensionDownCommand = new RelayCommand(
                 "Add Available Dimension to Rows",
                 unsecured,
-                commandAction: p => AddDimensionsIntoDownAxis(selectedAvailableDimension.Dimension),
-                commandCanExecuteFunc: p => CanAddAvailableDimensionIntoDownAxis());
+                execute: p => AddDimensionsIntoDownAxis(selectedAvailableDimension.Dimension),
+                canExecute: p => CanAddAvailableDimensionIntoDownAxis());
 
             RemoveAcrossDimensionCommand = new RelayCommand(
                 "Remove Column Dimension",
                 unsecured,
-                commandAction: p => UnpivotAcrossDimension(p));
+                execute: p => UnpivotAcrossDimension(p));
 
             RemoveDownDimensionCommand = new RelayCommand(
                 "Remove Row Dimension",
                 unsecured,
-                commandAction: p => UnpivotDownDimension(p));
+                execute: p => UnpivotDownDimension(p));
 
             RemoveAllDownDimensionsCommand = new RelayCommand(
                 "Remove All Row Dimensions",
                 unsecured,
-                commandAction: p => UnpivotAllDownDimensions());
+                execute: p => UnpivotAllDownDimensions());
 
             MoveAcrossDimensionUpCommand = new RelayCommand(
                 "Move Column Dimension Up",
                 unsecured,
-                commandAction: p => MoveAcrossDimensionsUp(),
-                commandCanExecuteFunc: p => CanMoveAcrossDimensionUp());
+                execute: p => MoveAcrossDimensionsUp(),
+                canExecute: p => CanMoveAcrossDimensionUp());
 
             MoveAcrossDimensionDownCommand = new RelayCommand(
                 "Move Column Dimension Down",
                 unsecured,
-                commandAction: p => MoveAcrossDimensionsDown(),
-                commandCanExecuteFunc: p => CanMoveAcrossDimensionDown());
+                execute: p => MoveAcrossDimensionsDown(),
+                canExecute: p => CanMoveAcrossDimensionDown());
 
             MoveDownDimensionUpCommand = new RelayCommand(
                 "Move Row Dimension Up",
                 unsecured,
-                commandAction: p => MoveDownDimensionsUp(),
-                commandCanExecuteFunc: p => CanMoveDownDimensionUp());
+                execute: p => MoveDownDimensionsUp(),
+                canExecute: p => CanMoveDownDimensionUp());
 
             MoveDownDimensionDownCommand = new RelayCommand(
                 "Move Row Dimension Down",
                 unsecured,
-                commandAction: p => MoveDownDimensionsDown(),
-                commandCanExecuteFunc: p => CanMoveDownDimensionDown());
+                execute: p => MoveDownDimensionsDown(),
+                canExecute: p => CanMoveDownDimensionDown());
 
             MoveDownDimensionToAcrossAxisCommand = new RelayCommand(
                 "Move Row Dimension to Columns",
                 unsecured,
-                commandAction: p => PivotDownDimensionAcross(),
-                commandCanExecuteFunc: p => CanAddDimensionIntoAcrossAxis(selectedDownDimension?.Dimension));
+                execute: p => PivotDownDimensionAcross(),
+                canExecute: p => CanAddDimensionIntoAcrossAxis(selectedDownDimension?.Dimension));
 
              MoveAcrossDimensionToDownAxisCommand = new RelayCommand(
                  "Move Column Dimension to Rows",
                  unsecured,
-                 commandAction: p => PivotAcrossDimensionDown(),
-                 commandCanExecuteFunc: p => CanAddDimensionIntoDownAxis(selectedAcrossDimension?.Dimension));
+                 execute: p => PivotAcrossDimensionDown(),
+                 canExecute: p => CanAddDimensionIntoDownAxis(selectedAcrossDimension?.Dimension));
 
 
             Initialize();

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using QuasaRia.Core.Calendar;
-using QuasaRia.Core.Calendar.Cache;
-using QuasaRia.Core.Calendar.Objects;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Dimensions.Variables;

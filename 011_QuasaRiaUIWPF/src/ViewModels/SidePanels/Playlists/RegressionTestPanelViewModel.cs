@@ -22,7 +22,6 @@ using QuasaRia.UI.WPF.Helpers;
 using QuasaRia.UI.WPF.Helpers.Commands;
 using QuasaRia.UI.WPF.Helpers.MessagePanel;
 using QuasaRia.UI.WPF.Helpers.Preferences;
-using QuasaRia.UI.WPF.ViewModels.Dialogs;
 using QuasaRia.UI.WPF.ViewModels.Messages;
 using QuasaRia.UI.WPF.ViewModels.Repository;
 using QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists.EventArgs;

@@ -11,14 +11,7 @@ using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.UI.WPF.ViewModels.Library;
 using QuasaRia.UI.WPF.ViewModels.Variables.VariableMembers;
 using QuasaRia.Core.Olap.Reports.Plugins;
-using QuasaRia.Core.Integration;
-using QuasaRia.Core.Olap.Reports.PublishSubscribe;
 using Microsoft.Extensions.Logging;
-using QuasaRia.UI.WPF.ApplicationServices.Messages;
-using QuasaRia.UI.WPF.ViewModels.Reports.OlapReports;
-using QuasaRia.SharedClientServices.Models.DTOs;
-using QuasaRia.SharedClientServices.Messages;
-using QuasaRia.UI.WPF.Models.ViewModels;
 
 namespace QuasaRia.UI.WPF.ViewModels.Variables.VariableDimensions
 {

@@ -27,7 +27,6 @@ using QuasaRia.UI.WPF.Helpers.Selections;
 using QuasaRia.UI.WPF.ViewModels.Generic;
 using QuasaRia.UI.WPF.ViewModels.Generic.Members;
 using QuasaRia.UI.WPF.ViewModels.Library;
-using QuasaRia.UI.WPF.ViewModels.Reports;
 using QuasaRia.UI.WPF.ViewModels.Selections.ControlTypes;
 using QuasaRia.UI.WPF.ViewModels.Variables.VariableDimensions;
 using ApplicationInfo = QuasaRia.Core.CommonInterfaces.Application.ApplicationInfo;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Tuples;
-using QuasaRia.Core.Olap.Elements.Tuples.Direct;
 
 namespace QuasaRia.UI.WPF.Views.Generic.Dimensions;
 

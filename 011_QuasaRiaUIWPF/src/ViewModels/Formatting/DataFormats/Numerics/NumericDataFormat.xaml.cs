@@ -1,4 +1,3 @@
-using QuasaRia.Core.Olap.Builders;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats.Numerics;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats.Numerics.Currencies;

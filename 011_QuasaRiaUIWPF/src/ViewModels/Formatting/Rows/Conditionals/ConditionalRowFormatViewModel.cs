@@ -1,10 +1,8 @@
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Reports.Formatting.Rows;
-using QuasaRia.Core.Olap.Reports.Formatting.Selections;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Reports.Olap.Axes;
 using QuasaRia.UI.WPF.ViewModels.Formatting.ConditionalFormatting;
-using QuasaRia.UI.WPF.ViewModels.Formatting.Core;
 using System.Linq;
 
 using static QuasaRia.Core.Contracts.Contract;

@@ -1,19 +1,12 @@
 using QuasaRia.Core.Olap.Reports.Formatting.Rows.Hierarchies;
-using QuasaRia.UI.WPF.ViewModels.Formatting.Selections;
 using QuasaRia.Core.Security.ClaimTypes;
 using QuasaRia.Core.Olap.Reports.Formatting;
-using QuasaRia.UI.WPF.ViewModels.Selections.MemberViewModels;
 using static QuasaRia.Core.Contracts.Contract;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Reports;
-using QuasaRia.Core.Olap.Elements.Dimensions.Selections;
-using QuasaRia.UI.WPF.ViewModels.Formatting.Core;
 using QuasaRia.Core.Olap.Reports.Formatting.Rows;
 using QuasaRia.Core.Olap.Elements.Members;
-using QuasaRia.Core.Olap.Elements.Dimensions.Hierarchies.Attributes;
-using QuasaRia.Core.Olap.Reports.Formatting.Selections;
-using QuasaRia.Core.Olap.Reports.Formatting.Hierarchies;
 
 namespace QuasaRia.UI.WPF.ViewModels.Formatting.Rows.Hierarchies
 {

@@ -1,0 +1,18 @@
+namespace QuasaRia.UI.WPF.ViewModels.SidePanels
+{
+    /// <summary>
+    /// A view model shown as a panel of the docking layout.
+    /// </summary>
+    public interface IDockableViewModel
+    {
+        string ContentId { get; }
+
+        string Title { get; set; }
+
+        bool Visible { get; set; }
+
+        bool IsActive { get; set; }
+
+        bool IsSelected { get; set; }
+    }
+}
