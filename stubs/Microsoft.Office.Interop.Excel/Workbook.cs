@@ -21,5 +21,7 @@ namespace Microsoft.Office.Interop.Excel
         Names Names { get; }
 
         void Activate();
+
+        void SaveCopyAs(object Filename);
     }
 }

@@ -52,6 +52,14 @@ namespace Microsoft.Office.Interop.Excel
             this.application.Activate(this);
         }
 
+        /// <summary>
+        /// The in-memory workbook has no file format to write.
+        /// </summary>
+        public void SaveCopyAs(object Filename)
+        {
+            throw new COMException("The in-memory workbook cannot be saved to " + Filename + ".");
+        }
+
         Worksheet Sheets.Add(object Before, object After)
         {
             var sheet = new WorksheetClass(this, "Sheet" + ++this.createdSheets);

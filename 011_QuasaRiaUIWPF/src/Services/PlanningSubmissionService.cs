@@ -280,7 +280,7 @@ namespace QuasaRia.UI.WPF.Services
                 reportSpec.DownAxisDimensions.Add(dimension);
                 OlapTuple olapTuple = new OlapTuple { dimension };
                 reportSpec.DownColumnDefinitions.Add(new ColumnDefinition { Tuple = olapTuple });
-                reportSpec.MemberCaptions.Add(olapTuple, new MemberCaption { CaptionType = CaptionType.Value });
+                reportSpec.MemberCaptions.Add(olapTuple, new MemberCaption { CaptionType = CaptionType.Code });
             }
 
             reportSpec.ColumnDefinitions.Clear();
@@ -695,7 +695,7 @@ namespace QuasaRia.UI.WPF.Services
                 reportSpec.DownAxisDimensions.Add(linkedDim);
                 OlapTuple olapTuple = new OlapTuple { linkedDim };
                 reportSpec.DownColumnDefinitions.Add(new ColumnDefinition { Tuple = olapTuple });
-                reportSpec.MemberCaptions.Add(olapTuple, new MemberCaption { CaptionType = CaptionType.Value });
+                reportSpec.MemberCaptions.Add(olapTuple, new MemberCaption { CaptionType = CaptionType.Code });
             }
 
             reportSpec.ColumnDefinitions.AddRange(reportSpec.DownColumnDefinitions);
@@ -1004,7 +1004,7 @@ namespace QuasaRia.UI.WPF.Services
             OlapTuple olapTuple = new OlapTuple { dataDimension };
             reportSpec.DownColumnDefinitions.Add(new ColumnDefinition { Tuple = olapTuple });
             // Value captions give the member code that the twin table needs.
-            reportSpec.MemberCaptions.Add(olapTuple, new MemberCaption { CaptionType = CaptionType.Value }); // We just need the code as well as its value (not name, etc.)
+            reportSpec.MemberCaptions.Add(olapTuple, new MemberCaption { CaptionType = CaptionType.Code }); // We just need the code as well as its value (not name, etc.)
 
             // Draw down each attribute we need to write to the ERP twin table
             foreach (ColumnAttributeDimension columnAttribDim in tableInfo.AttributesToQuery)
@@ -1013,7 +1013,7 @@ namespace QuasaRia.UI.WPF.Services
 
                 olapTuple = new OlapTuple { columnAttribDim };
                 reportSpec.DownColumnDefinitions.Add(new ColumnDefinition { Tuple = olapTuple });
-                reportSpec.MemberCaptions.Add(olapTuple, new MemberCaption { CaptionType = CaptionType.Value });  // We actually need the value when generating column names for substitution dimensions
+                reportSpec.MemberCaptions.Add(olapTuple, new MemberCaption { CaptionType = CaptionType.Code });  // We actually need the value when generating column names for substitution dimensions
             }
 
             // Column definitions are rebuilt from the down and across definitions, so the result

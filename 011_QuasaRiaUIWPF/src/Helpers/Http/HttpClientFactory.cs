@@ -7,7 +7,7 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace QuasaRia.UI.WPF.Helpers.Http
 {
-    public class HttpClientFactory : IHttpClientFactory
+    public class HttpClientFactory : QuasaRia.Core.Web.IHttpClientFactory
     {
         public HttpClient Create()
         {

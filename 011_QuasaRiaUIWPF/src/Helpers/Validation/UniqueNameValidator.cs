@@ -48,7 +48,7 @@ namespace QuasaRia.UI.WPF.Helpers.Validation
             }
 
             // For example "1Q" is rejected for a member but allowed for an attribute.
-            if (nodeType != HierarchyNodeType.Attribute && char.IsDigit(newName.First()))
+            if (nodeType != HierarchyNodeType.Leaf && char.IsDigit(newName.First()))
             {
                 setValidationMessageAction("Name must start with a non numeric character.");
                 return;

@@ -79,7 +79,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
 
         public ObservableCollection<CalculatedDimensionViewModel> CalculatedDimensions { get; } = new ObservableCollection<CalculatedDimensionViewModel>();
         public ObservableCollection<CalculatedDimensionViewModel> SelectedItems { get; } = new ObservableCollection<CalculatedDimensionViewModel>();
-        public ObservableCollection<DimensionTreeView.DimensionViewModel> AvailableDimensions { get; set; } = new ObservableCollection<DimensionTreeView.DimensionViewModel>();
+        public ObservableCollection<Generic.Dimensions.DimensionTreeView.DimensionViewModel> AvailableDimensions { get; set; } = new ObservableCollection<Generic.Dimensions.DimensionTreeView.DimensionViewModel>();
 
         public ObservableCollection<CalculationFunctionViewModel> Functions { get; set; } = new ObservableCollection<CalculationFunctionViewModel>();
 

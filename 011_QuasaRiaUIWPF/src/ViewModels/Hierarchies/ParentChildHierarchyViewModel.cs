@@ -45,6 +45,7 @@ using QuasaRia.Core.Olap.Schema;
 using QuasaRia.Core.Olap.Selections;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Reports.Olap.Plugins;
+using QuasaRia.Core.Security.ClaimTypes.ReportDesign.Hierarchies;
 using QuasaRia.Core.Threading;
 using QuasaRia.Core.Validation;
 using QuasaRia.SharedClientServices.MemberSelection;
@@ -301,6 +302,56 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             }
         }
 
+        public ParentChildHierarchyViewModel(OlapReport report, ParentChildHierarchy hierarchy, HierarchiesViewModel hierarchiesViewModel)
+            : base(report, hierarchy)
+        {
+            logger = IocContainer.Instance.Get<ILogger<ParentChildHierarchyViewModel>>();
+            this.hierarchiesViewModel = hierarchiesViewModel;
+            parentChildHierarchy = hierarchy;
+            IsPlanningEnabledInReport = hierarchiesViewModel.IsPlanningEnabledInReport;
+            MessagePanelViewModel = new MessagePanelViewModel();
+            dropTarget = new DropTarget();
+            // Nodes holding members take their submittable flag from their ancestors when the
+            // hierarchy is assembled; aggregation nodes are set by the user.
+            nodeTypesToSetIsSubmittable = new[] { HierarchyNodeType.Leaf, HierarchyNodeType.Range, HierarchyNodeType.Wild };
+            // Nodes are pasted only into hierarchies of the same dimension.
+            fcClipboardIdentifier = "FCHierNodeFormat." + hierarchy.GetDimension()?.UniqueName;
+            isSubscribedFromLibrary = LibraryPlugin.IsSubscribed(hierarchy.Id, report);
+            wasOriginallySubscribed = isSubscribedFromLibrary;
+            customizeRollups = IncludesAnyCustomRollupRecursive(hierarchy.RootNodes);
+
+            var dimension = hierarchy.GetDimension();
+            if (dimension != null)
+            {
+                selectedDimension = DimensionViewModel.Create(dimension);
+            }
+
+            RootNodes = new ObservableCollection<HierarchyNodeViewModel>(hierarchy.RootNodes.Select(n => HierarchyNodeViewModel.Create(n, null, this, report)));
+
+            var unsecured = new HierarchyClaimTypes().Unsecured;
+            ExpandCollapseAllCommand = new RelayCommand("Expand or Collapse All", unsecured, ExpandCollapseAll);
+            AddAggregationNodeCommand = new RelayCommand("Add Aggregation Node", unsecured, AddAggregationNode, p => !ReadOnly);
+            AddCalculationNodeCommand = new RelayCommand("Add Calculation Node", unsecured, AddCalculationNode, p => !ReadOnly);
+            AddRangeNodeCommand = new RelayCommand("Add Code Range Node", unsecured, AddRangeNode, p => !ReadOnly);
+            AddWildCardNodeCommand = new RelayCommand("Add Wildcard Node", unsecured, AddWildCardNode, p => !ReadOnly);
+            AddLabelNodeCommand = new RelayCommand("Add Label Node", unsecured, AddLabelNode, p => !ReadOnly);
+            MoveNodeUpCommand = new RelayCommand("Move Up", unsecured, p => MoveNodeUp(), p => CanMoveNodeUp());
+            MoveNodeDownCommand = new RelayCommand("Move Down", unsecured, p => MoveNodeDown(), p => CanMoveNodeDown());
+            MoveNodeShallowerCommand = new RelayCommand("Move Out", unsecured, p => MoveNodeShallower(), p => CanMoveNodeShallower());
+            MoveNodeDeeperCommand = new RelayCommand("Move In", unsecured, p => MoveNodeDeeper(), p => CanMoveNodeDeeper());
+            RefreshMembersCommand = new RelayCommand("Refresh Members", unsecured, RefreshMembersInSelectedDimension);
+            MemberDoubleClickedCommand = new RelayCommand("Add Member", unsecured, OnMemberDoubleClicked);
+            AddSelectedMembersCommand = new RelayCommand("Add Selected Members", unsecured, p => AddSelectedMembersToHierarchy(), p => !ReadOnly && SelectedMembers?.Any() == true);
+            EditHierarchyDepthFormattingCommand = new RelayCommand("Edit Depth Formatting", unsecured, p => EditHierarchyDepthFormatting());
+            FindReplaceCommand = new RelayCommand("Find and Replace", unsecured, p => FindReplace(), p => CanFindReplaceInCalcs);
+            HierarchyReportCommand = new RelayCommand("Hierarchy Report", unsecured, p => CheckHierarchyForMissingElements(), p => CanRunHierarchyReport);
+            CutCommand = new RelayCommand("Cut", unsecured, p => CutNode(), p => !ReadOnly && CanCutNode());
+            CopyCommand = new RelayCommand("Copy", unsecured, p => CopyNode(), p => CanCopyNode());
+            PasteCommand = new RelayCommand("Paste", unsecured, p => PasteNode(), p => !ReadOnly && CanPasteNode());
+
+            ClipboardHelper.RegisterCommandBindings(this, CutCommand, CopyCommand, PasteCommand);
+        }
+
         /// <summary>
         /// Pushes the view-model tree into the model: it rebuilds child lists and submittable
         /// flags, then rewrites unique names against the dimension. It throws HierarchyException
@@ -395,7 +446,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             }
 
             // On an empty tree, All is true, so an empty hierarchy reports both errors.
-            if (RootNodes.All(x => x.IsHidden || x.HierarchyNode.NodeType == HierarchyNodeType.LabelNode))
+            if (RootNodes.All(x => x.IsHidden || x.HierarchyNode.NodeType == HierarchyNodeType.Label))
             {
                 retVal.Add(new ValidationMessage()
                 {
@@ -815,8 +866,8 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             // Check the nodes for custom rollups 
             // exclude label and calculation nodes
             // HierarchyAggregation.Concatenate also does not need to be checked, becauses it will affect the hierarchy panel
-            bool retVal = nodes.Where(n => n.NodeType != HierarchyNodeType.LabelNode &&
-                                           n.NodeType != HierarchyNodeType.CalculationNode)
+            bool retVal = nodes.Where(n => n.NodeType != HierarchyNodeType.Label &&
+                                           n.NodeType != HierarchyNodeType.Calculated)
                                .Any(n => n.AggregationOperator != HierarchyAggregation.Concatenate);
             if (!retVal)
             {
@@ -1236,7 +1287,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
 
                 ConfigureNewCalculatedMember(calcMember);
 
-                AddNode(calcMember, HierarchyNodeType.AggregationNode, param);
+                AddNode(calcMember, HierarchyNodeType.Aggregation, param);
             });
         }
 
@@ -1252,7 +1303,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
 
                 ConfigureNewCalculatedMember(calcMember);
 
-                AddNode(calcMember, HierarchyNodeType.CalculationNode, param);
+                AddNode(calcMember, HierarchyNodeType.Calculated, param);
             });
         }
 
@@ -1269,7 +1320,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
                 var tempMember = new TemporaryHierarchyConstructionMember {Dimension = parentChildHierarchy.GetDimension()};
                 var rangeMember = new RangeMember(tempMember, tempMember);
                 rangeMember.CodeValue = new Variant(InitialUniqueName);
-                AddNode(rangeMember, HierarchyNodeType.RangeNode, param);
+                AddNode(rangeMember, HierarchyNodeType.Range, param);
             });
         }
 
@@ -1282,7 +1333,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             ExecuteSafely(() =>
                 {
                     WildCardMember wcm = SelectedDimension.Dimension.CreateWildCardMember(new Variant(InitialNameValue));
-                    AddNode(wcm, HierarchyNodeType.WildCardNode, param);
+                    AddNode(wcm, HierarchyNodeType.Wild, param);
                 });
         }
 
@@ -1296,7 +1347,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             {
                 var labelMember = SelectedDimension.Dimension.CreateLabelMember(InitialNameValue);
 
-                AddNode(labelMember, HierarchyNodeType.LabelNode, param);
+                AddNode(labelMember, HierarchyNodeType.Label, param);
             });
         }
 
@@ -1389,7 +1440,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
         {
             if (!ReadOnly && selectedMembers.Any())
             {
-                var newNodePosition = GetInsertionPointForNewNode(HierarchyNodeType.Member, AddNodeLocation.Child);
+                var newNodePosition = GetInsertionPointForNewNode(HierarchyNodeType.Leaf, AddNodeLocation.Child);
                 var collection = newNodePosition.Collection;
                 // ToUniqueDictionary keys by Member, so members already present among the target
                 // siblings are skipped rather than added twice.
@@ -1409,7 +1460,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
                 {
                     if (!existingMembers.ContainsKey(member.Member))
                     {
-                        var childNode = HierarchyNodeViewModel.Create(member.Member, HierarchyNodeType.Member, newNodePosition.ParentNode, this, report);
+                        var childNode = HierarchyNodeViewModel.Create(member.Member, HierarchyNodeType.Leaf, newNodePosition.ParentNode, this, report);
                         if (insertionIndex != -1 && insertionIndex < newNodePosition.Collection.Count)
                         {
                             newNodePosition.Collection.Insert(insertionIndex, childNode);
@@ -1748,9 +1799,9 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
                         // insertion. They go in as a child of an aggregated selection, and
                         // otherwise as the selected node's sibling.
                         nodeViewModel.PrepareForPaste(report, this);
-                        // HierarchyNodeType.Member is passed only to satisfy the signature,
+                        // HierarchyNodeType.Leaf is passed only to satisfy the signature,
                         // because the pasted node already carries its own type.
-                        AddNode(nodeViewModel, HierarchyNodeType.Member, AddNodeLocation.Child);
+                        AddNode(nodeViewModel, HierarchyNodeType.Leaf, AddNodeLocation.Child);
                     }
                 }
             });

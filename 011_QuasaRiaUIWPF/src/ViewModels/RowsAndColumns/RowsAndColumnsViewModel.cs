@@ -298,8 +298,8 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns
         /// <param name="hidden">Indicates whether the dimension is initially hidden. Defaults to false (visible).</param>
         public GridDimensionViewModel(
             Dimension dimension, 
-            CaptionType captionType = CaptionType.Default,
-            SortOrder sortOrder = SortOrder.Default, 
+            CaptionType captionType = CaptionType.None,
+            SortOrder sortOrder = SortOrder.Unspecified, 
             bool hidden = false)
         {
             // Dimension is set only here, so it is never null for the object's lifetime.

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.ERP.Epicor.Segments;
 using QuasaRia.Core.ERP.Generic.Segments;
+using QuasaRia.UI.WPF.Helpers.Converters.Cells;
 using Humanizer;
 using static QuasaRia.Core.ERP.Generic.Segments.SegmentProviderCollection;
 

@@ -16,6 +16,7 @@ using QuasaRia.UI.WPF.Helpers.Commands;
 using QuasaRia.UI.WPF.Helpers.Validation;
 using QuasaRia.UI.WPF.ViewModels.Library;
 using QuasaRia.UI.WPF.ViewModels.Selections.ControlTypes;
+using QuasaRia.UI.WPF.ViewModels.Variables.VariableDimensions;
 using QuasaRia.UI.WPF.ViewModels.Variables.VariableMembers;
 
 namespace QuasaRia.UI.WPF.ViewModels.Variables

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Reports.Olap.Captions;
 using QuasaRia.Core.Reports.Olap.Columns;
+using ColumnDefinition = QuasaRia.Core.Reports.Olap.Columns.ColumnDefinition;
 using QuasaRia.UI.WPF.ViewModels.ColumnHeadings;
 using QuasaRia.UI.WPF.ViewModels.Generic;
 using QuasaRia.Core.Olap.Elements.Tuples;

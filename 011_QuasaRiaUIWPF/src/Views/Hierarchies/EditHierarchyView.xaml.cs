@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using ActiproSoftware.Windows;
 using QuasaRia.UI.WPF.Helpers.Commands;
 using QuasaRia.UI.WPF.ViewModels.Hierarchies;
 

@@ -88,6 +88,23 @@ namespace QuasaRia.UI.WPF.Helpers.Excel.Vsto
             }
         }
 
+        /// <summary>
+        /// The workbook as xlsx file bytes, saved through a copy in a temporary file.
+        /// </summary>
+        public byte[] ToByteArray()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid() + ".xlsx");
+            try
+            {
+                workbook.Resource.SaveCopyAs(path);
+                return System.IO.File.ReadAllBytes(path);
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
+
         public void Dispose()
         {
             if (!disposed)

@@ -20,6 +20,7 @@ using QuasaRia.Core.Security.ClaimTypes;
 using QuasaRia.UI.WPF.Helpers.Commands;
 using QuasaRia.UI.WPF.Views.Formatting;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats;
+using DataFormat = QuasaRia.Core.Olap.Reports.Formatting.DataFormats.DataFormat;
 using QuasaRia.UI.WPF.ViewModels.Formatting.Defaults;
 using System.Windows;
 

@@ -14,6 +14,7 @@ using QuasaRia.Core.Extensions;
 using QuasaRia.UI.WPF.ViewModels.Selections;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats;
+using DataFormat = QuasaRia.Core.Olap.Reports.Formatting.DataFormats.DataFormat;
 using QuasaRia.Core.Contracts;
 
 namespace QuasaRia.UI.WPF.ViewModels.Formatting.ConditionalFormatting

@@ -5,6 +5,7 @@ using QuasaRia.Core.Olap.Reports.Formatting;
 using QuasaRia.Core.Olap.Reports.Formatting.Columns;
 using QuasaRia.Core.Olap.Reports.Formatting.Conditionals;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats;
+using DataFormat = QuasaRia.Core.Olap.Reports.Formatting.DataFormats.DataFormat;
 using QuasaRia.Core.Olap.Reports.Formatting.Defaults;
 using QuasaRia.UI.WPF.Dialogs;
 using QuasaRia.UI.WPF.ViewModels.Formatting.Columns;

@@ -15,6 +15,7 @@ using System.Windows;
 using static QuasaRia.Core.Contracts.Contract;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats;
+using DataFormat = QuasaRia.Core.Olap.Reports.Formatting.DataFormats.DataFormat;
 
 namespace QuasaRia.UI.WPF.ViewModels.Formatting.Defaults
 {

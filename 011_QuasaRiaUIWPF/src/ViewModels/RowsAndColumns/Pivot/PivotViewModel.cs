@@ -187,7 +187,7 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns.Pivot
             AcrossDimensions.Clear();
             foreach (var dim in Report.AcrossAxis.Dimensions)
             {
-                var gdim = new GridDimensionViewModel(dim, CaptionType.None, SortOrder.None, false);
+                var gdim = new GridDimensionViewModel(dim, CaptionType.None, SortOrder.Unspecified, false);
                 AcrossDimensions.Add(gdim);
 
                 // get the caption if there is one
@@ -206,7 +206,7 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns.Pivot
             DownDimensions.Clear();
             foreach (var dim in Report.DownAxis.Dimensions)
             {
-                DownDimensions.Add(new GridDimensionViewModel(dim, CaptionType.None, SortOrder.None, false));
+                DownDimensions.Add(new GridDimensionViewModel(dim, CaptionType.None, SortOrder.Unspecified, false));
             }
 
             var columnProperties = new Dictionary<Dimension, Dimension>(Report.AcrossAxis.DimensionsAllowingNullColumns.ToDictionary(d => d, d => d));
@@ -310,11 +310,11 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns.Pivot
             {
                 if (insertionIndex.HasValue)
                 {
-                    AcrossDimensions.Insert(insertionIndex.Value, new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.None, false));                    
+                    AcrossDimensions.Insert(insertionIndex.Value, new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.Unspecified, false));                    
                 }
                 else
                 {
-                    AcrossDimensions.Add(new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.None, false));                    
+                    AcrossDimensions.Add(new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.Unspecified, false));                    
                 }
 
                 AcrossOrDownDimensionUpdated?.Invoke(this, EventArgs.Empty);
@@ -333,11 +333,11 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns.Pivot
 
                 if (insertionIndex.HasValue)
                 {
-                    DownDimensions.Insert(insertionIndex.Value, new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.None, false));                    
+                    DownDimensions.Insert(insertionIndex.Value, new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.Unspecified, false));                    
                 }
                 else
                 {
-                    DownDimensions.Add(new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.None, false));                    
+                    DownDimensions.Add(new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.Unspecified, false));                    
                 }
            
                 AcrossOrDownDimensionUpdated?.Invoke(this, EventArgs.Empty);
@@ -502,7 +502,7 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns.Pivot
             foreach (var downDimension in dims)
             {
                 var captionType = CaptionType.None;
-                var sortOrder = SortOrder.None;
+                var sortOrder = SortOrder.Unspecified;
 
                 var origDim = origDimmesions.FirstOrDefault(d => d.Dimension == downDimension);
                 if (origDim != null)

@@ -9,8 +9,6 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections.ControlTypes
     using System.Threading;
     using System.Threading.Tasks;
 
-    using global::UI.Models.Helpers;
-
     using Core.Extensions;
     using Core.IoC;
     using Core.Logging;

@@ -33,6 +33,7 @@ using QuasaRia.SharedClientServices.MemberSelection.MemberGrouping;
 using QuasaRia.UI.WPF.Helpers;
 using QuasaRia.UI.WPF.Helpers.Commands;
 using QuasaRia.UI.WPF.Helpers.Controls.ListViews;
+using QuasaRia.UI.WPF.Helpers.Converters.Cells;
 using QuasaRia.UI.WPF.ViewModels.Generic.Dimensions.DimensionTreeView;
 
 namespace QuasaRia.UI.WPF.Views.Generic.Members;
