@@ -13,13 +13,9 @@ using QuasaRia.Core.Data.Connections.Catalogs;
 using QuasaRia.Core.Data.Connections.DataSources;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway.Models;
-using QuasaRia.Core.Data.Olap.DimMembers;
 using QuasaRia.Core.Engine.DataProviders;
 using QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gateway;
-using QuasaRia.Core.Engine.DataProviders.SqlServer;
 using QuasaRia.Core.ERP.Generic.Segments;
-using QuasaRia.Core.ERP.OriginSystems.Sage.Common;
-using QuasaRia.Core.Exceptions.Coding;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.IO;
 using QuasaRia.Core.IoC;
@@ -94,7 +90,7 @@ namespace QuasaRia.Core.ApiClient.Helpers
             IEnumerable<DataSourceModel> dataSourceModels)
         {
             var local_connectionModels = Mappings.Map<IEnumerable<Connection>>(connectionModels);
-            var local_catalogModels = Mappings.Map<IEnumerable<Catalog>>(catalogModels);
+            var local_catalogModels = Mappings.Map<IEnumerable<Data.Connections.Catalogs.Catalog>>(catalogModels);
             var local_dataSources = Mappings.Map<IEnumerable<DataSource>>(dataSourceModels);
 
             // Cleared before loading because PostProcessConnection adds segment providers again.
