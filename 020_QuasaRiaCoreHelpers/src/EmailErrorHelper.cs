@@ -446,7 +446,7 @@ namespace QuasaRia.Core.Helpers
         private void SetQuasaRiaVersionMismatchMessage()
         {
             {
-                var ex = Exceptions.OfType<QuasaRiaVersionMismatchExceptionException>().FirstOrDefault();
+                var ex = Exceptions.OfType<QuasaRiaVersionMismatchException>().FirstOrDefault();
                 if (ex != null)
                 {
                     MessageText = ex.Message;

@@ -2893,7 +2893,7 @@ public void PlanningScenariosChanged(IEnumerable<PlanningScenario> scenarios)
                 validationMessages.Add(
                     new ValidationMessage
                     {
-                        Level = ValidationLevel.Information,
+                        Level = ValidationLevel.Info,
                         Message = "This cell can be submitted."
                     });
             }

@@ -572,7 +572,7 @@ namespace QuasaRia.UI.WPF.Dialogs
             // CenterOwner only takes effect before the window is shown. Any other position puts
             // the dialog 50 units right of and below the owner's top-left corner, so an owner at
             // (100, 200) gives (150, 250). Without an owner nothing changes.
-            if (dialogPosition == WindowPosition.CenterParent)
+            if (dialogPosition == WindowPosition.CenterOwner)
             {
                 WindowStartupLocation = WindowStartupLocation.CenterOwner;
             }

@@ -263,7 +263,7 @@ namespace QuasaRia.UI.WPF.Services
 
             logger.LogDebugOnly(() => $"Started adding inferred members for dimensions {valueDimensionNames.JoinNonNullOrWhitespace(", ")} for {cellTuples.Count} planning cell tuples based on key dimensions {keyDimensionNames.JoinNonNullOrWhitespace(", ")}.");
 
-            OlapReportSpec reportSpec = CreateReportSpecForDimensionQueries(report, cellTuples, erpDataProvider.ConnectionMember, OlapReportSpec.InclusionMode.ExcludeAllocations);
+            OlapReportSpec reportSpec = CreateReportSpecForDimensionQueries(report, cellTuples, erpDataProvider.ConnectionMember, OlapReportSpec.InclusionMode.ErpOnly);
             // Build a mapping from key members to value members
             var keyToMembers = await BuildInferredMembersMapping(reportSpec, keyDimensions, valueDimensions);
             AddInferredMembersToPlanningCellTuples(planningCells, mapping, keyDimensions, valueDimensions, targetDimensions, keyToMembers);
@@ -398,7 +398,7 @@ namespace QuasaRia.UI.WPF.Services
             var tableInfoByDimName = new Dictionary<string, PlanningTableInfo>();
             List<System.Tuple<Entity, DataTable>> mergeProcedureItems = new List<System.Tuple<Entity, DataTable>>();
             List<OlapTuple> cellTuples = planningCells.Select(p => p.ExpandedTuple).ToList();
-            OlapReportSpec reportSpec = CreateReportSpecForDimensionQueries(report, cellTuples, erpDataProvider.ConnectionMember, OlapReportSpec.InclusionMode.ExcludeAllocations);
+            OlapReportSpec reportSpec = CreateReportSpecForDimensionQueries(report, cellTuples, erpDataProvider.ConnectionMember, OlapReportSpec.InclusionMode.ErpOnly);
 
             logger.LogDebugOnly(() => $"Report spec selections for all dim tables: {reportSpec.Selections.OfType<SingleDimensionSelection>().SelectMany(s => s.SelectedMembers).Select(m => m.UniqueName).JoinNonNullOrWhitespace(", ")}");
 
@@ -679,9 +679,9 @@ namespace QuasaRia.UI.WPF.Services
 
         private OlapReportSpec CreateReportSpecForHeaderDimension(IPlanningDataProvider planningDataProvider, PlanningHeaderDimension header, OlapReport report, List<OlapTuple> cellTuples, List<Dimension> linkedDims)
         {
-            // IncludeQueryableOnly leaves the scenario selection alone. The scenario restriction
-            // applies only with ExcludeAllocations.
-            OlapReportSpec reportSpec = CreateReportSpecForDimensionQueries(report, cellTuples, planningDataProvider.ConnectionMember, OlapReportSpec.InclusionMode.IncludeQueryableOnly);
+            // ErpAndPlanning leaves the scenario selection alone. The scenario restriction
+            // applies only with ErpOnly.
+            OlapReportSpec reportSpec = CreateReportSpecForDimensionQueries(report, cellTuples, planningDataProvider.ConnectionMember, OlapReportSpec.InclusionMode.ErpAndPlanning);
 
             // Draw the key and linked dims down 
             AttributeDimension keyDimension = planningDataProvider.Schema.GetDimension(report.CubeUniqueName, $"[{header.DimensionName}].[{header.KeyColumnName}]") as AttributeDimension;
@@ -764,7 +764,7 @@ namespace QuasaRia.UI.WPF.Services
             reportSpec.Selections.RemoveAll(s => s.Dimensions.Any(d => d is MeasuresAttributeDimension));
 
             // Also restrict the scenario dim (e.g., [FC_Scenario]) to the ERP scenario member
-            if (inclusionMode == OlapReportSpec.InclusionMode.ExcludeAllocations)
+            if (inclusionMode == OlapReportSpec.InclusionMode.ErpOnly)
             {
                 PlanningScenarioDimension scenarioDim = report.DimensionsInUse.OfType<PlanningScenarioDimension>().FirstOrDefault();
 
@@ -1095,7 +1095,7 @@ namespace QuasaRia.UI.WPF.Services
                     if (member is CalculatedMember calcMember)
                     {
                         // Handle calculations made by the active hierarchy
-                        Contract.Requires<InvalidOperationException>(calcMember.Owner == CalculationOwner.ActiveHierarchy, "Planning only supports submission with calculated members which are aggregated parent nodes in a hierarchy.");
+                        Contract.Requires<InvalidOperationException>(calcMember.Owner == CalculationOwner.SystemHierarchy, "Planning only supports submission with calculated members which are aggregated parent nodes in a hierarchy.");
                         Contract.RequiresNotNull<InvalidOperationException>(tableInfo.ParentChildHierarchy, "Attempt to submit against a calculated hierarchy member but with no active hierarchy.");
                         factValuesByColumnName["FC_HierarchyDimension"] = new Variant(calcMember.Dimension.UniqueName);
                         factValuesByColumnName["FC_HierarchyName"] = new Variant(tableInfo.ParentChildHierarchy.Name);
@@ -1281,7 +1281,7 @@ namespace QuasaRia.UI.WPF.Services
                                 bool newValue = rel.Value.ToLowerInvariant() != "true";
                                 valuesForMD[rel.Column] = new Variant(newValue);
                             }
-                            else if (factTableColumns.Single(c => c.ColumnName == rel.Column).VariantType == VariantType.Int)
+                            else if (factTableColumns.Single(c => c.ColumnName == rel.Column).VariantType == VariantType.Integer)
                             {
                                 // For an int column, the written value is 1 when the filter value
                                 // is "0" and 0 otherwise. This always differs from the filter
@@ -1341,7 +1341,7 @@ namespace QuasaRia.UI.WPF.Services
                                 case VariantType.Boolean:
                                     valuesForMD[rel.ColumnName] = new Variant(false);
                                     break;
-                                case VariantType.Int:
+                                case VariantType.Integer:
                                     valuesForMD[rel.ColumnName] = new Variant(0);
                                     break;
                                 default:

@@ -7,6 +7,7 @@ using QuasaRia.Core.Licencing;
 using QuasaRia.Core.Repository;
 using QuasaRia.Core.Repository.Providers.Security;
 using QuasaRia.Core.Repository.UserGroups;
+using SystemSettings = QuasaRia.Core.Repository.SystemSettings;
 using Microsoft.Extensions.Logging;
 using Standard.Licensing;
 using Standard.Licensing.Validation;
@@ -176,7 +177,7 @@ namespace QuasaRia.Core.Helpers.Licencing
             LicencedFeature permission = default;
             // The short code is resolved to a LicencedFeature through GetValueFromDescription. If
             // that fails, the code is logged and false is returned instead of throwing.
-            if (EnumExtensions.GetValueFromDescription<LicencedFeature>(shortCode, ref permission))
+            if (EnumExtensions.GetValueFromDescription<LicencedFeature>(shortCode, out permission))
             {
                 var attribute = permission.GetAttribute<LicencingModelAttribute>();
                 // A feature with no LicencingModelAttribute is treated as PerApplication.

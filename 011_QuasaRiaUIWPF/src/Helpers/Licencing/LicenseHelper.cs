@@ -119,7 +119,7 @@ namespace QuasaRia.UI.WPF.Helpers.Licencing
         public bool CheckUserDevice()
         {
             bool isValidDevice = false;
-            bool isFederatedAuthenticationMode = IocContainer.Instance.Get<QuasaRia.SharedClientServices.RepositoryServerProvider.IRepositoryServerProvider>().ServerInfo.ServerAuthenticationType != AuthenticationType.Standard;
+            bool isFederatedAuthenticationMode = IocContainer.Instance.Get<QuasaRia.SharedClientServices.RepositoryServerProvider.IRepositoryServerProvider>().ServerInfo.ServerAuthenticationType != AuthenticationType.QuasaRia;
             if (isFederatedAuthenticationMode)
             {
                 return true; // no licencing check to do

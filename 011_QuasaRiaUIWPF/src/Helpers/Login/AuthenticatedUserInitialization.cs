@@ -118,7 +118,7 @@ namespace QuasaRia.UI.WPF.Helpers.Login {
         /// setting untouched.
         /// </summary>
         private void SaveLastUsername() {
-            if (repositoryServerProvider.ServerInfo.ServerAuthenticationType == AuthenticationType.BuiltInSecurity) {
+            if (repositoryServerProvider.ServerInfo.ServerAuthenticationType == AuthenticationType.QuasaRia) {
                 var username = AuthenticationHelper.GetUsername(securityInfo.ClaimsPrincipal).Trim();
                 // Saves only when the trimmed name is non-empty and differs, so an unchanged name
                 // causes no settings write.

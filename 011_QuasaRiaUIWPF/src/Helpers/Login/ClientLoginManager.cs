@@ -161,7 +161,7 @@ namespace QuasaRia.UI.WPF.Helpers.Login
             {
                 // Only Internal (username and password) sign-ins hold a licence that must be
                 // released. Other authentication types only clear the sign-in result.
-                if (IsLoggedIn && repositoryServerProvider.ServerInfo.ServerAuthenticationType == AuthenticationType.Internal)
+                if (IsLoggedIn && repositoryServerProvider.ServerInfo.ServerAuthenticationType == AuthenticationType.QuasaRia)
                 {
                     IocContainer.Instance.Get<LicencingApi>().ReleaseLicence();
                 }
@@ -196,16 +196,16 @@ namespace QuasaRia.UI.WPF.Helpers.Login
                 // Let's attempt the sign in
                 switch (repositoryServerProvider.ServerInfo.ServerAuthenticationType)
                 {
-                    case AuthenticationType.Internal:
+                    case AuthenticationType.QuasaRia:
                         SignInResult = DoSignInUsingUsernamePassword(loginViewModel);
                         break;
 
-                    case AuthenticationType.WindowsIntegrated:
+                    case AuthenticationType.Windows:
                         SignInResult = DoSignInUsingWindowsAuth();
                         break;
 
-                    case AuthenticationType.OAuthWebFlow:
-                    case AuthenticationType.ExchangeWebFlow:
+                    case AuthenticationType.OIDC:
+                    case AuthenticationType.PritenexTokens:
                         // Browser sign-in returns at once and leaves SignInResult null, so the
                         // checks below are skipped. The background task sets the result and closes
                         // the login view later.
@@ -518,7 +518,7 @@ namespace QuasaRia.UI.WPF.Helpers.Login
 
                 // Check that we have a server configured and that we have a compatible quasaRiaClient
                 QuasaRiaServerInfo serverInfo = repositoryServerProvider.ServerInfo;
-                bool isWindowsAuth = serverInfo.ServerAuthenticationType == AuthenticationType.WindowsIntegrated;
+                bool isWindowsAuth = serverInfo.ServerAuthenticationType == AuthenticationType.Windows;
                 // With Windows authentication, suppressing automatic login ends the whole flow
                 // with Cancel instead of showing a password dialog.
                 if (isWindowsAuth && SuppressWindowsAuthenticationAutoLogin)

@@ -90,7 +90,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
             {
                 // A null value becomes an empty string, so the blank-name check below still runs
                 // and UniqueName is never built from null.
-                var newName = value?.RemoveInvalidCharacters(NameUtils.InvalidCharacterSetCategory.AllowParens) ??
+                var newName = value?.RemoveInvalidCharacters(NameUtils.InvalidCharacterSetCategory.Legacy) ??
                               string.Empty;
                 if (calculatedDimension.Name != newName)
                 {

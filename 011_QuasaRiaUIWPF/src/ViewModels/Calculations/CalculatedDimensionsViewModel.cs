@@ -180,7 +180,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
 
             // Library subscriptions are resolved first. If any of them fail, the report is not
             // updated, so the report and the library never get out of step.
-            var lib_exceptions = libraryChangeTracker.HandleChanges(CalculatedDimensions, MessagePanelViewModel, LibraryObjectProvider.CalculatedDimensions);
+            var lib_exceptions = libraryChangeTracker.HandleChanges(CalculatedDimensions, MessagePanelViewModel, LibraryObjectProvider.CalculatedDimension);
             if (lib_exceptions.Any())
             {
                 string error = lib_exceptions.Select(ex => ex.Error).JoinNonNullOrWhitespace(Environment.NewLine);
@@ -394,7 +394,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
         }
         private void ViewLibrary()
         {
-            var libraryProvider = LibraryObjectProvider.CalculatedDimensions;
+            var libraryProvider = LibraryObjectProvider.CalculatedDimension;
 
             LibraryView.ViewLibraryForSubsystem(new LibraryView.SubsystemLibraryArgs<CalculatedDimension, CalculatedDimensionViewModel>
             {
@@ -416,7 +416,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
             foreach (CalculatedDimensionViewModel calc in CalculatedDimensions.Where(e => !string.IsNullOrWhiteSpace(e.Name)))
             {
                 var available = new AvailableLibraryObjectViewModel(
-                        new AvailableLibraryObject(calc.LibraryObject, LibraryObjectProvider.CalculatedDimensions),
+                        new AvailableLibraryObject(calc.LibraryObject, LibraryObjectProvider.CalculatedDimension),
                         calc.IsSubscribedFromLibrary)
                 { IsSubscribed = calc.IsSubscribedFromLibrary };
                 availableObjects.Add(available);

@@ -188,7 +188,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
 
             // Library changes are handled first. If any of them fails, the plugin is left
             // unchanged and the errors are shown together, one per line.
-            var saveFailures = libraryChangeTracker.HandleChanges(this.Expressions, this.MessagePanelViewModel, LibraryObjectProvider.CalculatedMembers);
+            var saveFailures = libraryChangeTracker.HandleChanges(this.Expressions, this.MessagePanelViewModel, LibraryObjectProvider.CalculatedMember);
 
             if (saveFailures.Any())
             {
@@ -439,7 +439,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
         {
             ExecuteSafely(() =>
             {
-                var libProvider = LibraryObjectProvider.CalculatedMembers;
+                var libProvider = LibraryObjectProvider.CalculatedMember;
                 Func<IEnumerable<AvailableLibraryObjectViewModel>> getAvailablesFunc = () =>
                 {
                     var list = new List<AvailableLibraryObjectViewModel>();

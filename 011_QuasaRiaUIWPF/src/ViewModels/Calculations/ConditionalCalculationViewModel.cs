@@ -272,7 +272,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
 
                 if (view.SelectedDimension == null)
                 {
-                    list.Add(new ValidationMessage { Level = ValidationLevel.Required, Message = "Please select a field." });
+                    list.Add(new ValidationMessage { Level = ValidationLevel.Error, Message = "Please select a field." });
                 }
 
                 return list;

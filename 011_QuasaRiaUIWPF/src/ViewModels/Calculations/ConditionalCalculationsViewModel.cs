@@ -235,7 +235,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
                         {
                             validation.Add(new ValidationMessage
                             {
-                                Level = ValidationLevel.Required,
+                                Level = ValidationLevel.Error,
                                 Message = "Please select a dimension."
                             });
                         }

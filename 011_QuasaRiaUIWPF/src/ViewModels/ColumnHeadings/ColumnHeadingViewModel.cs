@@ -82,9 +82,9 @@ namespace QuasaRia.UI.WPF.ViewModels.ColumnHeadings
 
             this.TextFunctionItems.Add(new ParameterisingTextMacro
             {
-                DisplayText = ColumnHeadingToken.TextMacro.GetDisplayName() + " (text, start, len)",
-                InsertionText = ColumnHeadingToken.TextMacro.GetValueAsText() + "()",
-                Tooltip = ColumnHeadingToken.TextMacro.ToDescription()
+                DisplayText = ColumnHeadingToken.Substring.GetDisplayName() + " (text, start, len)",
+                InsertionText = ColumnHeadingToken.Substring.GetValueAsText() + "()",
+                Tooltip = ColumnHeadingToken.Substring.ToDescription()
             });
         }
 
@@ -426,12 +426,12 @@ namespace QuasaRia.UI.WPF.ViewModels.ColumnHeadings
             // A blank caption is allowed only for columns whose tuple holds a WhitespaceDimension.
             if (string.IsNullOrWhiteSpace(this.Expression) && !this.columnDefinition.Tuple.OfType<WhitespaceDimension>().Any())
             {
-                messages.Add(new ValidationMessage { Level = ValidationLevel.ForbidSave, Message = "A blank caption is not allowed." });
+                messages.Add(new ValidationMessage { Level = ValidationLevel.Error, Message = "A blank caption is not allowed." });
             }
 
             if (this.HasValidationErrors)
             {
-                messages.Add(new ValidationMessage { Level = ValidationLevel.ForbidSave, Message = "Please correct validation error." });
+                messages.Add(new ValidationMessage { Level = ValidationLevel.Error, Message = "Please correct validation error." });
             }
 
             return messages.AsEnumerable();
@@ -506,28 +506,28 @@ namespace QuasaRia.UI.WPF.ViewModels.ColumnHeadings
             r.Add(new ParameterisingTextMacro
             {
                 DisplayText = "Item Caption",
-                InsertionText = ColumnHeadingToken.ItemCaption.GetValueAsText() + "(" + columnText + ")",
+                InsertionText = ColumnHeadingToken.Caption.GetValueAsText() + "(" + columnText + ")",
                 AdvancedItemModeFn = () => this.Advanced
             });
 
             r.Add(new ParameterisingTextMacro
             {
                 DisplayText = "Item Name",
-                InsertionText = ColumnHeadingToken.ItemName.GetValueAsText() + "(" + columnText + ")",
+                InsertionText = ColumnHeadingToken.Name.GetValueAsText() + "(" + columnText + ")",
                 AdvancedItemModeFn = () => this.Advanced
             });
 
             r.Add(new ParameterisingTextMacro
             {
                 DisplayText = "Item Name and Caption",
-                InsertionText = ColumnHeadingToken.ItemNameAndCaption.GetValueAsText() + "(" + columnText + ")",
+                InsertionText = ColumnHeadingToken.NameAndCaption.GetValueAsText() + "(" + columnText + ")",
                 AdvancedItemModeFn = () => this.Advanced
             });
 
             r.Add(new ParameterisingTextMacro
             {
                 DisplayText = "Field Name and Item Caption",
-                InsertionText = ColumnHeadingToken.FieldNameAndValueCaption.GetValueAsText() + "(" + columnText + ")",
+                InsertionText = ColumnHeadingToken.FieldAndItemCaptions.GetValueAsText() + "(" + columnText + ")",
                 AdvancedItemModeFn = () => this.Advanced
             });
 

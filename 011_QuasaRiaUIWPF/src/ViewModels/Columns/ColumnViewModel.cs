@@ -83,7 +83,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Columns
                 return result;
             }
         }
-        public bool IsValueColumn => this.ColumnDefinition.ColumnType == ColumnType.NumericValue;
+        public bool IsValueColumn => this.ColumnDefinition.ColumnType == ColumnType.Value;
 
         public bool IsWhitespaceColumn => this.Tuple.OfType<WhitespaceDimension>().Any();
 

@@ -256,6 +256,26 @@ namespace QuasaRia.UI.WPF.ViewModels.DrillThroughs
         }
 
         /// <summary>
+        /// Wraps a criterion in the view model for its kind.
+        /// </summary>
+        private DrillThroughCriteriaViewModel CreateCriteriaViewModel(DrillThroughCriteria criteria)
+        {
+            switch (criteria)
+            {
+                case DrillThroughOnMembersCriteria onMembers:
+                    return new DrillThroughOnMembersCriteriaViewModel(onMembers, targetReportDimensions, SourceReportDimensions, allAvailableTargetReportDimensions);
+                case DrillThroughOmitValueCriteria omitValue:
+                    return new DrillThroughOmitValueCriteriaViewModel(omitValue, targetReportDimensions, allAvailableTargetReportDimensions);
+                case DrillThroughOnExpressionCriteria onExpression:
+                    return new DrillThroughOnExpressionCriteriaViewModel(onExpression, targetReportDimensions, allAvailableTargetReportDimensions);
+                case DrillThroughOnVariableValuesCriteria _:
+                    return new DrillThroughOnVariableValuesCriteriaViewModel(criteria, targetReportDimensions, allAvailableTargetReportDimensions);
+                default:
+                    return new DrillThroughCriteriaViewModel(criteria, targetReportDimensions, allAvailableTargetReportDimensions);
+            }
+        }
+
+        /// <summary>
         /// The parameter must be a Type deriving from DrillThroughCriteria with a public
         /// parameterless constructor; otherwise the cast or Activator throws.
         /// </summary>

@@ -257,7 +257,7 @@ namespace QuasaRia.UI.WPF.ViewModels.DrillThroughs
                  {
                      DisplayText = "Encode(text)",
                      InsertionText = "Encode()",
-                     Tooltip = DrillThroughToUrlToken.encode.ToDescription()
+                     Tooltip = DrillThroughToUrlToken.Encode.ToDescription()
                  });
 
             TextFunctionItems.Add(
@@ -265,7 +265,7 @@ namespace QuasaRia.UI.WPF.ViewModels.DrillThroughs
                 {
                     DisplayText = "Substring(text, start, len)",
                     InsertionText = "Substring()",
-                    Tooltip = DrillThroughToUrlToken.substring.ToDescription()
+                    Tooltip = DrillThroughToUrlToken.Substring.ToDescription()
                 });
 
         }

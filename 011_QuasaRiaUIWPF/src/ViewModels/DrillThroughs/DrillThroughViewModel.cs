@@ -144,16 +144,16 @@ namespace QuasaRia.UI.WPF.ViewModels.DrillThroughs
             var treeView = IocContainer.Instance.Get<DimensionTreeView>();
             treeView.MinHeight = 500;
             treeView.MinWidth = 300;
-            treeView.AvailableDimensions = new ObservableCollection<DimensionTreeView.DimensionViewModel>(
-                SourceReport.AvailableDimensions().Select(d => DimensionTreeView.DimensionViewModel.Create(d)));
+            treeView.AvailableDimensions = new ObservableCollection<DimensionViewModel>(
+                SourceReport.AvailableDimensions().Select(d => DimensionViewModel.Create(d)));
 
-            var curatedDimVMs = new List<DimensionTreeView.DimensionViewModel>();
+            var curatedDimVMs = new List<DimensionViewModel>();
 
             // Curated fields are listed by caption, separately from the full list of available
             // dimensions.
             foreach (var dim in SourceReport.PluginManager.Get<CuratedDimensionsPlugin>().CuratedDimensions.OrderBy(d => d.Caption))
-                curatedDimVMs.Add(DimensionTreeView.DimensionViewModel.Create(dim));
-            treeView.CuratedDimensions = new ObservableCollection<DimensionTreeView.DimensionViewModel>(curatedDimVMs);
+                curatedDimVMs.Add(DimensionViewModel.Create(dim));
+            treeView.CuratedDimensions = new ObservableCollection<DimensionViewModel>(curatedDimVMs);
 
             // Runs while the modal picker is open. A missing field or a field already used by a
             // condition blocks confirmation, so no dimension is added twice.

@@ -285,7 +285,7 @@ namespace QuasaRia.UI.WPF.ViewModels.FindReplace
 			if (dimension != null && MemberSelectionHelper.SelectMembersWithDialog(new SelectMembersSettings(report, dimension, new Member[]
 			{
 				(Member)FindItem
-			}, Core.Olap.Selections.SelectionMode.Existing), out IEnumerable<Member> members))
+			}, Core.Olap.Selections.SelectionMode.Single), out IEnumerable<Member> members))
 			{
 				Member item = members.FirstOrDefault<Member>();
 				FindItem = item;
@@ -302,7 +302,7 @@ namespace QuasaRia.UI.WPF.ViewModels.FindReplace
 			if (dimension != null && MemberSelectionHelper.SelectMembersWithDialog(new SelectMembersSettings(report, dimension, new Member[]
 			{
 				(Member)ReplaceItem
-			}, Core.Olap.Selections.SelectionMode.Existing), out IEnumerable<Member> members))
+			}, Core.Olap.Selections.SelectionMode.Single), out IEnumerable<Member> members))
 			{
 				Member item = members.FirstOrDefault<Member>();
 				ReplaceItem = item;

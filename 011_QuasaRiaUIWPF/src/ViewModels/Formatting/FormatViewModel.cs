@@ -124,7 +124,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting
                 // Attribute columns keep string; other matched columns take the source type of the
                 // first Dimension in the tuple. If the tuple holds no Dimension, FirstOrDefault
                 // gives null and the property read throws.
-                if (columnDef != null && columnDef.ColumnType != ColumnType.Attribute)
+                if (columnDef != null && columnDef.ColumnType != ColumnType.AttributeDimension)
                 {
                     dataType = format
                         .PlacementTuple

@@ -63,9 +63,9 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
         {
             this.billOfMaterialsHierarchy = hierarchy;
             this.importArgs = (BillOfMaterialsHierarchyImportArguments)(object)hierarchy.ImportArguments;
-            // Only these two subtract variants are offered.
-            HierarchyAggregations.Add(HierarchyAggregation.Subtract);
-            HierarchyAggregations.Add(HierarchyAggregation.SubtractInverseSign);
+            // Only subtracting and adding are valid for bill of materials hierarchies.
+            HierarchyAggregations.Add(HierarchyAggregation.Minus);
+            HierarchyAggregations.Add(HierarchyAggregation.Plus);
         }
 
 
@@ -80,7 +80,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
         {
             base.ConfigureNewCalculatedMember(calcMember);
             // New calculated members belong to the node, not the hierarchy.
-            calcMember.Owner = CalculationOwner.Node;
+            calcMember.Owner = CalculationOwner.SystemBillOfMaterialHierarchy;
         }
     }
 }

@@ -269,7 +269,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             // first one in list order becomes active.
             if (hierarchies.Any())
             {
-                hierarchiesPlugin.ActiveHierarchyType = HierarchiesPlugin.ReportActiveHierarchyType.ActiveHierarchy;
+                hierarchiesPlugin.ActiveHierarchyType = HierarchiesPlugin.ReportActiveHierarchyType.Hierarchy;
 
                 if (active == null)
                 {
@@ -280,7 +280,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             {
                 // With no hierarchies left, a non-empty subtotals hierarchy takes over as active,
                 // unless the report was already set to None.
-                hierarchiesPlugin.ActiveHierarchyType = HierarchiesPlugin.ReportActiveHierarchyType.SubtotalsHierarchy;
+                hierarchiesPlugin.ActiveHierarchyType = HierarchiesPlugin.ReportActiveHierarchyType.Subtotals;
             }
             else
             {
@@ -476,7 +476,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             {
                 // Skipped when nothing was captured at open or the report has no calculation
                 // plugin.
-                this.report.PluginManager.GetIfExists<CalculationPlugin>()?.SetSubsystemCalcs(CalculationOwner.Hierarchies, this.hierarchyCalculationsWhenOpened);
+                this.report.PluginManager.GetIfExists<CalculationPlugin>()?.SetSubsystemCalcs(CalculationOwner.SystemHierarchy, this.hierarchyCalculationsWhenOpened);
             }
         }
 
@@ -632,7 +632,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             var factory = IocContainer.Instance.Get<UIFactory>();
 
             // This is so Calculated Members column (Measures in Edit Hierarchy) doesn't have any in it.
-            this.report.PluginManager.GetIfExists<CalculationPlugin>()?.SetSubsystemCalcs(CalculationOwner.Hierarchies, Enumerable.Empty<CalculatedMember>());
+            this.report.PluginManager.GetIfExists<CalculationPlugin>()?.SetSubsystemCalcs(CalculationOwner.SystemHierarchy, Enumerable.Empty<CalculatedMember>());
 
             // OK runs validation inside a cancellable progress dialog. The dialog closes only if
             // there are no messages, the work was not cancelled and it did not fail.
@@ -712,7 +712,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
 
             // Clears the hierarchy-owned calculations, as opening the editor does.
             // RestoreOriginalHierarchyCalculations can bring them back.
-            this.report.PluginManager.GetIfExists<CalculationPlugin>()?.SetSubsystemCalcs(CalculationOwner.Hierarchies, Enumerable.Empty<CalculatedMember>());
+            this.report.PluginManager.GetIfExists<CalculationPlugin>()?.SetSubsystemCalcs(CalculationOwner.SystemHierarchy, Enumerable.Empty<CalculatedMember>());
 
             index--;
 
@@ -859,7 +859,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
         {
             // AllLevels imports the hierarchy untouched. The other options only apply to
             // parent/child hierarchies.
-            if (viewModel.ImportLevelOption != HierarchyImportViewModel.ImportLevelOptions.AllLevels)
+            if (viewModel.ImportLevelOption != HierarchyImportViewModel.ImportLevelOptions.WholeHierarchy)
             {
                 if (hierarchy is ParentChildHierarchy pcHier)
                 {

@@ -60,7 +60,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             : base(report, hierarchyViewModel, hierarchyNode, parentNode, isReadOnly)
         {
             // Label rows are always created with Subtract aggregation.
-            HierarchyNode.AggregationOperator = HierarchyAggregation.Subtract;
+            HierarchyNode.AggregationOperator = HierarchyAggregation.Minus;
         }
 
         protected override string GenerateValidationMessage()

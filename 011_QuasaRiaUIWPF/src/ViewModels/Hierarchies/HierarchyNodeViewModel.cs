@@ -329,6 +329,15 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             hierarchyViewModel.HasChanged = true;
         }
 
+        /// <summary>
+        /// Sets the aggregation of the node and of every node below it.
+        /// </summary>
+        public void RecursiveSetAggregationOperator(HierarchyAggregation aggregationOperator)
+        {
+            HierarchyNode.AggregationOperator = aggregationOperator;
+            ChildrenNodes.ForEach(c => c.RecursiveSetAggregationOperator(aggregationOperator));
+        }
+
         public void RaiseHasSiblingsChangedEvent()
         {
             RaisePropertyChanged(() => HasSiblings);

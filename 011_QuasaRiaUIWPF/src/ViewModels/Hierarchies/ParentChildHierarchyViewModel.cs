@@ -865,10 +865,10 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
         {
             // Check the nodes for custom rollups 
             // exclude label and calculation nodes
-            // HierarchyAggregation.Concatenate also does not need to be checked, becauses it will affect the hierarchy panel
+            // HierarchyAggregation.Plus is the default rollup, so it is not a custom one
             bool retVal = nodes.Where(n => n.NodeType != HierarchyNodeType.Label &&
                                            n.NodeType != HierarchyNodeType.Calculated)
-                               .Any(n => n.AggregationOperator != HierarchyAggregation.Concatenate);
+                               .Any(n => n.AggregationOperator != HierarchyAggregation.Plus);
             if (!retVal)
             {
                 retVal = nodes.Any(n => IncludesAnyCustomRollupRecursive(n.Children));
@@ -1406,7 +1406,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
 
         protected virtual void ConfigureNewCalculatedMember(CalculatedMember calcMember)
         {
-            calcMember.Owner = CalculationOwner.Hierarchy;
+            calcMember.Owner = CalculationOwner.SystemHierarchy;
             calcMember.UniqueName = InitialUniqueName;
             calcMember.CodeValue = new Variant(InitialNameValue);
             calcMember.Caption = InitialNameValue;

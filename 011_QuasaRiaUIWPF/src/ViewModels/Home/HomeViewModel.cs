@@ -325,7 +325,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Home
                 var result = DefaultSelectedTab;
                 // A missing or unparsable setting falls back to Templates. Enum.TryParse also
                 // accepts numeric strings, even ones outside the defined tabs.
-                var savedValue = Settings.Default.LastSelectedHomeTab;
+                var savedValue = Properties.Settings.Default.LastSelectedHomeTab;
                 if (!string.IsNullOrEmpty(savedValue) && Enum.TryParse(savedValue, out HomeViewModel.Tabs tab))
                 {
                     result = tab;
@@ -338,10 +338,10 @@ namespace QuasaRia.UI.WPF.ViewModels.Home
             {
                 // The tab is stored by name, not by number, so reordering the enum values does not
                 // change which tab is restored.
-                Settings.Default.LastSelectedHomeTab = Enum.GetName(typeof(HomeViewModel.Tabs), value);
+                Properties.Settings.Default.LastSelectedHomeTab = Enum.GetName(typeof(HomeViewModel.Tabs), value);
                 // Saved at once, so the choice persists even if the application later exits
                 // without saving settings.
-                Settings.Default.Save();
+                Properties.Settings.Default.Save();
             }
         }
     }

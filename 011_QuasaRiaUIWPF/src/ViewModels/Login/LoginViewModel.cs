@@ -102,7 +102,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Login
             }
             else
             {
-                string defaultUsername = Settings.Default.LastUsername;
+                string defaultUsername = Properties.Settings.Default.LastUsername;
 
                 if (string.IsNullOrEmpty(defaultUsername))
                 {
@@ -133,7 +133,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Login
             }
             
             if (repositoryServerProvider.ServerInfo.ServerAuthenticationType == 
-                AuthenticationType.UserGroup)
+                AuthenticationType.QuasaRia)
             {
                 // For user/group authentication we must
                 //  ensure that a user name and password is fully filled out.
@@ -165,11 +165,11 @@ namespace QuasaRia.UI.WPF.ViewModels.Login
             // without one.
             switch (repositoryServerProvider.ServerInfo.ServerAuthenticationType)
             {
-                case AuthenticationType.UserGroup:
+                case AuthenticationType.QuasaRia:
                     return false;
                 case AuthenticationType.Windows:
-                case AuthenticationType.AzureActiveDirectory:
-                case AuthenticationType.AzureADB2C:
+                case AuthenticationType.OIDC:
+                case AuthenticationType.PritenexTokens:
                     return true;
                 default:
                     throw new NotImplementedException(
@@ -182,7 +182,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Login
             var serverInfo = repositoryServerProvider.ServerInfo;
             // The reset link is offered only for password sign-in and only when the server reports
             // the feature.
-            if (serverInfo.ServerAuthenticationType == AuthenticationType.UserGroup &&
+            if (serverInfo.ServerAuthenticationType == AuthenticationType.QuasaRia &&
                 serverInfo.PasswordResetFeatureAvailable)
             {
                 StartResetPasswordUrl = new Uri(

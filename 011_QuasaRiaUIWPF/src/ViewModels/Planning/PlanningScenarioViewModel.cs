@@ -49,7 +49,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Planning
                 // Invalid characters are stripped as the code is set, so the bound text box can
                 // show a shorter value than was typed. Null becomes an empty string, so Code is
                 // never null.
-                string pruned = (value != null ? NameUtils.RemoveInvalidCharacters(value, NameUtils.InvalidCharacterSetCategory.PlanningScenarioCode) : null) ?? string.Empty;
+                string pruned = (value != null ? NameUtils.RemoveInvalidCharacters(value, NameUtils.InvalidCharacterSetCategory.Stricter) : null) ?? string.Empty;
 
                 if (code != pruned)
                 {

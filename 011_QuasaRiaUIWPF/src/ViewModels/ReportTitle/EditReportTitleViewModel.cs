@@ -219,13 +219,13 @@ namespace QuasaRia.UI.WPF.ViewModels.ReportTitle
             FormatCommand = new RelayCommand("Format", unsecuredClaim, p => EditFormat());
             ClearCommand = new RelayCommand("Clear", unsecuredClaim, p => Clear());
 
-            ReportItems.Add(new ParameterisingTextMacro { DisplayText = TitleToken.Token.GetDisplayName(), InsertionText = TitleToken.Token.GetValueAsText(), Tooltip = TitleToken.Token.ToDescription() });
-            ReportItems.Add(new ParameterisingTextMacro { DisplayText = TitleToken.SubToken.GetDisplayName(), InsertionText = TitleToken.SubToken.GetValueAsText(), Tooltip = TitleToken.SubToken.ToDescription() });
-            ReportItems.Add(new ParameterisingTextMacro { DisplayText = TitleToken.Period.GetDisplayName(), InsertionText = TitleToken.Period.GetValueAsText(), Tooltip = TitleToken.Period.ToDescription() });
-            ReportItems.Add(new ParameterisingTextMacro { DisplayText = TitleToken.Owner.GetDisplayName(), InsertionText = TitleToken.Owner.GetValueAsText(), Tooltip = TitleToken.Owner.ToDescription() });
-            ReportItems.Add(new ParameterisingTextMacro { DisplayText = TitleToken.Year.GetDisplayName(), InsertionText = TitleToken.Year.GetValueAsText(), Tooltip = TitleToken.Year.ToDescription() });
+            ReportItems.Add(new ParameterisingTextMacro { DisplayText = TitleToken.ReportName.GetDisplayName(), InsertionText = TitleToken.ReportName.GetValueAsText(), Tooltip = TitleToken.ReportName.ToDescription() });
+            ReportItems.Add(new ParameterisingTextMacro { DisplayText = TitleToken.ReportPath.GetDisplayName(), InsertionText = TitleToken.ReportPath.GetValueAsText(), Tooltip = TitleToken.ReportPath.ToDescription() });
+            ReportItems.Add(new ParameterisingTextMacro { DisplayText = TitleToken.Date.GetDisplayName(), InsertionText = TitleToken.Date.GetValueAsText(), Tooltip = TitleToken.Date.ToDescription() });
+            ReportItems.Add(new ParameterisingTextMacro { DisplayText = TitleToken.CurrentUser.GetDisplayName(), InsertionText = TitleToken.CurrentUser.GetValueAsText(), Tooltip = TitleToken.CurrentUser.ToDescription() });
+            ReportItems.Add(new ParameterisingTextMacro { DisplayText = TitleToken.Now.GetDisplayName(), InsertionText = TitleToken.Now.GetValueAsText(), Tooltip = TitleToken.Now.ToDescription() });
             
-            TextFunctionItems.Add(new ParameterisingTextMacro { DisplayText = TitleToken.Text.GetDisplayName() + " (text, start, len)", InsertionText = TitleToken.Text.GetValueAsText() + "()", Tooltip = TitleToken.Text.ToDescription() });
+            TextFunctionItems.Add(new ParameterisingTextMacro { DisplayText = TitleToken.Substring.GetDisplayName() + " (text, start, len)", InsertionText = TitleToken.Substring.GetValueAsText() + "()", Tooltip = TitleToken.Substring.ToDescription() });
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace QuasaRia.UI.WPF.ViewModels.ReportTitle
 
             // Each of these tokens stands for a group of dimensions rather than one dimension.
             // They get the same display options as single dimensions.
-            foreach (var item in new[] { TitleToken.AcrossAxisDims, TitleToken.DownAxisDims, TitleToken.Filter, TitleToken.FilterOff, TitleToken.OffGrid })
+            foreach (var item in new[] { TitleToken.AcrossAxis, TitleToken.DownAxis, TitleToken.Filter, TitleToken.AnyFiltered, TitleToken.OffGrid })
             {
                 var opts = AddDimensionAndListDisplayOptions(item.GetValueAsText(), true, true);
                 DimensionListItems.Add(new ParameterisingTextMacro
@@ -627,22 +627,22 @@ namespace QuasaRia.UI.WPF.ViewModels.ReportTitle
             
             if (incFieldNames)
             {
-                list.Add(new ParameterisingTextMacro { DisplayText = "Item Captions", InsertionText = TitleToken.GetItemCaptions.GetValueAsText() + "(Filter(" + itemText + "))", AdvancedItemModeFn = () => this.Advanced });
-                list.Add(new ParameterisingTextMacro { DisplayText = "Item Names", InsertionText = TitleToken.GetItemNames.GetValueAsText() + "(Filter(" + itemText + "))", AdvancedItemModeFn = () => this.Advanced });
-                list.Add(new ParameterisingTextMacro { DisplayText = "Item Names and Captions", InsertionText = TitleToken.GetItemNamesNCaptions.GetValueAsText() + "(Filter(" + itemText + "))", AdvancedItemModeFn = () => this.Advanced });
-                list.Add(new ParameterisingTextMacro { DisplayText = "Field Name and Item Captions", InsertionText = TitleToken.GetFieldNameNItemCaptions.GetValueAsText() + "(Filter(" + itemText + "))", AdvancedItemModeFn = () => this.Advanced });
+                list.Add(new ParameterisingTextMacro { DisplayText = "Item Captions", InsertionText = TitleToken.Caption.GetValueAsText() + "(Filter(" + itemText + "))", AdvancedItemModeFn = () => this.Advanced });
+                list.Add(new ParameterisingTextMacro { DisplayText = "Item Names", InsertionText = TitleToken.Name.GetValueAsText() + "(Filter(" + itemText + "))", AdvancedItemModeFn = () => this.Advanced });
+                list.Add(new ParameterisingTextMacro { DisplayText = "Item Names and Captions", InsertionText = TitleToken.NameAndCaption.GetValueAsText() + "(Filter(" + itemText + "))", AdvancedItemModeFn = () => this.Advanced });
+                list.Add(new ParameterisingTextMacro { DisplayText = "Field Name and Item Captions", InsertionText = TitleToken.FieldAndItemCaptions.GetValueAsText() + "(Filter(" + itemText + "))", AdvancedItemModeFn = () => this.Advanced });
             }
 
             if (incVariables)
             {
-                list.Add(new ParameterisingTextMacro { DisplayText = "Variable Captions", InsertionText = TitleToken.GetVarCaptions.GetValueAsText() + "(Filter(" + itemText + "))", AdvancedItemModeFn = () => this.Advanced });
-                list.Add(new ParameterisingTextMacro { DisplayText = "Variable Captions and Values", InsertionText = TitleToken.GetVarCaptionsNValues.GetValueAsText() + "(Filter(" + itemText + "))", AdvancedItemModeFn = () => this.Advanced });
+                list.Add(new ParameterisingTextMacro { DisplayText = "Variable Captions", InsertionText = TitleToken.VariableCaption.GetValueAsText() + "(Filter(" + itemText + "))", AdvancedItemModeFn = () => this.Advanced });
+                list.Add(new ParameterisingTextMacro { DisplayText = "Variable Captions and Values", InsertionText = TitleToken.VariableCaptionAndValue.GetValueAsText() + "(Filter(" + itemText + "))", AdvancedItemModeFn = () => this.Advanced });
             }
 
 
-            list.Add(new ParameterisingTextMacro { DisplayText = "Field Caption", InsertionText = TitleToken.GetItemCaptions.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
-            list.Add(new ParameterisingTextMacro { DisplayText = "Field Name", InsertionText = TitleToken.GetItemNames.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
-            list.Add(new ParameterisingTextMacro { DisplayText = "Field Name and Caption", InsertionText = TitleToken.GetItemNamesNCaptions.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
+            list.Add(new ParameterisingTextMacro { DisplayText = "Field Caption", InsertionText = TitleToken.Caption.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
+            list.Add(new ParameterisingTextMacro { DisplayText = "Field Name", InsertionText = TitleToken.Name.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
+            list.Add(new ParameterisingTextMacro { DisplayText = "Field Name and Caption", InsertionText = TitleToken.NameAndCaption.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
 
             foreach (var i in list)
             {
@@ -668,12 +668,12 @@ namespace QuasaRia.UI.WPF.ViewModels.ReportTitle
             var list = new List<ParameterisingTextMacro>();
             list.Add(new ParameterisingTextMacro { DisplayText = "Select...", InsertionText = string.Empty });
 
-            list.Add(new ParameterisingTextMacro { DisplayText = "Item Caption", InsertionText = TitleToken.GetItemCaptions.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
-            list.Add(new ParameterisingTextMacro { DisplayText = "Item Name", InsertionText = TitleToken.GetItemNames.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
-            list.Add(new ParameterisingTextMacro { DisplayText = "Item Name and Caption", InsertionText = TitleToken.GetItemNamesNCaptions.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
+            list.Add(new ParameterisingTextMacro { DisplayText = "Item Caption", InsertionText = TitleToken.Caption.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
+            list.Add(new ParameterisingTextMacro { DisplayText = "Item Name", InsertionText = TitleToken.Name.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
+            list.Add(new ParameterisingTextMacro { DisplayText = "Item Name and Caption", InsertionText = TitleToken.NameAndCaption.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
 
-            list.Add(new ParameterisingTextMacro { DisplayText = "Variable Caption", InsertionText = TitleToken.GetVarCaptions.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
-            list.Add(new ParameterisingTextMacro { DisplayText = "Variable Caption and Value", InsertionText = TitleToken.GetVarCaptionsNValues.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
+            list.Add(new ParameterisingTextMacro { DisplayText = "Variable Caption", InsertionText = TitleToken.VariableCaption.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
+            list.Add(new ParameterisingTextMacro { DisplayText = "Variable Caption and Value", InsertionText = TitleToken.VariableCaptionAndValue.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
 
             foreach (var i in list)
             {
@@ -689,8 +689,8 @@ namespace QuasaRia.UI.WPF.ViewModels.ReportTitle
             var list = new List<ParameterisingTextMacro>();
             list.Add(new ParameterisingTextMacro { DisplayText = "Select...", InsertionText = string.Empty });
 
-            list.Add(new ParameterisingTextMacro { DisplayText = "Item Caption", InsertionText = TitleToken.GetItemCaptions.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
-            list.Add(new ParameterisingTextMacro { DisplayText = "Field Name and Item Caption", InsertionText = TitleToken.GetFieldNameNItemCaptions.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
+            list.Add(new ParameterisingTextMacro { DisplayText = "Item Caption", InsertionText = TitleToken.Caption.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
+            list.Add(new ParameterisingTextMacro { DisplayText = "Field Name and Item Caption", InsertionText = TitleToken.FieldAndItemCaptions.GetValueAsText() + "(" + itemText + ")", AdvancedItemModeFn = () => this.Advanced });
 
             foreach (var i in list)
             {

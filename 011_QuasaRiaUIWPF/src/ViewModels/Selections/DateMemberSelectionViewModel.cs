@@ -36,7 +36,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
 
         public MessagePanelViewModel MessagePanelViewModel { get; } = new MessagePanelViewModel();
 
-        public Boolean ShowCustomFilter => memberSelectionMode == SelectionMode.Filter;
+        public Boolean ShowCustomFilter => memberSelectionMode == SelectionMode.Multiple;
 
         public DateMemberSelectionType DateTypeSelected
         {
@@ -120,7 +120,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
 
         public String GetDialogTitle()
         {
-            if (memberSelectionMode == SelectionMode.Member)
+            if (memberSelectionMode == SelectionMode.Single)
             {
                 return "Select a date for " + dimension.Caption;
             }

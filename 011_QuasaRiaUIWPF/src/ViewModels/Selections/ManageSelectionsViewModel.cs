@@ -110,7 +110,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
             // when shown as a drop-down list, while every other dimension passes through.
             var availableDims = report.AvailableDimensions().Where(d =>
                 !(d is ConstantVariableDimension) && !(d is MemberSetVariableDimension) &&
-                ((d is SqlVariableDimension sqlVar && sqlVar.ControlType == VariableDimension.VariableControlType.DropDownList) || !(d is SqlVariableDimension)));
+                ((d is SqlVariableDimension sqlVar && sqlVar.ControlType == QuasaRia.Core.Controls.ControlType.List) || !(d is SqlVariableDimension)));
             AvailableDimensions.AddRange(availableDims.Select(d => DimensionViewModel.Create(d)));
 
             // Add variables

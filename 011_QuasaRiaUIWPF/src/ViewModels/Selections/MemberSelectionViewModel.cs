@@ -272,7 +272,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
         public bool IsAvailable(Member member)
         {
             // Member is not available if it's already been selected
-            return !SelectedMembers.Any(s => s.Member.Contains(member, RelatedMemberVariableComparison.Equal));
+            return !SelectedMembers.Any(s => s.Member.Contains(member, RelatedMemberVariableComparison.Exact));
         }
 
         public IEnumerable<ValidationMessage> Validate()
@@ -286,7 +286,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
             {
                 validationMessages.Add(new ValidationMessage
                 {
-                    Level = ValidationLevel.Message,
+                    Level = ValidationLevel.Info,
                     Message =
                         "If you meant to make a selection, move the chosen item on the left hand side to the right hand side."
                 });

@@ -460,7 +460,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables
             var dimensions = availableDimensions.Except(variables);
 
 
-            view.AvailableDimensions = new ObservableCollection<DimensionTreeView.DimensionViewModel>(dimensions.Select(d => DimensionTreeView.DimensionViewModel.Create(d, false, null)));
+            view.AvailableDimensions = new ObservableCollection<DimensionViewModel>(dimensions.Select(d => DimensionViewModel.Create(d, false, null)));
             view.Report = report;
 
             // The dialog stays open with an information message until a field is chosen.
@@ -469,7 +469,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables
                 var validationMessages = new List<ValidationMessage>();
                 if (view.SelectedDimension == null)
                 {
-                    validationMessages.Add(new ValidationMessage { Level = ValidationLevel.Information, Message = "Please select a field."});
+                    validationMessages.Add(new ValidationMessage { Level = ValidationLevel.Info, Message = "Please select a field."});
                 }
                 return validationMessages;
             };

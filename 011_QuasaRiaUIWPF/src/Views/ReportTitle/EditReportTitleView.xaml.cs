@@ -9,7 +9,7 @@ using QuasaRia.UI.WPF.ViewModels.ReportTitle;
 
 namespace QuasaRia.UI.WPF.Views.ReportTitle
 {
-    public partial class EditReportTitleView
+    public partial class EditReportTitleView : UserControl
     {
         public EditReportTitleViewModel ViewModel { get; private set; }
         

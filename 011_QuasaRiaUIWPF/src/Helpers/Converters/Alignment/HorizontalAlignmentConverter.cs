@@ -19,7 +19,7 @@ namespace QuasaRia.UI.WPF.Helpers.Converters.Alignment
         {
             // Anything other than Center or Right, General included, lands on Left and never on
             // Stretch.
-            HorizontalAlignment horizontalAlignment = HorizontalAlignment.General;
+            HorizontalAlignment horizontalAlignment = HorizontalAlignment.Inherit;
             WpfHorizontalAlignment wpfHorizontalAlignment = WpfHorizontalAlignment.Left;
 
             // A cell view without a combined format style keeps the General default.

@@ -18,7 +18,7 @@ namespace QuasaRia.UI.WPF.Helpers.Converters.Alignment
         {
             // General, Left and any value not listed below all render as Left, so only Center and
             // Right change the result.
-            HorizontalAlignment horizontalAlignment = HorizontalAlignment.General;
+            HorizontalAlignment horizontalAlignment = HorizontalAlignment.Inherit;
             TextAlignment textAlignment = TextAlignment.Left;
 
             // A cell view without a combined format style is not read and keeps the General

@@ -12,7 +12,7 @@ namespace QuasaRia.UI.WPF.Helpers.Converters.Borders
     public class BorderSingleUnderlineVisibilityConverter : BorderBase
     {
         /// <summary>
-        /// Shows the single-line stroke only for a segment styled SingleUnderline or Solid. Every
+        /// Shows the single-line stroke only for a segment styled Continuous. Every
         /// other style, and a value with no border, yields Collapsed. The parameter picks which
         /// segment of the border is read.
         /// </summary>
@@ -23,7 +23,7 @@ namespace QuasaRia.UI.WPF.Helpers.Converters.Borders
             if (border != null)
             {
                 BorderSegment borderSegment = BorderConverterUtils.GetBorderSegment(border, parameter);
-                if (borderSegment.LineStyle == BorderLineStyle.SingleUnderline || borderSegment.LineStyle == BorderLineStyle.Solid)
+                if (borderSegment.LineStyle == BorderLineStyle.Continuous)
                 {
                     visible = Visibility.Visible;
                 }

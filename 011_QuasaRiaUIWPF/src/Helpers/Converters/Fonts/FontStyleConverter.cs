@@ -34,7 +34,7 @@ namespace QuasaRia.UI.WPF.Helpers.Converters.Fonts
 
             // Only italic and italic bold make text italic; boldness is handled by the weight
             // converter.
-            if (fontStyleType == Core.Olap.Reports.Formatting.Fonts.FontStyle.Italic || fontStyleType == Core.Olap.Reports.Formatting.Fonts.FontStyle.ItalicBold)
+            if (fontStyleType == Core.Olap.Reports.Formatting.Fonts.FontStyle.Italic || fontStyleType == Core.Olap.Reports.Formatting.Fonts.FontStyle.BoldItalic)
             {
                 fontStyle = FontStyles.Italic;
             }

@@ -32,7 +32,7 @@ namespace QuasaRia.UI.WPF.Helpers.Converters.Fonts
             }
 
             // Bold and italic bold both give bold weight; italic alone stays normal.
-            if (fontPolish == Core.Olap.Reports.Formatting.Fonts.FontStyle.Bold || fontPolish == Core.Olap.Reports.Formatting.Fonts.FontStyle.ItalicBold)
+            if (fontPolish == Core.Olap.Reports.Formatting.Fonts.FontStyle.Bold || fontPolish == Core.Olap.Reports.Formatting.Fonts.FontStyle.BoldItalic)
             {
                 fontWeight = FontWeights.Bold;
             }

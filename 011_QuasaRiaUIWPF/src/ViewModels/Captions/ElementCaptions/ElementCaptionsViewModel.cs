@@ -409,7 +409,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Captions.ElementCaptions
                     
                     if (view.SelectedDimension == null)
                     {
-                        messages.Add(new ValidationMessage() { Level = ValidationLevel.Required, Message = "Please select a field." });
+                        messages.Add(new ValidationMessage() { Level = ValidationLevel.Error, Message = "Please select a field." });
                     }
 
                     return messages;

@@ -100,20 +100,20 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Borders
             this.border = border;
             this.IsConditionalOverride = isConditionalOverride;
 
-            // The "None" entry still carries a continuous style and hairline weight; the outline
-            // preset swaps a hairline selection for medium.
+            // The "None" entry still carries a continuous style with no weight; the outline
+            // preset swaps that selection for medium.
             var noneLine = new LineType()
             {
                 Description = "None",
-                LineStyle = BorderLineStyle.ContinuousLines,
-                LineWeight = BorderLineWeight.Hairline
+                LineStyle = BorderLineStyle.Continuous,
+                LineWeight = BorderLineWeight.None
             };
             LineTypes.Add(noneLine);
             
             thinLineType = new LineType()
             {
                 Description = "Thin",
-                LineStyle = BorderLineStyle.ContinuousLines,
+                LineStyle = BorderLineStyle.Continuous,
                 LineWeight = BorderLineWeight.Thin
             };
             LineTypes.Add(thinLineType);
@@ -121,7 +121,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Borders
             mediumLineType = new LineType()
             {
                 Description = "Medium",
-                LineStyle = BorderLineStyle.ContinuousLines,
+                LineStyle = BorderLineStyle.Continuous,
                 LineWeight = BorderLineWeight.Medium
             };
             LineTypes.Add(mediumLineType);
@@ -129,7 +129,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Borders
             var thickLine = new LineType()
             {
                 Description = "Thick",
-                LineStyle = BorderLineStyle.ContinuousLines,
+                LineStyle = BorderLineStyle.Continuous,
                 LineWeight = BorderLineWeight.Thick
             };
             LineTypes.Add(thickLine);
@@ -137,7 +137,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Borders
             doubleLineType = new LineType()
             {
                 Description = "Double",
-                LineStyle = BorderLineStyle.DoubleLines,
+                LineStyle = BorderLineStyle.Double,
                 LineWeight = BorderLineWeight.Thin
             };
             LineTypes.Add(doubleLineType);
@@ -181,7 +181,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Borders
             string defaultBorderColor = null;
             foreach (var borderSegment in new[] { BottomBorder, TopBorder, LeftBorder, RightBorder, InsideHorizontalBorder, InsideVerticalBorder })
             {
-                if (borderSegment.LineStyle != BorderLineStyle.LineStyleNone)
+                if (borderSegment.LineStyle != BorderLineStyle.None)
                 {
                     defaultBorderColor = borderSegment.BorderColorArgb;
                     if (defaultBorderColor != null) break;
@@ -204,10 +204,10 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Borders
             // Done before the colour is copied, so the lines are never written fully transparent.
             EnsureSelectedColorIsNotTransparent();
 
-            border.TopBorder.LineStyle = BorderLineStyle.ContinuousLines;
+            border.TopBorder.LineStyle = BorderLineStyle.Continuous;
             border.TopBorder.LineWeight = BorderLineWeight.Thin;
             border.TopBorder.BorderColorArgb = SelectedBorderColorArgb;
-            border.BottomBorder.LineStyle = BorderLineStyle.DoubleLines;
+            border.BottomBorder.LineStyle = BorderLineStyle.Double;
             border.BottomBorder.LineWeight = BorderLineWeight.Thin;
             border.BottomBorder.BorderColorArgb = SelectedBorderColorArgb;
 
@@ -222,9 +222,9 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Borders
         {
             SetNoBorder();
 
-            // A None or Hairline selection would give a hardly visible outline, so Medium is used
-            // and the selection changes to show it.
-            if ((SelectedLineType.LineWeight == BorderLineWeight.None) || (SelectedLineType.LineWeight == BorderLineWeight.Hairline))
+            // A None selection would give no visible outline, so Medium is used and the selection
+            // changes to show it.
+            if (SelectedLineType.LineWeight == BorderLineWeight.None)
             {
                 SelectedLineType = mediumLineType;
             }

@@ -164,19 +164,19 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Columns
 
             // The setting is inferred from whether a width is stored: null means the column sizes
             // to fit its content.
-            columnWidthSetting = columnFormat.ColumnWidth.HasValue ? ColumnWidthSetting.FixedWidth : ColumnWidthSetting.AutoSizedToFit;
+            columnWidthSetting = columnFormat.ColumnWidth.HasValue ? ColumnWidthSetting.FixedWidth : ColumnWidthSetting.Auto;
 
             availableValueSelectionTypes = ValueSelectionViewModel.ValueSelectionTypes(IsValueColumn);
 
             var selectionModes = new List<ConditionalFormatSelectionMode>();
             if (IsValueColumn)
-                selectionModes.Add(ConditionalFormatSelectionMode.ValuesOnSingleDimension);
+                selectionModes.Add(ConditionalFormatSelectionMode.Values);
             // Zero or one dimension uses the single-dimension member mode, and a value column gets
             // both the value mode and that member mode.
             if (allDimensions.Count() > 1)
-                selectionModes.Add(ConditionalFormatSelectionMode.MembersOnMultipleDimensions);
+                selectionModes.Add(ConditionalFormatSelectionMode.MultipleDimensionMembers);
             else
-                selectionModes.Add(ConditionalFormatSelectionMode.MembersOnSingleDimension);
+                selectionModes.Add(ConditionalFormatSelectionMode.SingleDimensionMembers);
 
             // The default format is built with isDefault true, so its selection mode cannot be
             // changed.

@@ -98,11 +98,11 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Columns
             // These selection modes are computed but never passed on from this class.
             var selectionModes = new List<ConditionalFormatSelectionMode>();
             if (IsValueColumn)
-                selectionModes.Add(ConditionalFormatSelectionMode.ValuesOnSingleDimension);
+                selectionModes.Add(ConditionalFormatSelectionMode.Values);
             if (allDimensions.Count() > 1)
-                selectionModes.Add(ConditionalFormatSelectionMode.MembersOnMultipleDimensions);
+                selectionModes.Add(ConditionalFormatSelectionMode.MultipleDimensionMembers);
             else
-                selectionModes.Add(ConditionalFormatSelectionMode.MembersOnSingleDimension);
+                selectionModes.Add(ConditionalFormatSelectionMode.SingleDimensionMembers);
 
             // The last argument is false, the same value a default conditional format passes.
             FormatStyleViewModel = new FormatStyleViewModel(columnHeaderFormat.FormatStyle,

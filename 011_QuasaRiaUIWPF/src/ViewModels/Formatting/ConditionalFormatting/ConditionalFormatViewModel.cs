@@ -111,26 +111,26 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.ConditionalFormatting
 
         public bool HasMultipleSelectionModes => allowedSelectionModes.Count() > 1;
 
-        public bool SelectOnValues => SelectionMode == ConditionalFormatSelectionMode.ValuesOnMultipleDimensions ||
-            SelectionMode == ConditionalFormatSelectionMode.ValuesOnSingleDimension;
+        public bool SelectOnValues => SelectionMode == ConditionalFormatSelectionMode.MultipleDimensionMembersAndValues ||
+            SelectionMode == ConditionalFormatSelectionMode.Values;
 
         /// <summary>
         /// ValuesOnMultipleDimensions appears both here and in SelectOnValues, because that mode
         /// needs a value condition and a member selection at once.
         /// </summary>
-        public bool SelectOnMembers => SelectionMode == ConditionalFormatSelectionMode.MembersOnSingleDimension ||
-            SelectionMode == ConditionalFormatSelectionMode.MembersOnMultipleDimensions ||
-            SelectionMode == ConditionalFormatSelectionMode.ValuesOnMultipleDimensions;
+        public bool SelectOnMembers => SelectionMode == ConditionalFormatSelectionMode.SingleDimensionMembers ||
+            SelectionMode == ConditionalFormatSelectionMode.MultipleDimensionMembers ||
+            SelectionMode == ConditionalFormatSelectionMode.MultipleDimensionMembersAndValues;
 
-        public bool CanSelectOnValues => allowedSelectionModes.Contains(ConditionalFormatSelectionMode.ValuesOnSingleDimension);
+        public bool CanSelectOnValues => allowedSelectionModes.Contains(ConditionalFormatSelectionMode.Values);
 
-        public bool CanSelectOnSingleDimension => allowedSelectionModes.Contains(ConditionalFormatSelectionMode.MembersOnSingleDimension);
+        public bool CanSelectOnSingleDimension => allowedSelectionModes.Contains(ConditionalFormatSelectionMode.SingleDimensionMembers);
 
-        public bool CanSelectOnMultipleDimensions => allowedSelectionModes.Contains(ConditionalFormatSelectionMode.MembersOnMultipleDimensions);
+        public bool CanSelectOnMultipleDimensions => allowedSelectionModes.Contains(ConditionalFormatSelectionMode.MultipleDimensionMembers);
 
         public bool CanSelectOnWhitespaceMember => allowedSelectionModes.Contains(ConditionalFormatSelectionMode.WhitespaceMember);
 
-        public bool CanSelectOnMultipleDimensionsAndValues => allowedSelectionModes.Contains(ConditionalFormatSelectionMode.ValuesOnMultipleDimensions);
+        public bool CanSelectOnMultipleDimensionsAndValues => allowedSelectionModes.Contains(ConditionalFormatSelectionMode.MultipleDimensionMembersAndValues);
 
         public FormatStyleViewModel FormatStyle { get; private set; }
 

@@ -103,7 +103,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Defaults
         {
             this.defaultColumnFormat = defaultFormat;
             // A stored width means fixed; null means auto-fit.
-            this.columnWidthSetting = defaultColumnFormat.ColumnWidth.HasValue ? ColumnWidthSetting.FixedWidth : ColumnWidthSetting.AutoFitOnDisplay;
+            this.columnWidthSetting = defaultColumnFormat.ColumnWidth.HasValue ? ColumnWidthSetting.FixedWidth : ColumnWidthSetting.Auto;
             // Overrides are offered only when the format allows at least one selection mode.
             this.AllowsConditionalOverrides = defaultColumnFormat.AllowedSelectionModes.Any();
 
@@ -125,7 +125,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Defaults
         /// </summary>
         public static void SaveColumnWidth(IHasColumnWidth columnFormat, ColumnWidthSetting currentSetting)
         {
-            if (currentSetting == ColumnWidthSetting.AutoFitOnDisplay)
+            if (currentSetting == ColumnWidthSetting.Auto)
             {
                 columnFormat.ColumnWidth = null;
             }

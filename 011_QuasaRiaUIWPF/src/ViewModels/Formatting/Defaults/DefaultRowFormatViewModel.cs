@@ -90,7 +90,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Defaults
         {
             this.defaultRowFormat = defaultFormat;
             // A stored height means fixed, null means auto-fit.
-            this.rowHeightSetting = defaultRowFormat.RowHeight.HasValue ? RowHeightSetting.FixedHeight : RowHeightSetting.AutoFitOnDisplay;
+            this.rowHeightSetting = defaultRowFormat.RowHeight.HasValue ? RowHeightSetting.FixedHeight : RowHeightSetting.Auto;
         }
 
         public override void Save()
@@ -104,7 +104,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Defaults
         /// </summary>
         public static void SaveRowHeight(IHasRowHeight rowFormat, RowHeightSetting currentRowHeightSetting)
         {
-            if (currentRowHeightSetting == RowHeightSetting.AutoFitOnDisplay)
+            if (currentRowHeightSetting == RowHeightSetting.Auto)
             {
                 rowFormat.RowHeight = null;
             }

@@ -55,7 +55,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Rows
         {
             rowFormat = format;
             // A stored height means fixed height; null means default height.
-            rowHeightSetting = format.RowHeight.HasValue ? RowHeightSetting.FixedHeight : RowHeightSetting.DefaultHeight;
+            rowHeightSetting = format.RowHeight.HasValue ? RowHeightSetting.FixedHeight : RowHeightSetting.Auto;
         }
 
         public override void Save()

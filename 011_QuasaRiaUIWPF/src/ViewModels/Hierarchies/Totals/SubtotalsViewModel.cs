@@ -105,7 +105,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies.Totals
 
             // Saving row subtotals also makes the subtotal hierarchy the report's active
             // hierarchy; saving column subtotals does not change it.
-            hierarchiesPlugin.ActiveHierarchyType = HierarchiesPlugin.ReportActiveHierarchyType.Subtotal;
+            hierarchiesPlugin.ActiveHierarchyType = HierarchiesPlugin.ReportActiveHierarchyType.Subtotals;
             hierarchiesPlugin.SetSubtotalHierarchy(subtotalHierarchy);
         }
 

@@ -100,7 +100,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Library.Changes
                     var canUpdateLibraryObject = false;
                     // Permission is checked per item against the original library item, not the
                     // edited copy, so this makes one server call per changed object.
-                    var permission = api.Permissions.HasPermission(securityInfo.UserId, changed.OriginalObject.Id, PermissionType.Edit);
+                    var permission = api.Permissions.HasPermission(securityInfo.UserId, changed.OriginalObject.Id, PermissionType.CreateModify);
                     if (permission.ResultOk)
                     {
                         canUpdateLibraryObject = permission.Result;

@@ -143,7 +143,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables.VariableDimensions
             get { return Dimension.Name; }
             set
             {
-                string newName = ((value != null ? NameUtils.RemoveInvalidCharacters(value, NameUtils.InvalidCharacterSetCategory.Default) : null) ?? string.Empty);
+                string newName = ((value != null ? NameUtils.RemoveInvalidCharacters(value, NameUtils.InvalidCharacterSetCategory.Legacy) : null) ?? string.Empty);
                 if (Name != newName)
                 {
                     // The unique name is stored in square brackets, and Name reads it back from

@@ -41,7 +41,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables.VariableMembers
             {
                 // Invalid characters are stripped and null becomes an empty string, so Name is
                 // never null.
-                string newVal = value?.RemoveInvalidCharacters(NameUtils.InvalidCharacterSetCategory.AllCharacters) ?? string.Empty;
+                string newVal = value?.RemoveInvalidCharacters(NameUtils.InvalidCharacterSetCategory.LegacyAndSpaces) ?? string.Empty;
                 if (Name != newVal)
                 {
                     // The caption follows the name only while the user has not edited it, that is,

@@ -5,7 +5,7 @@ using QuasaRia.UI.WPF.ViewModels.DebuggingTools.Reports.DebugSql;
 
 namespace QuasaRia.UI.WPF.Views.DebuggingTools.Reports
 {
-    public partial class DebugSqlView
+    public partial class DebugSqlView : UserControl
     {
         #region Constructor
         public DebugSqlView()

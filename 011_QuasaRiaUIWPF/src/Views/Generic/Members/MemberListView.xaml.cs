@@ -653,7 +653,7 @@ public partial class MemberListView : INotifyPropertyChanged
     private void AddColumn(string columnName, DataCellViewValueConverter valueConverter, ListView gridToBind)
     {
         Binding b = new(columnName) { Converter = valueConverter };
-        VariantType variantType = VariantType.Unassigned;
+        VariantType variantType = VariantType.Unknown;
         AttributeDimension? d = Dimension!.Dimension as AttributeDimension;
         if (d != null)
         {

@@ -138,7 +138,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Captions.ElementCaptions.Elements
 
         private void SelectMember()
         {
-            SelectMembersSettings settings = new SelectMembersSettings(this.report, this.dimension, new Member[] { this.Member }, SelectionMode.List);
+            SelectMembersSettings settings = new SelectMembersSettings(this.report, this.dimension, new Member[] { this.Member }, SelectionMode.Single);
             // Only members whose caption can be overridden on this screen are offered.
             settings.MemberFilter = m => m.CanOverrideCaptionInMemberCaptionsScreen;
             if (MemberSelectionHelper.SelectMembersWithDialog(settings, out IEnumerable<Member> newMembers))

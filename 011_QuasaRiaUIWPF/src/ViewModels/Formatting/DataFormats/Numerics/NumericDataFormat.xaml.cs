@@ -199,12 +199,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.DataFormats.Numerics
             });
             NegativeValueIndicators.Add(new NegativeValueIndicatorComboBoxItem()
             {
-                NegativeValueIndicator = Core.Olap.Reports.Formatting.DataFormats.Numerics.NegativeValueIndicator.NegationSign,
+                NegativeValueIndicator = Core.Olap.Reports.Formatting.DataFormats.Numerics.NegativeValueIndicator.MinusSign,
                 DisplayString = $"Minus Sign: \"-\""
             });
             NegativeValueIndicators.Add(new NegativeValueIndicatorComboBoxItem()
             {
-                NegativeValueIndicator = Core.Olap.Reports.Formatting.DataFormats.Numerics.NegativeValueIndicator.Parenthesis,
+                NegativeValueIndicator = Core.Olap.Reports.Formatting.DataFormats.Numerics.NegativeValueIndicator.Parentheseis,
                 DisplayString = $"Parenthesis: \"()\""
             });
 
@@ -220,12 +220,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.DataFormats.Numerics
             });
             NumericDivisors.Add(new NumericDivisorComboBoxItem()
             {
-                NumericDivisor = NumericDivisior.Thousand,
+                NumericDivisor = NumericDivisior.Thousands,
                 DisplayString = $"1,000"
             });
             NumericDivisors.Add(new NumericDivisorComboBoxItem()
             {
-                NumericDivisor = NumericDivisior.Million,
+                NumericDivisor = NumericDivisior.Millions,
                 DisplayString = $"1,000,000"
             });
 
@@ -236,12 +236,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.DataFormats.Numerics
             });
             ZeroValueIndicators.Add(new ZeroValueIndicatorComboBoxItem()
             {
-                ZeroValueIndicator = Core.Olap.Reports.Formatting.DataFormats.Numerics.ZeroValueIndicator.NumberIndicator,
+                ZeroValueIndicator = Core.Olap.Reports.Formatting.DataFormats.Numerics.ZeroValueIndicator.Zero,
                 DisplayString = $"Zeros: \"0\""
             });
             ZeroValueIndicators.Add(new ZeroValueIndicatorComboBoxItem()
             {
-                ZeroValueIndicator = Core.Olap.Reports.Formatting.DataFormats.Numerics.ZeroValueIndicator.DashIndicator,
+                ZeroValueIndicator = Core.Olap.Reports.Formatting.DataFormats.Numerics.ZeroValueIndicator.Dash,
                 DisplayString = $"Dash: \"-\""
             });
 
