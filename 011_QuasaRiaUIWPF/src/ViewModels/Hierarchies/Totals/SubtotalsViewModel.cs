@@ -8,7 +8,6 @@ using QuasaRia.Core.Olap.Elements.Hierarchies;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Reports.Olap.Plugins;
 using QuasaRia.Core.Validation;
-using QuasaRia.UI.WPF.ViewModels.Hierarchies.Members;
 
 namespace QuasaRia.UI.WPF.ViewModels.Hierarchies.Totals
 {
@@ -106,7 +105,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies.Totals
 
             // Saving row subtotals also makes the subtotal hierarchy the report's active
             // hierarchy; saving column subtotals does not change it.
-            hierarchiesPlugin.ActiveHierarchyType = HierarchiesPlugin.ReportActiveHierarchyType.Subtotal;
+            hierarchiesPlugin.ActiveHierarchyType = HierarchiesPlugin.ReportActiveHierarchyType.Subtotals;
             hierarchiesPlugin.SetSubtotalHierarchy(subtotalHierarchy);
         }
 
