@@ -124,7 +124,7 @@ namespace QuasaRia.Tests.Engine
             }
         }
 
-        private OlapReport SalesReport(bool withRows)
+        internal OlapReport SalesReport(bool withRows)
         {
             Sql("CREATE TABLE Regions (Id TEXT, Name TEXT); CREATE TABLE Orders (RegionId TEXT, Amount REAL)");
             Sql("INSERT INTO Regions VALUES ('N', 'North'), ('S', 'South'); INSERT INTO Orders VALUES ('N', 10), ('N', 20.5), ('S', 7)");

@@ -25,7 +25,14 @@ using QuasaRia.Core.QuasaRiaServerApi;
 using QuasaRia.Core.Scheduler;
 using QuasaRia.Core.Scheduler.ClassMapping;
 using QuasaRia.Core.Scheduler.Tasks;
+using QuasaRia.Core.Scheduler.Models.Results;
 using QuasaRia.Core.Scheduler.Tasks.Email;
+using QuasaRia.Core.Scheduler.Tasks.Files;
+using QuasaRia.Core.Scheduler.Tasks.Reports;
+using QuasaRia.Core.Scheduler.Tasks.TaskResults;
+using QuasaRia.Core.Olap.Reports;
+using QuasaRia.Core.Reports.ReportProgress;
+using QuasaRia.Tests.Engine;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Threading;
 using QuasaRia.Core.Web;
@@ -64,7 +71,11 @@ namespace QuasaRia.Tests.Scheduler
             var login = await new LoginApi(connection).DoLoginQuasaRiaAuthenticationAsync("Admin", Password, "test");
             connection.SaveTokens(login.Result.TokenSet);
             securityInfo = new SecurityInfoStub(ClaimsResponseModel.CreateFromModel((await new LoginApi(connection).GetMyClaims()).Result));
+            UseWorkerContainer();
+        }
 
+        private void UseWorkerContainer()
+        {
             var services = new ServiceCollection();
             IocContainerFactory.InitializeStaticIocContainer(services);
             services.AddLogging().AddSingleton<ICurrentDateProvider, CurrentDateProvider>();
@@ -97,9 +108,40 @@ namespace QuasaRia.Tests.Scheduler
             Assert.Null((string)result["Tasks"].Single()["ExceptionDetails"]);
         }
 
-        private void RunWorkflow(ScheduledWorkflow workflow, Guid resultId)
+        [Fact]
+        public async Task GenerateFileTaskSavesTheEarlierReportResultOnTheServer()
+        {
+            // The RunReport task's licence check refuses every key here, so the report (wt-run's SQLite sales report) runs
+            // through OlapReportRunner directly and its result stands as the earlier task's result.
+            RunReportTaskResult reportResult;
+            using (var reports = new ReportRunTests())
+            {
+                var report = reports.SalesReport(true);
+                reportResult = new RunReportTaskResult(report, IocContainer.Instance.Get<OlapReportRunner>().RunSync(report, new NullNotifyProgress(), new ThreadCancellationToken()));
+                UseWorkerContainer();
+            }
+
+            var workflow = new ScheduledWorkflow { Name = "Nightly", RunAs = Guid.Parse(securityInfo.ClaimsPrincipal.FindFirst(ClaimTypes.NameIdentifier).Value) };
+            workflow.AddTask(new GenerateFileTask { FileType = GenerationFileType.Json, GenerationOption = GenerationOptions.CombineResultsOneFile, TargetDirectory = "out", GeneratedFileName = "Sales" });
+            var resultId = Guid.NewGuid();
+
+            RunWorkflow(workflow, resultId, new WorkflowTaskResultModel { Task = new RunReportTask(), Result = reportResult, DateStarted = DateTime.UtcNow, DateFinished = DateTime.UtcNow });
+
+            string json = File.ReadAllText(Directory.GetFiles(Path.Combine(dataFolder, "files", "out")).Single());
+            Assert.Contains("North", json);
+            Assert.Contains("30.5", json);
+            Assert.Equal((int)WorkflowStatus.Success, (int)(await ServerResult(resultId))["Status"]);
+        }
+
+        private void RunWorkflow(ScheduledWorkflow workflow, Guid resultId, WorkflowTaskResultModel earlierResult = null)
         {
             var runArgs = WorkflowRunArgs.Build(workflow, resultId, "test", DateTime.UtcNow, true, connection, securityInfo, new ThreadCancellationToken());
+            if (earlierResult != null)
+            {
+                earlierResult.ScheduledWorkflowResult = runArgs.WorkflowResult;
+                runArgs.WorkflowResult.AddTaskResult(earlierResult);
+            }
+
             new ScheduledWorkflowEngine(IocContainer.Instance.Get<ICurrentDateProvider>(), new WorkerServiceApi(connection), IocContainer.Instance.Get<ILogger<ScheduledWorkflowEngine>>()).RunWorkflow(runArgs);
         }
 
