@@ -140,6 +140,8 @@ namespace QuasaRiaServer
                 descriptor.Remove("SerializedObject");
             }
 
+            // 014's JsonSerializableDictionary is read as a JSON array of Key/Value pairs.
+            descriptor["Properties"] = new JArray(((JObject)stored["Properties"]).Properties().Select(p => new JObject { ["Key"] = p.Name, ["Value"] = p.Value }));
             descriptor["Exists"] = true;
             AddRights(descriptor, user);
             return descriptor;

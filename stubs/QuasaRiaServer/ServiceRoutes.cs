@@ -58,7 +58,6 @@ namespace QuasaRiaServer
                 ((JArray)r["StatusHistory"]).Add(new JObject { ["Status"] = r["Status"], ["Date"] = DateTime.UtcNow, ["By"] = c.UserName });
             }));
             app.On(store, "POST", "Api/SchedulerService/CreateWorkflowTaskResult", c => Workflow(store, c, c.B("ScheduledWorkflowResultId"), r => ((JArray)r["Tasks"]).Add(c.Body)));
-            app.On(store, "GET", "Api/SchedulerService/WorkflowResult", c => Json.Ok(store.Map("workflowresults")[c.Q("id") ?? ""]));
 
             app.On(store, "POST", "Api/SaveFile/SaveFileToDisk", c => SaveFile(store, c, settings));
 

@@ -50,7 +50,7 @@ namespace QuasaRia.Tests.ApiClient
         }
 
         [Fact]
-        public async Task LogsInCreatesReadsBackAndListsAFolder()
+        public async Task LogsInCreatesAFolderSavesReadsBackAndListsAnObject()
         {
             var login = await new LoginApi(connection).DoLoginQuasaRiaAuthenticationAsync("Admin", Password, "test");
             Assert.True(login.ResultOk);
@@ -72,6 +72,10 @@ namespace QuasaRia.Tests.ApiClient
             string id = Guid.NewGuid().ToString();
             var save = new SaveRepositoryObjectModel { Id = id, Name = "Sales", Path = created.Id.ToString(), ObjectTypeFullName = "QuasaRia.Core.Web.ServerUrl", SerializedObject = "{\"Url\":\"http://localhost\"}" };
             Assert.True(objects.Import(new[] { save }, new User { Name = "Admin" }).ResultOk);
+
+            var read = objects.GetRepositoryObjectDescriptor(id, true).Result;
+            Assert.Equal((save.SerializedObject, 1), (read.SerializedObject, read.Version));
+            Assert.Equal("Sales", folders.ListContents(created.Id.ToString()).Result.RepositoryObjects.Single().Name);
         }
 
         [Fact]
