@@ -24,7 +24,8 @@ namespace QuasaRiaServer
 
         private static readonly HashSet<string> Anonymous = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "/Api/Authentication/Login", "/Api/Authentication/LoginWithRefreshToken", "/Api/Command/ServerInfo", "/Api/GatewayService/Ping"
+            "/Api/Authentication/Login", "/Api/Authentication/LoginWithRefreshToken", "/Api/Command/ServerInfo", "/Api/GatewayService/Ping",
+            "/Api/Authentication/LoginWindowsAuthentication", "/Api/Authentication/LoginWithPritenexRefreshToken", "/Api/SingleSignOn/SignInChallengeResponse"
         };
 
         private readonly JsonStore store;
@@ -150,6 +151,13 @@ namespace QuasaRiaServer
 
                 return Json.Ok(new JObject { ["AccessToken"] = NewToken(user, "access"), ["AccessTokenValidForSeconds"] = AccessSeconds });
             });
+
+            // Windows, Pritenex token and single sign-on logins need identity providers this
+            // stand-in does not have: it refuses them as a server without them set up does.
+            foreach (string path in new[] { "Api/Authentication/LoginWindowsAuthentication", "Api/Authentication/LoginWithPritenexRefreshToken", "Api/SingleSignOn/SignInChallengeResponse" })
+            {
+                app.On(store, "POST", path, c => Json.Fail("This sign-in method is not set up on this server."));
+            }
 
             app.On(store, "GET", "Api/Authentication/MyClaims", c =>
             {

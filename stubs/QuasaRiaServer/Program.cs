@@ -9,7 +9,7 @@
 // Settings (section QuasaRiaServer, from appsettings.json, environment or --QuasaRiaServer:Name=value):
 // DataFolder, AdminUser, AdminPassword (needed while no user exists), AccessTokenMinutes,
 // RefreshTokenDays, IdleTimeMinutes, PasswordPolicy:*, SaveFileFolder, SystemSettings:*,
-// ServerVersion, MinimumClientVersion, RepositoryName, RepositoryVersion.
+// ServerVersion, MinimumClientVersion, RepositoryName, RepositoryVersion, ChatbotAvailable.
 using System.IO;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;

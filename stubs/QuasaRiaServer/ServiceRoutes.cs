@@ -30,6 +30,7 @@ namespace QuasaRiaServer
                 ["AppInsightsConnString"] = null, ["ClientCanOfferUpdates"] = false
             }));
             app.On(store, "GET", "Api/Command/PingAuthorized", c => Results.Ok());
+            app.On(store, "GET", "Api/Chatbot/Available", c => Json.Ok(settings.GetValue("ChatbotAvailable", false)));
 
             // Licencing: this stand-in holds no licence, so it answers as a licence server that
             // has none to give: no keys, no feature, no device seat.

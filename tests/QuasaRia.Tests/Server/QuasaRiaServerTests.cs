@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
+using QuasaRia.Core.Applications;
+using QuasaRia.Core.CommonInterfaces.Application;
 using Newtonsoft.Json.Linq;
 using QuasaRia.Core.ApiClient.Login;
 using QuasaRia.Core.ApiClient.Models.Scheduler;
@@ -29,6 +31,7 @@ namespace QuasaRia.Tests.Server
         {
             app = QuasaRiaServer.Program.CreateApp(new[] { "--urls", "http://127.0.0.1:0", "--QuasaRiaServer:DataFolder=" + dataFolder, "--QuasaRiaServer:AdminPassword=" + Password });
             await app.StartAsync();
+            ApplicationInfo.SetApplicationInfo(new ApplicationInfo(QuasaRiaApplication.Reader, "Reader", "Reader", true, null, null));
 #pragma warning disable CS0618
             connection.ChangeBaseUri(new ServerUrl { Url = app.Urls.First() });
 #pragma warning restore CS0618
