@@ -15,7 +15,6 @@ using QuasaRia.Core.Olap.Reports.Calculations;
 using QuasaRia.Core.Olap.Reports.Calculations.Validation;
 using QuasaRia.Core.Olap.Reports.Plugins;
 using QuasaRia.Core.Reports.Olap;
-using QuasaRia.Core.Resources;
 using QuasaRia.Core.Security.ClaimTypes.ReportDesign.Calculations;
 using QuasaRia.Core.Validation;
 using QuasaRia.UI.WPF.Helpers.Commands;
@@ -91,7 +90,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
             {
                 // A null value becomes an empty string, so the blank-name check below still runs
                 // and UniqueName is never built from null.
-                var newName = value?.RemoveInvalidCharacters(NameUtils.InvalidCharacterSetCategory.AllowParens) ??
+                var newName = value?.RemoveInvalidCharacters(NameUtils.InvalidCharacterSetCategory.Legacy) ??
                               string.Empty;
                 if (calculatedDimension.Name != newName)
                 {

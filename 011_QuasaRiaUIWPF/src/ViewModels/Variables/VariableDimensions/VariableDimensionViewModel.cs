@@ -10,16 +10,11 @@ using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Reports;
 using QuasaRia.Core.Olap.Reports.Serialization;
-using QuasaRia.Core.Olap.DataModel;
-using QuasaRia.Core.Parameters;
-using QuasaRia.Core.ResourceFiles;
 using QuasaRia.Core.Security.ClaimTypes;
 using QuasaRia.Core.Security.ClaimTypes.ReportDesign.Variables;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Validation;
 using QuasaRia.SharedClientServices;
-using QuasaRia.UI.WPF.DataModel;
-using QuasaRia.UI.WPF.Enums;
 using QuasaRia.UI.WPF.Helpers;
 using QuasaRia.UI.WPF.Helpers.Clipboard;
 using QuasaRia.UI.WPF.Helpers.Commands;
@@ -148,7 +143,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables.VariableDimensions
             get { return Dimension.Name; }
             set
             {
-                string newName = ((value != null ? NameUtils.RemoveInvalidCharacters(value, NameUtils.InvalidCharacterSetCategory.Default) : null) ?? string.Empty);
+                string newName = ((value != null ? NameUtils.RemoveInvalidCharacters(value, NameUtils.InvalidCharacterSetCategory.Legacy) : null) ?? string.Empty);
                 if (Name != newName)
                 {
                     // The unique name is stored in square brackets, and Name reads it back from
