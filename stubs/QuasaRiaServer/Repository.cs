@@ -140,9 +140,9 @@ namespace QuasaRiaServer
                 descriptor.Remove("SerializedObject");
             }
 
+            // 014's JsonSerializableDictionary is read as a JSON array of Key/Value pairs.
+            descriptor["Properties"] = new JArray(((JObject)stored["Properties"]).Properties().Select(p => new JObject { ["Key"] = p.Name, ["Value"] = p.Value }));
             descriptor["Exists"] = true;
-            // Clients read the properties as a JsonSerializableDictionary: an array of Key/Value pairs.
-            descriptor["Properties"] = new JArray(((stored["Properties"] as JObject) ?? new JObject()).Properties().Select(p => new JObject { ["Key"] = p.Name, ["Value"] = p.Value.DeepClone() }));
             AddRights(descriptor, user);
             return descriptor;
         }

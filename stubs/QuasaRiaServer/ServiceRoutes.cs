@@ -30,6 +30,7 @@ namespace QuasaRiaServer
                 ["AppInsightsConnString"] = null, ["ClientCanOfferUpdates"] = false
             }));
             app.On(store, "GET", "Api/Command/PingAuthorized", c => Results.Ok());
+            app.On(store, "GET", "Api/Chatbot/Available", c => Json.Ok(settings.GetValue("ChatbotAvailable", false)));
 
             // Licencing: the server hands out the licence keys an administrator set (LicenceKeys:n);
             // no key passes the clients' check, so: no feature, no device seat.
@@ -58,7 +59,6 @@ namespace QuasaRiaServer
                 ((JArray)r["StatusHistory"]).Add(new JObject { ["Status"] = r["Status"], ["Date"] = DateTime.UtcNow, ["By"] = c.UserName });
             }));
             app.On(store, "POST", "Api/SchedulerService/CreateWorkflowTaskResult", c => Workflow(store, c, c.B("ScheduledWorkflowResultId"), r => ((JArray)r["Tasks"]).Add(c.Body)));
-            app.On(store, "GET", "Api/SchedulerService/WorkflowResult", c => Json.Ok(store.Map("workflowresults")[c.Q("id") ?? ""]));
 
             app.On(store, "POST", "Api/SaveFile/SaveFileToDisk", c => SaveFile(store, c, settings));
 
