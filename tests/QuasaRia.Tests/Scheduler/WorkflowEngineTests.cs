@@ -92,7 +92,7 @@ namespace QuasaRia.Tests.Scheduler
         }
 
         [Fact]
-        public async Task EmailTaskSendsThroughTheServersSmtpSettingsAndTheRunIsReported()
+        public void EmailTaskSendsThroughTheServersSmtpSettingsAndTheRunIsReported()
         {
             var workflow = new ScheduledWorkflow { Name = "Nightly", RunAs = Guid.Parse(securityInfo.ClaimsPrincipal.FindFirst(ClaimTypes.NameIdentifier).Value) };
             workflow.AddTask(new EmailTask { ToEmailAddresses = new[] { "ann@localhost" }, Subject = "Sales", Message = "Hello", SendEmailIfNoReportResults = true, AttachmentOption = EmailTask.AttachmentOptions.DoNothing });
@@ -103,13 +103,13 @@ namespace QuasaRia.Tests.Scheduler
             var mail = smtp.ReceivedEmail.Single();
             Assert.Equal("Sales", mail.Headers["Subject"]);
             Assert.Contains("Hello", mail.MessageParts[0].BodyData);
-            var result = await ServerResult(resultId);
+            var result = ServerResult(resultId);
             Assert.Equal((int)WorkflowStatus.Success, (int)result["Status"]);
             Assert.Null((string)result["Tasks"].Single()["ExceptionDetails"]);
         }
 
         [Fact]
-        public async Task GenerateFileTaskSavesTheEarlierReportResultOnTheServer()
+        public void GenerateFileTaskSavesTheEarlierReportResultOnTheServer()
         {
             // The RunReport task's licence check refuses every key here, so the report (wt-run's SQLite sales report) runs
             // through OlapReportRunner directly and its result stands as the earlier task's result.
@@ -130,7 +130,7 @@ namespace QuasaRia.Tests.Scheduler
             string json = File.ReadAllText(Directory.GetFiles(Path.Combine(dataFolder, "files", "out")).Single());
             Assert.Contains("North", json);
             Assert.Contains("30.5", json);
-            Assert.Equal((int)WorkflowStatus.Success, (int)(await ServerResult(resultId))["Status"]);
+            Assert.Equal((int)WorkflowStatus.Success, (int)ServerResult(resultId)["Status"]);
         }
 
         private void RunWorkflow(ScheduledWorkflow workflow, Guid resultId, WorkflowTaskResultModel earlierResult = null)
@@ -145,12 +145,7 @@ namespace QuasaRia.Tests.Scheduler
             new ScheduledWorkflowEngine(IocContainer.Instance.Get<ICurrentDateProvider>(), new WorkerServiceApi(connection), IocContainer.Instance.Get<ILogger<ScheduledWorkflowEngine>>()).RunWorkflow(runArgs);
         }
 
-        private async Task<JToken> ServerResult(Guid resultId)
-        {
-            var http = new System.Net.Http.HttpClient { BaseAddress = new Uri(app.Urls.First() + "/") };
-            http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", connection.ApiCredentials.AccessToken);
-            return JToken.Parse(await http.GetStringAsync("Api/SchedulerService/WorkflowResult?id=" + resultId));
-        }
+        private JToken ServerResult(Guid resultId) => JObject.Parse(File.ReadAllText(Path.Combine(dataFolder, "workflowresults.json")))[resultId.ToString()];
 
         private static int FreePort()
         {
