@@ -8,7 +8,7 @@
 // Start: dotnet run --project stubs/QuasaRiaServer -- --urls http://127.0.0.1:5101
 // Settings (section QuasaRiaServer, from appsettings.json, environment or --QuasaRiaServer:Name=value):
 // DataFolder, AdminUser, AdminPassword (needed while no user exists), AccessTokenMinutes,
-// RefreshTokenDays, IdleTimeMinutes, PasswordPolicy:*, SaveFileFolder, SystemSettings:*, LicenceKeys:*,
+// RefreshTokenDays, IdleTimeMinutes, PasswordPolicy:*, SaveFileFolder, SystemSettings:*,
 // ServerVersion, MinimumClientVersion, RepositoryName, RepositoryVersion, ChatbotAvailable.
 using System.IO;
 using Microsoft.AspNetCore.Builder;

@@ -32,9 +32,8 @@ namespace QuasaRiaServer
             app.On(store, "GET", "Api/Command/PingAuthorized", c => Results.Ok());
             app.On(store, "GET", "Api/Chatbot/Available", c => Json.Ok(settings.GetValue("ChatbotAvailable", false)));
 
-            // Licencing: the server hands out the licence keys an administrator set (LicenceKeys:n);
-            // no key passes the clients' check, so: no feature, no device seat.
-            app.On(store, "GET", "Api/Command/Licencing", c => Json.Ok(new JObject { ["LicenceKeys"] = new JArray(settings.GetSection("LicenceKeys").GetChildren().Select(k => k.Value)), ["TimeNow"] = DateTime.UtcNow, ["SecureDate"] = true }));
+            // Licencing: a licence server stand-in always refuses: no keys, no feature, no device seat.
+            app.On(store, "GET", "Api/Command/Licencing", c => Json.Ok(new JObject { ["LicenceKeys"] = new JArray(), ["TimeNow"] = DateTime.UtcNow, ["SecureDate"] = true }));
             app.On(store, "GET", "Api/Command/LicencedFeature/{userId}/{code}", c => Json.Ok(false));
             app.On(store, "GET", "Api/Authentication/DeviceCheck", c => Json.Fail($"No QuasaRia licence is available for device '{c.Q("deviceName")}'."));
             app.On(store, "POST", "Api/Authentication/ReleaseLicence", c => Results.Ok());

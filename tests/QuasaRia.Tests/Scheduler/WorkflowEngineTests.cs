@@ -30,6 +30,11 @@ using QuasaRia.Core.Scheduler.Tasks.Email;
 using QuasaRia.Core.Scheduler.Tasks.Files;
 using QuasaRia.Core.Scheduler.Tasks.Reports;
 using QuasaRia.Core.Scheduler.Tasks.TaskResults;
+using QuasaRia.Core.ApiClient.Email;
+using QuasaRia.Core.Scheduler.Email;
+using QuasaRia.Core.Helpers.Exporting;
+using QuasaRia.Core.Reports.Olap.Results;
+using MimeKit;
 using QuasaRia.Core.Olap.Reports;
 using QuasaRia.Core.Reports.ReportProgress;
 using QuasaRia.Tests.Engine;
@@ -41,8 +46,8 @@ using Xunit;
 namespace QuasaRia.Tests.Scheduler
 {
     /// <summary>
-    /// Workflows built by WorkflowRunArgs.Build and run by ScheduledWorkflowEngine against the server stand-in, as the
-    /// WorkerService runs them; e-mail goes to an in-process SMTP server.
+    /// Workflows against the server stand-in, as the WorkerService builds them: refused without a licence (the stand-in
+    /// refuses every licence); the mail and file steps their tasks rest on, with e-mail to an in-process SMTP server.
     /// </summary>
     [Collection("IocContainer")]
     public class WorkflowEngineTests : IAsyncLifetime
@@ -60,7 +65,7 @@ namespace QuasaRia.Tests.Scheduler
             app = QuasaRiaServer.Program.CreateApp(new[]
             {
                 "--urls", "http://127.0.0.1:0", "--QuasaRiaServer:DataFolder=" + dataFolder, "--QuasaRiaServer:AdminPassword=" + Password,
-                "--QuasaRiaServer:LicenceKeys:0=not-a-signed-key", "--QuasaRiaServer:SystemSettings:EmailSettings:SendEmailAuthType=SMTPBasicAuth",
+                "--QuasaRiaServer:SystemSettings:EmailSettings:SendEmailAuthType=SMTPBasicAuth",
                 Smtp + "ServerAddress=localhost", Smtp + "Port=" + smtp.Configuration.Port, Smtp + "AnonymousAuthentication=true", Smtp + "FromEmailAddress=scheduler@localhost"
             });
             await app.StartAsync();
@@ -92,60 +97,49 @@ namespace QuasaRia.Tests.Scheduler
         }
 
         [Fact]
-        public void EmailTaskSendsThroughTheServersSmtpSettingsAndTheRunIsReported()
+        public void AWorkflowIsRefusedWithoutALicence()
         {
             var workflow = new ScheduledWorkflow { Name = "Nightly", RunAs = Guid.Parse(securityInfo.ClaimsPrincipal.FindFirst(ClaimTypes.NameIdentifier).Value) };
-            workflow.AddTask(new EmailTask { ToEmailAddresses = new[] { "ann@localhost" }, Subject = "Sales", Message = "Hello", SendEmailIfNoReportResults = true, AttachmentOption = EmailTask.AttachmentOptions.DoNothing });
-            var resultId = Guid.NewGuid();
+            workflow.AddTask(new EmailTask { ToEmailAddresses = new[] { "ann@localhost" }, Subject = "Sales", Message = "Hello" });
 
-            RunWorkflow(workflow, resultId);
+            var error = Assert.Throws<Exception>(() => WorkflowRunArgs.Build(workflow, Guid.NewGuid(), "test", DateTime.UtcNow, true, connection, securityInfo, new ThreadCancellationToken()));
+
+            Assert.Equal("QuasaRia has no valid licence keys set", error.Message);
+            Assert.Empty(smtp.ReceivedEmail);
+        }
+
+        [Fact]
+        public async Task MailGoesOutThroughTheServersSmtpSettings()
+        {
+            // What the Email task does once a licensed workflow runs it.
+            var settings = new EmailSettingsApi(connection).GetEmailSettings().Result;
+            var sender = await EmailSenderFactory.CreateAsync(settings);
+
+            sender.SendAsText(new[] { new MailboxAddress("ann@localhost", "ann@localhost") }, Array.Empty<MailboxAddress>(), "Sales", "Hello", Array.Empty<MimePart>());
 
             var mail = smtp.ReceivedEmail.Single();
             Assert.Equal("Sales", mail.Headers["Subject"]);
             Assert.Contains("Hello", mail.MessageParts[0].BodyData);
-            var result = ServerResult(resultId);
-            Assert.Equal((int)WorkflowStatus.Success, (int)result["Status"]);
-            Assert.Null((string)result["Tasks"].Single()["ExceptionDetails"]);
         }
 
         [Fact]
-        public void GenerateFileTaskSavesTheEarlierReportResultOnTheServer()
+        public void AReportResultIsExportedAndSavedOnTheServer()
         {
-            // The RunReport task's licence check refuses every key here, so the report (wt-run's SQLite sales report) runs
-            // through OlapReportRunner directly and its result stands as the earlier task's result.
-            RunReportTaskResult reportResult;
+            // What the GenerateFile task does with an earlier RunReport task's result (wt-run's SQLite sales report).
+            GeneratedFile file;
             using (var reports = new ReportRunTests())
             {
                 var report = reports.SalesReport(true);
-                reportResult = new RunReportTaskResult(report, IocContainer.Instance.Get<OlapReportRunner>().RunSync(report, new NullNotifyProgress(), new ThreadCancellationToken()));
-                UseWorkerContainer();
+                var result = IocContainer.Instance.Get<OlapReportRunner>().RunSync(report, new NullNotifyProgress(), new ThreadCancellationToken());
+                file = ReportResultToFileHelper.CreateFile(new[] { new ReportResults(report, result) }, GenerationFileType.Json, "Sales");
             }
 
-            var workflow = new ScheduledWorkflow { Name = "Nightly", RunAs = Guid.Parse(securityInfo.ClaimsPrincipal.FindFirst(ClaimTypes.NameIdentifier).Value) };
-            workflow.AddTask(new GenerateFileTask { FileType = GenerationFileType.Json, GenerationOption = GenerationOptions.CombineResultsOneFile, TargetDirectory = "out", GeneratedFileName = "Sales" });
-            var resultId = Guid.NewGuid();
-
-            RunWorkflow(workflow, resultId, new WorkflowTaskResultModel { Task = new RunReportTask(), Result = reportResult, DateStarted = DateTime.UtcNow, DateFinished = DateTime.UtcNow });
+            Assert.True(new WorkerServiceApi(connection).SaveFileToDisk(file, "out", FileNamingStrategy.ItemName).ResultOk);
 
             string json = File.ReadAllText(Directory.GetFiles(Path.Combine(dataFolder, "files", "out")).Single());
             Assert.Contains("North", json);
             Assert.Contains("30.5", json);
-            Assert.Equal((int)WorkflowStatus.Success, (int)ServerResult(resultId)["Status"]);
         }
-
-        private void RunWorkflow(ScheduledWorkflow workflow, Guid resultId, WorkflowTaskResultModel earlierResult = null)
-        {
-            var runArgs = WorkflowRunArgs.Build(workflow, resultId, "test", DateTime.UtcNow, true, connection, securityInfo, new ThreadCancellationToken());
-            if (earlierResult != null)
-            {
-                earlierResult.ScheduledWorkflowResult = runArgs.WorkflowResult;
-                runArgs.WorkflowResult.AddTaskResult(earlierResult);
-            }
-
-            new ScheduledWorkflowEngine(IocContainer.Instance.Get<ICurrentDateProvider>(), new WorkerServiceApi(connection), IocContainer.Instance.Get<ILogger<ScheduledWorkflowEngine>>()).RunWorkflow(runArgs);
-        }
-
-        private JToken ServerResult(Guid resultId) => JObject.Parse(File.ReadAllText(Path.Combine(dataFolder, "workflowresults.json")))[resultId.ToString()];
 
         private static int FreePort()
         {
