@@ -196,6 +196,7 @@ namespace QuasaRia.Core.Engine
                 .ForMember(dest => dest.Attributes, m => m.Ignore())
                 .ForMember(dest => dest.HierarchyImporters, m => m.MapFrom(src => src.Hierarchies.Importers))
                 .ForMember(dest => dest.HasActiveAttribute, m => m.Ignore())
+                .ForMember(dest => dest.VisibleAttributes, m => m.Ignore())
                 .AfterMap((src, dest) =>
                     {
                         MapAttributes(src, dest);
@@ -286,13 +287,15 @@ namespace QuasaRia.Core.Engine
                 );
 
             CreateMap<Catalog.SerializedObjects.Planning.PlanningScenarioDimension, Olap.Elements.Dimensions.Planning.PlanningScenarioDimension>()
-                .IncludeBase<DataDimension, Olap.Elements.Dimensions.DataDimension>();
+                .IncludeBase<DataDimension, Olap.Elements.Dimensions.DataDimension>()
+                .ForMember(dest => dest.Members, m => m.Ignore());
 
 
             CreateMap<Catalog.NonSerializedObjects.MeasuresDimension, Olap.Elements.Dimensions.MeasuresDimension>()
                 .IncludeBase<Dimension, Olap.Elements.Dimensions.Dimension>()
                 .ForMember(dest => dest.Members, m => m.MapFrom(src => src.Members))
                 .ForMember(dest => dest.Attributes, m => m.Ignore())
+                .ForMember(dest => dest.VisibleAttributes, m => m.Ignore())
                 .AfterMap((src, dest) =>
                 {
                     MapAttributes(src, dest);
@@ -338,6 +341,7 @@ namespace QuasaRia.Core.Engine
                 .ForMember(dest => dest.Caption, m => m.MapFrom(src => new Variant(src.Caption)))
                 .ForMember(dest => dest.Dimension, m => m.Ignore())
                 .ForMember(dest => dest.Depth, m => m.Ignore())
+                .ForMember(dest => dest.EffectiveMembers, m => m.Ignore())
                 .ForMember(dest => dest.VariantType, m => m.MapFrom(src => src.VariantType))
                 .ForMember(dest => dest.IsDatabaseMember, m => m.Ignore())
                 .ForMember(dest => dest.Aggregator, m => m.MapFrom(src => src.Aggregator))
@@ -390,6 +394,7 @@ namespace QuasaRia.Core.Engine
                 .ForMember(dest => dest.Visible, m => m.MapFrom(src => true))
                 .ForMember(dest => dest.IsDefault, m => m.MapFrom(src => src.IsDefault))
                 .ForMember(dest => dest.Depth, m => m.Ignore())
+                .ForMember(dest => dest.EffectiveMembers, m => m.Ignore())
                 .ForMember(dest => dest.IsDatabaseMember, m => m.Ignore())
                 .ForMember(dest => dest.Dimension, m => m.Ignore())
                 .ForMember(dest => dest.Caption, m => m.MapFrom(src => src.Caption));
