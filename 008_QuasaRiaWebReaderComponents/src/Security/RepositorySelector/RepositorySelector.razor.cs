@@ -12,8 +12,6 @@ using Microsoft.AspNetCore.Components.Web;
 
 namespace QuasaRia.WebReader.Components.Security.RepositorySelector;
 
-[Route("/")]
-[Route("/" + Url.UrlConstants.Pages.RepositorySelector)]
 public class RepositorySelector : QuasaRiaServicesComponentBase
 {
     [Inject]
