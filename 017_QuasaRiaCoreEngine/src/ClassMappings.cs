@@ -189,6 +189,7 @@ namespace QuasaRia.Core.Engine
 
             CreateMap<DataDimension, Olap.Elements.Dimensions.DataDimension>()
                 .IncludeBase<Dimension, Olap.Elements.Dimensions.Dimension>()
+                .ForMember(dest => dest.VisibleAttributes, m => m.Ignore())
                 .ForMember(dest => dest.Attributes, m => m.MapFrom(src => src.Attributes))
                 .ForMember(dest => dest.CodeAttributeDimension, m => m.Ignore())
                 .ForMember(dest => dest.CaptionAttributeDimension, m => m.Ignore())
@@ -293,6 +294,7 @@ namespace QuasaRia.Core.Engine
 
             CreateMap<Catalog.NonSerializedObjects.MeasuresDimension, Olap.Elements.Dimensions.MeasuresDimension>()
                 .IncludeBase<Dimension, Olap.Elements.Dimensions.Dimension>()
+                .ForMember(dest => dest.VisibleAttributes, m => m.Ignore())
                 .ForMember(dest => dest.Members, m => m.MapFrom(src => src.Members))
                 .ForMember(dest => dest.Attributes, m => m.Ignore())
                 .ForMember(dest => dest.VisibleAttributes, m => m.Ignore())
@@ -334,6 +336,7 @@ namespace QuasaRia.Core.Engine
                 .ForMember(dest => dest.MeasureGroupCaption, m => m.MapFrom(src => src.MeasureGroupCaption));
 
             CreateMap<Catalog.SerializedObjects.Measures.Measure, MeasureMember>()
+                .ForMember(dest => dest.EffectiveMembers, m => m.Ignore())
                 .ForMember(dest => dest.UniqueName, m => m.MapFrom(src => $"[{src.Name}]"))
                 .ForMember(dest => dest.CodeValue, m => m.MapFrom(src => new Variant(src.Name)))
                 .ForMember(dest => dest.ColumnName, m => m.MapFrom(src => src.ColumnName))
@@ -389,6 +392,7 @@ namespace QuasaRia.Core.Engine
                 .ForMember(dest => dest.TextColorHexCode, m => m.MapFrom(src => src.TextColorHexCode));
 
             CreateMap<Catalog.SerializedObjects.Variables.VariableValue, SqlParameterVariableMember>()
+                .ForMember(dest => dest.EffectiveMembers, m => m.Ignore())
                 .ForMember(dest => dest.UniqueName, m => m.MapFrom(src => $"[{src.Name}]"))
                 .ForMember(dest => dest.CodeValue, m => m.MapFrom(src => new Variant(src.Name)))
                 .ForMember(dest => dest.Visible, m => m.MapFrom(src => true))

@@ -7,6 +7,7 @@ using QuasaRia.Core.Licencing;
 using QuasaRia.Core.Repository;
 using QuasaRia.Core.Repository.Providers.Security;
 using QuasaRia.Core.Repository.UserGroups;
+using SystemSettings = QuasaRia.Core.Repository.SystemSettings;
 using Microsoft.Extensions.Logging;
 using Standard.Licensing;
 using Standard.Licensing.Validation;

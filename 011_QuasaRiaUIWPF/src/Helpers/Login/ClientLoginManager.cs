@@ -161,7 +161,7 @@ namespace QuasaRia.UI.WPF.Helpers.Login
             {
                 // Only Internal (username and password) sign-ins hold a licence that must be
                 // released. Other authentication types only clear the sign-in result.
-                if (IsLoggedIn && repositoryServerProvider.ServerInfo.ServerAuthenticationType == AuthenticationType.Internal)
+                if (IsLoggedIn && repositoryServerProvider.ServerInfo.ServerAuthenticationType == AuthenticationType.QuasaRia)
                 {
                     IocContainer.Instance.Get<LicencingApi>().ReleaseLicence();
                 }
@@ -196,16 +196,16 @@ namespace QuasaRia.UI.WPF.Helpers.Login
                 // Let's attempt the sign in
                 switch (repositoryServerProvider.ServerInfo.ServerAuthenticationType)
                 {
-                    case AuthenticationType.Internal:
+                    case AuthenticationType.QuasaRia:
                         SignInResult = DoSignInUsingUsernamePassword(loginViewModel);
                         break;
 
-                    case AuthenticationType.WindowsIntegrated:
+                    case AuthenticationType.Windows:
                         SignInResult = DoSignInUsingWindowsAuth();
                         break;
 
-                    case AuthenticationType.OAuthWebFlow:
-                    case AuthenticationType.ExchangeWebFlow:
+                    case AuthenticationType.OIDC:
+                    case AuthenticationType.PritenexTokens:
                         // Browser sign-in returns at once and leaves SignInResult null, so the
                         // checks below are skipped. The background task sets the result and closes
                         // the login view later.
@@ -518,7 +518,7 @@ namespace QuasaRia.UI.WPF.Helpers.Login
 
                 // Check that we have a server configured and that we have a compatible quasaRiaClient
                 QuasaRiaServerInfo serverInfo = repositoryServerProvider.ServerInfo;
-                bool isWindowsAuth = serverInfo.ServerAuthenticationType == AuthenticationType.WindowsIntegrated;
+                bool isWindowsAuth = serverInfo.ServerAuthenticationType == AuthenticationType.Windows;
                 // With Windows authentication, suppressing automatic login ends the whole flow
                 // with Cancel instead of showing a password dialog.
                 if (isWindowsAuth && SuppressWindowsAuthenticationAutoLogin)
@@ -731,7 +731,7 @@ namespace QuasaRia.UI.WPF.Helpers.Login
 
             // This needs a non-null SignInResult carrying a principal. Every caller sets
             // SignInResult just before calling.
-            var username = SignInResult.ClaimsPrincipal.GetUsername();
+            var username = AuthenticationHelper.GetUsername(SignInResult.ClaimsPrincipal);
             LoggedInUser = username;
             currentState = UserFlowState.LoggedIn;
         }
@@ -739,7 +739,7 @@ namespace QuasaRia.UI.WPF.Helpers.Login
         private bool HandleRequireChangePassword(LoginViewModel loginViewModel)
         {
             // Popup a new window to ask for the new password
-            var username = SignInResult.ClaimsPrincipal.GetUsername();
+            var username = AuthenticationHelper.GetUsername(SignInResult.ClaimsPrincipal);
 
             logger.LogInformation($"User '{username}' is required change their password before continuing.");
 

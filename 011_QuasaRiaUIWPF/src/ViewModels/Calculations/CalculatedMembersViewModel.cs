@@ -1,5 +1,4 @@
 using QuasaRia.Core;
-using QuasaRia.Core.ClientServices.SubsystemDescriptor;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.Helpers;
@@ -9,8 +8,6 @@ using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Members.Calculations;
 using QuasaRia.Core.Olap.Library;
 using QuasaRia.Core.Olap.Reports.Calculations.Validation;
-using QuasaRia.Core.Olap.Reports.PluginNames;
-using QuasaRia.Core.Olap.Reports.RowBanding;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Reports.Olap.Plugins;
 using QuasaRia.Core.Security.ClaimTypes.ReportDesign.Calculations;
@@ -191,7 +188,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
 
             // Library changes are handled first. If any of them fails, the plugin is left
             // unchanged and the errors are shown together, one per line.
-            var saveFailures = libraryChangeTracker.HandleChanges(this.Expressions, this.MessagePanelViewModel, LibraryObjectProvider.CalculatedMembers);
+            var saveFailures = libraryChangeTracker.HandleChanges(this.Expressions, this.MessagePanelViewModel, LibraryObjectProvider.CalculatedMember);
 
             if (saveFailures.Any())
             {
@@ -442,7 +439,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
         {
             ExecuteSafely(() =>
             {
-                var libProvider = LibraryObjectProvider.CalculatedMembers;
+                var libProvider = LibraryObjectProvider.CalculatedMember;
                 Func<IEnumerable<AvailableLibraryObjectViewModel>> getAvailablesFunc = () =>
                 {
                     var list = new List<AvailableLibraryObjectViewModel>();

@@ -1,6 +1,6 @@
 using QuasaRia.UI.WPF.Helpers.Commands;
 using QuasaRia.UI.WPF.ViewModels.Columns;
-using QuasaRia.UI.WPF.Views.Generic.Dimensions.DimensionTreeView;
+using static QuasaRia.UI.WPF.Views.Generic.Dimensions.DimensionTreeView;
 using QuasaRia.Core.Olap.Elements;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Dimensions.Variables;
@@ -111,65 +111,65 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns.Pivot
             AddAvailableDimensionAcrossCommand = new RelayCommand(
                 "Add Available Dimension to Columns",
                 unsecured,
-                commandAction: p => AddDimensionIntoAcrossAxis(selectedAvailableDimension.Dimension),
-                commandCanExecuteFunc: p => CanAddAvailableDimensionIntoAcrossAxis());
+                execute: p => AddDimensionIntoAcrossAxis(selectedAvailableDimension.Dimension),
+                canExecute: p => CanAddAvailableDimensionIntoAcrossAxis());
 
             AddAvailableDimensionDownCommand = new RelayCommand(
                 "Add Available Dimension to Rows",
                 unsecured,
-                commandAction: p => AddDimensionsIntoDownAxis(selectedAvailableDimension.Dimension),
-                commandCanExecuteFunc: p => CanAddAvailableDimensionIntoDownAxis());
+                execute: p => AddDimensionsIntoDownAxis(selectedAvailableDimension.Dimension),
+                canExecute: p => CanAddAvailableDimensionIntoDownAxis());
 
             RemoveAcrossDimensionCommand = new RelayCommand(
                 "Remove Column Dimension",
                 unsecured,
-                commandAction: p => UnpivotAcrossDimension(p));
+                execute: p => UnpivotAcrossDimension(p));
 
             RemoveDownDimensionCommand = new RelayCommand(
                 "Remove Row Dimension",
                 unsecured,
-                commandAction: p => UnpivotDownDimension(p));
+                execute: p => UnpivotDownDimension(p));
 
             RemoveAllDownDimensionsCommand = new RelayCommand(
                 "Remove All Row Dimensions",
                 unsecured,
-                commandAction: p => UnpivotAllDownDimensions());
+                execute: p => UnpivotAllDownDimensions());
 
             MoveAcrossDimensionUpCommand = new RelayCommand(
                 "Move Column Dimension Up",
                 unsecured,
-                commandAction: p => MoveAcrossDimensionsUp(),
-                commandCanExecuteFunc: p => CanMoveAcrossDimensionUp());
+                execute: p => MoveAcrossDimensionsUp(),
+                canExecute: p => CanMoveAcrossDimensionUp());
 
             MoveAcrossDimensionDownCommand = new RelayCommand(
                 "Move Column Dimension Down",
                 unsecured,
-                commandAction: p => MoveAcrossDimensionsDown(),
-                commandCanExecuteFunc: p => CanMoveAcrossDimensionDown());
+                execute: p => MoveAcrossDimensionsDown(),
+                canExecute: p => CanMoveAcrossDimensionDown());
 
             MoveDownDimensionUpCommand = new RelayCommand(
                 "Move Row Dimension Up",
                 unsecured,
-                commandAction: p => MoveDownDimensionsUp(),
-                commandCanExecuteFunc: p => CanMoveDownDimensionUp());
+                execute: p => MoveDownDimensionsUp(),
+                canExecute: p => CanMoveDownDimensionUp());
 
             MoveDownDimensionDownCommand = new RelayCommand(
                 "Move Row Dimension Down",
                 unsecured,
-                commandAction: p => MoveDownDimensionsDown(),
-                commandCanExecuteFunc: p => CanMoveDownDimensionDown());
+                execute: p => MoveDownDimensionsDown(),
+                canExecute: p => CanMoveDownDimensionDown());
 
             MoveDownDimensionToAcrossAxisCommand = new RelayCommand(
                 "Move Row Dimension to Columns",
                 unsecured,
-                commandAction: p => PivotDownDimensionAcross(),
-                commandCanExecuteFunc: p => CanAddDimensionIntoAcrossAxis(selectedDownDimension?.Dimension));
+                execute: p => PivotDownDimensionAcross(),
+                canExecute: p => CanAddDimensionIntoAcrossAxis(selectedDownDimension?.Dimension));
 
              MoveAcrossDimensionToDownAxisCommand = new RelayCommand(
                  "Move Column Dimension to Rows",
                  unsecured,
-                 commandAction: p => PivotAcrossDimensionDown(),
-                 commandCanExecuteFunc: p => CanAddDimensionIntoDownAxis(selectedAcrossDimension?.Dimension));
+                 execute: p => PivotAcrossDimensionDown(),
+                 canExecute: p => CanAddDimensionIntoDownAxis(selectedAcrossDimension?.Dimension));
 
 
             Initialize();
@@ -187,7 +187,7 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns.Pivot
             AcrossDimensions.Clear();
             foreach (var dim in Report.AcrossAxis.Dimensions)
             {
-                var gdim = new GridDimensionViewModel(dim, CaptionType.None, SortOrder.None, false);
+                var gdim = new GridDimensionViewModel(dim, CaptionType.None, SortOrder.Unspecified, false);
                 AcrossDimensions.Add(gdim);
 
                 // get the caption if there is one
@@ -206,7 +206,7 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns.Pivot
             DownDimensions.Clear();
             foreach (var dim in Report.DownAxis.Dimensions)
             {
-                DownDimensions.Add(new GridDimensionViewModel(dim, CaptionType.None, SortOrder.None, false));
+                DownDimensions.Add(new GridDimensionViewModel(dim, CaptionType.None, SortOrder.Unspecified, false));
             }
 
             var columnProperties = new Dictionary<Dimension, Dimension>(Report.AcrossAxis.DimensionsAllowingNullColumns.ToDictionary(d => d, d => d));
@@ -310,11 +310,11 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns.Pivot
             {
                 if (insertionIndex.HasValue)
                 {
-                    AcrossDimensions.Insert(insertionIndex.Value, new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.None, false));                    
+                    AcrossDimensions.Insert(insertionIndex.Value, new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.Unspecified, false));                    
                 }
                 else
                 {
-                    AcrossDimensions.Add(new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.None, false));                    
+                    AcrossDimensions.Add(new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.Unspecified, false));                    
                 }
 
                 AcrossOrDownDimensionUpdated?.Invoke(this, EventArgs.Empty);
@@ -333,11 +333,11 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns.Pivot
 
                 if (insertionIndex.HasValue)
                 {
-                    DownDimensions.Insert(insertionIndex.Value, new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.None, false));                    
+                    DownDimensions.Insert(insertionIndex.Value, new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.Unspecified, false));                    
                 }
                 else
                 {
-                    DownDimensions.Add(new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.None, false));                    
+                    DownDimensions.Add(new GridDimensionViewModel(selectedDimension, CaptionType.None, SortOrder.Unspecified, false));                    
                 }
            
                 AcrossOrDownDimensionUpdated?.Invoke(this, EventArgs.Empty);
@@ -502,7 +502,7 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns.Pivot
             foreach (var downDimension in dims)
             {
                 var captionType = CaptionType.None;
-                var sortOrder = SortOrder.None;
+                var sortOrder = SortOrder.Unspecified;
 
                 var origDim = origDimmesions.FirstOrDefault(d => d.Dimension == downDimension);
                 if (origDim != null)
