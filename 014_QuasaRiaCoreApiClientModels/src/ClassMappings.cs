@@ -166,14 +166,6 @@ namespace QuasaRia.Core.ApiClient.Models
             CreateMap<User, UserModel>()
                 .IncludeBase<UserGroup, UserGroupModel>()
                 .Ignore(dest => dest.Password)
-                .Ignore(dest => dest.TimeZoneId)
-                .Ignore(dest => dest.CultureName)
-                .Ignore(dest => dest.NumberOfConsecutiveFailedLogins)
-                .Ignore(dest => dest.LockedUntil)
-                .Ignore(dest => dest.PreviousPasswordHashes)
-                .Ignore(dest => dest.LastPasswordChangeDate)
-                .Ignore(dest => dest.MustChangePasswordOnNextLogin)
-                .Ignore(dest => dest.LoginsDisabled)
                 .ForMember(dest => dest.LastName, m => m.MapFrom(src => src.Surname))
                 .ReverseMap();
         }

@@ -197,7 +197,6 @@ namespace QuasaRia.Core.Engine
                 .ForMember(dest => dest.Attributes, m => m.Ignore())
                 .ForMember(dest => dest.HierarchyImporters, m => m.MapFrom(src => src.Hierarchies.Importers))
                 .ForMember(dest => dest.HasActiveAttribute, m => m.Ignore())
-                .ForMember(dest => dest.VisibleAttributes, m => m.Ignore())
                 .AfterMap((src, dest) =>
                     {
                         MapAttributes(src, dest);
@@ -297,7 +296,6 @@ namespace QuasaRia.Core.Engine
                 .ForMember(dest => dest.VisibleAttributes, m => m.Ignore())
                 .ForMember(dest => dest.Members, m => m.MapFrom(src => src.Members))
                 .ForMember(dest => dest.Attributes, m => m.Ignore())
-                .ForMember(dest => dest.VisibleAttributes, m => m.Ignore())
                 .AfterMap((src, dest) =>
                 {
                     MapAttributes(src, dest);
@@ -344,7 +342,6 @@ namespace QuasaRia.Core.Engine
                 .ForMember(dest => dest.Caption, m => m.MapFrom(src => new Variant(src.Caption)))
                 .ForMember(dest => dest.Dimension, m => m.Ignore())
                 .ForMember(dest => dest.Depth, m => m.Ignore())
-                .ForMember(dest => dest.EffectiveMembers, m => m.Ignore())
                 .ForMember(dest => dest.VariantType, m => m.MapFrom(src => src.VariantType))
                 .ForMember(dest => dest.IsDatabaseMember, m => m.Ignore())
                 .ForMember(dest => dest.Aggregator, m => m.MapFrom(src => src.Aggregator))
@@ -398,7 +395,6 @@ namespace QuasaRia.Core.Engine
                 .ForMember(dest => dest.Visible, m => m.MapFrom(src => true))
                 .ForMember(dest => dest.IsDefault, m => m.MapFrom(src => src.IsDefault))
                 .ForMember(dest => dest.Depth, m => m.Ignore())
-                .ForMember(dest => dest.EffectiveMembers, m => m.Ignore())
                 .ForMember(dest => dest.IsDatabaseMember, m => m.Ignore())
                 .ForMember(dest => dest.Dimension, m => m.Ignore())
                 .ForMember(dest => dest.Caption, m => m.MapFrom(src => src.Caption));
