@@ -124,9 +124,9 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
 
 		public string DefaultHeaderColor
 		{
-			// Returns null when there is no Row2Default format; DefaultHeaderColorNotNull exposes
+			// Returns null when there is no column header default format; DefaultHeaderColorNotNull exposes
 			// that for binding.
-			get => formatting.DefaultFormat(DefaultFormatType.Row2Default, true)?.FormatStyle.FillColorArgb;
+			get => formatting.DefaultFormat(DefaultFormatType.DefaultColumnHeader, true)?.FormatStyle.FillColorArgb;
 		}
 
 		public bool DefaultHeaderColorNotNull { get => DefaultHeaderColor != null; }
@@ -154,7 +154,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
 			using (new QuasaRiaWaitCursor())
 			{
 				reportStatusFn();
-				// Saved formatting can change the Row2Default fill, so the header colour is raised
+				// Saved formatting can change the column header fill, so the header colour is raised
 				// again before the grid redraws.
 				RaisePropertyChanged(() => DefaultHeaderColor);
 				updateGridFn();

@@ -222,7 +222,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
                     UnderlineType underlineType = font.UnderlineType;
                     // Both the single and double accounting types turn on the first line. The
                     // double type adds the second line through FontDoubleUnderlineThickness.
-                    if (underlineType == UnderlineType.SingleAccountingRow || underlineType == UnderlineType.DoubleAccountingRow)
+                    if (underlineType == UnderlineType.SingleAccounting || underlineType == UnderlineType.DoubleAccounting)
                     {
                         thickness = 1;
                     }
@@ -237,7 +237,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
             get
             {
                 int thickness = 0;
-                if (hasCombinedFormatStyle && cellHasValue && font.UnderlineType == UnderlineType.DoubleAccountingRow)
+                if (hasCombinedFormatStyle && cellHasValue && font.UnderlineType == UnderlineType.DoubleAccounting)
                     thickness = 1;
 
                 return new Thickness(0, 0, 0, thickness);
@@ -263,8 +263,8 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
                 bool has = false;
                 if (hasCombinedFormatStyle)
                 {
-                    has = font.UnderlineType == UnderlineType.SingleAccountingRow ||
-                          font.UnderlineType == UnderlineType.DoubleAccountingRow;
+                    has = font.UnderlineType == UnderlineType.SingleAccounting ||
+                          font.UnderlineType == UnderlineType.DoubleAccounting;
                 }
 
                 return has;
@@ -297,37 +297,37 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
             }
         }
 
-        public SolidColorBrush LeftBorderColor => GetBorderColor(BorderIdentifier.LeftBorder);
+        public SolidColorBrush LeftBorderColor => GetBorderColor(BorderIdentifier.Left);
 
-        public SolidColorBrush RightBorderColor => GetBorderColor(BorderIdentifier.RightBorder);
+        public SolidColorBrush RightBorderColor => GetBorderColor(BorderIdentifier.Right);
 
-        public SolidColorBrush TopBorderColor => GetBorderColor(BorderIdentifier.TopBorder);
+        public SolidColorBrush TopBorderColor => GetBorderColor(BorderIdentifier.Top);
 
-        public SolidColorBrush BottomBorderColor => GetBorderColor(BorderIdentifier.BottomBorder);
+        public SolidColorBrush BottomBorderColor => GetBorderColor(BorderIdentifier.Bottom);
 
-        public int LeftBorderThickness => GetBorderThickness(BorderIdentifier.LeftBorder);
+        public int LeftBorderThickness => GetBorderThickness(BorderIdentifier.Left);
 
-        public int RightBorderThickness => GetBorderThickness(BorderIdentifier.RightBorder);
+        public int RightBorderThickness => GetBorderThickness(BorderIdentifier.Right);
 
-        public int TopBorderThickness => GetBorderThickness(BorderIdentifier.TopBorder);
+        public int TopBorderThickness => GetBorderThickness(BorderIdentifier.Top);
 
-        public int BottomBorderThickness => GetBorderThickness(BorderIdentifier.BottomBorder);
+        public int BottomBorderThickness => GetBorderThickness(BorderIdentifier.Bottom);
 
-        public Visibility LeftBorderSingleUnderlineVisibility => GetBorderSingleUnderlineVisibility(BorderIdentifier.LeftBorder);
+        public Visibility LeftBorderSingleUnderlineVisibility => GetBorderSingleUnderlineVisibility(BorderIdentifier.Left);
 
-        public Visibility RightBorderSingleUnderlineVisibility => GetBorderSingleUnderlineVisibility(BorderIdentifier.RightBorder);
+        public Visibility RightBorderSingleUnderlineVisibility => GetBorderSingleUnderlineVisibility(BorderIdentifier.Right);
 
-        public Visibility TopBorderSingleUnderlineVisibility => GetBorderSingleUnderlineVisibility(BorderIdentifier.TopBorder);
+        public Visibility TopBorderSingleUnderlineVisibility => GetBorderSingleUnderlineVisibility(BorderIdentifier.Top);
 
-        public Visibility BottomBorderSingleUnderlineVisibility => GetBorderSingleUnderlineVisibility(BorderIdentifier.BottomBorder);
+        public Visibility BottomBorderSingleUnderlineVisibility => GetBorderSingleUnderlineVisibility(BorderIdentifier.Bottom);
 
-        public Visibility LeftBorderDoubleUnderlineVisibility => GetBorderDoubleUnderlineVisibility(BorderIdentifier.LeftBorder);
+        public Visibility LeftBorderDoubleUnderlineVisibility => GetBorderDoubleUnderlineVisibility(BorderIdentifier.Left);
 
-        public Visibility RightBorderDoubleUnderlineVisibility => GetBorderDoubleUnderlineVisibility(BorderIdentifier.RightBorder);
+        public Visibility RightBorderDoubleUnderlineVisibility => GetBorderDoubleUnderlineVisibility(BorderIdentifier.Right);
 
-        public Visibility TopBorderDoubleUnderlineVisibility => GetBorderDoubleUnderlineVisibility(BorderIdentifier.TopBorder);
+        public Visibility TopBorderDoubleUnderlineVisibility => GetBorderDoubleUnderlineVisibility(BorderIdentifier.Top);
 
-        public Visibility BottomBorderDoubleUnderlineVisibility => GetBorderDoubleUnderlineVisibility(BorderIdentifier.BottomBorder);
+        public Visibility BottomBorderDoubleUnderlineVisibility => GetBorderDoubleUnderlineVisibility(BorderIdentifier.Bottom);
 
         /// <summary>
         /// DisplayHyperlink and HideHyperlink are always opposites, so exactly one of the linked
@@ -616,7 +616,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
                 BorderSegment borderSegment = GetBorderSegment(combinedFormatStyle.Border, borderIdentifier);
                 // Double is included because a double border is drawn as the single line plus the
                 // extra line from GetBorderDoubleUnderlineVisibility.
-                if (borderSegment.LineStyle == BorderLineStyle.Double || borderSegment.LineStyle == BorderLineStyle.Single)
+                if (borderSegment.LineStyle == BorderLineStyle.Double || borderSegment.LineStyle == BorderLineStyle.Continuous)
                 {
                     visibility = Visibility.Visible;
                 }
@@ -646,16 +646,16 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
             BorderSegment segment = null;
             switch (borderSetting)
             {
-                case BorderIdentifier.LeftBorder:
+                case BorderIdentifier.Left:
                     segment = border.LeftBorder;
                     break;
-                case BorderIdentifier.RightBorder:
+                case BorderIdentifier.Right:
                     segment = border.RightBorder;
                     break;
-                case BorderIdentifier.TopBorder:
+                case BorderIdentifier.Top:
                     segment = border.TopBorder;
                     break;
-                case BorderIdentifier.BottomBorder:
+                case BorderIdentifier.Bottom:
                     segment = border.BottomBorder;
                     break;
             }

@@ -45,9 +45,9 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
             // cellTypes indexed by each row.
             foreach (var columnHeaderRuntimeData in resultsView.ColumnHeaders)
             {
-                // Totals are always typed as decimal, whatever the data type of the dimension
+                // Value columns are always typed as decimal, whatever the data type of the dimension
                 // underneath.
-                if (columnHeaderRuntimeData.CellType == CellType.Total)
+                if (columnHeaderRuntimeData.CellType == CellType.Value)
                     types.Add(decimalType);
                 else
                 {
