@@ -3088,6 +3088,31 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
         }
 
         /// <summary>
+        /// Fetches the signed-in user's special folders again and sets the write permissions of
+        /// the templates, solutions and library folders from them; a folder the user cannot see
+        /// gives false.
+        /// </summary>
+        private void DetermineIfCanWriteSpecialReportFolders()
+        {
+            var specialFolders = IocContainer.Instance.Get<SpecialRepositoryFolders>();
+            specialFolders.Initialize();
+
+            CanWriteTemplates = specialFolders.SpecialFolder(FolderType.ReportTemplates)?.CanModify ?? false;
+            CanWriteSolutions = specialFolders.SpecialFolder(FolderType.Solutions)?.CanModify ?? false;
+            CanWriteLibrary = specialFolders.SpecialFolder(FolderType.CommonLibraries)?.CanModify ?? false;
+        }
+
+        /// <summary>
+        /// The top folders offered when opening and saving reports: the shared reports folder and
+        /// the user's own report and data folders, those the user can see.
+        /// </summary>
+        private IEnumerable<RepositoryFolderModel> OpenAndSaveTopFolders()
+        {
+            return IocContainer.Instance.Get<SpecialRepositoryFolders>().SpecialFolders(
+                new[] { FolderType.Reports, FolderType.UserReports, FolderType.UserData });
+        }
+
+        /// <summary>
         /// The chatbot check runs on a worker thread so login does not wait for it. The result is
         /// applied on the UI dispatcher because CanUseChatbot raises PropertyChanged for bindings.
         /// Failures are only logged, and the chatbot then stays unavailable.

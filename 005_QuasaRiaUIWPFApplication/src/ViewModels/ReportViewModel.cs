@@ -733,18 +733,18 @@ public IEnumerable<ReportActiveHierarchyType> AvailableActiveHierarchyTypes
     {
         get
         {
-            // The "does not exist" option is always offered. "Not set" is offered only when a
+            // The "None" option is always offered. "Totals" is offered only when a
             // hierarchies plugin exists, and a specific hierarchy only when that plugin has
             // hierarchies.
-            var result = new List<ReportActiveHierarchyType>() { ReportActiveHierarchyType.ActiveHierarchyNameDoesNotExist };
+            var result = new List<ReportActiveHierarchyType>() { ReportActiveHierarchyType.None };
             var hierarchiesPlugin = Report.PluginManager.GetIfExists<HierarchiesPlugin>();
             if (hierarchiesPlugin != null)
             {
-                result.Add(ReportActiveHierarchyType.ActiveHierarchyNotSet);
+                result.Add(ReportActiveHierarchyType.Subtotals);
 
                 if (hierarchiesPlugin.HasHierarchies)
                 {
-                    result.Add(ReportActiveHierarchyType.SpecificHierarchy);
+                    result.Add(ReportActiveHierarchyType.Hierarchy);
                 }
             }
 
@@ -759,7 +759,7 @@ public IEnumerable<ReportActiveHierarchyType> AvailableActiveHierarchyTypes
             var hierarchiesPlugin = Report.PluginManager.GetIfExists<HierarchiesPlugin>();
             if (hierarchiesPlugin == null)
             {
-                return ReportActiveHierarchyType.ActiveHierarchyNameDoesNotExist;
+                return ReportActiveHierarchyType.None;
             }
 
             return hierarchiesPlugin.ActiveHierarchyType;
@@ -769,9 +769,9 @@ public IEnumerable<ReportActiveHierarchyType> AvailableActiveHierarchyTypes
             if (ActiveHierarchyType != value)
             {
                 var hierarchiesPlugin = Report.PluginManager.GetIfExists<HierarchiesPlugin>();
-                // The plugin is created only when a value other than "does not exist" is chosen.
-                // If the plugin is absent and "does not exist" is chosen, nothing is written.
-                if (hierarchiesPlugin == null && value != ReportActiveHierarchyType.ActiveHierarchyNameDoesNotExist)
+                // The plugin is created only when a value other than "None" is chosen.
+                // If the plugin is absent and "None" is chosen, nothing is written.
+                if (hierarchiesPlugin == null && value != ReportActiveHierarchyType.None)
                 {
                     hierarchiesPlugin = Report.PluginManager.Get<HierarchiesPlugin>();
                 }
@@ -2607,7 +2607,7 @@ public void ViewLibrary()
                             o => o.LibraryObject is ParentChildHierarchy))
                     {
                         Report.PluginManager.Get<HierarchiesPlugin>()
-                              .ActiveHierarchyType = ReportActiveHierarchyType.SpecificHierarchy;
+                              .ActiveHierarchyType = ReportActiveHierarchyType.Hierarchy;
 
                         RaisePropertyChanged(() => ActiveHierarchyType);
                     }
