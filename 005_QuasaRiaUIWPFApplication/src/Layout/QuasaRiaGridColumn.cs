@@ -8,7 +8,6 @@ using QuasaRia.Core.Olap.Elements.Tuples;
 using QuasaRia.Core.Olap.Reports.Formatting;
 using QuasaRia.Core.Olap.Reports.Formatting.Columns;
 using QuasaRia.Core.Olap.Reports.Formatting.Defaults;
-using QuasaRia.Core.Olap.Reports.Formatting.Rules;
 using QuasaRia.Core.Olap.Reports.Results;
 using QuasaRia.Core.Reports.Olap.Columns;
 using QuasaRia.Core.Reports.Olap.Results;
@@ -55,7 +54,7 @@ namespace QuasaRia.UI.WPF.Application.Layout
         /// <param name="formatting"></param>
         public void RefreshColumnWidth(ReportFormatting formatting)
         {
-            var isTotalColumn = columnHeader.ColumnType == ColumnType.Total;
+            var isTotalColumn = columnHeader.ColumnType == ColumnType.Value;
             
             // Only a ColumnFormat with a width changes Width; otherwise the existing width is
             // kept.
@@ -121,7 +120,7 @@ namespace QuasaRia.UI.WPF.Application.Layout
             bool isLastColumn = columnNum == lastColumn;
             
             // Create formatting - start with default format formatting
-            DefaultFormat defaultDataHeaderFormat = formatting.DefaultFormat(DefaultFormatType.DataHeader, false);
+            DefaultFormat defaultDataHeaderFormat = formatting.DefaultFormat(DefaultFormatType.DefaultColumnHeader, false);
             FormatStyle formatStyle = formatting.ColumnHeaderFormat(Tuple)?.FormatStyle;
 
             // With no column header format, an empty style is layered over the data header
@@ -163,7 +162,7 @@ namespace QuasaRia.UI.WPF.Application.Layout
             HeaderCell = new HeaderCellView(columnHeader, dataCell);
 
             // The header view model is always visible and uses the report's zero handling.
-            HeaderCellViewModel = new DataCellViewModel(HeaderCell, isRowVisible: true, formatting.ZeroHandling);
+            HeaderCellViewModel = new DataCellViewModel(HeaderCell, rowVisible: true, formatting.ZeroHandling);
         }
 
         /// <summary>

@@ -101,7 +101,7 @@ using QuasaRia.UI.WPF.Views.DebuggingTools.Reports;
 using QuasaRia.UI.WPF.Views.DimensionSecurity;
 using QuasaRia.UI.WPF.Views.DrillThroughs;
 using QuasaRia.UI.WPF.Views.Generic.Dimensions;
-using QuasaRia.UI.WPF.Views.Generic.Dimensions.DimensionTreeView;
+using static QuasaRia.UI.WPF.Views.Generic.Dimensions.DimensionTreeView;
 using QuasaRia.UI.WPF.Views.Hierarchies;
 using QuasaRia.UI.WPF.Views.Library;
 using QuasaRia.UI.WPF.Views.Permissions;
