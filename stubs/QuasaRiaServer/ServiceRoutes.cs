@@ -32,8 +32,7 @@ namespace QuasaRiaServer
             app.On(store, "GET", "Api/Command/PingAuthorized", c => Results.Ok());
             app.On(store, "GET", "Api/Chatbot/Available", c => Json.Ok(settings.GetValue("ChatbotAvailable", false)));
 
-            // Licencing: this stand-in holds no licence, so it answers as a licence server that
-            // has none to give: no keys, no feature, no device seat.
+            // Licencing: a licence server stand-in always refuses: no keys, no feature, no device seat.
             app.On(store, "GET", "Api/Command/Licencing", c => Json.Ok(new JObject { ["LicenceKeys"] = new JArray(), ["TimeNow"] = DateTime.UtcNow, ["SecureDate"] = true }));
             app.On(store, "GET", "Api/Command/LicencedFeature/{userId}/{code}", c => Json.Ok(false));
             app.On(store, "GET", "Api/Authentication/DeviceCheck", c => Json.Fail($"No QuasaRia licence is available for device '{c.Q("deviceName")}'."));
