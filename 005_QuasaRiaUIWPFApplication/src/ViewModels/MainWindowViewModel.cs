@@ -658,6 +658,22 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
                     return HasActiveReport;
                 });
 
+            // Switches the report between its subtotals and no totals; a report showing a
+            // hierarchy is left to the hierarchies editor.
+            ToggleTotalsCommand = new RelayCommand(
+                "Turn row totals on or off",
+                new HierarchyClaimTypes().EditHierarchies,
+                p =>
+                {
+                    ActiveReport.ActiveHierarchyType = ActiveReport.ActiveHierarchyType == HierarchiesPlugin.ReportActiveHierarchyType.Subtotals
+                        ? HierarchiesPlugin.ReportActiveHierarchyType.None
+                        : HierarchiesPlugin.ReportActiveHierarchyType.Subtotals;
+                },
+                p =>
+                {
+                    return HasActiveReport && ActiveReport.ActiveHierarchyType != HierarchiesPlugin.ReportActiveHierarchyType.Hierarchy;
+                });
+
             ManageSelectionsCommand = new RelayCommand(
                 "Add, remove or hide the filter selection controls that drive the report",
                 new SelectionsClaimTypes().ManageSelections,
