@@ -60,6 +60,8 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using CatalogDataDimension = QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DataDimension;
+using MemberCaption = QuasaRia.Core.Reports.Olap.Captions.MemberCaption;
+using PlanningScenarioDimension = QuasaRia.Core.Olap.Elements.Dimensions.Planning.PlanningScenarioDimension;
 using DataDimension = QuasaRia.Core.Olap.Elements.Dimensions.DataDimension;
 using Dimension = QuasaRia.Core.Olap.Elements.Dimensions.Dimension;
 

@@ -19,9 +19,9 @@ namespace QuasaRia.UI.WPF.Helpers.Converters
                 if (typeof(Enum).IsAssignableFrom(value.GetType()))
                     result = ((Enum)value).ToDescription();
                 else if (value is Type)
-                    result = ((Type)value).GetTypeDescription();
+                    result = ((Type)value).GetClassDescription();
                 else
-                    result = value.GetType().GetTypeDescription();
+                    result = value.GetType().GetClassDescription();
             }
 
             return result;

@@ -295,7 +295,7 @@ namespace QuasaRia.UI.WPF.Helpers.Login
         {
             loginViewModel.MessagePanelViewModel.SetInfo(
                 "Single sign on has been initiated. Please see your web browser to continue to login.",
-                isDismissable: true);
+                closeAutomatically: false);
 
             // The browser flow runs in the background so the modal login dialog stays responsive
             // for up to SingleSignOnWaitTime, which is 15 minutes. A second click while a flow is

@@ -85,7 +85,7 @@ namespace QuasaRia.UI.WPF.Helpers.Validation
                     m => newName.Equals(m?.SelectionMember().UniqueName.ToName(), StringComparison.OrdinalIgnoreCase));
             if (member != null && !ReferenceEquals(member, memberBeingValidated))
             {
-                var memberType = member.GetType().GetTypeDescription().Humanize(LetterCasing.LowerCase);
+                var memberType = member.GetType().GetClassDescription().Humanize(LetterCasing.LowerCase);
                 validationMessage = $"There is another {memberType} with the same name '{newName}'. Please choose a different name.";
             }
 

@@ -299,7 +299,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
                 // as their working copies from this list.
                 foreach (Dimension dimension in dimensionSet.Union(calcs))
                 {
-                    var dimensionVm = DimensionTreeView.DimensionViewModel.Create(dimension);
+                    var dimensionVm = Generic.Dimensions.DimensionTreeView.DimensionViewModel.Create(dimension);
                     AvailableDimensions.Add(dimensionVm);
                 }
             }

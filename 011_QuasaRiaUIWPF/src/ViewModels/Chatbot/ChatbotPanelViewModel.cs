@@ -59,7 +59,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Chatbot
         {
             try
             {
-                var dataFolderPath = ApplicationPaths.Paths.ApplicationDataFolder;
+                var dataFolderPath = Core.ApplicationPaths.Paths.ApplicationDataFolder;
                 // User data lives in the application data folder rather than next to the
                 // executable.
                 var environment = await CoreWebView2Environment.CreateAsync(null, dataFolderPath);

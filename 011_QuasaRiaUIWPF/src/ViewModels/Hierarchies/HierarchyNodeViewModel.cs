@@ -363,6 +363,18 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
                 token => hierarchyViewModel.GetMemberListForValidation(token));
         }
 
+        /// <summary>
+        /// Rebuilds the member's unique name from its name under the hierarchy's dimension.
+        /// </summary>
+        protected void UpdateUniqueName()
+        {
+            var dimension = Dimension;
+            if (dimension != null && !string.IsNullOrEmpty(Name))
+            {
+                HierarchyNode.Member.UniqueName = dimension.CreateChildUniqueName(Name);
+            }
+        }
+
         protected void RaiseErrorEvents()
         {
             RaisePropertyChanged(() => ValidationMessage);
@@ -379,7 +391,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
         /// <summary>
         /// Whether the children may be made submittable depends on this node, so they are told.
         /// </summary>
-        protected void IsSubmittableChanged()
+        public void IsSubmittableChanged()
         {
             foreach (var child in ChildrenNodes)
             {

@@ -44,6 +44,7 @@ using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Schema;
 using QuasaRia.Core.Olap.Selections;
 using QuasaRia.Core.Reports.Olap;
+using QuasaRia.Core.Olap.Reports.Plugins;
 using QuasaRia.Core.Reports.Olap.Plugins;
 using QuasaRia.Core.Security.ClaimTypes.ReportDesign.Hierarchies;
 using QuasaRia.Core.Threading;
@@ -812,7 +813,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
                                 if (target.ParentNode != null)
                                 {
                                     collection = target.ParentNode.ChildrenNodes;
-                                    newParentNode = target.ParentNode;
+                                    newParentNode = (HierarchyAggregatedNodeViewModel)target.ParentNode;
                                 }
 
                                 DragDropHelper.DropItem(new DragDropInfo<HierarchyNodeViewModel>(source, collection, dropInfo));
@@ -1096,7 +1097,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             {
                 // Check if the selected node is the last node in the collection
                 var collection = SelectedNode.ParentNode == null ? RootNodes : SelectedNode.ParentNode.ChildrenNodes;
-                retVal = TreeViewHelper.CanMoveDown(collection, SelectedNode);
+                retVal = TreeViewHelper.CanMoveDown(collection, new[] { SelectedNode });
             }
 
             return retVal;
@@ -1105,7 +1106,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
         private void MoveNodeDown()
         {
             var collection = SelectedNode.ParentNode == null ? RootNodes : SelectedNode.ParentNode.ChildrenNodes;
-            TreeViewHelper.MoveDown(collection, SelectedNode);
+            TreeViewHelper.MoveDown(collection, new[] { SelectedNode });
             HasChanged = true;
         }
 
@@ -1121,7 +1122,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             {
                 // Check if the selected node is the first node in the collection
                 var collection = SelectedNode.ParentNode == null ? RootNodes : SelectedNode.ParentNode.ChildrenNodes;
-                retVal = TreeViewHelper.CanMoveUp(collection, SelectedNode);
+                retVal = TreeViewHelper.CanMoveUp(collection, new[] { SelectedNode });
             }
 
             return retVal;
@@ -1130,7 +1131,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
         private void MoveNodeUp()
         {
             var collection = SelectedNode.ParentNode == null ? RootNodes : SelectedNode.ParentNode.ChildrenNodes;
-            TreeViewHelper.MoveUp(collection, SelectedNode);
+            TreeViewHelper.MoveUp(collection, new[] { SelectedNode });
             HasChanged = true;
         }
 

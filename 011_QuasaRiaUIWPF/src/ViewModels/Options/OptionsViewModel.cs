@@ -18,7 +18,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Options
             Settings.Add(new AdvancedSettingsViewModel());
             // The experimental page is added only in debug configuration, so its setting is
             // neither shown nor saved in other builds.
-            if (RuntimeInfo.ConfigurationMode.IsDebug)
+            if (Core.RuntimeInfo.ConfigurationMode.IsDebug)
             {
                 Settings.Add(new ExperimentalSettingsViewModel());
             }

@@ -307,7 +307,7 @@ namespace QuasaRia.UI.WPF.ViewModels.QuasaRiaServerConfiguration
                             }
                             else if (serverInfo.IsServerOk())
                             {
-                                MessagePanelViewModel.SetInfo("QuasaRia Server is ready.", displayOnlyOnce: true);
+                                MessagePanelViewModel.SetInfo("QuasaRia Server is ready.", closeAutomatically: true);
                             }
                             else
                             {

@@ -70,7 +70,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Validation
 			{
 				// When there is one type, its description replaces "Object Name"; with none or
 				// several types the default header stays.
-				NameColumnHeader = typeGroups.First().Key.GetTypeDescription();
+				NameColumnHeader = typeGroups.First().Key.GetClassDescription();
 			}
 
 			// Fixed at construction with no change notification; messages added later do not

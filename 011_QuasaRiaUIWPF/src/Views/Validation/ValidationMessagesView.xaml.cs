@@ -61,7 +61,7 @@ namespace QuasaRia.UI.WPF.Views.Validation
         {
             var listView = sender as ListView;
 
-            var columnWidths = listView.AutoSizeColumns();
+            var columnWidths = ListViewColumnSizingHelper.AutoSizeColumns(listView);
             var totalWidth = columnWidths.Sum();
             if (totalWidth > MinWidth)
             {

@@ -18,14 +18,14 @@ namespace QuasaRia.UI.WPF.Helpers.Converters.Borders
         /// </summary>
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Visibility visible = Visibility.Collapsed;
+            System.Windows.Visibility visible = System.Windows.Visibility.Collapsed;
             Core.Olap.Reports.Formatting.Borders.Border border = GetBorder(value);
             if (border != null)
             {
                 BorderSegment borderSegment = BorderConverterUtils.GetBorderSegment(border, parameter);
                 if (borderSegment.LineStyle == BorderLineStyle.Continuous)
                 {
-                    visible = Visibility.Visible;
+                    visible = System.Windows.Visibility.Visible;
                 }
             }
             return visible;

@@ -159,7 +159,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Defaults
             // Non-measure columns hold text, so string formats are offered; measures and
             // calculated measures get decimal formats.
             Type type = typeof(String);
-            if (this.DefaultFormatType == DefaultFormatType.Measure || this.DefaultFormatType == DefaultFormatType.CalculatedMeasure)
+            if (this.DefaultFormatType == DefaultFormatType.ValueColumn || this.DefaultFormatType == DefaultFormatType.PlanningInput)
             {
                 type = typeof(Decimal);
             }

@@ -109,11 +109,11 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Defaults
             // The style editor gets the data formats this default format allows.
             this.FormatStyle = new FormatStyleViewModel(defaultFormat.FormatStyle, defaultFormat.AvailableDataFormats(), report, false);
 
-            defaultFormatIcons[DefaultFormatType.Dimension] = "pack://application:,,,/QuasaRia.UI.WPF;component/Resources/Icons/UserInterface/Formatting/Columns/edit_column-24.png";
-            defaultFormatIcons[DefaultFormatType.Hierarchy] = "pack://application:,,,/QuasaRia.UI.WPF;component/Resources/Icons/UserInterface/Olap/Dimensions/Dimension.png";
-            defaultFormatIcons[DefaultFormatType.Measure] = "pack://application:,,,/QuasaRia.UI.WPF;component/Resources/Icons/UserInterface/Olap/Dimensions/measures-24.png";
-            defaultFormatIcons[DefaultFormatType.ColumnHeaders] = "pack://application:,,,/QuasaRia.UI.WPF;component/Resources/Icons/UserInterface/Formatting/Defaults/column-headers-24.png";
-            defaultFormatIcons[DefaultFormatType.CalculatedMeasure] = "pack://application:,,,/QuasaRia.UI.WPF;component/Resources/Icons/UserInterface/Planning/planning-24.png";
+            defaultFormatIcons[DefaultFormatType.Column] = "pack://application:,,,/QuasaRia.UI.WPF;component/Resources/Icons/UserInterface/Formatting/Columns/edit_column-24.png";
+            defaultFormatIcons[DefaultFormatType.LabelColumn] = "pack://application:,,,/QuasaRia.UI.WPF;component/Resources/Icons/UserInterface/Olap/Dimensions/Dimension.png";
+            defaultFormatIcons[DefaultFormatType.ValueColumn] = "pack://application:,,,/QuasaRia.UI.WPF;component/Resources/Icons/UserInterface/Olap/Dimensions/measures-24.png";
+            defaultFormatIcons[DefaultFormatType.DefaultColumnHeader] = "pack://application:,,,/QuasaRia.UI.WPF;component/Resources/Icons/UserInterface/Formatting/Defaults/column-headers-24.png";
+            defaultFormatIcons[DefaultFormatType.PlanningInput] = "pack://application:,,,/QuasaRia.UI.WPF;component/Resources/Icons/UserInterface/Planning/planning-24.png";
 
             // Both flags start equal so SubscriptionStatusChanged is false until the user toggles
             // it.

@@ -29,7 +29,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Generic.UserGroups
                 {
                     isSelected = value;
                    
-                    RaisePropertyChanged();
+                    RaisePropertyChanged(nameof(IsSelected));
                 }
             }
         }
@@ -46,7 +46,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Generic.UserGroups
                 {
                     isChecked = value;
 
-                    RaisePropertyChanged();
+                    RaisePropertyChanged(nameof(IsChecked));
 
                     IsCheckedChanged();
                 }
@@ -64,7 +64,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Generic.UserGroups
                 {
                     isEnabled = value;
                     
-                    RaisePropertyChanged();
+                    RaisePropertyChanged(nameof(IsEnabled));
                 }
             }
         }
@@ -78,7 +78,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Generic.UserGroups
                 {
                     isExpanded = value;
                    
-                    RaisePropertyChanged();
+                    RaisePropertyChanged(nameof(IsExpanded));
                 }
             }
         }
