@@ -20,5 +20,7 @@ namespace QuasaRia.Core.Repository
         string ModifiedBy { get; set; }
 
         DateTime DateModified { get; set; }
+
+        int Version { get; set; }
     }
 }

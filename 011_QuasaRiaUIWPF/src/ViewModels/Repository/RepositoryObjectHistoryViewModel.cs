@@ -32,7 +32,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Repository
             // Loaded synchronously in the constructor; on a failed result the history stays empty
             // and no error is raised here.
             var apiResult = IocContainer.Instance.Get<QuasaRiaServerApi>()
-                                        .RepositoryObjects.History(repositoryObjectModel.Id.ToString());
+                                        .RepositoryObjects.History(repositoryObjectModel.Id.ToString(), false, 0);
             if (apiResult.ResultOk)
             {
                 foreach(RepositoryObjectDescriptorModel item in apiResult.Result)

@@ -88,7 +88,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Library.Changes
 
             // One batch request fetches descriptors for every original library item; if it fails,
             // no rows are added at all and the screen stays empty apart from the error.
-            var result = api.RepositoryObjects.GetRepositoryObjectDescriptors(changedObjects.Select(c => c.OriginalObject.Id.ToString()));
+            var result = api.RepositoryObjects.GetRepositoryObjectDescriptors(changedObjects.Select(c => c.OriginalObject.Id.ToString()), false);
             
             if (result.ResultOk)
             {
