@@ -141,6 +141,8 @@ namespace QuasaRiaServer
             }
 
             descriptor["Exists"] = true;
+            // The clients' JsonSerializableDictionary reads the properties as an array of Key/Value pairs.
+            descriptor["Properties"] = new JArray(((descriptor["Properties"] as JObject) ?? new JObject()).Properties().Select(p => new JObject { ["Key"] = p.Name, ["Value"] = p.Value }));
             AddRights(descriptor, user);
             return descriptor;
         }

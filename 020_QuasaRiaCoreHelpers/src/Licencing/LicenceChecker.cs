@@ -25,7 +25,7 @@ namespace QuasaRia.Core.Helpers.Licencing
         /// Built with nameof, this gives "QuasaRia.Core.Repository.SystemSettings.LicenceKey".
         /// Renaming any of those namespaces or types changes the value.
         /// </summary>
-        public static string LicenceKeyType = $"{nameof(QuasaRia)}.{nameof(QuasaRia.Core)}.{nameof(QuasaRia.Core.Repository)}.{nameof(SystemSettings)}.{nameof(SystemSettings.LicenceKey)}";
+        public static string LicenceKeyType = $"{nameof(QuasaRia)}.{nameof(QuasaRia.Core)}.{nameof(QuasaRia.Core.Repository)}.{nameof(Core.Repository.SystemSettings)}.{nameof(Core.Repository.SystemSettings.LicenceKey)}";
 
         #endregion
 
@@ -176,7 +176,7 @@ namespace QuasaRia.Core.Helpers.Licencing
             LicencedFeature permission = default;
             // The short code is resolved to a LicencedFeature through GetValueFromDescription. If
             // that fails, the code is logged and false is returned instead of throwing.
-            if (EnumExtensions.GetValueFromDescription<LicencedFeature>(shortCode, ref permission))
+            if (EnumExtensions.GetValueFromDescription<LicencedFeature>(shortCode, out permission))
             {
                 var attribute = permission.GetAttribute<LicencingModelAttribute>();
                 // A feature with no LicencingModelAttribute is treated as PerApplication.

@@ -15,6 +15,8 @@ namespace QuasaRia.Core.Scheduler.ClassMapping
       // rebuilt after mapping. The reverse map flattens it back into an id and JSON.
       CreateMap<WorkflowResult, WorkflowResultModel>()
          .ForMember(dest => dest.ScheduledWorkflow, m => { m.Ignore(); })
+         .ForMember(dest => dest.TaskRunResults, m => m.Ignore())
+         .ForMember(dest => dest.Errors, m => m.Ignore())
          .AfterMap((src, dest) =>
          {
            IEnumerable<ValidationMessage> workflowSerializerErrors;

@@ -23,10 +23,10 @@ namespace QuasaRia.Core.Scheduler.Email
                     // None means e-mail is not configured, so no sender can be built.
                     throw new System.InvalidOperationException("There are no send email settings configured.");
 
-                case SendEmailAuthType.SmtpBasicAuth:
+                case SendEmailAuthType.SMTPBasicAuth:
                     return CreateEmailSender(sendEmailSettings.SmtpBasicAuthSettings);
 
-                case SendEmailAuthType.SmtpOAuth20:
+                case SendEmailAuthType.SMTPOAuth20:
                     return await CreateEmailSender(sendEmailSettings.SmtpOAuth20Settings);
 
                 default:

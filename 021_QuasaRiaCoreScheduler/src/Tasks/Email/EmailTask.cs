@@ -127,7 +127,7 @@ namespace QuasaRia.Core.Scheduler.Tasks.Email
             var sendEmailSettingsResult = new EmailSettingsApi(runArgs.ApiConnection).GetEmailSettings();
             var sendEmailSettings = this.GetResponseOrThrowError<SendEmailSettings>(sendEmailSettingsResult);
             // A missing settings object and an unset auth type both count as not configured.
-            if (sendEmailSettings == null || sendEmailSettings.SendEmailAuthType == SendEmailAuthType.NotSet)
+            if (sendEmailSettings == null || sendEmailSettings.SendEmailAuthType == SendEmailAuthType.None)
             {
                 throw new SmtpNotConfiguredException();
             }

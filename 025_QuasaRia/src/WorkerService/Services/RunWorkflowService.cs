@@ -75,13 +75,13 @@ public class RunWorkflowService
 
             var workflowRunArgs = WorkflowRunArgs.Build(
                                                         scheduledWorkflow: workflow,
-                                                        workflowResultId: model.WorkflowResultId,
+                                                        workflowRunResultId: model.WorkflowResultId,
                                                         schedulerService: model.SchedulerService,
-                                                        dateScheduled: model.DateScheduled,
+                                                        scheduledStartTime: model.DateScheduled,
                                                         runNow: model.RunNow,
                                                         apiConnection: apiConnection,
-                                                        scheduledWorkflowSecurityInfo: securityInfo,
-                                                        runningWorkflowCancellationToken: runningWorkflowCancellationToken);
+                                                        securityInfo: securityInfo,
+                                                        threadCancellationToken: runningWorkflowCancellationToken);
 
             logger.LogDebug("Starting workflow.");
 

@@ -1,0 +1,144 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace QuasaRia.Tests.WorkerService
+{
+    /// <summary>
+    /// The built WorkerService (025) started on a free localhost port, talking to the server stand-in.
+    /// </summary>
+    public class WorkerServiceTests : IAsyncLifetime
+    {
+        private const string Password = "Test-Passw0rd";
+        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "WorkerServiceTests-" + Guid.NewGuid().ToString("N"));
+        private WebApplication server;
+        private Process worker;
+        private HttpClient serverClient;
+        private HttpClient workerClient;
+        private string serverUrl;
+
+        public async Task InitializeAsync()
+        {
+            serverUrl = $"http://localhost:{FreePort()}";
+            server = QuasaRiaServer.Program.CreateApp(new[] { "--urls", serverUrl, "--QuasaRiaServer:DataFolder=" + dataFolder, "--QuasaRiaServer:AdminPassword=" + Password });
+            await server.StartAsync();
+            serverClient = new HttpClient { BaseAddress = new Uri(serverUrl + "/") };
+            var login = await Json(serverClient, HttpMethod.Post, "Api/Authentication/Login", new { Username = "Admin", Password, MachineName = "UNKNOWN" });
+            serverClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)login["TokenSet"]["AccessToken"]);
+
+            // tests/QuasaRia.Tests/bin/<Configuration>/net10.0 -> 025_QuasaRia/bin/<Configuration>/net10.0
+            var testBin = new DirectoryInfo(AppContext.BaseDirectory);
+            string workerBin = Path.Combine(testBin.Parent.Parent.Parent.Parent.Parent.FullName, "025_QuasaRia", "bin", testBin.Parent.Name, testBin.Name);
+            int port = FreePort();
+            worker = Process.Start(new ProcessStartInfo("dotnet", $"QuasaRia.WorkerService.dll /port={port}") { WorkingDirectory = workerBin, RedirectStandardOutput = true });
+            worker.OutputDataReceived += (s, e) => { };
+            worker.BeginOutputReadLine();
+            workerClient = new HttpClient { BaseAddress = new Uri($"http://localhost:{port}/") };
+            for (int i = 0; i < 120 && !await Answers("Api/Status/Health"); i++)
+            {
+                await Task.Delay(500);
+            }
+        }
+
+        public async Task DisposeAsync()
+        {
+            worker.Kill();
+            worker.WaitForExit();
+            await server.StopAsync();
+            Directory.Delete(dataFolder, true);
+        }
+
+        [Fact]
+        public async Task RefusesToRunAGenerateFileWorkflowWithoutALicenceAndPostsTheErrorToTheServer()
+        {
+            Assert.Empty((await Json(workerClient, HttpMethod.Get, "Api/Status/Health"))["queuedWorkflows"]);
+            var claims = await Json(serverClient, HttpMethod.Get, "Api/Authentication/MyClaims");
+            string runAs = (string)claims["Claims"].First(c => ((string)c["Key"]).EndsWith("nameidentifier"))["Value"];
+            string resultId = Guid.NewGuid().ToString();
+            string workflow = ("{'$type':'QuasaRia.Core.Scheduler.ScheduledWorkflow, QuasaRia.Core.Scheduler','name':'Files','runAs':'" + runAs + "','tasks':[{'$type':'QuasaRia.Core.Scheduler.Tasks.Files.GenerateFileTask, QuasaRia.Core.Scheduler','description':'Generate file','targetDirectory':'out','generatedFileName':'Sales'}]}").Replace('\'', '"');
+
+            Assert.Equal(HttpStatusCode.Accepted, (await Send(workerClient, HttpMethod.Post, "Api/Workflow/Start", Run(Guid.NewGuid(), resultId, workflow, DateTime.UtcNow, true))).StatusCode);
+
+            JToken result = null;
+            for (int i = 0; i < 60 && (result as JObject)?["DateFinished"]?.Type is null or JTokenType.Null; i++)
+            {
+                await Task.Delay(500);
+                result = await Json(serverClient, HttpMethod.Get, "Api/SchedulerService/WorkflowResult?id=" + resultId);
+            }
+
+            // The stand-in holds no licence key, so the run is refused before any task: Error, no task result, no file.
+            Assert.Equal(new[] { 2 }, result["StatusHistory"].Select(s => (int)s["Status"]));
+            Assert.Empty(result["Tasks"]);
+            Assert.False(Directory.Exists(Path.Combine(dataFolder, "files")));
+        }
+
+        [Fact]
+        public async Task CancelsAQueuedWorkflowAndRefusesOneWithoutId()
+        {
+            var workflowId = Guid.NewGuid();
+            var run = Run(workflowId, Guid.NewGuid().ToString(), "{}", DateTime.UtcNow.AddDays(1), false);
+            Assert.Equal(HttpStatusCode.Accepted, (await Send(workerClient, HttpMethod.Post, "Api/Workflow/Start", run)).StatusCode);
+            Assert.Equal(workflowId, (Guid)(await Json(workerClient, HttpMethod.Get, "Api/Status/Health"))["queuedWorkflows"].Single());
+
+            await Send(workerClient, HttpMethod.Post, "Api/Workflow/Cancel", new { ScheduledWorkflowId = workflowId });
+
+            Assert.Empty((await Json(workerClient, HttpMethod.Get, "Api/Status/Health"))["queuedWorkflows"]);
+            var unknown = await Send(workerClient, HttpMethod.Post, "Api/Workflow/Start", new { WorkflowResultId = Guid.NewGuid() });
+            Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
+        }
+
+        private object Run(Guid workflowId, string resultId, string workflow, DateTime dateScheduled, bool runNow)
+        {
+            string token = serverClient.DefaultRequestHeaders.Authorization.Parameter;
+            return new { ScheduledWorkflowId = workflowId, WorkflowResultId = resultId, DateScheduled = dateScheduled, RunNow = runNow, SchedulerService = "WorkerService", SerializedWorkflow = workflow, Credentials = new { QuasaRiaServerBaseUrl = serverUrl, AccessToken = token } };
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private async Task<bool> Answers(string path)
+        {
+            try
+            {
+                return (await workerClient.GetAsync(path)).IsSuccessStatusCode;
+            }
+            catch (HttpRequestException)
+            {
+                return false;
+            }
+        }
+
+        private static async Task<HttpResponseMessage> Send(HttpClient client, HttpMethod method, string path, object body = null)
+        {
+            var request = new HttpRequestMessage(method, path);
+            if (body != null)
+            {
+                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            }
+
+            return await client.SendAsync(request);
+        }
+
+        private static async Task<JToken> Json(HttpClient client, HttpMethod method, string path, object body = null)
+        {
+            return JToken.Parse(await (await Send(client, method, path, body)).Content.ReadAsStringAsync());
+        }
+    }
+}
