@@ -7,6 +7,7 @@ using QuasaRia.Core.Licencing;
 using QuasaRia.Core.Repository;
 using QuasaRia.Core.Repository.Providers.Security;
 using QuasaRia.Core.Repository.UserGroups;
+using SystemSettings = QuasaRia.Core.Repository.SystemSettings;
 using Microsoft.Extensions.Logging;
 using Standard.Licensing;
 using Standard.Licensing.Validation;
@@ -25,7 +26,11 @@ namespace QuasaRia.Core.Helpers.Licencing
         /// Built with nameof, this gives "QuasaRia.Core.Repository.SystemSettings.LicenceKey".
         /// Renaming any of those namespaces or types changes the value.
         /// </summary>
+<<<<<<< HEAD
         public static string LicenceKeyType = $"{nameof(QuasaRia)}.{nameof(QuasaRia.Core)}.{nameof(QuasaRia.Core.Repository)}.{nameof(Core.Repository.SystemSettings)}.{nameof(Core.Repository.SystemSettings.LicenceKey)}";
+=======
+        public static string LicenceKeyType = $"{nameof(QuasaRia)}.{nameof(QuasaRia.Core)}.{nameof(QuasaRia.Core.Repository)}.{nameof(QuasaRia.Core.Repository.SystemSettings)}.{nameof(QuasaRia.Core.Repository.SystemSettings.LicenceKey)}";
+>>>>>>> main
 
         #endregion
 

@@ -11,7 +11,6 @@ using QuasaRia.Core.Olap.Reports.Formatting.Rows.Conditionals;
 using QuasaRia.Core.Olap.Reports.Formatting.Rows.Hierarchies;
 using QuasaRia.Core.Olap.Reports.Formatting.Rows.Subtotals;
 using QuasaRia.Core.Olap.Reports.Formatting.Title;
-using QuasaRia.Core.Olap.Reports.Rows.Templates;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Reports.Olap.Columns;
 using QuasaRia.UI.WPF.ViewModels.Formatting.Cells;
@@ -125,7 +124,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting
                 // Attribute columns keep string; other matched columns take the source type of the
                 // first Dimension in the tuple. If the tuple holds no Dimension, FirstOrDefault
                 // gives null and the property read throws.
-                if (columnDef != null && columnDef.ColumnType != ColumnType.Attribute)
+                if (columnDef != null && columnDef.ColumnType != ColumnType.AttributeDimension)
                 {
                     dataType = format
                         .PlacementTuple

@@ -3,20 +3,14 @@ using QuasaRia.Core.IoC;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Reports.Formatting;
 using QuasaRia.Core.Olap.Reports.Formatting.Columns;
-using QuasaRia.Core.Olap.Reports.Formatting.ConditionsOverriding.DefaultOverrides.Columns;
 using QuasaRia.Core.Olap.Reports.Formatting.Conditionals;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats;
+using DataFormat = QuasaRia.Core.Olap.Reports.Formatting.DataFormats.DataFormat;
 using QuasaRia.Core.Olap.Reports.Formatting.Defaults;
-using QuasaRia.Core.Olap.Reports.GridStyles;
-using QuasaRia.SharedClientServices.IoC;
 using QuasaRia.UI.WPF.Dialogs;
-using QuasaRia.UI.WPF.Graphics;
 using QuasaRia.UI.WPF.ViewModels.Formatting.Columns;
-using QuasaRia.UI.WPF.ViewModels.Formatting.Conditionals;
 using QuasaRia.UI.WPF.ViewModels.Formatting.ConditionalFormatting;
-using QuasaRia.UI.WPF.ViewModels.Formatting.Core;
 using QuasaRia.UI.WPF.ViewModels.Formatting.DataFormats;
-using QuasaRia.UI.WPF.ViewModels.Formatting.GridStyles;
 using QuasaRia.UI.WPF.Views.Formatting;
 using System;
 using System.Collections.Generic;
@@ -109,7 +103,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Defaults
         {
             this.defaultColumnFormat = defaultFormat;
             // A stored width means fixed; null means auto-fit.
-            this.columnWidthSetting = defaultColumnFormat.ColumnWidth.HasValue ? ColumnWidthSetting.FixedWidth : ColumnWidthSetting.AutoFitOnDisplay;
+            this.columnWidthSetting = defaultColumnFormat.ColumnWidth.HasValue ? ColumnWidthSetting.FixedWidth : ColumnWidthSetting.Auto;
             // Overrides are offered only when the format allows at least one selection mode.
             this.AllowsConditionalOverrides = defaultColumnFormat.AllowedSelectionModes.Any();
 
@@ -131,7 +125,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Defaults
         /// </summary>
         public static void SaveColumnWidth(IHasColumnWidth columnFormat, ColumnWidthSetting currentSetting)
         {
-            if (currentSetting == ColumnWidthSetting.AutoFitOnDisplay)
+            if (currentSetting == ColumnWidthSetting.Auto)
             {
                 columnFormat.ColumnWidth = null;
             }

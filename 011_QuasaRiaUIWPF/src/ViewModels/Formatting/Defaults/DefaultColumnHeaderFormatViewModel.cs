@@ -2,16 +2,11 @@ using QuasaRia.Core.IoC;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Reports.Formatting;
 using QuasaRia.Core.Olap.Reports.Formatting.Defaults;
-using QuasaRia.Core.Olap.Reports.Formatting.GridStyles;
-using QuasaRia.Core.Olap.Reports.GridStyles;
 using QuasaRia.UI.WPF.Dialogs;
 using QuasaRia.UI.WPF.ViewModels.Formatting.Columns;
-using QuasaRia.UI.WPF.ViewModels.Formatting.Conditionals;
 using QuasaRia.UI.WPF.ViewModels.Formatting.ConditionalFormatting;
-using QuasaRia.UI.WPF.ViewModels.Formatting.Core;
 using QuasaRia.UI.WPF.ViewModels.Formatting.DataFormats;
 using QuasaRia.UI.WPF.ViewModels.Formatting.Defaults;
-using QuasaRia.UI.WPF.ViewModels.Formatting.GridStyles;
 using QuasaRia.UI.WPF.Views.Formatting;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,6 +15,7 @@ using System.Windows;
 using static QuasaRia.Core.Contracts.Contract;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats;
+using DataFormat = QuasaRia.Core.Olap.Reports.Formatting.DataFormats.DataFormat;
 
 namespace QuasaRia.UI.WPF.ViewModels.Formatting.Defaults
 {

@@ -3,19 +3,13 @@ using QuasaRia.Core.IoC;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Reports.Formatting;
 using QuasaRia.Core.Olap.Reports.Formatting.Columns;
-using QuasaRia.Core.Olap.Reports.Formatting.ConditionsOverriding.DefaultOverrides.Rows;
 using QuasaRia.Core.Olap.Reports.Formatting.Conditionals;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats;
 using QuasaRia.Core.Olap.Reports.Formatting.Defaults;
-using QuasaRia.Core.Olap.Reports.GridStyles;
 using QuasaRia.UI.WPF.Dialogs;
-using QuasaRia.UI.WPF.Graphics;
 using QuasaRia.UI.WPF.ViewModels.Formatting.Columns;
-using QuasaRia.UI.WPF.ViewModels.Formatting.Conditionals;
 using QuasaRia.UI.WPF.ViewModels.Formatting.ConditionalFormatting;
-using QuasaRia.UI.WPF.ViewModels.Formatting.Core;
 using QuasaRia.UI.WPF.ViewModels.Formatting.DataFormats;
-using QuasaRia.UI.WPF.ViewModels.Formatting.GridStyles;
 using QuasaRia.UI.WPF.Views.Formatting;
 using System.Windows;
 
@@ -96,7 +90,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Defaults
         {
             this.defaultRowFormat = defaultFormat;
             // A stored height means fixed, null means auto-fit.
-            this.rowHeightSetting = defaultRowFormat.RowHeight.HasValue ? RowHeightSetting.FixedHeight : RowHeightSetting.AutoFitOnDisplay;
+            this.rowHeightSetting = defaultRowFormat.RowHeight.HasValue ? RowHeightSetting.FixedHeight : RowHeightSetting.Auto;
         }
 
         public override void Save()
@@ -110,7 +104,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Defaults
         /// </summary>
         public static void SaveRowHeight(IHasRowHeight rowFormat, RowHeightSetting currentRowHeightSetting)
         {
-            if (currentRowHeightSetting == RowHeightSetting.AutoFitOnDisplay)
+            if (currentRowHeightSetting == RowHeightSetting.Auto)
             {
                 rowFormat.RowHeight = null;
             }
