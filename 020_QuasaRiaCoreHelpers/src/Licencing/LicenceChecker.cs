@@ -26,11 +26,7 @@ namespace QuasaRia.Core.Helpers.Licencing
         /// Built with nameof, this gives "QuasaRia.Core.Repository.SystemSettings.LicenceKey".
         /// Renaming any of those namespaces or types changes the value.
         /// </summary>
-<<<<<<< HEAD
-        public static string LicenceKeyType = $"{nameof(QuasaRia)}.{nameof(QuasaRia.Core)}.{nameof(QuasaRia.Core.Repository)}.{nameof(Core.Repository.SystemSettings)}.{nameof(Core.Repository.SystemSettings.LicenceKey)}";
-=======
         public static string LicenceKeyType = $"{nameof(QuasaRia)}.{nameof(QuasaRia.Core)}.{nameof(QuasaRia.Core.Repository)}.{nameof(QuasaRia.Core.Repository.SystemSettings)}.{nameof(QuasaRia.Core.Repository.SystemSettings.LicenceKey)}";
->>>>>>> main
 
         #endregion
 
