@@ -1,6 +1,6 @@
 using Microsoft.Office.Interop.Excel;
 
-namespace QuasaRia.Excel.AddIn.EventArgs
+namespace QuasaRia.Excel.AddIn
 {
     /// <summary>
     /// Carries the range that became selected so subscribers need no COM calls of their own.

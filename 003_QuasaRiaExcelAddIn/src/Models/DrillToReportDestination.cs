@@ -2,6 +2,7 @@ namespace QuasaRia.Excel.AddIn.Models
 {
     /// <summary>
     /// Defines where reports should be opened when drilled into.
+    /// Picks where a drill-down report is written: a new workbook or a new sheet.
     /// </summary>
     public enum DrillToReportDestination
     {
@@ -10,5 +11,6 @@ namespace QuasaRia.Excel.AddIn.Models
         /// </summary>
         CurrentWorkbook = 1,
         NewWorkbook = 2,
+        NewWorksheet
     }
 }

@@ -21,6 +21,7 @@ using QuasaRia.Core.Olap.Reports.DrillThroughs.Urls;
 using QuasaRia.Core.Olap.Reports.EventArgs;
 using QuasaRia.Core.Reports;
 using QuasaRia.Core.Reports.Olap.Results;
+using QuasaRia.Core.Security.ClaimTypes;
 using QuasaRia.Core.Web;
 using QuasaRia.Excel.AddIn.Dialogs;
 using QuasaRia.Excel.AddIn.Helpers;
@@ -52,7 +53,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Tools;
-using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using Serilog;
 using VSTOContrib.Core.Extensions;
 using Application = Microsoft.Office.Interop.Excel.Application;
@@ -79,6 +79,52 @@ namespace QuasaRia.Excel.AddIn.ViewModels
         private bool disposed;
 
         #endregion
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ExcelAddInViewModel"/> class: wraps the add-in's
+        /// Excel application, builds the commands the ribbon calls and subscribes to Excel's workbook
+        /// and sheet events and to the add-in's shutdown.
+        /// </summary>
+        /// <param name="addIn">The add-in, holding the Excel application.</param>
+        public ExcelAddInViewModel(ThisAddIn addIn)
+        {
+            excelApplication = addIn.Application.WithComCleanup();
+            openWorkbooks = new List<ExcelWorkbookViewModel>();
+            reportsToBeRendered = new ConcurrentQueue<ExcelReportViewModel>();
+            licenseHelper = new LicenseHelper((msg, isWarning) =>
+                IocContainer.Instance.Get<UIFactory>().ShowMessageBox(msg, "QuasaRia Licence", MessageBoxButton.OK, isWarning ? MessageBoxImage.Warning : MessageBoxImage.Error));
+
+            // The ribbon is usable before anyone logs in, so the commands are unsecured; the
+            // actions themselves initialise, log in and enforce the licence.
+            string unsecured = new ClaimTypes().Unsecured;
+            OpenReportCommand = new RelayCommand("Open a report", unsecured, OnOpenReport);
+            CloseReportCommand = new RelayCommand("Close the current report", unsecured, OnCloseReport, p => HasActiveReport);
+            MoveReportCommand = new RelayCommand("Move the current report", unsecured, OnMoveReport, p => HasActiveReport);
+            RunReportCommand = new RelayCommand("Run current report", unsecured, OnRunReport, p => CanRunReport);
+            RunAllReportsCommand = new RelayCommand("Run reports on all worksheets", unsecured, OnRunAllReports, p => ActiveWorkbook != null);
+            AboutCommand = new RelayCommand("About QuasaRia", unsecured, OnShowAboutDialog);
+            LoginCommand = new RelayCommand("Log in", unsecured, OnLogin);
+            ChangePasswordCommand = new RelayCommand("Change password", unsecured, p => ShowChangePasswordDialog(), p => IsLoggedIn);
+            WorkbookOptionsCommand = new RelayCommand("Workbook options", unsecured, OnEditWorkbookOptions);
+            AddInOptionsCommand = new RelayCommand("Add-in options", unsecured, OnEditAddInOptions);
+            ShowAutoSaveViewCommand = new RelayCommand("Auto save", unsecured, p => ShowAutoSaveView(), p => IsLoggedIn);
+            EditLinkedFiltersCommand = new RelayCommand("Linked filters", unsecured, OnEditLinkedFilters, p => ActiveWorkbook != null);
+            SubmitPlanningValuesCommand = new RelayCommand("Submit planning values", unsecured, OnSubmitPlanningValues, p => IsPlanningConfigured && HasActiveReport);
+            PreviewPlanningSubmissionsCommand = new RelayCommand("Preview planning submissions", unsecured, OnPreviewPlanningSubmissions, p => IsPlanningConfigured && HasActiveReport);
+            DrillThroughCommand = new RelayCommand("Drill through", unsecured, OnExecuteDrillThrough, p => HasActiveReport);
+
+            Application application = excelApplication.Resource;
+            application.WorkbookOpen += OnWorkbookOpen;
+            application.WorkbookActivate += OnWorkbookActivate;
+            application.WorkbookDeactivate += OnWorkbookDeactivate;
+            application.WorkbookBeforeSave += OnWorkbookBeforeSave;
+            application.WorkbookAfterSave += OnWorkbookAfterSave;
+            application.WorkbookBeforeClose += OnWorkbookBeforeClose;
+            application.WorkbookNewSheet += OnNewWorksheet;
+            application.SheetActivate += OnWorksheetActivate;
+            application.SheetSelectionChange += OnWorksheetSelectionChange;
+            addIn.Shutdown += Shutdown;
+        }
 
         #region Properties
 
@@ -686,7 +732,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
                         {
                             // Hide all open task panes which don't belong to the active report.
                             // This is because sometimes nothing else will hide them (e.g. clicking into a different workbook).
-                            if (activeReport?.ExcelCustomTaskPane != taskPane)
+                            if (activeReport?.ExcelCustomTaskPane?.Resource != taskPane)
                             {
                                 taskPane.Visible = false;
                             }

@@ -10,7 +10,6 @@ using QuasaRia.Core.Olap.Elements;
 using QuasaRia.Core.Olap.Elements.Hierarchies;
 using QuasaRia.Core.Olap.Elements.Members.Calculations;
 using QuasaRia.Core.Olap.Elements.Tuples;
-using QuasaRia.Core.Olap.Eventing;
 using QuasaRia.Core.Olap.Planning;
 using QuasaRia.Core.Olap.Reports;
 using QuasaRia.Core.Olap.Reports.EventArgs;
@@ -23,7 +22,6 @@ using QuasaRia.Core.Reports;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Reports.Olap.Plugins;
 using QuasaRia.Core.Reports.Olap.Results;
-using QuasaRia.Core.Reports.Olap.Results.Cells;
 using QuasaRia.Core.Reports.ReportProgress;
 using QuasaRia.Core.Security.ClaimTypes;
 using QuasaRia.Core.Security.ClaimTypes.ReportDesign.Variables;
@@ -91,6 +89,8 @@ namespace QuasaRia.Excel.AddIn.ViewModels
 		public ComObjectWrapper<Worksheet> Worksheet { get; private set; }
 
 		public ComObjectWrapper<Workbook> Workbook { get; private set; }
+
+		public ComObjectWrapper<CustomTaskPane> ExcelCustomTaskPane { get; private set; }
 
 		public ExcelWorkbookViewModel WorkbookViewModel { get; set; }
 

@@ -1,13 +1,11 @@
 using QuasaRia.Core;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.IoC;
-using QuasaRia.Core.Objects;
 using QuasaRia.Core.Security.ClaimTypes;
 using QuasaRia.UI.WPF;
 using QuasaRia.UI.WPF.Dialogs;
 using QuasaRia.UI.WPF.Helpers.Commands;
 using QuasaRia.UI.WPF.Helpers.Excel;
-using QuasaRia.UI.WPF.Helpers.Interfaces;
 using QuasaRia.UI.WPF.ViewModels;
 using QuasaRia.UI.WPF.ViewModels.Messages;
 using QuasaRia.UI.WPF.ViewModels.Passwords;

@@ -1,12 +1,9 @@
-using QuasaRia.Core.DataTableExtensions;
 using QuasaRia.Core.Extensions;
-using QuasaRia.Core.JsonHelpers;
 using QuasaRia.Core.Olap.Elements.Dimensions.Variables;
 using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Members.Calculations;
 using QuasaRia.Core.Olap.Elements.Tuples;
 using QuasaRia.Core.Olap.Planning;
-using QuasaRia.Core.Olap.Reports.Options;
 using QuasaRia.Core.Olap.Reports.Results;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.UI.WPF.ViewModels;
