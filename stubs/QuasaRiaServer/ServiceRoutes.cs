@@ -30,10 +30,11 @@ namespace QuasaRiaServer
                 ["AppInsightsConnString"] = null, ["ClientCanOfferUpdates"] = false
             }));
             app.On(store, "GET", "Api/Command/PingAuthorized", c => Results.Ok());
+            app.On(store, "GET", "Api/Chatbot/Available", c => Json.Ok(settings.GetValue("ChatbotAvailable", false)));
 
-            // Licencing: this stand-in holds no licence, so it answers as a licence server that
-            // has none to give: no keys, no feature, no device seat.
-            app.On(store, "GET", "Api/Command/Licencing", c => Json.Ok(new JObject { ["LicenceKeys"] = new JArray(), ["TimeNow"] = DateTime.UtcNow, ["SecureDate"] = true }));
+            // Licencing: the server hands out the licence keys an administrator set (LicenceKeys:n);
+            // no key passes the clients' check, so: no feature, no device seat.
+            app.On(store, "GET", "Api/Command/Licencing", c => Json.Ok(new JObject { ["LicenceKeys"] = new JArray(settings.GetSection("LicenceKeys").GetChildren().Select(k => k.Value)), ["TimeNow"] = DateTime.UtcNow, ["SecureDate"] = true }));
             app.On(store, "GET", "Api/Command/LicencedFeature/{userId}/{code}", c => Json.Ok(false));
             app.On(store, "GET", "Api/Authentication/DeviceCheck", c => Json.Fail($"No QuasaRia licence is available for device '{c.Q("deviceName")}'."));
             app.On(store, "POST", "Api/Authentication/ReleaseLicence", c => Results.Ok());
@@ -58,7 +59,6 @@ namespace QuasaRiaServer
                 ((JArray)r["StatusHistory"]).Add(new JObject { ["Status"] = r["Status"], ["Date"] = DateTime.UtcNow, ["By"] = c.UserName });
             }));
             app.On(store, "POST", "Api/SchedulerService/CreateWorkflowTaskResult", c => Workflow(store, c, c.B("ScheduledWorkflowResultId"), r => ((JArray)r["Tasks"]).Add(c.Body)));
-            app.On(store, "GET", "Api/SchedulerService/WorkflowResult", c => Json.Ok(store.Map("workflowresults")[c.Q("id") ?? ""]));
 
             app.On(store, "POST", "Api/SaveFile/SaveFileToDisk", c => SaveFile(store, c, settings));
 
