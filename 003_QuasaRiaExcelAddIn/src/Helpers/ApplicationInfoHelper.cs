@@ -25,13 +25,12 @@ namespace QuasaRia.Excel.AddIn.Helpers
 		}
 
 		/// <summary>
-		/// Claims this add-in grants itself. Some use the literal "Granted" and others
-		/// PermissionType.Granted.ToString(); each claim keeps its own form.
+		/// Claims this add-in grants itself, each with the value "Granted" that the claim sets use.
 		/// </summary>
 		private static ClaimSet ApplicationClaims()
 		{
 			const string granted = "Granted";
-			string permissionTypeGranted = PermissionType.Granted.ToString();
+			string permissionTypeGranted = granted;
 
 			var claimSet = new ClaimSet();
 

@@ -57,7 +57,7 @@ namespace QuasaRia.Excel.AddIn.Helpers
         /// </summary>
         public static void Save()
         {
-            QuasaRia.UI.WPF.Settings.Default.Save();
+            QuasaRia.UI.WPF.Properties.Settings.Default.Save();
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace QuasaRia.Excel.AddIn.Helpers
         private static T GetEnumSetting<T>(string settingName, T defaultValue) where T : struct
         {
             T setting = defaultValue;
-            string settingValue = QuasaRia.UI.WPF.Settings.Default[settingName] as string;
+            string settingValue = QuasaRia.UI.WPF.Properties.Settings.Default[settingName] as string;
             if (string.IsNullOrEmpty(settingValue) || !Enum.TryParse(settingValue, out setting))
             {
                 setting = defaultValue;
@@ -77,7 +77,7 @@ namespace QuasaRia.Excel.AddIn.Helpers
         private static void SetEnumSetting<T>(string settingName, T value) where T : struct
         {
             // Stored as the enum name, for example "Right", so the member names must stay stable.
-            QuasaRia.UI.WPF.Settings.Default[settingName] = Enum.GetName(typeof(T), value);
+            QuasaRia.UI.WPF.Properties.Settings.Default[settingName] = Enum.GetName(typeof(T), value);
         }
     }
 }
