@@ -74,7 +74,8 @@ namespace QuasaRia.Tests.WorkerService
             for (int i = 0; i < 60 && (result as JObject)?["DateFinished"]?.Type is null or JTokenType.Null; i++)
             {
                 await Task.Delay(500);
-                result = await Json(serverClient, HttpMethod.Get, "Api/SchedulerService/WorkflowResult?id=" + resultId);
+                string stored = Path.Combine(dataFolder, "workflowresults.json");
+                result = File.Exists(stored) ? JObject.Parse(File.ReadAllText(stored))[resultId] : null;
             }
 
             // The stand-in holds no licence key, so the run is refused before any task: Error, no task result, no file.
