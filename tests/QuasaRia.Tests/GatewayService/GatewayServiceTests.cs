@@ -7,6 +7,9 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using QuasaRia.Core.Applications;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway.Models;
+using QuasaRia.Core.Gateway;
+using QuasaRia.Core.Gateway.Helpers;
 using QuasaRia.Core.Helpers;
 using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json.Linq;
@@ -55,9 +58,7 @@ namespace QuasaRia.Tests.GatewayService
             Assert.Contains("not been configured", (string)JObject.Parse(await client.GetStringAsync("Status"))["errorMessage"]);
             Assert.Contains("not been configured", await client.GetStringAsync(""));
 
-            var payload = SignedPayloadHelper.CreateSignedPayloadAndSerializeToJson(new { Name = "Test Gateway", ServerAddress = serverUrl, LogLevel = "Information" }, QuasaRiaApplication.QuasaRiaServer);
-            var set = await client.PostAsync("Configuration/Set", new StringContent(payload, Encoding.UTF8, "application/json"));
-            Assert.Equal(HttpStatusCode.OK, set.StatusCode);
+            await Configure();
 
             var page = await client.GetStringAsync("Home");
             Assert.Contains("Test Gateway", page);
@@ -66,6 +67,25 @@ namespace QuasaRia.Tests.GatewayService
             var status = JObject.Parse(await client.GetStringAsync("Status"));
             Assert.Equal("Test Gateway", (string)status["serviceName"]);
             Assert.True(File.Exists(Path.Combine(folder, "GatewayServiceConfig.fcl")));
+        }
+
+        [Fact]
+        public async Task GatewayClientPingsAndChecksHealth()
+        {
+            var gatewayClient = new GatewayServiceApiClient(null);
+            gatewayClient.SetGatewayBaseUrl(client.BaseAddress.ToString());
+            Assert.True(await gatewayClient.Ping());
+            Assert.Contains("not been configured", (await gatewayClient.HealthCheck()).ErrorMessage);
+
+            await Configure();
+            Assert.True(await gatewayClient.Ping());
+            var health = await HealthCheckHelper.PerformHealthCheck(new GatewayServiceConfiguration { Name = "Gateway", GatewayServiceAddressUrl = client.BaseAddress.ToString() });
+            Assert.True(health.ServiceOk);
+            Assert.Equal("Test Gateway", health.ServiceName);
+
+            var down = await HealthCheckHelper.PerformHealthCheck(new GatewayServiceConfiguration { Name = "Down", GatewayServiceAddressUrl = $"http://localhost:{FreePort()}" });
+            Assert.False(down.ServiceOk);
+            Assert.Equal("Down", down.ServiceName);
         }
 
         [Fact]
@@ -81,6 +101,13 @@ namespace QuasaRia.Tests.GatewayService
             using var badPort = Start("/port=abc");
             Assert.True(badPort.WaitForExit(60000));
             Assert.NotEqual(0, badPort.ExitCode);
+        }
+
+        private async Task Configure()
+        {
+            var payload = SignedPayloadHelper.CreateSignedPayloadAndSerializeToJson(new { Name = "Test Gateway", ServerAddress = serverUrl, LogLevel = "Information" }, QuasaRiaApplication.QuasaRiaServer);
+            var set = await client.PostAsync("Configuration/Set", new StringContent(payload, Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.OK, set.StatusCode);
         }
 
         private static int FreePort()
