@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
+using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json.Linq;
+using QuasaRia.Core.Applications;
+using QuasaRia.SharedClientServices.SSO;
 
 namespace QuasaRiaServer
 {
@@ -25,8 +29,11 @@ namespace QuasaRiaServer
         private static readonly HashSet<string> Anonymous = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
             "/Api/Authentication/Login", "/Api/Authentication/LoginWithRefreshToken", "/Api/Command/ServerInfo", "/Api/GatewayService/Ping",
-            "/Api/Authentication/LoginWindowsAuthentication", "/Api/Authentication/LoginWithPritenexRefreshToken", "/Api/SingleSignOn/SignInChallengeResponse"
+            "/Api/Authentication/LoginWindowsAuthentication", "/Api/Authentication/LoginWithPritenexRefreshToken", "/Api/SingleSignOn/SignInChallengeResponse", "/SingleSignOn/SignIn"
         };
+
+        // Challenges handed out by the single sign-on page, each good once for a few minutes.
+        private readonly Dictionary<string, (Guid UserId, QuasaRiaApplication Application, DateTime Expires)> challenges = new();
 
         private readonly JsonStore store;
         private readonly Repository repo;
@@ -120,22 +127,8 @@ namespace QuasaRiaServer
             app.On(store, "POST", "Api/Authentication/Login", c =>
             {
                 // "Invalid Credentials" is the text the clients look for (ClientSignInService).
-                JObject user = Users.OfType<JObject>().FirstOrDefault(u => string.Equals((string)u["Username"], c.B("Username"), StringComparison.OrdinalIgnoreCase));
-                if (user == null || !PasswordMatches(user, c.B("Password")))
-                {
-                    return Json.Fail("Invalid Credentials");
-                }
-
-                return Json.Ok(new JObject
-                {
-                    ["MustChangePasswordOnNextLogin"] = user["MustChangePasswordOnNextLogin"],
-                    ["IdleTimeMinutes"] = settings.GetValue("IdleTimeMinutes", 60),
-                    ["TokenSet"] = new JObject
-                    {
-                        ["AccessToken"] = NewToken(user, "access"), ["RefreshToken"] = NewToken(user, "refresh"),
-                        ["AccessTokenValidForSeconds"] = AccessSeconds
-                    }
-                });
+                JObject user = UserWithPassword(c.B("Username"), c.B("Password"));
+                return user == null ? Json.Fail("Invalid Credentials") : Json.Ok(LoginResult(user));
             });
 
             // Trades a refresh token (a JSON string body, or an object with RefreshToken) for a new
@@ -152,9 +145,9 @@ namespace QuasaRiaServer
                 return Json.Ok(new JObject { ["AccessToken"] = NewToken(user, "access"), ["AccessTokenValidForSeconds"] = AccessSeconds });
             });
 
-            // Windows, Pritenex token and single sign-on logins need identity providers this
-            // stand-in does not have: it refuses them as a server without them set up does.
-            foreach (string path in new[] { "Api/Authentication/LoginWindowsAuthentication", "Api/Authentication/LoginWithPritenexRefreshToken", "Api/SingleSignOn/SignInChallengeResponse" })
+            // Windows and Pritenex token logins need identity providers this stand-in does not
+            // have: it refuses them as a server without them set up does.
+            foreach (string path in new[] { "Api/Authentication/LoginWindowsAuthentication", "Api/Authentication/LoginWithPritenexRefreshToken" })
             {
                 app.On(store, "POST", path, c => Json.Fail("This sign-in method is not set up on this server."));
             }
@@ -196,6 +189,84 @@ namespace QuasaRiaServer
             });
 
             app.On(store, "GET", "Api/Authentication/PasswordPolicy", c => Json.Ok(Policy()));
+        }
+
+        /// <summary>
+        /// Single sign-on as the clients start it (ClientNavigationHelper): a sign-in form at
+        /// SingleSignOn/SignIn; the right password sends the browser back to the client's callback
+        /// with a challenge, which the client answers (ChallengeResponseHelper) for its token set.
+        /// </summary>
+        public void MapSingleSignOn(IEndpointRouteBuilder app)
+        {
+            app.MapMethods("SingleSignOn/SignIn", new[] { "GET", "POST" }, async (HttpContext context) =>
+            {
+                string callback = context.Request.Query["callback"], deviceName = context.Request.Query["deviceName"];
+                if (!Enum.TryParse(context.Request.Query["applicationCode"], out QuasaRiaApplication application) || callback == null
+                    || context.Request.Query["hash"] != QueryParameterHasher.ComputeHash(application, callback, deviceName))
+                {
+                    return Results.BadRequest("The sign-in request is not valid.");
+                }
+
+                string username = null, message = null;
+                if (HttpMethods.IsPost(context.Request.Method))
+                {
+                    IFormCollection form = await context.Request.ReadFormAsync();
+                    username = form["Username"];
+                    lock (store.Sync)
+                    {
+                        JObject user = UserWithPassword(username, form["Password"]);
+                        if (user != null)
+                        {
+                            string challenge = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
+                            challenges[challenge] = ((Guid)user["Id"], application, DateTime.UtcNow.AddMinutes(5));
+                            return Results.Redirect(QueryHelpers.AddQueryString(callback, "challenge", challenge));
+                        }
+                    }
+
+                    message = "<p>Username or Password incorrect.</p>";
+                }
+
+                return Results.Content("<!DOCTYPE html><html><head><title>QuasaRia Server | Sign in</title></head><body><form method=\"post\">" + message
+                    + $"<input name=\"Username\" value=\"{WebUtility.HtmlEncode(username)}\"> <input name=\"Password\" type=\"password\"> <button>Sign In</button></form></body></html>", "text/html");
+            });
+
+            // The body is the client's response to one challenge handed out above (a JSON string).
+            app.On(store, "POST", "Api/SingleSignOn/SignInChallengeResponse", c =>
+            {
+                string response = c.Body?.Type == JTokenType.String ? (string)c.Body : null;
+                string challenge = challenges.Keys.FirstOrDefault(k => ChallengeResponseHelper.ComputeResponse(challenges[k].Application, k) == response);
+                JObject user = null;
+                if (challenge != null && challenges[challenge].Expires > DateTime.UtcNow)
+                {
+                    user = Users.OfType<JObject>().FirstOrDefault(u => (Guid)u["Id"] == challenges[challenge].UserId);
+                }
+
+                challenges.Remove(challenge ?? "");
+                return user == null ? Json.Fail("The challenge response is not valid.") : Json.Ok(LoginResult(user));
+            });
+        }
+
+        private JObject UserWithPassword(string username, string password)
+        {
+            JObject user = Users.OfType<JObject>().FirstOrDefault(u => string.Equals((string)u["Username"], username, StringComparison.OrdinalIgnoreCase));
+            return user != null && PasswordMatches(user, password) ? user : null;
+        }
+
+        /// <summary>
+        /// LoginResultModel with a new token set for the user.
+        /// </summary>
+        private JObject LoginResult(JObject user)
+        {
+            return new JObject
+            {
+                ["MustChangePasswordOnNextLogin"] = user["MustChangePasswordOnNextLogin"],
+                ["IdleTimeMinutes"] = settings.GetValue("IdleTimeMinutes", 60),
+                ["TokenSet"] = new JObject
+                {
+                    ["AccessToken"] = NewToken(user, "access"), ["RefreshToken"] = NewToken(user, "refresh"),
+                    ["AccessTokenValidForSeconds"] = AccessSeconds
+                }
+            };
         }
 
         private int AccessSeconds => settings.GetValue("AccessTokenMinutes", 60) * 60;

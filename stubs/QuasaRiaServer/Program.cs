@@ -2,8 +2,8 @@
 // *Api classes (and through them 011, 013, 018, 021, 024 and 025) call. The real server is not in
 // this tree. This one serves those paths with the shapes 007 and 014 send and read, doing the
 // work itself: it stores what clients save (plain JSON files in the data folder) and returns it,
-// logs in the users it holds, and answers licencing as a licence server without licences does:
-// always refused.
+// logs in the users it holds (also by single sign-on, through its SingleSignOn/SignIn form), and
+// answers licencing as a licence server without licences does: always refused.
 //
 // Start: dotnet run --project stubs/QuasaRiaServer -- --urls http://127.0.0.1:5101
 // Settings (section QuasaRiaServer, from appsettings.json, environment or --QuasaRiaServer:Name=value):
@@ -39,6 +39,7 @@ namespace QuasaRiaServer
             WebApplication app = builder.Build();
             auth.UseBearerTokens(app);
             auth.MapAuthentication(app);
+            auth.MapSingleSignOn(app);
             app.MapRepository(store, repository);
             app.MapServices(store, repository, settings);
             return app;

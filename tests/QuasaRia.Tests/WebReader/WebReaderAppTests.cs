@@ -1,25 +1,35 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using PuppeteerSharp;
 using Xunit;
 
 namespace QuasaRia.Tests.WebReader
 {
     /// <summary>
     /// The web reader program (013) started as the README says, on a free localhost port, answering
-    /// through its real pipeline with the pages its Blazor router renders before the circuit starts.
+    /// through its real pipeline with the pages its Blazor router renders before the circuit starts,
+    /// and with the server stand-in (in-process) as its one repository server for the sign-in.
     /// </summary>
     public class WebReaderAppTests : IAsyncLifetime
     {
+        private const string Password = "Test-Passw0rd";
+        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "WebReaderAppTests-" + Guid.NewGuid().ToString("N"));
+        private WebApplication server;
         private Process app;
         private HttpClient client;
 
         public async Task InitializeAsync()
         {
+            server = QuasaRiaServer.Program.CreateApp(new[] { "--urls", "http://127.0.0.1:0", "--QuasaRiaServer:DataFolder=" + dataFolder, "--QuasaRiaServer:AdminPassword=" + Password });
+            await server.StartAsync();
+
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -36,6 +46,8 @@ namespace QuasaRia.Tests.WebReader
             var start = new ProcessStartInfo("dotnet") { WorkingDirectory = project, RedirectStandardOutput = true, RedirectStandardError = true };
             start.ArgumentList.Add(Path.Combine(project, "bin", configuration, "net10.0", "QuasaRia.WebReader.WebApp.dll"));
             start.ArgumentList.Add($"--urls=http://127.0.0.1:{port}");
+            start.ArgumentList.Add("--ValidRepositories:Urls:0=" + server.Urls.First());
+            start.ArgumentList.Add("--SuggestedRepositories:Urls:0=" + server.Urls.First());
             app = Process.Start(start);
             app.OutputDataReceived += (_, _) => { };
             app.ErrorDataReceived += (_, _) => { };
@@ -57,12 +69,13 @@ namespace QuasaRia.Tests.WebReader
             }
         }
 
-        public Task DisposeAsync()
+        public async Task DisposeAsync()
         {
             client.Dispose();
             app.Kill(true);
             app.WaitForExit();
-            return Task.CompletedTask;
+            await server.StopAsync();
+            Directory.Delete(dataFolder, true);
         }
 
         [Fact]
@@ -83,6 +96,35 @@ namespace QuasaRia.Tests.WebReader
         {
             Assert.Contains("<title>QuasaRia Reader | Choose your Server</title>", await client.GetStringAsync(""));
             Assert.Contains("Sorry, there's nothing at this address.", await client.GetStringAsync("no/such/page"));
+        }
+
+        /// <summary>
+        /// Needs the Blazor circuit (the callback page answers the challenge after its first render),
+        /// so it runs in headless Chromium.
+        /// </summary>
+        [Fact]
+        public async Task SignsInThroughTheServersSingleSignOnAndEndsSignedOutByTheLicenceRefusal()
+        {
+            string chromium = Environment.GetEnvironmentVariable("PATH").Split(':').Select(d => Path.Combine(d, "chromium")).First(File.Exists);
+            await using IBrowser browser = await Puppeteer.LaunchAsync(new LaunchOptions { ExecutablePath = chromium, Args = new[] { "--no-sandbox" } });
+            IPage page = await browser.NewPageAsync();
+            await page.GoToAsync(client.BaseAddress + "login");
+            await Task.WhenAll(page.WaitForNavigationAsync(), (await page.WaitForSelectorAsync("a[href*='/SingleSignOn/SignIn']")).ClickAsync());
+
+            await page.TypeAsync("input[name=Username]", "Admin");
+            await page.TypeAsync("input[name=Password]", "wrong");
+            await Task.WhenAll(page.WaitForNavigationAsync(), page.ClickAsync("button"));
+            Assert.Contains("Username or Password incorrect.", await page.EvaluateExpressionAsync<string>("document.body.innerText"));
+
+            await page.TypeAsync("input[name=Password]", Password);
+            await Task.WhenAll(page.WaitForNavigationAsync(), page.ClickAsync("button"));
+            Assert.StartsWith(client.BaseAddress + "callback?returnUrl=", page.Url);
+            await page.WaitForFunctionAsync("() => document.body.innerText.includes('Could not sign in')");
+            Assert.Contains("The QuasaRia Server does not have a licence installed.", await page.EvaluateExpressionAsync<string>("document.body.innerText"));
+
+            // Signed out again: the sign-in page offers the single sign-on instead of moving on.
+            await page.GoToAsync(client.BaseAddress + "login");
+            await page.WaitForSelectorAsync("a[href*='/SingleSignOn/SignIn']");
         }
     }
 }
