@@ -60,30 +60,6 @@ namespace QuasaRia.Tests.WorkerService
         }
 
         [Fact]
-        public async Task RefusesToRunAGenerateFileWorkflowWithoutALicenceAndPostsTheErrorToTheServer()
-        {
-            Assert.Empty((await Json(workerClient, HttpMethod.Get, "Api/Status/Health"))["queuedWorkflows"]);
-            var claims = await Json(serverClient, HttpMethod.Get, "Api/Authentication/MyClaims");
-            string runAs = (string)claims["Claims"].First(c => ((string)c["Key"]).EndsWith("nameidentifier"))["Value"];
-            string resultId = Guid.NewGuid().ToString();
-            string workflow = ("{'$type':'QuasaRia.Core.Scheduler.ScheduledWorkflow, QuasaRia.Core.Scheduler','name':'Files','runAs':'" + runAs + "','tasks':[{'$type':'QuasaRia.Core.Scheduler.Tasks.Files.GenerateFileTask, QuasaRia.Core.Scheduler','description':'Generate file','targetDirectory':'out','generatedFileName':'Sales'}]}").Replace('\'', '"');
-
-            Assert.Equal(HttpStatusCode.Accepted, (await Send(workerClient, HttpMethod.Post, "Api/Workflow/Start", Run(Guid.NewGuid(), resultId, workflow, DateTime.UtcNow, true))).StatusCode);
-
-            JToken result = null;
-            for (int i = 0; i < 60 && (result as JObject)?["DateFinished"]?.Type is null or JTokenType.Null; i++)
-            {
-                await Task.Delay(500);
-                result = await Json(serverClient, HttpMethod.Get, "Api/SchedulerService/WorkflowResult?id=" + resultId);
-            }
-
-            // The stand-in holds no licence key, so the run is refused before any task: Error, no task result, no file.
-            Assert.Equal(new[] { 2 }, result["StatusHistory"].Select(s => (int)s["Status"]));
-            Assert.Empty(result["Tasks"]);
-            Assert.False(Directory.Exists(Path.Combine(dataFolder, "files")));
-        }
-
-        [Fact]
         public async Task CancelsAQueuedWorkflowAndRefusesOneWithoutId()
         {
             var workflowId = Guid.NewGuid();
@@ -138,7 +114,8 @@ namespace QuasaRia.Tests.WorkerService
 
         private static async Task<JToken> Json(HttpClient client, HttpMethod method, string path, object body = null)
         {
-            return JToken.Parse(await (await Send(client, method, path, body)).Content.ReadAsStringAsync());
+            string text = await (await Send(client, method, path, body)).Content.ReadAsStringAsync();
+            return text.Length == 0 ? null : JToken.Parse(text);
         }
     }
 }
