@@ -143,8 +143,6 @@ namespace QuasaRiaServer
             // 014's JsonSerializableDictionary is read as a JSON array of Key/Value pairs.
             descriptor["Properties"] = new JArray(((JObject)stored["Properties"]).Properties().Select(p => new JObject { ["Key"] = p.Name, ["Value"] = p.Value }));
             descriptor["Exists"] = true;
-            // The clients' JsonSerializableDictionary reads the properties as an array of Key/Value pairs.
-            descriptor["Properties"] = new JArray(((descriptor["Properties"] as JObject) ?? new JObject()).Properties().Select(p => new JObject { ["Key"] = p.Name, ["Value"] = p.Value }));
             AddRights(descriptor, user);
             return descriptor;
         }
