@@ -9,6 +9,7 @@ using QuasaRia.Core.ERP.Generic.Segments;
 using QuasaRia.UI.WPF.Helpers;
 using QuasaRia.Core.Data;
 using Sap.Data.Hana;
+using Serilog;
 using QuasaRia.Core.Repository;
 using QuasaRia.Core.Olap.DataProviders;
 using QuasaRia.Core.ApiClient.Helpers;

@@ -19,6 +19,17 @@ namespace QuasaRia.Core.GenericClasses
         /// </summary>
         public string ErrorMessage { get; }
 
+        /// <summary>
+        /// Throws the error of a failed result; a successful result does nothing.
+        /// </summary>
+        public void EnsureSuccess()
+        {
+            if (this.IsError)
+            {
+                throw new Exceptions.QuasaRiaException(this.ErrorMessage);
+            }
+        }
+
         public static EmptyResult Success()
         {
             return new EmptyResult(null);

@@ -233,7 +233,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Library
                             if (librarObjectsById.TryGetValue(newSubscribedObject.Id, out var libraryDescriptor))
                             {
                                 IEnumerable<Core.Validation.ValidationMessage> errorMessages = null;
-                                var repositoryObject = SerializedObject.Deserialize<RepositoryLibraryObject>(libraryDescriptor.Id.ToString(), libraryDescriptor.Name, libraryDescriptor.SerializedObject, serializer, ref errorMessages);
+                                var repositoryObject = SerializedObject.Deserialize<RepositoryLibraryObject>(libraryDescriptor.Id.ToString(), libraryDescriptor.Name, libraryDescriptor.SerializedObject, serializer, out errorMessages);
 
                                 libraryObjects.Add(repositoryObject.WrappedObject);
                             }
@@ -464,7 +464,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Library
 
                                 var serializer = new GenericJsonSerializer<RepositoryLibraryObject>();
                                 IEnumerable<Core.Validation.ValidationMessage> errorMessages = null;
-                                var descriptor = SerializedObject.Deserialize<RepositoryLibraryObject>(libraryDescritor.Id.ToString(), libraryDescritor.Name, libraryDescritor.SerializedObject, serializer, ref errorMessages);
+                                var descriptor = SerializedObject.Deserialize<RepositoryLibraryObject>(libraryDescritor.Id.ToString(), libraryDescritor.Name, libraryDescritor.SerializedObject, serializer, out errorMessages);
                                 var libraryObject = descriptor.WrappedObject;
 
                                 if (libraryObject.Name != descriptor.Name)

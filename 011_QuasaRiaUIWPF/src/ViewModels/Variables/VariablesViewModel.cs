@@ -510,7 +510,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables
 
         private void MoveDimensionUp()
         {
-            Dimensions.MoveUp(SelectedDimension);
+            Dimensions.MoveUp(new[] { SelectedDimension });
         }
         
         private bool CanMoveDimensionDown()
@@ -520,7 +520,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables
 
         private void MoveDimensionDown()
         {
-            Dimensions.MoveDown(SelectedDimension);
+            Dimensions.MoveDown(new[] { SelectedDimension });
         }
         
         private void UpdateRelatedMemberVariableMembers()

@@ -106,7 +106,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables.VariableDimensions
                 foreach (VariantType vType in Enum.GetValues(typeof(VariantType)))
                 {
                     // Undefined is left out so the user cannot pick it as a data type.
-                    if (vType != VariantType.Undefined)
+                    if (vType != VariantType.Unknown)
                     {
                         list.Add(vType);
                     }
