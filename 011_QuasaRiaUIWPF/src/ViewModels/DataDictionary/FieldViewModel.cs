@@ -20,31 +20,31 @@ namespace QuasaRia.UI.WPF.ViewModels.DataDictionary
 
         public string ColumnName
         {
-            get { return field.ColumnName; }
+            get { return this.field.ColumnName; }
         }
         public string ColumnDescription
         {
-            get { return field.ColumnDescription; }
+            get { return this.field.ColumnDescription; }
         }
 
         public string TableName
         {
-            get { return field.TableName; }
+            get { return this.field.TableName; }
         }
 
         public string TableDescription
         {
-            get { return field.TableDescription; }
+            get { return this.field.TableDescription; }
         }
 
         public string DataType
         {
-            get { return field.DataType; }
+            get { return this.field.DataType; }
         }
 
         public string Caption
         {
-            get { return field.Caption; }
+            get { return this.field.Caption; }
         }
     }
 }
