@@ -93,11 +93,11 @@ namespace QuasaRia.UI.WPF.Services
 
             Stopwatch sw1 = Stopwatch.StartNew();
 
-            // With throwIfError set, the helper is expected to throw itself. The check below still
-            // turns any returned errors into an exception, showing the first one.
+            // The helper stops at the first failing check; the check below turns that error into
+            // an exception.
             IEnumerable<string> reportErrors = PlanningValidityHelper.CheckReportForPlanningValidity(
                 report: report,
-                throwIfError: true);
+                returnOnFirstFail: true);
 
             if (reportErrors.IsNullOrEmpty() == false)
                 throw new PlanningException(reportErrors.First(), LogLevel.Warning);

@@ -424,8 +424,8 @@ namespace QuasaRia.UI.WPF.Helpers.Login
 
             if (uiFactory.ShowModalView(serverConfigurationView,
                 "Set QuasaRia Server Address",
-                okClicked: handleOkClickAction,
-                cancelClicked: handleCancelClickAction))
+                okButtonClicked: handleOkClickAction,
+                cancelButtonClicked: handleCancelClickAction))
             {
                 logger.LogDebug("New Server URL: " + serverConfigurationView.ViewModel.Url);
                 // The URL is stored only when the dialog was confirmed. On cancel the handler has

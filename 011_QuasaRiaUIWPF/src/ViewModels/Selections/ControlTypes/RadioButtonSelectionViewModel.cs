@@ -77,7 +77,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections.ControlTypes
                     this.Selection.Clear();
                     if (selectedMember != null)
                     {
-                        this.selection.Add(selectedMember.Member, RelatedMemberVariableComparison.Equals);
+                        this.selection.Add(selectedMember.Member, RelatedMemberVariableComparison.Exact);
                         RaisePropertyChanged(() => this.Expression);
                         NotifySelectionChanged();
                     }
