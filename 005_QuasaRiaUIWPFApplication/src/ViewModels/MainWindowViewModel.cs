@@ -41,7 +41,6 @@ using QuasaRia.Core.Olap.Planning;
 using QuasaRia.Core.Olap.Reports.DrillThroughs;
 using QuasaRia.Core.Olap.Reports.DrillThroughs.Urls;
 using QuasaRia.Core.Olap.Reports.EventArgs;
-using QuasaRia.Core.Olap.Reports.Olap.Plugins;
 using QuasaRia.Core.Olap.Reports.Serialization;
 using QuasaRia.Core.Olap.Schema;
 using QuasaRia.Core.Reports;
@@ -68,7 +67,6 @@ using QuasaRia.Core.Security.ClaimTypes.ReportDesign.Selections;
 using QuasaRia.Core.Security.ClaimTypes.ReportDesign.Variables;
 using QuasaRia.Core.Security.ClaimTypes.ReportUsage;
 using QuasaRia.Core.Security.ClaimTypes.Repository.Objects;
-using QuasaRia.Core.Security.ClaimTypes.Security;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Settings;
 using QuasaRia.Core.Statistics;
@@ -80,97 +78,34 @@ using QuasaRia.SharedClientServices.RepositoryServerProvider;
 using QuasaRia.SharedClientServices.SpecialFolders;
 using QuasaRia.SharedClientServices.SSO;
 using QuasaRia.UI.WPF.Application.Helpers;
-using QuasaRia.UI.WPF.Application.Helpers.AcceleratorKeys;
-using QuasaRia.UI.WPF.Application.Views;
-using QuasaRia.UI.WPF.Application.Views.DevExpress.PivotGrid;
-using QuasaRia.UI.WPF.Application.Views.FileViewer;
-using QuasaRia.UI.WPF.Application.Views.IFRS;
-using QuasaRia.UI.WPF.Application.Views.MenuBar;
-using QuasaRia.UI.WPF.Application.Views.Messages;
-using QuasaRia.UI.WPF.Application.Views.OnlineHelp;
-using QuasaRia.UI.WPF.Application.Views.PerspectiveCells;
-using QuasaRia.UI.WPF.Application.Views.ResultsServer;
-using QuasaRia.UI.WPF.Application.Views.ResultsServer.Tiering;
-using QuasaRia.UI.WPF.Application.Views.SidePanels;
-using QuasaRia.UI.WPF.Application.Views.SidePanels.Perspectives.CellValueOverride;
-using QuasaRia.UI.WPF.Application.Views.SidePanels.Playlists;
-using QuasaRia.UI.WPF.Application.Views.SidePanels.Playlists.SafeHarbour;
-using QuasaRia.UI.WPF.Application.Views.SidePanels.QueryLog;
-using QuasaRia.UI.WPF.Application.Views.Video;
-using QuasaRia.UI.WPF.Application.Views.Worksheets;
-using QuasaRia.UI.WPF.CommonInterfaces;
 using QuasaRia.UI.WPF.Dialogs;
 using QuasaRia.UI.WPF.Helpers;
 using QuasaRia.UI.WPF.Helpers.Commands;
-using QuasaRia.UI.WPF.Helpers.Conversion;
-using QuasaRia.UI.WPF.Helpers.DrillThroughs;
 using QuasaRia.UI.WPF.Helpers.Excel;
-using QuasaRia.UI.WPF.Helpers.Excel.UDFs;
-using QuasaRia.UI.WPF.Helpers.Excel.UDFs.Dimensions;
 using QuasaRia.UI.WPF.Helpers.ImportExport;
 using QuasaRia.UI.WPF.Helpers.Licencing;
 using QuasaRia.UI.WPF.Helpers.Login;
 using QuasaRia.UI.WPF.Helpers.MessagePanel;
-using QuasaRia.UI.WPF.Helpers.PerspectiveCells;
 using QuasaRia.UI.WPF.Helpers.Preferences;
-using QuasaRia.UI.WPF.Helpers.Search;
-using QuasaRia.UI.WPF.Helpers.Updates;
-using QuasaRia.UI.WPF.Helpers.WinForms;
 using QuasaRia.UI.WPF.Models.Progress;
-using QuasaRia.UI.WPF.Models.WorkSheets;
-using QuasaRia.UI.WPF.Presentation.ViewModels.Designers.CalculationManager;
-using QuasaRia.UI.WPF.Presentation.ViewModels.Designers.DimensionSelectionsManager;
-using QuasaRia.UI.WPF.Presentation.ViewModels.Designers.SelectionsLayout;
 using QuasaRia.UI.WPF.Services;
 using QuasaRia.UI.WPF.ViewModels;
-using QuasaRia.UI.WPF.ViewModels.Bootstrap;
 using QuasaRia.UI.WPF.ViewModels.DrillThroughs;
-using QuasaRia.UI.WPF.ViewModels.FileViewer;
 using QuasaRia.UI.WPF.ViewModels.Home;
-using QuasaRia.UI.WPF.ViewModels.IFRS;
-using QuasaRia.UI.WPF.ViewModels.Logging;
 using QuasaRia.UI.WPF.ViewModels.Messages;
-using QuasaRia.UI.WPF.ViewModels.OnlineHelp;
-using QuasaRia.UI.WPF.ViewModels.PerspectiveCells;
-using QuasaRia.UI.WPF.ViewModels.Properties;
 using QuasaRia.UI.WPF.ViewModels.Repository;
 using QuasaRia.UI.WPF.ViewModels.Repository.Objects;
-using QuasaRia.UI.WPF.ViewModels.ResultsServer;
-using QuasaRia.UI.WPF.ViewModels.ResultsServer.Models.Tiering;
-using QuasaRia.UI.WPF.ViewModels.SafeHarbour;
 using QuasaRia.UI.WPF.ViewModels.SidePanels;
-using QuasaRia.UI.WPF.ViewModels.SidePanels.Perspectives;
-using QuasaRia.UI.WPF.ViewModels.SidePanels.Perspectives.CellValueOverride;
-using QuasaRia.UI.WPF.ViewModels.SidePanels.Perspectives.DataCellProperties.ValidationRules;
-using QuasaRia.UI.WPF.ViewModels.SidePanels.Perspectives.DimensionAnalysis;
 using QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists;
-using QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists.BenchmarkReports;
 using QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists.EventArgs;
-using QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists.SafeHarbour;
-using QuasaRia.UI.WPF.ViewModels.SidePanels.QueryLog;
-using QuasaRia.UI.WPF.ViewModels.SidePanels.QueryLog.DisplayModels;
-using QuasaRia.UI.WPF.ViewModels.Taskbar;
-using QuasaRia.UI.WPF.ViewModels.Video;
-using QuasaRia.UI.WPF.ViewModels.Videos;
-using QuasaRia.UI.WPF.ViewModels.Welcome;
-using QuasaRia.UI.WPF.ViewModels.Worksheets;
 using QuasaRia.UI.WPF.Views.About;
 using QuasaRia.UI.WPF.Views.Calculations;
-using QuasaRia.UI.WPF.Views.Designers.CalculatedDimensions;
-using QuasaRia.UI.WPF.Views.Designers.CalculatedMemberManager;
-using QuasaRia.UI.WPF.Views.Designers.DimensionSelectionsDesigner;
-using QuasaRia.UI.WPF.Views.Designers.HierarchyDesigners;
-using QuasaRia.UI.WPF.Views.Designers.SelectionsManager;
 using QuasaRia.UI.WPF.Views.Home;
-using QuasaRia.UI.WPF.Views.ImportExport;
-using QuasaRia.UI.WPF.Views.IntegerFormatting;
 using QuasaRia.UI.WPF.Views.Options;
 using QuasaRia.UI.WPF.Views.Planning;
 using QuasaRia.UI.WPF.Views.Progress;
-using QuasaRia.UI.WPF.Views.Reports.Dialogs;
 using QuasaRia.UI.WPF.Views.Repository;
 using QuasaRia.UI.WPF.Views.Segments;
-using QuasaRia.UI.WPF.Views.Statistics;
 using QuasaRia.UI.WPF.Views.Validation;
 using Humanizer;
 using Microsoft.Extensions.Logging;
@@ -721,6 +656,22 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
                 p =>
                 {
                     return HasActiveReport;
+                });
+
+            // Switches the report between its subtotals and no totals; a report showing a
+            // hierarchy is left to the hierarchies editor.
+            ToggleTotalsCommand = new RelayCommand(
+                "Turn row totals on or off",
+                new HierarchyClaimTypes().EditHierarchies,
+                p =>
+                {
+                    ActiveReport.ActiveHierarchyType = ActiveReport.ActiveHierarchyType == HierarchiesPlugin.ReportActiveHierarchyType.Subtotals
+                        ? HierarchiesPlugin.ReportActiveHierarchyType.None
+                        : HierarchiesPlugin.ReportActiveHierarchyType.Subtotals;
+                },
+                p =>
+                {
+                    return HasActiveReport && ActiveReport.ActiveHierarchyType != HierarchiesPlugin.ReportActiveHierarchyType.Hierarchy;
                 });
 
             ManageSelectionsCommand = new RelayCommand(
@@ -3085,6 +3036,31 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
         {
             var planningClientService = IocContainer.Instance.Get<PlanningClientService>();
             this.IsPlanningConfigured = planningClientService.IsPlanningConfigured();
+        }
+
+        /// <summary>
+        /// Fetches the signed-in user's special folders again and sets the write permissions of
+        /// the templates, solutions and library folders from them; a folder the user cannot see
+        /// gives false.
+        /// </summary>
+        private void DetermineIfCanWriteSpecialReportFolders()
+        {
+            var specialFolders = IocContainer.Instance.Get<SpecialRepositoryFolders>();
+            specialFolders.Initialize();
+
+            CanWriteTemplates = specialFolders.SpecialFolder(FolderType.ReportTemplates)?.CanModify ?? false;
+            CanWriteSolutions = specialFolders.SpecialFolder(FolderType.Solutions)?.CanModify ?? false;
+            CanWriteLibrary = specialFolders.SpecialFolder(FolderType.CommonLibraries)?.CanModify ?? false;
+        }
+
+        /// <summary>
+        /// The top folders offered when opening and saving reports: the shared reports folder and
+        /// the user's own report and data folders, those the user can see.
+        /// </summary>
+        private IEnumerable<RepositoryFolderModel> OpenAndSaveTopFolders()
+        {
+            return IocContainer.Instance.Get<SpecialRepositoryFolders>().SpecialFolders(
+                new[] { FolderType.Reports, FolderType.UserReports, FolderType.UserData });
         }
 
         /// <summary>
