@@ -482,7 +482,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Repository
         {
             // Effects start as None and are only raised at the end, so any rule that fails below
             // rejects the drop.
-            DragDropHelper.DragOver(() => {
+            DragDropHelper.DragOver<RepositoryViewModel>(() => {
                 var destinationFolder = dropInfo.TargetItem as RepositoryFolderViewModel;
                 // Without a folder under the pointer, or when the user cannot modify that folder,
                 // evaluation stops here and the drop is refused.
