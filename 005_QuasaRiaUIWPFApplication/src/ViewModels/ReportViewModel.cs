@@ -1907,7 +1907,7 @@ internal void Save(string comment = "Incremental change")
             var errorText = result.Errors;
 
             if (string.IsNullOrEmpty(errorText))
-                errorText = result.GetErrorMessage();
+                errorText = result.GetErrorMessage("An error occurred while saving the report.");
 
             this.logger.LogError("An error occurred while saving a report: " + errorText);
 

@@ -103,6 +103,26 @@ namespace QuasaRia.Core.ApiClient.RepositoryObjects
             return result;
         }
         
+        /// <summary>
+        /// Saves one object (new or a new version) into the folder with the given id, through
+        /// <see cref="Import"/>.
+        /// </summary>
+        public QuasaRiaServerApiResult<NullApiResult> Save<T>(string parentFolderId, T saveItem, string comments = null)
+            where T : IRepositoryObject
+        {
+            var model = new SaveRepositoryObjectModel
+            {
+                Id = saveItem.Id.ToString(),
+                Name = saveItem.Name,
+                Path = parentFolderId,
+                ObjectTypeFullName = saveItem.GetType().FullName,
+                ObjectTypeAssembly = saveItem.GetType().Assembly.GetName().Name,
+                SerializedObject = Serialize(saveItem),
+                Comments = comments
+            };
+            return Import(new[] { model }, null);
+        }
+
         public QuasaRiaServerApiResult<IEnumerable<RepositoryObjectDescriptorModel>> History(string path, bool includeSerializedObject, int version)
         {
             var url = HistoryUrl + "?path=" + path + "&includeSerializedObject=" + includeSerializedObject + "&version=" + version;

@@ -107,9 +107,9 @@ namespace QuasaRia.UI.WPF.Services
             PlanningValidityHelper.ExpandCellTuplesToIncludeSelectionsAndSubstituteVariables(report, planningCells);
             // The current user's id is added next to their group ids, so blocks set up for that
             // user directly are also checked.
-            List<Guid> allUserGroups = securityInfo.ClaimsPrincipal.AllQuasaRiaGroups().ToList();
+            List<Guid> allUserGroups = AuthenticationHelper.AllQuasaRiaGroups(securityInfo.ClaimsPrincipal).ToList();
             allUserGroups.Add(securityInfo.UserId);
-            IDictionary<PlanningCell, List<string>> blocksOrErrorsByCell = PlanningValidityHelper.CheckCellTuplesForPlanningValidity(report, allUserGroups, planningCells);
+            IDictionary<PlanningCell, List<string>> blocksOrErrorsByCell = PlanningValidityHelper.CheckCellTuplesForPlanningValidity(report, allUserGroups, planningCells, PlanningValidityHelper.CheckCellTuplesForPlanningValidityMode.SkipToNextCellOnFirstError);
 
             if (blocksOrErrorsByCell.IsNullOrEmpty() == false)
             {
@@ -912,7 +912,7 @@ namespace QuasaRia.UI.WPF.Services
 
                         Dimension dimensionBeingMapped = dimTableInfo.IsSubstituteDimension ? dimTableInfo.SubstitutedDimension : dimTableInfo.Dimension;
 
-                        if (catalogTableLinkedColName == ((AttributeDimension)dimensionBeingMapped.CodeAttributeDimension).ColumnName)
+                        if (catalogTableLinkedColName == ((DataDimension)dimensionBeingMapped).CodeAttributeDimension.ColumnName)
                         {
                             // The code column of the linked dimension
                             headerColValue[headerColumnName] = attribValue;

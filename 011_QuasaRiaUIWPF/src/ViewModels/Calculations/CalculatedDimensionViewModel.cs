@@ -226,7 +226,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
                 var typeText = "Type: ";
                 // The result type comes from the dimension as set by the last validation, so it is
                 // only meaningful once the message is null.
-                var dimensionVariantTypeGetDisplayName = CalculatedDimension?.VariantType != DimensionVariantType.Unknown ? CalculatedDimension.VariantType.GetDisplayName() : "Unknown";
+                var dimensionVariantTypeGetDisplayName = CalculatedDimension?.VariantType != Core.Data.VariantType.Unknown ? CalculatedDimension.VariantType.GetDisplayName() : "Unknown";
                 return okText + newLineString + typeText + dimensionVariantTypeGetDisplayName;
             }
         }

@@ -268,8 +268,8 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
 
 
             var claims = new CalculationClaimTypes();
-            // The command is created with the RunAfterCalc claim name and the Unsecured value.
-            RunAfterCommand = new RelayCommand(nameof(claims.RunAfterCalc), claims.Unsecured, p =>
+            // The command is created with the tool tip "RunAfterCalc" and the Unsecured claim.
+            RunAfterCommand = new RelayCommand("RunAfterCalc", claims.Unsecured, p =>
             {
                 RunAfter();
             });

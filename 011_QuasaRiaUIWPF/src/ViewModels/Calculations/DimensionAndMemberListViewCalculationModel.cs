@@ -121,7 +121,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
             // Member-set variable members are never offered in the list.
             var membersList = allAvailableMembers.Where(m => !(m is Core.Olap.Elements.Members.Variables.MemberSetVariableMember)).ToList();
 
-            ((IList<Member>)membersList).HandleConstantMembers(this.SelectedDimension.Dimension);
+            MemberHelper.HandleConstantMembers(membersList, this.SelectedDimension.Dimension);
             // Only visible members are returned, ordered by code value.
             return membersList.Where(m => m.Visible).OrderBy(m => m.CodeValue).ToList();
         }

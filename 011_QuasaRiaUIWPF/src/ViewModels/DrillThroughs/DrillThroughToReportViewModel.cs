@@ -17,8 +17,12 @@ using QuasaRia.Core.Olap.Schema;
 using QuasaRia.Core.Olap.Schema.Modules;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Repository;
+using QuasaRia.Core.Repository.Folders;
+using QuasaRia.SharedClientServices.SpecialFolders;
+using QuasaRia.UI.WPF.Dialogs;
 using QuasaRia.UI.WPF.Helpers;
 using QuasaRia.UI.WPF.Helpers.Commands;
+using QuasaRia.UI.WPF.Helpers.Preferences;
 using QuasaRia.UI.WPF.Properties;
 using QuasaRia.UI.WPF.ViewModels.DrillThroughs.Criteria;
 using QuasaRia.UI.WPF.ViewModels.Repository;
@@ -360,6 +364,35 @@ namespace QuasaRia.UI.WPF.ViewModels.DrillThroughs
             {
                 IocContainer.Instance.Get<Core.Logging.IOldLogger>().Error<DrillThroughToReportViewModel>("An error occurred when selecting a report for drill through.", ex);
                 IocContainer.Instance.Get<UIFactory>().ShowErrorDialog(ex);
+            }
+        }
+
+        /// <summary>
+        /// Lets the user pick the target report in the report folders; OK closes the dialog only
+        /// when exactly one report is selected.
+        /// </summary>
+        private void SelectTargetReport()
+        {
+            var view = IocContainer.Instance.Get<RepositoryView>();
+            view.ViewModel.CurrentFolderPreferenceKey = CurrentFolderKey.Reports;
+            view.ViewModel.TopFolders = IocContainer.Instance.Get<SpecialRepositoryFolders>()
+                .SpecialFolders(new[] { FolderType.Reports, FolderType.UserReports, FolderType.UserData })
+                .Select(f => new RepositoryFolderViewModel(f, view.ViewModel, null)).ToList();
+            view.ViewModel.Filter = d => d.Type == typeof(OlapReport).FullName;
+
+            EventHandler<ButtonClickEventArgs> okClicked = (s, a) =>
+            {
+                a.CanContinue = view.ViewModel.SelectedItems.Count() == 1;
+                if (!a.CanContinue)
+                {
+                    view.ViewModel.MessagePanelViewModel.SetInfo("Please select one report.", closeAutomatically: true);
+                }
+            };
+
+            if (IocContainer.Instance.Get<UIFactory>().ShowModalView(view, "Select Target Report", okClicked))
+            {
+                view.ViewModel.SaveCurrentFolder();
+                TargetReportId = view.ViewModel.SelectedItems.First().Id;
             }
         }
 

@@ -142,7 +142,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Permissions
             // leaves a partial list.
             if (!result.ResultOk)
             {
-                throw new Exception(result.GetErrorMessage());
+                throw new Exception(result.GetErrorMessage("An error occurred while retrieving the permissions."));
             }
 
             if (result.Result == null)

@@ -124,7 +124,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Planning
             // Both clear-data and resync rights come from the same check, made once at
             // construction. Changing claims or the AdvancedFeaturesEnabled setting later has no
             // effect on an open screen.
-            var isAllowed = securityInfo.ClaimsPrincipal.IsQuasaRiaAdmin() && advancedFeaturesEnabled;
+            var isAllowed = AuthenticationHelper.IsQuasaRiaAdmin(securityInfo.ClaimsPrincipal) && advancedFeaturesEnabled;
             CanClearPlanningData = isAllowed;
             CanResyncMasterData = isAllowed;
 

@@ -106,7 +106,7 @@ namespace QuasaRia.UI.WPF.ViewModels.ReportProperties
                 // elements. Bare LF line endings are not split.
                 if (!descriptionText.Contains(flowDocumentStartFragment))  //This is a standard string or textblock we just need to convert any end line breaks into paragraph elements.
                 {
-                    var encodedString = XmlTextEncoder.Encode(descriptionText);
+                    var encodedString = System.Security.SecurityElement.Escape(descriptionText);
                     var paragraphs = encodedString.Replace("\r\n", "</Paragraph><Paragraph>");
                     descriptionText = defaultParagraphsFlowDocument + paragraphs + "</Paragraph></FlowDocument>"; 
                 }

@@ -324,7 +324,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables
             if (DesignMode)
             {
                 var currentViewModels = Dimensions.SelectMany(d => d.LibraryObjectViewModels());
-                var saveFailures = libraryChangeTracker.HandleChanges(currentViewModels, MessagePanelViewModel);
+                var saveFailures = libraryChangeTracker.HandleChanges(currentViewModels, MessagePanelViewModel, LibraryObjectProvider.ClientModel);
 
                 if (saveFailures.Any())
                 {

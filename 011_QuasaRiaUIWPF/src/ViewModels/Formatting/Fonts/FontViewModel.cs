@@ -191,7 +191,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Fonts
             };
             AvailableFonts.Add(fontFaceInherit);
 
-            foreach (var family in Fonts.SystemFontFamilies.OrderBy(f => f.ToString()))
+            foreach (var family in System.Windows.Media.Fonts.SystemFontFamilies.OrderBy(f => f.ToString()))
             {
                 var fontFace = new FontFace() { FontFaceName = family.ToString() };
                 AvailableFonts.Add(fontFace);

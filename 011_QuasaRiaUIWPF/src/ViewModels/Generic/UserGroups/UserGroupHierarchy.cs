@@ -7,6 +7,7 @@ using QuasaRia.Core.IoC;
 using QuasaRia.Core.Repository;
 using QuasaRia.Core.Repository.Providers.Security;
 using QuasaRia.Core.Repository.UserGroups;
+using QuasaRia.Core.Repository.UserGroups.BuiltInGroups;
 
 namespace QuasaRia.UI.WPF.ViewModels.Generic.UserGroups
 {
@@ -68,7 +69,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Generic.UserGroups
         private static GroupViewModel CreateHierarchy(Dictionary<Group, List<UserGroup>> membersByGroup)
         {
             // This throws if the provider's result has no Everyone group.
-            Group topLevelGroup = membersByGroup.Keys.First(g => g.Id == BuiltInGroups.EveryoneGroup.EveryoneGroupId);
+            Group topLevelGroup = membersByGroup.Keys.First(g => g.Id == EveryoneGroup.EveryoneGroupId);
 
             var result = new GroupViewModel(topLevelGroup);
 

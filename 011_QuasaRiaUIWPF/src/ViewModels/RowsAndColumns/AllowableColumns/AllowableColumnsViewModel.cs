@@ -146,7 +146,7 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns.AllowableColumns
 
                 // Named constant documents the meaning of the positional bool argument below.
                 const bool aggregateHierarchyTotalsOnly = true;
-                ColumnDefinitionData allColumnDefinitions = report.AcrossAxis.GenerateColumnDefinitions(selectedDimensions,
+                ColumnDefinitionCollection allColumnDefinitions = report.AcrossAxis.GenerateColumnDefinitions(selectedDimensions,
                                                                                                         includeNullsDims,
                                                                                                         Enumerable.Empty<ColumnDefinition>(),
                                                                                                         selection,

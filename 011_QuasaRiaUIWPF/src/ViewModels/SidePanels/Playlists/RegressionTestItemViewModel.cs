@@ -354,7 +354,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                                 result.StatusCode = StatusCode.RunOK;
                                 stopWatch.Stop();
 
-                                var logMessage = ReportRunLog.CreateLogMessage(olapReport.Name, olapReport.ReportType, result.ReportResults as OlapQueryResult);
+                                var logMessage = ReportRunLog.CreateLogMessage(olapReport.Name, ReportType.Normal, result.ReportResults as OlapQueryResult);
                                 newLogger.LogInformation(logMessage);
                                 LogStatistics(result);
 

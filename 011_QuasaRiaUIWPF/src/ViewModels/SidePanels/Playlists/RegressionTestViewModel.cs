@@ -386,10 +386,12 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
             ExecuteSafely(() =>
             {
                 var view = IocContainer.Instance.Get<RepositoryView>();
-                view.ViewModel.FolderPreferenceKeys = (CurrentFolderKey.RegressionTests, LastFolderKey.RegressionTests);
-                view.ViewModel.SelectStartingFolder();
+                view.ViewModel.CurrentFolderPreferenceKey = CurrentFolderKey.RegressionTests;
+                view.ViewModel.TopFolders = IocContainer.Instance.Get<SharedClientServices.SpecialFolders.SpecialRepositoryFolders>()
+                    .SpecialFolders(new[] { Core.Repository.Folders.FolderType.Reports, Core.Repository.Folders.FolderType.UserReports, Core.Repository.Folders.FolderType.UserData })
+                    .Select(f => new RepositoryFolderViewModel(f, view.ViewModel, null)).ToList();
 
-                view.ViewModel.AddValidationSelection(() =>
+                QuasaRiaViewModel.ValidateDelegate validate = () =>
                 {
                     var validationResults = new List<ValidationMessage>();
 
@@ -400,9 +402,9 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                     }
 
                     return validationResults;
-                });
+                };
 
-                if (IocContainer.Instance.Get<UIFactory>().ShowModalView(view, "Add Report To Playlist"))
+                if (IocContainer.Instance.Get<UIFactory>().ShowModalView(view, "Add Report To Playlist", validate))
                 {
                     var quasaRiaServerApi = IocContainer.Instance.Get<QuasaRiaServerApi>();
 
@@ -410,13 +412,13 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                     {
                         // Each selected report is fetched on its own. A failure skips only that
                         // report, and a message is shown only when the result carries errors.
-                        var getResult = quasaRiaServerApi.RepositoryObjects.Get<RepositoryObjectDescriptorModel>(selectedReport.Id);
+                        var getResult = quasaRiaServerApi.RepositoryObjects.GetRepositoryObjectDescriptor(selectedReport.Id.ToString(), true);
 
                         if (getResult.ResultOk)
                         {
-                            var playlistItem = new PlaylistItem(selectedReport.Id, getResult.ServerObject.ObjectType);
+                            var playlistItem = new PlaylistItem { ItemId = selectedReport.Id };
 
-                            AddPlaylistItem(playlistItem, getResult.ServerObject);
+                            AddPlaylistItem(playlistItem, getResult.Result);
                         }
                         else
                         {
