@@ -448,7 +448,7 @@ namespace QuasaRia.UI.WPF.ViewModels.ColumnHeadings
             // Writes the format back only if the modal format dialog was confirmed at least once.
             if (this.formatEditted)
             {
-                report.Formatting.SavePlacedFormat(this.columnHeaderFormatViewModel.Format);
+                report.Formatting.SavePlacedFormat((IHasPlacementTuple)this.columnHeaderFormatViewModel.Format);
             }
         }
 

@@ -16,14 +16,14 @@ namespace QuasaRia.UI.WPF.ViewModels.DimensionSecurity
             // Also set by the base constructor; assigned again here without effect.
             this.item = item;
             Selections = new SelectionsViewModel
-                (report, allowSelectionVariables: true, allowSelectionOrder: false)
+                (report)
             {
                 CanEditVariables = false,
                 CanModifySelectionOrder = false,
             };
             // Selections are set after the read-only flags, so the view shows them without
             // offering edits.
-            Selections.SetSelections(item.Selection);
+            Selections.SetSelections(new[] { item.Selection });
         }
     }
 }

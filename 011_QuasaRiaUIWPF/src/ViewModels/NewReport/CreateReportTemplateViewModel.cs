@@ -104,9 +104,9 @@ namespace QuasaRia.UI.WPF.ViewModels.NewReport
 
         internal void SetSelections()
         {
-            // Pushes the selections in their list order; useOrderPosition is false, so stored
-            // order positions are not used.
-            ReportTemplate.Selections.SetSelections(SelectionsViewModel.Selections.Select(s => s.Selection), useOrderPosition: false);
+            // Pushes the selections in their list order; updatingAllSelections is false, so the
+            // template's selections are not cleared first.
+            ReportTemplate.Selections.SetSelections(SelectionsViewModel.Selections.Select(s => s.Selection), updatingAllSelections: false);
         }
 
         public string TemplateName
@@ -198,7 +198,7 @@ namespace QuasaRia.UI.WPF.ViewModels.NewReport
 
 
                 // Create the left hand Selection controls based on the report's selections.
-                SelectionsViewModel = new SelectionsViewModel(ReportTemplate, useCustomSortPosition: true);
+                SelectionsViewModel = new SelectionsViewModel(ReportTemplate);
 
                 SelectionsViewModel.SelectorWidth = SelectionsViewModel.DefaultSelectorWidth;
 
@@ -266,7 +266,7 @@ namespace QuasaRia.UI.WPF.ViewModels.NewReport
                     // them.
                     SetDefaultSelections(ReportTemplate);
 
-                    ManageSelectionsViewModel = new ManageSelectionsViewModel(ReportTemplate, allowNonIterationsToUseConnection: false);
+                    ManageSelectionsViewModel = new ManageSelectionsViewModel(ReportTemplate, warnedOnAddingFilterForCalculatedDimension: false);
                 }
 
                 return retval;

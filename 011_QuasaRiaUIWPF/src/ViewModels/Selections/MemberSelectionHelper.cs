@@ -49,7 +49,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
             string dialogTitle = viewModel.GetDialogTitle();
             // The view model's Validate is passed as the dialog's validation callback.
             bool result = IocContainer.Instance.Get<UIFactory>()
-                                                 .ShowModalView(control, dialogTitle, viewModel.Validate, null, resizeMode, showHelp: false);
+                                                 .ShowModalView(control, dialogTitle, viewModel.Validate, null, resizeMode);
             if (result)
             {
                 // The chosen members are copied into a list straight away, so later changes in the
@@ -62,9 +62,9 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
 
         private static DateMemberSelectionViewModel CreateDateMemberSelectionViewModel(SelectMembersSettings selectMembersSettings)
         {
-            // The parser is built without parentheses, quotes or boolean syntax, so date
-            // expressions typed in the picker can't use them.
-            var expressionParser = new ExpressionParser(ExpressionParserConfiguration.CreateFromReport(selectMembersSettings.Report, includeParens: false, includeQuotes: false, includeBoolean: false));
+            // The parser adds no missing members, reads no members from the database and refuses
+            // an empty expression, so date expressions typed in the picker are checked as typed.
+            var expressionParser = new ExpressionParser(ExpressionParserConfiguration.CreateFromReport(selectMembersSettings.Report, false, false, false));
             var vm = new DateMemberSelectionViewModel(selectMembersSettings.Dimension, selectMembersSettings.CurrentSelectedMembers, selectMembersSettings.SelectionMode, expressionParser)
             {
                 IsAsOfDateEnabled = selectMembersSettings.Report.PluginManager.GetIfExists<VariablesPlugin>()?.AsOfDateMember() != null

@@ -246,7 +246,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
         {
             return controlType switch
             {
-                ControlType.TextBox => new TextBoxSelectionViewModel(singleDimensionSelection, report, isSingleSelection: true) { MemberFilter = memberFilter },
+                ControlType.TextBox => new TextBoxSelectionViewModel(singleDimensionSelection, report) { MemberFilter = memberFilter },
                 ControlType.RadioButton => new RadioButtonSelectionViewModel(singleDimensionSelection, report),
                 ControlType.None => default,
                 _ => throw new NotImplementedException($"Control type {controlType} has not yet been implemented."),

@@ -5,6 +5,7 @@ using QuasaRia.Core.Contracts;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.Olap;
 using QuasaRia.Core.Olap.Elements.Dimensions;
+using QuasaRia.Core.Olap.Elements.Members;
 using QuasaRia.Core.Olap.Elements.Members.Variables;
 using QuasaRia.Core.Olap.Schema;
 using QuasaRia.Core.Reports.Olap;
@@ -109,8 +110,8 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables
             {
                 // Every entry in Members must be one of these two types; any other type makes the
                 // second cast yield null, and dereferencing it throws.
-                VariableMember variableMember = (member as RelatedMemberVariableViewModel)?.Member ??
-                                                (member as MemberSetVariableMemberViewModel).Member;
+                Member variableMember = (Member)((member as RelatedMemberVariableViewModel)?.Member ??
+                                                (member as MemberSetVariableMemberViewModel).Member);
                 var validMember = uniqueNameValidator.Validate(member.Name, variableMember, schemaMembers);
                 if (!string.IsNullOrWhiteSpace(validMember))
                 {

@@ -200,7 +200,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables
                 }
                 else
                 {
-                    var member = (dimension as RelatedMemberDimension)?.VariableMember ??
+                    var member = (IVariableMember)(dimension as RelatedMemberDimension)?.VariableMember ??
                                  ((MemberSetVariableDimension)dimension).VariableMember;
 
                     ((VariableMembersGroupedByDimensionViewModel)viewModel).AddMember(member);
@@ -475,7 +475,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables
             };
 
             var ui = IocContainer.Instance.Get<UIFactory>();
-            var dialogResult = ui.ShowModalView(view, "Select Field For Variable", validateFunc, resizeMode: ResizeMode.CanResize, isMaximized: false);
+            var dialogResult = ui.ShowModalView(view, "Select Field For Variable", validateFunc, resizeMode: ResizeMode.CanResize);
 
             Dimension selectedDimension = null;
             // A cancelled dialog returns null, and the callers then do nothing.
@@ -656,7 +656,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables
                 }
                 else
                 {
-                    var variableMember = relatedMemberVariable?.VariableMember ??
+                    var variableMember = (IVariableMember)relatedMemberVariable?.VariableMember ??
                                          memberSetVariable.VariableMember;
 
                     member = vm.AddMember(variableMember);
@@ -668,7 +668,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables
 
                 vm.RaiseIsSubscribedPropertyChanged();
 
-                libraryChangeTracker.TrackChanges(new List<ILibraryObjectViewModel> { member });
+                libraryChangeTracker.TrackChanges(new List<ILibraryObjectViewModel> { (ILibraryObjectViewModel)member });
             }
             else
             {

@@ -36,7 +36,7 @@ namespace QuasaRia.UI.WPF.Views.Permissions
                 Cast<Core.Security.Permissions.PermissionType>().
                 Select((val) =>
                 {
-                    return Map<PermissionViewPermissionType>(val);
+                    return val.Map<PermissionViewPermissionType>();
                 });
         }
     }

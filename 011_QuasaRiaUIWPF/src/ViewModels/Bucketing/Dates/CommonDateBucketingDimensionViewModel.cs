@@ -162,7 +162,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Bucketing.Dates
         }
 
         public CommonDateBucketingDimensionViewModel(ICommonDateBucketingDimension dimension, OlapReport report)
-            : base(dimension, report)
+            : base((Core.Olap.Elements.Dimensions.Bucketing.BucketingDimension)dimension, report)
         {
             Contract.RequiresNotNull(report, "report");
 
@@ -242,7 +242,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Bucketing.Dates
                         availableDimensions.Where(vm => !vm.Empty));
                     List<DimensionViewModel> curatedDimensions = report.PluginManager.Get<CuratedDimensionsPlugin>().CuratedDimensions.Where(d => d.VariantType == Core.Data.VariantType.Date)
                         .OrderBy(d => d.Caption).Select(d => DimensionViewModel.Create(d)).ToList();
-                    view.CuratedDimensions = new(curatedDimensions);
+                    view.CuratedDimensions = new ObservableCollection<DimensionViewModel>(curatedDimensions);
                     QuasaRiaViewModel.ValidateDelegate validateDimensions = () =>
                     {
                         List<ValidationMessage> messages = new();

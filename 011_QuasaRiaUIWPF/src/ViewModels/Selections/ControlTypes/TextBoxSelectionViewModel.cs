@@ -530,7 +530,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections.ControlTypes
             try
             {
                 var result = new ExpressionParser(
-                    ExpressionParserConfiguration.CreateFromReport(this.report, validateMembers: false, validateValues: this.Selection.ValidateOnChange, dispatchTasks: true))
+                    ExpressionParserConfiguration.CreateFromReport(this.report, false, this.Selection.ValidateOnChange, true))
                     .ParseExpression(expression, this.selection.Dimension);
                 this.ValidationErrors = result.ValidationErrors;
 

@@ -8,6 +8,7 @@ using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Security.ClaimTypes;
 using QuasaRia.UI.WPF.Helpers.Commands;
 using QuasaRia.UI.WPF.ViewModels.Generic.Members;
+using QuasaRia.UI.WPF.ViewModels.Variables;
 using QuasaRia.UI.WPF.ViewModels.Variables.VariableDimensions;
 using QuasaRia.UI.WPF.ViewModels.Variables.VariableMembers;
 using System.Collections.Generic;
@@ -47,7 +48,8 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections.Variables
             // member, so the variable member must already have an effective member when this runs.
             var dimensionViewModel = new VariableMembersGroupedByDimensionViewModel(
                 report,
-                Dimension.VariableMember.EffectiveMember.Dimension
+                Dimension.VariableMember.EffectiveMember.Dimension,
+                false
             );
             relatedMemberVariableViewModel = new RelatedMemberVariableViewModel(
                 Dimension.VariableMember,
