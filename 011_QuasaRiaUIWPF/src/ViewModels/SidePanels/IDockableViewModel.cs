@@ -6,13 +6,5 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels
     public interface IDockableViewModel
     {
         string ContentId { get; }
-
-        string Title { get; set; }
-
-        bool Visible { get; set; }
-
-        bool IsActive { get; set; }
-
-        bool IsSelected { get; set; }
     }
 }
