@@ -22,6 +22,8 @@ namespace Microsoft.Office.Interop.Excel
 
         Range ActiveCell { get; }
 
+        string Caption { get; }
+
         bool Visible { get; set; }
 
         bool ScreenUpdating { get; set; }

@@ -42,6 +42,8 @@ namespace Microsoft.Office.Interop.Excel
 
         public Range ActiveCell => this.ActiveSheet?.Cells[1, 1];
 
+        public string Caption => "Excel";
+
         public bool Visible { get; set; }
 
         public bool ScreenUpdating { get; set; } = true;

@@ -278,7 +278,7 @@ namespace QuasaRia.Excel.AddIn.Dialogs.Reports
 
         private void SetDialogPosition()
         {
-            if (dialogPosition == WindowPosition.ParentControl)
+            if (dialogPosition == WindowPosition.CenterOwner)
             {
                 this.StartPosition = FormStartPosition.CenterParent;
             }
