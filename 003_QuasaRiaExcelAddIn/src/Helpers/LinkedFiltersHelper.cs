@@ -191,6 +191,23 @@ namespace QuasaRia.Excel.AddIn.Helpers
             }
         }
 
+        private static bool UpdateAsOfDateVariableSelectionFilter(
+            SelectionViewModel selectionViewModel,
+            AsOfDateVariableSelection newSelection)
+        {
+            bool changed = false;
+
+            var aodsvm = selectionViewModel as AsOfDateVariableSelectionViewModel;
+
+            if (aodsvm != null)
+            {
+                aodsvm.AsOfDate = newSelection.AsOfDateTime;
+                changed = true;
+            }
+
+            return changed;
+        }
+
         private static bool UpdateBucketingFixedDateVariableSelectionFilter(
             SelectionViewModel selectionViewModel,
             BucketingFixedDateVariableSelection newSelection)

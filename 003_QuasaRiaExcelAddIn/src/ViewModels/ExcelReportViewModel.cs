@@ -275,7 +275,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
 
 			ExcelCustomTaskPane.Resource.VisibleChanged += ReportControlPaneVisibleChanged;
 
-			LastQueryResult = BlankOlapQueryResult.GenerateBlankResult(report);
+			LastQueryResult = BlankOlapQueryResult.GenerateBlankResult(report, false);
 			previousPlanningData = new PlanningData();
 
 			CreateDrillThroughMenuItems();
@@ -949,7 +949,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
 				InjectReportPathHandler();
 			}
 
-			LastQueryResult = BlankOlapQueryResult.GenerateBlankResult(Report);
+			LastQueryResult = BlankOlapQueryResult.GenerateBlankResult(Report, false);
 			var display = new GridDisplayHelper();
 			display.DisplayResultsOnGrid(LastQueryResult, this, Worksheet.Resource);
 		}
@@ -1028,7 +1028,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
 			// changes appear in the title.
 			Func<string> handler = () => { return $"\\{FullFolderPath}\\{Report.Name}"; };
 
-			plugin.AddExternalTokenHandler(TitleToken.WorkbookPath, handler);
+			plugin.AddExternalTokenHandler(TitleToken.ReportPath, handler);
 		}
 
 		private void UpdateReportStatus(string statusText)
@@ -1179,7 +1179,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
 			{
 				var uiFactory = IocContainer.Instance.Get<UIFactory>();
 				// The severity picks the icon, and errors get the exclamation icon.
-				var isError = fce.ExceptionSeverityLevel >= ExceptionSeverityLevel.Error;
+				var isError = fce.ExceptionSeverityLevel >= LogLevel.Error;
 				uiFactory.ShowMessageBox(fce.Message, "QuasaRia", MessageBoxButton.OK,
 					isError ? MessageBoxImage.Exclamation : MessageBoxImage.Error);
 			}

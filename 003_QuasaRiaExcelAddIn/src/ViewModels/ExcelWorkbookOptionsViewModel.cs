@@ -40,7 +40,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
         /// <summary>
         /// Revealing the metadata sheet is offered only in debug configuration.
         /// </summary>
-        public bool CanShowMetaDataWorksheet => RuntimeInfo.ConfigurationMode.IsDebug;
+        public bool CanShowMetaDataWorksheet => Core.RuntimeInfo.ConfigurationMode.IsDebug;
 
         public string TabTitle => $"QuasaRia Reports in \"{activeWorkbook?.Name}\"";
 
@@ -180,7 +180,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
                 var changePasswordView = new ChangePasswordView(changePasswordVm);
 
                 var uiFactory = IocContainer.Instance.Get<UIFactory>();
-                var needToSetPassword = uiFactory.ShowModalView(changePasswordView, "Change Password", ValidateChanges, null, null, sizeToContent: true, resizeMode: ResizeMode.CanResize);
+                var needToSetPassword = uiFactory.ShowModalView(changePasswordView, "Change Password", ValidateChanges, null, null, showCancelButton: true, resizeMode: ResizeMode.CanResize);
 
                 if (needToSetPassword)
                 {

@@ -54,6 +54,9 @@ using QuasaRia.Excel.AddIn.Serialization;
 using QuasaRia.Excel.AddIn.Views;
 using QuasaRia.SharedClientServices.Reports;
 using QuasaRia.UI.WPF.Views.Home;
+using QuasaRia.UI.WPF.ViewModels.Repository;
+using QuasaRia.SharedClientServices.SpecialFolders;
+using QuasaRia.Core.Repository.Folders;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Reports.Olap.Plugins;
 using QuasaRia.Core.Olap.Reports.Plugins;
@@ -325,9 +328,9 @@ namespace QuasaRia.Excel.AddIn.ViewModels
                     // Enable running all reports from the server.
                     this.reportsLoadedSuccessfully = true;
 
-                    // Only critical messages open the dialog. Lower levels are collected but not
+                    // Only error messages open the dialog. Lower levels are collected but not
                     // shown here.
-                    if (validationMessages.Any(m => m.Level == ValidationLevel.Critical))
+                    if (validationMessages.Any(m => m.Level == ValidationLevel.Error))
                     {
                         // Show any validation messages that were generated during opening.
                         ValidationMessagesView validationMessagesView = new ValidationMessagesView(validationMessages);
@@ -364,12 +367,12 @@ namespace QuasaRia.Excel.AddIn.ViewModels
                     if (descriptor.Deleted)
                     {
                         // Report in the repository is deleted.
-                        reportLoadActions.DeletedReports[descriptor] = DeletedObjectViewModel.Actions.Detach;
+                        reportLoadActions.DeletedReports[descriptor] = DeletedObjectViewModel.Actions.Leave;
                     }
                     else if (descriptor.Version > serializedReport.ReportVersion)
                     {
                         // Report in the repository is newer than on on the workbook.
-                        reportLoadActions.ModifiedReports[descriptor] = ModifiedObjectViewModel.Actions.Reset;
+                        reportLoadActions.ModifiedReports[descriptor] = ModifiedObjectViewModel.Actions.Reload;
                     }
                 }
                 else if (!reportLoadActions.MissingReports.Keys.Any(d => d.Id == serializedReport.ReportId))
@@ -447,7 +450,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
                     if (reportLoadActions.ModifiedReports.TryGetValue(descriptor, out ModifiedObjectViewModel.Actions action))
                     {
                         // The reports in the repository has been modified after the version that was last serialized to the workbook.
-                        if (action == ModifiedObjectViewModel.Actions.Reset)
+                        if (action == ModifiedObjectViewModel.Actions.Reload)
                         {
                             //  The user chose to reset the grid - so activate the report worksheet and refresh the grid.
                             this.logger.LogDebug($"OnWorkbookOpen: Resetting modified report : {descriptor.Name}, Id: {descriptor.Id}.");
@@ -457,7 +460,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
                             // the saved selections.
                             reportModel.ResetGrid();
                         }
-                        else if (action == ModifiedObjectViewModel.Actions.Detach)
+                        else if (action == ModifiedObjectViewModel.Actions.DetachReport)
                         {
                             // The user chose to detach the report from the workbook.
                             this.logger.LogDebug($"OnWorkbookOpen: Detaching modified report : {descriptor.Name}, Id: {descriptor.Id}.");
@@ -473,7 +476,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
                         bool closed = false;
                         if (reportLoadActions.DeletedReports.TryGetValue(descriptor, out DeletedObjectViewModel.Actions deletedAction))
                         {
-                            if (deletedAction == DeletedObjectViewModel.Actions.Close)
+                            if (deletedAction == DeletedObjectViewModel.Actions.Remove)
                             {
                                 // The user chose to close the report because it has been deleted in the repository.
                                 this.logger.LogDebug($"OnWorkbookOpen: Closing report which was deleted in QuasaRia: {reportModel.Report.Name}, Id: {reportModel.Report.Id}.");
@@ -628,9 +631,9 @@ namespace QuasaRia.Excel.AddIn.ViewModels
                         RelatedMemberDimension excelVariableDimension = (RelatedMemberDimension)variableSelection.Dimension;
                         if (libraryPlugin.IsSubscribed(excelVariableDimension.VariableMember.Id))
                         {
-                            // validationMessages is passed by ref but never read afterwards, so
+                            // validationMessages is an out argument never read afterwards, so
                             // any messages from the library are dropped.
-                            RelatedMemberDimension libraryVariableDimension = (RelatedMemberDimension)libraryPlugin.GetLibraryObject(excelVariableDimension.VariableMember.Id, dateSerialized, ref validationMessages);
+                            RelatedMemberDimension libraryVariableDimension = (RelatedMemberDimension)libraryPlugin.GetLibraryObject(excelVariableDimension.VariableMember.Id, dateSerialized, out validationMessages);
                             if (libraryVariableDimension != null)
                             {
                                 UpdatedSubscribedVariableViewModel updatedVariableViewModel = new UpdatedSubscribedVariableViewModel
@@ -890,6 +893,56 @@ namespace QuasaRia.Excel.AddIn.ViewModels
             this.logger.LogDebug("ExcelWorkbookViewModel CleanupClosedReports completed.");
         }
 
+        /// <summary>
+        /// Lets the user pick a report in the Home view and opens it at the active cell of the active
+        /// worksheet, or on a new worksheet when the active one already holds a report.
+        /// </summary>
+        /// <param name="taskPanes">The add-in's task panes, which get the report's control pane.</param>
+        /// <returns>True when a report was opened.</returns>
+        public bool OpenReport(ComObjectWrapper<CustomTaskPaneCollection> taskPanes)
+        {
+            var view = IocContainer.Instance.Get<HomeView>();
+            view.ViewModel.RepositoryViewModel.TopFolders = IocContainer.Instance.Get<SpecialRepositoryFolders>()
+                .SpecialFolders(new[] { FolderType.Reports, FolderType.UserReports, FolderType.UserData })
+                .Where(folder => folder != null)
+                .Select(folder => new RepositoryFolderViewModel(folder, view.ViewModel.RepositoryViewModel, null))
+                .ToList();
+
+            if (!this.uiFactory.ShowModalView(view, "QuasaRia Home", null, null, null, true, ResizeMode.CanResize, false))
+            {
+                return false;
+            }
+
+            view.ViewModel.SaveState();
+            RepositoryObjectDescriptorModel descriptor = view.ViewModel.SelectedItems.FirstOrDefault();
+            if (descriptor is null)
+            {
+                return false;
+            }
+
+            using (new QuasaRiaWaitCursor())
+            {
+                if (this.ReportOnWorksheet((Worksheet)this.Workbook.ActiveSheet) != null)
+                {
+                    this.Workbook.Worksheets.Add(After: this.Workbook.ActiveSheet);
+                }
+
+                Range activeCell = this.excelApplication.Resource.ActiveCell;
+                var location = new ExcelReportLocation() { TopLeftCell = new System.Drawing.Point(activeCell.Row, activeCell.Column) };
+                ExcelReportViewModel report = this.CreateReportModel((Worksheet)this.Workbook.ActiveSheet, descriptor, location, taskPanes, IocContainer.Instance.Get<IReportDeserializationService>());
+                if (report is null)
+                {
+                    return false;
+                }
+
+                report.ResetGrid();
+                report.LockCellsForPlanning();
+                this.openReports.Add(report);
+                LinkedFiltersHelper.UpdateSelectionViewModelsLinkedFiltersInfo(this);
+                return true;
+            }
+        }
+
         public ExcelReportViewModel ReportOnWorksheet(Worksheet worksheet)
         {
             return this.openReports.FirstOrDefault(r => r.Worksheet.Resource == worksheet);
@@ -1096,7 +1149,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
         private void UnfreezeTopRow()
         {
             // Attempt this multiple times...
-            WorkbookUtils.Retry(() =>
+            WorkbookUtils.Retry<ExcelWorkbookViewModel>(() =>
             {
                 this.logger.LogDebug($"Unfreeze top row started.");
 
@@ -1116,7 +1169,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
         private void FreezeTopRow()
         {
             // Attempt this multiple times...
-            WorkbookUtils.Retry(() =>
+            WorkbookUtils.Retry<ExcelWorkbookViewModel>(() =>
             {
                 this.logger.LogDebug($"Freeze top row started.");
 
