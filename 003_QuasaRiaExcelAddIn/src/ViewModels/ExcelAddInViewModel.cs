@@ -449,7 +449,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
 
                     if (result.IsError)
                     {
-                        uiFactory.ShowErrorDialog(null, result.ErrorMessage);
+                        uiFactory.ShowErrorDialog((Exception)null, result.ErrorMessage);
                         return;
                     }
 
