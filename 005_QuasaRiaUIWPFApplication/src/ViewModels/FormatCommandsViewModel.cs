@@ -131,7 +131,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
 
 					// The second argument is true only for data value cells, so label columns and
 					// value columns keep separate placed formats.
-					var placedFormat = formatting.ColumnFormat(reportViewModel.SelectedHeaderTuple, reportViewModel.SelectedCell.CellType == CellType.DataValue);
+					var placedFormat = formatting.ColumnFormat(reportViewModel.SelectedHeaderTuple, reportViewModel.SelectedCell.CellType == CellType.Value);
 					formattingAction(placedFormat.DefaultFormat.FormatStyle);
 					// The change is made on the placed format's style and only takes effect once
 					// the placed format is saved back and the view model is told to refresh.
@@ -196,7 +196,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
 			{
 				// SetReport runs before the column or default format is selected so the selection
 				// happens against the report just loaded.
-				vm.SetReport(report, FormattingViewModel.VisibleTabs.Column);
+				vm.SetReport(report, FormattingViewModel.VisibleTabs.ColumnFormats);
 				vm.SelectOrCreateColumnFormatViewModel(reportViewModel.SelectedHeaderTuple);
 			});
 		}
@@ -204,28 +204,28 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
 		private void EditDefaultValueColumnFormats(object parameter)
 			=> DisplayFormattingView(parameter, (vm, report) =>
 			{
-				vm.SetReport(report, FormattingViewModel.VisibleTabs.Default);
-				vm.SetSelectedDefaultFormat(DefaultFormatType.ValueColumnDefault);
+				vm.SetReport(report, FormattingViewModel.VisibleTabs.DefaultColumnFormats);
+				vm.SetSelectedDefaultFormat(DefaultFormatType.ValueColumn);
 			});
 
 		private void EditDefaultLabelColumnFormats(object parameter)
 			=> DisplayFormattingView(parameter, (vm, report) =>
 			{
-				vm.SetReport(report, FormattingViewModel.VisibleTabs.Default);
-				vm.SetSelectedDefaultFormat(DefaultFormatType.LabelColumnDefault);
+				vm.SetReport(report, FormattingViewModel.VisibleTabs.DefaultColumnFormats);
+				vm.SetSelectedDefaultFormat(DefaultFormatType.LabelColumn);
 			});
 
 		private void EditAllDefaultColumnFormats(object parameter)
 			=> DisplayFormattingView(parameter, (vm, report) =>
 			{
-				vm.SetReport(report, FormattingViewModel.VisibleTabs.Default);
-				vm.SetSelectedDefaultFormat(DefaultFormatType.ColumnDefault);
+				vm.SetReport(report, FormattingViewModel.VisibleTabs.DefaultColumnFormats);
+				vm.SetSelectedDefaultFormat(DefaultFormatType.Column);
 			});
 
 		private void EditColumnFormats(object parameter)
 			=> DisplayFormattingView(parameter, (vm, report) =>
 			{
-				vm.SetReport(report, FormattingViewModel.VisibleTabs.Column);
+				vm.SetReport(report, FormattingViewModel.VisibleTabs.ColumnFormats);
 			});
 
 		/// <summary>
@@ -258,8 +258,8 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
 					while (!saved)
 					{
 						// User my cancel without saving
-						if (formattingDialog.ShowModalView(userControl: formattingView, caption: "Edit Formats", saveButtonEventHandler: null, cancelButtonEventHandler: null,
-							validationSelectionFunc: null, showCloseButton: true, canResize: System.Windows.ResizeMode.CanResize, blockUntilUnloaded: true))
+						if (formattingDialog.ShowModalView(view: formattingView, title: "Edit Formats", okButtonClicked: null, cancelButtonClicked: null,
+							validationSelectionHandler: null, showCancelButton: true, resizeMode: System.Windows.ResizeMode.CanResize, canReuseView: true))
 						{
 							saved = formattingView.ViewModel.Save();
 
@@ -296,17 +296,17 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
 				switch (fontStyle)
 				{
 					case FontStyle.Bold:
-						font.FontStyle = FontStyle.Normal;
+						font.FontStyle = FontStyle.Regular;
 						break;
-					case FontStyle.BoldAndItalic:
+					case FontStyle.BoldItalic:
 						font.FontStyle = FontStyle.Italic;
 						break;
-					case FontStyle.Unspecified:
-					case FontStyle.Normal:
+					case FontStyle.Inherit:
+					case FontStyle.Regular:
 						font.FontStyle = FontStyle.Bold;
 						break;
 					case FontStyle.Italic:
-						font.FontStyle = FontStyle.BoldAndItalic;
+						font.FontStyle = FontStyle.BoldItalic;
 						break;
 					default:
 						// A FontStyle value not handled here throws; ExecuteSafely catches it and
@@ -327,7 +327,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
 				// left unchanged.
 				switch (underlineType)
 				{
-					case UnderlineType.Unspecified:
+					case UnderlineType.Inherit:
 					case UnderlineType.None:
 						font.UnderlineType = UnderlineType.Single;
 						break;
@@ -351,17 +351,17 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
 				switch (fontStyle)
 				{
 					case FontStyle.Bold:
-						font.FontStyle = FontStyle.BoldAndItalic;
+						font.FontStyle = FontStyle.BoldItalic;
 						break;
-					case FontStyle.BoldAndItalic:
+					case FontStyle.BoldItalic:
 						font.FontStyle = FontStyle.Bold;
 						break;
-					case FontStyle.Unspecified:
-					case FontStyle.Normal:
+					case FontStyle.Inherit:
+					case FontStyle.Regular:
 						font.FontStyle = FontStyle.Italic;
 						break;
 					case FontStyle.Italic:
-						font.FontStyle = FontStyle.Normal;
+						font.FontStyle = FontStyle.Regular;
 						break;
 					default:
 						throw new NotImplementedException($"Unknown FontStyle: {fontStyle}.");

@@ -93,6 +93,7 @@ using QuasaRia.UI.WPF.ViewModels;
 using QuasaRia.UI.WPF.ViewModels.DrillThroughs;
 using QuasaRia.UI.WPF.ViewModels.Home;
 using QuasaRia.UI.WPF.ViewModels.Messages;
+using QuasaRia.UI.WPF.ViewModels.Passwords;
 using QuasaRia.UI.WPF.ViewModels.Repository;
 using QuasaRia.UI.WPF.ViewModels.Repository.Objects;
 using QuasaRia.UI.WPF.ViewModels.SidePanels;
@@ -102,6 +103,7 @@ using QuasaRia.UI.WPF.Views.About;
 using QuasaRia.UI.WPF.Views.Calculations;
 using QuasaRia.UI.WPF.Views.Home;
 using QuasaRia.UI.WPF.Views.Options;
+using QuasaRia.UI.WPF.Views.Passwords;
 using QuasaRia.UI.WPF.Views.Planning;
 using QuasaRia.UI.WPF.Views.Progress;
 using QuasaRia.UI.WPF.Views.Repository;
@@ -350,7 +352,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
                         return false;
                     }
 
-                    return info.ServerAuthenticationType == AuthenticationType.Passwords;
+                    return info.ServerAuthenticationType == AuthenticationType.QuasaRia;
                 }
 
                 return false;
@@ -507,7 +509,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
                 reportUsageClaimTypes.NewReport,
                 p =>
                 {
-                    ViewHomeScreen(HomeViewModel.Tabs.NewReport);
+                    ViewHomeScreen(HomeViewModel.Tabs.Templates);
                 },
                 p =>
                 {
@@ -2263,7 +2265,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
             if (playlistItem.LastQueryResult != null)
             {
                 // Show the last results...
-                queryResult = (OlapQueryResult)playlistItem.LastQueryResult.Clone();
+                queryResult = (OlapQueryResult)((ICloneable)playlistItem.LastQueryResult).Clone();
                 hideColumnsWithoutDataFlag = queryResult.ReportSpec.HideColumnsWithoutData;
             }
 
@@ -2271,7 +2273,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
             // flag then comes from the report's settings rather than from that result.
             if (openingBenchmarkReports)
             {
-                queryResult = (OlapQueryResult)playlistItem.Benchmark.ReportResults.Clone();
+                queryResult = (OlapQueryResult)((ICloneable)playlistItem.Benchmark.ReportResults).Clone();
                 hideColumnsWithoutDataFlag = HideColumnsWithoutDataSettingFromReport(report);
             }
 
@@ -2285,7 +2287,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
                 if (playlistItem.HasBenchmark && !openingBenchmarkReports)
                 {
                     // Allign column resizes to the benchmark...
-                    model.ResetColumns(playlistItem.Benchmark.ReportResults.ColumnHeaders);
+                    model.ResetColumns(((OlapQueryResult)playlistItem.Benchmark.ReportResults).ColumnHeaders);
                 }
             }
 
@@ -2410,7 +2412,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
         {
             SaveReportAsSpecialReport(
                 reportViewModel,
-                CurrentFolderKey.SaveAsSolutionPage,
+                CurrentFolderKey.Solutions,
                 FolderType.Solutions,
                 ReportType.Solution,
                 "Save Report Solution");
@@ -2420,7 +2422,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
         {
             SaveReportAsSpecialReport(
                 reportViewModel,
-                CurrentFolderKey.SaveAsTemplatePage,
+                CurrentFolderKey.Templates,
                 FolderType.ReportTemplates,
                 ReportType.Template,
                 "Save Report Template");
@@ -2466,7 +2468,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
             ExecuteSafely(() =>
             {
                 var view = IocContainer.Instance.Get<SaveRepositoryObjectView>();
-                view.ViewModel.CurrentFolderPreferenceKey = CurrentFolderKey.SaveAsPage;
+                view.ViewModel.CurrentFolderPreferenceKey = CurrentFolderKey.Reports;
 
                 IEnumerable<RepositoryFolderModel> topRepositoryDirectories = this.OpenAndSaveTopFolders();
                 var topFolders = new List<RepositoryFolderViewModel>();
@@ -2661,18 +2663,13 @@ namespace QuasaRia.UI.WPF.Application.ViewModels
             {
                 MessagePanelViewModel.Clear();
 
-                var signInService = IocContainer.Instance.Get<SignInService>();
-                // A new session is created for this dialog. It supplies the password history rule
-                // the dialog uses.
-                var session = new Session();
-
-                var viewModel = new ChangePasswordViewModel(session.PreviousPasswordsAllowedInFuture, signInService);
+                var viewModel = new ChangeQuasaRiaServerPasswordViewModel();
                 var view = new ChangePasswordView(viewModel);
                 UIFactory factory = IocContainer.Instance.Get<UIFactory>();
                 factory.ShowModalView(
                     view,
                     "Change Password",
-                    this.OnChangePasswordOk,
+                    (s, e) => this.OnChangePasswordOk(view, e),
                     null,
                     null,
                     false,

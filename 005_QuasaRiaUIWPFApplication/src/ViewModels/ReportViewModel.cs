@@ -812,9 +812,9 @@ public bool CanPivotDimensionAcross => !isQuasaRiaReader && SelectedColumnIsLabe
                 // was never set behave like labels.
                 var labelColumnTypes = new[]
                 {
-                    ColumnType.Label,
+                    ColumnType.AttributeDimension,
                     default(ColumnType),
-                    ColumnType.Calculation
+                    ColumnType.MeasuresDimension
                 };
 
                 // The column is found by tuple equality with the selected header. If no definition
@@ -854,7 +854,7 @@ public bool CanPivotDimensionAcross => !isQuasaRiaReader && SelectedColumnIsLabe
                     return false;
                 }
 
-                return column.ColumnType == ColumnType.Data;
+                return column.ColumnType == ColumnType.Value;
             }
 
             return false;
@@ -873,7 +873,7 @@ public bool DisplaySortingContextMenu
                 {
                     // Even when the selected column cannot be sorted, the sort menu is still shown
                     // while any column has a sort, so the sorts can be cleared.
-                    if (columnDefinitions.Any(c => c.SortOrder != SortOrder.NotSorted))
+                    if (columnDefinitions.Any(c => c.SortOrder != SortOrder.Unspecified))
                     {
                         result = true;
                     }
@@ -923,7 +923,7 @@ public bool DisplaySortingContextMenu
                 return false;
             }
 
-            return column.SortOrder == SortOrder.NotSorted;
+            return column.SortOrder == SortOrder.Unspecified;
         }
     }
 
@@ -933,7 +933,7 @@ public bool DisplaySortingContextMenu
         {
             if (!isQuasaRiaReader)
             {
-                return columnDefinitions.Any(c => c.SortOrder != SortOrder.NotSorted);
+                return columnDefinitions.Any(c => c.SortOrder != SortOrder.Unspecified);
             }
 
             return false;
@@ -1279,7 +1279,7 @@ public ReportViewModel(
         ClearCurrentColumnSortCommand = new RelayCommand(
             "Clear Current Column Sort",
             unsecured,
-            p => SortCurrentColumn(SortOrder.NotSorted),
+            p => SortCurrentColumn(SortOrder.Unspecified),
             p => SelectedColumnIsLabelColumn);
 
         ClearAllSortingCommand = new RelayCommand(
@@ -1724,7 +1724,7 @@ public void ShowRepeatedCaptions()
             var captionPlugin = Report.PluginManager.GetIfExists<CaptionsPlugin>();
             if (captionPlugin != null)
             {
-                foreach (var column in columnDefinitions.Where(cd => cd.ColumnType == ColumnType.Data))
+                foreach (var column in columnDefinitions.Where(cd => cd.ColumnType == ColumnType.Value))
                 {
                     // Only captions that differ from the default are cleared. ReportChanged may
                     // already have been true, so a redraw can happen even if nothing was cleared
@@ -1753,7 +1753,7 @@ public void ShowRepeatedCaptions()
             ColumnDefinition previousColumn = null;
             // Each visible data column's caption is built relative to the previous visible column.
             // Hidden columns do not break the chain.
-            foreach (var column in columnDefinitions.Where(cd => cd.ColumnType == ColumnType.Data))
+            foreach (var column in columnDefinitions.Where(cd => cd.ColumnType == ColumnType.Value))
             {
                 if (!column.Hidden)
                 {
@@ -2866,7 +2866,7 @@ public void PlanningScenariosChanged(IEnumerable<PlanningScenario> scenarios)
 
             // The cell-level diagnosis runs only when the report-level checks find no problem. The
             // user's groups plus their own id are checked against the cell tuple.
-            var messages = PlanningValidityHelper.CheckReportForPlanningValidity(Report, includeSecurityChecks: false).ToList();
+            var messages = PlanningValidityHelper.CheckReportForPlanningValidity(Report, false).ToList();
             if (!messages.Any())
             {
                 var ioc = IocContainer.Instance;
@@ -3559,7 +3559,7 @@ private void ClearAllColumnSorts()
             () =>
             {
                 this.Report.ClearAllColumnSorts();
-                columnDefinitions.ForEach(c => c.SortOrder = SortOrder.NotSorted);
+                columnDefinitions.ForEach(c => c.SortOrder = SortOrder.Unspecified);
                 this.ClearResults();
                 this.ReportChanged = true;
                 this.RefreshSortOrderProperties();

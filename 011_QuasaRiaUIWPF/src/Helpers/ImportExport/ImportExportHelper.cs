@@ -177,6 +177,72 @@ namespace QuasaRia.UI.WPF.Helpers.ImportExport
         }
 
         /// <summary>
+        /// Imports the template, solution and library folders of a chosen .fcdb file into the
+        /// matching special folders of the repository.
+        /// </summary>
+        public static void ImportContent(MessagePanelViewModel messagePanelViewModel)
+        {
+            var openFileDialog = new OpenFileDialog()
+            {
+                Title = "Select Import File",
+                Filter = "QuasaRia Import file (*.fcdb)|*.fcdb",
+                InitialDirectory = Paths.ApplicationDataFolder
+            };
+
+            if (openFileDialog.ShowDialog() == true)
+            {
+                using (new QuasaRiaWaitCursor())
+                {
+                    var repository = IocContainer.Instance.Get<IQuasaRiaRepository>();
+                    var sqliteFileInterop = new SQLiteFileInterop(ImportConflictResolutions.Overwrite);
+                    var task = Task.Run(async () => await sqliteFileInterop.ImportSpecialFoldersFromFileAsync(openFileDialog.FileName, ContentFolderTypes, repository, GetRepositoryUser()));
+                    ShowContentResult(task.Result, $"Imported {task.Result.ItemCount} items from file: {openFileDialog.FileName}", messagePanelViewModel);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Exports the template, solution and library folders to a chosen .fcdb file; an empty
+        /// fileName suggests "Content".
+        /// </summary>
+        public static void ExportContent(string fileName, MessagePanelViewModel messagePanelViewModel)
+        {
+            var saveFileDialog = new SaveFileDialog()
+            {
+                Title = "Select Export File",
+                Filter = "QuasaRia Repo file (*.fcdb)|*.fcdb",
+                InitialDirectory = Paths.ApplicationDataFolder,
+                FileName = Path.ChangeExtension(string.IsNullOrWhiteSpace(fileName) ? "Content" : fileName, "fcdb")
+            };
+
+            if (saveFileDialog.ShowDialog() == true)
+            {
+                using (new QuasaRiaWaitCursor())
+                {
+                    var repository = IocContainer.Instance.Get<IQuasaRiaRepository>();
+                    var sqliteFileInterop = new SQLiteFileInterop(ImportConflictResolutions.Overwrite);
+                    var task = Task.Run(async () => await sqliteFileInterop.ExportSpecialFoldersToFileAsync(saveFileDialog.FileName, repository, GetRepositoryUser(), ContentFolderTypes));
+                    ShowContentResult(task.Result, $"Exported {task.Result.ItemCount} items to file: {saveFileDialog.FileName}", messagePanelViewModel);
+                }
+            }
+        }
+
+        private static readonly FolderType[] ContentFolderTypes = { FolderType.ReportTemplates, FolderType.Solutions, FolderType.CommonLibraries };
+
+        private static void ShowContentResult(ImportExportResult result, string successMessage, MessagePanelViewModel messagePanelViewModel)
+        {
+            if (result.HasIssues)
+            {
+                messagePanelViewModel.SetError(String.Join(", ", result.Issues.Select(i => i.MessageText)));
+            }
+            else
+            {
+                IocContainer.Instance.Get<ILogger<ImportExportHelper>>().LogInformation(successMessage);
+                messagePanelViewModel.SetInfo(successMessage, true);
+            }
+        }
+
+        /// <summary>
         /// Builds the acting user from the current claims principal. Import and export are
         /// performed as this user.
         /// </summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using Microsoft.Extensions.Logging;
 using QuasaRia.Core.ApiClient;
@@ -6,7 +7,9 @@ using QuasaRia.Core.Exceptions;
 using QuasaRia.Core.Extensions;
 using QuasaRia.Core.IoC;
 using QuasaRia.Core.Logging;
+using QuasaRia.Core.Validation;
 using QuasaRia.UI.WPF.ViewModels.Messages;
+using QuasaRia.UI.WPF.ViewModels.Passwords;
 
 namespace QuasaRia.UI.WPF.Helpers.MessagePanel
 {
@@ -74,6 +77,21 @@ namespace QuasaRia.UI.WPF.Helpers.MessagePanel
                 logger.LogError(ex, ex.Message);
                 ShowErrorDialog(new[] { ex }, messagePanelViewModel);
             }
+        }
+
+        /// <summary>
+        /// Runs the view model's validation and shows its errors in the view model's message
+        /// panel. Returns true when there is no error, so the caller may go on.
+        /// </summary>
+        public static bool CheckForError(ChangePasswordViewModel viewModel)
+        {
+            var errors = viewModel.Validate().Where(m => m.Level == ValidationLevel.Error).Select(m => m.Message).ToList();
+            if (errors.Any())
+            {
+                viewModel.MessagePanelViewModel.SetError(string.Join(System.Environment.NewLine, errors));
+            }
+
+            return !errors.Any();
         }
 
         public static void ShowErrorDialog(IEnumerable<System.Exception> exceptions, MessagePanelViewModel messagePanelViewModel)
