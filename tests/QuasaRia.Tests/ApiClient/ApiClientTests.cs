@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.Builder;
 using QuasaRia.Core.ApiClient.Commands;
 using QuasaRia.Core.ApiClient.Folders;
 using QuasaRia.Core.ApiClient.Login;
@@ -28,25 +27,19 @@ namespace QuasaRia.Tests.ApiClient
     [Collection("IocContainer")]
     public class ApiClientTests : IAsyncLifetime
     {
-        private const string Password = "Test-Passw0rd";
-        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "ApiClientTests-" + Guid.NewGuid().ToString("N"));
+        private const string Password = ServerStandIn.Password;
+        private readonly ServerStandIn server = new ServerStandIn();
         private readonly QuasaRiaServerApiConnection connection = new QuasaRiaServerApiConnection();
-        private WebApplication app;
-
         public async Task InitializeAsync()
         {
-            app = QuasaRiaServer.Program.CreateApp(new[] { "--urls", "http://127.0.0.1:0", "--QuasaRiaServer:DataFolder=" + dataFolder, "--QuasaRiaServer:AdminPassword=" + Password });
-            await app.StartAsync();
+            await server.StartAsync();
             ApplicationInfo.SetApplicationInfo(new ApplicationInfo(QuasaRiaApplication.Reader, "Reader", "Reader", true, null, null));
-#pragma warning disable CS0618
-            connection.ChangeBaseUri(new ServerUrl { Url = app.Urls.First() });
-#pragma warning restore CS0618
+            server.Connect(connection);
         }
 
         public async Task DisposeAsync()
         {
-            await app.StopAsync();
-            Directory.Delete(dataFolder, true);
+            await server.StopAsync();
         }
 
         [Fact]

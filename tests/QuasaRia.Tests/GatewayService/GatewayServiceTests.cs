@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using QuasaRia.Core.Applications;
@@ -11,7 +10,6 @@ using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway.Models;
 using QuasaRia.Core.Gateway;
 using QuasaRia.Core.Gateway.Helpers;
 using QuasaRia.Core.Helpers;
-using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -23,19 +21,15 @@ namespace QuasaRia.Tests.GatewayService
     /// </summary>
     public class GatewayServiceTests : IAsyncLifetime
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "GatewayServiceTests-" + Guid.NewGuid().ToString("N"));
+        private readonly ServerStandIn server = new ServerStandIn();
         private readonly HttpClient client = new HttpClient();
-        private WebApplication server;
         private Process gateway;
-        private string serverUrl;
 
         public async Task InitializeAsync()
         {
-            serverUrl = $"http://localhost:{FreePort()}";
-            server = QuasaRiaServer.Program.CreateApp(new[] { "--urls", serverUrl, "--QuasaRiaServer:DataFolder=" + folder, "--QuasaRiaServer:AdminPassword=Test-Passw0rd" });
             await server.StartAsync();
-            int port = FreePort();
-            gateway = Start($"/port={port}", "--RepositoryOptions:ConfigurationFile=" + Path.Combine(folder, "GatewayServiceConfig.fcl"));
+            int port = ServerStandIn.FreePort();
+            gateway = Start($"/port={port}", "--RepositoryOptions:ConfigurationFile=" + Path.Combine(server.DataFolder, "GatewayServiceConfig.fcl"));
             client.BaseAddress = new Uri($"http://localhost:{port}/");
             for (int i = 0; i < 300 && !await Answers(); i++)
             {
@@ -49,7 +43,6 @@ namespace QuasaRia.Tests.GatewayService
             gateway.Kill(true);
             gateway.WaitForExit();
             await server.StopAsync();
-            Directory.Delete(folder, true);
         }
 
         [Fact]
@@ -62,11 +55,11 @@ namespace QuasaRia.Tests.GatewayService
 
             var page = await client.GetStringAsync("Home");
             Assert.Contains("Test Gateway", page);
-            Assert.Contains(serverUrl, page);
+            Assert.Contains(server.Url, page);
             Assert.DoesNotContain("Could not communicate", page);
             var status = JObject.Parse(await client.GetStringAsync("Status"));
             Assert.Equal("Test Gateway", (string)status["serviceName"]);
-            Assert.True(File.Exists(Path.Combine(folder, "GatewayServiceConfig.fcl")));
+            Assert.True(File.Exists(Path.Combine(server.DataFolder, "GatewayServiceConfig.fcl")));
         }
 
         [Fact]
@@ -83,7 +76,7 @@ namespace QuasaRia.Tests.GatewayService
             Assert.True(health.ServiceOk);
             Assert.Equal("Test Gateway", health.ServiceName);
 
-            var down = await HealthCheckHelper.PerformHealthCheck(new GatewayServiceConfiguration { Name = "Down", GatewayServiceAddressUrl = $"http://localhost:{FreePort()}" });
+            var down = await HealthCheckHelper.PerformHealthCheck(new GatewayServiceConfiguration { Name = "Down", GatewayServiceAddressUrl = $"http://localhost:{ServerStandIn.FreePort()}" });
             Assert.False(down.ServiceOk);
             Assert.Equal("Down", down.ServiceName);
         }
@@ -91,7 +84,7 @@ namespace QuasaRia.Tests.GatewayService
         [Fact]
         public async Task RefusesABadSignatureAndABadPort()
         {
-            var payload = JObject.Parse(SignedPayloadHelper.CreateSignedPayloadAndSerializeToJson(new { Name = "Test Gateway", ServerAddress = serverUrl }, QuasaRiaApplication.QuasaRiaServer));
+            var payload = JObject.Parse(SignedPayloadHelper.CreateSignedPayloadAndSerializeToJson(new { Name = "Test Gateway", ServerAddress = server.Url }, QuasaRiaApplication.QuasaRiaServer));
             payload["Payload"] = payload["Payload"].ToString().Replace("Test Gateway", "Other Gateway");
             var set = await client.PostAsync("Configuration/Set", new StringContent(payload.ToString(), Encoding.UTF8, "application/json"));
 
@@ -105,19 +98,11 @@ namespace QuasaRia.Tests.GatewayService
 
         private async Task Configure()
         {
-            var payload = SignedPayloadHelper.CreateSignedPayloadAndSerializeToJson(new { Name = "Test Gateway", ServerAddress = serverUrl, LogLevel = "Information" }, QuasaRiaApplication.QuasaRiaServer);
+            var payload = SignedPayloadHelper.CreateSignedPayloadAndSerializeToJson(new { Name = "Test Gateway", ServerAddress = server.Url, LogLevel = "Information" }, QuasaRiaApplication.QuasaRiaServer);
             var set = await client.PostAsync("Configuration/Set", new StringContent(payload, Encoding.UTF8, "application/json"));
             Assert.Equal(HttpStatusCode.OK, set.StatusCode);
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         /// <summary>
         /// Runs the program from its build folder (beside its appsettings.json), built in this test's configuration.

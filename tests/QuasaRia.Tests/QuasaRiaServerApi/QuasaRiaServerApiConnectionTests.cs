@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -8,7 +7,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using QuasaRia.Core.QuasaRiaServerApi;
-using QuasaRia.Core.Web;
 using Xunit;
 
 namespace QuasaRia.Tests.QuasaRiaServerApi
@@ -21,16 +19,12 @@ namespace QuasaRia.Tests.QuasaRiaServerApi
         [Fact]
         public async Task RenewsTheAccessTokenWithTheRefreshTokenAndDropsARefusedOne()
         {
-            string dataFolder = Path.Combine(Path.GetTempPath(), "ApiConnectionTests-" + Guid.NewGuid().ToString("N"));
-            var app = QuasaRiaServer.Program.CreateApp(new[] { "--urls", "http://127.0.0.1:0", "--QuasaRiaServer:DataFolder=" + dataFolder, "--QuasaRiaServer:AdminPassword=Test-Passw0rd" });
-            await app.StartAsync();
+            var server = new ServerStandIn();
+            await server.StartAsync();
             try
             {
-                var connection = new QuasaRiaServerApiConnection();
-#pragma warning disable CS0618
-                connection.ChangeBaseUri(new ServerUrl { Url = app.Urls.First() });
-#pragma warning restore CS0618
-                var login = new StringContent(JsonConvert.SerializeObject(new { Username = "Admin", Password = "Test-Passw0rd" }), Encoding.UTF8, "application/json");
+                var connection = server.Connect(new QuasaRiaServerApiConnection());
+                var login = new StringContent(JsonConvert.SerializeObject(new { Username = "Admin", Password = ServerStandIn.Password }), Encoding.UTF8, "application/json");
                 var loginResult = JObject.Parse(await (await connection.HttpClient.PostAsync(connection.BaseUri + "/Api/Authentication/Login", login)).Content.ReadAsStringAsync());
                 connection.SaveTokens(loginResult["TokenSet"].ToObject<TokenSetModel>());
                 string firstToken = connection.ApiCredentials.AccessToken;
@@ -48,8 +42,7 @@ namespace QuasaRia.Tests.QuasaRiaServerApi
             }
             finally
             {
-                await app.StopAsync();
-                Directory.Delete(dataFolder, true);
+                await server.StopAsync();
             }
         }
     }

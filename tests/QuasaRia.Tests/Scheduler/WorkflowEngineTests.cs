@@ -2,10 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Claims;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using netDumbster.smtp;
@@ -40,7 +38,6 @@ using QuasaRia.Core.Reports.ReportProgress;
 using QuasaRia.Tests.Engine;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Threading;
-using QuasaRia.Core.Web;
 using Xunit;
 
 namespace QuasaRia.Tests.Scheduler
@@ -52,27 +49,20 @@ namespace QuasaRia.Tests.Scheduler
     [Collection("IocContainer")]
     public class WorkflowEngineTests : IAsyncLifetime
     {
-        private const string Password = "Test-Passw0rd";
-        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "WorkflowEngineTests-" + Guid.NewGuid().ToString("N"));
+        private const string Password = ServerStandIn.Password;
+        private readonly ServerStandIn server = new ServerStandIn();
         private readonly QuasaRiaServerApiConnection connection = new QuasaRiaServerApiConnection();
-        private readonly SimpleSmtpServer smtp = SimpleSmtpServer.Start(FreePort());
-        private WebApplication app;
+        private readonly SimpleSmtpServer smtp = SimpleSmtpServer.Start(ServerStandIn.FreePort());
         private SecurityInfoStub securityInfo;
 
         public async Task InitializeAsync()
         {
             const string Smtp = "--QuasaRiaServer:SystemSettings:EmailSettings:SmtpBasicAuthSettings:";
-            app = QuasaRiaServer.Program.CreateApp(new[]
-            {
-                "--urls", "http://127.0.0.1:0", "--QuasaRiaServer:DataFolder=" + dataFolder, "--QuasaRiaServer:AdminPassword=" + Password,
+            await server.StartAsync(
                 "--QuasaRiaServer:SystemSettings:EmailSettings:SendEmailAuthType=SMTPBasicAuth",
-                Smtp + "ServerAddress=localhost", Smtp + "Port=" + smtp.Configuration.Port, Smtp + "AnonymousAuthentication=true", Smtp + "FromEmailAddress=scheduler@localhost"
-            });
-            await app.StartAsync();
+                Smtp + "ServerAddress=localhost", Smtp + "Port=" + smtp.Configuration.Port, Smtp + "AnonymousAuthentication=true", Smtp + "FromEmailAddress=scheduler@localhost");
             ApplicationInfo.SetApplicationInfo(new ApplicationInfo(QuasaRiaApplication.WorkerService, "Worker Service", "Worker Service", false, "", null));
-#pragma warning disable CS0618
-            connection.ChangeBaseUri(new ServerUrl { Url = app.Urls.First() });
-#pragma warning restore CS0618
+            server.Connect(connection);
             var login = await new LoginApi(connection).DoLoginQuasaRiaAuthenticationAsync("Admin", Password, "test");
             connection.SaveTokens(login.Result.TokenSet);
             securityInfo = new SecurityInfoStub(ClaimsResponseModel.CreateFromModel((await new LoginApi(connection).GetMyClaims()).Result));
@@ -92,8 +82,7 @@ namespace QuasaRia.Tests.Scheduler
         public async Task DisposeAsync()
         {
             smtp.Stop();
-            await app.StopAsync();
-            Directory.Delete(dataFolder, true);
+            await server.StopAsync();
         }
 
         [Fact]
@@ -136,18 +125,10 @@ namespace QuasaRia.Tests.Scheduler
 
             Assert.True(new WorkerServiceApi(connection).SaveFileToDisk(file, "out", FileNamingStrategy.ItemName).ResultOk);
 
-            string json = File.ReadAllText(Directory.GetFiles(Path.Combine(dataFolder, "files", "out")).Single());
+            string json = File.ReadAllText(Directory.GetFiles(Path.Combine(server.DataFolder, "files", "out")).Single());
             Assert.Contains("North", json);
             Assert.Contains("30.5", json);
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
     }
 }

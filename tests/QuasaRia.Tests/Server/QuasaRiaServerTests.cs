@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.Builder;
 using QuasaRia.Core.Applications;
 using QuasaRia.Core.CommonInterfaces.Application;
 using Newtonsoft.Json.Linq;
@@ -11,7 +10,6 @@ using QuasaRia.Core.ApiClient.Models.Scheduler;
 using QuasaRia.Core.ApiClient.WorkerServices;
 using QuasaRia.Core.QuasaRiaServerApi;
 using QuasaRia.Core.Scheduler;
-using QuasaRia.Core.Web;
 using Xunit;
 
 namespace QuasaRia.Tests.Server
@@ -22,25 +20,19 @@ namespace QuasaRia.Tests.Server
     /// </summary>
     public class QuasaRiaServerTests : IAsyncLifetime
     {
-        private const string Password = "Test-Passw0rd";
-        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "QuasaRiaServerTests-" + Guid.NewGuid().ToString("N"));
+        private const string Password = ServerStandIn.Password;
+        private readonly ServerStandIn server = new ServerStandIn();
         private readonly QuasaRiaServerApiConnection connection = new QuasaRiaServerApiConnection();
-        private WebApplication app;
-
         public async Task InitializeAsync()
         {
-            app = QuasaRiaServer.Program.CreateApp(new[] { "--urls", "http://127.0.0.1:0", "--QuasaRiaServer:DataFolder=" + dataFolder, "--QuasaRiaServer:AdminPassword=" + Password });
-            await app.StartAsync();
+            await server.StartAsync();
             ApplicationInfo.SetApplicationInfo(new ApplicationInfo(QuasaRiaApplication.Reader, "Reader", "Reader", true, null, null));
-#pragma warning disable CS0618
-            connection.ChangeBaseUri(new ServerUrl { Url = app.Urls.First() });
-#pragma warning restore CS0618
+            server.Connect(connection);
         }
 
         public async Task DisposeAsync()
         {
-            await app.StopAsync();
-            Directory.Delete(dataFolder, true);
+            await server.StopAsync();
         }
 
         [Fact]
@@ -55,7 +47,7 @@ namespace QuasaRia.Tests.Server
             Assert.True(worker.CreateTaskRunResultEntry(new WorkflowTaskResultApiModel { Id = Guid.NewGuid(), ScheduledWorkflowResultId = resultId, TaskDescription = "Generate file" }).ResultOk);
             Assert.True(worker.MarkScheduledWorkflowRunFinished(resultId, DateTime.UtcNow, WorkflowStatus.Success).ResultOk);
 
-            var result = JObject.Parse(File.ReadAllText(Path.Combine(dataFolder, "workflowresults.json")))[resultId.ToString()];
+            var result = JObject.Parse(File.ReadAllText(Path.Combine(server.DataFolder, "workflowresults.json")))[resultId.ToString()];
             Assert.Equal(new[] { 0, 1 }, result["StatusHistory"].Select(s => (int)s["Status"]));
             Assert.Equal("Generate file", (string)result["Tasks"].Single()["TaskDescription"]);
         }

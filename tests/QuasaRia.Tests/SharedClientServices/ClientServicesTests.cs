@@ -34,25 +34,20 @@ namespace QuasaRia.Tests.SharedClientServices
     [Collection("IocContainer")]
     public class ClientServicesTests : IAsyncLifetime
     {
-        private const string Password = "Test-Passw0rd";
-        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "ClientServicesTests-" + Guid.NewGuid().ToString("N"));
-        private Microsoft.AspNetCore.Builder.WebApplication server;
+        private const string Password = ServerStandIn.Password;
+        private readonly ServerStandIn server = new ServerStandIn();
         private readonly QuasaRiaServerApiConnection connection = new QuasaRiaServerApiConnection();
 
         public async Task InitializeAsync()
         {
-            server = QuasaRiaServer.Program.CreateApp(new[] { "--urls", "http://127.0.0.1:0", "--QuasaRiaServer:DataFolder=" + dataFolder, "--QuasaRiaServer:AdminPassword=" + Password });
             await server.StartAsync();
-#pragma warning disable CS0618
-            connection.ChangeBaseUri(new ServerUrl { Url = server.Urls.First() });
-#pragma warning restore CS0618
+            server.Connect(connection);
             ApplicationInfo.SetApplicationInfo(new ApplicationInfo(QuasaRiaApplication.ReaderWebApp, "Test", "Test", true, string.Empty, null));
         }
 
         public async Task DisposeAsync()
         {
             await server.StopAsync();
-            Directory.Delete(dataFolder, true);
         }
 
         private Task<ClientSignInResult> SignIn(string password)
@@ -105,7 +100,7 @@ namespace QuasaRia.Tests.SharedClientServices
                 logger.ForContext("SourceContext", "QuasaRia.Tests").Information("Logged by {Application}", application);
             }
 
-            string logFile = Path.Combine(dataFolder, "logs.jsonl");
+            string logFile = Path.Combine(server.DataFolder, "logs.jsonl");
             for (int i = 0; i < 50 && !(File.Exists(logFile) && File.ReadAllText(logFile).Contains("Logged by " + application)); i++)
             {
                 await Task.Delay(100);

@@ -4,9 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.Builder;
 using PuppeteerSharp;
 using Xunit;
 
@@ -19,21 +17,15 @@ namespace QuasaRia.Tests.WebReader
     /// </summary>
     public class WebReaderAppTests : IAsyncLifetime
     {
-        private const string Password = "Test-Passw0rd";
-        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "WebReaderAppTests-" + Guid.NewGuid().ToString("N"));
-        private WebApplication server;
+        private const string Password = ServerStandIn.Password;
+        private readonly ServerStandIn server = new ServerStandIn();
         private Process app;
         private HttpClient client;
 
         public async Task InitializeAsync()
         {
-            server = QuasaRiaServer.Program.CreateApp(new[] { "--urls", "http://127.0.0.1:0", "--QuasaRiaServer:DataFolder=" + dataFolder, "--QuasaRiaServer:AdminPassword=" + Password });
             await server.StartAsync();
-
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = ServerStandIn.FreePort();
 
             string root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "QuasaRia.sln")))
@@ -46,8 +38,8 @@ namespace QuasaRia.Tests.WebReader
             var start = new ProcessStartInfo("dotnet") { WorkingDirectory = project, RedirectStandardOutput = true, RedirectStandardError = true };
             start.ArgumentList.Add(Path.Combine(project, "bin", configuration, "net10.0", "QuasaRia.WebReader.WebApp.dll"));
             start.ArgumentList.Add($"--urls=http://127.0.0.1:{port}");
-            start.ArgumentList.Add("--ValidRepositories:Urls:0=" + server.Urls.First());
-            start.ArgumentList.Add("--SuggestedRepositories:Urls:0=" + server.Urls.First());
+            start.ArgumentList.Add("--ValidRepositories:Urls:0=" + server.Url);
+            start.ArgumentList.Add("--SuggestedRepositories:Urls:0=" + server.Url);
             app = Process.Start(start);
             app.OutputDataReceived += (_, _) => { };
             app.ErrorDataReceived += (_, _) => { };
@@ -75,7 +67,6 @@ namespace QuasaRia.Tests.WebReader
             app.Kill(true);
             app.WaitForExit();
             await server.StopAsync();
-            Directory.Delete(dataFolder, true);
         }
 
         [Fact]

@@ -5,10 +5,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -20,27 +18,23 @@ namespace QuasaRia.Tests.WorkerService
     /// </summary>
     public class WorkerServiceTests : IAsyncLifetime
     {
-        private const string Password = "Test-Passw0rd";
-        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "WorkerServiceTests-" + Guid.NewGuid().ToString("N"));
-        private WebApplication server;
+        private const string Password = ServerStandIn.Password;
+        private readonly ServerStandIn server = new ServerStandIn();
         private Process worker;
         private HttpClient serverClient;
         private HttpClient workerClient;
-        private string serverUrl;
 
         public async Task InitializeAsync()
         {
-            serverUrl = $"http://localhost:{FreePort()}";
-            server = QuasaRiaServer.Program.CreateApp(new[] { "--urls", serverUrl, "--QuasaRiaServer:DataFolder=" + dataFolder, "--QuasaRiaServer:AdminPassword=" + Password });
             await server.StartAsync();
-            serverClient = new HttpClient { BaseAddress = new Uri(serverUrl + "/") };
+            serverClient = new HttpClient { BaseAddress = new Uri(server.Url + "/") };
             var login = await Json(serverClient, HttpMethod.Post, "Api/Authentication/Login", new { Username = "Admin", Password, MachineName = "UNKNOWN" });
             serverClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)login["TokenSet"]["AccessToken"]);
 
             // tests/QuasaRia.Tests/bin/<Configuration>/net10.0 -> 025_QuasaRia/bin/<Configuration>/net10.0
             var testBin = new DirectoryInfo(AppContext.BaseDirectory);
             string workerBin = Path.Combine(testBin.Parent.Parent.Parent.Parent.Parent.FullName, "025_QuasaRia", "bin", testBin.Parent.Name, testBin.Name);
-            int port = FreePort();
+            int port = ServerStandIn.FreePort();
             worker = Process.Start(new ProcessStartInfo("dotnet", $"QuasaRia.WorkerService.dll /port={port}") { WorkingDirectory = workerBin, RedirectStandardOutput = true });
             worker.OutputDataReceived += (s, e) => { };
             worker.BeginOutputReadLine();
@@ -56,7 +50,6 @@ namespace QuasaRia.Tests.WorkerService
             worker.Kill();
             worker.WaitForExit();
             await server.StopAsync();
-            Directory.Delete(dataFolder, true);
         }
 
         [Fact]
@@ -74,14 +67,14 @@ namespace QuasaRia.Tests.WorkerService
             for (int i = 0; i < 60 && (result as JObject)?["DateFinished"]?.Type is null or JTokenType.Null; i++)
             {
                 await Task.Delay(500);
-                string stored = Path.Combine(dataFolder, "workflowresults.json");
+                string stored = Path.Combine(server.DataFolder, "workflowresults.json");
                 result = File.Exists(stored) ? JObject.Parse(File.ReadAllText(stored))[resultId] : null;
             }
 
             // The stand-in holds no licence key, so the run is refused before any task: Error, no task result, no file.
             Assert.Equal(new[] { 2 }, result["StatusHistory"].Select(s => (int)s["Status"]));
             Assert.Empty(result["Tasks"]);
-            Assert.False(Directory.Exists(Path.Combine(dataFolder, "files")));
+            Assert.False(Directory.Exists(Path.Combine(server.DataFolder, "files")));
         }
 
         [Fact]
@@ -102,17 +95,9 @@ namespace QuasaRia.Tests.WorkerService
         private object Run(Guid workflowId, string resultId, string workflow, DateTime dateScheduled, bool runNow)
         {
             string token = serverClient.DefaultRequestHeaders.Authorization.Parameter;
-            return new { ScheduledWorkflowId = workflowId, WorkflowResultId = resultId, DateScheduled = dateScheduled, RunNow = runNow, SchedulerService = "WorkerService", SerializedWorkflow = workflow, Credentials = new { QuasaRiaServerBaseUrl = serverUrl, AccessToken = token } };
+            return new { ScheduledWorkflowId = workflowId, WorkflowResultId = resultId, DateScheduled = dateScheduled, RunNow = runNow, SchedulerService = "WorkerService", SerializedWorkflow = workflow, Credentials = new { QuasaRiaServerBaseUrl = server.Url, AccessToken = token } };
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         private async Task<bool> Answers(string path)
         {
