@@ -30,6 +30,26 @@ namespace QuasaRia.Core.Gateway.Integrations
         {
         }
 
+        /// <summary>
+        /// The endpoint names an entity set (collection), or an entity type as "Namespace_Type" (dots written as
+        /// underscores, as base types are).
+        /// </summary>
+        public override Dictionary<string, string> ReadTableSchema(Table table)
+        {
+            var elements = metadata.Descendants().ToList();
+            var entitySet = elements.FirstOrDefault(e => e.Name.LocalName == "EntitySet" && (string)e.Attribute("Name") == table.Endpoint);
+            var typeName = ((string)entitySet?.Attribute("EntityType") ?? table.Endpoint).Replace('.', '_');
+            var entityType = elements.FirstOrDefault(e => e.Name.LocalName == "EntityType" &&
+                ((string)e.Attribute("Name") == typeName || ((string)e.Parent?.Attribute("Namespace") + "_" + (string)e.Attribute("Name")).Replace('.', '_') == typeName));
+
+            if (entityType == null)
+            {
+                throw new DataSourceException("Unable to find " + table.Endpoint + " in the metadata", DatasourceConfig.GatewayIdentifier);
+            }
+
+            return ReadTableSchema(entityType);
+        }
+
         public override async Task<DataTable> DownloadTableData(Table table, Dictionary<string, string> columnTypes)
         {
             return await DownloadTableData(table.Endpoint, table, columnTypes);

@@ -60,25 +60,5 @@ namespace QuasaRia.Core.Gateway.Integrations.Acumatica
 
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", JObject.Parse(body).Value<string>("access_token"));
         }
-
-        /// <summary>
-        /// The endpoint names an entity set, or an entity type as "Namespace_Type" (dots written as
-        /// underscores, as base types are).
-        /// </summary>
-        public override Dictionary<string, string> ReadTableSchema(Table table)
-        {
-            var elements = metadata.Descendants().ToList();
-            var entitySet = elements.FirstOrDefault(e => e.Name.LocalName == "EntitySet" && (string)e.Attribute("Name") == table.Endpoint);
-            var typeName = ((string)entitySet?.Attribute("EntityType") ?? table.Endpoint).Replace('.', '_');
-            var entityType = elements.FirstOrDefault(e => e.Name.LocalName == "EntityType" &&
-                ((string)e.Attribute("Name") == typeName || ((string)e.Parent?.Attribute("Namespace") + "_" + (string)e.Attribute("Name")).Replace('.', '_') == typeName));
-
-            if (entityType == null)
-            {
-                throw new DataSourceException("Unable to find " + table.Endpoint + " in the metadata", DatasourceConfig.GatewayIdentifier);
-            }
-
-            return ReadTableSchema(entityType);
-        }
     }
 }

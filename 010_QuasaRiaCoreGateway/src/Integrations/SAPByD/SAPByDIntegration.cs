@@ -59,25 +59,6 @@ namespace QuasaRia.Core.Gateway.Integrations.SAPByD
         }
 
         /// <summary>
-        /// The endpoint names an entity set (collection), or an entity type as "Namespace_Type".
-        /// </summary>
-        public override Dictionary<string, string> ReadTableSchema(Table table)
-        {
-            var elements = metadata.Descendants().ToList();
-            var entitySet = elements.FirstOrDefault(e => e.Name.LocalName == "EntitySet" && (string)e.Attribute("Name") == table.Endpoint);
-            var typeName = ((string)entitySet?.Attribute("EntityType") ?? table.Endpoint).Replace('.', '_');
-            var entityType = elements.FirstOrDefault(e => e.Name.LocalName == "EntityType" &&
-                ((string)e.Attribute("Name") == typeName || ((string)e.Parent?.Attribute("Namespace") + "_" + (string)e.Attribute("Name")).Replace('.', '_') == typeName));
-
-            if (entityType == null)
-            {
-                throw new DataSourceException("Unable to find " + table.Endpoint + " in the metadata", DatasourceConfig.GatewayIdentifier);
-            }
-
-            return ReadTableSchema(entityType);
-        }
-
-        /// <summary>
         /// OData v2 answers with the rows in "d.results".
         /// </summary>
         protected override void ExtractDataTablesfromJson(GatewayQueryCommandModel model, string json)
