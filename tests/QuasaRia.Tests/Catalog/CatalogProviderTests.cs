@@ -17,7 +17,10 @@ namespace QuasaRia.Tests.Catalog
     [Collection("IocContainer")]
     public class CatalogProviderTests
     {
-        private const string Catalog = @"<Catalog xmlns=""http://www.quasaria.uk/Catalog"" name=""Shop"" version=""1"">
+        /// <summary>
+        /// The shop catalog the catalog and report-run tests share; {0} is the Region dimension's table.
+        /// </summary>
+        internal const string Catalog = @"<Catalog xmlns=""http://www.quasaria.uk/Catalog"" name=""Shop"" version=""1"">
   <Modules><Module name=""Sales"" caption=""Sales"" shortCode=""SA"" backgroundColorHexCode=""#60f"" textColorHexCode=""#fff"" /></Modules>
   <PhysicalSchema>
     <Tables><Table name=""Orders"" table=""Orders"" /><Table name=""Regions"" table=""Regions"" /></Tables>
@@ -37,6 +40,7 @@ namespace QuasaRia.Tests.Catalog
   <Cubes>
     <Cube name=""Sales"" caption=""Sales"">
       <Modules><Module name=""Sales"" /></Modules>
+      <MeasuresDimensionProperties dimensionName=""Measures"" />
       <Queries><MeasuresQueryGroup><MeasureGroups><MeasureGroup name=""OrderFacts"" /></MeasureGroups></MeasuresQueryGroup></Queries>
     </Cube>
   </Cubes>

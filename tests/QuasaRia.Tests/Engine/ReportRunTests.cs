@@ -78,32 +78,6 @@ namespace QuasaRia.Tests.Engine
 
         public void Dispose() => File.Delete(this.file);
 
-        private const string Catalog = @"<Catalog xmlns=""http://www.quasaria.uk/Catalog"" name=""Shop"" version=""1"">
-  <Modules><Module name=""Sales"" caption=""Sales"" shortCode=""SA"" backgroundColorHexCode=""#60f"" textColorHexCode=""#fff"" /></Modules>
-  <PhysicalSchema>
-    <Tables><Table name=""Orders"" table=""Orders"" /><Table name=""Regions"" table=""Regions"" /></Tables>
-    <Relationships>
-      <Relationship name=""Orders_Region"" table=""Orders"" foreignTable=""Regions"" joinType=""Left"">
-        <LinkCriteria><ColumnsEqual leftColumn=""RegionId"" rightColumn=""Id"" /></LinkCriteria>
-      </Relationship>
-    </Relationships>
-  </PhysicalSchema>
-  <Dimensions><DataDimension name=""Region"" table=""Regions""><MemberCaption codeColumn=""Id"" captionColumn=""Name"" /></DataDimension></Dimensions>
-  <MeasureGroups>
-    <SingleTableMeasureGroup name=""OrderFacts"" table=""Orders"">
-      <Measures><Measure name=""Amount"" column=""Amount"" aggregator=""Sum"" /></Measures>
-      <DimensionLinks><DimensionLink dimension=""Region"" relationship=""Orders_Region"" /></DimensionLinks>
-    </SingleTableMeasureGroup>
-  </MeasureGroups>
-  <Cubes>
-    <Cube name=""Sales"" caption=""Sales"">
-      <Modules><Module name=""Sales"" /></Modules>
-      <MeasuresDimensionProperties dimensionName=""Measures"" />
-      <Queries><MeasuresQueryGroup><MeasureGroups><MeasureGroup name=""OrderFacts"" /></MeasureGroups></MeasuresQueryGroup></Queries>
-    </Cube>
-  </Cubes>
-</Catalog>";
-
         /// <summary>
         /// The connections, catalog and data source a server would hand out, loaded as the collection loads them.
         /// </summary>
@@ -118,7 +92,7 @@ namespace QuasaRia.Tests.Engine
 
             public override RefreshDataProvidersResult Refresh()
             {
-                var catalog = new QuasaRia.Core.Data.Connections.Catalogs.Catalog { Name = "Shop", FilePath = "Shop.xml", CatalogXml = Catalog };
+                var catalog = new QuasaRia.Core.Data.Connections.Catalogs.Catalog { Name = "Shop", FilePath = "Shop.xml", CatalogXml = string.Format(QuasaRia.Tests.Catalog.CatalogProviderTests.Catalog, "Regions") };
                 this.LoadDataProviders(new[] { new Connection { Name = "Shop", CatalogId = catalog.Id, DataSourceId = this.dataSource.Id } }, new[] { catalog }, new[] { this.dataSource });
                 return new RefreshDataProvidersResult { Loaded = true };
             }
