@@ -27,6 +27,19 @@ namespace QuasaRia.Tests.Data
     [Collection("IocContainer")]
     public class StoredConnectionTests
     {
+        /// <summary>
+        /// The static container with the SQLite provider and empty settings, as a program that stores SQLite connections has it.
+        /// </summary>
+        internal static void UseSQLiteContainer()
+        {
+            var services = new ServiceCollection();
+            IocContainerFactory.InitializeStaticIocContainer(services);
+            DbProviderFactoryCollection.RegisterInIoC(services);
+            DbProviderFactoryCollection.UseSQLite();
+            services.AddSingleton<IAppSettings>(new AppSettings(new ConfigurationBuilder().Build())).AddLogging();
+            IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
+        }
+
         private static T StoreAndRead<T>(DataSource dataSource) where T : DataSource
         {
             var serializer = new GenericJsonSerializer<DataSource>();
@@ -36,12 +49,7 @@ namespace QuasaRia.Tests.Data
         [Fact]
         public void StoredSqliteConnectionConnectsQueriesAndReadsEntityMetadata()
         {
-            var services = new ServiceCollection();
-            IocContainerFactory.InitializeStaticIocContainer(services);
-            DbProviderFactoryCollection.RegisterInIoC(services);
-            DbProviderFactoryCollection.UseSQLite();
-            services.AddSingleton<IAppSettings>(new AppSettings(new ConfigurationBuilder().Build())).AddLogging();
-            IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
+            UseSQLiteContainer();
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
             try
             {

@@ -22,12 +22,7 @@ namespace QuasaRia.Tests.Engine
         [Fact]
         public void MeasureGroupQueryWithWhereClauseSumsTheFilteredRows()
         {
-            var services = new ServiceCollection();
-            IocContainerFactory.InitializeStaticIocContainer(services);
-            DbProviderFactoryCollection.RegisterInIoC(services);
-            DbProviderFactoryCollection.UseSQLite();
-            services.AddSingleton<IAppSettings>(new AppSettings(new ConfigurationBuilder().Build())).AddLogging();
-            IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
+            QuasaRia.Tests.Data.StoredConnectionTests.UseSQLiteContainer();
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
             try
             {
