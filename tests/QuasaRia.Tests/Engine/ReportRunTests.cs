@@ -24,6 +24,7 @@ using QuasaRia.Core.Olap.Elements.Hierarchies;
 using QuasaRia.Core.Olap.Elements.Members.Calculations;
 using QuasaRia.Core.Olap.Exceptions;
 using QuasaRia.Core.Olap.Reports.Calculations;
+using QuasaRia.Core.Olap.Reports.Calculations.Validation;
 using QuasaRia.Core.Olap.Schema;
 using QuasaRia.Core.Olap.Selections;
 using QuasaRia.Core.Reports.Olap;
@@ -132,6 +133,18 @@ namespace QuasaRia.Tests.Engine
             var sql = runner.GenerateDebugSql(report);
             Assert.Equal(new[] { "North|30.5|61.0", "South|7|14", "Grand Total|37.5|75.0" }, table.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
             Assert.Equal("SELECT SUM([OrderFacts].[Amount]) AS v0, [Region].[Id] AS c0, [Region].[Name] AS c1 FROM [Orders] [OrderFacts] LEFT JOIN [Regions] [Region] ON  [OrderFacts].[RegionId] = [Region].[Id] GROUP BY [Region].[Id], [Region].[Name]", sql["Shop"].Single().Query.Trim());
+        }
+
+        [Fact]
+        public void CalculationWithAnUnknownMemberOrNoExpressionIsRefused()
+        {
+            var report = SalesReport(true);
+            var measures = report.Schema.GetMeasuresDimension("Sales");
+            var validator = new CalculatedMemberValidator(report, new CalculatedMember[0]);
+            CalculatedMember Calc(string expression) => new CalculatedMember { Dimension = measures, UniqueName = measures.CreateChildUniqueName("Margin"), CodeValue = new Variant("Margin"), Caption = "Margin", DefaultExpression = new ConditionalExpression { Expression = expression } };
+
+            Assert.Equal(new[] { "Member not found: '[Measures].[Cost]'." }, validator.Validate(Calc("[Measures].[Amount] - [Measures].[Cost]")).Select(m => m.Message));
+            Assert.Equal(new[] { "A calculation must have at least one non-empty expression." }, validator.Validate(Calc(" ")).Select(m => m.Message));
         }
 
         [Fact]
