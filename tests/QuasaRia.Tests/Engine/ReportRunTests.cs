@@ -55,7 +55,14 @@ namespace QuasaRia.Tests.Engine
         private readonly string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
         private readonly SQLiteDatabaseConnection database;
 
-        public ReportRunTests()
+        public ReportRunTests() : this(null)
+        {
+        }
+
+        /// <summary>
+        /// With further services, as a program adds its own to the engine's (the WorkerService its scheduler's).
+        /// </summary>
+        internal ReportRunTests(Action<IServiceCollection> moreServices)
         {
             ApplicationInfo.SetApplicationInfo(new ApplicationInfo(QuasaRiaApplication.WorkerService, "Worker Service", "Worker Service", false, "", null));
             var services = new ServiceCollection();
@@ -72,6 +79,7 @@ namespace QuasaRia.Tests.Engine
             services.AddSingleton<IDataProviderCollection>(_ => new ShopDataProviders(this.database));
             services.AddSingleton<IQuasaRiaRepository>(_ => new DatabaseRepository(this.database));
             this.database = new SQLiteDatabaseConnection(this.file) { Name = "Repository" };
+            moreServices?.Invoke(services);
             IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
             ((DatabaseRepository)IocContainer.Instance.Get<IQuasaRiaRepository>()).Upgrade();
             StaticLoggerFactory.SetLoggerFactory(IocContainer.Instance.Get<ILoggerFactory>());

@@ -1,14 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
+using System.Reflection;
 using System.Security.Claims;
 using System.Threading.Tasks;
+using ClosedXML.Excel;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using netDumbster.smtp;
 using Newtonsoft.Json.Linq;
 using QuasaRia.Core.ApiClient.DimensionSecurity;
+using QuasaRia.Core.ApiClient.Folders;
 using QuasaRia.Core.ApiClient.Licencing;
 using QuasaRia.Core.ApiClient.Login;
 using QuasaRia.Core.ApiClient.Models.Security.Authentication;
@@ -18,33 +21,29 @@ using QuasaRia.Core.Applications;
 using QuasaRia.Core.ClassMappings;
 using QuasaRia.Core.CommonInterfaces.Application;
 using QuasaRia.Core.Dates;
+using QuasaRia.Core.Helpers.Excel.Wrappers;
+using QuasaRia.Core.Helpers.Excel.Wrappers.NonVsto;
+using QuasaRia.Core.Helpers.Licencing;
 using QuasaRia.Core.IoC;
+using QuasaRia.Core.Olap.DimensionSecurity;
 using QuasaRia.Core.QuasaRiaServerApi;
+using QuasaRia.Core.Repository.Folders;
 using QuasaRia.Core.Scheduler;
 using QuasaRia.Core.Scheduler.ClassMapping;
-using QuasaRia.Core.Scheduler.Tasks;
 using QuasaRia.Core.Scheduler.Models.Results;
 using QuasaRia.Core.Scheduler.Tasks.Email;
 using QuasaRia.Core.Scheduler.Tasks.Files;
 using QuasaRia.Core.Scheduler.Tasks.Reports;
-using QuasaRia.Core.Scheduler.Tasks.TaskResults;
-using QuasaRia.Core.ApiClient.Email;
-using QuasaRia.Core.Scheduler.Email;
-using QuasaRia.Core.Helpers.Exporting;
-using QuasaRia.Core.Reports.Olap.Results;
-using MimeKit;
-using QuasaRia.Core.Olap.Reports;
-using QuasaRia.Core.Reports.ReportProgress;
-using QuasaRia.Tests.Engine;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Threading;
+using QuasaRia.Tests.Engine;
 using Xunit;
 
 namespace QuasaRia.Tests.Scheduler
 {
     /// <summary>
-    /// Workflows against the server stand-in, as the WorkerService builds them: refused without a licence (the stand-in
-    /// refuses every licence); the mail and file steps their tasks rest on, with e-mail to an in-process SMTP server.
+    /// Workflows against the server stand-in, as the WorkerService runs them: refused without a licence (the stand-in
+    /// refuses every licence), and run by ScheduledWorkflowEngine from behind that check, e-mail going to an in-process SMTP server.
     /// </summary>
     [Collection("IocContainer")]
     public class WorkflowEngineTests : IAsyncLifetime
@@ -98,37 +97,37 @@ namespace QuasaRia.Tests.Scheduler
         }
 
         [Fact]
-        public async Task MailGoesOutThroughTheServersSmtpSettings()
+        public void ALicensedWorkflowRunsTheReportSavesItsWorkbookAndMailsIt()
         {
-            // What the Email task does once a licensed workflow runs it.
-            var settings = new EmailSettingsApi(connection).GetEmailSettings().Result;
-            var sender = await EmailSenderFactory.CreateAsync(settings);
+            using var reports = new ReportRunTests(services => services.AddTransient<IExcelApplication, NonVstoExcelApplication>().AddSingleton<ICurrentDateProvider, CurrentDateProvider>()
+                .AddSingleton(new MappingsBuilder().AddProfile<QuasaRia.Core.Engine.ClassMappings>().AddProfile<QuasaRia.Core.ApiClient.Models.ClassMappings>().AddProfile<SchedulerClassMappings>().Build()));
+            var report = reports.SalesReport(true);
+            report.Name = "Sales";
+            Assert.True(new QuasaRiaServerRepositoryObjectsApi(connection).Save(new QuasaRiaServerFolderApi(connection).GetSpecialFolder(FolderType.Root).Result.Id.ToString(), report).ResultOk);
+            var workflow = new ScheduledWorkflow { Name = "Nightly", RunAs = Guid.Parse(securityInfo.ClaimsPrincipal.FindFirst(ClaimTypes.NameIdentifier).Value) };
+            workflow.AddTask(new RunReportTask { ReportId = report.Id });
+            workflow.AddTask(new GenerateFileTask { TargetDirectory = "out", GeneratedFileName = "Sales" });
+            workflow.AddTask(new EmailTask { ToEmailAddresses = new[] { "ann@localhost" }, Subject = "Sales", Message = "Hello" });
 
-            sender.SendAsText(new[] { new MailboxAddress("ann@localhost", "ann@localhost") }, Array.Empty<MailboxAddress>(), "Sales", "Hello", Array.Empty<MimePart>());
+            // Behind the licence check: the arguments WorkflowRunArgs.Build makes once the server's keys licence the Sales module ("SA").
+            var licence = new LicenceChecker(new string[0], DateTime.UtcNow);
+            ((Dictionary<string, int>)typeof(LicenceChecker).GetField("productFeatures", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(licence))["SA"] = 0;
+            var resultId = Guid.NewGuid();
+            var runArgs = (WorkflowRunArgs)Activator.CreateInstance(typeof(WorkflowRunArgs), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[]
+            {
+                new WorkflowResultModel(resultId, workflow, "test", DateTime.UtcNow, true), DateTime.UtcNow, workflow.RunAs, new DimensionSecurityItem[0], licence, connection, securityInfo, new ThreadCancellationToken()
+            }, null);
+            new ScheduledWorkflowEngine(IocContainer.Instance.Get<ICurrentDateProvider>(), new WorkerServiceApi(connection), IocContainer.Instance.Get<ILogger<ScheduledWorkflowEngine>>()).RunWorkflow(runArgs);
 
+            var result = JObject.Parse(File.ReadAllText(Path.Combine(server.DataFolder, "workflowresults.json")))[resultId.ToString()];
+            Assert.Equal(new string[3], result["Tasks"].Select(t => (string)t["ExceptionDetails"]));
+            using var workbook = new XLWorkbook(Directory.GetFiles(Path.Combine(server.DataFolder, "files", "out")).Single());
+            var cells = workbook.Worksheet("Sales").RangeUsed();
+            Assert.Equal("A1:B3", cells.RangeAddress.ToString());
+            Assert.Equal(new[] { "Region|Amount", "North|30.5", "South|7" }, cells.Rows().Select(r => string.Join("|", r.Cells().Select(c => c.GetString()))));
             var mail = smtp.ReceivedEmail.Single();
             Assert.Equal("Sales", mail.Headers["Subject"]);
             Assert.Contains("Hello", mail.MessageParts[0].BodyData);
         }
-
-        [Fact]
-        public void AReportResultIsExportedAndSavedOnTheServer()
-        {
-            // What the GenerateFile task does with an earlier RunReport task's result (wt-run's SQLite sales report).
-            GeneratedFile file;
-            using (var reports = new ReportRunTests())
-            {
-                var report = reports.SalesReport(true);
-                var result = IocContainer.Instance.Get<OlapReportRunner>().RunSync(report, new NullNotifyProgress(), new ThreadCancellationToken());
-                file = ReportResultToFileHelper.CreateFile(new[] { new ReportResults(report, result) }, GenerationFileType.Json, "Sales");
-            }
-
-            Assert.True(new WorkerServiceApi(connection).SaveFileToDisk(file, "out", FileNamingStrategy.ItemName).ResultOk);
-
-            string json = File.ReadAllText(Directory.GetFiles(Path.Combine(server.DataFolder, "files", "out")).Single());
-            Assert.Contains("North", json);
-            Assert.Contains("30.5", json);
-        }
-
     }
 }
