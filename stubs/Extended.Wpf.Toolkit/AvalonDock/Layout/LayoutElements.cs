@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Windows.Markup;
 
 namespace Xceed.Wpf.AvalonDock.Layout
 {
@@ -42,6 +43,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
     /// A layout element holding children of type <typeparamref name="T"/>; adding a child makes this its parent.
     /// </summary>
     /// <typeparam name="T">The child type.</typeparam>
+    [ContentProperty(nameof(Children))]
     public abstract class LayoutGroup<T> : LayoutElement, ILayoutContainer where T : class, ILayoutElement
     {
         private readonly ObservableCollection<T> children = new ObservableCollection<T>();
@@ -110,6 +112,13 @@ namespace Xceed.Wpf.AvalonDock.Layout
         /// Gets or sets the name given to the pane in the layout markup.
         /// </summary>
         public string Name { get; set; }
+    }
+
+    /// <summary>
+    /// The pane that holds the documents.
+    /// </summary>
+    public class LayoutDocumentPane : LayoutGroup<LayoutDocument>
+    {
     }
 
     /// <summary>
