@@ -13,6 +13,8 @@
 using System.IO;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using QuasaRia.Core.IoC;
 
 namespace QuasaRiaServer
 {
@@ -20,6 +22,11 @@ namespace QuasaRiaServer
     {
         public static void Main(string[] args)
         {
+            // Saved reports are read for their properties; their formatting takes its logger from
+            // the product's container (tests running the stand-in in-process set up their own).
+            var services = new ServiceCollection().AddLogging();
+            IocContainerFactory.InitializeStaticIocContainer(services);
+            IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
             CreateApp(args).Run();
         }
 

@@ -1,10 +1,15 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Newtonsoft.Json.Linq;
+using QuasaRia.Core.Repository;
+using QuasaRia.Core.Repository.ObjectProperties;
+using QuasaRia.Core.Serialization;
 
 namespace QuasaRiaServer
 {
@@ -96,7 +101,8 @@ namespace QuasaRiaServer
         }
 
         /// <summary>
-        /// Stores a new version of an object: the current one moves into its history.
+        /// Stores a new version of an object: the current one moves into its history. Its properties
+        /// are read again from the object saved.
         /// </summary>
         public JObject SaveObject(Guid id, string name, Guid folderId, string type, string serializedObject, string comments, string user)
         {
@@ -107,7 +113,7 @@ namespace QuasaRiaServer
                 ["Version"] = current == null ? 1 : (int)current["Version"] + 1, ["Deleted"] = false, ["DeletedBy"] = null,
                 ["DateDeleted"] = null, ["ModifiedBy"] = user, ["DateModified"] = DateTime.UtcNow,
                 ["DateLastAccessed"] = DateTime.UtcNow, ["Comments"] = comments,
-                ["Properties"] = current?["Properties"]?.DeepClone() ?? new JObject(), ["SerializedObject"] = serializedObject,
+                ["Properties"] = PropertiesOf(serializedObject), ["SerializedObject"] = serializedObject,
                 ["History"] = new JArray()
             };
             if (current != null)
@@ -121,6 +127,59 @@ namespace QuasaRiaServer
 
             Objects.Add(saved);
             return saved;
+        }
+
+        /// <summary>
+        /// The repository properties of a saved object (name: values), read from its
+        /// [RepositoryProperty] members as 012's DatabaseRepositoryObjectProvider reads them on save:
+        /// an enumerable member gives a value per item, null values none, case-only repeats one. An
+        /// object of a type this server does not hold has none; a member that needs the object opened
+        /// (a report's schema or axes) is left out.
+        /// </summary>
+        private static JObject PropertiesOf(string serializedObject)
+        {
+            var properties = new JObject();
+            IRepositoryObject item;
+            try
+            {
+                item = SerializedObject.Deserialize(null, null, typeof(IRepositoryObject), serializedObject, new GenericJsonSerializer<IRepositoryObject>(), null, out _);
+            }
+            catch (Exception)
+            {
+                return properties;
+            }
+
+            const BindingFlags Members = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+            foreach (MemberInfo member in item.GetType().GetProperties(Members).Cast<MemberInfo>().Concat(item.GetType().GetFields(Members)))
+            {
+                RepositoryPropertyAttribute attribute = RepositoryPropertyAttribute.GetAttribute(member);
+                if (attribute == null)
+                {
+                    continue;
+                }
+
+                object value;
+                try
+                {
+                    value = member is PropertyInfo property ? property.GetValue(item) : ((FieldInfo)member).GetValue(item);
+                }
+                catch (TargetInvocationException)
+                {
+                    continue;
+                }
+
+                IEnumerable<object> values = value == null ? new object[0] : attribute is EnumerableRepositoryPropertyAttribute ? ((IEnumerable)value).Cast<object>() : new[] { value };
+                foreach (string text in values.Where(v => v != null).Select(v => v.ToString()))
+                {
+                    var stored = (JArray)(properties[attribute.PropertyName] ??= new JArray());
+                    if (!stored.Any(s => string.Equals((string)s, text, StringComparison.OrdinalIgnoreCase)))
+                    {
+                        stored.Add(text);
+                    }
+                }
+            }
+
+            return properties;
         }
 
         /// <summary>

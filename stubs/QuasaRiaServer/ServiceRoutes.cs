@@ -182,7 +182,7 @@ namespace QuasaRiaServer
             const string Base = "Api/DataSourceSchemaCache/";
             Func<Call, JObject, bool> matches = (c, e) => (string)e["ConnectionId"] == c.Q("connectionId")
                 && (c.Q("entityName") == null || (string)e["EntityName"] == c.Q("entityName"))
-                && (c.Q("entityName") == null || (string)e["SchemaName"] == c.Q("schemaName"));
+                && (c.Q("entityName") == null || ((string)e["SchemaName"] ?? "") == (c.Q("schemaName") ?? ""));
             Func<JObject, JObject> status = e => new JObject
             {
                 ["ConnectionId"] = e["ConnectionId"], ["SchemaName"] = e["SchemaName"], ["EntityName"] = e["EntityName"], ["DateCached"] = e["DateCached"],
@@ -200,7 +200,7 @@ namespace QuasaRiaServer
                     ["DateCached"] = DateTime.UtcNow, ["Cache"] = Json.T(sent, "Cache")
                 };
                 foreach (JObject old in caches.OfType<JObject>().Where(e => (string)e["ConnectionId"] == (string)entry["ConnectionId"]
-                    && (string)e["EntityName"] == (string)entry["EntityName"] && (string)e["SchemaName"] == (string)entry["SchemaName"]).ToList())
+                    && (string)e["EntityName"] == (string)entry["EntityName"] && ((string)e["SchemaName"] ?? "") == ((string)entry["SchemaName"] ?? "")).ToList())
                 {
                     caches.Remove(old);
                 }

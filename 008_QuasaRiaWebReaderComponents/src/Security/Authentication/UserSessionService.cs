@@ -1,5 +1,6 @@
 using System.Security.Claims;
 using QuasaRia.Core.Security;
+using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.SharedClientServices.SSO;
 using QuasaRia.WebReader.Components.Security.ActiveSessions;
 using QuasaRia.WebReader.Components.Security.Licencing;
@@ -9,14 +10,15 @@ using Microsoft.AspNetCore.Components.Authorization;
 namespace QuasaRia.WebReader.Components.Security.Authentication;
 
 /// <summary>
-/// Signs the user of this circuit in and out: sets the circuit's authentication state and keeps
-/// the session in the browser's and the process's session trackers.
+/// Signs the user of this circuit in and out: sets the circuit's authentication state and security
+/// info and keeps the session in the browser's and the process's session trackers.
 /// </summary>
 public class UserSessionService(AuthenticationStateProvider authenticationStateProvider,
                                 AuthenticatedSessionTracker authenticatedSessionTracker,
                                 ActiveSessionTracker activeSessionTracker,
                                 BrowserIdentifierProvider browserIdentifierProvider,
-                                SavedAuthInfoService savedAuthInfoService)
+                                SavedAuthInfoService savedAuthInfoService,
+                                ISecurityInfo securityInfo)
 {
     public AuthenticatedSessionData GetAuthenticatedSessionData()
     {
@@ -96,6 +98,7 @@ public class UserSessionService(AuthenticationStateProvider authenticationStateP
 
     private void SetAuthenticationState(ClaimsPrincipal user)
     {
+        securityInfo.ClaimsPrincipal = user;
         ((IHostEnvironmentAuthenticationStateProvider)authenticationStateProvider).SetAuthenticationState(Task.FromResult(new AuthenticationState(user)));
     }
 }
