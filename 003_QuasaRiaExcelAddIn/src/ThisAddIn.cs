@@ -51,6 +51,14 @@ namespace QuasaRia.Excel.AddIn
         private void ThisAddIn_Startup(object sender, EventArgs e)
         {
             this.Dispatcher = Dispatcher.CurrentDispatcher;
+
+            // Excel starts no WPF application; the add-in's WPF code reads Application.Current, so one
+            // is made here, kept until Excel ends.
+            if (System.Windows.Application.Current == null)
+            {
+                new System.Windows.Application { ShutdownMode = System.Windows.ShutdownMode.OnExplicitShutdown };
+            }
+
             this.ViewModel = new ExcelAddInViewModel(this);
 
             // Subscribed after the view model, which logs out on shutdown before it is disposed.

@@ -225,6 +225,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
 			Contract.RequiresNotNull(worksheet, "worksheet");
 			Contract.RequiresNotNull(taskPanes, "taskPanes");
 
+			logger = IocContainer.Instance.Get<ILogger<ExcelReportViewModel>>();
 			ReportLocation = location;
 			Report = report;
 
