@@ -1386,11 +1386,12 @@ namespace QuasaRia.Excel.AddIn.ViewModels
             OnActiveReportChanged();
         }
 
-        private static void ShowAutoSaveView()
+        private void ShowAutoSaveView()
         {
             WorkbookUtils.ExecuteSafely<ExcelAddInViewModel>(() =>
             {
                 var view = IocContainer.Instance.Get<AutoSaveView>();
+                view.ViewModel = ActiveWorkbook;
 
                 IocContainer.Instance.Get<UIFactory>().ShowModalView(
                     view,
