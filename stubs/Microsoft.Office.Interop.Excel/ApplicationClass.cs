@@ -40,7 +40,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public Window ActiveWindow => ((WorkbookClass)this.ActiveWorkbook)?.Window;
 
-        public Range ActiveCell => this.ActiveSheet?.Cells[1, 1];
+        public Range ActiveCell => ((WorksheetClass)this.ActiveSheet)?.ActiveCell;
 
         public string Caption => "Excel";
 
@@ -97,6 +97,14 @@ namespace Microsoft.Office.Interop.Excel
             if (this.EnableEvents)
             {
                 this.WorkbookNewSheet?.Invoke(workbook, sheet);
+            }
+        }
+
+        internal void OnSheetSelectionChange(WorksheetClass sheet, Range target)
+        {
+            if (this.EnableEvents)
+            {
+                this.SheetSelectionChange?.Invoke(sheet, target);
             }
         }
 

@@ -89,5 +89,15 @@ namespace Microsoft.Office.Interop.Excel
         object Group(object Start = null, object End = null, object By = null, object Periods = null);
 
         object ClearOutline();
+
+        /// <summary>
+        /// Selects the range on the active sheet; its top-left cell becomes the active cell.
+        /// </summary>
+        object Select();
+
+        /// <summary>
+        /// Makes the range's top-left cell the active cell, as <see cref="Select"/> does.
+        /// </summary>
+        object Activate();
     }
 }

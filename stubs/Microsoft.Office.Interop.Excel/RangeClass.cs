@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 
 namespace Microsoft.Office.Interop.Excel
@@ -195,6 +196,23 @@ namespace Microsoft.Office.Interop.Excel
             this.OutlineLevel = 1;
             return true;
         }
+
+        /// <summary>
+        /// Moves the sheet's active cell to the top-left cell and raises SheetSelectionChange; as in
+        /// Excel, a range of a sheet that is not active can't be selected.
+        /// </summary>
+        public object Select()
+        {
+            if (this.sheet.Application.ActiveSheet != this.sheet)
+            {
+                throw new COMException("Select method of Range class failed");
+            }
+            this.sheet.ActiveCell = this.CellRange(this.top, this.left);
+            ((ApplicationClass)this.sheet.Application).OnSheetSelectionChange(this.sheet, this);
+            return true;
+        }
+
+        public object Activate() => this.Select();
 
         public IEnumerator GetEnumerator()
         {

@@ -2,7 +2,7 @@
 namespace Microsoft.Office.Interop.Excel
 {
     /// <summary>
-    /// A workbook: its sheets, names and active sheet.
+    /// A workbook: its sheets and active sheet.
     /// </summary>
     public interface Workbook
     {
@@ -17,8 +17,6 @@ namespace Microsoft.Office.Interop.Excel
         Sheets Worksheets { get; }
 
         Worksheet ActiveSheet { get; }
-
-        Names Names { get; }
 
         void Activate();
 

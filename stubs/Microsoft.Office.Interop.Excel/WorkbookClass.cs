@@ -8,7 +8,7 @@ namespace Microsoft.Office.Interop.Excel
 {
     /// <summary>
     /// A workbook of an <see cref="ApplicationClass"/>: its worksheets (added before the active one,
-    /// as Excel does), active sheet, window and names.
+    /// as Excel does), active sheet and window.
     /// </summary>
     public class WorkbookClass : Workbook, Sheets
     {
@@ -21,7 +21,6 @@ namespace Microsoft.Office.Interop.Excel
             this.application = application;
             this.Name = name;
             this.Window = new WindowClass(this);
-            this.Names = new NamesClass(this);
             var first = new WorksheetClass(this, "Sheet" + ++this.createdSheets);
             this.sheets.Add(first);
             this.ActiveSheet = first;
@@ -38,8 +37,6 @@ namespace Microsoft.Office.Interop.Excel
         public Sheets Worksheets => this;
 
         public Worksheet ActiveSheet { get; internal set; }
-
-        public Names Names { get; }
 
         internal Window Window { get; }
 

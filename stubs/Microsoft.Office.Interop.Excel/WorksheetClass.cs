@@ -19,6 +19,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             this.workbook = workbook;
             this.Name = name;
+            this.ActiveCell = new RangeClass(this, 1, 1, 1, 1);
         }
 
         public Application Application => this.workbook.Application;
@@ -42,6 +43,11 @@ namespace Microsoft.Office.Interop.Excel
         internal Dictionary<(int Row, int Column), Cell> CellData { get; } = new Dictionary<(int Row, int Column), Cell>();
 
         internal WorkbookClass Workbook => this.workbook;
+
+        /// <summary>
+        /// Gets or sets the sheet's active cell: A1 until a range of the sheet is selected or activated.
+        /// </summary>
+        internal Range ActiveCell { get; set; }
 
         public Range get_Range(object Cell1, object Cell2 = null) => this.Cells[Cell1, Cell2];
 
