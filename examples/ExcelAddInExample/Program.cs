@@ -1,9 +1,10 @@
-// Does Excel's part for the Excel add-in (003): creates the stand-in Excel, starts the add-in as VSTO does
-// and clicks the ribbon's Run button.
+// Does Excel's part for the Excel add-in (003): creates the stand-in Excel, starts the add-in as VSTO does, waits
+// for the add-in's background start, clicks the ribbon's Open (log-in, licence check, report pick) and then Run.
 using System;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using QuasaRia.Excel.AddIn;
+using QuasaRia.Excel.AddIn.Helpers;
 
 namespace ExcelAddInExample
 {
@@ -12,18 +13,27 @@ namespace ExcelAddInExample
         [STAThread]
         private static void Main()
         {
-            var addIn = new ThisAddIn(new Application());
+            var application = new Application();
+            application.Workbooks.Add();
+            var addIn = new ThisAddIn(application);
             addIn.OnStartup();
+            ExcelInitializer.BeginInitialize().Wait();
             var ribbon = (Ribbon)addIn.CreateRibbonExtensibilityObject();
-            ribbon.OnRunReport(new RunButton());
+            ribbon.OnOpenReport(new Button("OpenReport"));
+            ribbon.OnRunReport(new Button("RunReport"));
         }
 
         /// <summary>
-        /// The ribbon's Run button, as Office passes it to the button's callback.
+        /// A ribbon button, as Office passes it to the button's callback.
         /// </summary>
-        private sealed class RunButton : IRibbonControl
+        private sealed class Button : IRibbonControl
         {
-            public string Id => "RunReport";
+            public Button(string id)
+            {
+                this.Id = id;
+            }
+
+            public string Id { get; }
         }
     }
 }
