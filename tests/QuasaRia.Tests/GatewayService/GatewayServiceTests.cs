@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using QuasaRia.Core.Applications;
@@ -95,6 +96,38 @@ namespace QuasaRia.Tests.GatewayService
             Assert.True(badPort.WaitForExit(60000));
             Assert.NotEqual(0, badPort.ExitCode);
         }
+
+        /// <summary>
+        /// Begin starts the job after its request has ended, so each of several jobs must still reach its state
+        /// (here the refused SQL Server connection).
+        /// </summary>
+        [Fact]
+        public async Task ReinitialiseJobsReachTheirState()
+        {
+            await Configure();
+            var login = await client.PostAsync(server.Url + "/Api/Authentication/Login", Body(new { Username = "Admin", ServerStandIn.Password, MachineName = "test" }));
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)JObject.Parse(await login.Content.ReadAsStringAsync())["TokenSet"]["AccessToken"]);
+            for (int job = 0; job < 5; job++)
+            {
+                var begin = await client.PostAsync("DatabaseReinitializer/Begin", Body(new { DataSourceProviderIdentifier = "acumatica", EndpointUrl = server.Url, WorkingDatabaseName = "Job" + job, GatewayDataSourceSQLServerModel = new { DataSource = "127.0.0.1," + ServerStandIn.FreePort(), ConnectTimeout = 1 } }));
+                Assert.True((bool)JObject.Parse(await begin.Content.ReadAsStringAsync())["success"]);
+            }
+
+            for (int job = 0; job < 5; job++)
+            {
+                JObject state = null;
+                for (int i = 0; i < 100 && (string)state?["state"] is null or "processing"; i++)
+                {
+                    await Task.Delay(100);
+                    var answer = await client.GetAsync("DatabaseReinitializer/GetProcessState/Job" + job);
+                    state = answer.IsSuccessStatusCode ? JObject.Parse(await answer.Content.ReadAsStringAsync()) : null;
+                }
+                Assert.Equal("error", (string)state?["state"]);
+                Assert.Contains("SQL Server", (string)state["latestMessage"]);
+            }
+        }
+
+        private static StringContent Body(object body) => new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
 
         private async Task Configure()
         {

@@ -17,16 +17,16 @@ namespace QuasaRia.GatewayService.Controllers.Api;
 public class DatabaseReinitializerController : ControllerBase
 {
     private readonly ProcessingStateManager processingStateManager;
-    private readonly IServiceProvider serviceProvider;
+    private readonly IServiceScopeFactory serviceScopeFactory;
     private readonly ILogger<DatabaseReinitializerController> logger;
 
     public DatabaseReinitializerController(
         ProcessingStateManager processingStateManager,
-        IServiceProvider serviceProvider,
+        IServiceScopeFactory serviceScopeFactory,
         ILogger<DatabaseReinitializerController> logger)
     {
         this.processingStateManager = processingStateManager;
-        this.serviceProvider = serviceProvider;
+        this.serviceScopeFactory = serviceScopeFactory;
         this.logger = logger;
     }
 
@@ -62,7 +62,7 @@ public class DatabaseReinitializerController : ControllerBase
     {
         AsyncHelper.FireAndForget(async () =>
         {
-            using var serviceScope = serviceProvider.CreateScope();
+            using var serviceScope = serviceScopeFactory.CreateScope();
 
             var databaseReinitializationService = serviceScope.ServiceProvider.GetRequiredService<DatabaseReinitializationService>();
 
