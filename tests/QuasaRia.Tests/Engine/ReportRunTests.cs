@@ -37,6 +37,8 @@ using QuasaRia.Core.Olap.Reports.Serialization;
 using QuasaRia.Core.Reports.ReportProgress;
 using QuasaRia.Core.Repository;
 using QuasaRia.Core.Repository.Database;
+using QuasaRia.Core.Repository.Folders;
+using QuasaRia.Core.Repository.UserGroups;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Settings;
 using QuasaRia.Core.Threading;
@@ -132,6 +134,24 @@ namespace QuasaRia.Tests.Engine
             var sql = runner.GenerateDebugSql(report);
             Assert.Equal(new[] { "North|30.5|61.0", "South|7|14", "Grand Total|37.5|75.0" }, table.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
             Assert.Equal("SELECT SUM([OrderFacts].[Amount]) AS v0, [Region].[Id] AS c0, [Region].[Name] AS c1 FROM [Orders] [OrderFacts] LEFT JOIN [Regions] [Region] ON  [OrderFacts].[RegionId] = [Region].[Id] GROUP BY [Region].[Id], [Region].[Name]", sql["Shop"].Single().Query.Trim());
+        }
+
+        [Fact]
+        public void ReportWithSubtotalsKeepsItsTotalAfterSaveAndReadBack()
+        {
+            var report = SalesReport(true);
+            report.Name = "Sales";
+            var hierarchies = report.PluginManager.Get<HierarchiesPlugin>();
+            hierarchies.ActiveHierarchyType = HierarchiesPlugin.ReportActiveHierarchyType.Subtotals;
+            hierarchies.SetSubtotalHierarchy(new SubtotalHierarchy());
+            var repository = IocContainer.Instance.Get<IQuasaRiaRepository>();
+            repository.RepositoryObjects.Save(repository.Folders.GetSpecialFolder(FolderType.Reports).Id.ToString(), report, new SystemUser());
+            var saved = repository.RepositoryObjects.GetRepositoryObjectDescriptor(report.Id.ToString(), true);
+
+            var loaded = SerializedObject.Deserialize(saved.Id.ToString(), saved.Name, saved.SerializedObject, new OlapReportSerializer(), report.SecurityInfo, out _);
+            var result = IocContainer.Instance.Get<OlapReportRunner>().RunSync(loaded, new NullNotifyProgress(), new ThreadCancellationToken());
+
+            Assert.Equal(new[] { "North", "South", "Grand Total" }, result.ResultsView.ToDataTable().Rows.Cast<DataRow>().Select(r => r[0]));
         }
 
         [Fact]

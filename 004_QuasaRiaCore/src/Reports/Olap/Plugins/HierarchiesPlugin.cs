@@ -156,6 +156,8 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
         /// <param name="securityInfo">The security info for the user viewing the report.</param>
         public HierarchiesPlugin(OlapReport report, ISecurityInfo securityInfo) : base(report, securityInfo)
         {
+            // A new plugin keeps its subtotals in the new layout, so it has nothing to migrate on load.
+            this.subtotalsSplitFromParentChildHierarchies = true;
             this.Initialize(report, securityInfo);
         }
 
