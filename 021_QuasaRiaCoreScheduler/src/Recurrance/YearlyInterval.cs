@@ -93,9 +93,12 @@ namespace QuasaRia.Core.Scheduler.Recurrance
                 }
 
                 // If every stored date threw (only 29 Feb in a non-leap year) the list is empty
-                // and this yields DateTime.MinValue, not null.
-                DateTime sortedDates = datesOfTheYear.OrderBy(d => d).FirstOrDefault();
-                nextExecutionTime = sortedDates.ConvertToUtc(timeZone);
+                // and there is no next run.
+                if (datesOfTheYear.Any())
+                {
+                    DateTime sortedDates = datesOfTheYear.OrderBy(d => d).First();
+                    nextExecutionTime = sortedDates.ConvertToUtc(timeZone);
+                }
             }
 
             return nextExecutionTime;

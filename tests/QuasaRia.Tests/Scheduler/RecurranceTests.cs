@@ -56,5 +56,14 @@ namespace QuasaRia.Tests.Scheduler
             Assert.Null(single.NextExecutionTime(Enabled, Expiry, Zone));
             Assert.Null(new WeeklyInterval { RunOnMonday = true }.NextExecutionTime(Enabled, Enabled.AddDays(1), Zone));
         }
+
+        [Fact]
+        public void YearlyOnlyOn29FebruaryHasNoRunInANonLeapYear()
+        {
+            var yearly = new YearlyInterval { TimeOfDayToRun = new DateTime(2000, 1, 1, 8, 0, 0) };
+            yearly.SetDates(new[] { new DateTime(2000, 2, 29) });
+
+            Assert.Null(yearly.NextExecutionTime(Enabled, Expiry, Zone));
+        }
     }
 }
