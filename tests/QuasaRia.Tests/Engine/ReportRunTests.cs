@@ -67,7 +67,7 @@ namespace QuasaRia.Tests.Engine
             DbProviderFactoryCollection.UseSQLite();
             services.AddSingleton(new MappingsBuilder().AddProfile<QuasaRia.Core.Engine.ClassMappings>().Build());
             new IocLoader(services).RegisterServicesFromIocModules(new QuasaRiaIocModule[] { new QuasaRia.Core.Olap.IocModule(), new QuasaRia.Core.Engine.IocModule() });
-            // The programs take planning settings, data providers and the repository from the server API (007, still pending); no planning here, and the rest over SQLite.
+            // The programs take planning settings, data providers and the repository from the server API (007); no planning here, and the rest over SQLite.
             services.AddTransient<IPlanningSettingsProvider>(_ => null);
             services.AddColumnProvider(true);
             services.AddSingleton<IDataProviderCollection>(_ => new ShopDataProviders(this.database));
