@@ -38,6 +38,8 @@ using QuasaRia.Core.Olap.Reports.Serialization;
 using QuasaRia.Core.Reports.ReportProgress;
 using QuasaRia.Core.Repository;
 using QuasaRia.Core.Repository.Database;
+using QuasaRia.Core.Repository.Folders;
+using QuasaRia.Core.Repository.UserGroups;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Settings;
 using QuasaRia.Core.Threading;
@@ -73,7 +75,7 @@ namespace QuasaRia.Tests.Engine
             DbProviderFactoryCollection.UseSQLite();
             services.AddSingleton(new MappingsBuilder().AddProfile<QuasaRia.Core.Engine.ClassMappings>().Build());
             new IocLoader(services).RegisterServicesFromIocModules(new QuasaRiaIocModule[] { new QuasaRia.Core.Olap.IocModule(), new QuasaRia.Core.Engine.IocModule() });
-            // The programs take planning settings, data providers and the repository from the server API (007, still pending); no planning here, and the rest over SQLite.
+            // The programs take planning settings, data providers and the repository from the server API (007); no planning here, and the rest over SQLite.
             services.AddTransient<IPlanningSettingsProvider>(_ => null);
             services.AddColumnProvider(true);
             services.AddSingleton<IDataProviderCollection>(_ => new ShopDataProviders(this.database));
@@ -153,6 +155,24 @@ namespace QuasaRia.Tests.Engine
 
             Assert.Equal(new[] { "Member not found: '[Measures].[Cost]'." }, validator.Validate(Calc("[Measures].[Amount] - [Measures].[Cost]")).Select(m => m.Message));
             Assert.Equal(new[] { "A calculation must have at least one non-empty expression." }, validator.Validate(Calc(" ")).Select(m => m.Message));
+        }
+
+        [Fact]
+        public void ReportWithSubtotalsKeepsItsTotalAfterSaveAndReadBack()
+        {
+            var report = SalesReport(true);
+            report.Name = "Sales";
+            var hierarchies = report.PluginManager.Get<HierarchiesPlugin>();
+            hierarchies.ActiveHierarchyType = HierarchiesPlugin.ReportActiveHierarchyType.Subtotals;
+            hierarchies.SetSubtotalHierarchy(new SubtotalHierarchy());
+            var repository = IocContainer.Instance.Get<IQuasaRiaRepository>();
+            repository.RepositoryObjects.Save(repository.Folders.GetSpecialFolder(FolderType.Reports).Id.ToString(), report, new SystemUser());
+            var saved = repository.RepositoryObjects.GetRepositoryObjectDescriptor(report.Id.ToString(), true);
+
+            var loaded = SerializedObject.Deserialize(saved.Id.ToString(), saved.Name, saved.SerializedObject, new OlapReportSerializer(), report.SecurityInfo, out _);
+            var result = IocContainer.Instance.Get<OlapReportRunner>().RunSync(loaded, new NullNotifyProgress(), new ThreadCancellationToken());
+
+            Assert.Equal(new[] { "North", "South", "Grand Total" }, result.ResultsView.ToDataTable().Rows.Cast<DataRow>().Select(r => r[0]));
         }
 
         [Fact]
