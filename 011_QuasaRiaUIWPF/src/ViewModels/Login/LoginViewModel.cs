@@ -23,6 +23,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Login
 
         private string username;
         private SecureString password;
+        private Uri downloadNewVersionUrl;
         
         public bool IsServerOkForLogin { get; set; }
 
@@ -79,7 +80,18 @@ namespace QuasaRia.UI.WPF.ViewModels.Login
 
         public bool ShowNewVersionAvailable => DownloadNewVersionUrl != null;
 
-        public Uri DownloadNewVersionUrl { get; set; }
+        public Uri DownloadNewVersionUrl
+        {
+            get { return downloadNewVersionUrl; }
+            set
+            {
+                // The login manager sets this after the view is bound, so the link and its
+                // visibility are raised here.
+                downloadNewVersionUrl = value;
+                RaisePropertyChanged(() => DownloadNewVersionUrl);
+                RaisePropertyChanged(() => ShowNewVersionAvailable);
+            }
+        }
 
         #endregion
         
