@@ -2,9 +2,14 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using QuasaRia.Core.QuasaRiaServerApi;
 using QuasaRia.Core.Web;
 
@@ -48,6 +53,15 @@ namespace QuasaRia.Tests
             connection.ChangeBaseUri(new ServerUrl { Url = Url });
 #pragma warning restore CS0618
             return connection;
+        }
+
+        /// <summary>
+        /// Signs the administrator in over HTTP and sends its bearer token with the client's further requests.
+        /// </summary>
+        public async Task SignInAsync(HttpClient client)
+        {
+            var login = await client.PostAsync(Url + "/Api/Authentication/Login", new StringContent(JsonConvert.SerializeObject(new { Username = "Admin", Password }), Encoding.UTF8, "application/json"));
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)JObject.Parse(await login.Content.ReadAsStringAsync())["TokenSet"]["AccessToken"]);
         }
 
         public static int FreePort()

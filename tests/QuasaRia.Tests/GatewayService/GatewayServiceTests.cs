@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using QuasaRia.Core.Applications;
@@ -105,8 +104,7 @@ namespace QuasaRia.Tests.GatewayService
         public async Task ReinitialiseJobsReachTheirState()
         {
             await Configure();
-            var login = await client.PostAsync(server.Url + "/Api/Authentication/Login", Body(new { Username = "Admin", ServerStandIn.Password, MachineName = "test" }));
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)JObject.Parse(await login.Content.ReadAsStringAsync())["TokenSet"]["AccessToken"]);
+            await server.SignInAsync(client);
             for (int job = 0; job < 5; job++)
             {
                 var begin = await client.PostAsync("DatabaseReinitializer/Begin", Body(new { DataSourceProviderIdentifier = "acumatica", EndpointUrl = server.Url, WorkingDatabaseName = "Job" + job, GatewayDataSourceSQLServerModel = new { DataSource = "127.0.0.1," + ServerStandIn.FreePort(), ConnectTimeout = 1 } }));

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -18,7 +17,6 @@ namespace QuasaRia.Tests.WorkerService
     /// </summary>
     public class WorkerServiceTests : IAsyncLifetime
     {
-        private const string Password = ServerStandIn.Password;
         private readonly ServerStandIn server = new ServerStandIn();
         private Process worker;
         private HttpClient serverClient;
@@ -28,8 +26,7 @@ namespace QuasaRia.Tests.WorkerService
         {
             await server.StartAsync();
             serverClient = new HttpClient { BaseAddress = new Uri(server.Url + "/") };
-            var login = await Json(serverClient, HttpMethod.Post, "Api/Authentication/Login", new { Username = "Admin", Password, MachineName = "UNKNOWN" });
-            serverClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)login["TokenSet"]["AccessToken"]);
+            await server.SignInAsync(serverClient);
 
             // tests/QuasaRia.Tests/bin/<Configuration>/net10.0 -> 025_QuasaRia/bin/<Configuration>/net10.0
             var testBin = new DirectoryInfo(AppContext.BaseDirectory);
