@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 
-using QuasaRia.Core.IoC;
 using QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists;
 
 namespace QuasaRia.UI.WPF.Views.SidePanels.Playlists
@@ -12,9 +11,8 @@ namespace QuasaRia.UI.WPF.Views.SidePanels.Playlists
     {
         public PlaylistPanelView()
         {
+            // The DataContext is the RegressionTestPanelViewModel the docking host's template hands it.
             InitializeComponent();
-
-            DataContext = IocContainer.Instance.Get<RegressionTestPanelViewModel>();
         }
 
         /// <summary>
