@@ -309,7 +309,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
             var claimTypes = new PlaylistClaimTypes();
             
             AddReportToPlaylistCommand = new RelayCommand("Add Report To Playlist", claimTypes.Unsecured, p => AddReportToPlaylist());
-            RemoveReportCommand = new RelayCommand("Add Report To Playlist", claimTypes.Unsecured, p => RemoveReportFromPlaylist(p));
+            RemoveReportCommand = new RelayCommand("Remove Report From Playlist", claimTypes.Unsecured, p => RemoveReportFromPlaylist(p));
 
             SavePlaylistCommand = new RelayCommand("Save Playlist", claimTypes.Unsecured, p => Save());
             SavePlaylistAsCommand = new RelayCommand("Save Playlist As", claimTypes.Unsecured, p => SaveAs());
