@@ -36,6 +36,9 @@ namespace QuasaRia.UI.WPF.Views.Calculations
             // This handler keeps the view reachable from the view model until Dispose unsubscribes
             // it.
             ViewModel.NewCalculationAdded += ViewModel_NewCalculationAdded;
+            // The member picker is read once the dialog shows, after SetReport: the view model
+            // builds it on first read from the report it holds then.
+            Loaded += (sender, e) => dimensionAndMemberListView.DataContext = ViewModel.DimensionAndMemberListViewModel;
         }
 
         public static void SetRegisterCommandBindings(UIElement element, CommandBindingCollection value)
