@@ -9,9 +9,9 @@ namespace QuasaRia.UI.WPF.Views.Hierarchies
         public ColumnTotalsView()
         {
             InitializeComponent();
-            // DataContext is set from the view model resolved from the IoC container when the view
-            // is created.
-            DataContext = ViewModel;
+            // SetReport gives the view model its axis subtotals after this view is made, without change
+            // notices, so the bindings read the view model once the view is shown.
+            Loaded += (sender, e) => DataContext = ViewModel;
         }
 
         public SubtotalsViewModel ViewModel { get; } =

@@ -9,8 +9,9 @@ namespace QuasaRia.UI.WPF.Views.Hierarchies
         public RowTotalsView()
         {
             InitializeComponent();
-            // The subtotals view model comes from the container when this view is created.
-            DataContext = ViewModel;
+            // SetReport gives the view model its axis subtotals after this view is made, without change
+            // notices, so the bindings read the view model once the view is shown.
+            Loaded += (sender, e) => DataContext = ViewModel;
         }
 
         public SubtotalsViewModel ViewModel { get; } =
