@@ -7,15 +7,18 @@ namespace QuasaRia.Core.Controls
     {
         Unknown = 0,
         None,
-        Default,
-        Text,
         TextBox,
-        List,
         RadioButton,
-        Simple,
-        Desktop,
-        DataGridView,
-        Business,
-        ActualsController
+
+        // The names below say where or how a selection is asked for; each is shown with the
+        // text box (member picker) control.
+        Default = TextBox,
+        Text = TextBox,
+        List = TextBox,
+        Simple = TextBox,
+        Desktop = TextBox,
+        DataGridView = TextBox,
+        Business = TextBox,
+        ActualsController = TextBox
     }
 }
