@@ -17,8 +17,8 @@ public partial class ExcelWorkbookOptionsView : UserControl
     public ExcelWorkbookOptionsView()
     {
         InitializeComponent();
-        // Assigned after InitializeComponent so XAML bindings pick up this view model as their
-        // source.
-        this.DataContext = this.ViewModel;
+        // Assigned once loaded, after the caller's SetData, which raises no change notifications:
+        // bound before it, the dialog would show none of the workbook's options.
+        this.Loaded += (s, e) => this.DataContext = this.ViewModel;
     }
 }

@@ -18,7 +18,8 @@ public partial class PlanningSubmissionView : UserControl
         this.InitializeComponent();
 
         this.ViewModel = new PlanningSubmissionViewModel();
-        // Assigned after InitializeComponent so bindings declared in XAML use this view model.
-        this.DataContext = this.ViewModel;
+        // Assigned once loaded, after the caller's Initialize, which sets CommonLocation without a
+        // change notification.
+        this.Loaded += (s, e) => this.DataContext = this.ViewModel;
     }
 }

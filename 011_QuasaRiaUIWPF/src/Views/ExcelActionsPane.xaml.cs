@@ -22,7 +22,9 @@ namespace QuasaRia.UI.WPF.Views
             InitializeComponent();
 
             ViewModel = new ExcelActionsViewModel();
-            this.DataContext = ViewModel;
+            // Assigned once loaded, after the other constructor has set the cancel command, which
+            // raises no change notification.
+            this.Loaded += (s, e) => this.DataContext = ViewModel;
         }
 
         /// <summary>
