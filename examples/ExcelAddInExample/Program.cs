@@ -1,6 +1,8 @@
-// Does Excel's part for the Excel add-in (003): creates the stand-in Excel, starts the add-in as VSTO does, waits
-// for the add-in's background start, clicks the ribbon's Open (log-in, licence check, report pick) and then Run.
+// Does Excel's part for the Excel add-in (003): creates the stand-in Excel, selects a cell, starts the add-in as VSTO
+// does, waits for the add-in's background start, clicks the ribbon's Open (log-in, licence check, report pick; the
+// report goes to the active cell) and then Run, waits for the render and prints the report's cells.
 using System;
+using System.Windows.Threading;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using QuasaRia.Excel.AddIn;
@@ -15,12 +17,37 @@ namespace ExcelAddInExample
         {
             var application = new Application();
             application.Workbooks.Add();
+            application.ActiveSheet.Range["B2"].Select();
             var addIn = new ThisAddIn(application);
             addIn.OnStartup();
             ExcelInitializer.BeginInitialize().Wait();
             var ribbon = (Ribbon)addIn.CreateRibbonExtensibilityObject();
             ribbon.OnOpenReport(new Button("OpenReport"));
+
+            // The run renders in its continuation, after which the view model raises StateChanged; wait for that (at
+            // most two minutes) while the dispatcher runs.
+            var rendered = new DispatcherFrame();
+            addIn.ViewModel.StateChanged += (s, e) => rendered.Continue = false;
+            new DispatcherTimer(TimeSpan.FromMinutes(2), DispatcherPriority.Normal, (s, e) => rendered.Continue = false, Dispatcher.CurrentDispatcher);
             ribbon.OnRunReport(new Button("RunReport"));
+            Dispatcher.PushFrame(rendered);
+
+            var report = addIn.ViewModel.ActiveReport;
+            if (report?.ReportHasBeenRun != true)
+            {
+                Console.WriteLine("No report was rendered.");
+                return;
+            }
+            var location = report.ReportLocation;
+            for (int row = location.TopLeftCell.X; row <= location.BottomRightCell.X; row++)
+            {
+                var cells = new string[location.BottomRightCell.Y - location.TopLeftCell.Y + 1];
+                for (int column = 0; column < cells.Length; column++)
+                {
+                    cells[column] = (string)((Range)report.Worksheet.Resource.Cells[row, location.TopLeftCell.Y + column]).Text;
+                }
+                Console.WriteLine(string.Join("\t", cells));
+            }
         }
 
         /// <summary>
