@@ -6,8 +6,9 @@ namespace Microsoft.Office.Interop.Excel
 {
     /// <summary>
     /// An Excel application held in memory: workbooks with worksheets of cells holding values,
-    /// formulas (kept, not calculated) and number formats. Raises its workbook and sheet events
-    /// while <see cref="EnableEvents"/> is on.
+    /// formulas (kept, not calculated) and formatting. While <see cref="EnableEvents"/> is on it
+    /// raises WorkbookActivate, WorkbookDeactivate, WorkbookNewSheet, SheetActivate and
+    /// SheetSelectionChange; nothing opens, saves or closes a workbook, so those events never come.
     /// </summary>
     public class ApplicationClass : Application, Workbooks
     {
@@ -60,13 +61,11 @@ namespace Microsoft.Office.Interop.Excel
 
         public XlWindowState WindowState { get; set; }
 
-        int Workbooks.Count => this.workbooks.Count;
-
         Workbook Workbooks.Add(object Template)
         {
             var workbook = new WorkbookClass(this, "Book" + ++this.createdWorkbooks);
             this.workbooks.Add(workbook);
-            workbook.Activate();
+            this.Activate(workbook);
             return workbook;
         }
 

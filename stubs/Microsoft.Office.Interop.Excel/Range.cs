@@ -1,15 +1,11 @@
 // Stand-in for Microsoft.Office.Interop.Excel.Range.
-using System.Collections;
-
 namespace Microsoft.Office.Interop.Excel
 {
     /// <summary>
     /// A cell or block of cells of a worksheet. Positions are 1-based.
     /// </summary>
-    public interface Range : IEnumerable
+    public interface Range
     {
-        Application Application { get; }
-
         Worksheet Worksheet { get; }
 
         /// <summary>
@@ -31,10 +27,6 @@ namespace Microsoft.Office.Interop.Excel
         int Row { get; }
 
         int Column { get; }
-
-        int Count { get; }
-
-        string Address { get; }
 
         /// <summary>
         /// Gets or sets the value: one value for one cell, a two-dimensional array (from 1) for
@@ -94,10 +86,5 @@ namespace Microsoft.Office.Interop.Excel
         /// Selects the range on the active sheet; its top-left cell becomes the active cell.
         /// </summary>
         object Select();
-
-        /// <summary>
-        /// Makes the range's top-left cell the active cell, as <see cref="Select"/> does.
-        /// </summary>
-        object Activate();
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the Range objects of Microsoft.Office.Interop.Excel: a block of cells of an in-memory worksheet.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -12,8 +11,8 @@ namespace Microsoft.Office.Interop.Excel
 {
     /// <summary>
     /// A block of cells of a <see cref="WorksheetClass"/> from (top, left) to (bottom, right), 1-based.
-    /// Values, formulas and number formats are kept in the sheet's cells; the other formatting
-    /// properties are plain values of this object.
+    /// Everything set on it is kept in the sheet: values, formulas, number formats and the other
+    /// formatting per cell, heights per row and widths per column; a range reads its top-left cell's.
     /// </summary>
     public class RangeClass : Range
     {
@@ -46,8 +45,6 @@ namespace Microsoft.Office.Interop.Excel
             Columns
         }
 
-        public Application Application => this.sheet.Application;
-
         public Worksheet Worksheet => this.sheet;
 
         public Range Cells => new RangeClass(this.sheet, this.top, this.left, this.bottom, this.right);
@@ -63,12 +60,6 @@ namespace Microsoft.Office.Interop.Excel
         public int Row => this.top;
 
         public int Column => this.left;
-
-        public int Count => checked((this.bottom - this.top + 1) * (this.right - this.left + 1));
-
-        public string Address => this.top == this.bottom && this.left == this.right
-            ? CellAddress(this.top, this.left)
-            : CellAddress(this.top, this.left) + ":" + CellAddress(this.bottom, this.right);
 
         public object Value
         {
@@ -107,35 +98,62 @@ namespace Microsoft.Office.Interop.Excel
             set => this.Write(value, (c, v) => c.NumberFormat = v);
         }
 
-        public object WrapText { get; set; } = false;
+        public object WrapText { get => this.GetFormat(nameof(this.WrapText), false); set => this.SetFormat(nameof(this.WrapText), value); }
 
-        public object MergeCells { get; set; } = false;
+        public object MergeCells { get => this.GetFormat(nameof(this.MergeCells), false); set => this.SetFormat(nameof(this.MergeCells), value); }
 
-        public object Locked { get; set; } = true;
+        public object Locked { get => this.GetFormat(nameof(this.Locked), true); set => this.SetFormat(nameof(this.Locked), value); }
 
-        public object RowHeight { get; set; } = 15d;
+        /// <summary>
+        /// Gets or sets the height of the rows in points (15 until set).
+        /// </summary>
+        public object RowHeight { get => this.RowValue(this.top, nameof(this.RowHeight), 15d); set => this.SetRows(nameof(this.RowHeight), Convert.ToDouble(value)); }
 
-        public object ColumnWidth { get; set; } = 8.43d;
+        /// <summary>
+        /// Gets or sets the width of the columns in characters of the default font (8.43 until set).
+        /// </summary>
+        public object ColumnWidth
+        {
+            get => this.ColumnWidthOf(this.left);
+            set
+            {
+                for (int column = this.left; column <= this.right; column++)
+                {
+                    this.sheet.LineFormats[(nameof(this.ColumnWidth), column)] = Convert.ToDouble(value);
+                }
+            }
+        }
 
-        public object Width => (this.right - this.left + 1) * 48d;
+        /// <summary>
+        /// Gets the width of the columns in points, as Excel has it for a column width in characters of its default
+        /// font (7 pixels each, plus 5 pixels of padding; 12 pixels each below one character; 0.75 points a pixel).
+        /// </summary>
+        public object Width => Enumerable.Range(this.left, this.right - this.left + 1).Sum(column =>
+        {
+            double width = this.ColumnWidthOf(column);
+            return Math.Truncate(width < 1 ? width * 12 + 0.5 : width * 7 + 5) * 0.75;
+        });
 
-        public object Height => (this.bottom - this.top + 1) * 15d;
+        /// <summary>
+        /// Gets the height of the rows in points.
+        /// </summary>
+        public object Height => Enumerable.Range(this.top, this.bottom - this.top + 1).Sum(row => (double)this.RowValue(row, nameof(this.RowHeight), 15d));
 
-        public object OutlineLevel { get; set; } = 1;
+        public object OutlineLevel { get => this.RowValue(this.top, nameof(this.OutlineLevel), 1); set => this.SetRows(nameof(this.OutlineLevel), value); }
 
-        public bool ShowDetail { get; set; } = true;
+        public bool ShowDetail { get => (bool)this.RowValue(this.top, nameof(this.ShowDetail), true); set => this.SetRows(nameof(this.ShowDetail), value); }
 
-        public object HorizontalAlignment { get; set; }
+        public object HorizontalAlignment { get => this.GetFormat(nameof(this.HorizontalAlignment), null); set => this.SetFormat(nameof(this.HorizontalAlignment), value); }
 
-        public object VerticalAlignment { get; set; }
+        public object VerticalAlignment { get => this.GetFormat(nameof(this.VerticalAlignment), null); set => this.SetFormat(nameof(this.VerticalAlignment), value); }
 
-        public Font Font { get; } = new FontClass();
+        public Font Font => new FontClass(this);
 
-        public Interior Interior { get; } = new InteriorClass();
+        public Interior Interior => new InteriorClass(this);
 
-        public Borders Borders { get; } = new BordersClass();
+        public Borders Borders => new BordersClass(this);
 
-        public FormatConditions FormatConditions { get; } = new FormatConditionsClass();
+        public FormatConditions FormatConditions => new FormatConditionsClass(this);
 
         /// <summary>
         /// Returns a cell relative to the top-left cell, the n-th cell, row or column (by what this
@@ -173,12 +191,16 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
+        /// <summary>
+        /// Clears the cells' contents and formats (row heights, column widths and outline stay).
+        /// </summary>
         public object Clear()
         {
             foreach (var position in this.sheet.CellData.Keys.Where(this.Contains).ToList())
             {
                 this.sheet.CellData.Remove(position);
             }
+            this.SetFormat(null, null);
             return true;
         }
 
@@ -193,7 +215,11 @@ namespace Microsoft.Office.Interop.Excel
 
         public object ClearOutline()
         {
-            this.OutlineLevel = 1;
+            for (int row = this.top; row <= this.bottom; row++)
+            {
+                this.sheet.LineFormats.Remove((nameof(this.OutlineLevel), row));
+                this.sheet.LineFormats.Remove((nameof(this.ShowDetail), row));
+            }
             return true;
         }
 
@@ -212,16 +238,44 @@ namespace Microsoft.Office.Interop.Excel
             return true;
         }
 
-        public object Activate() => this.Select();
-
-        public IEnumerator GetEnumerator()
+        /// <summary>
+        /// Returns the values set under the name on blocks of cells holding the top-left cell since
+        /// it was last cleared, oldest first.
+        /// </summary>
+        internal IEnumerable<object> FormatsSet(string name)
         {
-            for (int row = this.top; row <= this.bottom; row++)
+            var set = this.sheet.Formats.Where(f => f.Holds(this.top, this.left) && (f.Name == name || f.Name == null)).ToList();
+            return set.Skip(set.FindLastIndex(f => f.Name == null) + 1).Select(f => f.Value);
+        }
+
+        internal object GetFormat(string name, object unset) => this.FormatsSet(name).DefaultIfEmpty(unset).Last();
+
+        /// <summary>
+        /// Sets a format value on the range's cells; no name clears all their formats.
+        /// </summary>
+        internal void SetFormat(string name, object value)
+        {
+            this.sheet.Formats.Add(new WorksheetClass.Format(this.top, this.left, this.bottom, this.right, name, value));
+        }
+
+        /// <summary>
+        /// Returns the cells that hold an edge of the range's borders: its outer row or column, or
+        /// the whole range for the inside edges.
+        /// </summary>
+        internal RangeClass Edge(XlBordersIndex index)
+        {
+            switch (index)
             {
-                for (int column = this.left; column <= this.right; column++)
-                {
-                    yield return this.CellRange(row, column);
-                }
+                case XlBordersIndex.xlEdgeTop:
+                    return new RangeClass(this.sheet, this.top, this.left, this.top, this.right);
+                case XlBordersIndex.xlEdgeBottom:
+                    return new RangeClass(this.sheet, this.bottom, this.left, this.bottom, this.right);
+                case XlBordersIndex.xlEdgeLeft:
+                    return new RangeClass(this.sheet, this.top, this.left, this.bottom, this.left);
+                case XlBordersIndex.xlEdgeRight:
+                    return new RangeClass(this.sheet, this.top, this.right, this.bottom, this.right);
+                default:
+                    return this;
             }
         }
 
@@ -245,19 +299,23 @@ namespace Microsoft.Office.Interop.Excel
                 lastColumn.Length == 0 ? WorksheetClass.MaxColumns : ColumnNumber(lastColumn));
         }
 
-        private static string CellAddress(int row, int column)
-        {
-            string letters = string.Empty;
-            for (; column > 0; column = (column - 1) / 26)
-            {
-                letters = (char)('A' + (column - 1) % 26) + letters;
-            }
-            return "$" + letters + "$" + row;
-        }
-
         private static int ColumnNumber(string letters) => letters.ToUpperInvariant().Aggregate(0, (n, c) => n * 26 + c - 'A' + 1);
 
         private RangeClass CellRange(int row, int column) => new RangeClass(this.sheet, row, column, row, column);
+
+        private double ColumnWidthOf(int column) =>
+            this.sheet.LineFormats.TryGetValue((nameof(this.ColumnWidth), column), out object width) ? (double)width : 8.43d;
+
+        private object RowValue(int row, string name, object unset) =>
+            this.sheet.LineFormats.TryGetValue((name, row), out object value) ? value : unset;
+
+        private void SetRows(string name, object value)
+        {
+            for (int row = this.top; row <= this.bottom; row++)
+            {
+                this.sheet.LineFormats[(name, row)] = value;
+            }
+        }
 
         private bool Contains((int Row, int Column) position) =>
             position.Row >= this.top && position.Row <= this.bottom && position.Column >= this.left && position.Column <= this.right;

@@ -18,8 +18,6 @@ namespace Microsoft.Office.Interop.Excel
 
         Worksheet ActiveSheet { get; }
 
-        void Activate();
-
         void SaveCopyAs(object Filename);
     }
 }

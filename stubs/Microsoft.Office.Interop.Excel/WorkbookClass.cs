@@ -44,11 +44,6 @@ namespace Microsoft.Office.Interop.Excel
 
         object Sheets.this[object Index] => this.Sheet(Index);
 
-        public void Activate()
-        {
-            this.application.Activate(this);
-        }
-
         /// <summary>
         /// The in-memory workbook has no file format to write.
         /// </summary>

@@ -8,8 +8,6 @@ namespace Microsoft.Office.Interop.Excel
     /// </summary>
     public interface Workbooks : IEnumerable
     {
-        int Count { get; }
-
         /// <summary>
         /// Creates a new workbook with one worksheet, makes it active and returns it.
         /// </summary>

@@ -8,11 +8,6 @@ namespace Microsoft.Office.Interop.Excel
     {
         Application Application { get; }
 
-        /// <summary>
-        /// Gets the workbook holding the sheet.
-        /// </summary>
-        object Parent { get; }
-
         string Name { get; set; }
 
         XlSheetVisibility Visible { get; set; }

@@ -24,8 +24,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public Application Application => this.workbook.Application;
 
-        public object Parent => this.workbook;
-
         public string Name { get; set; }
 
         public XlSheetVisibility Visible { get; set; } = XlSheetVisibility.xlSheetVisible;
@@ -42,10 +40,19 @@ namespace Microsoft.Office.Interop.Excel
 
         internal Dictionary<(int Row, int Column), Cell> CellData { get; } = new Dictionary<(int Row, int Column), Cell>();
 
-        internal WorkbookClass Workbook => this.workbook;
+        /// <summary>
+        /// Gets the formats set on blocks of cells, in the order they were set: a cell has the last
+        /// value set under a name on a block holding it since a block holding it was cleared.
+        /// </summary>
+        internal List<Format> Formats { get; } = new List<Format>();
 
         /// <summary>
-        /// Gets or sets the sheet's active cell: A1 until a range of the sheet is selected or activated.
+        /// Gets the values set per row (height, outline level, detail shown) or per column (width), by name and number.
+        /// </summary>
+        internal Dictionary<(string Name, int Index), object> LineFormats { get; } = new Dictionary<(string Name, int Index), object>();
+
+        /// <summary>
+        /// Gets or sets the sheet's active cell: A1 until a range of the sheet is selected.
         /// </summary>
         internal Range ActiveCell { get; set; }
 
@@ -91,6 +98,33 @@ namespace Microsoft.Office.Interop.Excel
             public object Value;
             public string Formula;
             public object NumberFormat;
+        }
+
+        /// <summary>
+        /// A format value set on a block of cells; a null name marks the block cleared.
+        /// </summary>
+        internal class Format
+        {
+            private readonly int top;
+            private readonly int left;
+            private readonly int bottom;
+            private readonly int right;
+
+            public Format(int top, int left, int bottom, int right, string name, object value)
+            {
+                this.top = top;
+                this.left = left;
+                this.bottom = bottom;
+                this.right = right;
+                this.Name = name;
+                this.Value = value;
+            }
+
+            public string Name { get; }
+
+            public object Value { get; }
+
+            public bool Holds(int row, int column) => row >= this.top && row <= this.bottom && column >= this.left && column <= this.right;
         }
     }
 }

@@ -36,12 +36,11 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     /// <summary>
-    /// Whether a conditional format compares the cell value or evaluates an expression.
+    /// What a conditional format tests: the cell value.
     /// </summary>
     public enum XlFormatConditionType
     {
-        xlCellValue = 1,
-        xlExpression = 2
+        xlCellValue = 1
     }
 
     /// <summary>
