@@ -52,8 +52,6 @@ namespace Microsoft.Office.Interop.Excel
 
         object ColumnWidth { get; set; }
 
-        object Width { get; }
-
         object Height { get; }
 
         object OutlineLevel { get; set; }

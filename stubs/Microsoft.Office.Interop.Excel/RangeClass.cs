@@ -125,16 +125,6 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Gets the width of the columns in points, as Excel has it for a column width in characters of its default
-        /// font (7 pixels each, plus 5 pixels of padding; 12 pixels each below one character; 0.75 points a pixel).
-        /// </summary>
-        public object Width => Enumerable.Range(this.left, this.right - this.left + 1).Sum(column =>
-        {
-            double width = this.ColumnWidthOf(column);
-            return Math.Truncate(width < 1 ? width * 12 + 0.5 : width * 7 + 5) * 0.75;
-        });
-
-        /// <summary>
         /// Gets the height of the rows in points.
         /// </summary>
         public object Height => Enumerable.Range(this.top, this.bottom - this.top + 1).Sum(row => (double)this.RowValue(row, nameof(this.RowHeight), 15d));

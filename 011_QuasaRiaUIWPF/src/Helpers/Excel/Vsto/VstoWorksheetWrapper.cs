@@ -103,15 +103,15 @@ namespace QuasaRia.UI.WPF.Helpers.Excel.Vsto
 
         /// <summary>
         /// Point X is the row and Y is the column here, matching the order of Cells[row, column] in
-        /// ComRange. The value read back is Width, in points, and not ColumnWidth, in character
-        /// units, so it does not round-trip with SetColumnWidth.
+        /// ComRange. The value read back is ColumnWidth, in character units, as SetColumnWidth
+        /// writes it.
         /// </summary>
         public double GetColumnWidth(int columnIndex)
         {
             var point = new Point(1, columnIndex);
             using (var rangeWrapper = this.ComRange(point, point))
                 using (var entireColumnWrapper = rangeWrapper.Resource.EntireColumn.WithComCleanup())
-                    return (double)entireColumnWrapper.Resource.Width;
+                    return (double)entireColumnWrapper.Resource.ColumnWidth;
         }
 
         /// <summary>
