@@ -107,14 +107,14 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>
         /// Gets or sets the height of the rows in points (15 until set).
         /// </summary>
-        public object RowHeight { get => this.RowValue(this.top, nameof(this.RowHeight), 15d); set => this.SetRows(nameof(this.RowHeight), Convert.ToDouble(value)); }
+        public object RowHeight { get => this.LineValue(this.top, nameof(this.RowHeight), 15d); set => this.SetRows(nameof(this.RowHeight), Convert.ToDouble(value)); }
 
         /// <summary>
         /// Gets or sets the width of the columns in characters of the default font (8.43 until set).
         /// </summary>
         public object ColumnWidth
         {
-            get => this.ColumnWidthOf(this.left);
+            get => this.LineValue(this.left, nameof(this.ColumnWidth), 8.43d);
             set
             {
                 for (int column = this.left; column <= this.right; column++)
@@ -127,11 +127,11 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>
         /// Gets the height of the rows in points.
         /// </summary>
-        public object Height => Enumerable.Range(this.top, this.bottom - this.top + 1).Sum(row => (double)this.RowValue(row, nameof(this.RowHeight), 15d));
+        public object Height => Enumerable.Range(this.top, this.bottom - this.top + 1).Sum(row => (double)this.LineValue(row, nameof(this.RowHeight), 15d));
 
-        public object OutlineLevel { get => this.RowValue(this.top, nameof(this.OutlineLevel), 1); set => this.SetRows(nameof(this.OutlineLevel), value); }
+        public object OutlineLevel { get => this.LineValue(this.top, nameof(this.OutlineLevel), 1); set => this.SetRows(nameof(this.OutlineLevel), value); }
 
-        public bool ShowDetail { get => (bool)this.RowValue(this.top, nameof(this.ShowDetail), true); set => this.SetRows(nameof(this.ShowDetail), value); }
+        public bool ShowDetail { get => (bool)this.LineValue(this.top, nameof(this.ShowDetail), true); set => this.SetRows(nameof(this.ShowDetail), value); }
 
         public object HorizontalAlignment { get => this.GetFormat(nameof(this.HorizontalAlignment), null); set => this.SetFormat(nameof(this.HorizontalAlignment), value); }
 
@@ -234,7 +234,7 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         internal IEnumerable<object> FormatsSet(string name)
         {
-            var set = this.sheet.Formats.Where(f => f.Holds(this.top, this.left) && (f.Name == name || f.Name == null)).ToList();
+            var set = this.sheet.Formats.Where(f => f.Block.Contains((this.top, this.left)) && (f.Name == name || f.Name == null)).ToList();
             return set.Skip(set.FindLastIndex(f => f.Name == null) + 1).Select(f => f.Value);
         }
 
@@ -245,7 +245,7 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         internal void SetFormat(string name, object value)
         {
-            this.sheet.Formats.Add(new WorksheetClass.Format(this.top, this.left, this.bottom, this.right, name, value));
+            this.sheet.Formats.Add(new WorksheetClass.Format(this, name, value));
         }
 
         /// <summary>
@@ -293,11 +293,8 @@ namespace Microsoft.Office.Interop.Excel
 
         private RangeClass CellRange(int row, int column) => new RangeClass(this.sheet, row, column, row, column);
 
-        private double ColumnWidthOf(int column) =>
-            this.sheet.LineFormats.TryGetValue((nameof(this.ColumnWidth), column), out object width) ? (double)width : 8.43d;
-
-        private object RowValue(int row, string name, object unset) =>
-            this.sheet.LineFormats.TryGetValue((name, row), out object value) ? value : unset;
+        private object LineValue(int index, string name, object unset) =>
+            this.sheet.LineFormats.TryGetValue((name, index), out object value) ? value : unset;
 
         private void SetRows(string name, object value)
         {
@@ -307,7 +304,7 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        private bool Contains((int Row, int Column) position) =>
+        internal bool Contains((int Row, int Column) position) =>
             position.Row >= this.top && position.Row <= this.bottom && position.Column >= this.left && position.Column <= this.right;
 
         private WorksheetClass.Cell CellAt(int row, int column)

@@ -105,26 +105,18 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         internal class Format
         {
-            private readonly int top;
-            private readonly int left;
-            private readonly int bottom;
-            private readonly int right;
-
-            public Format(int top, int left, int bottom, int right, string name, object value)
+            public Format(RangeClass block, string name, object value)
             {
-                this.top = top;
-                this.left = left;
-                this.bottom = bottom;
-                this.right = right;
+                this.Block = block;
                 this.Name = name;
                 this.Value = value;
             }
 
+            public RangeClass Block { get; }
+
             public string Name { get; }
 
             public object Value { get; }
-
-            public bool Holds(int row, int column) => row >= this.top && row <= this.bottom && column >= this.left && column <= this.right;
         }
     }
 }
