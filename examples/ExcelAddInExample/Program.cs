@@ -13,7 +13,7 @@ namespace ExcelAddInExample
     internal static class Program
     {
         [STAThread]
-        private static void Main()
+        private static int Main()
         {
             var application = new Application();
             application.Workbooks.Add();
@@ -36,7 +36,7 @@ namespace ExcelAddInExample
             if (report?.ReportHasBeenRun != true)
             {
                 Console.WriteLine("No report was rendered.");
-                return;
+                return 1;
             }
             var location = report.ReportLocation;
             for (int row = location.TopLeftCell.X; row <= location.BottomRightCell.X; row++)
@@ -48,6 +48,7 @@ namespace ExcelAddInExample
                 }
                 Console.WriteLine(string.Join("\t", cells));
             }
+            return 0;
         }
 
         /// <summary>
