@@ -336,6 +336,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
                     vm.HideSelectionCommand = HideSelectionCommand;
                     vm.AddSelectionToColumnsCommand = AddSelectionToColumnsCommand;
                     vm.ViewFieldHelpCommand = ViewFieldHelpCommand;
+                    vm.UpdateAvailableDimensions(Report.AvailableDimensions());
 
                     vm.SelectionChanged += OnSelectionChanged;
 
@@ -482,6 +483,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
                         newSelectionVm.HideSelectionCommand = HideSelectionCommand;
                         newSelectionVm.AddSelectionToColumnsCommand = AddSelectionToColumnsCommand;
                         newSelectionVm.ViewFieldHelpCommand = ViewFieldHelpCommand;
+                        newSelectionVm.UpdateAvailableDimensions(Report.AvailableDimensions());
 
                         dropResult = DragDropHelper.DropItem(new DragDropInfo<SelectionViewModel>(newSelectionVm, Selections, dropInfo));
                         // SelectionChanged is subscribed after DropItem, so it is subscribed even
