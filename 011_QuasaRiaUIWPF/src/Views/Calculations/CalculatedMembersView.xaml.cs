@@ -33,6 +33,10 @@ namespace QuasaRia.UI.WPF.Views.Calculations
             // whatever handles that command decides what is removed.
             KeyBinding kb = new KeyBinding(ApplicationCommands.Delete, Key.Delete, ModifierKeys.None);
             InputBindings.Add(kb);
+            // The view handles it by deleting the selected calculations.
+            CommandBindings.Add(new CommandBinding(ApplicationCommands.Delete,
+                                                   (o, e) => ViewModel.DeleteCalcsCommand.Execute(ViewModel.SelectedItems),
+                                                   (o, e) => e.CanExecute = ViewModel.DeleteCalcsCommand.CanExecute(ViewModel.SelectedItems)));
             // This handler keeps the view reachable from the view model until Dispose unsubscribes
             // it.
             ViewModel.NewCalculationAdded += ViewModel_NewCalculationAdded;
@@ -87,6 +91,13 @@ namespace QuasaRia.UI.WPF.Views.Calculations
             foreach (var item in lvCalculations.Items.OfType<CalculationViewModel>())
             {
                 item.CanDelete = (!hasMultipleItems || item.IsSelected);
+            }
+
+            // The view model's delete commands act on these rows.
+            ViewModel.SelectedItems.Clear();
+            foreach (var item in lvCalculations.SelectedItems.OfType<CalculationBuilderViewModel>())
+            {
+                ViewModel.SelectedItems.Add(item);
             }
         }
 
