@@ -1,8 +1,4 @@
 using System;
-using System.Collections.ObjectModel;
-using System.Collections.Specialized;
-using System.Linq;
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using QuasaRia.Core.IoC;
@@ -16,55 +12,6 @@ namespace QuasaRia.UI.WPF.Application.Layout
     /// </summary>
     class QuasaRiaDataGrid : DataGrid
     {
-        public static readonly DependencyProperty ColumnsSourceProperty = DependencyProperty.Register(
-            nameof(ColumnsSource), typeof(ObservableCollection<DataGridColumn>), typeof(QuasaRiaDataGrid), new PropertyMetadata(null, OnColumnsSourceChanged));
-
-        /// <summary>
-        /// The columns the grid shows (a report's ColumnCollection); the grid's Columns follow the collection as it
-        /// changes.
-        /// </summary>
-        public ObservableCollection<DataGridColumn> ColumnsSource
-        {
-            get => (ObservableCollection<DataGridColumn>)GetValue(ColumnsSourceProperty);
-            set => SetValue(ColumnsSourceProperty, value);
-        }
-
-        private static void OnColumnsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var grid = (QuasaRiaDataGrid)d;
-            if (e.OldValue is ObservableCollection<DataGridColumn> oldColumns)
-            {
-                oldColumns.CollectionChanged -= grid.OnColumnsChanged;
-            }
-            if (e.NewValue is ObservableCollection<DataGridColumn> newColumns)
-            {
-                newColumns.CollectionChanged += grid.OnColumnsChanged;
-            }
-            grid.OnColumnsChanged(e.NewValue, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-        }
-
-        /// <summary>
-        /// Added columns are inserted where the collection has them; any other change takes the whole collection anew.
-        /// </summary>
-        private void OnColumnsChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            if (e.Action == NotifyCollectionChangedAction.Add)
-            {
-                for (int i = 0; i < e.NewItems.Count; i++)
-                {
-                    Columns.Insert(e.NewStartingIndex + i, (DataGridColumn)e.NewItems[i]);
-                }
-            }
-            else
-            {
-                Columns.Clear();
-                foreach (DataGridColumn column in ColumnsSource ?? Enumerable.Empty<DataGridColumn>())
-                {
-                    Columns.Add(column);
-                }
-            }
-        }
-
         /// <summary>
         /// The grid puts its data on the clipboard first, and the HTML form is removed from it
         /// afterwards.
