@@ -44,9 +44,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
             set
             {
                 dateTypeSelected = value;
-                // The notification names the backing field, so bindings to DateTypeSelected may
-                // not be told of the change.
-                RaisePropertyChanged(() => dateTypeSelected);
+                RaisePropertyChanged(() => DateTypeSelected);
                 RaisePropertyChanged(() => InclusiveIsAsOfDateEnabled);
             }
         }
@@ -57,7 +55,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
             set
             {
                 inclusiveDateTypeSelected = value;
-                // As above, this raises the field name rather than InclusiveDateTypeSelected.
+                // This raises the field name rather than InclusiveDateTypeSelected.
                 RaisePropertyChanged(() => inclusiveDateTypeSelected);
                 RaisePropertyChanged(() => InclusiveIsAsOfDateEnabled);
             }
