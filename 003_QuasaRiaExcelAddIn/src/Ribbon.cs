@@ -13,7 +13,7 @@ using Microsoft.Office.Core;
 namespace QuasaRia.Excel.AddIn
 {
     /// <summary>
-    /// The add-in's ribbon (Ribbon.xml): each button's callback executes its command of the
+    /// The add-in's ribbon (Ribbon.xml): a button executes its command of the
     /// <see cref="ExcelAddInViewModel"/>, and is enabled while that command can execute.
     /// </summary>
     [ComVisible(true)]
@@ -52,35 +52,13 @@ namespace QuasaRia.Excel.AddIn
 
         public bool GetEnabled(IRibbonControl control) => this.CommandOf(control.Id)?.CanExecute(null) ?? ViewModel.HasActiveReport;
 
-        public void OnOpenReport(IRibbonControl control) => ViewModel.OpenReportCommand.Execute(null);
-
-        public void OnCloseReport(IRibbonControl control) => ViewModel.CloseReportCommand.Execute(null);
-
-        public void OnMoveReport(IRibbonControl control) => ViewModel.MoveReportCommand.Execute(null);
-
-        public void OnRunReport(IRibbonControl control) => ViewModel.RunReportCommand.Execute(null);
-
-        public void OnRunAllReports(IRibbonControl control) => ViewModel.RunAllReportsCommand.Execute(null);
+        /// <summary>
+        /// The buttons' callback: executes the command of the clicked button.
+        /// </summary>
+        /// <param name="control">The clicked button.</param>
+        public void OnAction(IRibbonControl control) => this.CommandOf(control.Id).Execute(null);
 
         public void OnShowSidePanel(IRibbonControl control) => ViewModel.ShowSidePanel();
-
-        public void OnAbout(IRibbonControl control) => ViewModel.AboutCommand.Execute(null);
-
-        public void OnLogin(IRibbonControl control) => ViewModel.LoginCommand.Execute(null);
-
-        public void OnChangePassword(IRibbonControl control) => ViewModel.ChangePasswordCommand.Execute(null);
-
-        public void OnWorkbookOptions(IRibbonControl control) => ViewModel.WorkbookOptionsCommand.Execute(null);
-
-        public void OnAddInOptions(IRibbonControl control) => ViewModel.AddInOptionsCommand.Execute(null);
-
-        public void OnAutoSave(IRibbonControl control) => ViewModel.ShowAutoSaveViewCommand.Execute(null);
-
-        public void OnLinkedFilters(IRibbonControl control) => ViewModel.EditLinkedFiltersCommand.Execute(null);
-
-        public void OnSubmitPlanningValues(IRibbonControl control) => ViewModel.SubmitPlanningValuesCommand.Execute(null);
-
-        public void OnPreviewPlanningSubmissions(IRibbonControl control) => ViewModel.PreviewPlanningSubmissionsCommand.Execute(null);
 
         /// <summary>
         /// Builds the Drill menu: one button for each drill-through visible from the selected cell of the active report.

@@ -22,14 +22,14 @@ namespace ExcelAddInExample
             addIn.OnStartup();
             ExcelInitializer.BeginInitialize().Wait();
             var ribbon = (Ribbon)addIn.CreateRibbonExtensibilityObject();
-            ribbon.OnOpenReport(new Button("OpenReport"));
+            ribbon.OnAction(new Button("OpenReport"));
 
             // The run renders in its continuation, after which the view model raises StateChanged; wait for that (at
             // most two minutes) while the dispatcher runs.
             var rendered = new DispatcherFrame();
             addIn.ViewModel.StateChanged += (s, e) => rendered.Continue = false;
             new DispatcherTimer(TimeSpan.FromMinutes(2), DispatcherPriority.Normal, (s, e) => rendered.Continue = false, Dispatcher.CurrentDispatcher);
-            ribbon.OnRunReport(new Button("RunReport"));
+            ribbon.OnAction(new Button("RunReport"));
             Dispatcher.PushFrame(rendered);
 
             var report = addIn.ViewModel.ActiveReport;
