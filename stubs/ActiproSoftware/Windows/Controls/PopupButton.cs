@@ -22,7 +22,11 @@ namespace ActiproSoftware.Windows.Controls
         public PopupButton()
         {
             this.popup.PlacementTarget = this;
-            this.popup.Closed += (s, e) => this.IsPopupOpen = false;
+            this.popup.Closed += (s, e) =>
+            {
+                this.IsPopupOpen = false;
+                this.PopupClosed?.Invoke(this, new RoutedEventArgs());
+            };
         }
 
         /// <summary>
@@ -77,10 +81,9 @@ namespace ActiproSoftware.Windows.Controls
 
                 button.popup.IsOpen = true;
             }
-            else if (button.popup.IsOpen)
+            else
             {
                 button.popup.IsOpen = false;
-                button.PopupClosed?.Invoke(button, new RoutedEventArgs());
             }
         }
     }
