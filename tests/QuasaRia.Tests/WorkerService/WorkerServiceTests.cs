@@ -52,13 +52,13 @@ namespace QuasaRia.Tests.WorkerService
         [Fact]
         public async Task RefusesToRunAGenerateFileWorkflowWithoutALicenceAndPostsTheErrorToTheServer()
         {
-            Assert.Empty((await Json(workerClient, HttpMethod.Get, "Api/Status/Health"))["queuedWorkflows"]);
-            var claims = await Json(serverClient, HttpMethod.Get, "Api/Authentication/MyClaims");
+            Assert.Empty((await Json(workerClient, "Api/Status/Health"))["queuedWorkflows"]);
+            var claims = await Json(serverClient, "Api/Authentication/MyClaims");
             string runAs = (string)claims["Claims"].First(c => ((string)c["Key"]).EndsWith("nameidentifier"))["Value"];
             string resultId = Guid.NewGuid().ToString();
             string workflow = ("{'$type':'QuasaRia.Core.Scheduler.ScheduledWorkflow, QuasaRia.Core.Scheduler','name':'Files','runAs':'" + runAs + "','tasks':[{'$type':'QuasaRia.Core.Scheduler.Tasks.Files.GenerateFileTask, QuasaRia.Core.Scheduler','description':'Generate file','targetDirectory':'out','generatedFileName':'Sales'}]}").Replace('\'', '"');
 
-            Assert.Equal(HttpStatusCode.Accepted, (await Send(workerClient, HttpMethod.Post, "Api/Workflow/Start", Run(Guid.NewGuid(), resultId, workflow, DateTime.UtcNow, true))).StatusCode);
+            Assert.Equal(HttpStatusCode.Accepted, (await Post(workerClient, "Api/Workflow/Start", Run(Guid.NewGuid(), resultId, workflow, DateTime.UtcNow, true))).StatusCode);
 
             JToken result = null;
             for (int i = 0; i < 60 && (result as JObject)?["DateFinished"]?.Type is null or JTokenType.Null; i++)
@@ -79,13 +79,13 @@ namespace QuasaRia.Tests.WorkerService
         {
             var workflowId = Guid.NewGuid();
             var run = Run(workflowId, Guid.NewGuid().ToString(), "{}", DateTime.UtcNow.AddDays(1), false);
-            Assert.Equal(HttpStatusCode.Accepted, (await Send(workerClient, HttpMethod.Post, "Api/Workflow/Start", run)).StatusCode);
-            Assert.Equal(workflowId, (Guid)(await Json(workerClient, HttpMethod.Get, "Api/Status/Health"))["queuedWorkflows"].Single());
+            Assert.Equal(HttpStatusCode.Accepted, (await Post(workerClient, "Api/Workflow/Start", run)).StatusCode);
+            Assert.Equal(workflowId, (Guid)(await Json(workerClient, "Api/Status/Health"))["queuedWorkflows"].Single());
 
-            await Send(workerClient, HttpMethod.Post, "Api/Workflow/Cancel", new { ScheduledWorkflowId = workflowId });
+            await Post(workerClient, "Api/Workflow/Cancel", new { ScheduledWorkflowId = workflowId });
 
-            Assert.Empty((await Json(workerClient, HttpMethod.Get, "Api/Status/Health"))["queuedWorkflows"]);
-            var unknown = await Send(workerClient, HttpMethod.Post, "Api/Workflow/Start", new { WorkflowResultId = Guid.NewGuid() });
+            Assert.Empty((await Json(workerClient, "Api/Status/Health"))["queuedWorkflows"]);
+            var unknown = await Post(workerClient, "Api/Workflow/Start", new { WorkflowResultId = Guid.NewGuid() });
             Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
         }
 
@@ -108,20 +108,14 @@ namespace QuasaRia.Tests.WorkerService
             }
         }
 
-        private static async Task<HttpResponseMessage> Send(HttpClient client, HttpMethod method, string path, object body = null)
+        private static Task<HttpResponseMessage> Post(HttpClient client, string path, object body)
         {
-            var request = new HttpRequestMessage(method, path);
-            if (body != null)
-            {
-                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            }
-
-            return await client.SendAsync(request);
+            return client.PostAsync(path, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
         }
 
-        private static async Task<JToken> Json(HttpClient client, HttpMethod method, string path, object body = null)
+        private static async Task<JToken> Json(HttpClient client, string path)
         {
-            return JToken.Parse(await (await Send(client, method, path, body)).Content.ReadAsStringAsync());
+            return JToken.Parse(await (await client.GetAsync(path)).Content.ReadAsStringAsync());
         }
     }
 }
