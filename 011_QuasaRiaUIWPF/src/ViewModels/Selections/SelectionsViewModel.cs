@@ -301,6 +301,9 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
             // remove existing selection UserControls
             Selections.Clear();
 
+            // The report's available dimensions are read once, when the first view model takes them.
+            IEnumerable<Dimension> availableDimensions = null;
+
             // add a selection UserControl for each selection
             foreach (var selection in selections)
             {
@@ -336,7 +339,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
                     vm.HideSelectionCommand = HideSelectionCommand;
                     vm.AddSelectionToColumnsCommand = AddSelectionToColumnsCommand;
                     vm.ViewFieldHelpCommand = ViewFieldHelpCommand;
-                    vm.UpdateAvailableDimensions(Report.AvailableDimensions());
+                    vm.UpdateAvailableDimensions(availableDimensions ??= Report.AvailableDimensions());
 
                     vm.SelectionChanged += OnSelectionChanged;
 
