@@ -55,8 +55,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
             set
             {
                 inclusiveDateTypeSelected = value;
-                // This raises the field name rather than InclusiveDateTypeSelected.
-                RaisePropertyChanged(() => inclusiveDateTypeSelected);
+                RaisePropertyChanged(() => InclusiveDateTypeSelected);
                 RaisePropertyChanged(() => InclusiveIsAsOfDateEnabled);
             }
         }
