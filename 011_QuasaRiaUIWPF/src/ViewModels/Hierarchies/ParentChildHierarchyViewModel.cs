@@ -320,6 +320,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             isSubscribedFromLibrary = LibraryPlugin.IsSubscribed(hierarchy.Id, report);
             wasOriginallySubscribed = isSubscribedFromLibrary;
             customizeRollups = IncludesAnyCustomRollupRecursive(hierarchy.RootNodes);
+            parentFirst = hierarchy.ParentFirst;
 
             var dimension = hierarchy.GetDimension();
             if (dimension != null)

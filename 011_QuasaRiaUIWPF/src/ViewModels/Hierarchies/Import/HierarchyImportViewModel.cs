@@ -423,6 +423,8 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies.Import
                                         if (this.bomPartDimensionSelectionViewModel == null)
                                         {
                                             this.bomPartDimensionSelectionViewModel = new BOMPartDimensionSelectionViewModel(selection, this.report);
+                                            RaisePropertyChanged(() => BOMPartDimensionSelectionViewModel);
+                                            RaisePropertyChanged(() => ShowBoMControl);
                                         }
                                     }
 
