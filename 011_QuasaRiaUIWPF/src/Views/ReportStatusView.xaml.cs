@@ -15,10 +15,11 @@ namespace QuasaRia.UI.WPF.Views
         {
             InitializeComponent();
 
-            // Each view builds its own view model and binds it as the data context, so bindings in
-            // the markup resolve against that instance.
+            // Each view builds its own view model and binds it as the data context once loaded:
+            // RefreshStatistics fills it after this view is made, and the pass durations raise no
+            // change notices.
             ViewModel = new ReportStatusViewModel();
-            DataContext = ViewModel;
+            Loaded += (sender, e) => DataContext = ViewModel;
         }
     }
 }

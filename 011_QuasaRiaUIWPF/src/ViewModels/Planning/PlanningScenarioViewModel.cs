@@ -481,6 +481,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Planning
                 if (factory.ShowModalView(scopesView, "Edit Planning Restrictions"))
                 {
                     scopes = scopesView.ViewModel.PlanningScopeViewModels.ToList();
+                    RaisePropertyChanged(() => Scopes);
                 }
             }
         }

@@ -16,9 +16,10 @@ namespace QuasaRia.UI.WPF.Views.ReportProperties
             InitializeComponent();
 
             // Resolved from the container rather than constructed, so its dependencies come from
-            // registration.
+            // registration. SetReport fills it after this view is made, without change notices, so
+            // the bindings read the view model once the view is shown.
             ViewModel = IocContainer.Instance.Get<ReportPropertiesViewModel>();
-            this.DataContext = ViewModel;
+            Loaded += (sender, e) => DataContext = ViewModel;
         }
     }
 }
