@@ -468,8 +468,8 @@ namespace QuasaRia.Core.Catalog
             }
 
             /// <summary>
-            /// Both the dimension and each of its links contribute the value of their name
-            /// attribute, so one dimension can yield several names. Blank or whitespace names are
+            /// The dimension contributes its name attribute and each of its links its unique-name
+            /// override attribute, so one dimension can yield several names. Blank or whitespace names are
             /// skipped, and repeats are kept.
             /// </summary>
             public IEnumerable<string> DataDimensionUniqueNamesIncludingOverrides(IEnumerable<XElement> dimensions)
@@ -487,7 +487,7 @@ namespace QuasaRia.Core.Catalog
                     }
                     foreach(XElement dimensionLink in this.DimensionLinkElements(dimensionElement))
                     {
-                        string dimensionUniqueNameOverrideOnLink = dimensionLink.Attribute(CatalogXmlNavigator.AttributeNames.Name)?.Value;
+                        string dimensionUniqueNameOverrideOnLink = dimensionLink.Attribute(CatalogXmlNavigator.AttributeNames.DimensionUniqueNameOverride)?.Value;
 
                         if (!string.IsNullOrWhiteSpace(dimensionUniqueNameOverrideOnLink))
                         {
