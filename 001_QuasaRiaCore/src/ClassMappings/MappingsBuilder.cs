@@ -25,7 +25,7 @@ namespace QuasaRia.Core.ClassMappings
             {
                 if (RuntimeInfo.DotNetVersion.IsModern)
                 {
-                    // Only private static methods outside System.Linq.dll are considered for
+                    // Only non-private methods outside System.Linq.dll are considered for
                     // mapping. On older runtimes, AutoMapper's default rule applies.
                     cfg.ShouldMapMethod = ShouldMapMethod;
                 }
@@ -43,14 +43,8 @@ namespace QuasaRia.Core.ClassMappings
 
         private static bool ShouldMapMethod(MethodInfo method)
         {
-            bool isStatic = method.IsStatic;
-            if (!isStatic)
-            {
-                return false;
-            }
-
             bool isPrivate = method.IsPrivate;
-            if (!isPrivate)
+            if (isPrivate)
             {
                 return false;
             }
