@@ -218,9 +218,12 @@ namespace QuasaRia.Core.Collections
 			var key = GetItemKey(item);
 			int keyHashCode = key.GetHashCode();
 			// Any item with the same key is removed first, which shifts later items down. The
-			// index then refers to the list after that removal, so an index equal to the old Count
-			// can be out of range.
-			Remove(item);
+			// index is moved down with them when the removed item was before it.
+			int existingIndex = ExistingIndex(key, keyHashCode);
+			if (Remove(item) && existingIndex < index)
+			{
+				index--;
+			}
 			items.Insert(index, item);
 			hashList.Insert(index, keyHashCode);
 			hashSet.Add(keyHashCode);
