@@ -1,5 +1,6 @@
 using System;
 using System.Linq.Expressions;
+using System.Reflection;
 using QuasaRia.Core.DSLs.DataTypes;
 
 namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
@@ -11,6 +12,9 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
     {
         private T openParenthesisToken;
         private T closeParenthesisToken;
+
+        private static readonly MethodInfo dateTimeToStringMethod =
+            typeof(DateTime).GetMethod(nameof(DateTime.ToString), new[] {typeof(string)});
 
         public CurrentDateTokenParser(T openParenthesisToken, T closeParenthesisToken)
         {
@@ -30,9 +34,10 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
                 parser.DiscardToken(closeParenthesisToken);
             }
 
-            // The date is formatted at parse time, so the expression holds that string, not the
-            // date at evaluation.
-            return Expression.Constant(DateTime.Now.ToString("d"));
+            // The date is read when the expression is evaluated, so it holds the date at evaluation.
+            // It is formatted as text there, as the title's text functions take it.
+            var todayProperty = Expression.Property(null, typeof(DateTime), nameof(DateTime.Today));
+            return Expression.Call(todayProperty, dateTimeToStringMethod, Expression.Constant("d"));
         }
     }
 }
