@@ -1,5 +1,6 @@
 using System;
 using System.Linq.Expressions;
+using System.Reflection;
 using QuasaRia.Core.DSLs.DataTypes;
 
 namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
@@ -11,6 +12,9 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
     {
         private T openParenthesisToken;
         private T closeParenthesisToken;
+
+        private static readonly MethodInfo dateTimeToStringMethod =
+            typeof(DateTime).GetMethod(nameof(DateTime.ToString), new[] {typeof(string)});
 
         public NowTokenParser(T openParenthesisToken, T closeParenthesisToken)
         {
@@ -30,8 +34,10 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
                 parser.DiscardToken(closeParenthesisToken);
             }
 
-            // The "G" string is fixed when the formula is parsed, not each time it is evaluated.
-            return Expression.Constant(DateTime.Now.ToString("G"));
+            // The current date and time is read each time the formula is evaluated, and formatted
+            // as text there, as the title's text functions take it.
+            var nowProperty = Expression.Property(null, typeof(DateTime), nameof(DateTime.Now));
+            return Expression.Call(nowProperty, dateTimeToStringMethod, Expression.Constant("G"));
         }
     }
 }
