@@ -97,14 +97,14 @@ namespace QuasaRia.Core.DSLs.DataTypes
           value = true;
           error = null;
         }
-        else if (lowerValue.Length == 0 || (result && parsedValue == 0.0M))
+        else if (lowerValue.Length == 0 || lowerValue == "false" || lowerValue == "no" || (result && parsedValue == 0.0M))
         {
           value = false;
           error = null;
         }
         else
         {
-          // Any other text, such as "no" or "false", does not match these branches and becomes an
+          // Any other text does not match these branches and becomes an
           // InvalidTypesForOp error.
           value = null;
           error = new DslError(DslErrorCode.InvalidTypesForOp, $"Could not convert the value '{v}' to a true/false value.");
