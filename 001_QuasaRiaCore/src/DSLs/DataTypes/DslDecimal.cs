@@ -1007,8 +1007,8 @@ namespace QuasaRia.Core.DSLs.DataTypes
 		/// <returns>The value of (<paramref name="obj"/> == this).</returns>
 		public override bool Equals(object obj)
 		{
-			// This casts directly, so obj must be a boxed DslDecimal.
-			return this.CompareTo((DslDecimal)obj) == 0;
+			// Anything other than a boxed DslDecimal, including null, is not equal.
+			return obj is DslDecimal other && this.CompareTo(other) == 0;
 		}
 
 		/// <summary>
