@@ -480,7 +480,7 @@ namespace QuasaRia.Core.DSLs.DataTypes
             // With start 2 and 3 chars on "abcdef", the tail starts at index 4, so the result is
             // "a" + new + "ef". A tail starting at or past the end is empty.
             int secondStringStart = emptyStringLength + intNumChars;
-            string secondString = secondStringStart >= oldText.Length ? string.Empty : oldText.Substring(secondStringStart);
+            string secondString = intNumChars >= oldText.Length - emptyStringLength ? string.Empty : oldText.Substring(secondStringStart);
 
             return new DslString(string.Concat(firstString, newText, secondString));
         }
@@ -886,8 +886,8 @@ namespace QuasaRia.Core.DSLs.DataTypes
         /// <returns><c>true</c> if the specified object compares equal to this instance; otherwise, <c>false</c>.</returns>
         public override bool Equals(object obj)
         {
-            // The cast throws for a non-DslString argument, and for a null argument.
-            return this.CompareTo((DslString)obj) == 0;
+            // A non-DslString argument, or a null argument, is not equal.
+            return obj is DslString other && this.CompareTo(other) == 0;
         }
 
         /// <summary>
