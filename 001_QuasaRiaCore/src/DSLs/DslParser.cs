@@ -581,8 +581,17 @@ namespace QuasaRia.Core.DSLs
         protected Expression StringConstantParser()
         {            
             // Strips the surrounding quotes and turns each doubled quote into one: "a""b" becomes
-            // a"b. TrimStart and TrimEnd remove every leading and trailing quote, not just one.
-            Expression linqExpression = Expression.Constant(new DslString(this.LookaheadFirst.Value.TrimStart('"').TrimEnd('"').Replace("\"\"", "\"")));
+            // a"b. Only one leading and one trailing quote are removed.
+            string text = this.LookaheadFirst.Value;
+            if (text.StartsWith("\""))
+            {
+                text = text.Substring(1);
+            }
+            if (text.EndsWith("\""))
+            {
+                text = text.Substring(0, text.Length - 1);
+            }
+            Expression linqExpression = Expression.Constant(new DslString(text.Replace("\"\"", "\"")));
             this.DiscardToken();
 
             return linqExpression;
