@@ -1610,9 +1610,12 @@ namespace QuasaRia.Core.Data
 			}
 			else if (v is byte[] bytes && bytes.Length <= 8)
 			{
-				// The unsigned read is reinterpreted as signed, so a leading byte of 0x80 or more
-				// yields a negative long.
-				this.values.intValue = (long)BinaryPrimitives.ReadUInt64BigEndian(bytes);
+				// Shorter arrays are zero-padded on the left. The unsigned read is reinterpreted as
+				// signed, so an eight-byte array with a leading byte of 0x80 or more yields a
+				// negative long.
+				byte[] padded = new byte[8];
+				Buffer.BlockCopy(bytes, 0, padded, 8 - bytes.Length, bytes.Length);
+				this.values.intValue = (long)BinaryPrimitives.ReadUInt64BigEndian(padded);
 				this.dataType = VariantType.Integer;
 			}
 			else if (v is Variant variant)
