@@ -12,8 +12,8 @@ namespace QuasaRia.Core.Extensions
 		{
 			var type = value.GetType();
 			return (T)type.GetMember(value.ToString())
-				.First(m => m.DeclaringType == type)
-				.GetCustomAttributes(typeof(T), false)
+				.FirstOrDefault(m => m.DeclaringType == type)
+				?.GetCustomAttributes(typeof(T), false)
 				.FirstOrDefault();
 		}
 
