@@ -52,7 +52,7 @@ namespace QuasaRia.Core.Extensions
 			foreach (var index in indexedCollection)
 			{
 				var objectToMove = objectsToMove.FirstOrDefault(o => index.Item.Equals(o));
-				if (objectToMove != null)
+				if (objectsToMove.Any(o => index.Item.Equals(o)))
 				{
 					tobeMoved.Add(new ToBeMoved<T> { OriginalItem = index.Item, NewItem = objectToMove, Ordinal = index.Ordinal });
 				}
