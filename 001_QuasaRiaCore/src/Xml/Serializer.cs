@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml.Linq;
 using System.Xml.Serialization;
@@ -53,7 +54,7 @@ namespace QuasaRia.Core.Xml
 
                 // Only newer versions are rejected. For example, a serializer at 2.0 reads "1.5"
                 // and "2.0" but rejects "2.1".
-                if (SerializationVersion < Convert.ToDouble(xmlVersion))
+                if (!string.IsNullOrEmpty(xmlVersion) && SerializationVersion < Convert.ToDouble(xmlVersion, CultureInfo.InvariantCulture))
                 {
                     throw new SerializerVersionMismatchException(baseElementName, xmlVersion, SerializationVersion);
                 }
