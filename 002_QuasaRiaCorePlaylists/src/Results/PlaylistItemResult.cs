@@ -99,7 +99,7 @@ namespace QuasaRia.Core.Playlists.Results
             StatusCode statusCode = StatusCode.DataDifferent;
             var olapReportResults = ReportResults as OlapQueryResult;
             var benchmarkOlapReportResults = benchmarkResult.ReportResults as OlapQueryResult;
-            if (benchmarkOlapReportResults != null)
+            if (benchmarkOlapReportResults != null && olapReportResults != null)
             {
                 // The header outcome is only a starting value. Any later row or cell difference
                 // overwrites it, so the status returned is the one from the last difference found,
@@ -208,7 +208,7 @@ namespace QuasaRia.Core.Playlists.Results
                                 // yields null rather than false, and no formatting difference is
                                 // flagged.
                                 if (cellValue.CellFormats?.CombinedFormatStyle?.Equals(
-                                        benchmarkCellValue.CellFormats.CombinedFormatStyle) == false)
+                                        benchmarkCellValue.CellFormats?.CombinedFormatStyle) == false)
                                 {
                                     benchmarkCellValue.Benchmark.FormattingDifferent = true;
                                     statusCode = StatusCode.FormattingDifferent;
