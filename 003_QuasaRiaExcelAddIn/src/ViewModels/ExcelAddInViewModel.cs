@@ -1002,19 +1002,23 @@ namespace QuasaRia.Excel.AddIn.ViewModels
                 logger.LogDebug("Workbook deactivate detected for a workbook marked closing - scheduling delayed clean up.");
                 try
                 {
-                    // The delayed work runs on a thread-pool thread after a one second sleep, so
-                    // RemoveWorkbook and StateChanged are raised off the calling thread and after
-                    // other events may already have run.
+                    // The delay runs on a thread-pool thread for one second, then RemoveWorkbook
+                    // and StateChanged are posted back to the calling thread, after other events
+                    // may already have run.
+                    var dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
                     ThreadPool.QueueUserWorkItem(_ =>
                     {
                         Thread.Sleep(1000);
 
-                        WorkbookUtils.ExecuteSafely<ExcelAddInViewModel>(() =>
+                        dispatcher.BeginInvoke(new System.Action(() =>
                         {
-                            logger.LogDebug("OnWorkbookDeactivate: invoking delayed clean up.");
-                            RemoveWorkbook(workbookVM);
-                            StateChanged?.Invoke(this, EventArgs.Empty);
-                        }, false);
+                            WorkbookUtils.ExecuteSafely<ExcelAddInViewModel>(() =>
+                            {
+                                logger.LogDebug("OnWorkbookDeactivate: invoking delayed clean up.");
+                                RemoveWorkbook(workbookVM);
+                                StateChanged?.Invoke(this, EventArgs.Empty);
+                            }, false);
+                        }));
                     });
                 }
                 catch (Exception ex)
