@@ -71,9 +71,9 @@ namespace QuasaRia.Excel.AddIn.ViewModels
 
             ShowMetadataWorksheetCommand = new RelayCommand("Make QuasaRia Metadata Worksheet Visible", claimTypes, p => ShowMetadataWorksheet(), p => HasMetaDataWorksheet());
             UnlinkWorkbookCommand = new RelayCommand("Unlink Workbook from QuasaRia", claimTypes, p => UnlinkWorkbook(), p => HasMetaDataWorksheet());
-            // The parameter is cast without a type check, so binding anything other than an
-            // ExcelReportOptionsViewModel throws when can-execute is queried.
-            UnlinkWorksheetCommand = new RelayCommand("Unlink Worksheet from QuasaRia Report", claimTypes, p => UnlinkWorksheet(p), p => !((ExcelReportOptionsViewModel)p).UserWantsToUnlink);
+            // The command can execute only when the parameter is an ExcelReportOptionsViewModel
+            // that has not yet been marked for unlinking.
+            UnlinkWorksheetCommand = new RelayCommand("Unlink Worksheet from QuasaRia Report", claimTypes, p => UnlinkWorksheet(p), p => p is ExcelReportOptionsViewModel report && !report.UserWantsToUnlink);
             SetPlanningProtectionPasswordCommand = new RelayCommand("Set Planning Input Protection Password", claimTypes, p => SetProtectionPassword(), p => CanSetPlanningProtectionPassword);
         }
 
