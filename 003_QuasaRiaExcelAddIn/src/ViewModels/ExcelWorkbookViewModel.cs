@@ -303,13 +303,16 @@ namespace QuasaRia.Excel.AddIn.ViewModels
                                 this.logger.LogDebug($"OnWorkbookOpen: Removing missing report : {descriptor.Name}, Id: {descriptor.Id}.");
 
                                 // GetWorksheet can return null for a sheet that has since been
-                                // renamed or deleted; InitialiseReport checks for that, but this
-                                // branch does not.
+                                // renamed or deleted; this branch checks for that, as
+                                // InitialiseReport does.
                                 var reportWorksheet = WorkbookUtils.GetWorksheet(serializedReport.WorksheetName, this.Workbook);
-                                reportWorksheet.Activate();
+                                if (reportWorksheet != null)
+                                {
+                                    reportWorksheet.Activate();
 
-                                var gridDisplayHelper = new GridDisplayHelper();
-                                gridDisplayHelper.RemoveReport(serializedReport.Location, reportWorksheet);
+                                    var gridDisplayHelper = new GridDisplayHelper();
+                                    gridDisplayHelper.RemoveReport(serializedReport.Location, reportWorksheet);
+                                }
                             }
                         }
 
