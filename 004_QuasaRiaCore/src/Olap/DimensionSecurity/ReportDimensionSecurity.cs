@@ -180,7 +180,7 @@ namespace QuasaRia.Core.Olap.DimensionSecurity
                     // dimensions are filter dimensions of that data dimension. SequenceEqual also
                     // compares order, so the intersection must keep the order of the selection's
                     // dimensions.
-                    var attributesFromSelection = olapReport.Schema.GetFilterDimensions(columnDataDimension, olapReport.CubeUniqueName).Intersect(dimensions);
+                    var attributesFromSelection = dimensions.Intersect(olapReport.Schema.GetFilterDimensions(columnDataDimension, olapReport.CubeUniqueName));
                     if (attributesFromSelection.SequenceEqual(dimensions))
                         args.DimensionSecuritySelections.Add(selection);
                 }
