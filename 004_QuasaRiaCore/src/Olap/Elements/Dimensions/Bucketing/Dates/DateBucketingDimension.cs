@@ -294,11 +294,11 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions.Bucketing.Dates
 					previousMember = member;
 				}
 
-				if (firstAndLastBucketsAreFixedRanges)
+				if (firstAndLastBucketsAreFixedRanges && lastMember.DaysInBucket != Int32.MaxValue)
 				{
 					// This recomputes the same value the loop gave, except for a single member,
-					// where it is measured from the first bucket's EffectiveFrom. DaysInBucket of
-					// Int32.MaxValue throws here because AddDays overflows DateTime.
+					// where it is measured from the first bucket's EffectiveFrom. An open-ended
+					// last bucket (DaysInBucket of Int32.MaxValue) ends at DateTime.MaxValue below.
 					lastMember.EffectiveTo = EndRange(lastMember.EffectiveFrom.AddDays(lastMember.DaysInBucket - 1));
 				}
 				else
