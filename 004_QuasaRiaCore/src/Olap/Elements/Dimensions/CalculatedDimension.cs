@@ -179,6 +179,10 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions
             {
                 clone.SetDependencies(DimensionDependencies);
             }
+            else
+            {
+                clone.requiredDimensions = requiredDimensions?.ToList();
+            }
 
             return clone;
         }
@@ -189,12 +193,16 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions
             var frd = (CalculatedDimension) other;
             caption = frd.caption;
             id = frd.id;
-            // SetExpressions clears dependencies, so they are set again afterwards only when the
-            // source has them.
+            // SetExpressions clears dependencies, so they are set again afterwards when the
+            // source has them, and otherwise the saved names are copied.
             SetExpressions(frd.Expressions.Select(e => (ConditionalExpression) e.Clone()));
             if (frd.DimensionDependencies != null)
             {
                 SetDependencies(frd.DimensionDependencies);
+            }
+            else
+            {
+                requiredDimensions = frd.requiredDimensions?.ToList();
             }
         }
     }
