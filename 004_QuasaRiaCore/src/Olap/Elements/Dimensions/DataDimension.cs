@@ -82,9 +82,9 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions
             Contract.RequiresNotNull(dim.CaptionAttributeDimension, nameof(dim.CaptionAttributeDimension));
 
             base.CopyFrom(other);
-            Attributes = new List<AttributeDimension>(dim.Attributes);
-            // The attribute objects are shared with the source yet moved to this parent, so the
-            // source's attributes then point here too.
+            Attributes = new List<AttributeDimension>(dim.Attributes.Select(a => (AttributeDimension)a.Clone()));
+            // The attribute objects are cloned from the source and moved to this parent, so the
+            // source's attributes keep their own parent.
             Attributes.ForEach(a => a.ParentDimension = this);
             CaptionAttributeDimension = dim.CaptionAttributeDimension;
             CodeAttributeDimension = dim.CodeAttributeDimension;
