@@ -73,6 +73,7 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions.Variables
             base.CopyFrom(other);
             if (other is BOMPartVariableDimension otherBomPartVariableDimension)
             {
+                PartDimension = otherBomPartVariableDimension.PartDimension;
                 VariableMember = otherBomPartVariableDimension.VariableMember;
             }
         }
