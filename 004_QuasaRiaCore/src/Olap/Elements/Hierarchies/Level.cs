@@ -43,6 +43,10 @@ namespace QuasaRia.Core.Olap.Elements.Hierarchies {
         /// <returns>A new copy of the level.</returns>
         public override object Clone() {
             var clone = (Level) base.Clone();
+            clone.measureAggregations = new JsonSerializableDictionary<Member, Aggregation>();
+            foreach( var entry in measureAggregations ) {
+                clone.measureAggregations[entry.Key] = entry.Value;
+            }
             // The format is cloned so the copy can be changed without affecting this level's
             // format. A null format stays null.
             clone.Format = (Format) this.Format?.Clone();
