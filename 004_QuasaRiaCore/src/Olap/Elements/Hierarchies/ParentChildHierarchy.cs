@@ -196,6 +196,7 @@ namespace QuasaRia.Core.Olap.Elements.Hierarchies
             ParentChildHierarchy hierarchy = (ParentChildHierarchy)base.Clone();
 
             hierarchy.rootNodes = new List<ParentChildNode>();
+            hierarchy.codeToNode = new Dictionary<string, ParentChildNode>();
             foreach (var rn in rootNodes) {
                 ParentChildNode rnClone = (ParentChildNode)rn.Clone();
                 RecursiveSetNodeProperties(rnClone, hierarchy.Dimension, hierarchy);
@@ -370,7 +371,7 @@ namespace QuasaRia.Core.Olap.Elements.Hierarchies
 
         private void SetNodeProperties(ParentChildNode node, ParentChildHierarchy hierarchy)
         {
-            codeToNode[node.Member.CodeValue.ToString()] = node;
+            hierarchy.codeToNode[node.Member.CodeValue.ToString()] = node;
             node.SetHierarchy(hierarchy);
         }
 
@@ -532,7 +533,12 @@ namespace QuasaRia.Core.Olap.Elements.Hierarchies
                 if (tupleEnumerator.MoveNext()) { // Safe-guard to ensure empty list will not be processed
                     bool completelyProcessed = false;
                     while (!completelyProcessed) {
-                        completelyProcessed = this.OutputHierarchyRecursive(rootNodes, processedTupleList, tupleEnumerator, orderedNodeList);
+                        if (!rootNodes.Any(n => CheckContainedRecursive(tupleEnumerator.Current, n))) {
+                            // A tuple under no node is skipped so every pass makes progress.
+                            completelyProcessed = !tupleEnumerator.MoveNext();
+                        } else {
+                            completelyProcessed = this.OutputHierarchyRecursive(rootNodes, processedTupleList, tupleEnumerator, orderedNodeList);
+                        }
                     }
                     if (!this.parentFirst) {
                         processedTupleList = new UniqueList<TypedOlapTuple<Member>>(processedTupleList.Reverse());
