@@ -413,7 +413,7 @@ namespace QuasaRia.Core.Olap.Elements.Hierarchies
                 result.AddRange(Member.Validate());
             }
 
-            if (this.NodeType == HierarchyNodeType.Calculated)
+            if (this.Member != null && this.NodeType == HierarchyNodeType.Calculated)
             {
                 ValidateUniqueName(result);
             }
