@@ -141,9 +141,10 @@ namespace QuasaRia.Core.Olap.Elements.Members.Bucketing.Dates
             {
                 this.DaysInBucket = otherMember.DaysInBucket;
                 this.StartDayRange = otherMember.StartDayRange;
-                // Effective dates are not copied, yet HasChanges compares them, so a copied member
-                // may still report changes.
+                // Effective dates are copied too, since HasChanges compares them.
                 this.EndDayRange = otherMember.EndDayRange;
+                this.EffectiveFrom = otherMember.EffectiveFrom;
+                this.EffectiveTo = otherMember.EffectiveTo;
             }
         }
 
