@@ -69,7 +69,7 @@ namespace QuasaRia.Core.Olap.Elements.Members.Data
                 isReset = false;
 
                 //Only a WARNING to allow user to load the report, an ERRROR will indicate the report corrupted and user cannot load.
-                args.AddValidationMessage($"Cannot find member {NameUtils.RemoveSquareBrackets(UniqueName)} in dimension {NameUtils.RemoveSquareBrackets(Dimension.UniqueName)}.", Validation.ValidationLevel.Warning);
+                args.AddValidationMessage($"Cannot find member {NameUtils.RemoveSquareBrackets(UniqueName)} in dimension {(Dimension == null ? string.Empty : NameUtils.RemoveSquareBrackets(Dimension.UniqueName))}.", Validation.ValidationLevel.Warning);
             }
             else
             {
