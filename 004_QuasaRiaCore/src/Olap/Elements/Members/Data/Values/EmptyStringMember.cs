@@ -93,12 +93,15 @@ namespace QuasaRia.Core.Olap.Elements.Members.Data.Values
         {
             EmptyStringMember member;
 
-            // One shared instance per dimension, kept in a static dictionary with no locking, so
-            // concurrent first calls may each build one and the later write wins.
-            if (!memberCache.TryGetValue(dimension, out member))
+            // One shared instance per dimension, kept in a static dictionary guarded by a lock, so
+            // concurrent first calls share a single instance.
+            lock (memberCache)
             {
-                member = new EmptyStringMember(dimension);
-                memberCache[dimension] = member;
+                if (!memberCache.TryGetValue(dimension, out member))
+                {
+                    member = new EmptyStringMember(dimension);
+                    memberCache[dimension] = member;
+                }
             }
 
             return member;
@@ -113,7 +116,13 @@ namespace QuasaRia.Core.Olap.Elements.Members.Data.Values
         {
             // Shared cached instances refuse overrides so one report cannot rename blank members
             // for every other report on the dimension.
-            if (!memberCache.Values.Where(m => object.ReferenceEquals(m, this)).Any())
+            bool isCached;
+            lock (memberCache)
+            {
+                isCached = memberCache.Values.Where(m => object.ReferenceEquals(m, this)).Any();
+            }
+
+            if (!isCached)
             {
                 base.SetCaptionOverride(caption);
             }
