@@ -90,9 +90,9 @@ namespace QuasaRia.Core.Olap.Elements.Members.Hierarchies
         public override bool ResetNonPersistables(ResetNonPersistablesEventArgs args)
         {
             bool success = base.ResetNonPersistables(args);
-            // A null format counts as a failed reset, so a grand total with no format makes this
+            // A null format has nothing to reset, so a grand total with no format does not make this
             // method return false. The base reset still runs first.
-            success = (format?.ResetNonPersistables(args) ?? false) && success;
+            success = (format?.ResetNonPersistables(args) ?? true) && success;
             return success;
 
         }
