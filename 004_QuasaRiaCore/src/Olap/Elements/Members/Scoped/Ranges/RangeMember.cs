@@ -251,8 +251,8 @@ namespace QuasaRia.Core.Olap.Elements.Members.Scoped.Ranges
 
         public override bool UpdateVariableValue(IVariableMember variable)
         {
-            // Short-circuits: if the start takes the update the end is not updated.
-            return StartMember.UpdateVariableValue(variable) || EndMember.UpdateVariableValue(variable);
+            // Both the start and the end are always offered the update.
+            return StartMember.UpdateVariableValue(variable) | EndMember.UpdateVariableValue(variable);
         }
 
         public override bool UpdateQuasaRiaCreatedDimension(IQuasaRiaCreatedDimension updatedDimension)
