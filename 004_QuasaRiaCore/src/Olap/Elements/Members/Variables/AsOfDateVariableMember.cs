@@ -64,6 +64,7 @@ namespace QuasaRia.Core.Olap.Elements.Members.Variables
                 // Only the stored date is copied, not setToToday, so a following source copies as
                 // a fixed date.
                 asOfDate = otherAsOfDate.asOfDate;
+                setToToday = false;
                 success = true;
             }
 
