@@ -140,8 +140,8 @@ namespace QuasaRia.Core.Olap.Elements.Members.Variables
 
             var otherVariable = other as MemberSetVariableMember;
 
-            // Copies only when the other variable equals this one under the == in use and differs
-            // in content; an equivalent source reports no change.
+            // Copies only when the other variable equals this one under the == in use (same unique
+            // name, ignoring case) and differs in content; an equivalent source reports no change.
             if (otherVariable != null && otherVariable == this && !AreEquivalent(otherVariable))
             {
                 caption = otherVariable.caption;
@@ -157,7 +157,7 @@ namespace QuasaRia.Core.Olap.Elements.Members.Variables
 
         public bool AreEquivalent(MemberSetVariableMember other)
         {
-            return this == other 
+            return ReferenceEquals(this, other)
                    || (UniqueName == other.UniqueName
                        && caption == other.Caption
                        && captionOverride == other.captionOverride
