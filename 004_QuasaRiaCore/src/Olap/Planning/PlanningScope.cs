@@ -31,9 +31,16 @@ namespace QuasaRia.Core.Olap.Planning
         public bool Equals(PlanningScope x, PlanningScope y) => x.AreEquivalent(y);
 
         /// <summary>
-        /// Hashes the list and selection objects themselves, so equivalent scopes built from
-        /// different instances may hash differently.
+        /// Hashes only the distinct user group ids, ignoring their order, so equivalent scopes
+        /// built from different instances hash the same.
         /// </summary>
-        public int GetHashCode(PlanningScope obj) => Utilities.HashCodeGenerator.Generate(new object[] { obj.UserGroupIds, obj.Selection }, 1);
+        public int GetHashCode(PlanningScope obj)
+        {
+            var hash = 0;
+            if (obj.UserGroupIds != null)
+                foreach (var id in new HashSet<Guid>(obj.UserGroupIds))
+                    hash ^= id.GetHashCode();
+            return hash;
+        }
     }
 }
