@@ -168,9 +168,10 @@ namespace QuasaRia.Core.Olap.Planning
                     return messages;
             }
 
-            // This picks the first selected connection that has a planning data provider. First()
-            // throws when none has one, even when the message above was already recorded and
-            // returnOnFirstFail is false.
+            // This picks the first selected connection that has a planning data provider. When
+            // none has one, the remaining checks cannot run, so the messages so far are returned.
+            if (!connectionMembers.Any(c => dataProviderCollection.Get(c).PlanningDataProvider != null))
+                return messages;
             var planningCatalogProvider = PlanningCatalogProviderForCubeAndMeasureGroups(report);
             var cube = planningCatalogProvider.GetCube(report.CubeUniqueName);
             var singleMemberDims = cube.PlanningProperties.SingleMemberRequired.Select(d => d.DimensionName).ToList();
