@@ -131,10 +131,10 @@ namespace QuasaRia.Core.Olap.Reports.Calculations {
 		private void GetRecursiveDependencies(CalculatedDimension calcDim) {
 			if (calcDim.DimensionDependencies != null) {
 				// Calculated dimensions already required are filtered out before AddRange, which
-				// makes them count as visited. The Where is lazy and runs after AddRange, so
-				// nested dimensions listed in this same dependency list are not expanded from
+				// makes them count as visited. ToList evaluates the filter before AddRange, so
+				// nested dimensions listed in this same dependency list are expanded from
 				// here.
-				IEnumerable<CalculatedDimension> calcDimsReferenced = calcDim.DimensionDependencies.OfType<CalculatedDimension>().Where(dim => !requiredDimensions.Contains(dim));
+				IEnumerable<CalculatedDimension> calcDimsReferenced = calcDim.DimensionDependencies.OfType<CalculatedDimension>().Where(dim => !requiredDimensions.Contains(dim)).ToList();
 				requiredDimensions.AddRange(calcDim.DimensionDependencies);
 				foreach (CalculatedDimension dim in calcDimsReferenced) {
 					GetRecursiveDependencies(dim);
