@@ -155,8 +155,8 @@ namespace QuasaRia.Core.Olap.Reports.Calculations
 			foreach (CalculatedMember selCalc in expandedSelectedCalcsAndDependents.Except(new[] { calc }))
 			{
 				// Determine whether circular dependency exists
-				bool circularDependency = IsDependent(calc, selCalc, new List<CalculatedMember>());
-				// If calc already depends on selCalc, adding selCalc -> calc would close a cycle.
+				bool circularDependency = IsDependent(selCalc, calc, new List<CalculatedMember>());
+				// If selCalc already depends on calc, adding calc -> selCalc would close a cycle.
 				if (circularDependency == true) continue;   // Circular dependency w/possible endless loop means dependency cannot exist - skip and move on!
 
 				// Expand the selected calc to include its calc and term dependencies (i.e. kind of 'knit' the dependencies)
