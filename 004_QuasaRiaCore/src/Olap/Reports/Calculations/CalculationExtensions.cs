@@ -39,8 +39,8 @@ namespace QuasaRia.Core.Olap.Reports.Calculations
             // Single-member tuples take precedence over the first member of a multi-member tuple,
             // whatever their order in the list.
             var tupleTerms = terms.Where(t => t.Count == 1 && !ignoreTypes.Contains(t.First().GetType()));
-            // A tuple counts here only if it holds more than one member outside the ignored types.
-            var memberTerms = terms.Where(t => t.Count(m => !ignoreTypes.Contains(m.GetType())) > 1);
+            // A tuple counts here only if it holds at least one member outside the ignored types.
+            var memberTerms = terms.Where(t => t.Count(m => !ignoreTypes.Contains(m.GetType())) > 0);
 
             if (tupleTerms.Any())
             {
@@ -664,9 +664,9 @@ namespace QuasaRia.Core.Olap.Reports.Calculations
 
             // Create a list of dependent elements from the expression.
             var tokenLists = conditionalExpression.ExpressionTupleList(allCalculations, report);
-            // Keyed by case-sensitive member expression; a later element with the same expression
+            // Keyed by case-insensitive member expression; a later element with the same expression
             // replaces an earlier one.
-            var elements = new Dictionary<string, Member>();
+            var elements = new Dictionary<string, Member>(StringComparer.OrdinalIgnoreCase);
             
             foreach (var element in tokenLists.SelectMany(t => t))
             {
@@ -681,8 +681,8 @@ namespace QuasaRia.Core.Olap.Reports.Calculations
                 switch (token.Token)
                 {
                     case CalculationToken.FieldOrItemIdentifier:
-                        // Terms are looked up case-sensitively by expression, so a term whose case
-                        // differs from its member's expression is left unchanged.
+                        // Terms are looked up case-insensitively by expression, so a term whose case
+                        // differs from its member's expression takes the member's case.
                         elements.TryGetValue(token.Value, out member);
                         break;
 
