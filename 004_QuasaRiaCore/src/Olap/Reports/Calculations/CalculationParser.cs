@@ -363,11 +363,18 @@ namespace QuasaRia.Core.Olap.Reports.Calculations
             Expression result = null;
             DslToken<CalculationToken> tknOpenParenthesis = DiscardToken();
 
-            // The loop parses inner tokens until the matching ')'. Only the last parsed expression
-            // is kept, so leftover extra terms are left for CombineExpressions to report.
+            // The loop parses inner tokens until the matching ')'. A second expression inside the
+            // same parentheses is reported as an error.
             while (LookaheadFirst.Token != CalculationToken.CloseParenthesis)
             {
-                result = ParseNextToken();
+                Expression next = ParseNextToken();
+
+                if (result != null && next != null)
+                {
+                    throw NewDslParserException($"The parentheses at position {tknOpenParenthesis.StartIndex + 1} contain more than one result, and it is not clear how to combine them. Are you missing a 'plus' sign?", tknOpenParenthesis);
+                }
+
+                result = next ?? result;
 
                 if (LookaheadFirst.Token == CalculationToken.SequenceTerminator)
                 {
