@@ -205,9 +205,9 @@ namespace QuasaRia.Core.Olap.Reports.Calculations
 
         public override int GetHashCode()
         {
-            // The hash uses the Conditions list reference while Equals compares contents, so equal
-            // objects with different list instances can hash differently.
-            return (Expression, Conditions).GetHashCode();
+            // The hash uses the expression text and the number of conditions, both of which
+            // Equals compares, so equal objects always hash alike.
+            return (Expression, Conditions?.Count).GetHashCode();
         }
 
         /// <summary>
