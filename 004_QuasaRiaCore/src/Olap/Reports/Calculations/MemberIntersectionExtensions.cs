@@ -54,10 +54,12 @@ namespace QuasaRia.Core.Olap.Reports.Calculations
         {
             var result = false;
 
-            // Overlap is detected when either end of the other range lies inside this one.
+            // Overlap is detected when either end of the other range lies inside this one,
+            // or when this range starts inside the other one.
             if (mem2 is RangeMember rangeMember1)
             {
-                result = rangeMember.Contains(rangeMember1.StartMember, RelatedMemberVariableComparison.EffectiveMember) || rangeMember.Contains(rangeMember1.EndMember, RelatedMemberVariableComparison.EffectiveMember);
+                result = rangeMember.Contains(rangeMember1.StartMember, RelatedMemberVariableComparison.EffectiveMember) || rangeMember.Contains(rangeMember1.EndMember, RelatedMemberVariableComparison.EffectiveMember)
+                    || rangeMember1.Contains(rangeMember.StartMember, RelatedMemberVariableComparison.EffectiveMember);
             }
             else if (mem2 is WildCardMember wildCardMember)
             {
