@@ -429,6 +429,10 @@ Calculation: {NameUtils.ToName(calculatedMember.UniqueName)}", validationErrors,
 
 				foreach (var overridingClause in calcMember.ConditionalCalculations)
 				{
+					if (overridingClause.Conditions == null)
+					{
+						continue;
+					}
 					foreach (SingleDimensionSelection singleDimensionSelection in overridingClause.Conditions)
 					{
 						foreach (var selectedMember in singleDimensionSelection.SelectedMembers)
