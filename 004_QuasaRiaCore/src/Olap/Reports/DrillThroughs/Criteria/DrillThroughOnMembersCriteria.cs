@@ -380,11 +380,11 @@ namespace QuasaRia.Core.Olap.Reports.DrillThroughs.Criteria
         {
             var boundaryMember = GetVariableMemberValue(sourceMember, dimension, args);
             // A result that is still a variable is kept as a variable. Anything else is rebuilt on
-            // the target dimension from the source member's code value.
+            // the target dimension from the resolved member's code value.
             if (boundaryMember as RelatedMemberVariableMember == null)
             {
                 //If it wasn't a variable, it must be something else like Today or As Of Date
-                var newCodeValue = sourceMember.CodeValue;
+                var newCodeValue = boundaryMember.CodeValue;
                 boundaryMember = dimension.CreateNonDatabaseMember(newCodeValue, newCodeValue);
             }
             return boundaryMember;
