@@ -64,7 +64,7 @@ namespace QuasaRia.Core.Olap.Reports.Formatting.DataFormats
 
         /// <summary>
         /// The answer is cached in includesPercentage and worked out again only after
-        /// DotNetCustomFormatString is set; setting the field directly or through CopyFrom leaves
+        /// DotNetCustomFormatString is set or CopyFrom is called; setting the field directly leaves
         /// any earlier answer in place.
         /// </summary>
         public override bool IncludesPercentage
@@ -166,6 +166,7 @@ namespace QuasaRia.Core.Olap.Reports.Formatting.DataFormats
         {
             var otherCustomFormat = (CustomDataFormat)other;
             dotNetFormatString = otherCustomFormat.dotNetFormatString;
+            includesPercentage = null;
             excelFormatString = otherCustomFormat.excelFormatString;
         }
 
