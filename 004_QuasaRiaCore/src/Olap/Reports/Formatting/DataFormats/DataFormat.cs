@@ -158,7 +158,7 @@ namespace QuasaRia.Core.Olap.Reports.Formatting.DataFormats
                 dataFormats = Enumerable.Empty<DataFormat>();
             }
 
-            return dataFormats;
+            return dataFormats.Select(d => (DataFormat)d.Clone());
         }
     }
 }
