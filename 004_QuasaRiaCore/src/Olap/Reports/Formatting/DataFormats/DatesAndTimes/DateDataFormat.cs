@@ -40,12 +40,12 @@ namespace QuasaRia.Core.Olap.Reports.Formatting.DataFormats.DatesAndTimes
 
             // In Excel, "m" means month only here, where no hour or second is next to it.
             // Elsewhere Excel reads it as minutes.
-            builtInFormatStrings.Add(new BuiltInFormatString("M", "m", "Month from 1 - 12"));
+            builtInFormatStrings.Add(new BuiltInFormatString("%M", "m", "Month from 1 - 12"));
             builtInFormatStrings.Add(new BuiltInFormatString("MM", "mm", "Month from 01 - 12"));
             builtInFormatStrings.Add(new BuiltInFormatString("MMM", "mmm", "Abbreviated month name"));
             builtInFormatStrings.Add(new BuiltInFormatString("MMMM", "mmmm", "Full month name"));
 
-            builtInFormatStrings.Add(new BuiltInFormatString("y", "y", "The year from 0 - 99"));
+            builtInFormatStrings.Add(new BuiltInFormatString("%y", "y", "The year from 0 - 99"));
             builtInFormatStrings.Add(new BuiltInFormatString("yy", "yy", "The year from 00 - 99"));
             builtInFormatStrings.Add(new BuiltInFormatString("yyyy", "yyyy", "The year as a 4 digit number"));
 
