@@ -24,17 +24,16 @@ namespace QuasaRia.Core.Olap.Reports.Formatting.DataFormats.DatesAndTimes
 
             builtInFormatStrings.Add(new BuiltInFormatString("h:mm:ss", "h:mm:ss", "Hours, Minutes, Seconds"));
             // On their own, single-letter custom specifiers such as "h", "m" and "s" are read by
-            // .NET as standard format strings. "m" gives month/day and "s" gives a sortable
-            // date-time.
-            builtInFormatStrings.Add(new BuiltInFormatString("h", "h", "The hour, using a 12-hour clock from 1 to 12"));
+            // .NET as standard format strings, so the .NET codes carry a leading '%'.
+            builtInFormatStrings.Add(new BuiltInFormatString("%h", "h", "The hour, using a 12-hour clock from 1 to 12"));
             builtInFormatStrings.Add(new BuiltInFormatString("hh", "hh", "The hour, using a 12-hour clock from 01 to 12"));
-            builtInFormatStrings.Add(new BuiltInFormatString("H", "H", "The hour, using a 24-hour clock from 0 to 23"));
+            builtInFormatStrings.Add(new BuiltInFormatString("%H", "H", "The hour, using a 24-hour clock from 0 to 23"));
             builtInFormatStrings.Add(new BuiltInFormatString("HH", "HH", "The hour, using a 24-hour clock from 00 to 23"));
 
-            builtInFormatStrings.Add(new BuiltInFormatString("m", "m", "The minute, from 0 through 59"));
+            builtInFormatStrings.Add(new BuiltInFormatString("%m", "m", "The minute, from 0 through 59"));
             builtInFormatStrings.Add(new BuiltInFormatString("mm", "mm", "The minute, from 00 through 59"));
 
-            builtInFormatStrings.Add(new BuiltInFormatString("s", "s", "The second, from 0 through 59"));
+            builtInFormatStrings.Add(new BuiltInFormatString("%s", "s", "The second, from 0 through 59"));
             builtInFormatStrings.Add(new BuiltInFormatString("ss", "ss", "The second, from 00 through 59"));
 
             builtInFormatStrings.Add(new BuiltInFormatString("tt", "tt", "The AM/PM designator"));
