@@ -39,14 +39,14 @@ namespace QuasaRia.Core.Olap.Reports.Formatting.DataFormats.Numerics.Currencies
         }
 
         /// <summary>
-        /// The .NET string puts the symbol in unquoted, so symbol characters that are format
-        /// specifiers are read as specifiers.
+        /// The .NET string puts the symbol in quotes, so symbol characters are copied as literal
+        /// text.
         /// </summary>
         public override string DotNetFormatString
         {
             get
             {
-                return BuildCurrencyFormatString(CurrencySymbol);
+                return BuildCurrencyFormatString("\"" + CurrencySymbol + "\"");
             }
         }
 
