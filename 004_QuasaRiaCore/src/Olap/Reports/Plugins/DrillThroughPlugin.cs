@@ -323,7 +323,7 @@ namespace QuasaRia.Core.Olap.Reports.Plugins
                         bomPartSelection.Refresh(report);
 
                         var key = crit.SourceDimensionUniqueName + ":" + crit.TargetDimensionUniqueName;
-                        DrillThroughOnMembersCriteriaEventArgs selectionEvent = mappedDimsToMembers[key];
+                        mappedDimsToMembers.TryGetValue(key, out DrillThroughOnMembersCriteriaEventArgs selectionEvent);
                         var dimMember = selectionEvent?.SelectedMembers.FirstOrDefault() as DimensionMember;
                         if (dimMember != null)
                         {
