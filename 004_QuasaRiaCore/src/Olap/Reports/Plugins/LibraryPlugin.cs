@@ -83,10 +83,11 @@ namespace QuasaRia.Core.Olap.Reports.Plugins
 		{
 			Contract.RequiresNotNull(subscriptions, nameof(subscriptions));
 
-			// The list is cleared and refilled, so the given sequence must not be this plugin's
-			// own list, or it would be emptied before it is copied.
+			// The given sequence is copied before the list is cleared and refilled, so it may be
+			// drawn from this plugin's own list.
+			List<LibrarySubscription> newSubscriptions = subscriptions.ToList();
 			this.subscriptions.Clear();
-			this.subscriptions.AddRange(subscriptions);
+			this.subscriptions.AddRange(newSubscriptions);
 		}
 
         public void Subscribe(Guid repositoryObjectId, LibraryObjectProvider libraryObjectProvider)
