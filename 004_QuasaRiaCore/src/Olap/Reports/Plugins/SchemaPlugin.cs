@@ -192,6 +192,9 @@ namespace QuasaRia.Core.Olap.Reports.Plugins
 				}
 			}
 
+			hiddenMembersInDimension = new MultiValueDictionary<Dimension, Member>();
+			hiddenMembersByUniqueName.Clear();
+
 			foreach (Member member in hiddenMembers.ToList())
 			{
 				// Members that cannot be reset, or belong to a dropped dimension, are removed;
