@@ -128,9 +128,9 @@ namespace QuasaRia.Core.Olap.Reports.Results.Converters
                     foreach (var cell in row.Cells)
                     {
                         // Quotes were stripped from names and strings when the rows were built,
-                        // but other characters such as backslashes are written unescaped.
+                        // and other characters such as backslashes are escaped here.
                         sb.Append('"');
-                        sb.Append(cell.column);
+                        sb.Append(EscapeJson(cell.column));
                         sb.Append("\":");
                         if (cell.value is string)
                         {
@@ -138,7 +138,9 @@ namespace QuasaRia.Core.Olap.Reports.Results.Converters
                         }
                         // Invariant culture keeps a decimal point rather than a comma, so numbers
                         // stay valid JSON.
-                        sb.Append(System.Convert.ToString(cell.value, CultureInfo.InvariantCulture));
+                        sb.Append(cell.value is string
+                            ? EscapeJson((string)cell.value)
+                            : System.Convert.ToString(cell.value, CultureInfo.InvariantCulture));
                         if (cell.value is string)
                         {
                             sb.Append('"');
@@ -156,6 +158,12 @@ namespace QuasaRia.Core.Olap.Reports.Results.Converters
 
                     writer.WriteRawValue(sb.ToString());
                 }
+            }
+
+            private static string EscapeJson(string text)
+            {
+                var quoted = JsonConvert.ToString(text);
+                return quoted.Substring(1, quoted.Length - 2);
             }
 
 
