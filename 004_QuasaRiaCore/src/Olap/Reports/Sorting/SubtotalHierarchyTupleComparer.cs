@@ -43,15 +43,20 @@ namespace QuasaRia.Core.Olap.Reports.Sorting
             // Only the first rollup member in each tuple is checked. A rollup of the All member
             // marks a grand-total row.
             var firstRowRollupSubtotal = first.OfType<RowRollupMember>().FirstOrDefault();
-            // If both tuples are grand totals, this branch still returns nonzero, so equal grand
-            // totals never compare as 0.
+            var secondRowRollupSubtotal = second.OfType<RowRollupMember>().FirstOrDefault();
+            // If both tuples are grand totals, they are ordered by the ordinary column-by-column
+            // comparison.
             if (firstRowRollupSubtotal != null && firstRowRollupSubtotal.RelatedMember is AllMember)
             {
+                if (secondRowRollupSubtotal != null && secondRowRollupSubtotal.RelatedMember is AllMember)
+                {
+                    return this.CompareAllDownDimensions(first, second);
+                }
+
                 // This is the first set of tuples returned by a subtotal hierarchy.  These are the grand totals.
                 return this.ParentFirstMultiplier(this.hierarchy.ParentFirst);
             }
 
-            var secondRowRollupSubtotal = second.OfType<RowRollupMember>().FirstOrDefault();
             if (secondRowRollupSubtotal != null && secondRowRollupSubtotal.RelatedMember is AllMember)
             {
                 // This is the first set of tuples returned by a subtotal hierarchy.  These are the grand totals.
