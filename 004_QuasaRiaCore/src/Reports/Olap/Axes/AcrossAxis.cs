@@ -203,7 +203,7 @@ namespace QuasaRia.Core.Reports.Olap.Axes
                     foreach (
                         ColumnDefinition columnDefinition in ColumnDefinitions.AllColumns.Where(
                             c => c.Tuple.OfType<RollupMember>().Any()
-                        )
+                        ).ToList()
                     )
                     {
                         ColumnDefinitions.RemoveColumn(columnDefinition);
@@ -664,7 +664,7 @@ namespace QuasaRia.Core.Reports.Olap.Axes
                     ColumnDefinition prev = null;
 
                     // horizontal headers creation
-                    foreach (ColumnDefinition columnDef in visibleColumns)
+                    foreach (ColumnDefinition columnDef in visibleExistingColumns)
                     {
                         foreach (Level level in levelsInOrder)
                         {
