@@ -119,9 +119,9 @@ namespace QuasaRia.Core.Reports.Olap.Axes
                     if (nextDimension != null)
                     {
                         int index = Dimensions.IndexOf(nextDimension);
-                        // If the next dimension is the last in the list, the new one is appended
+                        // If the next dimension is not in the list, the new one is appended
                         // rather than inserted before it.
-                        if (index != -1 && index < Dimensions.Count - 1)
+                        if (index != -1)
                         {
                             Dimensions.Insert(index, dimension);
                             added = true;
