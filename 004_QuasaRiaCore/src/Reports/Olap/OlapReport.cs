@@ -853,18 +853,17 @@ namespace QuasaRia.Core.Reports.Olap {
 
         public void AddDimension(Dimension dimension, int ordinal = -1) {
             // A dimension already on the down axis is ignored. A negative ordinal appends after
-            // the last non-value column without shifting; an explicit ordinal first shifts later
-            // columns right on both axes.
+            // the last non-value column; in either case later columns are first shifted right
+            // on both axes.
             if (!DownAxis.Dimensions.Contains(dimension)) {
                 if (ordinal < 0) {
                     // user is inserting in a new DownAxis position
                     // by default we put it all the way to the right of the
                     // last dimension on DownAxis
                     ordinal = OrdinalOfLastDownDimension() + 1;
-                } else {
-                    DownAxis.ShiftColumnsRight(ordinal);
-                    AcrossAxis.ShiftColumnsRight(ordinal);
                 }
+                DownAxis.ShiftColumnsRight(ordinal);
+                AcrossAxis.ShiftColumnsRight(ordinal);
                 DownAxis.AddDimension(dimension, ordinal);
             }
         }
