@@ -113,6 +113,10 @@ namespace QuasaRia.Core.Reports.Olap
             baseClone.DownAxisDimensions = new List<Dimension>(DownAxisDimensions);
             baseClone.AcrossAxisDimensions = new List<Dimension>(AcrossAxisDimensions);
             baseClone.CalculationOrder = new List<CalculatedMember>(CalculationOrder);
+            baseClone.BucketingDimensions = new List<BucketingDimension>(BucketingDimensions);
+            baseClone.InjectedMeasures = new List<MeasureMember>(InjectedMeasures);
+            baseClone.DimensionSecuritySelections = new List<ISelection>(DimensionSecuritySelections);
+            baseClone.CalculatedDimensionOrder = new List<CalculatedDimension>(CalculatedDimensionOrder);
             // The captions dictionary is rebuilt key by key, so the clone gets its own dictionary.
             // The keys and caption objects are still shared with the source.
             baseClone.MemberCaptions = new JsonSerializableDictionary<OlapTuple, MemberCaption>();
