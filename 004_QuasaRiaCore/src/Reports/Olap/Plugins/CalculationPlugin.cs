@@ -721,12 +721,13 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
                     var selection =
                         spec.Selections.OfType<SingleDimensionSelection>().FirstOrDefault(s => s.Dimension == calc.Dimension);
                     // A calculation off the grid is reported only when its dimension has no
-                    // selection or the selection actually contains it. Yet any off-grid
-                    // calculation still causes the throw below, even if this list ends up empty.
+                    // selection or the selection actually contains it. The throw below happens
+                    // only when this list ends up non-empty.
                     if (selection == null || selection.Contains(calc, RelatedMemberVariableComparison.EffectiveMember))
                         badCalcs.Add(calc);
                 }
-                throw new CalculationNotOnGridException(badCalcs);
+                if (badCalcs.Any())
+                    throw new CalculationNotOnGridException(badCalcs);
             }
             // The order comes from CalculatedMembersInOrder, so dependencies come before the
             // calculations that use them.
