@@ -360,10 +360,9 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
                         sb.AppendLine("");
                     }
                 }
-                // Strips the final line terminator added by AppendLine. This assumes a
-                // two-character Environment.NewLine; on a platform whose newline is one character,
-                // the last caption character would also be removed.
-                sb.Remove(sb.Length - 2, 2);
+                // Strips the final line terminator added by AppendLine, whatever the length of
+                // Environment.NewLine on this platform.
+                sb.Remove(sb.Length - Environment.NewLine.Length, Environment.NewLine.Length);
                 result = sb.ToString();
             }
             return result;
