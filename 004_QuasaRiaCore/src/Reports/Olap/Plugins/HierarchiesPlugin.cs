@@ -78,10 +78,9 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
             get { return activeHierarchyType; }
             set
             {
-                // Captured before the type changes, so this is the subtotal hierarchy only if
-                // Subtotals was the type being left; when switching into Subtotals it is null and
-                // the across-totals check below does not fire.
-                var subtotals = ActiveHierarchy() as SubtotalHierarchy;
+                // The subtotal hierarchy is the one entered or left when the change involves
+                // Subtotals, so its across totals decide the regeneration below.
+                var subtotals = this.subtotalHierarchy;
                 var oldType = activeHierarchyType;
                 activeHierarchyType = value;
 
@@ -953,9 +952,9 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
         {
             if (this.ActiveHierarchy() is BillOfMaterialsHierarchy bomHierarchy)
             {
-                // Overwritten on each selection change while a bill-of-materials hierarchy is
+                // Accumulated over selection changes while a bill-of-materials hierarchy is
                 // active. It is only consumed together with the import flag at the next run.
-                this.connectionSelectionChanged = arg2.Dimensions.OfType<ConnectionDimension>().Any();
+                this.connectionSelectionChanged |= arg2.Dimensions.OfType<ConnectionDimension>().Any();
 
                 if (arg2.Dimensions.OfType<BOMPartVariableDimension>().Any() ||
                     this.connectionSelectionChanged)
