@@ -79,9 +79,9 @@ namespace QuasaRia.Core.Reports.Olap.Selections
         /// </summary>
         public IEnumerable<ISelection> Selections
         {
-            // This returns the stored list itself, read without the lock. SelectionsInOrder
+            // This returns a shallow copy of the stored list, taken under the lock. SelectionsInOrder
             // returns clones taken under the lock.
-            get { return this.selectionsInOrder; }
+            get { return this.SelectionsInOrderShallowCopy(); }
         }
 
         /// <summary>
