@@ -111,8 +111,10 @@ namespace QuasaRia.UI.WPF.Application
             if (e.IsTerminating) {
                 string message = "The application is shutting down due to an unhandled error.";
                 logger.LogCritical(ex, message);
-                IocContainer.Instance.Get<UIFactory>().ShowMessageBox(message, "Shutting Down", MessageBoxButton.OK, MessageBoxImage.Error);
-                Close();
+                Dispatcher.Invoke(new Action(() => {
+                    IocContainer.Instance.Get<UIFactory>().ShowMessageBox(message, "Shutting Down", MessageBoxButton.OK, MessageBoxImage.Error);
+                    Close();
+                }));
             } else {
                 logger.LogError(ex, "An unhandled exception was caught.");
             }
@@ -377,9 +379,9 @@ namespace QuasaRia.UI.WPF.Application
                         dataGrid.SelectedCells.Add(dataGridCellInfo);
 
                         ResultsRowViewModel row = (ResultsRowViewModel)dataGridCell.DataContext;
-                        // This uses DisplayIndex, unlike GetDataCellView, which parses the column
-                        // name; the two agree only while columns have not been reordered.
-                        DataCellViewModel cell = row.Cell(dataGridCell.Column.DisplayIndex);
+                        // Like GetDataCellView, this parses the model index from the column name,
+                        // so the mapping survives column reordering.
+                        DataCellViewModel cell = row.Cell(Convert.ToInt32(((QuasaRiaGridColumn)dataGridCell.Column).ColumnName.Replace("Column", string.Empty)));
                         ViewModel.ActiveReport.SetSelectedCell(cell, cell.HeaderTuple);
                     }
                 }
