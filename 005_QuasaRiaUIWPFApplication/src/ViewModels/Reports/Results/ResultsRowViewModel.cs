@@ -163,7 +163,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
         /// </summary>
         /// <param name="attributes"></param>
         /// <returns></returns>
-        public PropertyDescriptorCollection GetProperties(Attribute[] attributes) => TypeDescriptor.GetProperties(this, attributes, true);
+        public PropertyDescriptorCollection GetProperties(Attribute[] attributes) => propertyDescriptorCollection;
         
         /// <summary>
         /// Every dynamic property belongs to the row itself, so the row is always the owner.
