@@ -37,7 +37,7 @@ namespace QuasaRia.Core.ApiClient.Folders
 
         public QuasaRiaServerApiResult<bool> DeleteFolder(string path)
         {
-            string url = $"Api/RepositoryFolders/?path={path}";
+            string url = $"Api/RepositoryFolders/?path={Uri.EscapeDataString(path)}";
             return ApiDelete(url);
         }
 
@@ -58,7 +58,7 @@ namespace QuasaRia.Core.ApiClient.Folders
         
         public QuasaRiaServerApiResult<RepositoryFolderModel> Get(string folderPath)
         {
-            return ApiGet<RepositoryFolderModel>(GetFolderUri + "?folderPath=" + folderPath);
+            return ApiGet<RepositoryFolderModel>(GetFolderUri + "?folderPath=" + Uri.EscapeDataString(folderPath));
         }
 
         /// <summary>
