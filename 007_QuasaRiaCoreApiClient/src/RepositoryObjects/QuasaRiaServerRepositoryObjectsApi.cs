@@ -57,7 +57,7 @@ namespace QuasaRia.Core.ApiClient.RepositoryObjects
         public QuasaRiaServerApiResult<RepositoryObjectDescriptorModel> GetRepositoryObjectDescriptor(string parentFolderPath, string objectName, bool includeSerializedObject)
         {
             Guid.TryParse(parentFolderPath, out var parentFolder);
-            var url = GetRepositoryObjectByNameAndPathUri + $"?parentFolder={parentFolder}&objectName={objectName}&includeSerializedObject={includeSerializedObject}";
+            var url = GetRepositoryObjectByNameAndPathUri + $"?parentFolder={parentFolder}&objectName={Uri.EscapeDataString(objectName ?? string.Empty)}&includeSerializedObject={includeSerializedObject}";
             return ApiGet<RepositoryObjectDescriptorModel>(url);
         }
 
