@@ -39,6 +39,23 @@ public class QuasaRiaServicesComponentBase : ComponentBase, IHandleEvent, IHandl
     /// </summary>
     public override Task SetParametersAsync(ParameterView parameters) => InvokeWithThreadLocalFieldsSet(() => base.SetParametersAsync(parameters));
 
+    Task IHandleEvent.HandleEventAsync(EventCallbackWorkItem callback, object arg) => InvokeWithThreadLocalFieldsSet(async () =>
+    {
+        var task = callback.InvokeAsync(arg);
+        StateHasChanged();
+
+        try
+        {
+            await task;
+        }
+        catch (OperationCanceledException) when (task.IsCanceled)
+        {
+            // A cancelled event task is ignored without a re-render, as ComponentBase does.
+            return;
+        }
+        StateHasChanged();
+    });
+
     Task IHandleAfterRender.OnAfterRenderAsync() => InvokeWithThreadLocalFieldsSet(() =>
     {
         var firstRender = !hasCalledOnAfterRender;
