@@ -315,9 +315,13 @@ public class DataGridViewModelFactory
             }
         }
 
-        // The offset assumes every earlier column has this same width. Example: index 2 at 150px
-        // gives left 300px.
-        var leftValue = columnIndex * columnFormat.ColumnWidth.Value;
+        // The offset is the sum of the widths of all earlier columns. Example: index 2 after
+        // columns of 100px and 150px gives left 250px.
+        var leftValue = olapQueryResult.ResultsView.ColumnHeaders.Take(columnIndex).Sum(header =>
+        {
+            var width = GetColumnFormat(header).ColumnWidth;
+            return width is null or 0 ? 200 : width.Value;
+        });
         ruleSet.AddRule("left", $"{leftValue}px");
         var zIndex = 5;
         // Headers get z-index 10 and body cells 5, so frozen headers stay above frozen cells while
