@@ -549,12 +549,13 @@ namespace QuasaRia.WebReader.Components.Initialization
         public InitializationState CurrentInitializationState { get; private set; } = default!;
 
         /// <summary>
-        /// A new initialization state is created on every parameter set. Removing the handler
-        /// before adding it keeps repeated calls from subscribing it twice.
+        /// An initialization state is created on the first parameter set only, so a later re-render keeps
+        /// an already initialized state. Removing the handler before adding it keeps repeated calls from
+        /// subscribing it twice.
         /// </summary>
         protected override void OnParametersSet()
         {
-            CurrentInitializationState = new InitializationState(false);
+            CurrentInitializationState ??= new InitializationState(false);
             newAuthenticatedUserInitialization.NewAuthenticatedUserInitialized -= OnNewAuthenticatedUserInitialized;
             newAuthenticatedUserInitialization.NewAuthenticatedUserInitialized += OnNewAuthenticatedUserInitialized;
         }
