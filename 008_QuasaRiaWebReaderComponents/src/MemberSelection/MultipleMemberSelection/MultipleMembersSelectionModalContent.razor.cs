@@ -55,8 +55,8 @@ namespace QuasaRia.WebReader.Components.MemberSelection.MultipleMemberSelection
         }
 
         /// <summary>
-        /// Flipping this only re-filters the members already loaded. Those were fetched with the
-        /// flag's value at first render, so enabling it later does not bring in inactive members.
+        /// Flipping this fetches the members again with the new flag value, then groups and
+        /// re-filters them.
         /// </summary>
         private bool IncludeInactiveMembers
         {
@@ -66,7 +66,8 @@ namespace QuasaRia.WebReader.Components.MemberSelection.MultipleMemberSelection
                 if (ViewModel.IncludeInactiveMembers != value)
                 {
                     ViewModel.IncludeInactiveMembers = value;
-                    FilterGroupedMembersFromSearchAndUpdateMembersToDisplay();
+                    allAvailableMembersUngrouped = MemberHelper.GetMembersFromDimensionForReport(ViewModel.Report, ViewModel.Dimension, !value, true, cancellationTokenSource.Token, ViewModel.MemberFilter);
+                    GroupAndFilterFromSearchAvailableMembers();
                     StateHasChanged();
                 }
             }
@@ -271,8 +272,8 @@ namespace QuasaRia.WebReader.Components.MemberSelection.MultipleMemberSelection
 
                 await using (await waitCursorService.CreateWebWaitCursor())
                 {
-                    // Inactive members are only excluded at fetch time, based on the flag's value
-                    // when the dialog opens.
+                    // Inactive members are only excluded at fetch time, based on the flag's
+                    // current value.
                     bool excludeInactive = !ViewModel.IncludeInactiveMembers;
 
                     allAvailableMembersUngrouped = MemberHelper.GetMembersFromDimensionForReport(ViewModel.Report, ViewModel.Dimension, excludeInactive, true, cancellationTokenSource.Token, ViewModel.MemberFilter);
