@@ -59,7 +59,11 @@ namespace QuasaRia.WebReader.Components.MemberSelection.SingleMemberSelection
                 if (this.ViewModel.IncludeInactiveMembers != value)
                 {
                     this.ViewModel.IncludeInactiveMembers = value;
-                    this.FilterGroupedMembersFromSearchAndUpdateMembersToDisplay();
+                    _ = this.InvokeAsync(async () =>
+                    {
+                        await this.LoadMembersGroupAndFilter();
+                        this.StateHasChanged();
+                    });
                     this.StateHasChanged();
                 }
             }
