@@ -17,9 +17,8 @@ public class UserDisplayPreferencesDto
     public bool ShowReportFiltersSummary { get; set; }
     public ReportFiltersDockLocation ReportFiltersDockLocation { get; set; }
     /// <summary>
-    /// This is a shared static instance. Changes made to the returned defaults affect every later
-    /// caller. ShowReportFilters defaults to false and the dock location defaults to the enum's
-    /// zero value.
+    /// This is a shared static instance, so UserPreferencesService hands out a copy of it.
+    /// ShowReportFilters defaults to false and the dock location defaults to the enum's zero value.
     /// </summary>
     public static UserDisplayPreferencesDto DefaultReportDisplayPreferences = new UserDisplayPreferencesDto
     {

@@ -1,4 +1,5 @@
 using QuasaRia.Web.Core.BrowserStorage;
+using System.Text.Json;
 using System.Threading.Tasks;
 
 namespace QuasaRia.WebReader.Components.Preferences;
@@ -18,7 +19,7 @@ public class UserPreferencesService
     public async Task<UserDisplayPreferencesDto> GetUserPreferences()
     {
         return await browserStorage.GetAsync<UserDisplayPreferencesDto>(UserDisplayPreferencesDto.BrowserStorageUserDisplayPreferencesKey)
-               ?? UserDisplayPreferencesDto.DefaultReportDisplayPreferences;
+               ?? JsonSerializer.Deserialize<UserDisplayPreferencesDto>(JsonSerializer.Serialize(UserDisplayPreferencesDto.DefaultReportDisplayPreferences));
     }
 
     /// <summary>
