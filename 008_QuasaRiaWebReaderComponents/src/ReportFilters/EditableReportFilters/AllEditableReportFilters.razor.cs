@@ -116,10 +116,14 @@ public partial class AllEditableReportFilters : QuasaRiaServicesComponentBase, I
     
     /// <summary>
     /// This is also the display-settings handler. It reads _activeReport.Report directly, so it
-    /// needs an open report.
+    /// does nothing while no report is set.
     /// </summary>
     private void RefreshSelectionCollection()
     {
+        if (_activeReport.Report is null)
+        {
+            return;
+        }
         selectionCollection = _activeReport.Report.Selections;
         viewModel =
             _reportFiltersViewModelFactory.CreateEditableReportFiltersViewModel(selectionCollection);
