@@ -108,6 +108,10 @@ public partial class SearchBox : IAsyncDisposable
         catch (OperationCanceledException)
         {
         }
+        // token source has been disposed along with the component
+        catch (ObjectDisposedException)
+        {
+        }
     }
 
     private async Task InitializeSearchBox()
