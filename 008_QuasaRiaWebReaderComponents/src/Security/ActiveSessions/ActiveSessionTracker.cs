@@ -18,7 +18,7 @@ public class ActiveSessionTracker(ActiveSessionStore store,
                                   IEmbeddedModeService embeddedModeService)
 {
     // Use lock during non-thread safe index operations
-    private readonly object locker = new();
+    private static readonly object locker = new();
 
     public void RegisterNewActiveSession(AuthenticatedSessionData sessionData)
     {
@@ -30,11 +30,14 @@ public class ActiveSessionTracker(ActiveSessionStore store,
         // Each session is tied to the current circuit so that RemoveActiveSession can later drop
         // just this circuit's entries.
         var session = new ActiveSession(sessionData, circuitInfoProvider.CircuitId);
-        store.ActiveSessions.Add(session);
+        lock (locker)
+        {
+            store.ActiveSessions.Add(session);
 
-        // Runs after the add, so the new session counts in the check. It throws if any tracked
-        // session for the same user has a different browser device id.
-        Contract.Requires<InvalidOperationException>(store.ActiveSessions.Where(x => x.AuthenticatedSessionData.QuasaRiaUserId == sessionData.QuasaRiaUserId).All(x => x.AuthenticatedSessionData.BrowserDeviceId == sessionData.BrowserDeviceId), "Attempting to track sessions across different browsers. Users should only login to 1 browser at a time.");
+            // Runs after the add, so the new session counts in the check. It throws if any tracked
+            // session for the same user has a different browser device id.
+            Contract.Requires<InvalidOperationException>(store.ActiveSessions.Where(x => x.AuthenticatedSessionData.QuasaRiaUserId == sessionData.QuasaRiaUserId).All(x => x.AuthenticatedSessionData.BrowserDeviceId == sessionData.BrowserDeviceId), "Attempting to track sessions across different browsers. Users should only login to 1 browser at a time.");
+        }
     }
 
     public void RemoveActiveSession()
