@@ -71,7 +71,7 @@ public partial class SelectList<TItem> where TItem : class
         if (indexOfItem < 0)
             return;
 
-        if (indexOfItem >= Items.Count)
+        if (indexOfItem >= Items.Count - 1)
             return;
 
         Items.RemoveAt(indexOfItem);
