@@ -62,8 +62,9 @@ public class WebReaderRepositoryServerProvider : IRepositoryServerProvider
 
     public async Task<EmptyResult> SetRepositoryServerUrl(ServerUrl serverUrl)
     {
-        // The base URI changes before the info request, and it stays changed even when that
-        // request fails, while serverUrl keeps its old value.
+        // The base URI changes before the info request, and it is set back to the previous server
+        // when that request fails, while serverUrl keeps its old value.
+        var switched = false;
         apiConnection.ChangeBaseUri(serverUrl);
         try
         {
@@ -83,11 +84,17 @@ public class WebReaderRepositoryServerProvider : IRepositoryServerProvider
             // The URL and info are stored only after the server answers with info, so a failed
             // switch keeps the previous selection.
             this.serverUrl = serverUrl;
+            switched = true;
         }
         catch (Exception e)
         {
             logger.LogWarning(e, GenericErrorMessage);
             return EmptyResult.Error(GenericErrorMessage);
+        }
+        finally
+        {
+            if (!switched && this.serverUrl is not null)
+                apiConnection.ChangeBaseUri(this.serverUrl);
         }
 
         // This runs outside the try, so a storage failure propagates after the new server has
