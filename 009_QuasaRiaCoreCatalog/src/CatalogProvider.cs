@@ -299,7 +299,11 @@ namespace QuasaRia.Core.Catalog
 		{
 			// A cached cube or one present in either catalog counts, so this works before the cube
 			// is loaded.
-			var result = cubesByName.ContainsKey(cubeUniqueName);
+			bool result;
+			lock (getCubeSynchRoot)
+			{
+				result = cubesByName.ContainsKey(cubeUniqueName);
+			}
 			if (!result)
 			{
 				// The override flag is not needed here and is discarded.
@@ -311,12 +315,12 @@ namespace QuasaRia.Core.Catalog
 		public Cube GetCube(string cubeUniqueName)
 		{
 			Contract.RequiresNotNullOrEmpty(cubeUniqueName, nameof(cubeUniqueName));
-			if (!cubesByName.TryGetValue(cubeUniqueName, out var result))
+			Cube result;
+			lock (getCubeSynchRoot)
 			{
-				// Only the load from XML is serialized. The cache read above runs outside the
-				// lock, so two callers may both miss. In that case the second one replaces the
-				// first cached cube.
-				lock (getCubeSynchRoot)
+				// The cache read and the load from XML both run under the lock, so two callers
+				// cannot both miss the same cached cube.
+				if (!cubesByName.TryGetValue(cubeUniqueName, out result))
 				{
 					var cubeElement = NamedElement(nav => nav.Cubes.GetCube(cubeUniqueName), out var _);
 					if (cubeElement != null)
@@ -691,8 +695,8 @@ namespace QuasaRia.Core.Catalog
 			foreach (var tableName in tableNames)
 			{
 				// Tables that are already cached are injected straight from the cache. The others
-				// are fetched in one batch call. The injection assumes every cached entry is
-				// non-empty, because First() throws on an empty sequence.
+				// are fetched in one batch call. Empty cached entries are not injected, because
+				// First() throws on an empty sequence.
 				if (!columnsByTable.ContainsKey(tableName))
 				{
 					var databaseTable = DatabaseTable(tableName);
@@ -701,7 +705,10 @@ namespace QuasaRia.Core.Catalog
 				else
 				{
 					var columns = columnsByTable[tableName];
-					DataSource.InjectCachedColumns(columns.First().Table, columns);
+					if (columns.Any())
+					{
+						DataSource.InjectCachedColumns(columns.First().Table, columns);
+					}
 				}
 			}
 			if (tablesToRetrieve.Any())
