@@ -78,11 +78,22 @@ namespace QuasaRia.Core.Catalog
 			var tableViewName = tableView.Name;
 			// Keyed by table name only, so same-named tables in different schemas share an entry
 			// when grouped.
-			if (!cache.ColumnsByCatalogTableName.TryGetValue(tableViewName, out var columns))
+			IEnumerable<Column> columns;
+			bool found;
+			lock (synchRoot)
+			{
+				found = cache.ColumnsByCatalogTableName.TryGetValue(tableViewName, out columns);
+			}
+			if (!found)
 			{
 				columns = dataSource.GetEntityMetaData(tableView).Columns;
 				if (columns != null)
-					cache.ColumnsByCatalogTableName[tableViewName] = columns;
+				{
+					lock (synchRoot)
+					{
+						cache.ColumnsByCatalogTableName[tableViewName] = columns;
+					}
+				}
 			}
 
 			// Shared columns may point at a table from another schema; clones are re-pointed so
