@@ -206,7 +206,7 @@ namespace QuasaRia.Core.Catalog
       if (dataTypeMappings.Value != null)
       {
         var mapping =
-          dataTypeMappings.Value.OrderBy(m => m.TableName != null) // Exact matches trump wildcards (null means wildcard)
+          dataTypeMappings.Value.OrderBy(m => m.TableName == null) // Exact matches trump wildcards (null means wildcard)
             .FirstOrDefault(m => (m.TableName == column.Table?.Name || m.TableName == null)
                                  && m.ColumnName == column.ColumnName);
         if (mapping != null)
@@ -223,8 +223,8 @@ namespace QuasaRia.Core.Catalog
       if (dataTypeMappings.Value != null)
       {
         var mapping =
-          dataTypeMappings.Value.OrderBy(m => m.TableName != null) // Exact matches trump wildcards (null means wildcard)
-            .ThenBy(m => m.ColumnName != null)                     // Exact matches trump wildcards (null means wildcard)
+          dataTypeMappings.Value.OrderBy(m => m.TableName == null) // Exact matches trump wildcards (null means wildcard)
+            .ThenBy(m => m.ColumnName == null)                     // Exact matches trump wildcards (null means wildcard)
             .FirstOrDefault(m => (m.TableName == column.Table?.Name || m.TableName == null)
                                  && (m.ColumnName == column.ColumnName
                                      || m.ColumnName == null && m.DataType == column.VariantType));
@@ -445,6 +445,7 @@ namespace QuasaRia.Core.Catalog
       {
         path.Add(currentLink);
         allPaths.Add(new List<DimensionLink>(path));
+        path.RemoveAt(path.Count - 1);
       }
       else if (Dimension(currentLink.TargetDimensionName) is DataDimension targetDimension)
       {
