@@ -194,8 +194,8 @@ namespace QuasaRia.Core.Catalog.SerializedObjects
             //  resolve the cube modules from the model catalog
             var modules = new List<Module>();
             // ModuleReferences has no default list, so a cube read without a Modules element
-            // throws here.
-            foreach (var reference in ModuleReferences)
+            // resolves no modules.
+            foreach (var reference in ModuleReferences ?? Enumerable.Empty<ModuleRef>())
             {
                 // A reference whose name is not in the cache is skipped silently, so Modules can
                 // hold fewer entries than ModuleReferences.
