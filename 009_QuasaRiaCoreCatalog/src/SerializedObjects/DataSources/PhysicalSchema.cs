@@ -32,15 +32,15 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources
 		public List<ColumnReference> ExcludeColumns { get; set; }
 
 		/// <summary>
-		/// Passes this schema as the state so each child can default its table names. Tables,
-		/// Relationships and ExcludeColumns must be non-null, or this throws; DataTypeMappings is
-		/// never touched.
+		/// Passes this schema as the state so each child can default its table names. Tables
+		/// must be non-null, or this throws; null Relationships and ExcludeColumns are skipped;
+		/// DataTypeMappings is never touched.
 		/// </summary>
 		public override void ResetNonPersistables(ICatalogProvider catalogProvider, object state)
         {
             this.Tables.ForEach(t => t.ResetNonPersistables(catalogProvider, this));
-            this.Relationships.ForEach(r => r.ResetNonPersistables(catalogProvider, this));
-            this.ExcludeColumns.ForEach(c => c.ResetNonPersistables(catalogProvider, this));
+            this.Relationships?.ForEach(r => r.ResetNonPersistables(catalogProvider, this));
+            this.ExcludeColumns?.ForEach(c => c.ResetNonPersistables(catalogProvider, this));
         }
     }
 }
