@@ -64,7 +64,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.DataSources.Relationships
         {
             var properties = new System.Collections.Generic.List<object>();
 
-            properties.Add(new[] { Name, TableName, ForeignTableName });
+            properties.AddRange(new object[] { Name, TableName, ForeignTableName });
             properties.Add(JoinType);
             properties.AddRange(LinkCriteria); // Contents of list, not list object.
 
