@@ -34,12 +34,11 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks.Crit
         public Column RightDatabaseColumn { get; set; }
 
         /// <summary>
-        /// The hash uses table names too but Equals does not, so equal criteria on different tables
-        /// can hash differently.
+        /// The hash uses the same columns as Equals, so equal criteria hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return HashCodeGenerator.Generate(new[] { LeftTableName, LeftColumn, RightTableName, RightColumn });
+            return HashCodeGenerator.Generate(new[] { LeftColumn, RightColumn });
         }
 
         public override bool Equals(object obj)
