@@ -34,9 +34,9 @@ namespace QuasaRia.Core.Catalog.Validation.Dimensions
             // The uniqueness check uses the dimensions passed in.
             result = ValidateUniqueNamesAreUnique(catalogValidator, dimensions) && result;
 
-            // Per-element validation walks the catalog's DataDimensions, not the dimensions passed
+            // Per-element validation walks the dimensions passed
             // in.
-            foreach (XElement element in catalogValidator.CatalogNavigator.Dimensions.DataDimensions())
+            foreach (XElement element in dimensions)
             {
                 result = GetValidator(element).Validate(catalogValidator, element) && result;
             }
