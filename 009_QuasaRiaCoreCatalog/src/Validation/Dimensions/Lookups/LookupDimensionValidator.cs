@@ -20,39 +20,40 @@ namespace QuasaRia.Core.Catalog.Validation.Dimensions.Lookups
             {
                 string lookupDimensionName = lookupDimensionElement.NameAttributeValue();
 
-                // Element returns null when AttributeDimensions is missing, and the Elements call
-                // on it would throw.
+                // Element returns null when AttributeDimensions is missing, which is treated as
+                // having no attribute dimensions.
                 IEnumerable<XElement> attributeDimensionElements = lookupDimensionElement
                     .Element(CatalogXmlNavigator.ElementNames.AttributeDimensions)
-                    .Elements(CatalogXmlNavigator.ElementNames.LookupAttributeDimension);
+                    ?.Elements(CatalogXmlNavigator.ElementNames.LookupAttributeDimension) ?? Enumerable.Empty<XElement>();
 
                 // Keys ignore case, so a later attribute dimension with the same name replaces the
                 // earlier one.
                 var attributeDimensionsByName = new Dictionary<string, XElement>(System.StringComparer.InvariantCultureIgnoreCase);
+                var attributeDimensionNames = new List<string>();
 
                 foreach (XElement attributeDimensionElement in attributeDimensionElements)
                 {
                     string attributeDimensionName = attributeDimensionElement.NameAttributeValue();
 
                     attributeDimensionsByName[attributeDimensionName] = attributeDimensionElement;
+                    attributeDimensionNames.Add(attributeDimensionName);
                 }
 
-                // Keys here are already unique after the dictionary step, so repeated names are
-                // not found here.
-                result = ValidateAttributeNamesAreUnique(catalogValidator, attributeDimensionsByName.Keys, lookupDimensionName);
+                // Every declared name is checked, so repeated names are found here.
+                result = ValidateAttributeNamesAreUnique(catalogValidator, attributeDimensionNames, lookupDimensionName);
 
                 if (result)
                 {
                     IEnumerable<XElement> members = lookupDimensionElement
                         .Element(CatalogXmlNavigator.ElementNames.Members)
-                        .Elements(CatalogXmlNavigator.ElementNames.Member);
+                        ?.Elements(CatalogXmlNavigator.ElementNames.Member) ?? Enumerable.Empty<XElement>();
 
                     int memberCount = members.Count();
 
                     // Stops at the first member that fails, so later members are not checked.
                     for (int i = 0; result && i < memberCount; i++)
                     {
-                        IEnumerable<XElement> attributeMembers = members.ElementAt(i).Element(CatalogXmlNavigator.ElementNames.Attributes).Elements(CatalogXmlNavigator.ElementNames.AttributeMember);
+                        IEnumerable<XElement> attributeMembers = members.ElementAt(i).Element(CatalogXmlNavigator.ElementNames.Attributes)?.Elements(CatalogXmlNavigator.ElementNames.AttributeMember) ?? Enumerable.Empty<XElement>();
 
                         // A member with no AttributeMember children fails.
                         if (attributeMembers.Count() == 0)
@@ -70,7 +71,7 @@ namespace QuasaRia.Core.Catalog.Validation.Dimensions.Lookups
                 if (result)
                 {
                     // Element returns null when MemberCaption is missing; the lookup that follows
-                    // would throw.
+                    // reports the missing columns.
                     XElement memberCaptionElement = lookupDimensionElement.Element(CatalogXmlNavigator.ElementNames.MemberCaption);
                     result = ValidateMemberCaptionAttributeExists(memberCaptionElement, "codeColumn", attributeDimensionsByName, catalogValidator, lookupDimensionName);
                     // Both columns are checked so a missing code and a missing caption are both
@@ -105,7 +106,7 @@ namespace QuasaRia.Core.Catalog.Validation.Dimensions.Lookups
         {
             bool result = true;
             // A missing attribute and a blank value are handled the same way.
-            string attributeDimensionName = memberCaptionElement.Attribute(attributeName)?.Value;
+            string attributeDimensionName = memberCaptionElement?.Attribute(attributeName)?.Value;
 
             if (string.IsNullOrWhiteSpace(attributeDimensionName))
             {
