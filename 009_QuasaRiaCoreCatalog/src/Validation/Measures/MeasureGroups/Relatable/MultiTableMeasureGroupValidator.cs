@@ -20,9 +20,10 @@ namespace QuasaRia.Core.Catalog.Validation.Measures.MeasureGroups.Relatable
                 var relatedTablesElement = measureGroupElement.Element(CatalogXmlNavigator.ElementNames.RelatedTables);
                 if (relatedTablesElement == null)
                 {
-                    // The message is added but isValid is left unchanged, so this returns true
-                    // even with no related tables.
+                    // The message is added and the group is marked invalid when it has
+                    // no related tables.
                     AddNoRelatedTablesValidationMessage(catalogValidator, measureGroupName);
+                    isValid = false;
                 }
                 else
                 {
@@ -38,6 +39,7 @@ namespace QuasaRia.Core.Catalog.Validation.Measures.MeasureGroups.Relatable
                     else
                     {
                         AddNoRelatedTablesValidationMessage(catalogValidator, measureGroupName);
+                        isValid = false;
                     }
                 }
             }
