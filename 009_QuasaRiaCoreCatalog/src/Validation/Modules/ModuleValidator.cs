@@ -33,8 +33,14 @@ namespace QuasaRia.Core.Catalog.Validation.Modules
 
         private bool ValidateColorCode(CatalogXmlValidator catalogValidator, string colorAttributeName, XElement element, string moduleName)
         {
-            // A module without this color attribute throws a NullReferenceException.
-            string colorCode = element.Attribute(colorAttributeName).Value;
+            // A module without this color attribute takes the default color, so it passes.
+            XAttribute colorAttribute = element.Attribute(colorAttributeName);
+            if (colorAttribute == null)
+            {
+                return true;
+            }
+
+            string colorCode = colorAttribute.Value;
             string startMarker = "^";
             string leadingHashMark = "#";
             string nonCapturingGroupStart = "?:";
