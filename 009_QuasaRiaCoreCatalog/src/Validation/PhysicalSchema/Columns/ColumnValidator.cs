@@ -12,11 +12,11 @@ namespace QuasaRia.Core.Catalog.Validation.PhysicalSchema.Columns
     internal class ColumnValidator : NamedElementValidator
     {
         /// <summary>
-        /// The table name parameter is not used here; only the base named-element checks run.
+        /// The table name parameter is not used here; only the named-element checks run.
         /// </summary>
         public virtual bool Validate(CatalogXmlValidator catalogValidator, XElement columnElement, string tableName)
         {
-            return base.Validate(catalogValidator, columnElement);
+            return this.Validate(catalogValidator, columnElement);
         }
 
         public static ColumnValidator CreateValidator(XElement element)
