@@ -26,12 +26,12 @@ namespace QuasaRia.Core.Catalog.Validation.Queries.Measures
 
             var allMeasureGroupLinkElements = catalogValidator.CatalogNavigator.MeasureGroups.MeasureGroupReferencesInQueryGroup(queryGroupElement);
             // Links are checked only when the group has references. When they are checked, the
-            // result replaces the reference result rather than being combined with it.
+            // result is combined with the reference result.
             if (allMeasureGroupLinkElements.Any())
             {
                 var measureGroupNames = allMeasureGroupLinkElements.Select(mg => mg.NameAttributeValue());
                 isValid = new MeasureGroupLinkCollectionValidator()
-                    .Validate(catalogValidator, queryGroupElement, measureGroupNames, cubeName);
+                    .Validate(catalogValidator, queryGroupElement, measureGroupNames, cubeName) && isValid;
             }
 
             return isValid;
