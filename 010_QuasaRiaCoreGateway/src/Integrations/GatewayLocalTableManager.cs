@@ -145,6 +145,7 @@ namespace QuasaRia.Core.Gateway.Integrations
 
                 //Analyse Catalog to find out which tables are fact tables.
                 jobState.UpdateMessage("Analysing...");
+                factTableNames = new UniqueList<string>();
                 // Collects the fact tables from the catalog-wide measure groups. The per-cube loop
                 // below adds any more. UniqueList keeps repeats out of the set.
                 foreach (var meaName in catalog.GetMeasureGroupNames())
@@ -503,14 +504,16 @@ namespace QuasaRia.Core.Gateway.Integrations
 
         private void ClearUpTempFactTables(SqlServerDatabaseConnection connection)
         {
-            var conn = (SqlConnection)connection.GetConnection();
-            conn.Open();
-            foreach (var tableName in tempTables)
+            using (var conn = (SqlConnection)connection.GetConnection())
             {
-                // The name is bracket-quoted first and then escaped as a literal, because
-                // OBJECT_ID parses the quoted text.
-                RunSqlCommandOnConnection("IF OBJECT_ID(N'dbo." + EscapeLiteral(QuoteIdentifier(tableName.TableName)) + "', 'U') IS NOT NULL " +
-                                          "DROP TABLE dbo." + QuoteIdentifier(tableName.TableName), conn);
+                conn.Open();
+                foreach (var tableName in tempTables)
+                {
+                    // The name is bracket-quoted first and then escaped as a literal, because
+                    // OBJECT_ID parses the quoted text.
+                    RunSqlCommandOnConnection("IF OBJECT_ID(N'dbo." + EscapeLiteral(QuoteIdentifier(tableName.TableName)) + "', 'U') IS NOT NULL " +
+                                              "DROP TABLE dbo." + QuoteIdentifier(tableName.TableName), conn);
+                }
             }
         }
 
