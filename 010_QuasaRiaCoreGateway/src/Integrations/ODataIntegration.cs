@@ -77,7 +77,20 @@ namespace QuasaRia.Core.Gateway.Integrations
                     csharpType = CSharpString;
                     break;
                 case "Edm.Decimal":
+                case "Edm.Double":
+                case "Edm.Single":
                     csharpType = CSharpDecimal;
+                    break;
+                case "Edm.Byte":
+                case "Edm.SByte":
+                    csharpType = CSharpInt16;
+                    break;
+                case "Edm.Date":
+                    csharpType = CSharpDateTime;
+                    break;
+                case "Edm.TimeOfDay":
+                case "Edm.Duration":
+                    csharpType = CSharpString;
                     break;
                 case "Edm.Boolean":
                     csharpType = CSharpBoolean;
@@ -310,7 +323,17 @@ namespace QuasaRia.Core.Gateway.Integrations
                             unpackedDataTables[navigationTable.TableName] = navigationDataTable;
                         }
 
-                        ExtractJsonRow(model, navigationDataTable, navigationTable.ColumnTypes, jProperty.Value as JObject);
+                        if (jProperty.Value is JObject navigationObject)
+                        {
+                            ExtractJsonRow(model, navigationDataTable, navigationTable.ColumnTypes, navigationObject);
+                        }
+                        else if (jProperty.Value is JArray navigationArray)
+                        {
+                            foreach (JObject navigationItem in navigationArray.OfType<JObject>())
+                            {
+                                ExtractJsonRow(model, navigationDataTable, navigationTable.ColumnTypes, navigationItem);
+                            }
+                        }
                     }
                 }
             }
