@@ -156,7 +156,7 @@ namespace QuasaRia.Core.Gateway.Integrations
                 parameters[filterClauseIdentifier] += filter;
             }
 
-            if (parameters[expandClauseIdentifier].Length > 0)
+            if (parameters[expandClauseIdentifier].Length > 0 && !string.IsNullOrEmpty(model.Navigation))
             {
                 parameters[expandClauseIdentifier] += ",";
             }
