@@ -549,7 +549,10 @@ namespace QuasaRia.UI.WPF.Dialogs
                 MinWidth = 300;
             }
 
-            SetDialogPosition();
+            if (windowGeometry == null)
+            {
+                SetDialogPosition();
+            }
         }
 
         /// <summary>
