@@ -103,11 +103,8 @@ namespace QuasaRia.UI.WPF.Helpers.Clipboard
 
             IEnumerable<System.Windows.Input.CommandBinding> bindings = new[] { cut, copy, paste };
             
-            Type viewModelType = sourceViewModel.GetType();
-            
             bindings.ForEach(b =>
             {
-                System.Windows.Input.CommandManager.RegisterClassCommandBinding(viewModelType, b);
                 sourceViewModel.CommandBindings.Add(b);
             });
         }
