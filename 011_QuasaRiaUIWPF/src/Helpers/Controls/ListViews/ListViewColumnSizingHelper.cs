@@ -26,6 +26,7 @@ namespace QuasaRia.UI.WPF.Helpers.Controls.ListViews
                     // NaN makes the column auto-size to its content. A fixed width is set first so
                     // that the NaN is a real change and triggers a fresh measure.
                     gvc.Width = double.NaN;
+                    lv.UpdateLayout();
 
                     // Widths are cut to whole units, so 120.7 gives 120.
                     widths.Add((int)gvc.ActualWidth);
