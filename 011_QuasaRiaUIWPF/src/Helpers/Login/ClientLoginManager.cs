@@ -566,10 +566,13 @@ namespace QuasaRia.UI.WPF.Helpers.Login
                 {
                     ShowMessage(aggEx, aggEx.Message, isError: true);
                 }
+
+                currentState = UserFlowState.ServerAddressRequired;
             }
             catch (Exception exCaught)
             {
                 ShowMessage(exCaught, null, isError: true);
+                currentState = UserFlowState.ServerAddressRequired;
             }
         }
 
