@@ -54,19 +54,29 @@ namespace QuasaRia.UI.WPF.Helpers.Validation
                 return;
             }
             
+            ThreadCancellationToken token;
             lock (_syncRoot)
             {
                 // Must be set before ValidateAsync, which hands this token to StartNew and
                 // getMembersFunc.
                 _threadCancellationToken = new ThreadCancellationToken();
+                token = _threadCancellationToken;
             }
 
-            var validationMessage = await ValidateAsync(newName, memberBeingValidated, getMembersFunc);
-            setValidationMessageAction(validationMessage);
+            try
+            {
+                var validationMessage = await ValidateAsync(newName, memberBeingValidated, getMembersFunc);
+                setValidationMessageAction(validationMessage);
+            }
+            catch (OperationCanceledException)
+            {
+                // A newer call superseded this one and reports its own result.
+            }
             lock (_syncRoot)
             {
                 // Cleared after reporting, so the next call has nothing to cancel.
-                _threadCancellationToken = null;
+                if (ReferenceEquals(_threadCancellationToken, token))
+                    _threadCancellationToken = null;
             }
         }
 
@@ -95,13 +105,14 @@ namespace QuasaRia.UI.WPF.Helpers.Validation
         private async Task<string> ValidateAsync(string newName, Member memberBeingValidated,
             Func<ThreadCancellationToken, IEnumerable<Member>> getMembersFunc)
         {
+            var threadCancellationToken = _threadCancellationToken;
             return await Task.Factory.StartNew(() =>
                 {
                     string validationMessage = null;
                     try
                     {
                         //to avoid not updating text boxes for instantiated members we are not checking the new name against itself
-                        var membersInDimension = getMembersFunc.Invoke(_threadCancellationToken);
+                        var membersInDimension = getMembersFunc.Invoke(threadCancellationToken);
 
                         validationMessage = Validate(newName, memberBeingValidated, membersInDimension);
                     }
@@ -115,7 +126,7 @@ namespace QuasaRia.UI.WPF.Helpers.Validation
 
                     return validationMessage;
                 },
-                _threadCancellationToken.CancellationToken);
+                threadCancellationToken.CancellationToken);
         }
     }
 }
