@@ -68,6 +68,13 @@ namespace QuasaRia.UI.WPF.Helpers
             };
             cancelButton.Click += cancelButton_Click;
             stackPanel.Children.Add(cancelButton);
+            Closing += (sender, e) =>
+            {
+                if (keepOpenOnCancel)
+                {
+                    e.Cancel = true;
+                }
+            };
 
             stackPanel.Margin = new Thickness(10, 10, 10, 10);
             Grid.SetRow(stackPanel, 1);
@@ -97,6 +104,8 @@ namespace QuasaRia.UI.WPF.Helpers
         public PriorityEventHandlerQueue<CloseDialogEventArgs> OkHandler { get; set; }
 
         public PriorityEventHandlerQueue<CloseDialogEventArgs> CancelHandler { get; set; }
+
+        private bool keepOpenOnCancel;
 
         #endregion
 
@@ -147,6 +156,8 @@ namespace QuasaRia.UI.WPF.Helpers
             if (openArgs.Handled && openArgs.DialogResult == System.Windows.Forms.DialogResult.None)
             {
                 continueToCloseDialog = false;
+                keepOpenOnCancel = true;
+                Dispatcher.BeginInvoke(new Action(() => keepOpenOnCancel = false));
             }
 
             if (continueToCloseDialog)
