@@ -145,9 +145,9 @@ namespace QuasaRia.UI.WPF.Services
 
                 foreach (DimensionMapping mapping in dimensionsToInferMissingMembersFor)
                 {
-                    // Inferred members are added to every planning cell in the submission, not
-                    // only the cells of the current connection group.
-                    await AddInferredMembersToCellTuples(erpDataProvider, report, planningCells, mapping);
+                    // Inferred members are added only to the cells of the current connection
+                    // group.
+                    await AddInferredMembersToCellTuples(erpDataProvider, report, cells, mapping);
                 }
 
                 // Put any needed records in the dimension tables, then the header table and the fact tables
