@@ -622,7 +622,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Bucketing
         bool CanMoveDimensionsUp()
         {
             bool result = false;
-            ExecuteSafely(() =>
+            ExecuteCheckSafely(() =>
             {
                 result = Core.Extensions.ListOrderingExtensions.CanMoveUp(Dimensions, SelectedDimensions);
             });
@@ -649,7 +649,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Bucketing
         bool CanMoveDimensionsDown()
         {
             bool result = false;
-            ExecuteSafely(() =>
+            ExecuteCheckSafely(() =>
             {
                 result = Core.Extensions.ListOrderingExtensions.CanMoveDown(Dimensions, SelectedDimensions);
             });
@@ -849,6 +849,23 @@ namespace QuasaRia.UI.WPF.ViewModels.Bucketing
             {
                 MessagePanelViewModel.Clear();
                 action();
+            }
+            catch (Exception ex)
+            {
+                IocContainer.Instance.Get<ILogger<BucketingViewModel>>().LogError(ex, "An unexpected error occurred when editing buckets");
+                MessagePanelViewModel.SetError(new[] { ex }, null);
+            }
+        }
+
+        /// <summary>
+        /// Runs an availability check without clearing the message panel. Exceptions are logged
+        /// and shown in the panel, not rethrown.
+        /// </summary>
+        private void ExecuteCheckSafely(Action check)
+        {
+            try
+            {
+                check();
             }
             catch (Exception ex)
             {
