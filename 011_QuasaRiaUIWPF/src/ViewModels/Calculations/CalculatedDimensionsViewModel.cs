@@ -56,7 +56,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
         {
             var claimTypes = new CalculationClaimTypes();
 
-            // Reordering and clipboard commands use the unsecured claim. Only add and delete need
+            // Reordering and copy use the unsecured claim. Add, paste, delete and cut need
             // calculation rights.
             MoveUpCommand = new RelayCommand("Move Calculation Up", claimTypes.Unsecured, p => MoveUp(), p => CanMoveUp());
             MoveDownCommand = new RelayCommand("Move Calculation Down", claimTypes.Unsecured, p => MoveDown(), p => CanMoveDown());
@@ -64,9 +64,9 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
             DeleteCalcsCommand = new RelayCommand("Delete Calculations", claimTypes.DeleteCalculation, p => DeleteCalculationsSafely(p));
             AddCommand = new RelayCommand("Add Calculation", claimTypes.AddCalculation, p => AddNewCalculationSafely());
 
-            CutCommand = new RelayCommand("Cut", claimTypes.Unsecured, p => CutSafely(), p => CanCut());
+            CutCommand = new RelayCommand("Cut", claimTypes.DeleteCalculation, p => CutSafely(), p => CanCut());
             CopyCommand = new RelayCommand("Copy", claimTypes.Unsecured, p => CopySafely(), p => CanCopy());
-            PasteCommand = new RelayCommand("Paste", claimTypes.Unsecured, p => PasteSafely(), p => CanPaste());
+            PasteCommand = new RelayCommand("Paste", claimTypes.AddCalculation, p => PasteSafely(), p => CanPaste());
 
             ViewLibraryCommand = new RelayCommand("View Library", claimTypes.Unsecured, p => ViewLibrarySafely());
 
