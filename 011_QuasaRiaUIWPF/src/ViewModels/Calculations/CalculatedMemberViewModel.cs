@@ -148,7 +148,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
         /// <summary>
         /// Gets a value indicating whether the name has errors.
         /// </summary>
-        public bool NameHasValidationErrors => string.IsNullOrWhiteSpace(nameValidationMesssage);
+        public bool NameHasValidationErrors => !string.IsNullOrWhiteSpace(nameValidationMesssage);
 
         /// <summary>
         /// Gets or sets the validation message for the caption.
@@ -172,7 +172,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
         /// <summary>
         /// Gets a value indicating whether the caption has errors.
         /// </summary>
-        public bool CaptionHasValidationErrors => string.IsNullOrWhiteSpace(captionValidationMessage);
+        public bool CaptionHasValidationErrors => !string.IsNullOrWhiteSpace(captionValidationMessage);
 
         /// <inheritdoc/>
         public string this[string columnName]
