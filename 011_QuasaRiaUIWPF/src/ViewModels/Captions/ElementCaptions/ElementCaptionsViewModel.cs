@@ -370,7 +370,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Captions.ElementCaptions
         {
             ExecuteSafely(() =>
             {
-                var caption = new MemberCaptionViewModel(new ElementCaption(new DimensionCaptionKey(), String.Empty), report);
+                var caption = new MemberCaptionViewModel(new ElementCaption(new MemberElementCaptionKey(), String.Empty), report);
                 Captions.Add(caption);
                 SelectedCaption = caption;
             });
@@ -379,7 +379,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Captions.ElementCaptions
         {
             ExecuteSafely(() =>
             {
-                var caption = new DimensionCaptionViewModel(new ElementCaption(new MemberElementCaptionKey(), String.Empty), report);
+                var caption = new DimensionCaptionViewModel(new ElementCaption(new DimensionCaptionKey(), String.Empty), report);
                 Captions.Add(caption);
                 SelectedCaption = caption;
             });
