@@ -343,7 +343,7 @@ namespace QuasaRia.UI.WPF.ViewModels.ColumnHeadings
             {
                 var index = this.CaretIndex;
 
-                var expression = this.Expression;
+                var expression = this.Expression ?? string.Empty;
                 // With the caret at the end of non-empty text, the insert starts a new line and
                 // the caret moves past the two CRLF characters.
                 if (expression.Length > 0 && index == expression.Length)
