@@ -184,7 +184,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Columns
                 // columns are inserted from its index onward, so they keep their old block
                 // position.
                 var rightMost = Columns.FirstOrDefault(c => !c.IsValueColumn);
-                var rightMostIndex = Columns.IndexOf(rightMost);
+                var rightMostIndex = rightMost != null ? Columns.IndexOf(rightMost) : 0;
 
                 var columnsToBeReplaced = new List<ColumnViewModel>(Columns.Where(c => !c.IsValueColumn));
                 columnsToBeReplaced.ForEach(c => Columns.Remove(c));
