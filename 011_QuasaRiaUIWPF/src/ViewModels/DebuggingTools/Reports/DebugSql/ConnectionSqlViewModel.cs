@@ -216,6 +216,11 @@ namespace QuasaRia.UI.WPF.ViewModels.DebuggingTools.Reports.DebugSql
         /// </summary>
         private async void GetData()
         {
+            if (QueryInProgress)
+            {
+                return;
+            }
+
             using (new QuasaRiaWaitCursor())
             {
                 QueryResults.Clear();
@@ -229,7 +234,15 @@ namespace QuasaRia.UI.WPF.ViewModels.DebuggingTools.Reports.DebugSql
                 }
 
                 QueryInProgress = true;
-                DataSet result = await GenerateDebugDataSetAsync();
+                DataSet result = null;
+                try
+                {
+                    result = await GenerateDebugDataSetAsync();
+                }
+                catch (Exception ex)
+                {
+                    IocContainer.Instance.Get<IOldLogger>().Warn<ConnectionSqlViewModel>("Error running debug query", ex);
+                }
                 RenderResults(result);
             }
         }
