@@ -190,6 +190,7 @@ namespace QuasaRia.UI.WPF.ViewModels.DrillThroughs
             try
             {
                 TargetReportErrorMessage = null;
+                targetReport = null;
                 var apiResult = IocContainer.Instance.Get<QuasaRiaServerApi>().RepositoryObjects.GetRepositoryObjectDescriptor(DrillThroughToReport.TargetReportId.ToString(), true);
                 if (apiResult.ResultOk)
                 {
