@@ -232,7 +232,7 @@ namespace QuasaRia.UI.WPF.ViewModels.FindReplace
 		}
 
 		/// <summary>
-		/// Returns null when the dialog is cancelled, and callers assign that result as it is. The
+		/// Returns null when the dialog is cancelled, and callers then keep their current value. The
 		/// validation stops the dialog from confirming with no field chosen, so the dereference
 		/// after a confirmed dialog has a value.
 		/// </summary>
@@ -263,7 +263,7 @@ namespace QuasaRia.UI.WPF.ViewModels.FindReplace
 
 		void SelectDimension()
 		{
-			Dimension = GetDimensionSelection();
+			Dimension = GetDimensionSelection() ?? Dimension;
 			// The cast is safe only because SelectMembers means FindItem holds a Member. A member
 			// from another field no longer fits, so both items are cleared.
 			if (SelectMembers && FindItem != null && Dimension != ((Member)FindItem).Dimension)
@@ -277,7 +277,7 @@ namespace QuasaRia.UI.WPF.ViewModels.FindReplace
 		{
 			if (!SelectMembers)
 			{
-				FindItem = GetDimensionSelection();
+				FindItem = GetDimensionSelection() ?? FindItem;
 				return;
 			}
 			// Preselects the current find item in the member dialog. Only the first chosen member
@@ -296,7 +296,7 @@ namespace QuasaRia.UI.WPF.ViewModels.FindReplace
 		{
 			if (!SelectMembers)
 			{
-				ReplaceItem = GetDimensionSelection();
+				ReplaceItem = GetDimensionSelection() ?? ReplaceItem;
 				return;
 			}
 			if (dimension != null && MemberSelectionHelper.SelectMembersWithDialog(new SelectMembersSettings(report, dimension, new Member[]
