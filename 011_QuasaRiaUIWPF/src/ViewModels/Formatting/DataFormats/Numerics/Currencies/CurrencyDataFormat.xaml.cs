@@ -115,6 +115,8 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.DataFormats.Numerics.Currencies
             this.selectedCurrencySymbol = BuiltInCurrencySymbols.FirstOrDefault(s => s.Symbol == currencyDataFormat.CurrencySymbol);
 
             this.RaisePropertyChanged(() => this.SelectedCurrencySymbol);
+            this.RaisePropertyChanged(() => this.CurrencySymbol);
+            this.RaisePropertyChanged(() => this.DisplayCurrencySymbolAfterValue);
         }
     }
 }
