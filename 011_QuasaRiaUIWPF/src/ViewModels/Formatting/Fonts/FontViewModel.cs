@@ -81,14 +81,14 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Fonts
                 }
 
                 // With no colour of its own, the font is shown as opaque black. Writing that value
-                // back sets it on the model, because the setter compares against the displayed
-                // value and not the stored one.
+                // back sets it on the model, because the setter compares against the stored
+                // value and not the displayed one.
                 return "#FF000000"; //black
 
             }
             set
             {
-                if (FontColorArgb != value)
+                if (font.FontColorArgb != value)
                 {
                     // Writing a colour keeps the style in step: null means inherit, and any other
                     // value means solid.
