@@ -263,6 +263,9 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting
 
             Formats.Clear();
             ColumnFormats.Clear();
+            RowFormats.Clear();
+            CellFormats.Clear();
+            DefaultFormats.Clear();
 
             ReportFormatting reportFormatting = report.Formatting;
 
