@@ -50,47 +50,47 @@ namespace QuasaRia.UI.WPF.ViewModels.Generic.Members
 
 		public AttributeCollection GetAttributes()
 		{
-			return TypeDescriptor.GetAttributes(this);
+			return TypeDescriptor.GetAttributes(this, true);
 		}
 
 		public string GetClassName()
 		{
-			return TypeDescriptor.GetClassName(this);
+			return TypeDescriptor.GetClassName(this, true);
 		}
 
 		public string GetComponentName()
 		{
-			return TypeDescriptor.GetComponentName(this);
+			return TypeDescriptor.GetComponentName(this, true);
 		}
 
 		public TypeConverter GetConverter()
 		{
-			return TypeDescriptor.GetConverter(this);
+			return TypeDescriptor.GetConverter(this, true);
 		}
 
 		public EventDescriptor GetDefaultEvent()
 		{
-			return TypeDescriptor.GetDefaultEvent(this);
+			return TypeDescriptor.GetDefaultEvent(this, true);
 		}
 
 		public PropertyDescriptor GetDefaultProperty()
 		{
-			return TypeDescriptor.GetDefaultProperty(this);
+			return TypeDescriptor.GetDefaultProperty(this, true);
 		}
 
 		public object GetEditor(Type editorBaseType)
 		{
-			return TypeDescriptor.GetEditor(this, editorBaseType);
+			return TypeDescriptor.GetEditor(this, editorBaseType, true);
 		}
 
 		public EventDescriptorCollection GetEvents()
 		{
-			return TypeDescriptor.GetEvents(this);
+			return TypeDescriptor.GetEvents(this, true);
 		}
 
 		public EventDescriptorCollection GetEvents(Attribute[] attributes)
 		{
-			return TypeDescriptor.GetEvents(this, attributes);
+			return TypeDescriptor.GetEvents(this, attributes, true);
 		}
 
 		/// <summary>
@@ -131,7 +131,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Generic.Members
 		/// </summary>
 		public PropertyDescriptorCollection GetProperties(Attribute[] attributes)
 		{
-			return TypeDescriptor.GetProperties(this, attributes);
+			return TypeDescriptor.GetProperties(this, attributes, true);
 		}
 
 		public object GetPropertyOwner(PropertyDescriptor pd)
