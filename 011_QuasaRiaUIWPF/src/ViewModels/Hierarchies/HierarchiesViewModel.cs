@@ -236,8 +236,8 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             var hierarchiesPlugin = this.report.PluginManager.GetIfExists<HierarchiesPlugin>();
 
             // The plugin is created only when there is something to save. If both the plugin and
-            // the list are missing, hierarchiesPlugin stays null and the later branches
-            // dereference it.
+            // the list are missing, hierarchiesPlugin stays null and there are no hierarchies to
+            // write.
             if (hierarchiesPlugin == null && this.Hierarchies.Any())
             {
                 hierarchiesPlugin = this.report.PluginManager.Get<HierarchiesPlugin>();
@@ -263,6 +263,11 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
                 this.MessagePanelViewModel.SetWarning(errors);
 
                 didSaveWithoutErrors = false;
+            }
+
+            if (hierarchiesPlugin == null)
+            {
+                return didSaveWithoutErrors;
             }
 
             // When any hierarchy exists, the report uses a real hierarchy. With no selection, the
@@ -373,9 +378,8 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
             if (node != null)
             {
                 var hier = node.Hierarchy;
-                // This assumes a hierarchy is already selected. A null selectedHierarchy throws
-                // here.
-                if (hier != this.selectedHierarchy.Hierarchy)
+                // With no hierarchy selected, the owning hierarchy is looked up and selected.
+                if (hier != this.selectedHierarchy?.Hierarchy)
                 {
                     // The match is by name, so hierarchies in the list are expected to have
                     // distinct names. If none matches, the selection becomes null.
