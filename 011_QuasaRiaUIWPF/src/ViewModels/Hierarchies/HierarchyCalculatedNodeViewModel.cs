@@ -243,7 +243,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
         #endregion
         private object syncRoot = new object();
 
-        public bool ExpressionHasValidationErrors => string.IsNullOrWhiteSpace(expressionValidationMessage);
+        public bool ExpressionHasValidationErrors => !string.IsNullOrWhiteSpace(expressionValidationMessage);
 
         public override void CommitChanges()
         {
@@ -395,7 +395,8 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
                         }
                     }
                 }
-            }, expressionValidationTaskTokenSource.Token);
+            }, expressionValidationTaskTokenSource.Token, TaskContinuationOptions.None,
+               SynchronizationContext.Current != null ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Current);
         }
 
         /// <summary>
