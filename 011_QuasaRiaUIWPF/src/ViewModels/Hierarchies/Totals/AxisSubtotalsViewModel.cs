@@ -189,8 +189,8 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies.Totals
             RemoveSubtotalCommand = new RelayCommand("Remove Subtotal", claimTypes, p => RemoveSubtotal(p));
             EditSubtotalFormattingCommand = new RelayCommand("Edit Subtotal Formatting", claimTypes, p => EditSubtotalFormatting(p), p => DimensionsInAxis.Any());
             EditGrandTotalFormattingCommand = new RelayCommand("Edit Grand Total Formatting", claimTypes, p => EditGrandTotalFormatting(), p => DimensionsInAxis.Any());
-            // This can-execute reads GrandTotalDefinition, which is null on the across axis.
-            AggregationByMeasureSubtotalCommand = new RelayCommand("Edit Measure Aggregations", claimTypes, p => AggregationByMeasure(p), p => GrandTotalDefinition.HasMeasureAggregations);
+            // This can-execute reads GrandTotalDefinition, which is null on the across axis, so it is false there.
+            AggregationByMeasureSubtotalCommand = new RelayCommand("Edit Measure Aggregations", claimTypes, p => AggregationByMeasure(p), p => GrandTotalDefinition != null && GrandTotalDefinition.HasMeasureAggregations);
         }
 
         /// <summary>
