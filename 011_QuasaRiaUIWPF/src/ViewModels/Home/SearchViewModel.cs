@@ -185,6 +185,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Home
                 return;
             }
 
+            SearchInProgress = true;
             List<RepositoryReportSearchResultViewModel> searchResults;
             
             // Search text of 8 or more characters is also matched against the text that includes
@@ -205,7 +206,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Home
             // The filtering above runs on the caller's thread.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                SearchInProgress = true;
+                SearchInProgress = false;
                 SearchResults.Clear();
                 SearchResults.AddRange(searchResults);
             });
