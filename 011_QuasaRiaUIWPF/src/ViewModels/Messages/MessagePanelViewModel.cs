@@ -194,8 +194,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Messages
         public void SetInfo(string message, bool closeAutomatically = true)
         {
             Show(LogLevel.Information, Enumerable.Empty<Exception>(), message);
-            // A newer message does not stop a running timer, so it can be closed before its full
-            // ten seconds.
+            // Show stops any running timer, so each message gets its full ten seconds.
             if (closeAutomatically && canClose)
             {
                 closeTimer.Start();
@@ -229,18 +228,19 @@ namespace QuasaRia.UI.WPF.ViewModels.Messages
             {
                 // Clearing first hides the panel and resets the helper, so data from an earlier
                 // message never mixes with the new one.
+                closeTimer.Stop();
                 Clear();
 
-                emailErrorHelper.SetData(level, message, exceptions ?? Enumerable.Empty<Exception>());
-
-                this.RaisePropertyChanged(() => CanCopy);
-
-                // The fallback text is assigned only to the local parameter after SetData has
-                // already run, so it never reaches the displayed message.
+                // The fallback text is assigned before SetData runs, so it reaches the displayed
+                // message.
                 if (String.IsNullOrWhiteSpace(message))
                 {
                     message = "An unexpected error has occurred.  Please send this to QuasaRia Support by clicking the envelope icon to the right.";
                 }
+
+                emailErrorHelper.SetData(level, message, exceptions ?? Enumerable.Empty<Exception>());
+
+                this.RaisePropertyChanged(() => CanCopy);
 
                 RaisePropertiesChanged();
                 this.IsVisible = true;
