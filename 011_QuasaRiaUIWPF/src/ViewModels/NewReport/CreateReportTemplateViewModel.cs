@@ -150,6 +150,7 @@ namespace QuasaRia.UI.WPF.ViewModels.NewReport
                     // Any explicit edit stops the short code from following the name.
                     shortCodeIsDefault = false;
                     this.RaisePropertyChanged(() => ShortCode);
+                    this.RaisePropertyChanged(() => CanFinish);
                 }
             }
         }
