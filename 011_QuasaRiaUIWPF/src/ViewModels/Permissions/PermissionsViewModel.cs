@@ -98,7 +98,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Permissions
         {
             var postModel = CreateSaveModel();
 
-            // Once set by a Yes answer, the flag is never cleared.
+            // The flag holds the answer given at the most recent Validate.
             if (applyToSubfolders)
             {
                 api.SaveAndCascadePermissions(postModel);
@@ -127,6 +127,10 @@ namespace QuasaRia.UI.WPF.ViewModels.Permissions
                 if (result == MessageBoxResult.Yes)
                 {
                     applyToSubfolders = true;
+                }
+                else
+                {
+                    applyToSubfolders = false;
                 }
             }
             
