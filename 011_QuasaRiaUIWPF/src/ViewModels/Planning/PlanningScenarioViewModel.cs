@@ -400,7 +400,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Planning
         /// <summary>
         /// Copies another scenario's state into this instance and returns this instance. Scopes are
         /// rebuilt against the shared report, so edits here do not change the source's scope
-        /// objects. Permissions are worked out again for the current user.
+        /// objects. Permissions are taken from the source.
         /// </summary>
         public PlanningScenarioViewModel CopyFrom(PlanningScenarioViewModel planningScenario)
         {
@@ -413,7 +413,9 @@ namespace QuasaRia.UI.WPF.ViewModels.Planning
             scopes = planningScenario.scopes.Select(s => new PlanningScopeViewModel(this.report, s)).ToList();
             CreatedBy = planningScenario.CreatedBy;
             IsNewPlanningScenario = planningScenario.IsNewPlanningScenario;
-            isOwnerOrAdmin = (securityInfo.Username == planningScenario.CreatedBy) || AuthenticationHelper.IsQuasaRiaAdmin(securityInfo.ClaimsPrincipal);
+            // The copy keeps the source's rights. A scenario added in this session was given them
+            // when it was added, although its stored creator was still blank at load.
+            isOwnerOrAdmin = planningScenario.isOwnerOrAdmin || planningScenario.UserCanEditScenario;
             UserCanEditScenario = isOwnerOrAdmin;
             UserCanDeleteScenario = isOwnerOrAdmin;
             UserCanDeleteSubmissions = isOwnerOrAdmin;
