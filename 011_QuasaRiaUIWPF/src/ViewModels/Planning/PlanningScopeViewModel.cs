@@ -103,6 +103,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Planning
             }
         }
         private readonly UserGroupHierarchy userGroupHierarchy;
+        private OlapReport report;
 
         public PlanningScopeViewModel(OlapReport report, PlanningScopeViewModel copyMe)
 		{
@@ -140,9 +141,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Planning
         public PlanningScopeViewModel CopyFrom(PlanningScopeViewModel original)
         {
             this.UserGroupIds = original.UserGroupIds;
-            // Shares the original's selection view model instead of copying it, and does not
+            // Clones the original's selection into a new selection view model and list, and does not
             // re-check the hierarchy from the selection.
-            this.Selection = original.Selection;
+            var sel = (CompoundSelection)original.Selection.Selection?.Clone() ?? new CompoundSelection();
+            this.InitializeSelection(report, sel);
+            RaisePropertyChanged(() => Selection);
+            RaisePropertyChanged(() => SelectionsDisplay);
             return this;
         }
 
@@ -182,6 +186,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Planning
 
         private void InitializeSelection(OlapReport report, ISelection sel)
         {
+            this.report = report;
             this.selection = (CompoundSelectionViewModel)SelectionViewModel.Create(sel,
                 report, Core.Controls.ControlType.ActualsController);
             var availableDims = report.AvailableDimensions();
