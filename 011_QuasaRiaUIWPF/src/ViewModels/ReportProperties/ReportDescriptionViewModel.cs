@@ -92,7 +92,7 @@ namespace QuasaRia.UI.WPF.ViewModels.ReportProperties
 
             RichTextEditMode = false;
             Summary = report.Properties.Summary;
-            // A null or empty description leaves the previous Description value untouched.
+            // A null or empty description is taken over as it stands.
             if (!string.IsNullOrEmpty(report.Properties.Description))
             {
                 var flowDocumentStartFragment = "<FlowDocument"; //this is what we look for to see if the text has rich formatting   
@@ -111,6 +111,10 @@ namespace QuasaRia.UI.WPF.ViewModels.ReportProperties
                     descriptionText = defaultParagraphsFlowDocument + paragraphs + "</Paragraph></FlowDocument>"; 
                 }
                 Description = descriptionText;
+            }
+            else
+            {
+                Description = report.Properties.Description;
             }
             AlwaysShow = report.Properties.AlwaysShowOnOpen;
         }
