@@ -125,6 +125,7 @@ namespace QuasaRia.UI.WPF.ViewModels.ReportTitle
             RaisePropertyChanged(() => HorizontalAlignment);
             RaisePropertyChanged(() => VerticalAlignment);
             RaisePropertyChanged(() => Borders);
+            RaisePropertyChanged(() => ShowReportTitle);
         }
     }
 }
