@@ -124,11 +124,15 @@ namespace QuasaRia.UI.WPF.ViewModels.Repository.Objects
         }
 
         /// <summary>
-        /// The rename is sent without checking the result.
+        /// The rename is sent to the server, and an error result is thrown as an exception.
         /// </summary>
         protected override void DoRename(string newName)
         {
-            IocContainer.Instance.Get<QuasaRiaServerApi>().RepositoryObjects.RenameRepositoryObject(this.Id.ToString(), newName);
+            var renameResult = IocContainer.Instance.Get<QuasaRiaServerApi>().RepositoryObjects.RenameRepositoryObject(this.Id.ToString(), newName);
+            if (!renameResult.ResultOk)
+            {
+                throw new InvalidOperationException(renameResult.GetErrorMessage("An unexpected error occurred while renaming " + Name + "."));
+            }
         }
     }
 }
