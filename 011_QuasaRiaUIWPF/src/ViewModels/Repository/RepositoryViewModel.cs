@@ -815,15 +815,18 @@ namespace QuasaRia.UI.WPF.ViewModels.Repository
         {
             this.MessagePanelViewModel.Clear();
 
-            using (new QuasaRiaWaitCursor())
+            this.ExecuteSafely(() =>
             {
-                // Refresh fills SelectedFolderContents, which is then cleared and rebuilt from
-                // Children so the list matches the folder's child collection exactly.
-                this.selectedFolder.Refresh(this.Filter, this.EnableCheck, this.SelectedFolderContents);
+                using (new QuasaRiaWaitCursor())
+                {
+                    // Refresh fills SelectedFolderContents, which is then cleared and rebuilt from
+                    // Children so the list matches the folder's child collection exactly.
+                    this.selectedFolder.Refresh(this.Filter, this.EnableCheck, this.SelectedFolderContents);
 
-                this.SelectedFolderContents.Clear();
-                this.selectedFolder.Children.ForEach(this.SelectedFolderContents.Add);
-            }
+                    this.SelectedFolderContents.Clear();
+                    this.selectedFolder.Children.ForEach(this.SelectedFolderContents.Add);
+                }
+            });
         }
 
         /// <summary>
