@@ -270,14 +270,11 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections
             var selVm = Selections.OfType<TextBoxSelectionViewModel>().FirstOrDefault(s => s.IsFocused);
             if (selVm != null)
             {
-                // wait to notify the selection that it changed until the selection will have been processed
-                // by the TextBoxExpressionFieldReportSelectionParser. Up to three waits of 750 milliseconds is an arbitrary amount of time that often works.
-                for (int i = 0; !selVm.ExpressionParsed && i < 3; i++)
+                // A pending edit is parsed here at once, as when the box loses focus. The debounced
+                // parse runs on this (the UI) thread, so waiting for it would only block it.
+                if (!selVm.ExpressionParsed)
                 {
-                    // Blocks the calling thread, normally the UI thread, for up to 3 × 750 ms =
-                    // 2.25 s. The loop stops early once ExpressionParsed is true, and the
-                    // notification is still sent if parsing never finishes.
-                    Thread.Sleep(750);
+                    selVm.FinishedEditingExpression();
                 }
 
                 selVm.NotifySelectionChanged();

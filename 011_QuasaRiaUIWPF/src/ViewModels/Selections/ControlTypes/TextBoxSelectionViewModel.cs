@@ -391,6 +391,11 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections.ControlTypes
                 this.expressionValidationTaskTokenSource = new CancellationTokenSource();
             }
 
+            // continue on the caller's context (the UI thread) when there is one
+            var continuationScheduler = SynchronizationContext.Current != null
+                ? TaskScheduler.FromCurrentSynchronizationContext()
+                : TaskScheduler.Current;
+
             // wait for future changes to the expression
             Task.Delay(TextBoxSelectionViewModel.ValidationTaskDelay).ContinueWith(
                 t =>
@@ -401,13 +406,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections.ControlTypes
                         // only execute if the task has not been cancelled while waiting
                         if (this.expressionValidationTaskTokenSource.Token.IsCancellationRequested == false)
                         {
-                            // This runs on a thread-pool continuation, not the UI thread, so
-                            // property change notifications raised from here come from a
-                            // background thread.
+                            // This runs on the caller's synchronization context when one was
+                            // present, so property change notifications come from the UI thread.
                             this.PareseAndUpdateUI();
                         }
                     }
-                }, this.expressionValidationTaskTokenSource.Token);
+                }, this.expressionValidationTaskTokenSource.Token, TaskContinuationOptions.None, continuationScheduler);
         }
 
         private void PareseAndUpdateUI()
