@@ -40,6 +40,8 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections.Variables
                     // HasError depends on BOMPartMember being null, so it must be re-raised
                     // whenever the part changes.
                     RaisePropertyChanged(() => HasError);
+                    RaisePropertyChanged(() => BOMPartMemberCodeValue);
+                    report.UpdateVariables(new BOMPartVariableMember[] {Dimension.VariableMember});
                     NotifySelectionChanged();
                 }
             }
