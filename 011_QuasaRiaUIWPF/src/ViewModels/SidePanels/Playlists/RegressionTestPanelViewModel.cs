@@ -99,7 +99,8 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
             CancelRunningPlaylistCommand = new RelayCommand("Cancel Running Playlists", claimTypes.Unsecured,
                 o => CancelRunningPlaylists(), o => IsPlaylistRunning);
 
-            ClosePlaylistCommand = new RelayCommand("Close Playlist", claimTypes.Unsecured, ClosePlaylist);
+            ClosePlaylistCommand = new RelayCommand("Close Playlist", claimTypes.Unsecured, ClosePlaylist,
+                o => !IsPlaylistRunning);
 
             OpenReportCommand = new RelayCommand("Open Report", claimTypes.Unsecured, OpenReport,
                 o => o != null);
@@ -396,6 +397,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
         /// </summary>
         private async void RunPlaylistItems(IEnumerable<RegressionTestItemViewModel> items)
         {
+            CancellationTokenSource runTokenSource = null;
             using (new QuasaRiaWaitCursor())
             {
                 try
@@ -412,6 +414,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                     // This must come before the await, because RunPlaylistItemsAsync reads
                     // cancellationTokenSource.Token when it schedules the task.
                     CreateCancellationToken();
+                    runTokenSource = cancellationTokenSource;
 
                     //Run the playlist asynchronously
                     await RunPlaylistItemsAsync(items);
@@ -434,7 +437,10 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                 }
                 finally
                 {
-                    PlaylistsFinished();
+                    if (cancellationTokenSource == runTokenSource)
+                    {
+                        PlaylistsFinished();
+                    }
                 }
             }
         }
@@ -445,6 +451,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
             // is scheduled. Once the delegate is running, cancellation reaches the items only
             // through threadCancellationToken, which is passed to each Run call. Both fields are
             // read here, so CreateCancellationToken must run before this method is called.
+            var runThreadToken = threadCancellationToken;
             return await Task.Factory.StartNew(() =>
             {
                 if (playlistItemViewModels.Any())
@@ -454,7 +461,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
 
                     foreach (var playlistItemViewModel in playlistItemViewModels)
                     {
-                        playlistItemViewModel.Run(threadCancellationToken);
+                        playlistItemViewModel.Run(runThreadToken);
                     }
                 }
 
@@ -477,11 +484,12 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
             // As with the item version, the StartNew token only prevents a task that has not
             // started yet. Cancelling a playlist that is already running depends on the
             // threadCancellationToken being handed to Run.
+            var runThreadToken = threadCancellationToken;
             return await Task.Factory.StartNew(() =>
             {
                 foreach (var playlist in playlists)
                 {
-                    playlist.Run(threadCancellationToken);
+                    playlist.Run(runThreadToken);
                 }
 
                 return true;
@@ -490,6 +498,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
 
         private async void RunPlaylists(IEnumerable<RegressionTestViewModel> playlists)
         {
+            CancellationTokenSource runTokenSource = null;
             try
             {
                 Visible = true;
@@ -499,6 +508,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                 // Cancel command, which becomes enabled by that flag, always finds tokens to
                 // cancel.
                 CreateCancellationToken();
+                runTokenSource = cancellationTokenSource;
                 IsPlaylistRunning = true;
                 PlaylistStartTime = $"Playlists started at: {DateTime.Now:HH:mm:ss}";
 
@@ -521,7 +531,10 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
             }
             finally
             {
-                PlaylistsFinished();
+                if (cancellationTokenSource == runTokenSource)
+                {
+                    PlaylistsFinished();
+                }
             }
         }
 
@@ -539,9 +552,8 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
             }
 
             // The panel's state is reset right away rather than when the background loop finishes.
-            // The awaiting run method still calls PlaylistsFinished from its finally block later.
-            // That second call only nulls fields that are already null and repeats the same
-            // resets, so it does no harm.
+            // The awaiting run method skips PlaylistsFinished in its finally block later, because
+            // its tokens have by then been cleared or replaced by a newer run.
             PlaylistsFinished();
 
             logger.LogDebug("Run all playlists cancelled.");
