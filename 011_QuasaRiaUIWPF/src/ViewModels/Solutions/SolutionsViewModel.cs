@@ -70,13 +70,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Solutions
                             GenerateFlattenedFolderHierarchy();
                             selectedFolder.IsExpanded = true;
 
+                            RaisePropertyChanged(() => SelectedFolder);
                             RaisePropertyChanged(() => SelectedItems);
                         }
                         else
                         {
-                            // When the value is not null, no change notification for
-                            // SelectedFolder is raised here; the null branch is the only one that
-                            // raises it.
+                            // Both branches raise the change notification for SelectedFolder.
                             RaisePropertyChanged(() => SelectedFolder);
                             RaisePropertyChanged(() => SelectedItems);
                         }
