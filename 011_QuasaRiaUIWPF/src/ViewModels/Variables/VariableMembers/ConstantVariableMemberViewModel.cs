@@ -102,8 +102,8 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables.VariableMembers
         {
             var messages = base.Validate(allVariableMembers).ToList();
 
-            // Only emptiness is checked again here, so a conversion error that was set earlier is
-            // replaced. Validate can therefore pass on a value that was rejected during editing.
+            // Emptiness and conversion are checked again here, so the message reflects the
+            // current text, including a value that was rejected during editing.
             ValidateValue();
             if (!string.IsNullOrWhiteSpace(ValueValidationMessage))
             {
@@ -137,10 +137,16 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables.VariableMembers
 
         private void ValidateValue()
         {
+            object v;
             if (string.IsNullOrEmpty(Value))
             {
                 var validationMessage = "Parameter value is required.";
                 ValueValidationMessage = validationMessage;
+            }
+            else if (!new Core.Data.Variant(Value).TryConvert(Dimension.DataSourceDataType, out v))
+            {
+                ValueValidationMessage =
+                    $"The value '{Value}' cannot be converted to {Dimension.DataSourceDataType.Name}.";
             }
             else
             {
