@@ -424,7 +424,7 @@ public class RelatedMemberVariableViewModel : VariableMemberViewModel, INameable
 
             // The backing field is set directly to skip the property setter, which would start a
             // new recalculation with an empty set.
-            relatedMember = new MemberViewModel(member.RelatedMember);
+            relatedMember = member.RelatedMember != null ? new MemberViewModel(member.RelatedMember) : null;
             // The map is keyed by model member so that dependents returned by the calculator can
             // be turned back into their view models.
             var variableViewModels = DimensionViewModel.AllMembers.OfType<RelatedMemberVariableViewModel>().ToDictionary(m => m.member);
