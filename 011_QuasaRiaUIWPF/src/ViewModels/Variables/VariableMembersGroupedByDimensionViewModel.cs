@@ -137,6 +137,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables
             if (member.SelectRelatedMember())
             {
                 AddMember(member);
+                AllMembers.Add(member);
                 SelectedMember = member;
                 selected = true;
             }
