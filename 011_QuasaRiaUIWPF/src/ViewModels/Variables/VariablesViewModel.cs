@@ -263,9 +263,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables
                 if (vvm != null)
                 {
                     // SelectedDimension can be null here if no dimension contains the member, and
-                    // the next line would then throw.
+                    // the member is then not selected.
                     SelectedDimension = Dimensions.FirstOrDefault(d => d.Members.Contains(vvm));
-                    SelectedDimension.SelectedMember = vvm;
+                    if (SelectedDimension != null)
+                    {
+                        SelectedDimension.SelectedMember = vvm;
+                    }
                 }
             }
         }
@@ -284,10 +287,11 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables
             }
             else
             {
-                // Outside design mode only the view models that existed at load time are saved, in
-                // their load order. SQL variables were never shown, so they are taken from the
-                // plugin as they stand.
-                viewModelsToSave.AddRange(viewModelsInOrder);
+                // Outside design mode the view models from load time that still exist are saved in
+                // their load order, followed by any created since. SQL variables were never shown,
+                // so they are taken from the plugin as they stand.
+                viewModelsToSave.AddRange(viewModelsInOrder.Where(vm => Dimensions.Contains(vm)));
+                viewModelsToSave.AddRange(Dimensions.Except(viewModelsInOrder));
                 dimensionsToSave.AddRange(plugin.AllVariables().OfType<SqlVariableDimension>());
             }
 
