@@ -368,11 +368,11 @@ namespace QuasaRia.Core.DSLs.DataTypes
 
     #region Object and IEquatable overrides.  
     /// <summary>
-    /// The cast throws for objects that are not DslBoolean, and for a null obj.
+    /// Objects that are not DslBoolean, and a null obj, are not equal.
     /// </summary>
     public override bool Equals(object obj)
     {
-      return this.CompareTo((DslBoolean)obj) == 0;
+      return obj is DslBoolean other && this.CompareTo(other) == 0;
     }
 
     public bool Equals(DslBoolean other)
