@@ -609,11 +609,8 @@ namespace QuasaRia.Core.DSLs.DataTypes
         /// <returns>Returns whether the two values are equal.</returns>
         public override bool Equals(object obj)
         {
-            // This is a direct unboxing cast. A null argument or an object of another type throws
-            // instead of returning false.
-            DslDateTime other = (DslDateTime) obj;
-
-            return CompareTo(other) == 0;
+            // A null argument or an object of another type is not equal.
+            return obj is DslDateTime other && CompareTo(other) == 0;
         }
 
         /// <summary>
