@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using Microsoft.Extensions.DependencyInjection;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.IoC;
+using QuasaRia.Core.Olap.Reports.Formatting;
+using QuasaRia.Core.Olap.Reports.Results;
 using QuasaRia.Core.Olap.Reports.Results.Grid;
 using QuasaRia.Core.Playlists.Results;
 using QuasaRia.Core.Reports.Olap.Results;
@@ -62,6 +64,22 @@ namespace QuasaRia.Tests.Playlists
 
             Assert.Equal(StatusCode.ValidationMessagesChanged, run.StatusCode);
             Assert.Equal(StatusCode.RunWithErrors, failed.StatusCode);
+        }
+
+        [Fact]
+        public void RunWithoutResultsOrFormatsIsMarkedDifferent()
+        {
+            var noResults = Result(10m);
+            noResults.ReportResults = null;
+            noResults.CompareAndSetErrors(Result(10m));
+            var formatted = Result(10m);
+            ((OlapQueryResult)formatted.ReportResults).RawDataGrid[0][0].CellFormats = new EffectiveFormatStyle(null, null, new FormatStyle(), false, false, false, false);
+            var plain = Result(10m);
+            plain.CompareAndSetErrors(formatted);
+
+            Assert.Equal(StatusCode.DataDifferent, noResults.StatusCode);
+            Assert.Equal(StatusCode.FormattingDifferent, plain.StatusCode);
+            Assert.True(((OlapQueryResult)plain.ReportResults).RawDataGrid[0][0].Benchmark.FormattingDifferent);
         }
     }
 }
