@@ -14,6 +14,7 @@ namespace QuasaRia.Tests.Data
             Assert.Equal(VariantType.Decimal, (new Variant(1) + new Variant(0.5m)).DataType);
             Assert.Equal(typeof(long), VariantType.Integer.ToDotNetType());
             Assert.Equal(VariantType.Date, typeof(DateTime).ToVariantType());
+            Assert.Equal(258, new Variant(new byte[] { 1, 2 }).GetValueAsInteger());
         }
 
         [Fact]
