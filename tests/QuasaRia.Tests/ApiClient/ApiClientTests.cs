@@ -69,6 +69,10 @@ namespace QuasaRia.Tests.ApiClient
             var read = objects.GetRepositoryObjectDescriptor(id, true).Result;
             Assert.Equal((save.SerializedObject, 1), (read.SerializedObject, read.Version));
             Assert.Equal("Sales", folders.ListContents(created.Id.ToString()).Result.RepositoryObjects.Single().Name);
+
+            var profitAndLoss = new SaveRepositoryObjectModel { Id = Guid.NewGuid().ToString(), Name = "Profit & Loss", Path = save.Path, ObjectTypeFullName = save.ObjectTypeFullName, SerializedObject = save.SerializedObject };
+            Assert.True(objects.Import(new[] { profitAndLoss }, new User { Name = "Admin" }).ResultOk);
+            Assert.Equal(profitAndLoss.Id, objects.GetRepositoryObjectDescriptor(save.Path, "Profit & Loss", false).Result?.Id.ToString());
         }
 
         [Fact]
