@@ -114,15 +114,15 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions.Lookups
             // The base copy runs first, and the lookup-specific state is then set on top of it.
             base.CopyFrom(other);
 
-            // Makes a new list but keeps the same attribute instances. They are re-parented to
-            // this dimension, so they stop pointing at the source. Assigning through the property
-            // also rebuilds attributesByUniqueName.
-            Attributes = new List<AttributeDimension>(otherDimension.Attributes);
+            // The attributes are cloned from the source and re-parented to this dimension, so the
+            // source's attributes keep their own parent. Assigning through the property also
+            // rebuilds attributesByUniqueName.
+            Attributes = new List<AttributeDimension>(otherDimension.Attributes.Select(a => (AttributeDimension)a.Clone()));
             Attributes.ForEach(a => a.ParentDimension = this);
 
-            // Members are shared, not copied. SetMembers sets each member's Dimension to this one,
-            // so they no longer point at the source.
-            SetMembers(otherDimension.Members);
+            // Members are cloned too, since SetMembers sets each member's Dimension to this one
+            // and the source's members must keep pointing at the source.
+            SetMembers(otherDimension.Members.Select(m => m.Clone()).Cast<DimensionMember>());
             CaptionAttributeDimension = otherDimension.CaptionAttributeDimension;
             CodeAttributeDimension = otherDimension.CodeAttributeDimension;
         }
