@@ -85,12 +85,15 @@ namespace QuasaRia.Core.Olap.Elements.Members.Data.Values
         {
             NullMember member;
 
-            // One shared instance per dimension in a static, unlocked dictionary that is never
-            // cleared.
-            if (!memberCache.TryGetValue(dimension, out member))
+            // One shared instance per dimension in a static dictionary that is never cleared,
+            // guarded by a lock so concurrent first calls share a single instance.
+            lock (memberCache)
             {
-                member = new NullMember(dimension);
-                memberCache[dimension] = member;
+                if (!memberCache.TryGetValue(dimension, out member))
+                {
+                    member = new NullMember(dimension);
+                    memberCache[dimension] = member;
+                }
             }
 
             return member;
@@ -105,7 +108,13 @@ namespace QuasaRia.Core.Olap.Elements.Members.Data.Values
         {
             // Overrides on the shared cached instance are ignored so they cannot leak into every
             // report using the dimension.
-            if (!memberCache.Values.Where(m => object.ReferenceEquals(m, this)).Any())
+            bool isCached;
+            lock (memberCache)
+            {
+                isCached = memberCache.Values.Where(m => object.ReferenceEquals(m, this)).Any();
+            }
+
+            if (!isCached)
             {
                 base.SetCaptionOverride(caption);
             }
