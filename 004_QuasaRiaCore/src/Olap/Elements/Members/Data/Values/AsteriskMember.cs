@@ -106,11 +106,15 @@ namespace QuasaRia.Core.Olap.Elements.Members.Data.Values
             AsteriskMember member;
 
             // The cache is keyed by dimension and is static, so each dimension shares one instance
-            // for the life of the process; the dictionary is not locked.
-            if (!memberCache.TryGetValue(dimension, out member))
+            // for the life of the process; the dictionary is locked, so concurrent first calls
+            // share a single instance.
+            lock (memberCache)
             {
-                member = new AsteriskMember(dimension);
-                memberCache[dimension] = member;
+                if (!memberCache.TryGetValue(dimension, out member))
+                {
+                    member = new AsteriskMember(dimension);
+                    memberCache[dimension] = member;
+                }
             }
 
             return member;
@@ -125,7 +129,13 @@ namespace QuasaRia.Core.Olap.Elements.Members.Data.Values
         {
             // Cached instances are shared by every report on the dimension, so an override on one
             // would change them all; only uncached copies accept it.
-            if (!memberCache.Values.Where(m => object.ReferenceEquals(m, this)).Any())
+            bool isCached;
+            lock (memberCache)
+            {
+                isCached = memberCache.Values.Where(m => object.ReferenceEquals(m, this)).Any();
+            }
+
+            if (!isCached)
             {
                 base.SetCaptionOverride(caption);
             }
