@@ -105,11 +105,15 @@ namespace QuasaRia.Core.Olap.Elements.Members.Data.Values
             WhitespaceMember member;
 
             // One shared instance per dimension; unlike the other value members, this class has no
-            // caption override guard on the cached instance.
-            if (!memberCache.TryGetValue(dimension, out member))
+            // caption override guard on the cached instance. The lock makes concurrent first calls
+            // share a single instance.
+            lock (memberCache)
             {
-                member = new WhitespaceMember(dimension);
-                memberCache[dimension] = member;
+                if (!memberCache.TryGetValue(dimension, out member))
+                {
+                    member = new WhitespaceMember(dimension);
+                    memberCache[dimension] = member;
+                }
             }
 
             return member;
