@@ -16,8 +16,8 @@ namespace QuasaRia.Core.Olap.Elements.Members.Variables
     {
         public const string MemberName = "<RelatedMemberOutOfRange>";
         /// <summary>
-        /// Static and never cleared, so instances live for the process; not synchronised across
-        /// threads.
+        /// Static and never cleared, so instances live for the process; Get locks it, so threads
+        /// share a single instance.
         /// </summary>
         private static Dictionary<Dimension, RelatedVariableOutOfRangeMember> memberCache = new Dictionary<Dimension, RelatedVariableOutOfRangeMember>();
 
@@ -67,13 +67,16 @@ namespace QuasaRia.Core.Olap.Elements.Members.Variables
 
             // Reuses the cached instance so every out-of-range value in one dimension is the same
             // object.
-            if (!memberCache.TryGetValue(dimension, out var attributeMember))
+            lock (memberCache)
             {
-                attributeMember = new RelatedVariableOutOfRangeMember(dimension);
-                memberCache[dimension] = attributeMember;
-            }
+                if (!memberCache.TryGetValue(dimension, out var attributeMember))
+                {
+                    attributeMember = new RelatedVariableOutOfRangeMember(dimension);
+                    memberCache[dimension] = attributeMember;
+                }
 
-            return attributeMember;
+                return attributeMember;
+            }
         }
     }
 }
