@@ -116,13 +116,16 @@ namespace QuasaRia.Core.Olap.Elements.Members.Data.Values.Dates
             DateVariableMember member;
             Type type = typeof(T);
             var cacheKey = new CacheKey(type, dimension);
-            if (!memberCache.TryGetValue(cacheKey, out member))
+            lock (memberCache)
             {
-                // T needs a public constructor taking a Dimension, or creation fails at run time.
-                member = (DateVariableMember)Activator.CreateInstance(type, dimension);
-                // The static cache has no lock, and its instances are shared, so a value set
-                // through one caller is seen by all.
-                memberCache[cacheKey] = member;
+                if (!memberCache.TryGetValue(cacheKey, out member))
+                {
+                    // T needs a public constructor taking a Dimension, or creation fails at run time.
+                    member = (DateVariableMember)Activator.CreateInstance(type, dimension);
+                    // The static cache is locked so concurrent first calls share one instance, and
+                    // its instances are shared, so a value set through one caller is seen by all.
+                    memberCache[cacheKey] = member;
+                }
             }
 
             return (T)member;
