@@ -33,7 +33,7 @@ namespace QuasaRia.Core.Olap.Elements.Members.Hierarchies
         public string Caption { get; set; }
 
         [JsonProperty]
-        readonly JsonSerializableDictionary<Member, Aggregation> measureAggregations = new JsonSerializableDictionary<Member, Aggregation>();
+        JsonSerializableDictionary<Member, Aggregation> measureAggregations = new JsonSerializableDictionary<Member, Aggregation>();
 
         #region Construction
 
@@ -102,12 +102,14 @@ namespace QuasaRia.Core.Olap.Elements.Members.Hierarchies
         #region ICloneable members
 
         /// <summary>
-        /// The format is cloned so that changing the clone's format leaves the original unchanged.
+        /// The format and the measure aggregations are cloned so that changing them on the clone
+        /// leaves the original unchanged.
         /// </summary>
         public override object Clone()
         {
             AllMember allMember = (AllMember)base.Clone();
             allMember.format = (Format)format?.Clone();
+            allMember.measureAggregations = new JsonSerializableDictionary<Member, Aggregation>(measureAggregations);
             return allMember;
         }
 
