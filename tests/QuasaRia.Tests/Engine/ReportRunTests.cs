@@ -155,6 +155,7 @@ namespace QuasaRia.Tests.Engine
 
             Assert.Equal(new[] { "Member not found: '[Measures].[Cost]'." }, validator.Validate(Calc("[Measures].[Amount] - [Measures].[Cost]")).Select(m => m.Message));
             Assert.Equal(new[] { "A calculation must have at least one non-empty expression." }, validator.Validate(Calc(" ")).Select(m => m.Message));
+            Assert.Equal(new[] { "The parentheses at position 1 contain more than one result, and it is not clear how to combine them. Are you missing a 'plus' sign?" }, validator.Validate(Calc("([Measures].[Amount] 2)")).Select(m => m.Message));
         }
 
         [Fact]
