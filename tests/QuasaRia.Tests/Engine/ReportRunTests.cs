@@ -159,6 +159,14 @@ namespace QuasaRia.Tests.Engine
         }
 
         [Fact]
+        public void PlanningCheckOfAReportWithoutPlanningListsWhatIsMissing()
+        {
+            var messages = PlanningValidityHelper.CheckReportForPlanningValidity(SalesReport(true)).ToList();
+
+            Assert.Contains("None of the selected members in the Connections dimension are configured for planning.", messages);
+        }
+
+        [Fact]
         public void ReportWithSubtotalsKeepsItsTotalAfterSaveAndReadBack()
         {
             var report = SalesReport(true);
