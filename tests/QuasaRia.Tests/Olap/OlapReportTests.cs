@@ -2,6 +2,7 @@ using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using QuasaRia.Core.IoC;
 using QuasaRia.Core.Olap.Reports.DrillThroughs;
+using QuasaRia.Core.Olap.Reports.Formatting.DataFormats.DatesAndTimes;
 using QuasaRia.Core.Olap.Reports.Serialization;
 using QuasaRia.Core.Olap.Reports.Title;
 using QuasaRia.Core.Reports.Olap;
@@ -46,6 +47,20 @@ namespace QuasaRia.Tests.Olap
             string title = new TitleEvaluator(report).ProcessExpression("{ReportName()} by {Substring(\"Quarterly\", 0, 7)}", false);
 
             Assert.Equal("Margins by Quarter", title);
+        }
+
+        [Fact]
+        public void SingleLetterDateAndTimePresetsShowTheirOwnPart()
+        {
+            // Example formats 2012-05-14 15:03:06 with the chosen preset.
+            string Shown(DateTimeDataFormat format, string description)
+            {
+                format.DotNetDateTimeFormatString = format.BuiltInFormatStrings.Single(s => s.Description == description).DotNetFormatString;
+                return format.Example.Split("  ==  ")[1];
+            }
+
+            Assert.Equal(("3", "15", "3", "6"), (Shown(new TimeDataFormat(), "The hour, using a 12-hour clock from 1 to 12"), Shown(new TimeDataFormat(), "The hour, using a 24-hour clock from 0 to 23"), Shown(new TimeDataFormat(), "The minute, from 0 through 59"), Shown(new TimeDataFormat(), "The second, from 0 through 59")));
+            Assert.Equal(("5", "12"), (Shown(new DateDataFormat(), "Month from 1 - 12"), Shown(new DateDataFormat(), "The year from 0 - 99")));
         }
 
         [Fact]
