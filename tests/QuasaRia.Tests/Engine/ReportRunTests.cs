@@ -3,12 +3,14 @@ using System.IO;
 using System.Data;
 using System.Linq;
 using System.Security.Claims;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
+using Newtonsoft.Json.Linq;
 using QuasaRia.Core.Applications;
 using QuasaRia.Core.Catalog;
 using QuasaRia.Core.CommonInterfaces.Application;
@@ -18,6 +20,8 @@ using QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite;
 using QuasaRia.Core.Data.Connections;
 using QuasaRia.Core.Data.Connections.DataSources;
 using QuasaRia.Core.Data.Parameters;
+using QuasaRia.Core.Helpers.Exporting;
+using QuasaRia.Core.Helpers.Formatting;
 using QuasaRia.Core.Olap.DataProviders;
 using QuasaRia.Core.Olap.Elements.Dimensions;
 using QuasaRia.Core.Olap.Elements.Hierarchies;
@@ -29,17 +33,22 @@ using QuasaRia.Core.Olap.Schema;
 using QuasaRia.Core.Olap.Selections;
 using QuasaRia.Core.Reports.Olap;
 using QuasaRia.Core.Reports.Olap.Plugins;
+using QuasaRia.Core.Reports.Olap.Results;
 using QuasaRia.Core.IoC;
 using QuasaRia.Core.Logging;
 using QuasaRia.Core.Olap.Logging;
 using QuasaRia.Core.Olap.Planning;
 using QuasaRia.Core.Olap.Reports;
+using QuasaRia.Core.Olap.Reports.Formatting;
+using QuasaRia.Core.Olap.Reports.Formatting.DataFormats.Numerics.Currencies;
+using QuasaRia.Core.Olap.Reports.Formatting.Defaults;
 using QuasaRia.Core.Olap.Reports.Serialization;
 using QuasaRia.Core.Reports.ReportProgress;
 using QuasaRia.Core.Repository;
 using QuasaRia.Core.Repository.Database;
 using QuasaRia.Core.Repository.Folders;
 using QuasaRia.Core.Repository.UserGroups;
+using QuasaRia.Core.Scheduler;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Settings;
 using QuasaRia.Core.Threading;
@@ -143,6 +152,30 @@ namespace QuasaRia.Tests.Engine
             var sql = runner.GenerateDebugSql(report);
             Assert.Equal(new[] { "North|30.5|61.0", "South|7|14", "Grand Total|37.5|75.0" }, table.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
             Assert.Equal("SELECT SUM([OrderFacts].[Amount]) AS v0, [Region].[Id] AS c0, [Region].[Name] AS c1 FROM [Orders] [OrderFacts] LEFT JOIN [Regions] [Region] ON  [OrderFacts].[RegionId] = [Region].[Id] GROUP BY [Region].[Id], [Region].[Name]", sql["Shop"].Single().Query.Trim());
+        }
+
+        [Fact]
+        public void JsonExportKeepsABackslashInAName()
+        {
+            var report = SalesReport(true);
+            report.Name = "Sales";
+            Sql("UPDATE Regions SET Name = 'North\\East' WHERE Id = 'N'");
+            var result = IocContainer.Instance.Get<OlapReportRunner>().RunSync(report, new NullNotifyProgress(), new ThreadCancellationToken());
+
+            var file = ReportResultToFileHelper.CreateFile(new ReportResults(report, result), GenerationFileType.Json);
+
+            var rows = JObject.Parse(Encoding.UTF8.GetString(file.FileData))["Reports"][0]["Rows"];
+            Assert.Equal("North\\East", (string)rows[0]["Region"]);
+        }
+
+        [Fact]
+        public void CurrencySymbolWithADotIsShownAsWritten()
+        {
+            var report = SalesReport(true);
+            report.Formatting.UpdateDefaultFormat(DefaultFormatType.ValueColumn, new FormatStyle { DataFormat = new CurrencyDataFormat { CurrencySymbol = "kr." } });
+            var result = IocContainer.Instance.Get<OlapReportRunner>().RunSync(report, new NullNotifyProgress(), new ThreadCancellationToken());
+
+            Assert.Equal("kr.30.50", CellFormatter.FormatCellValue(result.ResultsView.First().Last(), report.Formatting.ZeroHandling));
         }
 
         [Fact]
