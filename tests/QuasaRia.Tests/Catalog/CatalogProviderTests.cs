@@ -3,9 +3,14 @@ using System.IO;
 using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using QuasaRia.Core.Catalog;
+using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks.Criteria;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatable;
+using QuasaRia.Core.ClassMappings;
+using QuasaRia.Core.Data.Columns;
 using QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite;
+using QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Planning;
+using QuasaRia.Core.Data.Entities;
 using QuasaRia.Core.IoC;
 using Xunit;
 
@@ -46,14 +51,47 @@ namespace QuasaRia.Tests.Catalog
   </Cubes>
 </Catalog>";
 
-        private static CatalogProvider Provider(string dimensionTable)
+        /// <summary>
+        /// Orders with a wildcard and an exact type mapping for Amount; Store links to Region directly and through City.
+        /// </summary>
+        private const string PlanningCatalog = @"<Catalog xmlns=""http://www.quasaria.uk/Catalog"" name=""Plan"" version=""1"">
+  <PhysicalSchema>
+    <Tables><Table name=""Orders"" table=""Orders"" /><Table name=""Stores"" table=""Stores"" /><Table name=""Cities"" table=""Cities"" /><Table name=""Regions"" table=""Regions"" /></Tables>
+    <Relationships>
+      <Relationship name=""Store_Region"" table=""Stores"" foreignTable=""Regions"" joinType=""Left""><LinkCriteria><ColumnsEqual leftColumn=""RegionId"" rightColumn=""Id"" /></LinkCriteria></Relationship>
+      <Relationship name=""Store_City"" table=""Stores"" foreignTable=""Cities"" joinType=""Left""><LinkCriteria><ColumnsEqual leftColumn=""CityId"" rightColumn=""Id"" /></LinkCriteria></Relationship>
+      <Relationship name=""City_Region"" table=""Cities"" foreignTable=""Regions"" joinType=""Left""><LinkCriteria><ColumnsEqual leftColumn=""RegionId"" rightColumn=""Id"" /></LinkCriteria></Relationship>
+    </Relationships>
+    <DataTypeMappings>
+      <DataTypeMapping column=""Amount"" dataType=""Double"" planningType=""float"" />
+      <DataTypeMapping table=""Orders"" column=""Amount"" dataType=""Decimal"" planningType=""decimal(18,2)"" />
+    </DataTypeMappings>
+  </PhysicalSchema>
+  <Dimensions>
+    <DataDimension name=""Store"" table=""Stores""><MemberCaption codeColumn=""Id"" captionColumn=""Name"" />
+      <DimensionLinks><DimensionLink dimension=""Region"" relationship=""Store_Region"" /><DimensionLink dimension=""City"" relationship=""Store_City"" /></DimensionLinks>
+    </DataDimension>
+    <DataDimension name=""City"" table=""Cities""><MemberCaption codeColumn=""Id"" captionColumn=""Name"" />
+      <DimensionLinks><DimensionLink dimension=""Region"" relationship=""City_Region"" /></DimensionLinks>
+    </DataDimension>
+    <DataDimension name=""Region"" table=""Regions""><MemberCaption codeColumn=""Id"" captionColumn=""Name"" /></DataDimension>
+  </Dimensions>
+</Catalog>";
+
+        private static void InitializeContainer()
         {
             var services = new ServiceCollection();
             IocContainerFactory.InitializeStaticIocContainer(services);
             services.AddLogging();
+            services.AddSingleton(new MappingsBuilder().AddProfile<QuasaRia.Core.Engine.ClassMappings>().Build());
             IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
+        }
+
+        private static CatalogProvider Provider(string dimensionTable, string catalog = Catalog)
+        {
+            InitializeContainer();
             var dataSource = new SQLiteDatabaseConnection(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db")) { Name = "Shop" };
-            return new CatalogProvider(dataSource, new CatalogXmlNavigator(string.Format(Catalog, dimensionTable), true), null);
+            return new CatalogProvider(dataSource, new CatalogXmlNavigator(string.Format(catalog, dimensionTable), true), null);
         }
 
         [Fact]
@@ -72,6 +110,27 @@ namespace QuasaRia.Tests.Catalog
             Assert.Equal(("Orders", "Regions"), (criteria.LeftTableName, criteria.RightTableName));
             Assert.Null(provider.Dimension("Unknown"));
             Assert.Null(provider.Relationship("Unknown"));
+        }
+
+        [Fact]
+        public void ModuleWithoutColorsLoadsWithTheDefaultColors()
+        {
+            var provider = Provider("Regions", Catalog.Replace(@" backgroundColorHexCode=""#60f"" textColorHexCode=""#fff""", ""));
+
+            Assert.Equal(("#6600ff", "#ffffff"), (provider.AllModules().Single().BackgroundColorHexCode, provider.AllModules().Single().TextColorHexCode));
+        }
+
+        [Fact]
+        public void PlanningProviderPrefersExactTypeMappingsAndFindsEachLinkPath()
+        {
+            InitializeContainer();
+            var provider = new PlanningCatalogProvider(new PlanningDatabaseConnection { Name = "Planning", PlanningSchemaName = "plan" }, new CatalogXmlNavigator(PlanningCatalog, true), null);
+
+            var amount = new Column(new Table("plan", "Orders"), "Amount");
+            Assert.Equal("decimal(18,2)", provider.MappedPlanningDataTypeSpecification(amount));
+            Assert.Equal(typeof(decimal), provider.MappedDataSourceDataType(amount));
+            var paths = provider.FindAllLinksToDimension(new[] { new DimensionLink { TargetDimensionName = "Store" } }, "Region");
+            Assert.Equal(new[] { "Store>Region", "Store>City>Region" }, paths.Select(p => string.Join(">", p.Select(l => l.TargetDimensionName))));
         }
 
         [Fact]
