@@ -51,6 +51,8 @@ namespace QuasaRia.Tests.WebReader
             await Get<IRepositoryServerProvider>().SetRepositoryServerUrl(server.Url);
             var request = new SignInRequestUsernamePassword { Username = "Admin", Password = ServerStandIn.Password, DeviceName = "Tests" };
             await Get<UserSessionService>().SignInFromSsoAuthentication(await Get<ClientSignInService>().SignIn(request));
+            // A switch to a server that does not answer fails and leaves the circuit on the signed-in server.
+            Assert.False((await Get<IRepositoryServerProvider>().SetRepositoryServerUrl("http://127.0.0.1:" + ServerStandIn.FreePort())).IsSuccess);
 
             var report = new OlapReportSerializer().Deserialize("{'$type':'QuasaRia.Core.Reports.Olap.OlapReport, QuasaRia.Core.Olap','moduleName':'Sales'}".Replace('\'', '"'), out _);
             report.Name = "Margins";
