@@ -122,9 +122,9 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
             DeleteCalcsCommand = new RelayCommand("Delete Calculations", calcsClaims.DeleteCalculation, p => DeleteCalculations(p), null);
             AddCommand = new RelayCommand("Add Calculation", calcsClaims.AddCalculation, p => AddNewCalculation(), null);
 
-            CutCommand = new RelayCommand("Cut", calcsClaims.Unsecured, p => Cut(), p => CanCut());
+            CutCommand = new RelayCommand("Cut", calcsClaims.DeleteCalculation, p => Cut(), p => CanCut());
             CopyCommand = new RelayCommand("Copy", calcsClaims.Unsecured, p => Copy(), p => CanCopy());
-            PasteCommand = new RelayCommand("Paste", calcsClaims.Unsecured, p => Paste(), p => CanPaste());
+            PasteCommand = new RelayCommand("Paste", calcsClaims.AddCalculation, p => Paste(), p => CanPaste());
 
             ViewLibraryCommand = new RelayCommand("View Library", calcsClaims.Unsecured, p => ViewLibrary(), null);
 
