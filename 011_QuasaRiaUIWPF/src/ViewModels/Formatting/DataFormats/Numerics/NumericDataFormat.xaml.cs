@@ -256,6 +256,8 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.DataFormats.Numerics
         {
             base.CopyFrom(dataFormat);
             UpdateComboBoxSelectedItems();
+            this.RaisePropertyChanged(() => this.DecimalPlaces);
+            this.RaisePropertyChanged(() => this.UseThousandsSeparator);
         }
 
         /// <summary>
