@@ -73,6 +73,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.DataFormats
             selectedFormatString = BuiltInFormatStrings
                 .FirstOrDefault(s => s.DotNetFormatString == customDataFormat.DotNetCustomFormatString);
             RaisePropertyChanged(() => SelectedFormatString);
+            RaisePropertyChanged(() => CustomFormatString);
         }
     }
 }
