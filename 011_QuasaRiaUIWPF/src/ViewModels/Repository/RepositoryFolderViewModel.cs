@@ -181,7 +181,8 @@ namespace QuasaRia.UI.WPF.ViewModels.Repository
             }
             else
             {
-                MessagePanelWriter.SetMessageAndLog("An unexpected error occurred while renaming a folder.", MessagePanelViewModel, result);
+                // Thrown so that Rename does not go on to show the new name; RenameItem reports it.
+                throw result.GetCommunicationException("An unexpected error occurred while renaming a folder.");
             }
         }
 
