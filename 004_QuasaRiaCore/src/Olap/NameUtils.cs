@@ -99,8 +99,8 @@ namespace QuasaRia.Core.Olap
         {
             Contract.RequiresNotNull((object)memberUniqueName, nameof(memberUniqueName));
             int lastPeriodIndex = LastPeriodIndex(memberUniqueName);
-            // "[Dim].[Member]" yields "[Dim]"; a name with no top-level period is just wrapped in
-            // brackets.
+            // "[Dim].[Member]" yields "[Dim]"; a name with no top-level period yields "[]", which
+            // callers take as a name without a dimension part.
             if (lastPeriodIndex >= 0)
             {
                 memberUniqueName = memberUniqueName.Substring(0, lastPeriodIndex);
