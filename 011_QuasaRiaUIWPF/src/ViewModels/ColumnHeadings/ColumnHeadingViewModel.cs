@@ -205,9 +205,7 @@ namespace QuasaRia.UI.WPF.ViewModels.ColumnHeadings
         {
             get
             {
-                // This returns true when the message is empty, which is the reverse of what the
-                // name says. Bindings read it as it stands.
-                return String.IsNullOrWhiteSpace(this.expressionValidationMessage);
+                return !String.IsNullOrWhiteSpace(this.expressionValidationMessage);
             }
         }
 
