@@ -622,10 +622,10 @@ namespace QuasaRia.UI.WPF.ViewModels.Bucketing
         bool CanMoveDimensionsUp()
         {
             bool result = false;
-            ExecuteCheckSafely(() =>
+            ExecuteSafely(() =>
             {
                 result = Core.Extensions.ListOrderingExtensions.CanMoveUp(Dimensions, SelectedDimensions);
-            });
+            }, clearMessages: false);
 
             return result;
         }
@@ -649,10 +649,10 @@ namespace QuasaRia.UI.WPF.ViewModels.Bucketing
         bool CanMoveDimensionsDown()
         {
             bool result = false;
-            ExecuteCheckSafely(() =>
+            ExecuteSafely(() =>
             {
                 result = Core.Extensions.ListOrderingExtensions.CanMoveDown(Dimensions, SelectedDimensions);
-            });
+            }, clearMessages: false);
 
             return result;
         }
@@ -840,32 +840,18 @@ namespace QuasaRia.UI.WPF.ViewModels.Bucketing
 
         /// <summary>
         /// The message panel is cleared before every action, so a warning from an earlier action
-        /// disappears once the next one runs. Exceptions are logged and shown in the panel, not
-        /// rethrown.
+        /// disappears once the next one runs; availability checks pass clearMessages false and
+        /// leave it. Exceptions are logged and shown in the panel, not rethrown.
         /// </summary>
-        void ExecuteSafely(Action action)
+        void ExecuteSafely(Action action, bool clearMessages = true)
         {
             try
             {
-                MessagePanelViewModel.Clear();
+                if (clearMessages)
+                {
+                    MessagePanelViewModel.Clear();
+                }
                 action();
-            }
-            catch (Exception ex)
-            {
-                IocContainer.Instance.Get<ILogger<BucketingViewModel>>().LogError(ex, "An unexpected error occurred when editing buckets");
-                MessagePanelViewModel.SetError(new[] { ex }, null);
-            }
-        }
-
-        /// <summary>
-        /// Runs an availability check without clearing the message panel. Exceptions are logged
-        /// and shown in the panel, not rethrown.
-        /// </summary>
-        private void ExecuteCheckSafely(Action check)
-        {
-            try
-            {
-                check();
             }
             catch (Exception ex)
             {
