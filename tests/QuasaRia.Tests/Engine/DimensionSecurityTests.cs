@@ -4,11 +4,7 @@ using System.Linq;
 using System.Security.Claims;
 using System.Threading;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging.Abstractions;
-using QuasaRia.Core.Catalog;
-using QuasaRia.Core.Data.Connections;
 using QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite;
-using QuasaRia.Core.Data.Connections.DataSources;
 using QuasaRia.Core.Data.Parameters;
 using QuasaRia.Core.IoC;
 using QuasaRia.Core.Olap.DataProviders;
@@ -59,23 +55,6 @@ namespace QuasaRia.Tests.Engine
   </Cubes>
 </Catalog>";
 
-        private class ShopDataProviders : DataProviderCollection
-        {
-            private readonly DataSource dataSource;
-
-            public ShopDataProviders(DataSource dataSource) : base(IocContainer.Instance.Get<ColumnProvider>(), IocContainer.Instance.Get<IDataProviderFactory>(), null, NullLogger.Instance)
-            {
-                this.dataSource = dataSource;
-            }
-
-            public override RefreshDataProvidersResult Refresh()
-            {
-                var catalog = new QuasaRia.Core.Data.Connections.Catalogs.Catalog { Name = "Shop", FilePath = "Shop.xml", CatalogXml = Catalog };
-                this.LoadDataProviders(new[] { new Connection { Name = "Shop", CatalogId = catalog.Id, DataSourceId = this.dataSource.Id } }, new[] { catalog }, new[] { this.dataSource });
-                return new RefreshDataProvidersResult { Loaded = true };
-            }
-        }
-
         /// <summary>
         /// A rule on two dimensions reaches the member list of a dimension they both filter, in whatever order the rule lists them.
         /// </summary>
@@ -84,7 +63,7 @@ namespace QuasaRia.Tests.Engine
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
             var data = new SQLiteDatabaseConnection(file) { Name = "Shop" };
-            using var run = new ReportRunTests(services => services.AddSingleton<IDataProviderCollection>(_ => new ShopDataProviders(data)));
+            using var run = new ReportRunTests(services => services.AddSingleton<IDataProviderCollection>(_ => new ReportRunTests.ShopDataProviders(data, Catalog)));
             try
             {
                 data.ExecuteNonSelectQuery("CREATE TABLE Regions (Id TEXT, Name TEXT, Country TEXT, Channel TEXT); CREATE TABLE Orders (RegionId TEXT, Amount REAL); INSERT INTO Regions VALUES ('N', 'North', 'UK', 'Web'), ('P', 'Paris', 'FR', 'Shop')", new QueryParameterCollection(data), CancellationToken.None);

@@ -99,20 +99,23 @@ namespace QuasaRia.Tests.Engine
         public void Dispose() => File.Delete(this.file);
 
         /// <summary>
-        /// The connections, catalog and data source a server would hand out, loaded as the collection loads them.
+        /// The connections, catalog and data source a server would hand out, loaded as the collection loads them
+        /// (the shop catalog unless another is given).
         /// </summary>
-        private class ShopDataProviders : DataProviderCollection
+        internal class ShopDataProviders : DataProviderCollection
         {
             private readonly DataSource dataSource;
+            private readonly string catalogXml;
 
-            public ShopDataProviders(DataSource dataSource) : base(IocContainer.Instance.Get<ColumnProvider>(), IocContainer.Instance.Get<IDataProviderFactory>(), null, NullLogger.Instance)
+            public ShopDataProviders(DataSource dataSource, string catalogXml = null) : base(IocContainer.Instance.Get<ColumnProvider>(), IocContainer.Instance.Get<IDataProviderFactory>(), null, NullLogger.Instance)
             {
                 this.dataSource = dataSource;
+                this.catalogXml = catalogXml ?? string.Format(QuasaRia.Tests.Catalog.CatalogProviderTests.Catalog, "Regions");
             }
 
             public override RefreshDataProvidersResult Refresh()
             {
-                var catalog = new QuasaRia.Core.Data.Connections.Catalogs.Catalog { Name = "Shop", FilePath = "Shop.xml", CatalogXml = string.Format(QuasaRia.Tests.Catalog.CatalogProviderTests.Catalog, "Regions") };
+                var catalog = new QuasaRia.Core.Data.Connections.Catalogs.Catalog { Name = "Shop", FilePath = "Shop.xml", CatalogXml = this.catalogXml };
                 this.LoadDataProviders(new[] { new Connection { Name = "Shop", CatalogId = catalog.Id, DataSourceId = this.dataSource.Id } }, new[] { catalog }, new[] { this.dataSource });
                 return new RefreshDataProvidersResult { Loaded = true };
             }
