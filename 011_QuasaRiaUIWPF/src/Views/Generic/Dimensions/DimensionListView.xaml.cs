@@ -32,7 +32,7 @@ public partial class DimensionListView : UserControl
     /// </summary>
     public static readonly DependencyProperty ShowAllAttributesProperty =
         DependencyProperty.Register(
-            "ShowAllAttributesProperty",
+            "ShowAllAttributes",
             typeof(bool),
             typeof(DimensionListView),
             new FrameworkPropertyMetadata(
