@@ -659,6 +659,7 @@ namespace QuasaRia.UI.WPF.Views.Generic.Dimensions
                 if (!string.IsNullOrWhiteSpace(searchText))
                 {
                     List<DimensionListItem> searchResultItems;
+                    CancellationTokenSource searchSource;
                     lock (synchRoot)
                     {
                         // Cancel both tokens of the running search before replacing them: the
@@ -672,6 +673,7 @@ namespace QuasaRia.UI.WPF.Views.Generic.Dimensions
 
                         threadCancellationToken = new ThreadCancellationToken();
                         searchCancellationTokenSource = new CancellationTokenSource();
+                        searchSource = searchCancellationTokenSource;
                     }
 
                     // The await resumes on the UI thread, so SearchResultItems is only touched
@@ -680,21 +682,22 @@ namespace QuasaRia.UI.WPF.Views.Generic.Dimensions
                     searchResultItems = await DoSearchAsync();
                     lock (synchRoot)
                     {
-                        // A search that was superseded sees a cancelled source here, or null once
-                        // the newer search finished, and drops its results instead of mixing them
-                        // into the list.
-                        if (searchCancellationTokenSource?.IsCancellationRequested == false)
+                        // A search that was superseded sees a source other than its own here and
+                        // drops its results instead of mixing them into the list.
+                        if (searchCancellationTokenSource == searchSource && !searchSource.IsCancellationRequested)
                         {
                             SearchResultItems.AddRange(searchResultItems.OrderBy(s => s.DimensionCaption).ToList());
                             RaisePropertyChanged(nameof(HasSearchResultItems));
                             RaisePropertyChanged(nameof(DisplayNoResultsFound));
                         }
 
-                        // Clearing both tokens marks no search as running; SearchThreadCancelled
-                        // then reports true, so any worker still looping on the old search stops
-                        // at its next check.
-                        threadCancellationToken = null;
-                        searchCancellationTokenSource = null;
+                        // Clearing both tokens, only when this search is still the current one,
+                        // marks no search as running; SearchThreadCancelled then reports true.
+                        if (searchCancellationTokenSource == searchSource)
+                        {
+                            threadCancellationToken = null;
+                            searchCancellationTokenSource = null;
+                        }
                     }
                 }
 
@@ -722,10 +725,17 @@ namespace QuasaRia.UI.WPF.Views.Generic.Dimensions
         private async Task<List<DimensionListItem>> DoSearchAsync()
         {
             List<DimensionListItem> result = new List<DimensionListItem>();
+            ThreadCancellationToken searchToken;
+            CancellationTokenSource searchSource;
+            lock (synchRoot)
+            {
+                searchToken = threadCancellationToken;
+                searchSource = searchCancellationTokenSource;
+            }
             // The 100 ms pause debounces typing: each keystroke starts a new search and cancels
             // this one, so only a pause in typing reaches the scan below.
             await System.Threading.Tasks.Task.Delay(100);
-            if (SearchThreadCancelled()) { return result; }
+            if (searchToken == null || searchToken.IsCancellationRequested) { return result; }
 
             IEnumerable<DimensionViewModel> availableDimensions;
             if (AvailableDimensions != null)
@@ -760,7 +770,7 @@ namespace QuasaRia.UI.WPF.Views.Generic.Dimensions
                         // Checked per dimension and per attribute so a superseded search stops
                         // mid-scan; whatever was collected so far is returned and then ignored by
                         // the caller.
-                        if (SearchThreadCancelled()) { return result; }
+                        if (searchToken.IsCancellationRequested) { return result; }
 
                         if (isMatchingDimension(localSearchText, dimNode.Dimension))
                         {
@@ -777,7 +787,7 @@ namespace QuasaRia.UI.WPF.Views.Generic.Dimensions
                         {
                             foreach (AttributeDimension attr in (dimNode.Dimension as IHasAttributes).Attributes)
                             {
-                                if (SearchThreadCancelled()) { return result; }
+                                if (searchToken.IsCancellationRequested) { return result; }
 
                                 if (showAllAttributes || attr.Visible)
                                 {
@@ -807,7 +817,7 @@ namespace QuasaRia.UI.WPF.Views.Generic.Dimensions
                 }
 
                 return result;
-            }, searchCancellationTokenSource.Token);
+            }, searchSource.Token);
         }
 
         private void ClearSearchText(object sender, RoutedEventArgs e)
