@@ -333,6 +333,7 @@ public partial class MemberListView : INotifyPropertyChanged
     public MemberListView()
     {
         InitializeComponent();
+        SetCurrentValue(ItemsSourceProperty, new ObservableCollection<MemberViewModel>());
         ClaimTypes claims = new();
         RefreshButtonClickedCommand = new RelayCommand("Refresh Members", claims.Unsecured,
             p => { RefreshMembers(false); });
@@ -412,6 +413,7 @@ public partial class MemberListView : INotifyPropertyChanged
             return;
         }
 
+        ThreadCancellationToken? localToken = null;
         try
         {
             IsGetMembersInProgress = true;
@@ -421,7 +423,7 @@ public partial class MemberListView : INotifyPropertyChanged
             lock (synchRoot)
             {
                 reportRunCancellationTokenSource = new CancellationTokenSource();
-                threadCancellationToken = new ThreadCancellationToken();
+                threadCancellationToken = localToken = new ThreadCancellationToken();
             }
 
             // ItemsSource is the raw member list that BindGrid regroups into MembersInDimension;
@@ -432,7 +434,7 @@ public partial class MemberListView : INotifyPropertyChanged
             {
                 IocContainer.Instance.Get<UIFactory>().ShowErrorDialog(args.Error!);
             }
-            else if (threadCancellationToken?.IsCancellationRequested == false)
+            else if (localToken?.IsCancellationRequested == false)
             {
                 List<MemberViewModel> list =
                     args.MembersInDimension!.Select(m => new MemberViewModel(m)).ToList();
@@ -457,8 +459,11 @@ public partial class MemberListView : INotifyPropertyChanged
 
             lock (synchRoot)
             {
-                reportRunCancellationTokenSource = null;
-                threadCancellationToken = null;
+                if (threadCancellationToken == localToken)
+                {
+                    reportRunCancellationTokenSource = null;
+                    threadCancellationToken = null;
+                }
             }
         }
         catch (Exception ex)
@@ -471,8 +476,11 @@ public partial class MemberListView : INotifyPropertyChanged
         }
         finally
         {
-            GetMembersStartTime = null;
-            IsGetMembersInProgress = false;
+            if (threadCancellationToken == null || threadCancellationToken == localToken)
+            {
+                GetMembersStartTime = null;
+                IsGetMembersInProgress = false;
+            }
         }
     }
 
@@ -679,7 +687,7 @@ public partial class MemberListView : INotifyPropertyChanged
             }
             else if (variantType == VariantType.Timespan)
             {
-                b.StringFormat = format.ShortDatePattern + " hh:mm:ss";
+                b.StringFormat = format.ShortDatePattern + " HH:mm:ss";
             }
         }
 
@@ -868,7 +876,7 @@ public partial class MemberListView : INotifyPropertyChanged
 
     private void AddToCommonItems_CanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
-        e.CanExecute = Report != null && SelectedItems.Any();
+        e.CanExecute = Report != null && SelectedItems?.Any() == true;
     }
 
     /// <summary>
@@ -889,7 +897,7 @@ public partial class MemberListView : INotifyPropertyChanged
 
     private void RemoveFromCommonItems_CanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
-        e.CanExecute = Report != null && SelectedItems.Any();
+        e.CanExecute = Report != null && SelectedItems?.Any() == true;
     }
 
     private void RemoveFromCommonItems_Executed(object sender, ExecutedRoutedEventArgs e)
