@@ -194,11 +194,11 @@ namespace QuasaRia.UI.WPF.Views.Hierarchies
                 foreach (var item in parent.Items)
                 {
                     // Items without a generated container (for example virtualised ones) come back
-                    // null here, and the recursive call sets Focusable on its argument before any
-                    // null check.
+                    // null here and are skipped.
                     var treeViewItem = (TreeViewItem)parent.ItemContainerGenerator.ContainerFromItem(item);
 
-                    ChangeFocusableRecursive(parent, treeViewItem, focusable);
+                    if (treeViewItem != null)
+                        ChangeFocusableRecursive(parent, treeViewItem, focusable);
                 }
             }
         }
