@@ -211,12 +211,12 @@ namespace QuasaRia.Core.Repository.Database
             }
 
             /// <summary>
-            /// The byte array is passed with DbType.String, so how the bytes reach the column
-            /// depends on how the provider coerces that pairing.
+            /// The byte array is passed with DbType.Binary, so the bytes reach the column as a
+            /// binary value.
             /// </summary>
             public void AddCompressedSerializedObjectParameter(DbCommand cmd, System.Byte[] serialized)
             {
-                AddParameter(cmd, "compressedSerializedObject", serialized, DbType.String);
+                AddParameter(cmd, "compressedSerializedObject", serialized, DbType.Binary);
             }
 
             public void AddItemTypeParameter(DbCommand cmd, Type saveItemType)
