@@ -243,9 +243,9 @@ namespace QuasaRia.Core.Repository.Database.Maintenance
 				minVersionToExecute = 0;
 			}
 
-			// Both bounds are exclusive: a new database (version below 0) skips "IF NOT NEW"
+			// The lower bound is inclusive and the upper exclusive: a new database (version below 0) skips "IF NOT NEW"
 			// parts, and version 0 itself does run them.
-			return repository.RepositoryVersion > minVersionToExecute && repository.RepositoryVersion < maxVersionToExecute;
+			return repository.RepositoryVersion >= minVersionToExecute && repository.RepositoryVersion < maxVersionToExecute;
 		}
 
 		private bool EnsureEveryoneGroupExists()
