@@ -220,10 +220,10 @@ namespace QuasaRia.Core.Repository.Database.Providers
             if (connFolder != null && !connFolder.Deleted)
             {
                 var connFolderContents = repository.Folders.ListContents(connFolder.Id.ToString(), sysUser);
-                foreach (var schemaDescriptor in connFolderContents.RepositoryObjects)
+                foreach (var schemaDescriptor in connFolderContents.RepositoryObjects.Where(d => !d.Deleted))
                 {
                     int columnCount;
-                    // Lists every object in the folder, including any marked deleted, unlike the
+                    // Lists every object in the folder except any marked deleted, like the
                     // single-entity lookups.
                     Int32.TryParse(schemaDescriptor.Properties["ColumnCount"].FirstOrDefault() ?? "0", out columnCount);
                     // Schema and entity names come from stored properties, so either may be null
