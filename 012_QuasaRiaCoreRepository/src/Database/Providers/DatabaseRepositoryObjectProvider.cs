@@ -1094,6 +1094,12 @@ namespace QuasaRia.Core.Repository.Database.Providers
                 throw new RepositoryException(user.Name + " does not have permissions to move this item.");
             }
 
+            //Check Write destination folder
+            if (!repository.RepositorySecurityProvider().HasPermission(user, pathGuid, PermissionType.CreateModify))
+            {
+                throw new RepositoryException(user.Name + " does not have permissions to add to this folder.");
+            }
+
             RepositoryObjectDescriptor descriptor = GetRepositoryObjectDescriptor(path, false);
             // The name is made unique in the target folder. A move into a folder that already
             // holds the same name takes a "Copy of" name.
