@@ -60,8 +60,8 @@ namespace QuasaRia.Core.Repository.Database.Providers
         public void SaveSystemSetting(string name, SystemSetting setting)
         {
             var user = new SystemUser();
-            // Uses the folder id cached by GetSystemSetting; until a read has set it, the id
-            // passed here is null.
+            // Uses the folder id cached by GetSystemSetting, looking it up here if no read has set it yet.
+            systemSettingsFolderId = systemSettingsFolderId ?? repository.Folders.GetSpecialFolder(Folders.FolderType.SystemSettings)?.Id.ToString();
             repository.RepositoryObjects.Save<SystemSetting>(systemSettingsFolderId, setting, user, null, true);
 
             if (repository.CacheExpirySeconds > 0)
@@ -75,6 +75,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
         {
             var result = false;
 
+            systemSettingsFolderId = systemSettingsFolderId ?? repository.Folders.GetSpecialFolder(Folders.FolderType.SystemSettings)?.Id.ToString();
             var path = repository.RepositoryObjects.GetPathByName<T>(name, systemSettingsFolderId, new SystemUser());
             // An unknown name deletes nothing and returns false, leaving the cache untouched.
             if (!string.IsNullOrEmpty(path))
