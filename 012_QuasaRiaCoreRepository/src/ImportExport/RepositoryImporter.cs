@@ -100,10 +100,9 @@ namespace QuasaRia.Core.Repository.ImportExport
                             var destinationObject = destinationFolderContents.RepositoryObjects.FirstOrDefault (r => r.Id == clone.Id);
                             if (destinationObject != null)
                             {
-                                // An archived object already in the destination is replaced only
-                                // when the import user last modified it; otherwise it is left as
-                                // is.
-                                shouldImport = destinationObject.ModifiedBy == user.Name;
+                                // An archived object already in the destination is replaced,
+                                // including when a different user last modified it.
+                                shouldImport = true;
                             }
                         }
 
