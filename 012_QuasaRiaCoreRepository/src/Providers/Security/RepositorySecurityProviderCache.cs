@@ -117,7 +117,10 @@ namespace QuasaRia.Core.Repository.Providers.Security
         {
             relationshipsByPrimaryId.TryGetValue (primaryId.ToString (), out Dictionary<Guid, IRepositoryRelationship> relationships);
             // Null means not cached, as distinct from an empty collection of relationships.
-            return relationships?.Values;
+            lock (relationshipsCacheSyncRoot)
+            {
+                return relationships?.Values.ToList ();
+            }
         }
         public void AddForeignRelationshipToCache (Guid foreignId, IEnumerable<IRepositoryRelationship> relationships)
         {
@@ -126,7 +129,10 @@ namespace QuasaRia.Core.Repository.Providers.Security
         public IEnumerable<IRepositoryRelationship> GetForeignRelationshipsFromCache (Guid foreignId)
         {
             relationshipsByForeignId.TryGetValue (foreignId.ToString (), out Dictionary<Guid, IRepositoryRelationship> relationships);
-            return relationships?.Values;
+            lock (relationshipsCacheSyncRoot)
+            {
+                return relationships?.Values.ToList ();
+            }
         }
 
         /// <summary>
