@@ -109,12 +109,14 @@ namespace QuasaRia.WebReader.WebApp.Header
         }
 
         /// <summary>
-        /// This subscribes each time parameters are set, not once at initialisation. Every repeat
-        /// call adds another handler, so StateHasChanged can run several times per event until
-        /// Dispose removes only one of them.
+        /// This subscribes each time parameters are set, not once at initialisation. Any earlier
+        /// handler is removed first, so only one of each is attached and Dispose removes it.
         /// </summary>
         protected override void OnParametersSet()
         {
+            activeReport.OnReportOpened -= StateHasChanged;
+            activeReport.OnReportClosed -= StateHasChanged;
+            reportFiltersDisplaySettings.ReportDisplaySettingsChanged -= StateHasChanged;
             activeReport.OnReportOpened += StateHasChanged;
             activeReport.OnReportClosed += StateHasChanged;
             reportFiltersDisplaySettings.ReportDisplaySettingsChanged += StateHasChanged;
