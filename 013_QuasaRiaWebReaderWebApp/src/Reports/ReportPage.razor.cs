@@ -57,6 +57,7 @@ public class ReportPage : QuasaRiaServicesComponentBase, IDisposable
     public bool runReportOnOpen { get; set; } = false;
 
     string? openReportErrorMessage = null;
+    Guid? lastOpenAttemptReportId = null;
     /// <summary>
     /// Stays false until after the first render, so the Report component is created only once the
     /// page is on screen.
@@ -111,6 +112,11 @@ public class ReportPage : QuasaRiaServicesComponentBase, IDisposable
         {
             activeReportService.CloseReport();
         }
+        else if (!activeReportService.ReportIsOpen && openReportErrorMessage != null && lastOpenAttemptReportId != reportIdParam)
+        {
+            openReportErrorMessage = null;
+            shouldRenderReportComponent = false;
+        }
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
@@ -139,6 +145,7 @@ public class ReportPage : QuasaRiaServicesComponentBase, IDisposable
     {
         // Cleared so an earlier failure does not hide a successful reopen.
         openReportErrorMessage = null;
+        lastOpenAttemptReportId = reportIdParam;
 
         var disableWaitCursorAfterTheReportLoads = await waitCursorService.CreateWebWaitCursor();
         reportLoadingNotifierService.ShowLoadingReportNotification();
