@@ -77,7 +77,7 @@ namespace QuasaRia.Core.ApiClient.Models
             CreateMap<RepositoryObjectDescriptor, SaveRepositoryObjectModel>()
             .ForMember(dest => dest.Path, m => m.MapFrom(src => src.FolderId.ToString()))
             .ForMember(dest => dest.ClientApplicationVersion, m => m.MapFrom(src =>
-                Assembly.GetCallingAssembly().GetName().Version.ToString()))
+                (Assembly.GetEntryAssembly() ?? typeof(ClassMappings).Assembly).GetName().Version.ToString()))
             .Ignore(dest => dest.CompressionScheme)
             .Ignore(dest => dest.CompressedSerializedObject)
             .Ignore(dest => dest.ObjectTypeFullName)
