@@ -10,7 +10,9 @@ namespace QuasaRia.Core.ApiClient.Models.Library
     [JsonObject(MemberSerialization.OptIn)]
     public class LibrarySubscriptionModel
     {
+        [JsonProperty]
         public LibraryObjectProvider LibraryObjectProvider { get; set; }
+        [JsonProperty]
         public Guid RepositoryObjectId { get; set; }
     }
 }
