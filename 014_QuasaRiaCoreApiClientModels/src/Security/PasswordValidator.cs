@@ -14,10 +14,14 @@ namespace QuasaRia.Core.ApiClient.Models.Security {
     /// </summary>
     public static class PasswordValidator {
         /// <summary>
-        /// Filled once on first use and then shared by all calls, so the list reflects the minimum
-        /// length and count from the first policy that needed it.
+        /// Filled on first use and shared by all calls; reloaded when a policy with a different
+        /// minimum length or count needs it.
         /// </summary>
         private static HashSet<string> commonPasswords;
+
+        private static int commonPasswordsMinLength;
+        private static int commonPasswordsCount;
+        private static readonly object commonPasswordsLock = new object();
 
         /// <summary>
         /// Performs a validation check against a given password and an optional password policy, returning <c>true</c>
@@ -36,8 +40,17 @@ namespace QuasaRia.Core.ApiClient.Models.Security {
             var errorMsgs = new List<string>();
 
             // Loaded lazily and only when some policy excludes common passwords.
-            if (commonPasswords == null && policy.CommonPasswordsExclusionCount > 0)
-                commonPasswords = LoadPasswordList(policy.MinimumLength, policy.CommonPasswordsExclusionCount);
+            HashSet<string> passwordList = null;
+            if (policy.CommonPasswordsExclusionCount > 0) {
+                lock (commonPasswordsLock) {
+                    if (commonPasswords == null || commonPasswordsMinLength != policy.MinimumLength || commonPasswordsCount != policy.CommonPasswordsExclusionCount) {
+                        commonPasswords = LoadPasswordList(policy.MinimumLength, policy.CommonPasswordsExclusionCount);
+                        commonPasswordsMinLength = policy.MinimumLength;
+                        commonPasswordsCount = policy.CommonPasswordsExclusionCount;
+                    }
+                    passwordList = commonPasswords;
+                }
+            }
 
             if (password.Length < policy.MinimumLength)
                 errorMsgs.Add($"The password needs to be a minimum of {policy.MinimumLength} characters long.");
@@ -71,7 +84,7 @@ namespace QuasaRia.Core.ApiClient.Models.Security {
             if (policy.CommonPasswordsExclusionCount > 0) {
                 // The set uses case-insensitive ordinal matching, so a case variant of a listed
                 // password is also rejected.
-                if (commonPasswords.Contains(password))
+                if (passwordList.Contains(password))
                     errorMsgs.Add("The password is one that is too commonly used.");
             }
 
