@@ -41,7 +41,7 @@ namespace QuasaRia.Core.ReportRunner.Services
                 var result = await olapReportRunner.RunAsync(
                     superOlapReportSpec.OlapReport,
                     superOlapReportSpec.NotifyProgress,
-                    superOlapReportSpec.ThreadCancellationToken);
+                    superOlapReportSpec.ThreadCancellationToken).ConfigureAwait(false);
 
                 reportRunResult.SetOlapQueryResult(result);
             }
