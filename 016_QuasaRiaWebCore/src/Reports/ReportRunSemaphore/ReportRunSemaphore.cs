@@ -74,10 +74,22 @@ public class ReportRunSemaphore : IDisposable
     /// </summary>
     public void ReleaseAll(Guid userId)
     {
-        // This releases the full configured count in one call, so it can push the count above the
-        // initial quota if slots were not all held. SemaphoreSlim is created without a maximum, so
-        // no exception stops that.
-        Release(userId, maxConcurrentUserReportRuns);
+        // This releases only the slots currently held, so the count never rises above the initial
+        // quota. SemaphoreSlim is created without a maximum, so nothing else would stop that.
+        if (UserSemaphoreEnabled)
+        {
+            lock (userSemaphoreDict)
+            {
+                if (userSemaphoreDict.TryGetValue(userId, out SemaphoreSlim? semaphore))
+                {
+                    var held = maxConcurrentUserReportRuns - semaphore.CurrentCount;
+                    if (held > 0)
+                    {
+                        semaphore.Release(held);
+                    }
+                }
+            }
+        }
     }
 
     /// <summary>
