@@ -75,6 +75,8 @@ public class ReportRunService : IReportRunService
         // the run.
         Contract.RequiresNotNull(activeReportService.Report, "There is no open report.");
 
+        ThreadCancellationToken runCancellationToken;
+
         lock (locker)
         {
             // Only one run at a time is allowed per service instance; a second call throws rather
@@ -82,6 +84,7 @@ public class ReportRunService : IReportRunService
             Contract.Requires<InvalidOperationException>(!ReportRunInProgress, "Current report run has not finished.");
 
             threadCancellationToken = new ThreadCancellationToken();
+            runCancellationToken = threadCancellationToken;
             ReportRunInProgress = true;
         }
 
@@ -108,8 +111,11 @@ public class ReportRunService : IReportRunService
         finally
         {
             // Reset runs even on exceptions, so a failed run never leaves ReportRunInProgress
-            // stuck true.
-            Reset();
+            // stuck true. It is skipped when a finished-event handler has already started another run.
+            if (ReferenceEquals(threadCancellationToken, runCancellationToken))
+            {
+                Reset();
+            }
         }
     }
 
@@ -219,14 +225,16 @@ public class ReportRunService : IReportRunService
             reportFinishedEventArgs.ReportRunException = reportRunException;
         }
 
+        var runOperationHolder = operationHolder;
+
         activeReportService.InvokeOnReportFinished(reportFinishedEventArgs);
 
 
         // The telemetry is enriched before the using block disposes the holder, which is when the
         // operation is sent.
-        if (operationHolder?.Telemetry != null)
+        if (runOperationHolder?.Telemetry != null)
         {
-            ReportRunOperationTelemetryEnricher.EnrichReportRunOperationTelemetry(reportFinishedEventArgs, operationHolder.Telemetry);
+            ReportRunOperationTelemetryEnricher.EnrichReportRunOperationTelemetry(reportFinishedEventArgs, runOperationHolder.Telemetry);
         }
     }
 
