@@ -100,12 +100,14 @@ namespace QuasaRia.Core.Engine.Calculations
         public void ChangeTupleCache(ConsolidatingTupleCache tupleCache)
         {
             this.tupleCache = tupleCache;
+            ignoredDimOneToOneDimCache.Clear();
         }
 
         public void ChangeReportSpec(OlapReportSpec spec)
         {
             this.spec = spec;
             postRollupCalcs = null;
+            ignoredDimOneToOneDimCache.Clear();
         }
         
         public bool DoPostRollupCalculations(List<IResultStatistic> calcStatistics, IEnumerable<Dimension> acrossDimensions)
@@ -168,8 +170,8 @@ namespace QuasaRia.Core.Engine.Calculations
 
         private HashSet<Dimension> FindRelatedDimsInRowCalc(Dimension calcDimension)
         {
-            // Results are cached per dimension for the life of this engine and are not cleared
-            // when the spec or tuple cache is changed.
+            // Results are cached per dimension and cleared when the spec or tuple cache is
+            // changed; a result found while there are no distinct down tuples is not cached.
             if (!ignoredDimOneToOneDimCache.TryGetValue(calcDimension, out HashSet<Dimension> ignoredDimsInRowCalc))
             {
                 ignoredDimsInRowCalc = new HashSet<Dimension>();
@@ -197,9 +199,9 @@ namespace QuasaRia.Core.Engine.Calculations
                             }
                         }
                     }
-                }
 
-                ignoredDimOneToOneDimCache[calcDimension] = ignoredDimsInRowCalc;
+                    ignoredDimOneToOneDimCache[calcDimension] = ignoredDimsInRowCalc;
+                }
             }
 
             return ignoredDimsInRowCalc;
