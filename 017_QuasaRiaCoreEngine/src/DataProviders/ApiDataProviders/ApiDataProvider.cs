@@ -182,7 +182,7 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders
 
                     // Only one page is fetched for debugging. The warning marks tables that were
                     // cut off at the page limit.
-                    if (queryResult.FurtherQueriesRequired)
+                    if (dataTable != null && queryResult.FurtherQueriesRequired)
                     {
                         dataTable.ExtendedProperties.Add("Warning",
                             $"Only the first {queryResult.PagingInfo.Limit} result rows have been retrieved.");
@@ -231,12 +231,12 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders
                     apiDataSource);
 
                 // The first page's table becomes the result. If the parser returns a null table,
-                // later pages would fail here.
+                // the next page's table is used instead.
                 if (apiResult == null)
                 {
                     apiResult = result.Table;
                 }
-                else
+                else if (result.Table != null)
                 {
                     // Rows are copied by value through ItemArray, because a DataRow cannot belong
                     // to two tables. This relies on every page having the same columns in the same
@@ -259,7 +259,7 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders
                 }
 
                 olapQueryProgress.AddToTotalNumberRowsObtained(
-                    result.Table.Rows.Count);
+                    result.Table?.Rows.Count ?? 0);
 
                 olapQueryProgress.NotifyProgress
                     .UpdateReportProgressAsync(
