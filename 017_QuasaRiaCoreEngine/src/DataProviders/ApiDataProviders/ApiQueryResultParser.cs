@@ -242,10 +242,11 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders
             if (cellValue is JValue jsonCellValue)
             {
                 // With decimal float parsing, fractional numbers arrive as decimal and whole
-                // numbers as long, so they skip this branch and go to TimeSpan.TryParse.
-                if (jsonCellValue.Value is double || jsonCellValue.Value is int)
+                // numbers as long, so both are read here as milliseconds.
+                if (jsonCellValue.Value is double || jsonCellValue.Value is int
+                    || jsonCellValue.Value is long || jsonCellValue.Value is decimal)
                 {
-                    resultCell = TimeSpan.FromMilliseconds((double)jsonCellValue.Value);
+                    resultCell = TimeSpan.FromMilliseconds(Convert.ToDouble(jsonCellValue.Value));
 
                     return resultCell;
                 }
