@@ -195,9 +195,8 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Epicor.EpicorQuery
                 if (table != null)
                 {
                     EpicorColumn epicorColumn = (EpicorColumn)epicorServiceLayerDataSource.FindColumn(table.Name, sc.ColumnName, false);
-                    // No null check here. A column the first loop logged as not found is looked up
-                    // again.
-                    if (epicorColumn.IsUserDefined)
+                    // A column the first loop logged as not found is looked up again and skipped.
+                    if (epicorColumn != null && epicorColumn.IsUserDefined)
                     {
                         Entity udTable = AddUDTableIfRequired(sc.Table);
 
