@@ -120,11 +120,11 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
 
             if (atFrontStar)
             {
-                clause = $"Ends with({searchTerm})";
+                clause = $"endswith({columnNamePrefix}{wildCardValue.CodeColumn.ColumnName},'{searchTerm.Replace("'", "''")}')";
             }
             else if (atBackStar)
             {
-                clause = $"Starts with({searchTerm})";
+                clause = $"startswith({columnNamePrefix}{wildCardValue.CodeColumn.ColumnName},'{searchTerm.Replace("'", "''")}')";
             }
             else
             {
@@ -133,7 +133,7 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
                     this.gatewayDataSource.Name);
             }
 
-            return $"({columnNamePrefix}{wildCardValue.CodeColumn} {clause})";
+            return $"({clause})";
         }
 
         protected virtual string Clause(
