@@ -58,14 +58,14 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
 
                         // A bool filter uses only the first selected value, so NotIn becomes "ne"
                         // and In becomes "eq".
+                        // Turns Yes/No member codes into OData literals, e.g. "Active eq 'Yes'"
+                        // becomes "Active eq true". Only the value is converted, not the column name.
+                        var boolCode = onMultipleValues.Values.First().CodeValue;
+                        string boolLiteral = boolCode.ToString() == "Yes" ? "true" : boolCode.ToString() == "No" ? "false" : FormatVariant(boolCode);
+
                         oDataWhereCondition = columnNamePrefix + onMultipleValues.Column.ColumnName + " " +
                                               WhereOperatorToODataCompOp(equalityComparisonType) +
-                                              " " + FormatVariant(onMultipleValues.Values.First().CodeValue);
-
-                        // Turns Yes/No member codes into OData literals, e.g. "Active eq 'Yes'"
-                        // becomes "Active eq 'true'". The replace runs on the whole string, so a
-                        // column name containing "Yes" or "No" changes too.
-                        oDataWhereCondition = oDataWhereCondition.Replace("Yes", "true").Replace("No", "false");
+                                              " " + boolLiteral;
 
 
                     }
