@@ -50,10 +50,11 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
 
                         // The bool value is written unquoted, so the Yes/No replace below gives a
                         // plain literal, e.g. "Active eq true".
-                        oDataWhereCondition = $"{columnNamePrefix}{onMultipleValues.Column.ColumnName} {WhereOperatorToODataCompOp(equalityComparisonType)} {onMultipleValues.Values.First().CodeValue}";
+                        // The replace runs on each value only, not on the column name.
+                        oDataWhereCondition = string.Join(equalityComparisonType == WhereOperator.Equal ? " or " : " and ", onMultipleValues.Values.Select(v => $"{columnNamePrefix}{onMultipleValues.Column.ColumnName} {WhereOperatorToODataCompOp(equalityComparisonType)} " + (v.CodeValue.ToString() ?? string.Empty).Replace("Yes", "true").Replace("No", "false")));
 
-                        // The replace runs on the whole condition, including the column name.
-                        oDataWhereCondition = oDataWhereCondition.Replace("Yes", "true").Replace("No", "false");
+                        if (onMultipleValues.Values.Count() > 1)
+                            oDataWhereCondition = "(" + oDataWhereCondition + ")";
 
 
                     }
