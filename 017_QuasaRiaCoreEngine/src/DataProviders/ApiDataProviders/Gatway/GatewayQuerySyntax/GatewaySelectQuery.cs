@@ -212,11 +212,12 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
                 {
                     var tableColumns = new Dictionary<string, string>();
 
-                    // Tables served through a view take every non-calculated column of the FROM
-                    // entity's metadata rather than just the selected ones.
+                    // Tables served through a view take every non-calculated column of that
+                    // view's metadata rather than just the selected ones.
                     if (servedTables.Contains(erpQuery.TableAlias))
                     {
-                        foreach (var column in gatewayDataSource.GetEntityMetaData(FromTable).Columns)
+                        Entity servedEntity = erpQuery.TableAlias == FromTable.Alias ? FromTable : joins.First(jn => jn.To.Alias == erpQuery.TableAlias).To;
+                        foreach (var column in gatewayDataSource.GetEntityMetaData(servedEntity).Columns)
                         {
                             if (!(column is CalculatedColumn))
                                 tableColumns[column.ColumnName] = column.DataSourceDataType.FullName;
@@ -623,15 +624,14 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
                     {
                         var column = columns[i];
 
-                        // The separator is added before the null check, so a null column after the
-                        // first can leave a stray " or ".
-                        if (sb.Length > 0)
-                        {
-                            sb.Append(" or ");
-                        }
-
+                        // The separator is added only between clauses that have a column.
                         if (column != null)
                         {
+                            if (sb.Length > 0)
+                            {
+                                sb.Append(" or ");
+                            }
+
                             sb.Append(filters[i].ToQuery(gatewayDataSource, parameterCollection));
                         }
                     }
