@@ -15,7 +15,11 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Pritenex.PritenexQ
             // drops.
             if (Clause != null)
             {
-                result.AppendFormat("{{ \"$not\": {0} }}", Clause.ToQuery(dataSource, parameterCollection));
+                String inner = Clause.ToQuery(dataSource, parameterCollection);
+                if (!String.IsNullOrEmpty(inner))
+                {
+                    result.AppendFormat("{{ \"$not\": {0} }}", inner);
+                }
             }
             return result.ToString();
         }
