@@ -460,15 +460,17 @@ namespace QuasaRia.Core.Engine.DataProviders {
         /// Clone the special member and set the caption to the dimension's default if the member cache doesn't have this member already.
         /// </summary>
         /// <param name="member">The member to process.</param>
-        /// <returns>The cloned member if it was not cached yet, otherwise the given member.</returns>
+        /// <returns>The cloned member if it was not cached yet, otherwise the cached member.</returns>
         private Member CloneSpecialMemberAndSetCaption(Member member) {
             // The cache is keyed by the incoming member's unique name, and a clone is assumed to
             // keep the same unique name, so each singleton is cloned at most once per generator.
-            if (!memberCache.ContainsKey(member.UniqueName)) {
+            if (!memberCache.TryGetValue(member.UniqueName, out Member cached)) {
                 Member result = (Member)member.Clone();
                 SetCaptionOverride(result);
                 memberCache[member.UniqueName] = result;
                 member = result;
+            } else {
+                member = cached;
             }
             return member;
         }
