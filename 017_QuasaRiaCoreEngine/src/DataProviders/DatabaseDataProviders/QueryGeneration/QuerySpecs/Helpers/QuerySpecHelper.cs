@@ -139,7 +139,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
                 if (olapDimension == null || joinedDimensions.Contains(olapDimension)) continue;
 
                 // Don't follow links to dimensions in the same measure group.  We shouldn't need to do that.  The relationship defined in the relationship catalog entry should be sufficient (as the links are just a duplication of that data).
-                var catalogDataDimension = allCubeDims[olapDimension.Name] as DataDimension;
+                var catalogDataDimension = allCubeDims.TryGetValue(olapDimension.Name, out var linkedDim) ? linkedDim as DataDimension : null;
 
                 if (catalogDataDimension != null)
                 {
