@@ -54,6 +54,12 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
 				// Keys are lower-cased, so every lookup must lower-case its name too. Two related
 				// tables whose names differ only by case share a key, and the later one wins.
 				relationshipsByRelatedTableName[relatedTable.RelatedTableName.ToLowerInvariant()] = clone;
+			}
+
+			// Link criteria are resolved once every related table is known, so a chained table may be
+			// listed before the table it links through.
+			foreach (MultipleTableMeasureGroupRelatedTable clone in relationshipsByRelatedTableName.Values)
+			{
 				foreach (LinkCriteria linkCriteria in clone.Relationship.LinkCriteria)
 				{
 					QuerySpecHelper.UpdateLinkCriteriaColumns(linkCriteria, this, schema.CatalogProvider);
@@ -341,8 +347,8 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
 					}
 				}
 
-				// A table whose parent is not yet in any tree becomes a root of its own. Placement
-				// therefore depends on the order in which the dictionary returns related tables.
+				// A table whose parent is not yet in any tree becomes a root of its own for now. It
+				// is moved under its parent once all related tables have been placed.
 				if (!added)
 				{
 					trees.Add(tree);
@@ -403,6 +409,19 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
 				// ---
 				tree.JoinRequiredForThisTable = relevant;
 				tree.ThisTableHasFilterCriteria = filtered;
+			}
+
+			// Roots whose parent was placed after them are moved under that parent.
+			foreach (JoinTree orphan in trees.ToList())
+			{
+				foreach (JoinTree existingTree in trees.ToList())
+				{
+					if (existingTree != orphan && AddToTreeRecursive(orphan, existingTree))
+					{
+						trees.Remove(orphan);
+						break;
+					}
+				}
 			}
 
 			// The add methods work off of the "AddJoinForParent" flag, not the "Required" flag
