@@ -401,7 +401,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
 					{
 						// Grandchildren nest their own sub-queries inside this sub-select, so a
 						// chain of child tables filters each level in turn.
-						childMgQuerySpec.AddToMeasureGroupFilterQuery(subSelect, properties);
+						childMgQuerySpec.AddToMeasureGroupFilterQuery(subSelect, subSelectProperties);
 					}
 
 					var childDimensionQuerySpecsWithWhereClauses =
