@@ -60,7 +60,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.SqlQuerySynta
         {
             string alias = GenerateMeasureAlias(measure, column, queryProperties.ValueColumnCount);
 
-            query.Select(column, alias, measure.Aggregator);
+            query.Select(column, alias, setFunction);
 
             queryProperties.Aliases[measureMember] = alias;
 
