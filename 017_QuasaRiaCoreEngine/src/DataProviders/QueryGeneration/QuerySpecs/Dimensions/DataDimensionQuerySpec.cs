@@ -85,8 +85,9 @@ namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySpecs.Dimensio
                 child.AddToQuery(query, properties);
             }
 
-            // The FROM always names the catalog table, not the clone in Table.
-            query.From(catalogDimension.Table);
+            // Only the top-level spec sets the FROM, naming its own table.
+            if (IsTopLevelQuerySpec)
+                query.From(Table);
 
             // Filter-attribute clauses are only applied when this table takes part in the query at
             // all. This is the same test that decides the join, so a filter never refers to a
