@@ -32,22 +32,22 @@ namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Where.B
                 from.Dimension == to.Dimension,
                 "Members do not share the same dimension: " + from.UniqueName + " and " + to.UniqueName + ".");
             Contract.Requires<ArgumentException>(
-                !(To is NullMember),
+                !(to is NullMember),
                 "The null member is not valid for a Range selection, use a 'Greater Than' or 'Less Than' selection instead: " + from.UniqueName + " and " + to.UniqueName + ".");
             Contract.Requires<ArgumentException>(
-                !(From is NullMember),
+                !(from is NullMember),
                 "The null member is not valid for a Range selection, use a 'Greater Than' or 'Less Than' selection instead: " + from.UniqueName + " and " + to.UniqueName + ".");
             Contract.Requires<ArgumentException>(
-                !(To is EmptyStringMember),
+                !(to is EmptyStringMember),
                 "The empty string member is not valid for a Range selection, use a 'Greater Than' or 'Less Than' selection instead: " + from.UniqueName + " and " + to.UniqueName + ".");
             Contract.Requires<ArgumentException>(
-                !(From is EmptyStringMember),
+                !(from is EmptyStringMember),
                 "The empty string member is not valid for a Range selection, use a 'Greater Than' or 'Less Than' selection instead: " + from.UniqueName + " and " + to.UniqueName + ".");
             Contract.Requires<ArgumentException>(
-                !(To is WildCardMember),
+                !(to is WildCardMember),
                 "The wildcard member is not valid for a Range selection: " + from.UniqueName + " and " + to.UniqueName + ".");
             Contract.Requires<ArgumentException>(
-                !(From is WildCardMember),
+                !(from is WildCardMember),
                 "The wildcard member is not valid for a Range selection: " + from.UniqueName + " and " + to.UniqueName + ".");
 
 
