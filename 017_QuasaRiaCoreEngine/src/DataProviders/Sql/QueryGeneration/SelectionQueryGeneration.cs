@@ -76,22 +76,24 @@ namespace QuasaRia.Core.Engine.DataProviders.Sql.QueryGeneration
                     throw new NotImplementedException("SqlOperation is not implemented yet: " + compoundSelection.Operation.ToString("g"));
             }
 
-            // Set to false as soon as any child returns null, so a single child with no condition
-            // drops the whole compound condition.
+            // Set to false as soon as an Or child returns null, so a single Or child with no
+            // condition drops the whole compound condition. And children with no condition are
+            // skipped, unless the And is negated, where they too drop the whole condition.
             var anyQueriesAreNotNull = true;
 
             foreach (var selection in compoundSelection.Selections)
             {
                 var operand = selection.ToQuery(tables, querySyntaxFactory);
-                // Null operands are passed to Where too; they matter only when every operand is
-                // non-null, since otherwise the conjunction is discarded.
+                // A child with no condition adds no filter, so it is left out of an And. Under a
+                // Not, leaving it out would narrow the result, so a negated And is dropped instead.
+                if (operand == null && compoundSelection.Operation == SqlOperation.AND && !compoundSelection.Negate) continue;
                 conjunction.Where(operand);
                 anyQueriesAreNotNull = (operand != null) && anyQueriesAreNotNull;
             }
 
             IWhereClause operandConjunction = null;
 
-            if (anyQueriesAreNotNull)
+            if (anyQueriesAreNotNull && !conjunction.IsEmpty)
             {
                 // Wraps the And/Or in an outer And so the children are grouped before a Not is
                 // applied to them.
@@ -101,7 +103,8 @@ namespace QuasaRia.Core.Engine.DataProviders.Sql.QueryGeneration
                 if(compoundSelection.Negate) operandConjunction = querySyntaxFactory.Where.Not(operandConjunction);
             }
 
-            // Null when any child produced no condition, even when Negate is set.
+            // Null when an Or child, any child of a negated And, or every And child produced no
+            // condition.
             return operandConjunction;
         }
 
@@ -273,9 +276,9 @@ namespace QuasaRia.Core.Engine.DataProviders.Sql.QueryGeneration
                     // Negation needs to return rows with nulls too, unless nulls or empty strings are being filtered on
                     var notResultConjunction = querySyntaxFactory.Where.Not(result);
 
-                    // Checks the selected members, not the expanded ones, so nulls or blanks that
-                    // appear only after expansion still get the IS NULL branch.
-                    if (selection.SelectedMembers.OfType<NullMember>().Any() || selection.SelectedMembers.OfType<EmptyStringMember>().Any())
+                    // Checks the expanded members, so nulls or blanks that appear only after
+                    // expansion do not get the IS NULL branch.
+                    if (nullMembers.Any() || emptyStringMembers.Any())
                     {
                         result = notResultConjunction;
                     }
