@@ -739,14 +739,18 @@ namespace QuasaRia.Core.Engine
             {
                 // The filter dimensions come from the catalog data dimension whose name matches
                 // the unique name without brackets, compared case-insensitively.
-                foreach (var filter in this.GetCatalogCube(cubeUniqueName).AllDimensions().OfType<Catalog.SerializedObjects.Dimensions.DataDimension>().FirstOrDefault(d => d.Name.Equals(dataDimension.UniqueName.RemoveSquareBrackets(), StringComparison.OrdinalIgnoreCase)).MemberSelectionProperties.FilterDimensions)
+                var filters = this.GetCatalogCube(cubeUniqueName).AllDimensions().OfType<Catalog.SerializedObjects.Dimensions.DataDimension>().FirstOrDefault(d => d.Name.Equals(dataDimension.UniqueName.RemoveSquareBrackets(), StringComparison.OrdinalIgnoreCase))?.MemberSelectionProperties.FilterDimensions;
+                if (filters != null)
                 {
-                    var filterOlapDimension = GetDimension(cubeUniqueName, filter.DimensionName);
-                    useSelections.AddRange(selections.Where(s => s.ContainsDimension(filterOlapDimension)));
-                    // Selections on attributes of a filter dimension apply as well as selections
-                    // on the filter dimension itself.
-                    var filterAttributes = selections.Where(s => s.Dimensions.OfType<AttributeDimension>().Any(d => d.ParentDimension == filterOlapDimension));
-                    useSelections.AddRange(filterAttributes);
+                    foreach (var filter in filters)
+                    {
+                        var filterOlapDimension = GetDimension(cubeUniqueName, filter.DimensionName);
+                        useSelections.AddRange(selections.Where(s => s.ContainsDimension(filterOlapDimension)));
+                        // Selections on attributes of a filter dimension apply as well as selections
+                        // on the filter dimension itself.
+                        var filterAttributes = selections.Where(s => s.Dimensions.OfType<AttributeDimension>().Any(d => d.ParentDimension == filterOlapDimension));
+                        useSelections.AddRange(filterAttributes);
+                    }
                 }
 
                 // Selections on any attribute of the data dimension also narrow its members.
