@@ -78,6 +78,12 @@ namespace QuasaRia.SharedClientServices.DrillThrough
             var validationResult = DrillThroughToUrlValidator.ValidateDrillThrough(new DrillThroughToUrlEvaluator(args.SourceReport), drillThrough, args.SelectedTuple);
             if (validationResult.IsValid)
             {
+                if (!Uri.TryCreate(validationResult.Url, UriKind.Absolute, out Uri targetUri) || (targetUri.Scheme != Uri.UriSchemeHttp && targetUri.Scheme != Uri.UriSchemeHttps))
+                {
+                    logger.LogError($"Drill through '{drillThrough.Name}' produced '{validationResult.Url}', which is not an http or https address.");
+                    return "Only http or https addresses can be opened: '" + validationResult.Url + "'.";
+                }
+
                 try
                 {
                     Process.Start(validationResult.Url);
