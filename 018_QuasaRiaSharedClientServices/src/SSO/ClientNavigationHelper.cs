@@ -55,6 +55,10 @@ namespace QuasaRia.SharedClientServices.SSO
             {
                 callBackUrl = "/" + callBackUrl;
             }
+            if (callBackUrl.StartsWith("//") || callBackUrl.StartsWith("/\\"))
+            {
+                callBackUrl = "/";
+            }
 
             return CreateStartSsoUrl(null, callBackUrl, string.Empty);
         }
