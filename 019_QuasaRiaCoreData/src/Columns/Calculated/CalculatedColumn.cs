@@ -144,9 +144,9 @@ namespace QuasaRia.Core.Data.Columns.Calculated
             result.Expressions = new Dictionary<SqlDialect, string>();
             this.Expressions.ForEach(kvp => { result.Expressions[kvp.Key] = kvp.Value; });
             var clonedColumnsInTable = new List<Column>();
-            // Throws if columnsInTable was never set, as with a marshalled instance.
-            columnsInTable.ForEach(c => { clonedColumnsInTable.Add((Column) c.Clone()); });
-            result.columnsInTable = clonedColumnsInTable;
+            // Stays unset if columnsInTable was never set, as with a marshalled instance.
+            columnsInTable?.ForEach(c => { clonedColumnsInTable.Add((Column) c.Clone()); });
+            result.columnsInTable = columnsInTable == null ? null : clonedColumnsInTable;
             return result;
         }
 
@@ -154,7 +154,7 @@ namespace QuasaRia.Core.Data.Columns.Calculated
         {
             base.UpdateTable(table);
             // The referenced columns follow the new table so later lookups resolve against it.
-            this.columnsInTable.ForEach(c => c.UpdateTable(table));
+            this.columnsInTable?.ForEach(c => c.UpdateTable(table));
         }
 
         public bool IsConstant(DataSource dataSource)
