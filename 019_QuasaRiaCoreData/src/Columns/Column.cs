@@ -17,6 +17,7 @@ namespace QuasaRia.Core.Data.Columns
     [JsonObject(MemberSerialization.Fields)]
     public class Column : IQueryableObject, ICloneable, IColumn
     {
+        [JsonIgnore]
         private Entity entity;
         [JsonProperty]
         private string dataTypeString;
