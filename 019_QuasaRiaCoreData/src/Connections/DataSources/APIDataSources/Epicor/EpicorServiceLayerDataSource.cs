@@ -340,6 +340,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
                                             if (column != null)
                                             {
                                                 // When the column name doesn't match or no alias is used, use the alias as the column.
+                                                column = (EpicorColumn)column.Clone();
                                                 column.ColumnName = columnAlias;
                                             }
                                         }
@@ -1042,7 +1043,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
         /// <summary>
         /// Creates the BAQ, runs it, and always tries to delete it in finally. A create or run
         /// error takes priority over a delete error. The query name must be passed in the FCQ
-        /// parameter. If the create status is not OK and no error is thrown, the result stays null.
+        /// parameter. A create status other than OK is raised as an error built from the response.
         /// </summary>
         protected async override Task<string> ExecuteQueryAsync(string query, QueryParameterCollection queryParameters, CancellationToken cancellationToken)
         {
@@ -1061,6 +1062,10 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
                         result = await this.RunBAQ(queryName, queryParameters, query);
+                    }
+                    else
+                    {
+                        apiError = await this.BuildError(response, query);
                     }
                 }
                 catch (DataSourceException error)
@@ -1228,10 +1233,10 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
                 StringBuilder sb = new StringBuilder();
                 foreach (QueryParameter p in queryParameters.Parameters)
                 {
-                    // Values are added to the query string without URL encoding, and every
+                    // Values are URL encoded before being added to the query string, and every
                     // parameter is sent, including FCQ. Example:
                     // TableName=Customer&UDTableName=Customer_UD&SystemCode=ERP.
-                    sb.Append($"{p.ParameterName.Replace("@", "")}={p.VariantValue}&");
+                    sb.Append($"{p.ParameterName.Replace("@", "")}={Uri.EscapeDataString($"{p.VariantValue}")}&");
                 }
                 // Drops the trailing '&'. An empty parameter collection would make Remove throw,
                 // because the length is 0.
