@@ -184,6 +184,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
                         }
                         
                         // Even if its the default DB Alias, we will have added the table via the ProcessTableReference/AddTableToBAQ mthod, so should be TableList
+                        tableAlias = this.Baq.GetUniqueTableID(this.SubQueryGuid.ToString(), tableAlias);
                         var baqTable = this.Baq.TableList.FirstOrDefault(t => t.TableID == tableAlias);
 
                         // We always want the table - even if no columns avaialbe in metadata?
@@ -219,14 +220,14 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
                                 }
                                 else
                                 {
-                                    // Star columns are attached to the first FROM table, or to its
+                                    // Star columns are attached to the qualified table, or to its
                                     // UD alias when the lookup entity marks the column as user
                                     // defined.
-                                    string aliasForColumn = fromTableID;
+                                    string aliasForColumn = tableAlias;
 
                                     if (this.dataSource.FindColumn(this.ColumnDatatypeLookupEntity.Name, columnName, false).IsUserDefined)
                                     {
-                                        aliasForColumn = this.Baq.TableAliasWithUD(fromTableID);
+                                        aliasForColumn = this.Baq.TableAliasWithUD(tableAlias);
                                     }
 
                                     Column templateCol = this.AddNormalColumn(aliasForColumn, columnName, columnName);
@@ -325,9 +326,8 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
 
                                     fragment.GenerateScript(selectColumn.Expression, out formula);
 
-                                    // Reads the AS name with no null check, so a computed column
-                                    // without an alias fails here.
-                                    var columnAlias = selectColumn.ColumnName.Value;
+                                    // A computed column without an AS name is rejected here.
+                                    var columnAlias = selectColumn.ColumnName?.Value ?? throw new FeatureNotSupportedInDataSourceException("Epicor API: A calculated column in a view must be given an alias with AS", this.dataSource.Name);
 
                                         
                                     var upperFormula = formula.ToUpper();
@@ -540,9 +540,9 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
                         // inner subquery guid.
                         tableAlias = this.Baq.AddTable(this.SubQueryGuid, tableAlias, "", subQuery.SubQueryGuid.ToString(), "SQ").TableID;
 
-                        // The alias is mapped to this subquery's own guid text, not to a DB table
+                        // The alias is mapped to the inner subquery's guid text, not to a DB table
                         // name; AddNormalColumn then looks columns up under that name.
-                        this.tableAliasToDBTable[tableAlias] = this.SubQueryGuid.ToString();
+                        this.tableAliasToDBTable[tableAlias] = subQuery.SubQueryGuid.ToString();
 
                         return tableAlias;
                     }
@@ -613,9 +613,9 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
 
             if (tableOrView != null)
             {
-                // A name without a schema has a null SchemaIdentifier, so this line throws for
-                // "FROM Customer" without "dbo.".
-                string tableSchema = tableOrView.SchemaObject.SchemaIdentifier.Value;
+                // A name without a schema has a null SchemaIdentifier, so "FROM Customer" without
+                // "dbo." is sent with an empty schema.
+                string tableSchema = tableOrView.SchemaObject.SchemaIdentifier?.Value ?? string.Empty;
                 string tableName = tableOrView.SchemaObject.BaseIdentifier.Value;
 
                 if (hardCodedTableAlias != null)
@@ -681,7 +681,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
 
         private void JoinToAPI(string parentTableAlias, string childTableAlias, QualifiedJoin join, bool useLeftExpression)
         {
-            // Join types not listed, such as full outer and cross, are sent as "Inner".
+            // Inner joins are sent as "Inner"; a full outer join is rejected.
             string joinType = "Inner";
 
             switch (join.QualifiedJoinType)
@@ -692,6 +692,8 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
                 case QualifiedJoinType.RightOuter:
                     joinType = "RightOuter";
                     break;
+                case QualifiedJoinType.FullOuter:
+                    throw new FeatureNotSupportedInDataSourceException($"Epicor API: Unsupported join type: {join.QualifiedJoinType}", this.dataSource.Name);
             }
 
             Guid relationGuid = this.Baq.AddRelation(this.SubQueryGuid, parentTableAlias, childTableAlias, joinType).RelationID.GetValueOrDefault();
@@ -699,7 +701,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
             List<BooleanExpression> booleanExpressions = new List<BooleanExpression>();
 
             // Only the two direct operands of a top-level AND/OR are split here; deeper operands
-            // are handled by the recursive call. A top-level OR is still sent as "And".
+            // are handled by the recursive call. A top-level OR is sent as "Or".
             switch (join.SearchCondition)
             {
                 case BooleanBinaryExpression boolBinaryExpression:
@@ -718,10 +720,11 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
             foreach (var booleanExpression in booleanExpressions)
             {
                 string andOr = string.Empty;
-                // The first criterion of a relation has an empty AndOr; each later one gets "And".
+                // The first criterion of a relation has an empty AndOr; each later one gets the
+                // joining "And" or "Or".
                 if (booleanExpression != booleanExpressions.First())
                 {
-                    andOr = "And";
+                    andOr = (join.SearchCondition as BooleanBinaryExpression)?.BinaryExpressionType == BooleanBinaryExpressionType.Or ? "Or" : "And";
                 }
 
                 this.JoinCriteriaToAPIRecursive(relationGuid, parentTableAlias, booleanExpression, andOr, useLeftExpression);
@@ -812,12 +815,12 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
                             }
                             else
                             {
-                                // The operands are swapped so that the other side is first, and
-                                // the comparison is then sent as a WHERE criterion on the table
-                                // named by this qualifier.
+                                // The operands are swapped, with the operator mirrored, so that
+                                // the other side is first, and the comparison is then sent as a
+                                // WHERE criterion on the table named by this qualifier.
                                 var swappedCriteria = new BooleanComparisonExpression
                                 {
-                                    ComparisonType = booleanComparisonExpression.ComparisonType,
+                                    ComparisonType = this.MirrorComparisonType(booleanComparisonExpression.ComparisonType),
                                     FirstExpression = booleanComparisonExpression.SecondExpression,
                                     SecondExpression = booleanComparisonExpression.FirstExpression
                                 };
@@ -915,7 +918,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
 
                 case BooleanBinaryExpression boolBinaryExpression:
                     this.JoinCriteriaToAPIRecursive(relationGuid, parentTableAlias, boolBinaryExpression.FirstExpression, andOr, useLeftExpression);
-                    this.JoinCriteriaToAPIRecursive(relationGuid, parentTableAlias, boolBinaryExpression.SecondExpression, "And", useLeftExpression);
+                    this.JoinCriteriaToAPIRecursive(relationGuid, parentTableAlias, boolBinaryExpression.SecondExpression, boolBinaryExpression.BinaryExpressionType == BooleanBinaryExpressionType.Or ? "Or" : "And", useLeftExpression);
                     break;
 
                 default:
@@ -1062,13 +1065,13 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
                     throw new FeatureNotSupportedInDataSourceException("Unsupported TSql comparison type " + expression.GetType().Name, this.dataSource.Name);
             }
 
-            // Neg is reset here even for IS NOT NULL, so that flag set by ProcessIsNullComparison
-            // does not survive.
-            whereClause.Neg = false;
+            // Neg is normalised here; a flag already set, such as by ProcessIsNullComparison for
+            // IS NOT NULL, survives, and NOT inverts it.
+            whereClause.Neg = whereClause.Neg == true;
 
             if (expression is BooleanNotExpression)
             {
-                whereClause.Neg = true;
+                whereClause.Neg = !whereClause.Neg;
             }
 
 
@@ -1089,9 +1092,9 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
             IceTablesetsQueryWhereItemDesignerRow whereClause1 = this.ProcessBooleanExpression(expression.FirstExpression, fromTableID, depth, expression.BinaryExpressionType);
             IceTablesetsQueryWhereItemDesignerRow whereClause2 = this.ProcessBooleanExpression(expression.SecondExpression, fromTableID, depth, expression.BinaryExpressionType);
 
-            // Child rows have Neg cleared, so a NOT inside an AND/OR does not reach the designer.
-            whereClause1.Neg = false;
-            whereClause2.Neg = false;
+            // Child rows keep their Neg, so a NOT inside an AND/OR reaches the designer.
+            whereClause1.Neg = whereClause1.Neg == true;
+            whereClause2.Neg = whereClause2.Neg == true;
 
             // Brackets and the joining AND/OR are set only when both sides return rows on the same
             // table; otherwise the AndOr from SetDefaultAndOr stays.
@@ -1121,11 +1124,12 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
             if (columnReference == null)
             {
                 // For "5 = c.Qty" the operands are swapped on the parse tree itself, so the column
-                // is first; the comparison operator is not mirrored, so "5 < c.Qty" is read as
-                // "c.Qty < 5".
+                // is first; the comparison operator is mirrored, so "5 < c.Qty" is read as
+                // "c.Qty > 5".
                 var expr = condition.FirstExpression;
                 condition.FirstExpression = condition.SecondExpression;
                 condition.SecondExpression = expr;
+                condition.ComparisonType = this.MirrorComparisonType(condition.ComparisonType);
                 columnReference = condition.FirstExpression as ColumnReferenceExpression;
             }
 
@@ -1395,6 +1399,26 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
             this.SubQueryGuid = subQuery.SubQueryGuid;
 
             return subQuery;
+        }
+
+        /// <summary>
+        /// Returns the comparison that holds when the two operands change sides.
+        /// </summary>
+        private BooleanComparisonType MirrorComparisonType(BooleanComparisonType comparison)
+        {
+            switch (comparison)
+            {
+                case BooleanComparisonType.LessThan:
+                    return BooleanComparisonType.GreaterThan;
+                case BooleanComparisonType.LessThanOrEqualTo:
+                    return BooleanComparisonType.GreaterThanOrEqualTo;
+                case BooleanComparisonType.GreaterThan:
+                    return BooleanComparisonType.LessThan;
+                case BooleanComparisonType.GreaterThanOrEqualTo:
+                    return BooleanComparisonType.LessThanOrEqualTo;
+                default:
+                    return comparison;
+            }
         }
 
         /// <summary>
