@@ -239,8 +239,8 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.SapBusinessO
 
 						using (var runQueryResponse = await httpClient.SendAsync(executeQueryRequest))
 						{
-							// A run status other than 200 leaves the result null without throwing,
-							// and the stored query is still deleted.
+							// A run status other than 200 throws, but only after the stored query
+							// is deleted.
 							if (runQueryResponse.StatusCode == HttpStatusCode.OK)
 							{
 								result = await runQueryResponse.Content.ReadAsStringAsync();
@@ -264,6 +264,11 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.SapBusinessO
 							{
 								// nothing
 							}
+
+							if (runQueryResponse.StatusCode != HttpStatusCode.OK)
+							{
+								await this.ThrowError(runQueryResponse);
+							}
 						}
 					}
 					else
@@ -273,7 +278,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.SapBusinessO
 				}
 			}
 
-			// Null means authentication did not succeed or the query returned no OK response.
+			// Null means authentication did not succeed.
 			return result;
 		}
 
