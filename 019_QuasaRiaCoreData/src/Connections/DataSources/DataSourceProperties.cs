@@ -225,7 +225,11 @@ namespace QuasaRia.Core.Data.Connections.DataSources
                 // Numeric and other types are returned bare, with no delimiters.
                 if (delimiter != null)
                 {
-                    // Embedded delimiter characters in the value are not escaped here.
+                    // Embedded delimiter characters in the value are escaped by doubling them.
+                    if (ret != null && delimiter.Length > 0)
+                    {
+                        ret = ret.Replace(delimiter, delimiter + delimiter);
+                    }
                     ret = $"{delimiter}{ret}{delimiter}";
                 }
             }
