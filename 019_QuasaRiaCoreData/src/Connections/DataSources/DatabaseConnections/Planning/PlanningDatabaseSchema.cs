@@ -1624,7 +1624,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             var selectValues = new List<string>();
             foreach (string toColumnName in toPlanningTable.Columns.Select(c => c.ColumnName))
             {
-                string fromColumnName = columnRenames.FirstOrDefault(t => t.Item1 == toColumnName)?.Item2; // Check if the column was renamed.
+                string fromColumnName = columnRenames.FirstOrDefault(t => t.Item2 == toColumnName)?.Item1; // Check if the column was renamed.
                 if (fromColumnName != null)
                 {
                     selectValues.Add(dataSourceProperties.FormatIdentifier(fromColumnName)); // Use the old column name.
