@@ -85,9 +85,10 @@ namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite
         }
 
         /// <summary>
-        /// Doesn't call this(), so DataSourceProperties is never set on this path.
+        /// Calls this(), so DataSourceProperties is set on this path as well.
         /// </summary>
         public SQLiteDatabaseConnection(System.Configuration.ConnectionStringSettings connectionStringSettings)
+            : this()
         {
             SQLiteConnectionStringBuilder builder = new SQLiteConnectionStringBuilder(connectionStringSettings.ConnectionString);
 
