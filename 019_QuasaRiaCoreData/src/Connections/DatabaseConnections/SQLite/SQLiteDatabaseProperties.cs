@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections;
 using QuasaRia.Core.Contracts;
 
@@ -51,9 +52,8 @@ namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite
                 case DataSourceFunctions.IsNull:
                     return "{0} IS NULL";
                 case DataSourceFunctions.Length:
-                    // LEN is not a built-in SQLite function, so queries using this template fail
-                    // at run time unless the function is registered.
-                    return "LEN({0})";
+                    // LENGTH is the built-in SQLite function for the length of a value.
+                    return "LENGTH({0})";
                 case DataSourceFunctions.Trim:
                     return "RTRIM(LTRIM({0}))";
                 case DataSourceFunctions.Like:
@@ -84,9 +84,9 @@ namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite
 
         public override string ApplyDelimitersToDateTime(DateTime value)
         {
-            // Dates are formatted with the current culture, so stored text dates only compare
-            // correctly when the formats match.
-            return string.Format("'{0}'", value);
+            // Dates are formatted as ISO text, the form SQLite date functions use, so text
+            // comparisons against stored dates work.
+            return string.Format("'{0}'", value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
         }
 
         public override string FormatCommandParameterName(string parameterName)
