@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using QuasaRia.Core.Data.Connections.DataSources;
 using QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections;
 using QuasaRia.Core.Data.Parameters;
@@ -94,9 +95,9 @@ namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SapHana
 
         public override string ApplyDelimitersToDateTime(DateTime value)
         {
-            // Example: the HANA literal form timestamp'...', with the value formatted by the
-            // current culture.
-            return string.Format("timestamp'{0}'", value);
+            // Example: the HANA literal form timestamp'...', with the value in ISO form
+            // whatever the current culture.
+            return string.Format("timestamp'{0}'", value.ToString("yyyy-MM-dd HH:mm:ss.fffffff", CultureInfo.InvariantCulture));
         }
 
         public override string FormatCommandParameterName(string parameterName)
