@@ -81,7 +81,7 @@ namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SqlServer
             set;
         }
 
-        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate)]
         [DefaultValue(0)]
         private int encryptionVersion;
 
