@@ -93,10 +93,11 @@ namespace QuasaRia.Core.Helpers
 
             // SetMessage runs before the fallback, so the caller's message is used only when no
             // handler set a non-blank MessageText.
+            MessageText = null;
             SetMessage();
 
-            // MessageText starts with a default text, and a handler can leave a value in it from
-            // an earlier call. This check only catches a blank result, such as after Clear.
+            // MessageText is reset before SetMessage, so this check catches every call where no
+            // handler set a message.
             if (string.IsNullOrWhiteSpace(MessageText))
             {
                 if (string.IsNullOrWhiteSpace(message))
