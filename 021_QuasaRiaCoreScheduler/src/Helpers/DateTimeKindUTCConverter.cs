@@ -28,11 +28,11 @@ namespace QuasaRia.Core.Scheduler.Helpers
             // Relies on the reader having already parsed the token as a DateTime.
             DateTime date = (DateTime)reader.Value;
 
-            // The clock value is kept unchanged; only the Kind is relabelled as UTC, with no
-            // time-zone conversion. Example: 09:00 Local becomes 09:00 Utc.
+            // Local values are converted to UTC; unspecified values keep their clock value and
+            // are only relabelled as UTC. Example: 09:00 Unspecified becomes 09:00 Utc.
             if (date.Kind != DateTimeKind.Utc)
             {
-                date = DateTime.SpecifyKind(date, DateTimeKind.Utc);
+                date = date.Kind == DateTimeKind.Local ? date.ToUniversalTime() : DateTime.SpecifyKind(date, DateTimeKind.Utc);
             }
 
             return date;
