@@ -32,8 +32,7 @@ namespace QuasaRia.Core.Scheduler.Models.Results
         }
 
         /// <summary>
-        /// Leaves Id, Status and other members at their defaults; WorkerService stays null because
-        /// it has no setter.
+        /// Leaves Id, Status and other members at their defaults.
         /// </summary>
         public WorkflowResultModel() // For Serialization
         {
@@ -46,9 +45,9 @@ namespace QuasaRia.Core.Scheduler.Models.Results
         public ScheduledWorkflow ScheduledWorkflow { get; set; }
 
         /// <summary>
-        /// Read-only, so it is only set by the main constructor.
+        /// Set by the main constructor or during deserialization.
         /// </summary>
-        public string WorkerService { get; }
+        public string WorkerService { get; set; }
 
         /// <summary>
         /// Gets or sets the time that the underlying <see cref="ScheduledWorkflow"/> was scheduled to start.
