@@ -153,8 +153,12 @@ namespace QuasaRia.Core.Scheduler.Recurrance
                             dayShift = 7 - (dayOfWeekToday - day.Key);
                         }
 
-                        // The time chosen earlier is kept even when moving to another day, so the
-                        // result may not be that day's earliest time.
+                        // When moving to another day, that day's earliest time is used.
+                        if (ordered.Any())
+                        {
+                            var earliestTime = ordered.First();
+                            possibleExecutionTime = new DateTime(nowInTimeZone.Year, nowInTimeZone.Month, nowInTimeZone.Day, earliestTime.Hour, earliestTime.Minute, earliestTime.Second, DateTimeKind.Unspecified);
+                        }
                         possibleExecutionTime = possibleExecutionTime.AddDays(dayShift);
                     }
 
