@@ -58,9 +58,9 @@ namespace QuasaRia.Core.Scheduler.Tasks.Api
 
                 case HttpMethodType.Post:
                     logger.LogDebug($"Performing an HTTP POST {Uri}");
-                    // StringContent is built from requestBody as it stands, so a POST with no body
-                    // set reaches this constructor with null.
-                    var postData = new StringContent(requestBody);
+                    // StringContent is built from requestBody, so a POST with no body set sends
+                    // empty content.
+                    var postData = new StringContent(requestBody ?? string.Empty);
                     response = client.PostAsync(uri, postData).WaitAndUnwrapException();
                     break;
 
