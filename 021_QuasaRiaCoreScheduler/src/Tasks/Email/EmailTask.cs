@@ -265,7 +265,7 @@ namespace QuasaRia.Core.Scheduler.Tasks.Email
             var rowResultsFound = false;
             foreach (var taskResult in runArgs.WorkflowResult.TaskRunResults)
             {
-                var reportAndResults = taskResult.Result.GetReportAndResultPairs();
+                var reportAndResults = taskResult.Result?.GetReportAndResultPairs();
                 if (reportAndResults == null || !reportAndResults.Any()) continue;
 
                 foreach (var reportAndResult in reportAndResults)
