@@ -175,7 +175,7 @@ namespace QuasaRia.Core.ERP.Coda.Hierarchies
 
             // The path key, e.g. "[A].[B]", makes levels with the same name under different
             // parents distinct.
-            var qualifiedName = (prevLevel == null ? "" : prevLevel.GetUniqueName() + ".") + "[" + levelName + "]";
+            var qualifiedName = (prevLevel == null ? "" : prevLevel.GetUniqueName() + ".") + "[" + levelName.Trim() + "]";
             HierarchyAccountLevel level;
             // A level shared by several rows is created only once, so its caption and order come
             // from the first row.
@@ -235,14 +235,13 @@ namespace QuasaRia.Core.ERP.Coda.Hierarchies
           var levelName = dataRow.Field<string>(String.Format("l{0}name", l));
           if (!String.IsNullOrWhiteSpace(levelName))
           {
-            // Unlike GetUniqueName, this does not trim, so names with padding may fail to match a
-            // leaf.
-            uniqueNameBuilder.Append(delimiter + "[" + levelName + "]");
+            // Trimmed as in GetUniqueName, so names with padding match their leaf.
+            uniqueNameBuilder.Append(delimiter + "[" + levelName.Trim() + "]");
           }
           delimiter = ".";
         }
         var leafName = dataRow.Field<string>("leafname");
-        uniqueNameBuilder.Append(delimiter + "[" + leafName + "]");
+        uniqueNameBuilder.Append(delimiter + "[" + leafName?.Trim() + "]");
 
         HierarchyAccountGroup hierarchy;
         HierarchyAccountLeaf leaf;
