@@ -134,7 +134,7 @@ namespace QuasaRia.Core.ERP.Epicor.Hierarchies
                     // refresh. Part numbers here compare case-sensitively, unlike the variable
                     // check below.
                     updateArgs = !this.PartNum.Equals(partNum.GetValueAsString())
-                                 || !this.RevisionNumber.Equals(revisionNum.GetValueAsString());
+                                 || !string.Equals(this.RevisionNumber, revisionNum.GetValueAsString());
                 }
 
                 // The part variable is consulted only when the filter gave no reason to refresh,
@@ -178,12 +178,12 @@ namespace QuasaRia.Core.ERP.Epicor.Hierarchies
                 partMember = GetFilterMember(partRevisionSelection);
             }
 
-            // This branch reads the [PartRevision] selection again, only when a [PartMaterial]
+            // This branch reads the [PartMaterial] selection, only when a [PartMaterial]
             // dimension exists in the cube.
             if (partMember == null
                 && report.Schema.GetDimension(report.CubeUniqueName, "[PartMaterial]") != null)
             {
-                SingleDimensionSelection partRevisionSelection = (SingleDimensionSelection)report.Selections.GetSelection(partRevisionDimension);
+                SingleDimensionSelection partRevisionSelection = (SingleDimensionSelection)report.Selections.GetSelection(report.Schema.GetDimension(report.CubeUniqueName, "[PartMaterial]"));
                 partMember = GetFilterMember(partRevisionSelection);
             }
 
