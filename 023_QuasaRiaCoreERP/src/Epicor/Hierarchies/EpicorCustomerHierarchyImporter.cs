@@ -106,8 +106,8 @@ namespace QuasaRia.Core.ERP.Epicor.Hierarchies
 
             var allNodesAtThisLevel = hierStruct.Where(c => c.ParentCustNum == custNum);
             // A direct child counts as a branch when it is itself the parent of some row. Branch
-            // rows are taken from the full structure list, not from this level.
-            var branches = hierStruct.Where(n => allNodesAtThisLevel.Any(c => c.CustNum == n.ParentCustNum));
+            // rows are taken from this level.
+            var branches = allNodesAtThisLevel.Where(c => hierStruct.Any(n => n.ParentCustNum == c.CustNum));
             // Except compares by reference, which works only because both sequences come from the
             // same instances in hierStruct.
             var leaves = allNodesAtThisLevel.Except(branches);
