@@ -125,9 +125,8 @@ namespace QuasaRia.Core.ERP.Epicor.Security
                     }
                 }
 
-                // Users are keyed by Name, not by DCDUserId, so User(id) must be given the name,
-                // and users sharing a name overwrite each other.
-                usersById[user.Name] = user;
+                // Users are keyed by DCDUserId, so User(id) is given the id.
+                usersById[user.Id] = user;
             }
         }
 
