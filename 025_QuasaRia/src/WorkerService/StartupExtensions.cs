@@ -51,7 +51,7 @@ public static class StartupExtensions
                 .AddNewtonsoftJson(options =>
                 {
                     options.SerializerSettings.Converters.Add(new StringEnumConverter(new CamelCaseNamingStrategy(), true));
-                    options.SerializerSettings.TypeNameHandling = TypeNameHandling.Auto;
+                    options.SerializerSettings.TypeNameHandling = TypeNameHandling.None;
                 });
 
         // BackgroundService
