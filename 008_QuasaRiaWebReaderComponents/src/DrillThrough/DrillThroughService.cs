@@ -163,6 +163,12 @@ public class DrillThroughService
 
         if (result.IsValid)
         {
+            if (!Uri.TryCreate(result.Url, UriKind.Absolute, out var targetUri) || (targetUri.Scheme != Uri.UriSchemeHttp && targetUri.Scheme != Uri.UriSchemeHttps))
+            {
+                pageNotificationsService.AddErrorNotification("Drill Through Failed", "Only http or https addresses can be opened: '" + result.Url + "'.");
+                return;
+            }
+
             await newTabService.NavigateToUrlInNewTab(result.Url!);
         }
         else
