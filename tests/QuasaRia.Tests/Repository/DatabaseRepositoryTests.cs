@@ -11,6 +11,7 @@ using QuasaRia.Core.Repository.Database;
 using QuasaRia.Core.Repository.Folders;
 using QuasaRia.Core.Repository.Providers.Security;
 using QuasaRia.Core.Repository.Security.Permissions;
+using QuasaRia.Core.Repository.SystemSettings;
 using QuasaRia.Core.Repository.UserGroups;
 using QuasaRia.Core.Repository.UserGroups.BuiltInGroups;
 using QuasaRia.Core.Security.Permissions;
@@ -65,10 +66,17 @@ namespace QuasaRia.Tests.Repository
                 Assert.False(repository.RepositorySecurityProvider().HasPermission(user, folder.Id, PermissionType.CreateModify));
                 Assert.Throws<RepositoryException>(() => repository.RepositoryObjects.Save(folder.Id.ToString(), new ServerUrl { Url = "x" }, user));
 
+                var own = repository.Folders.Create(root.Id.ToString(), "Own", system);
+                repository.Permissions.Update(new Permission { RepositoryObjectId = own.Id, UserGroupId = EveryoneGroup.EveryoneGroupId, PermissionType = PermissionType.CreateModify }, system);
+                var mine = new DefaultCultureNameSetting();
+                repository.RepositoryObjects.Save(own.Id.ToString(), mine, user);
+                Assert.Throws<RepositoryException>(() => repository.RepositoryObjects.MoveRepositoryObject(mine.Id.ToString(), folder.Id.ToString(), user));
+
                 repository.Permissions.Update(new Permission { RepositoryObjectId = folder.Id, UserGroupId = EveryoneGroup.EveryoneGroupId, PermissionType = PermissionType.CreateModify }, system);
                 var security = new RepositorySecurityProvider(repository);
                 Assert.True(security.HasPermission(user, folder.Id, PermissionType.CreateModify));
                 Assert.False(security.HasPermission(user, folder.Id, PermissionType.FullControl));
+                repository.RepositoryObjects.MoveRepositoryObject(mine.Id.ToString(), folder.Id.ToString(), user);
             }
             finally
             {
