@@ -8,6 +8,7 @@ using QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite;
 using QuasaRia.Core.IoC;
 using QuasaRia.Core.Repository;
 using QuasaRia.Core.Repository.Database;
+using QuasaRia.Core.Repository.Database.Providers;
 using QuasaRia.Core.Repository.Folders;
 using QuasaRia.Core.Repository.Providers.Security;
 using QuasaRia.Core.Repository.Security.Permissions;
@@ -59,6 +60,9 @@ namespace QuasaRia.Tests.Repository
 
                 Assert.Equal("http://localhost:5101", repository.RepositoryObjects.Get<ServerUrl>(saved.Id.ToString(), system, out _).Url);
                 Assert.Contains(repository.Folders.ListContents(folder.Id.ToString(), system).RepositoryObjects, o => o.Id == saved.Id);
+
+                new DatabaseRepositorySystemSettingProvider(repository).SaveSystemSetting(PublishedReportEndpointDirectory.SettingName, new PublishedReportEndpointDirectory { Directory = "reports" });
+                Assert.Equal("reports", new DatabaseRepositorySystemSettingProvider(repository).GetSystemSetting<PublishedReportEndpointDirectory>(PublishedReportEndpointDirectory.SettingName).Directory);
 
                 var user = new User { Name = "ann" };
                 repository.RepositoryObjects.Save(repository.Folders.GetSpecialFolder(FolderType.SecurityUsers).Id.ToString(), user, system);
