@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using QuasaRia.Core.Repository.Folders;
 using QuasaRia.Core.Repository.ImportExport;
+using QuasaRia.Core.Repository.SystemSettings;
 using QuasaRia.Core.Repository.UserGroups;
 using QuasaRia.Core.Web;
 using Xunit;
@@ -36,6 +37,15 @@ namespace QuasaRia.Tests.Repository
                 Assert.False(export.HasIssues, string.Join("; ", export.Issues.Select(i => i.ToString())));
                 Assert.False(import.HasIssues, string.Join("; ", import.Issues.Select(i => i.ToString())));
                 Assert.Equal("http://localhost:5101", destination.RepositoryObjects.Get<ServerUrl>(saved.Id.ToString(), system, out _).Url);
+
+                var archive = source.Folders.GetSpecialFolder(FolderType.Archive).Id.ToString();
+                var archived = new PublishedReportEndpointDirectory { Directory = "archived" };
+                source.RepositoryObjects.Save(archive, archived, system);
+                await new SQLiteFileInterop(ImportConflictResolutions.Overwrite).ExportSpecialFoldersToFileAsync(files[1], source, system, new[] { FolderType.Archive });
+                archived.Directory = "changed";
+                source.RepositoryObjects.Save(archive, archived, system);
+                await new SQLiteFileInterop(ImportConflictResolutions.Overwrite).ImportSpecialFoldersFromFileAsync(files[1], new[] { FolderType.Archive }, source, system);
+                Assert.Equal("archived", source.RepositoryObjects.Get<PublishedReportEndpointDirectory>(archived.Id.ToString(), system, out _).Directory);
             }
             finally
             {
