@@ -37,7 +37,7 @@ namespace QuasaRia.Core.Olap.Reports
         {
             // Runs the report on the thread pool. A token that is already cancelled stops the task
             // before it starts.
-            return await Task.Run(() => this.RunReportFuncAsync(report, notifyProgress, cancellationToken.CancellationToken), cancellationToken.CancellationToken);
+            return await Task.Run(() => this.RunReportFuncAsync(report, notifyProgress, cancellationToken.CancellationToken), cancellationToken.CancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
