@@ -26,8 +26,8 @@ namespace QuasaRia.Core.Scheduler.Tasks
                 // ElementAt on a plain IEnumerable may rescan the sequence on every step.
                 WorkflowTaskResultModel taskResult = taskRunResults.ElementAt(taskIndex);
                 continueProcessing = ContinueProcessing(taskResult);
-                // Iterate backwards, skipping results that do not support generating the requested file type.
-                if (continueProcessing == true && taskResult.Result.SupportsReportResultFileGeneration(fileType))
+                // Iterate backwards, skipping failed tasks (no result) and results that do not support generating the requested file type.
+                if (continueProcessing == true && taskResult.Result?.SupportsReportResultFileGeneration(fileType) == true)
                 {
                     foreach (ReportResults reportAndResult in taskResult.Result.GetReportAndResultPairs().Reverse())
                     {
