@@ -36,6 +36,10 @@ namespace QuasaRia.Tests.Scheduler
             weekly.AddTimeOfDateToRun(new DateTime(2000, 1, 1, 9, 0, 0));
 
             Assert.Equal(new DateTime(2026, 3, 6, 7, 0, 0), weekly.NextExecutionTime(Enabled, Expiry, Zone));
+
+            // Today (not ticked) it is noon, between the two times: Friday's run is still at 09:00.
+            weekly.AddTimeOfDateToRun(new DateTime(2000, 1, 1, 17, 0, 0));
+            Assert.Equal(new DateTime(2026, 3, 6, 7, 0, 0), weekly.NextExecutionTime(Enabled, Expiry, Zone));
         }
 
         [Fact]
