@@ -31,9 +31,11 @@ using QuasaRia.Core.Repository.Folders;
 using QuasaRia.Core.Scheduler;
 using QuasaRia.Core.Scheduler.ClassMapping;
 using QuasaRia.Core.Scheduler.Models.Results;
+using QuasaRia.Core.Scheduler.Tasks.Api;
 using QuasaRia.Core.Scheduler.Tasks.Email;
 using QuasaRia.Core.Scheduler.Tasks.Files;
 using QuasaRia.Core.Scheduler.Tasks.Reports;
+using QuasaRia.Core.Scheduler.Tasks.TaskResults;
 using QuasaRia.Core.Security.SecurityInfo;
 using QuasaRia.Core.Threading;
 using QuasaRia.Tests.Engine;
@@ -128,6 +130,15 @@ namespace QuasaRia.Tests.Scheduler
             var mail = smtp.ReceivedEmail.Single();
             Assert.Equal("Sales", mail.Headers["Subject"]);
             Assert.Contains("Hello", mail.MessageParts[0].BodyData);
+        }
+
+        [Fact]
+        public void AnApiCallTaskPostsWithoutABody()
+        {
+            var post = new ApiCallTask { Uri = server.Url + "/Api/Authentication/ReleaseLicence", HttpMethod = HttpMethodType.Post };
+            post.Headers.AddHeader("Authorization", "Bearer " + connection.ApiCredentials.AccessToken);
+
+            Assert.True(((ApiCallTaskResult)post.Execute(null)).HttpResponseMessage.IsSuccessStatusCode);
         }
     }
 }
