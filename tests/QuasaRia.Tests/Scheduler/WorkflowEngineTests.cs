@@ -140,5 +140,28 @@ namespace QuasaRia.Tests.Scheduler
 
             Assert.True(((ApiCallTaskResult)post.Execute(null)).HttpResponseMessage.IsSuccessStatusCode);
         }
+
+        [Fact]
+        public void AnEarlierTaskThatMayFailAndFailedLeavesTheReportToMail()
+        {
+            using var reports = new ReportRunTests(services => services.AddTransient<IExcelApplication, NonVstoExcelApplication>().AddSingleton<ICurrentDateProvider, CurrentDateProvider>()
+                .AddSingleton(new MappingsBuilder().AddProfile<QuasaRia.Core.Engine.ClassMappings>().AddProfile<QuasaRia.Core.ApiClient.Models.ClassMappings>().AddProfile<SchedulerClassMappings>().Build()));
+            var report = reports.SalesReport(true);
+            report.Name = "Sales";
+            Assert.True(new QuasaRiaServerRepositoryObjectsApi(connection).Save(new QuasaRiaServerFolderApi(connection).GetSpecialFolder(FolderType.Root).Result.Id.ToString(), report).ResultOk);
+            var workflow = new ScheduledWorkflow { Name = "Nightly", RunAs = Guid.Parse(securityInfo.ClaimsPrincipal.FindFirst(ClaimTypes.NameIdentifier).Value) };
+            workflow.AddTask(new ApiCallTask { Uri = "http://127.0.0.1:1/", ContinueOnError = true });
+            workflow.AddTask(new RunReportTask { ReportId = report.Id });
+            workflow.AddTask(new EmailTask { ToEmailAddresses = new[] { "ann@localhost" }, Subject = "Sales", Message = "Hello" });
+            var licence = new LicenceChecker(new string[0], DateTime.UtcNow);
+            ((Dictionary<string, int>)typeof(LicenceChecker).GetField("productFeatures", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(licence))["SA"] = 0;
+            var runArgs = (WorkflowRunArgs)Activator.CreateInstance(typeof(WorkflowRunArgs), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[]
+            {
+                new WorkflowResultModel(Guid.NewGuid(), workflow, "test", DateTime.UtcNow, true), DateTime.UtcNow, workflow.RunAs, new DimensionSecurityItem[0], licence, connection, securityInfo, new ThreadCancellationToken()
+            }, null);
+            new ScheduledWorkflowEngine(IocContainer.Instance.Get<ICurrentDateProvider>(), new WorkerServiceApi(connection), IocContainer.Instance.Get<ILogger<ScheduledWorkflowEngine>>()).RunWorkflow(runArgs);
+
+            Assert.Equal("Sales", smtp.ReceivedEmail.Single().Headers["Subject"]);
+        }
     }
 }
