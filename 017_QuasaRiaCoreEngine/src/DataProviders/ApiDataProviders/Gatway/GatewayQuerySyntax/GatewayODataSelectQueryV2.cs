@@ -56,16 +56,17 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
                             equalityComparisonType = WhereOperator.NotEqual;
 
 
-                        // A bool filter uses only the first selected value, so NotIn becomes "ne"
-                        // and In becomes "eq".
+                        // Each selected value gives one comparison: In joins "eq" tests with "or",
+                        // NotIn joins "ne" tests with "and".
                         // Turns Yes/No member codes into OData literals, e.g. "Active eq 'Yes'"
                         // becomes "Active eq true". Only the value is converted, not the column name.
-                        var boolCode = onMultipleValues.Values.First().CodeValue;
-                        string boolLiteral = boolCode.ToString() == "Yes" ? "true" : boolCode.ToString() == "No" ? "false" : FormatVariant(boolCode);
-
-                        oDataWhereCondition = columnNamePrefix + onMultipleValues.Column.ColumnName + " " +
+                        oDataWhereCondition = string.Join(equalityComparisonType == WhereOperator.Equal ? " or " : " and ", onMultipleValues.Values.Select(v =>
+                                              columnNamePrefix + onMultipleValues.Column.ColumnName + " " +
                                               WhereOperatorToODataCompOp(equalityComparisonType) +
-                                              " " + boolLiteral;
+                                              " " + (v.CodeValue.ToString() == "Yes" ? "true" : v.CodeValue.ToString() == "No" ? "false" : FormatVariant(v.CodeValue))));
+
+                        if (onMultipleValues.Values.Count() > 1)
+                            oDataWhereCondition = "(" + oDataWhereCondition + ")";
 
 
                     }
