@@ -5,12 +5,18 @@ using System.Threading;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using QuasaRia.Core.Data;
+using QuasaRia.Core.Data.Columns;
 using QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway.Models;
 using QuasaRia.Core.Data.Entities;
 using QuasaRia.Core.Data.Parameters;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Factories;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Where;
 using QuasaRia.Core.IoC;
+using QuasaRia.Core.Olap.Elements.Members;
+using QuasaRia.Core.Olap.Elements.Members.Scoped.WildCards;
+using QuasaRia.Core.Serialization;
 using QuasaRia.Core.Settings;
 using Xunit;
 
@@ -50,6 +56,29 @@ namespace QuasaRia.Tests.Engine
             {
                 File.Delete(file);
             }
+        }
+
+        [Theory]
+        [InlineData(GatewayDataSourceProviderEnum.ODataV2)]
+        [InlineData(GatewayDataSourceProviderEnum.ODataV4)]
+        public void GatewayODataFilterKeepsEveryBooleanValueAndNamesTheColumn(GatewayDataSourceProviderEnum provider)
+        {
+            var services = new ServiceCollection().AddLogging().AddSingleton<QuasaRia.Core.Web.IHttpClientFactory, QuasaRia.Web.Core.Http.HttpClientFactory>();
+            IocContainerFactory.InitializeStaticIocContainer(services);
+            IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
+            var source = new GatewayDataSource { Name = "Gateway", DataSourceProviderIdentifier = provider };
+            var items = new Table(string.Empty, "Items") { Alias = "Items", MainTableInQuery = true };
+            var noStock = new Column(items, "NoStock") { DataSourceDataType = typeof(bool) };
+            var code = new Column(items, "Code") { DataSourceDataType = typeof(string) };
+            var syntax = source.QuerySyntax();
+            var query = syntax.SelectQuery().From(items);
+            query.Select(code, "Code");
+            query.Where(syntax.Where.Conjunctions.Or().Where(syntax.Where.OnMultipleValues(noStock, WhereOperator.In, new Member[] { new AttributeMember { CodeValue = new Variant(true) }, new AttributeMember { CodeValue = new Variant(false) } })));
+            query.Where(syntax.Where.Conjunctions.Or().Where(syntax.Where.Wildcards.OnWildcardValue(code, new WildCardMember { CodeValue = new Variant("Ab*") })));
+
+            var command = new GenericJsonSerializer<GatewayQueryCommandModel>().Deserialize(query.ToQuery(source, new QueryParameterCollection(source)), out _);
+
+            Assert.Equal("(NoStock eq true or NoStock eq false) and (startswith(Code,'Ab'))", command.ErpTables.Single().Filter);
         }
     }
 }
