@@ -80,5 +80,18 @@ namespace QuasaRia.Tests.Engine
 
             Assert.Equal("(NoStock eq true or NoStock eq false) and (startswith(Code,'Ab'))", command.ErpTables.Single().Filter);
         }
+
+        [Fact]
+        public void ApiResultReadsNumericTimesAsMilliseconds()
+        {
+            var services = new ServiceCollection().AddLogging().AddTransient<QuasaRia.Core.Logging.IOldLogger, QuasaRia.Core.Logging.QuasaRiaLoggerToMicrosoftLogging>();
+            IocContainerFactory.InitializeStaticIocContainer(services);
+            IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
+            var duration = new Column { ColumnName = "Duration", VariantType = VariantType.Timespan, DataSourceDataType = typeof(TimeSpan) };
+
+            var table = new QuasaRia.Core.Engine.DataProviders.ApiDataProviders.SapBusinessOneServiceLayer.SapB1ServiceLayerQueryResultParser().ParseResult(new[] { duration }, "{\"value\":[{\"Duration\":1500},{\"Duration\":2.5}]}").Table;
+
+            Assert.Equal(new[] { TimeSpan.FromMilliseconds(1500), TimeSpan.FromMilliseconds(2.5) }, table.Rows.Cast<System.Data.DataRow>().Select(r => (TimeSpan)r["Duration"]));
+        }
     }
 }
