@@ -158,6 +158,25 @@ namespace QuasaRia.Tests.Engine
         }
 
         [Fact]
+        public void AndFilterWithAMeasuresPartStillFiltersTheRows()
+        {
+            var report = SalesReport(true);
+            var measures = report.Schema.GetMeasuresDimension("Sales");
+            var regionId = measures.Attribute("OrderFacts", "RegionId");
+            var amount = new SingleDimensionSelection(measures);
+            amount.Add(report.Schema.GetMember("Sales", "[Measures].[Amount]", false));
+            var north = new SingleDimensionSelection(regionId);
+            north.Add(report.Schema.GetMember("Sales", regionId.UniqueName + ".[N]", false));
+            var filter = new CompoundSelection { Operation = SqlOperation.AND };
+            filter.AddSelection(amount);
+            filter.AddSelection(north);
+            report.Selections.SetSelection(filter);
+            var result = IocContainer.Instance.Get<OlapReportRunner>().RunSync(report, new NullNotifyProgress(), new ThreadCancellationToken());
+
+            Assert.Equal(new[] { "North|30.5" }, result.ResultsView.ToDataTable().Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
+        }
+
+        [Fact]
         public void JsonExportKeepsABackslashInAName()
         {
             var report = SalesReport(true);
