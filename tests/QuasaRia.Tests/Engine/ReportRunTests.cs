@@ -247,6 +247,52 @@ namespace QuasaRia.Tests.Engine
             await Assert.ThrowsAsync<NoDownAxisDimensionsException>(() => IocContainer.Instance.Get<OlapReportRunner>().RunAsync(report, new NullNotifyProgress(), new ThreadCancellationToken()));
         }
 
+        /// <summary>
+        /// Orders measured with their stores and regions; the region table, reached through the store table, is listed first.
+        /// </summary>
+        private const string ChainedCatalog = @"<Catalog xmlns=""http://www.quasaria.uk/Catalog"" name=""Shop"" version=""1"">
+  <Modules><Module name=""Sales"" caption=""Sales"" shortCode=""SA"" backgroundColorHexCode=""#60f"" textColorHexCode=""#fff"" /></Modules>
+  <PhysicalSchema>
+    <Tables><Table name=""Orders"" table=""Orders"" /><Table name=""Stores"" table=""Stores"" /><Table name=""Regions"" table=""Regions"" /></Tables>
+    <Relationships>
+      <Relationship name=""Order_Store"" table=""Orders"" foreignTable=""Stores"" joinType=""Left""><LinkCriteria><ColumnsEqual leftColumn=""StoreId"" rightColumn=""Id"" /></LinkCriteria></Relationship>
+      <Relationship name=""Store_Region"" table=""Stores"" foreignTable=""Regions"" joinType=""Left""><LinkCriteria><ColumnsEqual leftColumn=""RegionId"" rightColumn=""Id"" /></LinkCriteria></Relationship>
+    </Relationships>
+  </PhysicalSchema>
+  <MeasureGroups>
+    <MultipleTableMeasureGroup name=""OrderFacts"" table=""Orders"">
+      <Measures><Measure name=""Amount"" column=""Amount"" aggregator=""Sum"" /></Measures>
+      <RelatedTables><RelatedTable relatedTable=""Regions"" relationship=""Store_Region"" /><RelatedTable relatedTable=""Stores"" relationship=""Order_Store"" /></RelatedTables>
+    </MultipleTableMeasureGroup>
+  </MeasureGroups>
+  <Cubes>
+    <Cube name=""Sales"" caption=""Sales"">
+      <Modules><Module name=""Sales"" /></Modules>
+      <MeasuresDimensionProperties dimensionName=""Measures"" />
+      <Queries><MeasuresQueryGroup><MeasureGroups><MeasureGroup name=""OrderFacts"" /></MeasureGroups></MeasuresQueryGroup></Queries>
+    </Cube>
+  </Cubes>
+</Catalog>";
+
+        [Fact]
+        public void MeasureGroupJoinsAChainedTableThroughTheTableListedAfterIt()
+        {
+            Sql("CREATE TABLE Regions (Id TEXT, Name TEXT); CREATE TABLE Stores (Id TEXT, RegionId TEXT); CREATE TABLE Orders (StoreId TEXT, Amount REAL)");
+            Sql("INSERT INTO Regions VALUES ('N', 'North'), ('S', 'South'); INSERT INTO Stores VALUES ('A', 'N'), ('B', 'S'), ('C', 'N'); INSERT INTO Orders VALUES ('A', 10), ('B', 7), ('C', 5)");
+            var dataProviders = new ShopDataProviders(this.database, ChainedCatalog);
+            dataProviders.Refresh();
+            var user = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, Guid.NewGuid().ToString()), new Claim(ClaimTypes.Name, "ann") }, "Test"));
+            var report = new OlapReport("Sales", "Sales", new[] { new SchemaIdentifier { Name = "Shop", Version = 1 } }, dataProviders, new SecurityInfoStub(user));
+            report.ResetNonPersistables(new OlapResetNonPersistablesEventArgs(report, new SecurityInfoStub(user)));
+            var measures = report.Schema.GetMeasuresDimension("Sales");
+            var regionName = measures.Attribute("OrderFacts", "Name");
+            report.Pivot(new Dimension[] { measures }, new[] { regionName }, Enumerable.Empty<Dimension>(), new CompoundSelection());
+            report.Selections.SetDefaultSelections(new Dimension[] { regionName, measures });
+            var result = IocContainer.Instance.Get<OlapReportRunner>().RunSync(report, new NullNotifyProgress(), new ThreadCancellationToken());
+
+            Assert.Equal(new[] { "North|15", "South|7" }, result.ResultsView.ToDataTable().Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
+        }
+
         private void Sql(string sql) => this.database.ExecuteNonSelectQuery(sql, new QueryParameterCollection(this.database), CancellationToken.None);
 
         [Fact]
