@@ -63,9 +63,9 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Pritenex.PritenexQ
         {
             // As with label columns, an unsupported aggregator or column throws here before the
             // query is changed.
-            var alias = GenerateMeasureAlias(measure, column);
+            var alias = GenerateMeasureAlias(measure, column, setFunction);
 
-            query.Select(column, alias, measure.Aggregator);
+            query.Select(column, alias, setFunction);
 
             queryProperties.Aliases[measureMember] = alias;
             queryProperties.ValueColumnCount++;
@@ -74,11 +74,11 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Pritenex.PritenexQ
         /// Measure alias is the result path plus the aggregator name, for example path "amount"
         /// with Sum gives "amount_sum"; only Sum and Count are handled.
         /// </summary>
-        private string GenerateMeasureAlias(Measure measure, Column column)
+        private string GenerateMeasureAlias(Measure measure, Column column, SetFunction setFunction)
         {
             var alias = string.Empty;
 
-            switch (measure.Aggregator)
+            switch (setFunction)
             {
                 case SetFunction.Sum:
                     alias = "sum";
@@ -87,7 +87,7 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Pritenex.PritenexQ
                     alias = "count";
                     break;
                 default:
-                    throw new NotImplementedException($"Measure Alias for {measure.Aggregator}");
+                    throw new NotImplementedException($"Measure Alias for {setFunction}");
             }
 
             var resultPath = PritenexColumnQuerySyntaxFactory.GetResultPathForColumn(column);
