@@ -5,6 +5,7 @@ using QuasaRia.Core.Data.Parameters;
 using System;
 using System.Data.Common;
 using System.Data.SqlClient;
+using System.Globalization;
 
 using QuasaRia.Core.Data.Columns;
 
@@ -100,9 +101,9 @@ namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SqlServer
 
         public override string ApplyDelimitersToDateTime(DateTime value)
         {
-            // Uses the current culture's default DateTime format, so what SQL Server reads depends
-            // on the machine's locale.
-            return string.Format("'{0}'", value);
+            // ISO 8601 text, which SQL Server reads the same whatever the machine's locale or the
+            // session's language.
+            return string.Format("'{0}'", value.ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture));
         }
 
         public override string FormatCommandParameterName(string parameterName)
