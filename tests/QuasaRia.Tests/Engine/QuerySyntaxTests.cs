@@ -51,6 +51,12 @@ namespace QuasaRia.Tests.Engine
                 Assert.Equal("SELECT [Sales].[Region] AS Region, SUM([Sales].[Amount]) AS Amount FROM [Sales] WHERE [Sales].[Region] <> @p0 GROUP BY [Sales].[Region] ORDER BY [Sales].[Region]", sql);
                 Assert.Equal(new[] { "North", "South" }, rows.Select(r => (string)r["Region"]));
                 Assert.Equal(new[] { 30.5, 7.0 }, rows.Select(r => Convert.ToDouble(r["Amount"])));
+
+                var blanks = syntax.SelectQuery().From(sales);
+                blanks.Select(amount, "Amount", SetFunction.Sum);
+                blanks.Where(syntax.Where.Blanks.IsNotBlank(region));
+                parameters = new QueryParameterCollection(connection);
+                Assert.Equal(38.5, Convert.ToDouble(connection.ExecuteQuery(blanks.ToQuery(connection, parameters), parameters).Rows[0]["Amount"]));
             }
             finally
             {
