@@ -14,6 +14,7 @@ using QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite;
 using QuasaRia.Core.Data.Connections.DatabaseConnections.SqlServer;
 using QuasaRia.Core.Data.Entities;
 using QuasaRia.Core.Data.Parameters;
+using QuasaRia.Core.Extensions;
 using QuasaRia.Core.IoC;
 using QuasaRia.Core.Serialization;
 using QuasaRia.Core.Settings;
@@ -85,6 +86,20 @@ namespace QuasaRia.Tests.Data
             Assert.NotEqual("Pa55-word!", stored.EncryptedPassword);
             Assert.Equal("Pa55-word!", stored.DecryptPassword(stored.EncryptedPassword));
             Assert.Equal("Pa55-word!", new SqlConnectionStringBuilder(stored.ConnectionStringSettings().ConnectionString).Password);
+        }
+
+        [Fact]
+        public void AVersionZeroPasswordIsMovedToTheCurrentKeyWhenRead()
+        {
+            var connection = new SqlServerDatabaseConnection { Name = "Ledger", DataSource = "localhost", DatabaseName = "Ledger", AuthenticationType = SecurityMode.SpecificUsernameAndPassword, Username = "reader" };
+            connection.EncryptedPassword = "Pa55-word!".Encrypt(SqlServerDatabaseConnection.Important);
+            var serializer = new GenericJsonSerializer<DataSource>();
+            var json = Newtonsoft.Json.Linq.JObject.Parse(serializer.Serialize(connection));
+            json.Remove("encryptionVersion");
+
+            var stored = (SqlServerDatabaseConnection)serializer.Deserialize(json.ToString(), out _);
+
+            Assert.Equal("Pa55-word!", stored.DecryptPassword(stored.EncryptedPassword));
         }
 
         [Fact]
