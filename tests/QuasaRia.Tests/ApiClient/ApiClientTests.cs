@@ -7,7 +7,11 @@ using QuasaRia.Core.ApiClient.Folders;
 using QuasaRia.Core.ApiClient.Login;
 using QuasaRia.Core.ApiClient.Models.RepositoryObjects;
 using QuasaRia.Core.ApiClient.RepositoryObjects;
+using QuasaRia.Core.ApiClient.SchemaCache;
+using QuasaRia.Core.Data.Columns;
+using QuasaRia.Core.Data.Entities;
 using QuasaRia.Core.IoC;
+using QuasaRia.Core.Repository.SchemaCache;
 using QuasaRia.Core.Repository.UserGroups;
 using QuasaRia.Core.Settings;
 using Microsoft.Extensions.Configuration;
@@ -73,6 +77,13 @@ namespace QuasaRia.Tests.ApiClient
             var profitAndLoss = new SaveRepositoryObjectModel { Id = Guid.NewGuid().ToString(), Name = "Profit & Loss", Path = save.Path, ObjectTypeFullName = save.ObjectTypeFullName, SerializedObject = save.SerializedObject };
             Assert.True(objects.Import(new[] { profitAndLoss }, new User { Name = "Admin" }).ResultOk);
             Assert.Equal(profitAndLoss.Id, objects.GetRepositoryObjectDescriptor(save.Path, "Profit & Loss", false).Result?.Id.ToString());
+
+            var ledger = new Table("dbo", "Ledger");
+            ledger.Columns = new[] { new Column(ledger, "Amount") };
+            var schemaCaches = new QuasaRiaServerSchemaCacheApi(connection);
+            Guid connectionId = Guid.NewGuid();
+            Assert.True(schemaCaches.SaveSchemaCache(connectionId, new EntitySchemaCache(ledger)).ResultOk);
+            Assert.Equal("Amount", schemaCaches.GetSchemaCache(connectionId, "Ledger", "dbo").Result.Cache.Columns.Cast<Column>().Single().ColumnName);
         }
 
         [Fact]
