@@ -65,6 +65,8 @@ namespace QuasaRia.Tests.Data
                 var entity = connection.GetEntityMetaData(new Table(string.Empty, "Sales"));
 
                 Assert.Equal(30.5, Convert.ToDouble(result.Rows[0]["Total"]));
+                string quoted = connection.DataSourceProperties.QuoteValue(typeof(string), new Variant("O'Neil"));
+                Assert.Equal("O'Neil", connection.ExecuteQuery($"SELECT {quoted} AS Name", new QueryParameterCollection(connection)).Rows[0]["Name"]);
                 Assert.Equal(new[] { "Amount", "Id", "Region" }, entity.Columns.Select(c => c.ColumnName).OrderBy(n => n));
                 Assert.Equal(VariantType.String, entity.Columns.Single(c => c.ColumnName == "Region").VariantType);
                 Assert.Equal("Id", entity.UniqueKeys.Single().KeyColumnNames.Single());
