@@ -293,6 +293,25 @@ namespace QuasaRia.Tests.Engine
             Assert.Equal(new[] { "North|15", "South|7" }, result.ResultsView.ToDataTable().Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
         }
 
+        private class CustomerImporter : QuasaRia.Core.ERP.Epicor.Hierarchies.EpicorCustomerHierarchyImporter
+        {
+            protected override string Schema => "main";
+        }
+
+        private static string Tree(ParentChildNode node) => node.Member.CodeValue + (node.HasChildren ? "(" + string.Join(",", node.Children.Select(Tree)) + ")" : "");
+
+        [Fact]
+        public void CustomerHierarchyNestsAChildCustomerThatHasChildren()
+        {
+            var region = SalesReport(true).Schema.GetDimension("Sales", "[Region]");
+            Sql("CREATE TABLE Customer (Company TEXT, CustID TEXT, CustNum INT, Name TEXT); CREATE TABLE RlsParent (Company TEXT, TopCustNum INT, ParentCustNum INT, CustNum INT)");
+            Sql("INSERT INTO Customer VALUES ('c', 'A', 1, 'Top'), ('c', 'B', 2, 'Mid'), ('c', 'C', 3, 'Low'); INSERT INTO RlsParent VALUES ('c', 1, 1, 2), ('c', 1, 2, 3)");
+
+            var hierarchy = (ParentChildHierarchy)new CustomerImporter().Import(region, IocContainer.Instance.Get<IDataProviderCollection>().GetAll().Single(), null).Single();
+
+            Assert.Equal("ANatAcct(A,BNatAcct(B,C))", Tree(hierarchy.RootNodes.Single().Children.Single()));
+        }
+
         private void Sql(string sql) => this.database.ExecuteNonSelectQuery(sql, new QueryParameterCollection(this.database), CancellationToken.None);
 
         [Fact]
