@@ -312,6 +312,23 @@ namespace QuasaRia.Tests.Engine
             Assert.Equal("ANatAcct(A,BNatAcct(B,C))", Tree(hierarchy.RootNodes.Single().Children.Single()));
         }
 
+        private class OneLevelCodaImporter : QuasaRia.Core.ERP.Coda.Hierarchies.CodaChartOfAccountsHierarchyImporter
+        {
+            protected override int NumLevels => 1;
+        }
+
+        [Fact]
+        public void CodaHierarchyWithPaddedLevelNamesKeepsOneLevelWithAllItsAccounts()
+        {
+            var region = SalesReport(true).Schema.GetDimension("Sales", "[Region]");
+            Sql("CREATE TABLE oas_him (Code TEXT, Name TEXT, deldate TEXT); CREATE TABLE oas_himlist (Code TEXT, l1name TEXT, l1hdrtxt TEXT, l1order SMALLINT, leafname TEXT, leafhdrtxt TEXT, leaforder SMALLINT, lstseqno INT); CREATE TABLE oas_himint (hierarchy TEXT, l1name TEXT, leafname TEXT, cmpcode TEXT, acccode TEXT)");
+            Sql("INSERT INTO oas_him VALUES ('H', 'Main', NULL); INSERT INTO oas_himlist VALUES ('H', 'Sales ', 'Sales', 1, 'UK ', 'UK', 1, 1), ('H', 'Sales ', 'Sales', 1, 'US ', 'US', 2, 2); INSERT INTO oas_himint VALUES ('H', 'Sales ', 'UK ', 'c', '4000'), ('H', 'Sales ', 'US ', 'c', '4100')");
+
+            var hierarchy = (ParentChildHierarchy)new OneLevelCodaImporter().Import(region, IocContainer.Instance.Get<IDataProviderCollection>().GetAll().Single(), null).Single();
+
+            Assert.Equal("Sales (4000,4100)", Tree(hierarchy.RootNodes.Single().Children.Single()));
+        }
+
         private void Sql(string sql) => this.database.ExecuteNonSelectQuery(sql, new QueryParameterCollection(this.database), CancellationToken.None);
 
         [Fact]
