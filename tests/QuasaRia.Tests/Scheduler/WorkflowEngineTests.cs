@@ -31,6 +31,7 @@ using QuasaRia.Core.Repository.Folders;
 using QuasaRia.Core.Scheduler;
 using QuasaRia.Core.Scheduler.ClassMapping;
 using QuasaRia.Core.Scheduler.Models.Results;
+using QuasaRia.Core.Scheduler.Tasks;
 using QuasaRia.Core.Scheduler.Tasks.Api;
 using QuasaRia.Core.Scheduler.Tasks.Email;
 using QuasaRia.Core.Scheduler.Tasks.Files;
@@ -98,8 +99,11 @@ namespace QuasaRia.Tests.Scheduler
             Assert.Empty(smtp.ReceivedEmail);
         }
 
-        [Fact]
-        public void ALicensedWorkflowRunsTheReportSavesItsWorkbookAndMailsIt()
+        /// <summary>
+        /// Saves the Sales report and runs a workflow of the tasks made for its id. Behind the licence check: the arguments
+        /// WorkflowRunArgs.Build makes once the server's keys licence the Sales module ("SA"). Returns the run's result id.
+        /// </summary>
+        private Guid RunLicensedSalesWorkflow(Func<Guid, WorkflowTask[]> tasks)
         {
             using var reports = new ReportRunTests(services => services.AddTransient<IExcelApplication, NonVstoExcelApplication>().AddSingleton<ICurrentDateProvider, CurrentDateProvider>()
                 .AddSingleton(new MappingsBuilder().AddProfile<QuasaRia.Core.Engine.ClassMappings>().AddProfile<QuasaRia.Core.ApiClient.Models.ClassMappings>().AddProfile<SchedulerClassMappings>().Build()));
@@ -107,11 +111,11 @@ namespace QuasaRia.Tests.Scheduler
             report.Name = "Sales";
             Assert.True(new QuasaRiaServerRepositoryObjectsApi(connection).Save(new QuasaRiaServerFolderApi(connection).GetSpecialFolder(FolderType.Root).Result.Id.ToString(), report).ResultOk);
             var workflow = new ScheduledWorkflow { Name = "Nightly", RunAs = Guid.Parse(securityInfo.ClaimsPrincipal.FindFirst(ClaimTypes.NameIdentifier).Value) };
-            workflow.AddTask(new RunReportTask { ReportId = report.Id });
-            workflow.AddTask(new GenerateFileTask { TargetDirectory = "out", GeneratedFileName = "Sales" });
-            workflow.AddTask(new EmailTask { ToEmailAddresses = new[] { "ann@localhost" }, Subject = "Sales", Message = "Hello" });
+            foreach (var task in tasks(report.Id))
+            {
+                workflow.AddTask(task);
+            }
 
-            // Behind the licence check: the arguments WorkflowRunArgs.Build makes once the server's keys licence the Sales module ("SA").
             var licence = new LicenceChecker(new string[0], DateTime.UtcNow);
             ((Dictionary<string, int>)typeof(LicenceChecker).GetField("productFeatures", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(licence))["SA"] = 0;
             var resultId = Guid.NewGuid();
@@ -120,6 +124,18 @@ namespace QuasaRia.Tests.Scheduler
                 new WorkflowResultModel(resultId, workflow, "test", DateTime.UtcNow, true), DateTime.UtcNow, workflow.RunAs, new DimensionSecurityItem[0], licence, connection, securityInfo, new ThreadCancellationToken()
             }, null);
             new ScheduledWorkflowEngine(IocContainer.Instance.Get<ICurrentDateProvider>(), new WorkerServiceApi(connection), IocContainer.Instance.Get<ILogger<ScheduledWorkflowEngine>>()).RunWorkflow(runArgs);
+            return resultId;
+        }
+
+        [Fact]
+        public void ALicensedWorkflowRunsTheReportSavesItsWorkbookAndMailsIt()
+        {
+            var resultId = RunLicensedSalesWorkflow(reportId => new WorkflowTask[]
+            {
+                new RunReportTask { ReportId = reportId },
+                new GenerateFileTask { TargetDirectory = "out", GeneratedFileName = "Sales" },
+                new EmailTask { ToEmailAddresses = new[] { "ann@localhost" }, Subject = "Sales", Message = "Hello" }
+            });
 
             var result = JObject.Parse(File.ReadAllText(Path.Combine(server.DataFolder, "workflowresults.json")))[resultId.ToString()];
             Assert.Equal(new string[3], result["Tasks"].Select(t => (string)t["ExceptionDetails"]));
@@ -144,22 +160,12 @@ namespace QuasaRia.Tests.Scheduler
         [Fact]
         public void AnEarlierTaskThatMayFailAndFailedLeavesTheReportToMail()
         {
-            using var reports = new ReportRunTests(services => services.AddTransient<IExcelApplication, NonVstoExcelApplication>().AddSingleton<ICurrentDateProvider, CurrentDateProvider>()
-                .AddSingleton(new MappingsBuilder().AddProfile<QuasaRia.Core.Engine.ClassMappings>().AddProfile<QuasaRia.Core.ApiClient.Models.ClassMappings>().AddProfile<SchedulerClassMappings>().Build()));
-            var report = reports.SalesReport(true);
-            report.Name = "Sales";
-            Assert.True(new QuasaRiaServerRepositoryObjectsApi(connection).Save(new QuasaRiaServerFolderApi(connection).GetSpecialFolder(FolderType.Root).Result.Id.ToString(), report).ResultOk);
-            var workflow = new ScheduledWorkflow { Name = "Nightly", RunAs = Guid.Parse(securityInfo.ClaimsPrincipal.FindFirst(ClaimTypes.NameIdentifier).Value) };
-            workflow.AddTask(new ApiCallTask { Uri = "http://127.0.0.1:1/", ContinueOnError = true });
-            workflow.AddTask(new RunReportTask { ReportId = report.Id });
-            workflow.AddTask(new EmailTask { ToEmailAddresses = new[] { "ann@localhost" }, Subject = "Sales", Message = "Hello" });
-            var licence = new LicenceChecker(new string[0], DateTime.UtcNow);
-            ((Dictionary<string, int>)typeof(LicenceChecker).GetField("productFeatures", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(licence))["SA"] = 0;
-            var runArgs = (WorkflowRunArgs)Activator.CreateInstance(typeof(WorkflowRunArgs), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[]
+            RunLicensedSalesWorkflow(reportId => new WorkflowTask[]
             {
-                new WorkflowResultModel(Guid.NewGuid(), workflow, "test", DateTime.UtcNow, true), DateTime.UtcNow, workflow.RunAs, new DimensionSecurityItem[0], licence, connection, securityInfo, new ThreadCancellationToken()
-            }, null);
-            new ScheduledWorkflowEngine(IocContainer.Instance.Get<ICurrentDateProvider>(), new WorkerServiceApi(connection), IocContainer.Instance.Get<ILogger<ScheduledWorkflowEngine>>()).RunWorkflow(runArgs);
+                new ApiCallTask { Uri = "http://127.0.0.1:1/", ContinueOnError = true },
+                new RunReportTask { ReportId = reportId },
+                new EmailTask { ToEmailAddresses = new[] { "ann@localhost" }, Subject = "Sales", Message = "Hello" }
+            });
 
             Assert.Equal("Sales", smtp.ReceivedEmail.Single().Headers["Subject"]);
         }
