@@ -36,13 +36,10 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections.Variables
                 if (value != BOMPartMember)
                 {
                     Dimension.VariableMember.PartMember = value;
-                    RaisePropertyChanged(() => BOMPartMember);
                     // HasError depends on BOMPartMember being null, so it must be re-raised
-                    // whenever the part changes.
-                    RaisePropertyChanged(() => HasError);
-                    RaisePropertyChanged(() => BOMPartMemberCodeValue);
-                    report.UpdateVariables(new BOMPartVariableMember[] {Dimension.VariableMember});
-                    NotifySelectionChanged();
+                    // whenever the part changes; this raises it with the part and its code, and
+                    // updates the report's variables, as a part chosen in the picker does.
+                    SelectedBOMPartMemberChanged();
                 }
             }
         }
