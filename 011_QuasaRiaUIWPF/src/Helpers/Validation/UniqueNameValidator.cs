@@ -65,7 +65,7 @@ namespace QuasaRia.UI.WPF.Helpers.Validation
 
             try
             {
-                var validationMessage = await ValidateAsync(newName, memberBeingValidated, getMembersFunc);
+                var validationMessage = await ValidateAsync(newName, memberBeingValidated, getMembersFunc, token);
                 setValidationMessageAction(validationMessage);
             }
             catch (OperationCanceledException)
@@ -103,9 +103,8 @@ namespace QuasaRia.UI.WPF.Helpers.Validation
         }
 
         private async Task<string> ValidateAsync(string newName, Member memberBeingValidated,
-            Func<ThreadCancellationToken, IEnumerable<Member>> getMembersFunc)
+            Func<ThreadCancellationToken, IEnumerable<Member>> getMembersFunc, ThreadCancellationToken threadCancellationToken)
         {
-            var threadCancellationToken = _threadCancellationToken;
             return await Task.Factory.StartNew(() =>
                 {
                     string validationMessage = null;
