@@ -659,6 +659,7 @@ namespace QuasaRia.UI.WPF.Views.Generic.Dimensions
                 if (!string.IsNullOrWhiteSpace(searchText))
                 {
                     List<DimensionListItem> searchResultItems;
+                    ThreadCancellationToken searchToken;
                     CancellationTokenSource searchSource;
                     lock (synchRoot)
                     {
@@ -673,13 +674,14 @@ namespace QuasaRia.UI.WPF.Views.Generic.Dimensions
 
                         threadCancellationToken = new ThreadCancellationToken();
                         searchCancellationTokenSource = new CancellationTokenSource();
+                        searchToken = threadCancellationToken;
                         searchSource = searchCancellationTokenSource;
                     }
 
                     // The await resumes on the UI thread, so SearchResultItems is only touched
                     // there; a newer search started meanwhile has replaced the token source, and
                     // only the newest search's results reach the list.
-                    searchResultItems = await DoSearchAsync();
+                    searchResultItems = await DoSearchAsync(searchToken, searchSource);
                     lock (synchRoot)
                     {
                         // A search that was superseded sees a source other than its own here and
@@ -722,20 +724,13 @@ namespace QuasaRia.UI.WPF.Views.Generic.Dimensions
             }
         }
 
-        private async Task<List<DimensionListItem>> DoSearchAsync()
+        private async Task<List<DimensionListItem>> DoSearchAsync(ThreadCancellationToken searchToken, CancellationTokenSource searchSource)
         {
             List<DimensionListItem> result = new List<DimensionListItem>();
-            ThreadCancellationToken searchToken;
-            CancellationTokenSource searchSource;
-            lock (synchRoot)
-            {
-                searchToken = threadCancellationToken;
-                searchSource = searchCancellationTokenSource;
-            }
             // The 100 ms pause debounces typing: each keystroke starts a new search and cancels
             // this one, so only a pause in typing reaches the scan below.
             await System.Threading.Tasks.Task.Delay(100);
-            if (searchToken == null || searchToken.IsCancellationRequested) { return result; }
+            if (searchToken.IsCancellationRequested) { return result; }
 
             IEnumerable<DimensionViewModel> availableDimensions;
             if (AvailableDimensions != null)
