@@ -26,8 +26,13 @@ namespace QuasaRia.UI.WPF.Helpers.Controls.ListViews
                     // NaN makes the column auto-size to its content. A fixed width is set first so
                     // that the NaN is a real change and triggers a fresh measure.
                     gvc.Width = double.NaN;
-                    lv.UpdateLayout();
+                }
 
+                // One layout pass measures every column afresh.
+                lv.UpdateLayout();
+
+                foreach (GridViewColumn gvc in gridView.Columns)
+                {
                     // Widths are cut to whole units, so 120.7 gives 120.
                     widths.Add((int)gvc.ActualWidth);
                 }
