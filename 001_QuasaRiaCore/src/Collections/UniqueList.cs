@@ -220,9 +220,13 @@ namespace QuasaRia.Core.Collections
 			// Any item with the same key is removed first, which shifts later items down. The
 			// index is moved down with them when the removed item was before it.
 			int existingIndex = ExistingIndex(key, keyHashCode);
-			if (Remove(item) && existingIndex < index)
+			if (existingIndex >= 0)
 			{
-				index--;
+				RemoveAt(existingIndex);
+				if (existingIndex < index)
+				{
+					index--;
+				}
 			}
 			items.Insert(index, item);
 			hashList.Insert(index, keyHashCode);
