@@ -43,10 +43,7 @@ namespace QuasaRia.Core.Olap.Elements.Hierarchies {
         /// <returns>A new copy of the level.</returns>
         public override object Clone() {
             var clone = (Level) base.Clone();
-            clone.measureAggregations = new JsonSerializableDictionary<Member, Aggregation>();
-            foreach( var entry in measureAggregations ) {
-                clone.measureAggregations[entry.Key] = entry.Value;
-            }
+            clone.measureAggregations = new JsonSerializableDictionary<Member, Aggregation>( measureAggregations );
             // The format is cloned so the copy can be changed without affecting this level's
             // format. A null format stays null.
             clone.Format = (Format) this.Format?.Clone();
