@@ -362,7 +362,7 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
                 }
                 // Strips the final line terminator added by AppendLine, whatever the length of
                 // Environment.NewLine on this platform.
-                sb.Remove(sb.Length - Environment.NewLine.Length, Environment.NewLine.Length);
+                sb.TrimEnd(Environment.NewLine.Length);
                 result = sb.ToString();
             }
             return result;
