@@ -180,16 +180,16 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders
 
                     var dataTable = queryResult.Table;
 
-                    // Only one page is fetched for debugging. The warning marks tables that were
-                    // cut off at the page limit.
-                    if (dataTable != null && queryResult.FurtherQueriesRequired)
-                    {
-                        dataTable.ExtendedProperties.Add("Warning",
-                            $"Only the first {queryResult.PagingInfo.Limit} result rows have been retrieved.");
-                    }
-
                     if (dataTable != null)
                     {
+                        // Only one page is fetched for debugging. The warning marks tables that were
+                        // cut off at the page limit.
+                        if (queryResult.FurtherQueriesRequired)
+                        {
+                            dataTable.ExtendedProperties.Add("Warning",
+                                $"Only the first {queryResult.PagingInfo.Limit} result rows have been retrieved.");
+                        }
+
                         dataTable.TableName = $"Table {grouping++}";
                         resultDataSet.Tables.Add(dataTable);
                     }
