@@ -161,6 +161,25 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
             return $"({columnNamePrefix}{column.ColumnName} eq '' or {columnNamePrefix}{column.ColumnName} eq null)";
         }
 
+        /// <summary>
+        /// Gives one comparison per selected value: "eq" tests are joined with "or", "ne" tests
+        /// with "and", and more than one test is bracketed, e.g. "(Active eq true or Active eq
+        /// false)".
+        /// </summary>
+        protected string ComparisonPerValue(
+            SqlOnMultipleValues onMultipleValues,
+            string columnNamePrefix,
+            WhereOperator comparison,
+            Func<Variant, string> formatValue)
+        {
+            var clause = string.Join(comparison == WhereOperator.Equal ? " or " : " and ", onMultipleValues.Values.Select(v => $"{columnNamePrefix}{onMultipleValues.Column.ColumnName} {this.WhereOperatorToODataCompOp(comparison)} {formatValue(v.CodeValue)}"));
+
+            if (onMultipleValues.Values.Count() > 1)
+                clause = "(" + clause + ")";
+
+            return clause;
+        }
+
         protected virtual string FormatVariant(Variant variant)
         {
             var retVal = string.Empty;

@@ -60,13 +60,8 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
                         // NotIn joins "ne" tests with "and".
                         // Turns Yes/No member codes into OData literals, e.g. "Active eq 'Yes'"
                         // becomes "Active eq true". Only the value is converted, not the column name.
-                        oDataWhereCondition = string.Join(equalityComparisonType == WhereOperator.Equal ? " or " : " and ", onMultipleValues.Values.Select(v =>
-                                              columnNamePrefix + onMultipleValues.Column.ColumnName + " " +
-                                              WhereOperatorToODataCompOp(equalityComparisonType) +
-                                              " " + (v.CodeValue.ToString() == "Yes" ? "true" : v.CodeValue.ToString() == "No" ? "false" : FormatVariant(v.CodeValue))));
-
-                        if (onMultipleValues.Values.Count() > 1)
-                            oDataWhereCondition = "(" + oDataWhereCondition + ")";
+                        oDataWhereCondition = ComparisonPerValue(onMultipleValues, columnNamePrefix, equalityComparisonType,
+                                              value => value.ToString() == "Yes" ? "true" : value.ToString() == "No" ? "false" : FormatVariant(value));
 
 
                     }

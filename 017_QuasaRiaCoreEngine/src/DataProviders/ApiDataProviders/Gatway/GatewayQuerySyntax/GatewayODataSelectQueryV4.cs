@@ -51,10 +51,8 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
                         // The bool value is written unquoted, so the Yes/No replace below gives a
                         // plain literal, e.g. "Active eq true".
                         // The replace runs on each value only, not on the column name.
-                        oDataWhereCondition = string.Join(equalityComparisonType == WhereOperator.Equal ? " or " : " and ", onMultipleValues.Values.Select(v => $"{columnNamePrefix}{onMultipleValues.Column.ColumnName} {WhereOperatorToODataCompOp(equalityComparisonType)} " + (v.CodeValue.ToString() ?? string.Empty).Replace("Yes", "true").Replace("No", "false")));
-
-                        if (onMultipleValues.Values.Count() > 1)
-                            oDataWhereCondition = "(" + oDataWhereCondition + ")";
+                        oDataWhereCondition = ComparisonPerValue(onMultipleValues, columnNamePrefix, equalityComparisonType,
+                                              value => (value.ToString() ?? string.Empty).Replace("Yes", "true").Replace("No", "false"));
 
 
                     }
