@@ -120,11 +120,11 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
 
             if (atFrontStar)
             {
-                clause = $"endswith({columnNamePrefix}{wildCardValue.CodeColumn.ColumnName},'{searchTerm.Replace("'", "''")}')";
+                clause = "endswith";
             }
             else if (atBackStar)
             {
-                clause = $"startswith({columnNamePrefix}{wildCardValue.CodeColumn.ColumnName},'{searchTerm.Replace("'", "''")}')";
+                clause = "startswith";
             }
             else
             {
@@ -133,7 +133,7 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
                     this.gatewayDataSource.Name);
             }
 
-            return $"({clause})";
+            return $"({clause}({columnNamePrefix}{wildCardValue.CodeColumn.ColumnName},'{searchTerm.Replace("'", "''")}'))";
         }
 
         protected virtual string Clause(
