@@ -1092,9 +1092,8 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
             IceTablesetsQueryWhereItemDesignerRow whereClause1 = this.ProcessBooleanExpression(expression.FirstExpression, fromTableID, depth, expression.BinaryExpressionType);
             IceTablesetsQueryWhereItemDesignerRow whereClause2 = this.ProcessBooleanExpression(expression.SecondExpression, fromTableID, depth, expression.BinaryExpressionType);
 
-            // Child rows keep their Neg, so a NOT inside an AND/OR reaches the designer.
-            whereClause1.Neg = whereClause1.Neg == true;
-            whereClause2.Neg = whereClause2.Neg == true;
+            // Child rows keep the Neg that ProcessBooleanExpression gave them, so a NOT inside an
+            // AND/OR reaches the designer.
 
             // Brackets and the joining AND/OR are set only when both sides return rows on the same
             // table; otherwise the AndOr from SetDefaultAndOr stays.
