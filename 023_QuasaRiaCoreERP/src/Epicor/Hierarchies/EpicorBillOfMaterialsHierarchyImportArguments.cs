@@ -180,10 +180,10 @@ namespace QuasaRia.Core.ERP.Epicor.Hierarchies
 
             // This branch reads the [PartMaterial] selection, only when a [PartMaterial]
             // dimension exists in the cube.
-            if (partMember == null
-                && report.Schema.GetDimension(report.CubeUniqueName, "[PartMaterial]") != null)
+            var partMaterialDimension = partMember == null ? report.Schema.GetDimension(report.CubeUniqueName, "[PartMaterial]") : null;
+            if (partMaterialDimension != null)
             {
-                SingleDimensionSelection partRevisionSelection = (SingleDimensionSelection)report.Selections.GetSelection(report.Schema.GetDimension(report.CubeUniqueName, "[PartMaterial]"));
+                SingleDimensionSelection partRevisionSelection = (SingleDimensionSelection)report.Selections.GetSelection(partMaterialDimension);
                 partMember = GetFilterMember(partRevisionSelection);
             }
 
