@@ -378,10 +378,9 @@ namespace QuasaRia.UI.WPF.Application
                         dataGrid.SelectedCells.Clear();
                         dataGrid.SelectedCells.Add(dataGridCellInfo);
 
-                        ResultsRowViewModel row = (ResultsRowViewModel)dataGridCell.DataContext;
-                        // Like GetDataCellView, this parses the model index from the column name,
-                        // so the mapping survives column reordering.
-                        DataCellViewModel cell = row.Cell(Convert.ToInt32(((QuasaRiaGridColumn)dataGridCell.Column).ColumnName.Replace("Column", string.Empty)));
+                        // GetDataCellView parses the model index from the column name, so the
+                        // mapping survives column reordering.
+                        DataCellViewModel cell = GetDataCellView(dataGridCellInfo);
                         ViewModel.ActiveReport.SetSelectedCell(cell, cell.HeaderTuple);
                     }
                 }
