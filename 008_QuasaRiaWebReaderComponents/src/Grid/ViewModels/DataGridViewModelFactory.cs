@@ -27,6 +27,10 @@ public class DataGridViewModelFactory
     private readonly OlapReport olapReport;
     private DataGridViewModel dataGridViewModel = null!;
     private bool sentWarningAboutFixedColsWithAutoWidth;
+    /// <summary>
+    /// The left offsets of the frozen columns, by column index; worked out for the first frozen cell.
+    /// </summary>
+    private int[] frozenColumnLeftOffsets;
     private ReportFormatting ReportFormatting => olapReport.Formatting;
 
     /// <summary>
@@ -315,13 +319,9 @@ public class DataGridViewModelFactory
             }
         }
 
-        // The offset is the sum of the widths of all earlier columns. Example: index 2 after
-        // columns of 100px and 150px gives left 250px.
-        var leftValue = olapQueryResult.ResultsView.ColumnHeaders.Take(columnIndex).Sum(header =>
-        {
-            var width = GetColumnFormat(header).ColumnWidth;
-            return width is null or 0 ? 200 : width.Value;
-        });
+        // Every frozen cell of a column has the same offset, so the offsets are worked out once.
+        frozenColumnLeftOffsets ??= GetFrozenColumnLeftOffsets(frozenColumnCount);
+        var leftValue = frozenColumnLeftOffsets[columnIndex];
         ruleSet.AddRule("left", $"{leftValue}px");
         var zIndex = 5;
         // Headers get z-index 10 and body cells 5, so frozen headers stay above frozen cells while
@@ -336,6 +336,23 @@ public class DataGridViewModelFactory
             ruleSet.AddRule("background-color", "var(--bs-body-bg)");
     }
 
+    /// <summary>
+    /// The left offset of each frozen column is the sum of the widths of all earlier columns, a
+    /// missing or zero width counting as 200. Example: index 2 after columns of 100px and 150px
+    /// gives left 250px.
+    /// </summary>
+    private int[] GetFrozenColumnLeftOffsets(int frozenColumnCount)
+    {
+        var columnHeaders = olapQueryResult.ResultsView.ColumnHeaders;
+        var offsets = new int[Math.Min(frozenColumnCount, columnHeaders.Count)];
+        for (var index = 1; index < offsets.Length; index++)
+        {
+            var width = GetColumnFormat(columnHeaders[index - 1]).ColumnWidth;
+            offsets[index] = checked(offsets[index - 1] + (width is null or 0 ? 200 : width.Value));
+        }
+
+        return offsets;
+    }
 
     /// <summary>
     /// Returns null when there is no row height, so the row is built without a row style.
