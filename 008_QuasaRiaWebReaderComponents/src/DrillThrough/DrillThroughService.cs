@@ -163,7 +163,7 @@ public class DrillThroughService
 
         if (result.IsValid)
         {
-            if (!Uri.TryCreate(result.Url, UriKind.Absolute, out var targetUri) || (targetUri.Scheme != Uri.UriSchemeHttp && targetUri.Scheme != Uri.UriSchemeHttps))
+            if (!ReportDrillThroughHelper.IsHttpOrHttpsUrl(result.Url))
             {
                 pageNotificationsService.AddErrorNotification("Drill Through Failed", "Only http or https addresses can be opened: '" + result.Url + "'.");
                 return;

@@ -69,6 +69,12 @@ namespace QuasaRia.SharedClientServices.DrillThrough
             return GetValidDrillThroughsForSelectedTuple(drillThroughs, selectedTuple);
         }
 
+        /// <summary>
+        /// Whether a drill through may open the URL: only absolute http or https addresses can be opened.
+        /// </summary>
+        public static bool IsHttpOrHttpsUrl(string url) =>
+            Uri.TryCreate(url, UriKind.Absolute, out Uri targetUri) && (targetUri.Scheme == Uri.UriSchemeHttp || targetUri.Scheme == Uri.UriSchemeHttps);
+
         public static string ExecuteDrillThroughToUrl(DrillThroughToUrl drillThrough, DrillThroughEventArgs args, ILogger logger, out Exception exception)
         {
             logger.LogDebug("Drilling through on '" + drillThrough.Name + "' with expression: '" + drillThrough.Expression + "'");
@@ -78,7 +84,7 @@ namespace QuasaRia.SharedClientServices.DrillThrough
             var validationResult = DrillThroughToUrlValidator.ValidateDrillThrough(new DrillThroughToUrlEvaluator(args.SourceReport), drillThrough, args.SelectedTuple);
             if (validationResult.IsValid)
             {
-                if (!Uri.TryCreate(validationResult.Url, UriKind.Absolute, out Uri targetUri) || (targetUri.Scheme != Uri.UriSchemeHttp && targetUri.Scheme != Uri.UriSchemeHttps))
+                if (!IsHttpOrHttpsUrl(validationResult.Url))
                 {
                     logger.LogError($"Drill through '{drillThrough.Name}' produced '{validationResult.Url}', which is not an http or https address.");
                     return "Only http or https addresses can be opened: '" + validationResult.Url + "'.";
