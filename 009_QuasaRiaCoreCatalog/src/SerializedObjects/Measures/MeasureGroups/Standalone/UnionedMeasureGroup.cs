@@ -262,7 +262,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Standal
         /// <returns></returns>
         protected override Entity GetTableView(string catalogTableName)
         {
-            return measureGroups.OfType<RelatableMeasureGroup>()
+            return measureGroups
                 .FirstOrDefault(mg => mg.TableName == catalogTableName)
                 ?.Table;
         }
