@@ -115,12 +115,7 @@ namespace QuasaRia.Core.Repository.Providers.Security
 
         public IEnumerable<IRepositoryRelationship> GetPrimaryRelationshipsFromCache (Guid primaryId)
         {
-            relationshipsByPrimaryId.TryGetValue (primaryId.ToString (), out Dictionary<Guid, IRepositoryRelationship> relationships);
-            // Null means not cached, as distinct from an empty collection of relationships.
-            lock (relationshipsCacheSyncRoot)
-            {
-                return relationships?.Values.ToList ();
-            }
+            return GetRelationshipsFromCache (relationshipsByPrimaryId, primaryId);
         }
         public void AddForeignRelationshipToCache (Guid foreignId, IEnumerable<IRepositoryRelationship> relationships)
         {
@@ -128,11 +123,7 @@ namespace QuasaRia.Core.Repository.Providers.Security
         }
         public IEnumerable<IRepositoryRelationship> GetForeignRelationshipsFromCache (Guid foreignId)
         {
-            relationshipsByForeignId.TryGetValue (foreignId.ToString (), out Dictionary<Guid, IRepositoryRelationship> relationships);
-            lock (relationshipsCacheSyncRoot)
-            {
-                return relationships?.Values.ToList ();
-            }
+            return GetRelationshipsFromCache (relationshipsByForeignId, foreignId);
         }
 
         /// <summary>
@@ -188,6 +179,19 @@ namespace QuasaRia.Core.Repository.Providers.Security
                         cache.Add (idString, cacheValue, repository.CacheExpirySeconds);
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Null means not cached, as distinct from an empty collection of relationships. The values
+        /// are copied under the lock that AddRelationshipsToCache merges under.
+        /// </summary>
+        private IEnumerable<IRepositoryRelationship> GetRelationshipsFromCache (ThreadSafeMemoryCache cache, Guid id)
+        {
+            cache.TryGetValue (id.ToString (), out Dictionary<Guid, IRepositoryRelationship> relationships);
+            lock (relationshipsCacheSyncRoot)
+            {
+                return relationships?.Values.ToList ();
             }
         }
 
