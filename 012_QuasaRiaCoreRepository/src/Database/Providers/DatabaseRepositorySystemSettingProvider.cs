@@ -32,9 +32,8 @@ namespace QuasaRia.Core.Repository.Database.Providers
 
             try
             {
-                // The folder id is looked up once and then kept. If the folder is missing it stays
-                // null and the lookup is tried again on the next call.
-                systemSettingsFolderId = systemSettingsFolderId ?? repository.Folders.GetSpecialFolder(Folders.FolderType.SystemSettings)?.Id.ToString();
+                // Fills the folder id that FindSettingInDatabase reads.
+                SystemSettingsFolderId();
 
                 // A zero or negative expiry turns caching off, so every read goes to the database.
                 if (repository.CacheExpirySeconds > 0)
@@ -60,9 +59,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
         public void SaveSystemSetting(string name, SystemSetting setting)
         {
             var user = new SystemUser();
-            // Uses the folder id cached by GetSystemSetting, looking it up here if no read has set it yet.
-            systemSettingsFolderId = systemSettingsFolderId ?? repository.Folders.GetSpecialFolder(Folders.FolderType.SystemSettings)?.Id.ToString();
-            repository.RepositoryObjects.Save<SystemSetting>(systemSettingsFolderId, setting, user, null, true);
+            repository.RepositoryObjects.Save<SystemSetting>(SystemSettingsFolderId(), setting, user, null, true);
 
             if (repository.CacheExpirySeconds > 0)
             {
@@ -75,8 +72,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
         {
             var result = false;
 
-            systemSettingsFolderId = systemSettingsFolderId ?? repository.Folders.GetSpecialFolder(Folders.FolderType.SystemSettings)?.Id.ToString();
-            var path = repository.RepositoryObjects.GetPathByName<T>(name, systemSettingsFolderId, new SystemUser());
+            var path = repository.RepositoryObjects.GetPathByName<T>(name, SystemSettingsFolderId(), new SystemUser());
             // An unknown name deletes nothing and returns false, leaving the cache untouched.
             if (!string.IsNullOrEmpty(path))
             {
@@ -103,6 +99,15 @@ namespace QuasaRia.Core.Repository.Database.Providers
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// The folder id is looked up once and then kept. If the folder is missing it stays null and
+        /// the lookup is tried again on the next call.
+        /// </summary>
+        private string SystemSettingsFolderId()
+        {
+            return systemSettingsFolderId ??= repository.Folders.GetSpecialFolder(Folders.FolderType.SystemSettings)?.Id.ToString();
         }
 
         private T FindSettingInDatabase<T>(string name) where T : SystemSetting
