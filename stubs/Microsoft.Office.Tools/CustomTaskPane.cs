@@ -34,7 +34,7 @@ namespace Microsoft.Office.Tools
 
         /// <summary>
         /// Gets or sets where the pane is docked: a value of Office's MsoCTPDockPosition, whose type
-        /// the add-in declares itself (src/Microsoft/Office/Core).
+        /// the add-in declares itself (Microsoft/Office/Core).
         /// </summary>
         Enum DockPosition { get; set; }
 

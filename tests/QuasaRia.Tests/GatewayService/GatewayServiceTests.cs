@@ -141,7 +141,7 @@ namespace QuasaRia.Tests.GatewayService
         private static Process Start(params string[] args)
         {
             var testFolder = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            var programFolder = Path.Combine(testFolder.Parent.Parent.Parent.Parent.Parent.FullName, "024_QuasaRiaGatewayService", "bin", testFolder.Parent.Name, testFolder.Name);
+            var programFolder = Path.Combine(testFolder.Parent.Parent.Parent.Parent.Parent.FullName, "src", "QuasaRia.GatewayService", "bin", testFolder.Parent.Name, testFolder.Name);
             var startInfo = new ProcessStartInfo("dotnet") { WorkingDirectory = programFolder };
             startInfo.ArgumentList.Add("QuasaRia.GatewayService.dll");
             foreach (var arg in args)

@@ -33,7 +33,7 @@ namespace QuasaRia.Tests.WebReader
                 root = Path.GetDirectoryName(root);
             }
 
-            string project = Path.Combine(root, "013_QuasaRiaWebReaderWebApp");
+            string project = Path.Combine(root, "src", "QuasaRia.WebReader.WebApp");
             string configuration = AppContext.BaseDirectory.Contains("Release") ? "Release" : "Debug";
             var start = new ProcessStartInfo("dotnet") { WorkingDirectory = project, RedirectStandardOutput = true, RedirectStandardError = true };
             start.ArgumentList.Add(Path.Combine(project, "bin", configuration, "net10.0", "QuasaRia.WebReader.WebApp.dll"));

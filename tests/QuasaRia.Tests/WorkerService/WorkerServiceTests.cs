@@ -28,9 +28,9 @@ namespace QuasaRia.Tests.WorkerService
             serverClient = new HttpClient { BaseAddress = new Uri(server.Url + "/") };
             await server.SignInAsync(serverClient);
 
-            // tests/QuasaRia.Tests/bin/<Configuration>/net10.0 -> 025_QuasaRia/bin/<Configuration>/net10.0
+            // tests/QuasaRia.Tests/bin/<Configuration>/net10.0 -> src/QuasaRia.WorkerService/bin/<Configuration>/net10.0
             var testBin = new DirectoryInfo(AppContext.BaseDirectory);
-            string workerBin = Path.Combine(testBin.Parent.Parent.Parent.Parent.Parent.FullName, "025_QuasaRia", "bin", testBin.Parent.Name, testBin.Name);
+            string workerBin = Path.Combine(testBin.Parent.Parent.Parent.Parent.Parent.FullName, "src", "QuasaRia.WorkerService", "bin", testBin.Parent.Name, testBin.Name);
             int port = ServerStandIn.FreePort();
             worker = Process.Start(new ProcessStartInfo("dotnet", $"QuasaRia.WorkerService.dll /port={port}") { WorkingDirectory = workerBin, RedirectStandardOutput = true });
             worker.OutputDataReceived += (s, e) => { };
