@@ -22,7 +22,7 @@ namespace QuasaRia.Core.Engine.InMemory
 
         //DeletedStorageValue is a non-tuple, non-null member that is different to both the null-element that goes with a default struct value
         //as well as the NullStorageValue used throughout the system to indicate the absence of a value
-        private static readonly StorageValue DeletedStorageValue = new StorageValue(null, -4, false);
+        private static readonly StorageValue DeletedStorageValue = new StorageValue(null, DeletedDataIndicator, false);
 
 
         private List<string> orderedDimensionList = null;
@@ -74,7 +74,7 @@ namespace QuasaRia.Core.Engine.InMemory
                 // Unspecified (-1) dimensions are not indexed. Each member ID N lives in
                 // index[d][N-1], so IDs are expected to arrive sequentially from 1 per dimension,
                 // as IDGenerator hands them out.
-                if (cellVal != -1)
+                if (cellVal != UnspecifiedIndicator)
                 {
                     if (idx.Count < cellVal)
                     {

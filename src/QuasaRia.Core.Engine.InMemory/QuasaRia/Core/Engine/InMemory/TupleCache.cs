@@ -410,8 +410,7 @@ namespace QuasaRia.Core.Engine.InMemory
 			var retrievalKey = new int[this.dimToKeyIndex.Count];
 			for (int i = 0; i < this.dimToKeyIndex.Count; i++)
 			{
-				// -1 is UnspecifiedIndicator. It is written as a literal here.
-				retrievalKey[i] = -1;
+				retrievalKey[i] = UnspecifiedIndicator;
 			}
 			return retrievalKey;
 		}
