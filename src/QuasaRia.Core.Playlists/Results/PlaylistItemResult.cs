@@ -116,23 +116,21 @@ namespace QuasaRia.Core.Playlists.Results
 
                 for (var j = 0; j < rowCount; j++)
                 {
-                    ResultsRow rowValues = null;
                     ResultsRow benchmarkRowValues = null;
+                    ResultsRow rowValues = null;
 
-                    // Despite the names, rowValues and cellValue come from the benchmark grid and
-                    // benchmarkRowValues and benchmarkCellValue come from this result's grid. All
-                    // Benchmark markers are written onto this result's cells.
+                    // All Benchmark markers are written onto this result's cells.
                     if (benchmarkValue.RowCount > j)
                     {
-                        rowValues = benchmarkValue[j];
+                        benchmarkRowValues = benchmarkValue[j];
                     }
 
                     if (resultValue.RowCount > j)
                     {
-                        benchmarkRowValues = resultValue[j];
+                        rowValues = resultValue[j];
                     }
 
-                    if (rowValues == null)
+                    if (benchmarkRowValues == null)
                     {
                         if (logDataDifferentErrors)
                         {
@@ -141,11 +139,11 @@ namespace QuasaRia.Core.Playlists.Results
 
                         // Only reached when the result has a row the benchmark lacks. It marks
                         // every cell of that result row as added.
-                        benchmarkRowValues.ForEach(cell => { cell.Benchmark.RowAdded = true; });
+                        rowValues.ForEach(cell => { cell.Benchmark.RowAdded = true; });
                         statusCode = StatusCode.DataDifferent;
                     }
 
-                    if (benchmarkRowValues == null)
+                    if (rowValues == null)
                     {
                         if (logDataDifferentErrors)
                         {
@@ -155,50 +153,50 @@ namespace QuasaRia.Core.Playlists.Results
                         statusCode = StatusCode.DataDifferent;
                     }
 
-                    if (rowValues != null && benchmarkRowValues != null)
+                    if (benchmarkRowValues != null && rowValues != null)
                     {
-                        var nCount = rowValues.Count();
-                        var nCount2 = benchmarkRowValues.Count();
+                        var nCount = benchmarkRowValues.Count();
+                        var nCount2 = rowValues.Count();
 
                         for (var i = 0; i < colCount; i++)
                         {
-                            DataCell cellValue = null;
                             DataCell benchmarkCellValue = null;
+                            DataCell cellValue = null;
                             if (nCount > i)
-                            {
-                                cellValue = rowValues[i];
-                            }
-                            if (nCount2 > i)
                             {
                                 benchmarkCellValue = benchmarkRowValues[i];
                             }
+                            if (nCount2 > i)
+                            {
+                                cellValue = rowValues[i];
+                            }
 
-                            if (cellValue != null && benchmarkCellValue != null)
+                            if (benchmarkCellValue != null && cellValue != null)
                             {
                                 // A value difference counts only when the two values are unequal,
                                 // and not when the benchmark cell holds null or zero while the
                                 // result cell holds no value, and only when at least one side
                                 // holds a non-null value. So zero or empty against blank, and
                                 // blank against blank, are treated as matching.
-                                if (cellValue.Value != benchmarkCellValue.Value &&
-                                    !(cellValue.Value.HasValue &&
-                                      (cellValue.Value.Value() == null || cellValue.Value.IsZero) &&
-                                      !benchmarkCellValue.Value.HasValue) &&
-                                    ((cellValue.Value.HasValue && cellValue.Value.Value() != null) ||
-                                     (benchmarkCellValue.Value.HasValue && benchmarkCellValue.Value.Value() != null)))
+                                if (benchmarkCellValue.Value != cellValue.Value &&
+                                    !(benchmarkCellValue.Value.HasValue &&
+                                      (benchmarkCellValue.Value.Value() == null || benchmarkCellValue.Value.IsZero) &&
+                                      !cellValue.Value.HasValue) &&
+                                    ((benchmarkCellValue.Value.HasValue && benchmarkCellValue.Value.Value() != null) ||
+                                     (cellValue.Value.HasValue && cellValue.Value.Value() != null)))
                                 {
                                     if (logDataDifferentErrors)
                                     {
-                                        logger.LogInformation("Data Different.  Expected: '{BenchmarkValue}'  Actual:'{ResultsRow}'", cellValue.Value, benchmarkCellValue.Value);
+                                        logger.LogInformation("Data Different.  Expected: '{BenchmarkValue}'  Actual:'{ResultsRow}'", benchmarkCellValue.Value, cellValue.Value);
                                     }
                                     statusCode = StatusCode.DataDifferent;
-                                    benchmarkCellValue.Benchmark.HasValueVariance = true;
-                                    benchmarkCellValue.Benchmark.Value = cellValue.Value;
+                                    cellValue.Benchmark.HasValueVariance = true;
+                                    cellValue.Benchmark.Value = benchmarkCellValue.Value;
                                 }
 
                                 // Arguments are passed as (result cell, benchmark cell), so the
                                 // hierarchy marker lands on the result cell.
-                                StatusCode temp = CompareHierarchyData(benchmarkCellValue, cellValue);
+                                StatusCode temp = CompareHierarchyData(cellValue, benchmarkCellValue);
                                 if (temp != StatusCode.RunOK)
                                 {
                                     statusCode = temp;
@@ -207,14 +205,14 @@ namespace QuasaRia.Core.Playlists.Results
                                 // When the benchmark cell has no formats, the null-conditional
                                 // yields null rather than false, and no formatting difference is
                                 // flagged.
-                                if (cellValue.CellFormats?.CombinedFormatStyle?.Equals(
-                                        benchmarkCellValue.CellFormats?.CombinedFormatStyle) == false)
+                                if (benchmarkCellValue.CellFormats?.CombinedFormatStyle?.Equals(
+                                        cellValue.CellFormats?.CombinedFormatStyle) == false)
                                 {
-                                    benchmarkCellValue.Benchmark.FormattingDifferent = true;
+                                    cellValue.Benchmark.FormattingDifferent = true;
                                     statusCode = StatusCode.FormattingDifferent;
                                 }
                             }
-                            else if (benchmarkCellValue != null && cellValue == null)
+                            else if (cellValue != null && benchmarkCellValue == null)
                             {
                                 if (logDataDifferentErrors)
                                 {
@@ -222,9 +220,9 @@ namespace QuasaRia.Core.Playlists.Results
 
                                 }
                                 statusCode = StatusCode.DataDifferent;
-                                benchmarkCellValue.Benchmark.ColumnAdded = true;
+                                cellValue.Benchmark.ColumnAdded = true;
                             }
-                            else if (benchmarkCellValue == null && cellValue != null)
+                            else if (cellValue == null && benchmarkCellValue != null)
                             {
                                 if (logDataDifferentErrors)
                                 {
