@@ -55,7 +55,7 @@ namespace QuasaRia.Core.RepositoryObjects.Folders {
             var list = new List<FolderType>();
             // Zero stands for the root and is always first, so a map with two relationships yields
             // three entries: root and both children.
-            list.Add(0); // add root
+            list.Add(FolderType.Root); // add root
 
             // Only children are listed; each parent is expected to appear as another
             // relationship's child or be the root.
