@@ -67,10 +67,10 @@ namespace QuasaRia.Core.Playlists.Playlists
 			// Guid.Empty is refused; an id not in the list simply returns false.
 			Contract.RequiresNotEmpty(itemId, "itemId cannot be empty.");
 			var result = false;
-			var newPli = playListItems.FirstOrDefault(pli => pli.ItemId == itemId);
-			if (newPli != null)
+			var itemToRemove = playListItems.FirstOrDefault(pli => pli.ItemId == itemId);
+			if (itemToRemove != null)
 			{
-				result = playListItems.Remove(newPli);
+				result = playListItems.Remove(itemToRemove);
 			}
 			return result;
 		}
