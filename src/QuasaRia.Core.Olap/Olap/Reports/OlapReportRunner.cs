@@ -75,9 +75,7 @@ namespace QuasaRia.Core.Olap.Reports
             await notifyProgress.UpdateReportProgressAsync("Report In Progress...");
             
             // Uses the report's own provider collection, not the one held by this runner.
-            var queryResult = await this.GetReportDataInternal(reportSpec, notifyProgress, cancellationToken, report.DataProviderCollection);
-            // The method already returns OlapQueryResult, so this cast never yields null.
-            var olapQueryResult = queryResult as OlapQueryResult;
+            var olapQueryResult = await this.GetReportDataInternal(reportSpec, notifyProgress, cancellationToken, report.DataProviderCollection);
             
             await notifyProgress.UpdateReportProgressAsync(string.Format("Returned {0} rows, calculating layout...", 
                 olapQueryResult.SizeOfResult));

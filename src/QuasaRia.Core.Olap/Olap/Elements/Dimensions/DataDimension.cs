@@ -166,7 +166,7 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions
                 member.CodeValue = codeValue;
             }
 
-            return (T)member;
+            return member;
         }
 
         public override Member CreateNonDatabaseMember(Variant codeValue, Variant captionValue)

@@ -250,8 +250,8 @@ namespace QuasaRia.Core.Olap.Elements.Hierarchies
 
             string cubeName = olapArgs.Report.CubeUniqueName;
             string dimName = this.Dimension.UniqueName;
-            this.Dimension = (Dimension)olapArgs.GetDimension(this.Dimension);
-            if ((Dimension)null == this.Dimension) {
+            this.Dimension = olapArgs.GetDimension(this.Dimension);
+            if (null == this.Dimension) {
                 args.AddValidationMessage("Cannot find dimension " + dimName + " in cube " + cubeName + ".  The hierarchy " + this.UniqueName + " will be removed.", Validation.ValidationLevel.Error);
                 returnValue = false;
             } else {

@@ -307,7 +307,7 @@ namespace QuasaRia.Core.Olap.Elements.Members
             // rebound.
             if (dimension != null && Dimension == dimension)
             {
-                Dimension = (Dimension) dimension;
+                Dimension = dimension;
             }
 
             return success;

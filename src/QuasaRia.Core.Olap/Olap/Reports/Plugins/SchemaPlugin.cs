@@ -101,7 +101,7 @@ namespace QuasaRia.Core.Olap.Reports.Plugins
 		{
 			Contract.RequiresNotNull(member, "member");
 			Contract.RequiresNotNull(member.Dimension, "Dimension");
-			Contract.RequiresNotNullOrEmpty((string) member.UniqueName, member.UniqueName);
+			Contract.RequiresNotNullOrEmpty(member.UniqueName, member.UniqueName);
 
 			// Duplicates are ignored so the dimension index never holds the same member twice.
 			if (hiddenMembers.Contains(member) == false)
@@ -132,7 +132,7 @@ namespace QuasaRia.Core.Olap.Reports.Plugins
 		{
 			Contract.RequiresNotNull(member, "member");
 			Contract.RequiresNotNull(member.Dimension, "Dimension");
-			Contract.RequiresNotNullOrEmpty((string) member.UniqueName, member.UniqueName);
+			Contract.RequiresNotNullOrEmpty(member.UniqueName, member.UniqueName);
 
 			hiddenMembers.Remove(member);
 			hiddenMembersInDimension.Remove(member.Dimension, member);

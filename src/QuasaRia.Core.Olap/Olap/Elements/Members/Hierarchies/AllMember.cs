@@ -140,7 +140,7 @@ namespace QuasaRia.Core.Olap.Elements.Members.Hierarchies
             // Measures with no entry of their own use Sum.
             Aggregation aggregation = Aggregation.Sum;
             if (measureAggregations.ContainsKey(measureMember))
-                aggregation = (Aggregation)measureAggregations[measureMember];
+                aggregation = measureAggregations[measureMember];
 
             return aggregation;
         }

@@ -201,7 +201,7 @@ namespace QuasaRia.Core.Olap.Reports.Formatting.Conditionals
             var value = 0.0m;
             if (cell.Value.HasValue)
             {
-                value = (decimal) cell.Value.GetValueAsDecimal();
+                value = cell.Value.GetValueAsDecimal();
             }
 
             var precision = 2;

@@ -185,7 +185,7 @@ namespace QuasaRia.Core.Olap.Reports.Results.Grouping.Builders
 			{
 				var cell = row[dimIndex];
 				// The first member of the cell's tuple at the dimension column identifies the row.
-				Member rowMemb = (Member)cell.Tuple.Cast<Member>().First();
+				Member rowMemb = cell.Tuple.Cast<Member>().First();
 				if (this.parentChildHierarchy.HasMember(rowMemb))
 				{
 					ParentChildNode thisNode = this.parentChildHierarchy.GetNode(rowMemb);
