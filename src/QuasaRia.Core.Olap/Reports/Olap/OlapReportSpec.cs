@@ -66,13 +66,12 @@ namespace QuasaRia.Core.Reports.Olap
         {
             get
             {
-                // Value columns whose ColumnVisible is false are removed from the cross-tab set,
-                // despite the variable name. Hidden value columns are therefore never counted in
-                // CrossTabColumnsCount.
-                var visibleMetricColumns = ColumnDefinitions.Where(c => c.ColumnType == ColumnType.Value && !c.ColumnVisible);
+                // Value columns whose ColumnVisible is false are removed from the cross-tab set.
+                // Hidden value columns are therefore never counted in CrossTabColumnsCount.
+                var hiddenValueColumns = ColumnDefinitions.Where(c => c.ColumnType == ColumnType.Value && !c.ColumnVisible);
                 // Union drops duplicates, so a definition held in both the down and across lists
                 // is counted once. The result is ordered by Ordinal, not by axis.
-                return DownColumnDefinitions.Union(AcrossColumnDefinitions).Except(visibleMetricColumns).OrderBy(c => c.Ordinal);
+                return DownColumnDefinitions.Union(AcrossColumnDefinitions).Except(hiddenValueColumns).OrderBy(c => c.Ordinal);
             }
         }
         public ISecurityInfo SecurityInfo { get; set; }

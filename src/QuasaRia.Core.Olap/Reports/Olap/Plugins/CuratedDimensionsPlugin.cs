@@ -394,8 +394,8 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
 
 			// Attribute dimensions are left to OutputAttributeDimSection; this section lists data
 			// and lookup dimensions only.
-			IEnumerable<Dimension> dataELROVEXDims = dims.Where(d => d is DataDimension || d is LookupDimension);
-			if (dataELROVEXDims.Any())
+			IEnumerable<Dimension> dataAndLookupDims = dims.Where(d => d is DataDimension || d is LookupDimension);
+			if (dataAndLookupDims.Any())
 			{
 				// In comment mode the element tags are omitted so the text can sit inside an XML
 				// comment.
@@ -405,7 +405,7 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
 				}
 				// Names are written as one comma-separated line, e.g. "\t\tA, B" for dimensions
 				// named A and B.
-				sbDims.AppendLine("\t\t" + String.Join(", ",dataELROVEXDims.Select(dd => dd.Name)));
+				sbDims.AppendLine("\t\t" + String.Join(", ",dataAndLookupDims.Select(dd => dd.Name)));
 				if (!asComment)
 				{
 					sbDims.AppendLine("\t</DimensionList>");

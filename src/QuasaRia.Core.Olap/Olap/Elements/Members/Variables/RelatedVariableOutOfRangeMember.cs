@@ -41,7 +41,7 @@ namespace QuasaRia.Core.Olap.Elements.Members.Variables
         /// <summary>
         /// Matches the placeholder name case-insensitively; name must be non-empty.
         /// </summary>
-        public static bool IsAsOfDateMember(string name)
+        public static bool IsRelatedVariableOutOfRangeMember(string name)
         {
             Contract.RequiresNotNullOrEmpty(name, nameof(name));
             return string.Equals(name, MemberName, StringComparison.OrdinalIgnoreCase);

@@ -64,11 +64,10 @@ namespace QuasaRia.Core.Olap.Elements.Members.Data.Values
         /// </summary>
         /// <param name="name">The name to check.</param>
         /// <returns>True if the <paramref name="name"/> is a whitespace member.</returns>
-        public static bool IsNullMember(string name)
+        public static bool IsWhitespaceMember(string name)
         {
             Contract.RequiresNotNullOrEmpty(name, "name");
 
-            // Despite the method name, this checks for the whitespace name, ignoring case.
             return string.Equals(name, MemberName, StringComparison.OrdinalIgnoreCase);
         }
 
