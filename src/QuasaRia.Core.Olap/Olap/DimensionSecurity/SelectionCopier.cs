@@ -56,16 +56,14 @@ namespace QuasaRia.Core.Olap.DimensionSecurity
             var serializer = new GenericJsonSerializer<SingleDimensionSelection>();
             var serialized = serializer.Serialize(singleDimensionSelection);
             // Deserialization messages are thrown away and the copy is returned as it is.
-            var copy = serializer.Deserialize(serialized, out var messages);
-            return copy;
+            return serializer.Deserialize(serialized, out var messages);
         }
 
         private static CompoundSelection CopyCompoundSelection(JsonSerializerSettings jsonSettings, CompoundSelection compoundSelection)
         {
             var serializer = new GenericJsonSerializer<CompoundSelection>();
             var serialized = serializer.Serialize(compoundSelection);
-            var copy = serializer.Deserialize(serialized, out var messages);
-            return copy;
+            return serializer.Deserialize(serialized, out var messages);
         }
 
         /// <summary>

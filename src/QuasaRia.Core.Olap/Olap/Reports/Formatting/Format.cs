@@ -26,8 +26,7 @@ namespace QuasaRia.Core.Olap.Reports.Formatting
         {
             // This is a shallow copy, so reference members stay shared with the original.
             // Subclasses that own mutable members need to override this.
-            Format f = (Format)MemberwiseClone();
-            return f;
+            return (Format)MemberwiseClone();
         }
 
         /// <summary>

@@ -409,8 +409,7 @@ namespace QuasaRia.Core.Olap.Reports.Plugins
 
         private bool Remove(LibrarySubscription subscription)
         {
-            bool result = subscriptions.Remove(subscription);
-            return result;
+            return subscriptions.Remove(subscription);
         }
 
         private void LoadChangedLibraryObjects(ResetNonPersistablesEventArgs args)

@@ -99,9 +99,7 @@ namespace QuasaRia.Core.Olap.Selections.Variables
         public override bool ResetNonPersistables(ResetNonPersistablesEventArgs args)
         {
             // Short-circuits: the dimension is not reset when the base reset fails.
-            bool success = base.ResetNonPersistables(args) && dimension.ResetNonPersistables(args);
-            
-            return success;
+            return base.ResetNonPersistables(args) && dimension.ResetNonPersistables(args);
         }
 
         /// <summary>

@@ -264,8 +264,7 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
         {
             //parse
             var parser = new ColumnHeadingEvaluator(report, tuple);
-            var result = parser.ProcessExpression(expression);
-            return result;
+            return parser.ProcessExpression(expression);
         }
 
         public static string CreateCodeAndCaption(OlapTuple tuple)

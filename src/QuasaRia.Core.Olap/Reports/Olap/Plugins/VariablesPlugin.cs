@@ -725,8 +725,7 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
             // offsets is not narrowed by that dimension's own selection.
             IEnumerable<ISelection> selections = this.OlapReport.Selections.SelectionsInOrder().Where(s => !s.ContainsDimension(dimension));
             GetMembersArgs args = new GetMembersArgs(this.OlapReport.CubeUniqueName, dimension, selections);
-            IEnumerable<Member> result = this.OlapReport.Schema.GetMembers(args);
-            return result;
+            return this.OlapReport.Schema.GetMembers(args);
         }
 
         private void UpgradeVariableSelections()

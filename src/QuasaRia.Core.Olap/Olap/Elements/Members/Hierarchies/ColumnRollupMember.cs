@@ -53,8 +53,7 @@ namespace QuasaRia.Core.Olap.Elements.Members.Hierarchies
 
         public override object Clone()
         {
-            ColumnRollupMember clone = (ColumnRollupMember)base.Clone();
-            return clone;
+            return (ColumnRollupMember)base.Clone();
         }
 
         #endregion
