@@ -263,11 +263,11 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
 
                 // Drops every dimension-to-active mapping whose hierarchy did not survive the
                 // reset, so ActiveHierarchy never points at a removed name.
-                foreach (var hierarchApiMemberUniqueName in activeHierarchyByDimension.ToList())
+                foreach (var activeHierarchyEntry in activeHierarchyByDimension.ToList())
                 {
-                    if (!hierarchies.TryGetValue(hierarchApiMemberUniqueName.Value, out _))
+                    if (!hierarchies.TryGetValue(activeHierarchyEntry.Value, out _))
                     {
-                        activeHierarchyByDimension.Remove(hierarchApiMemberUniqueName.Key);
+                        activeHierarchyByDimension.Remove(activeHierarchyEntry.Key);
                     }
                 }
             }
