@@ -186,10 +186,8 @@ namespace QuasaRia.Core.Olap.DataProviders
                 Name = "Unused"
             };
 
-            var dataProvider = this.CreateDataProvider(connection, erpDataSource,
+            return this.CreateDataProvider(connection, erpDataSource,
                 new CatalogXmlNavigator(catalogText), catalogNavigator);
-
-            return dataProvider;
         }
 
         /// <summary>

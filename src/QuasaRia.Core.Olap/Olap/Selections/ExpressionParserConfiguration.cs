@@ -15,7 +15,7 @@ namespace QuasaRia.Core.Olap.Selections
         /// </summary>
         public static ExpressionParserConfiguration CreateFromReport(OlapReport report, bool addMissingMembers = false, bool retrieveMembersFromDatabase = true, bool allowEmptyExpression = true)
         {
-            var result = new ExpressionParserConfiguration
+            return new ExpressionParserConfiguration
             {
                 ReportCubeUniqueName = report.CubeUniqueName,
                 SchemaProvider = report.Schema,
@@ -25,7 +25,6 @@ namespace QuasaRia.Core.Olap.Selections
                 RetrieveMembersFromDatabase = retrieveMembersFromDatabase,
                 AllowEmptyExpression = allowEmptyExpression
             };
-            return result;
         }
 
         /// <summary>

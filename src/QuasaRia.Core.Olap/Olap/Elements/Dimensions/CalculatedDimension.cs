@@ -116,15 +116,13 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions
                 convertedCodeValue = codeValue.GetValueAsString();
             }
 
-            var member = new CalculatedDimensionMember
+            return new CalculatedDimensionMember
             {
                 CodeValue = new Variant((dynamic) convertedCodeValue),
                 Dimension = this,
                 UniqueName = CreateChildUniqueName(uniqueName),
                 IsDatabaseMember = false
             };
-
-            return member;
         }
 
         public bool HasChanges(IQuasaRiaCreatedDimension other)

@@ -188,14 +188,13 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions
                     Dimension = this
                 };
 
-                var member = new DimensionMember
+                return new DimensionMember
                 {
                     Dimension = this,
                     CodeMember = attrMem,
                     CaptionMember = attrMem,
                     IsDatabaseMember = false
                 };
-                return member;
             }
         }
 

@@ -53,14 +53,12 @@ namespace QuasaRia.Core.Olap.Elements.Members
 
         public static WildCardMember CreateWildCardMember(this Dimension dimension, Variant codeValue)
         {
-            var member = new WildCardMember()
+            return new WildCardMember()
                          {
                              Dimension = dimension,
                              CodeValue = codeValue,
                              UniqueName = dimension.CreateChildUniqueName(codeValue.GetValueAsString())
                          };
-
-            return member;
         }
 
         public static LabelMember CreateLabelMember(this Dimension dimension, string caption)
@@ -69,15 +67,13 @@ namespace QuasaRia.Core.Olap.Elements.Members
             // can share an id.
             var id = "_fc_wlX" + Environment.TickCount;
 
-            var member = new LabelMember()
+            return new LabelMember()
                          {
                              Dimension = dimension,
                              UniqueName = dimension.CreateChildUniqueName(id),
                              CodeValue = new Variant(id),
                              Caption = caption
                          };
-
-            return member;
         }
         
         /// <summary>

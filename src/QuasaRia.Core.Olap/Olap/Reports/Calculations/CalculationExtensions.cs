@@ -391,12 +391,10 @@ namespace QuasaRia.Core.Olap.Reports.Calculations
             // Lookup order is calculated dimensions, then calculation dependencies, then constant
             // variables, then grid and selection dimensions; the first match wins. Variables
             // compare case-sensitively, the others ignore case.
-            var result = ((reportSpec.CalculatedDimensionOrder as IEnumerable<CalculatedDimension>).FirstNonDefaultResult(calcDim => calcDim.DimensionDependencies.FirstOrDefault(depDim => depDim.UniqueName.Equals(uniqueName, StringComparison.OrdinalIgnoreCase)))) ??
+            return ((reportSpec.CalculatedDimensionOrder as IEnumerable<CalculatedDimension>).FirstNonDefaultResult(calcDim => calcDim.DimensionDependencies.FirstOrDefault(depDim => depDim.UniqueName.Equals(uniqueName, StringComparison.OrdinalIgnoreCase)))) ??
                 ((reportSpec.CalculationOrder as IEnumerable<CalculatedMember>).FirstNonDefaultResult(c => c.DependentOn.FirstNonDefaultResult(t => FindMemberInTupleByExpression(t, uniqueName)))) ??
                 (OlapElement)reportSpec.Variables.SelectMany(d => d.Members).OfType<ConstantVariableMember>().FirstOrDefault(m => m.UniqueName == uniqueName) ??
                 reportSpec.DimensionsInGrid.Union(reportSpec.Selections.SelectMany(s => s.Dimensions)).FirstOrDefault(d => d.UniqueName.Equals(uniqueName, StringComparison.OrdinalIgnoreCase));
-
-            return result;
         }
 
         public static OlapElement FindOlapElement(this ISchemaProvider schemaProvider, string cubeUniqueName, string uniqueName)

@@ -203,7 +203,7 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions.Lookups
         /// <returns></returns>
         public override Members.Member CreateNonDatabaseMember(Variant codeValue, Variant captionValue)
         {
-            DimensionMember member = new DimensionMember()
+            return new DimensionMember()
             {
                 UniqueName = CreateChildUniqueName(codeValue.GetValueAsString()),
                 Dimension = this,
@@ -211,8 +211,6 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions.Lookups
                 CodeMember = CodeAttributeDimension.CreateMember(codeValue),
                 CaptionMember = CaptionAttributeDimension.CreateMember(captionValue)
             };
-
-            return member;
         }
 
         /// <summary>
