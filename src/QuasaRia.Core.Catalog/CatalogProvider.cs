@@ -876,8 +876,8 @@ namespace QuasaRia.Core.Catalog
 				foreach (var catalogCalculatedColumn in calculatedColumns.Where(cc => !cc.AllowPlanningSubmission || !columnsInTable.Any(c => c.ColumnName == cc.Name)))
 				{
 					var calculatedColumn = new CoreCalculatedColumn(databaseTable, catalogCalculatedColumn.Name, columnsInTable, false);
-					((Column)calculatedColumn).DataSourceDataType = catalogCalculatedColumn.DataType.ToDotNetType();
-					((Column)calculatedColumn).VariantType = catalogCalculatedColumn.DataType;
+					calculatedColumn.DataSourceDataType = catalogCalculatedColumn.DataType.ToDotNetType();
+					calculatedColumn.VariantType = catalogCalculatedColumn.DataType;
 					calculatedColumn.AllowPlanningSubmission = catalogCalculatedColumn.AllowPlanningSubmission;
 					foreach (var expression in catalogCalculatedColumn.Expressions)
 					{

@@ -334,8 +334,8 @@ namespace QuasaRia.Core.Engine
                 else
                 {
                     // For a data dimension, only its code and caption attributes are reported.
-                    attributeDimensions.Add((AttributeDimension)dataDimension.CodeAttributeDimension);
-                    attributeDimensions.Add((AttributeDimension)dataDimension.CaptionAttributeDimension);
+                    attributeDimensions.Add(dataDimension.CodeAttributeDimension);
+                    attributeDimensions.Add(dataDimension.CaptionAttributeDimension);
                 }
             }
 
@@ -546,7 +546,7 @@ namespace QuasaRia.Core.Engine
                             {
                                 // Lookups don't have DataSourceId's on them, so we just make up a LookupDimensionHelper instance and let it do the work.  It must do its own cache management.
                                 var lkhelper = dimension as LookupAttributeDimension;
-                                var lhlpName = lkhelper != null ? ((AttributeDimension)lkhelper).ParentDimension.UniqueName : dimension.UniqueName;
+                                var lhlpName = lkhelper != null ? lkhelper.ParentDimension.UniqueName : dimension.UniqueName;
                                 var lookup = GetDimension(args.CubeUniqueName, lhlpName);
                                 var helper = new QuasaRia.Core.Engine.Schema.Lookups.LookupDimensionHelper(lookup, selections);
                                 members = helper.GetFilteredMembers(lookup);

@@ -162,7 +162,7 @@ namespace QuasaRia.Core.Repository.Database
             param.DbType = DbType.String;
             // A null value must be passed as DBNull. A bare null parameter value is rejected or
             // not sent by ADO.NET providers.
-            param.Value = comments == null ? (object)DBNull.Value : comments;
+            param.Value = comments == null ? DBNull.Value : comments;
             cmd.Parameters.Add(param);
         }
 

@@ -271,7 +271,7 @@ Drilling to this report will then work.");
 
             if (totalRequiredQty != null)
             {
-                var qtyRequiredValueAttributeMember = hierarchy.QuantityRequiredDimension.CreateMember(new Variant((object)totalRequiredQty));
+                var qtyRequiredValueAttributeMember = hierarchy.QuantityRequiredDimension.CreateMember(new Variant(totalRequiredQty));
                 properties.Add(qtyRequiredValueAttributeMember);
             }
 

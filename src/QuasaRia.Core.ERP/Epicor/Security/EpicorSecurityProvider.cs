@@ -32,7 +32,7 @@ namespace QuasaRia.Core.ERP.Epicor.Security
 
         public EpicorSecurityProvider(IDataProvider dataProvider)
         {
-            Contract.RequiresNotNull((object)dataProvider, nameof(dataProvider));
+            Contract.RequiresNotNull(dataProvider, nameof(dataProvider));
             this.dataProvider = dataProvider;
             this.databaseDataProvider = dataProvider as DatabaseDataProvider;
         }
@@ -139,11 +139,11 @@ namespace QuasaRia.Core.ERP.Epicor.Security
             switch (this.dataProvider)
             {
                 case DatabaseDataProvider databaseDataProvider:
-                    QueryParameterCollection queryParameterCollection = new QueryParameterCollection(((DataProvider) databaseDataProvider).DataSource);
-                    return ((DataProvider) databaseDataProvider).ExecuteQuery(sql, queryParameterCollection, CancellationToken.None);
+                    QueryParameterCollection queryParameterCollection = new QueryParameterCollection(databaseDataProvider.DataSource);
+                    return databaseDataProvider.ExecuteQuery(sql, queryParameterCollection, CancellationToken.None);
                 case EpicorServiceLayerDataProvider _:
                     QueryParameterCollection collection = new QueryParameterCollection(this.dataProvider.DataSource);
-                    return ((EpicorServiceLayerDataProvider) this.dataProvider).ExecuteQuery(sql, collection, CancellationToken.None, (Entity) new Table(schemaName, tableName));
+                    return ((EpicorServiceLayerDataProvider) this.dataProvider).ExecuteQuery(sql, collection, CancellationToken.None, new Table(schemaName, tableName));
                 default:
                     throw new NotImplementedException("Unknown data provider: " + this.dataProvider.GetType().FullName);
             }

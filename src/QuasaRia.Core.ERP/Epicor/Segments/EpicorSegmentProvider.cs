@@ -35,7 +35,7 @@ namespace QuasaRia.Core.ERP.Epicor.Segments
 
     public EpicorSegmentProvider(IDataProvider dataProvider)
     {
-      Contract.RequiresNotNull((object) dataProvider, nameof (dataProvider));
+      Contract.RequiresNotNull(dataProvider, nameof (dataProvider));
       this.dataProvider = dataProvider;
       this.databaseDataProvider = this.dataProvider as DatabaseDataProvider;
     }
@@ -65,7 +65,7 @@ namespace QuasaRia.Core.ERP.Epicor.Segments
       }
       // Rows come back ordered by company, chart code and segment number, so callers see segments
       // in that order.
-      return (IEnumerable<Segment>) epicorSegmentList;
+      return epicorSegmentList;
     }
 
     /// <summary>
@@ -111,7 +111,7 @@ namespace QuasaRia.Core.ERP.Epicor.Segments
           TargetSegmentNumber = Convert.ToInt32(row["TargetSegmentNbr"])
         });
       }
-      return (IEnumerable<MappedSegment>) mappedSegmentList;
+      return mappedSegmentList;
     }
 
     /// <summary>
@@ -123,11 +123,11 @@ namespace QuasaRia.Core.ERP.Epicor.Segments
       switch (this.dataProvider)
       {
         case DatabaseDataProvider databaseDataProvider:
-          QueryParameterCollection queryParameterCollection = new QueryParameterCollection(((DataProvider) databaseDataProvider).DataSource);
-          return ((DataProvider) databaseDataProvider).ExecuteQuery(sql, queryParameterCollection, CancellationToken.None);
+          QueryParameterCollection queryParameterCollection = new QueryParameterCollection(databaseDataProvider.DataSource);
+          return databaseDataProvider.ExecuteQuery(sql, queryParameterCollection, CancellationToken.None);
         case EpicorServiceLayerDataProvider _:
           QueryParameterCollection collection = new QueryParameterCollection(this.dataProvider.DataSource);
-          return ((EpicorServiceLayerDataProvider) this.dataProvider).ExecuteQuery(sql, collection, CancellationToken.None, (Entity) new Table(this.Schema, tableName));
+          return ((EpicorServiceLayerDataProvider) this.dataProvider).ExecuteQuery(sql, collection, CancellationToken.None, new Table(this.Schema, tableName));
         default:
           throw new NotImplementedException("Unknown data provider: " + this.dataProvider.GetType().FullName);
       }

@@ -608,7 +608,7 @@ namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration
 
                     if (member == null)
                     {
-                        member = (SqlParameterVariableMember)sqlVariableMembers.FirstOrDefault();
+                        member = sqlVariableMembers.FirstOrDefault();
                         var logger = IocContainer.Instance.Get<ILogger<QueryGenerator>>();
                         logger.LogDebug("Cannot find default member for dimension {dimension}, using the first member instead. Member: '{member}'", variableDimension.UniqueName, member?.UniqueName.RemoveSquareBrackets());
                     }

@@ -451,7 +451,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                 foreach (Guid id in objDict.Keys) {
                     // One parameter per object id, for example id0, id1, id2, so the IN list has
                     // no values written into the SQL text.
-                    string paramName = ((DataSource)this.repository.DatabaseConnection).DataSourceProperties.FormatCommandParameterName(string.Format("id{0}", i));
+                    string paramName = this.repository.DatabaseConnection.DataSourceProperties.FormatCommandParameterName(string.Format("id{0}", i));
                     propIdsAsParams.Add(paramName);
                     CommandParameters.AddIdParameter(countCommand, id, paramName);
                     i++; //do it here because we're using i starting at zero

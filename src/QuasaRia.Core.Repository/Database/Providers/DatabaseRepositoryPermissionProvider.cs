@@ -330,7 +330,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
             {
                 // The parameter name goes through the data source's own formatter, because the
                 // prefix syntax differs between SQL Server and SQLite.
-                string key = ((DataSource)this.repository.DatabaseConnection).DataSourceProperties.FormatCommandParameterName($"id{parameterCounter}");
+                string key = this.repository.DatabaseConnection.DataSourceProperties.FormatCommandParameterName($"id{parameterCounter}");
                 // Keys come from the counter and are always unique, so duplicate ids still produce
                 // separate parameters.
                 parameters[key] = id;

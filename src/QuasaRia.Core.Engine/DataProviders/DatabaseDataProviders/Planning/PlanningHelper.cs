@@ -313,7 +313,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.Planning
             DataRow dataTableRow = dataTable.NewRow();
             for (int i = 1, cellsCount = columnHeaders.Count; i < cellsCount; i++)
             {
-                var ad = ((ColumnHeader) columnHeaders[i]).Tuple.OfType<AttributeDimension>().FirstOrDefault();
+                var ad = columnHeaders[i].Tuple.OfType<AttributeDimension>().FirstOrDefault();
 
                 if (ad == null)
                     continue;
@@ -355,7 +355,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.Planning
         {
             Contract.RequiresNotNull(reportSpec, "reportSpec");
 
-            var scenarioSelection = (SingleDimensionSelection)reportSpec.Selections.OfType<SingleDimensionSelection>().FirstOrDefault(s => s.Dimension is PlanningScenarioDimension);
+            var scenarioSelection = reportSpec.Selections.OfType<SingleDimensionSelection>().FirstOrDefault(s => s.Dimension is PlanningScenarioDimension);
             // No scenario selection, or an empty one, means all scenarios, so ERP data is
             // included; otherwise the ERP member must be selected, compared without related-member
             // variable matching.
@@ -370,7 +370,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.Planning
         {
             Contract.RequiresNotNull(reportSpec, "reportSpec");
 
-            var scenarioSelection = (SingleDimensionSelection) reportSpec.Selections.OfType<SingleDimensionSelection>().FirstOrDefault(s => s.Dimension is PlanningScenarioDimension);
+            var scenarioSelection = reportSpec.Selections.OfType<SingleDimensionSelection>().FirstOrDefault(s => s.Dimension is PlanningScenarioDimension);
             var unspecified = scenarioSelection == null || scenarioSelection.IsEmpty;
             // Planning is excluded only when the selection is non-empty, holds exactly one member,
             // that member is the ERP planning-scenario member, and the selection is not negated.

@@ -215,13 +215,13 @@ namespace QuasaRia.Core.Engine.DataProviders.Sql.QueryGeneration
                 {
                     // Compares against the date part only, so a value is matched for the whole of
                     // that day only if the column holds bare dates.
-                    resultConjunction.Where(querySyntaxFactory.Where.OnValue(attributeColumn, new Variant(((DateVariableMember) todayMembers.First()).Value.Date), WhereOperator.Equal));
+                    resultConjunction.Where(querySyntaxFactory.Where.OnValue(attributeColumn, new Variant(todayMembers.First().Value.Date), WhereOperator.Equal));
                 }
                 // The as-of date becomes "earlier than the next midnight". For example, an as-of
                 // date of 31 March gives "< 1 April 00:00", which includes every time on 31 March.
                 if (asOfDateMembers.Any())
                 {
-                    DateTime adjustedDate = ((DateVariableMember) asOfDateMembers.First()).Value.Date;
+                    DateTime adjustedDate = asOfDateMembers.First().Value.Date;
                     adjustedDate = adjustedDate.AddDays(1);
                     // Rebuilding the date from its year, month and day drops any time of day, and
                     // also any Kind information.

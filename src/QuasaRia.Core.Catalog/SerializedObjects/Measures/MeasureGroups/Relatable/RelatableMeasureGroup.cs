@@ -162,7 +162,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatab
         protected bool IsColumnVisible(CatalogProvider catalogProvider, Cube cube, DataSources.Entities.Entity schemaTable,
             Column column)
         {
-            var retVal = catalogProvider.IsExcludedColumn(schemaTable, (DataDimension)null, column) == false;
+            var retVal = catalogProvider.IsExcludedColumn(schemaTable, null, column) == false;
 
             if (retVal)
             {

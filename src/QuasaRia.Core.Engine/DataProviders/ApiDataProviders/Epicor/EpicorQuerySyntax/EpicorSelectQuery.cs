@@ -80,7 +80,7 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Epicor.EpicorQuery
 
                 // Define the BAQ and start a new sub-query in it
                 this.defaultCompany = this.epicorServiceLayerDataSource.DefaultCompany;
-                string username = ((ApiDataSource) epicorServiceLayerDataSource).Username;
+                string username = epicorServiceLayerDataSource.Username;
                 // The query name is derived from the field's value before line 88 reassigns it to
                 // the new sub-query's ID.
                 this.queryName = this.epicorServiceLayerDataSource.MakeBAQName("RQ" + subQueryGuid.ToString().Substring(1, 7));
@@ -165,7 +165,7 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Epicor.EpicorQuery
                 Table table = tableColumn.Table as Table;
                 if (table != null)
                 {
-                    EpicorColumn epicorColumn = (EpicorColumn)epicorServiceLayerDataSource.FindColumn(table.Name, tableColumn.ColumnName, false);
+                    EpicorColumn epicorColumn = epicorServiceLayerDataSource.FindColumn(table.Name, tableColumn.ColumnName, false);
                     if (epicorColumn == null)
                     {
                         var logger = IocContainer.Instance.Get<ILogger<EpicorSelectQuery>>();
@@ -194,7 +194,7 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Epicor.EpicorQuery
                 Table table = sc.Table as Table;
                 if (table != null)
                 {
-                    EpicorColumn epicorColumn = (EpicorColumn)epicorServiceLayerDataSource.FindColumn(table.Name, sc.ColumnName, false);
+                    EpicorColumn epicorColumn = epicorServiceLayerDataSource.FindColumn(table.Name, sc.ColumnName, false);
                     // A column the first loop logged as not found is looked up again and skipped.
                     if (epicorColumn != null && epicorColumn.IsUserDefined)
                     {
@@ -524,12 +524,12 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Epicor.EpicorQuery
                     // expression side.
                     if (onValue.Column.Table.Alias == parentTableAlias)
                     {
-                        IceTablesetsQueryRelationFieldDesignerRow relationRow = ((EpicorBAQ)baq).AddRelationField(subQueryGuid, relationGuid, onValue.Column.ColumnName, jraColumnDataType, jraCodeValue, jraColumnDataType, andOr, WhereOperatorToEpicorCompOp(onValue.Operator), "", "");
+                        IceTablesetsQueryRelationFieldDesignerRow relationRow = baq.AddRelationField(subQueryGuid, relationGuid, onValue.Column.ColumnName, jraColumnDataType, jraCodeValue, jraColumnDataType, andOr, WhereOperatorToEpicorCompOp(onValue.Operator), "", "");
                         relationRow.ChildFieldIsExpr = true;
                     }
                     else
                     {
-                        IceTablesetsQueryRelationFieldDesignerRow relationRow = ((EpicorBAQ)baq).AddRelationField(subQueryGuid, relationGuid, jraCodeValue, jraColumnDataType, onValue.Column.ColumnName, jraColumnDataType, andOr, WhereOperatorToEpicorCompOp(onValue.Operator), "", "");
+                        IceTablesetsQueryRelationFieldDesignerRow relationRow = baq.AddRelationField(subQueryGuid, relationGuid, jraCodeValue, jraColumnDataType, onValue.Column.ColumnName, jraColumnDataType, andOr, WhereOperatorToEpicorCompOp(onValue.Operator), "", "");
                         relationRow.ParentFieldIsExpr = true;
                     }
                 }
@@ -539,10 +539,10 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Epicor.EpicorQuery
                     string jraCodeColumnDataType = epicorServiceLayerDataSource.EpicorType(betweenColumns.Column);
                             
                     // Start
-                    ((EpicorBAQ)baq).AddRelationField(subQueryGuid, relationGuid, betweenColumns.Column.ColumnName, jraCodeColumnDataType, betweenColumns.StartColumn.ColumnName, jraCodeColumnDataType, andOr, ">=", "(", "");
+                    baq.AddRelationField(subQueryGuid, relationGuid, betweenColumns.Column.ColumnName, jraCodeColumnDataType, betweenColumns.StartColumn.ColumnName, jraCodeColumnDataType, andOr, ">=", "(", "");
 
                     // End
-                    ((EpicorBAQ)baq).AddRelationField(subQueryGuid, relationGuid, betweenColumns.Column.ColumnName, jraCodeColumnDataType, betweenColumns.EndColumn.ColumnName, jraCodeColumnDataType, "And", "<=", "", ")");
+                    baq.AddRelationField(subQueryGuid, relationGuid, betweenColumns.Column.ColumnName, jraCodeColumnDataType, betweenColumns.EndColumn.ColumnName, jraCodeColumnDataType, "And", "<=", "", ")");
                 }
                     break;
                 default:
@@ -894,7 +894,7 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Epicor.EpicorQuery
         private IceTablesetsQueryWhereItemDesignerRow OnColumnsToAPI(SqlOnColumns onColumns, List<IceTablesetsQueryWhereItemDesignerRow> baqConditionClauseList, int criteriaType)
         {
             string whereColumnDataType = this.epicorServiceLayerDataSource.EpicorType(onColumns.Left);
-            return ((EpicorBAQ) baq).AddWhereClauseCompareFieldToField(
+            return baq.AddWhereClauseCompareFieldToField(
                 baqConditionClauseList,
                 subQueryGuid,
                 onColumns.Left.Table.Alias,

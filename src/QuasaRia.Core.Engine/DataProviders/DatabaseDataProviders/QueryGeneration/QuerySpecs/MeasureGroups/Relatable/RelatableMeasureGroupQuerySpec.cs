@@ -196,7 +196,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
 				schema.CatalogProvider.AllDimensions(catalogCube).ToUniqueDictionary(c => c.Name,
 					StringComparer.InvariantCultureIgnoreCase);
 
-			QuerySpecHelper.LoadDimensionLinksRecursive(this as RelatableMeasureGroupQuerySpec, RelatableMeasureGroup,
+			QuerySpecHelper.LoadDimensionLinksRecursive(this, RelatableMeasureGroup,
 				joinedDimensions, RelatableMeasureGroup, calcDependencies, schema, reportSpec, catalogCube,
 				IsSchemaQuery, querySyntaxFactory, allCatalogDimensions);
 
