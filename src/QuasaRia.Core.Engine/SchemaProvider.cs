@@ -545,9 +545,9 @@ namespace QuasaRia.Core.Engine
                             if (dimension is LookupDimension || dimension is LookupAttributeDimension)
                             {
                                 // Lookups don't have DataSourceId's on them, so we just make up a LookupDimensionHelper instance and let it do the work.  It must do its own cache management.
-                                var lkhelper = dimension as LookupAttributeDimension;
-                                var lhlpName = lkhelper != null ? lkhelper.ParentDimension.UniqueName : dimension.UniqueName;
-                                var lookup = GetDimension(args.CubeUniqueName, lhlpName);
+                                var lookupAttributeDimension = dimension as LookupAttributeDimension;
+                                var lookupDimensionName = lookupAttributeDimension != null ? lookupAttributeDimension.ParentDimension.UniqueName : dimension.UniqueName;
+                                var lookup = GetDimension(args.CubeUniqueName, lookupDimensionName);
                                 var helper = new QuasaRia.Core.Engine.Schema.Lookups.LookupDimensionHelper(lookup, selections);
                                 members = helper.GetFilteredMembers(lookup);
                             }

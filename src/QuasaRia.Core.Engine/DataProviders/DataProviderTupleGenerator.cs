@@ -97,7 +97,7 @@ namespace QuasaRia.Core.Engine.DataProviders {
             ConsolidatingTupleCache consolidatingTupleCache = (ConsolidatingTupleCache)tupleCache;
             var requiredInjectedDimensions = new List<InjectedAttributeDimension>(tupleCache.StoredDimensions.OfType<InjectedAttributeDimension>());
             bool hasRequiredInjectedDimensions = requiredInjectedDimensions.Any();
-            int multivaulueTableIdx = 0;
+            int resultTableIdx = 0;
 
             // Must run before any row is processed, because ProcessCalculatedDimensionInRow reads
             // calcDimElapsed per calculated dimension and relies on every key already being
@@ -112,7 +112,7 @@ namespace QuasaRia.Core.Engine.DataProviders {
                 var selectedMeasures = aliases.Keys.OfType<MeasureMember>();
                 // Each generated query reads its own result table by position, so the order of
                 // queryGenerator.Queries must match the order of tables in the result data set.
-                var table = queryResult.Data.Tables[multivaulueTableIdx];
+                var table = queryResult.Data.Tables[resultTableIdx];
                 var downDimensionIndices = new Dictionary<Dimension, int>();
                 reportSpec.DownAxisDimensions.Select((d, idx) => new { Dimension = d, Index = idx }).ForEach(d => downDimensionIndices[d.Dimension] = d.Index);
                 foreach (DataRow row in table.Rows) {
@@ -123,7 +123,7 @@ namespace QuasaRia.Core.Engine.DataProviders {
                     }
                     result += ProcessRow(row, consolidatingTupleCache, requiredInjectedDimensions, hasRequiredInjectedDimensions, generatedQuery, aliases, selectedMeasures, downDimensionIndices);
                 }
-                multivaulueTableIdx++;
+                resultTableIdx++;
             }
             // Records one statistic per calculation processor, including ones never evaluated,
             // which report a zero elapsed time.

@@ -269,11 +269,11 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders
         {
             object resultCell;
 
-            if (cellValue is JValue jsonCellValue && jsonCellValue.Value is DateTimeOffset dateTimeValueTouchstone)
+            if (cellValue is JValue jsonCellValue && jsonCellValue.Value is DateTimeOffset dateTimeOffsetValue)
             {
                 // Keeps the calendar date in the value's own offset, without converting to UTC
                 // first.
-                resultCell = dateTimeValueTouchstone.Date;
+                resultCell = dateTimeOffsetValue.Date;
             }
             else if (DateTime.TryParse(cellValue.ToString(), out DateTime dt))
             {
@@ -292,11 +292,11 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders
         {
             object resultCell;
 
-            if (cellValue is JValue jsonCellValue && jsonCellValue.Value is DateTimeOffset dateTimeValueTouchstone)
+            if (cellValue is JValue jsonCellValue && jsonCellValue.Value is DateTimeOffset dateTimeOffsetValue)
             {
                 // Date-times are normalised to UTC, so values with different offsets can be
                 // compared.
-                resultCell = dateTimeValueTouchstone.UtcDateTime;
+                resultCell = dateTimeOffsetValue.UtcDateTime;
             }
             else if (DateTimeOffset.TryParse(cellValue.ToString(), out DateTimeOffset dt))
             {

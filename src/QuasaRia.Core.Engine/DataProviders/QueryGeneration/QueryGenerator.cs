@@ -229,7 +229,7 @@ namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration
                 {
                     var myQuerySpecs = CreateMeasureGroupQuerySpecs(queryGroup, requiredMeasures, measureDimension, querySyntaxFactory);
 
-                    var toplevelQAuerySpecs = new List<MeasureGroupQuerySpec>();
+                    var topLevelQuerySpecs = new List<MeasureGroupQuerySpec>();
 
                     foreach (var qs in myQuerySpecs)
                     {
@@ -238,11 +238,11 @@ namespace QuasaRia.Core.Engine.DataProviders.QueryGeneration
                         // themselves.
                         if (!(qs is RelatableMeasureGroupQuerySpec relatableQuerySpec) || (relatableQuerySpec.ParentQuerySpec == null))
                         {
-                            toplevelQAuerySpecs.Add(qs);
+                            topLevelQuerySpecs.Add(qs);
                         }
                     }
 
-                    foreach (var querySpec in toplevelQAuerySpecs)
+                    foreach (var querySpec in topLevelQuerySpecs)
                     {
                         querySpec.IsTopLevelQuerySpec = true;
                         querySpec.ExtractRequirementsFromSpec(catalogCube, calcDependencies, spec.BucketingDimensions);
