@@ -571,9 +571,7 @@ namespace QuasaRia.Core.Engine
                                         args.CancellationToken, 
                                         args.ExcludeInactiveMembers);
 
-                                    var databaseMemberCollection = new MemberCollection(dimension, databaseMembers);
-
-                                    return databaseMemberCollection;
+                                    return new MemberCollection(dimension, databaseMembers);
                                 };
 
                                 // The key covers the dimension, the non-empty selections, the
@@ -961,9 +959,7 @@ namespace QuasaRia.Core.Engine
                         CancellationToken.None,
                         false);
 
-                    var databaseMemberCollection = new MemberCollection(dimension, members);
-
-                    return databaseMemberCollection;
+                    return new MemberCollection(dimension, members);
                 };
 
                 // Empty selections and a false inactive flag give a key of just the dimension

@@ -83,9 +83,7 @@ namespace QuasaRia.Core.Gateway
             var response = await httpClient.PostAsync(ExecuteQueryUrl, content, cancellationToken);
             response.EnsureSuccessStatusCode();
 
-            var clientData = await response.Content.ReadAsStringAsync();
-
-            return clientData;
+            return await response.Content.ReadAsStringAsync();
         }
 
         public async Task<GatewayServiceHealthCheckModel> HealthCheck()

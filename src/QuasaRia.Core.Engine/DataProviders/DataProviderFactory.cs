@@ -141,9 +141,7 @@ namespace QuasaRia.Core.Engine.DataProviders
             }
 
             // Create the actual external data provider.
-            DatabaseDataProvider dataProvider = new DatabaseDataProvider(connectionMember, connectionName, actualDataSource, catalogProvider);
-
-            return dataProvider;
+            return new DatabaseDataProvider(connectionMember, connectionName, actualDataSource, catalogProvider);
         }
 
         IDataProvider CreatePlanningDataProvider(PlanningDatabaseConnection databaseDataSource, ConnectionMember connectionMember, string connectionName, ICatalogProvider catalogProvider)

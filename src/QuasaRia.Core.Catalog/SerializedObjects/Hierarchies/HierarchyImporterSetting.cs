@@ -26,9 +26,7 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Hierarchies
         public object Clone()
         {
             // A shallow copy is enough because every field is a string.
-            var result = (HierarchyImporterSetting)MemberwiseClone();
-
-            return result;
+            return MemberwiseClone();
         }
     }
 }

@@ -141,8 +141,7 @@ namespace QuasaRia.Core.ERP.Epicor.Hierarchies
 
             public override int GetHashCode()
             {
-                var hash = HashCodeGenerator.Generate(new[] { Company, PartNum, RevisionNum }, 1);
-                return hash;
+                return HashCodeGenerator.Generate(new[] { Company, PartNum, RevisionNum }, 1);
             }
         }
 

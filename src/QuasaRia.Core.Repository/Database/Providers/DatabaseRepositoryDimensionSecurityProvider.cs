@@ -56,11 +56,10 @@ namespace QuasaRia.Core.Repository.Database.Providers
                 "Administrator"
             };
 
-            var diSec = groups.
+            return groups.
                             Where(ug => !nonSecurableUserGroups.Contains(ug.Name)).
                             SelectMany(ug => ug.DimensionSecurity).
                             ToList<IDimensionSecurityItem>();
-            return diSec;
         }
 
         #endregion

@@ -116,9 +116,7 @@ namespace QuasaRia.Core.Repository.Database.Providers
             // Loads every setting of type T in the folder and matches the name case-insensitively.
             // The cache key, by contrast, is case-sensitive, so "Mail" and "mail" are cached
             // separately.
-            var result = repository.RepositoryObjects.GetAll<T>(systemSettingsFolderId, out validationMessages, null, null).FirstOrDefault(s => s.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
-
-            return result;
+            return repository.RepositoryObjects.GetAll<T>(systemSettingsFolderId, out validationMessages, null, null).FirstOrDefault(s => s.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
         }
 
         private string CacheKey<T>(string name) where T : SystemSetting

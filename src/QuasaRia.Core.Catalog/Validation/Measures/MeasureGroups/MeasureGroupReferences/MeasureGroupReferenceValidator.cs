@@ -30,8 +30,7 @@ namespace QuasaRia.Core.Catalog.Validation.Measures.MeasureGroups.MeasureGroupRe
 
         private XElement MeasureGroupByName(string measureGroupName, IEnumerable<XElement> measureGroupCollection)
         {
-            var measureGroup = measureGroupCollection.FirstOrDefault(mg => measureGroupName.Equals(mg.NameAttributeValue(), System.StringComparison.OrdinalIgnoreCase));
-            return measureGroup;
+            return measureGroupCollection.FirstOrDefault(mg => measureGroupName.Equals(mg.NameAttributeValue(), System.StringComparison.OrdinalIgnoreCase));
         }
     }
 }

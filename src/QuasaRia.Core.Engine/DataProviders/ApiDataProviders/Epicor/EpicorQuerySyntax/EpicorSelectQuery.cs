@@ -1181,14 +1181,13 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Epicor.EpicorQuery
             // Uses the first table registered on the main sub-query, which is the FROM table when
             // one was added.
             var table = baq.TableList.FirstOrDefault(t => t.SubQueryID == this.subQueryGuid);
-            var cmpColumn = new FilterDetails()
+            return new FilterDetails()
             {
                 TableID = table.TableID,
                 FieldName = "Company",
                 DataType = "nvarchar",
                 Value = ""
             };
-            return cmpColumn;
         }
 
         internal class FilterDetails

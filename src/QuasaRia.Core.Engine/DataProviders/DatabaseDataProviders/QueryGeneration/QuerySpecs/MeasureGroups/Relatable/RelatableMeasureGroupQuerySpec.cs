@@ -571,8 +571,7 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.QueryGenerati
 			var uniqueName = measuresDimension.UniqueName + "." + NameUtils.EnsureSquareBrackets(MeasureGroup.Name) +
 							 "." + NameUtils.EnsureSquareBrackets(columnName);
 
-			var member = measuresDimension.AttributeByUniqueName(uniqueName) as ColumnAttributeDimension;
-			return member;
+			return measuresDimension.AttributeByUniqueName(uniqueName) as ColumnAttributeDimension;
 		}
 
 		protected virtual void AddMultitableMeasureGroupJoinToMeasureGroupFilterQuery(SelectQuery query,
