@@ -3,6 +3,7 @@ using QuasaRia.Core.Catalog.SerializedObjects.Measures;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Columns;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDatabaseConnections;
+using QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Planning;
 using QuasaRia.Core.Data.Connections.DatabaseConnections;
 using QuasaRia.Core.Data.Parameters;
 using QuasaRia.Core.Engine.DataProviders.Planning;
@@ -50,12 +51,12 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.Planning
         {
             if (column.VariantType == VariantType.String)
             {
-                if (column.MaxLength == 0 || column.MaxLength > 200)
+                if (column.MaxLength == 0 || column.MaxLength > PlanningDatabaseSchema.MaximumStringColumnLength)
                 {
                     // The column is cloned before the length is changed, so the caller's column
                     // keeps its original MaxLength.
                     column = (Column) column.Clone();
-                    column.MaxLength = 200;
+                    column.MaxLength = PlanningDatabaseSchema.MaximumStringColumnLength;
                 }
             }
 

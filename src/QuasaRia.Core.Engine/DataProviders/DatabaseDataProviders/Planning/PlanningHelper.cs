@@ -331,8 +331,8 @@ namespace QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.Planning
                 // Values longer than 200 characters are cut to their first 200 before being
                 // written to the planning row; the cached attribute value in
                 // AttributeValueByCodeAndColumnName below keeps the member's full query value.
-                if(memberValue is string s && s.Length > 200)
-                    memberValue = s.Substring(0, 200);
+                if(memberValue is string s && s.Length > PlanningDatabaseSchema.MaximumStringColumnLength)
+                    memberValue = s.Substring(0, PlanningDatabaseSchema.MaximumStringColumnLength);
                 dataTableRow[ad.ColumnName] = memberValue;
                 attributeByColumnName[ad.ColumnName] = isNull? Variant.Null : member.QueryValue;
             }
