@@ -123,10 +123,10 @@ namespace QuasaRia.Core.Gateway.Integrations
         /// Decryption is delegated to GatewayDataSource so integrations use the same scheme it
         /// uses.
         /// </summary>
-        protected string DecryptPassword(string encryptedPassord)
+        protected string DecryptPassword(string encryptedPassword)
         {
             var dataSource = new QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway.GatewayDataSource();
-            return dataSource.DecryptPassword(encryptedPassord);
+            return dataSource.DecryptPassword(encryptedPassword);
         }
     }
 }

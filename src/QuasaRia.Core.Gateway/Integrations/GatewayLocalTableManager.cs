@@ -598,9 +598,9 @@ namespace QuasaRia.Core.Gateway.Integrations
             }
         }
 
-        private string DecryptPassword(string encryptedPassord)
+        private string DecryptPassword(string encryptedPassword)
         {
-            return new GatewayDataSource().DecryptPassword(encryptedPassord);
+            return new GatewayDataSource().DecryptPassword(encryptedPassword);
         }
     }
 }

@@ -412,7 +412,7 @@ Drilling to this report will then work.");
 
             if (importArgs.TopLevelRevisionOptions == BillOfMaterialsRevisionOptions.Specific)
             {
-                AddRevsionNumberToQuery(importArgs.RevisionNumber, queryParams, sqlBuilder);
+                AddRevisionNumberToQuery(importArgs.RevisionNumber, queryParams, sqlBuilder);
             }
 
             sqlBuilder.AppendLine();
@@ -566,7 +566,7 @@ Drilling to this report will then work.");
             }
         }
 
-        private static void AddRevsionNumberToQuery(string revisionNumber, QueryParameterCollection queryParams, StringBuilder sqlBuilder)
+        private static void AddRevisionNumberToQuery(string revisionNumber, QueryParameterCollection queryParams, StringBuilder sqlBuilder)
         {
             sqlBuilder.Append(" and r.RevisionNum = @revisionNumber");
             queryParams.AddParameter("@revisionNumber", new Variant(revisionNumber), typeof(string));

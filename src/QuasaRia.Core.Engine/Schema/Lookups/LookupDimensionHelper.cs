@@ -170,10 +170,10 @@ namespace QuasaRia.Core.Engine.Schema.Lookups
 			{
 				// Any dimension other than the lookup dimension is assumed to be one of its
 				// attributes; otherwise the cast throws.
-				var attributeDimesnion = (AttributeDimension)dimension;
+				var attributeDimension = (AttributeDimension)dimension;
 				foreach (Member member in lookupDimensionMembers)
 				{
-					Member attributeValueMember = GetAttributeMember(member, attributeDimesnion);
+					Member attributeValueMember = GetAttributeMember(member, attributeDimension);
 					if (attributeValueMember != null)
 					{
 						members.Add(attributeValueMember);

@@ -300,12 +300,12 @@ namespace QuasaRia.Core.Repository.Database.Maintenance
 			return wasCreated;
 		}
 
-		private void SetPermissionsForEveryoneGroupOnSpecialFolder(IEnumerable<FolderType> systemFoldersRequiringPermssions)
+		private void SetPermissionsForEveryoneGroupOnSpecialFolder(IEnumerable<FolderType> systemFoldersRequiringPermissions)
 		{
 			// Folders are handled in reverse order of the list; since
 			// SetPermissionsForEveryoneGroup skips any object that already has permissions, the
 			// first folder handled decides.
-			foreach (var folderType in systemFoldersRequiringPermssions.Reverse())
+			foreach (var folderType in systemFoldersRequiringPermissions.Reverse())
 			{
 				RepositoryFolder folder = repository.Folders.GetSpecialFolder(folderType);
 

@@ -180,7 +180,7 @@ namespace QuasaRia.Core.Repository.Database.Updaters
         {
             base.AddParameters(cmd);
             CreateParentFolderIdParameter(cmd);
-            CreateFolderTypeParamerter(cmd);
+            CreateFolderTypeParameter(cmd);
             CreateDescriptionParameter(cmd);
         }
 
@@ -197,7 +197,7 @@ namespace QuasaRia.Core.Repository.Database.Updaters
             }
         }
 
-        private void CreateFolderTypeParamerter(DbCommand cmd)
+        private void CreateFolderTypeParameter(DbCommand cmd)
         {
             if (folderType.HasValue)
             {

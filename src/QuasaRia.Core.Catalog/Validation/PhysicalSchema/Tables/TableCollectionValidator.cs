@@ -10,7 +10,7 @@ namespace QuasaRia.Core.Catalog.Validation.PhysicalSchema.Tables
     /// </summary>
     internal class TableCollectionValidator
     {
-        private const string NameAttibute = "name";
+        private const string NameAttribute = "name";
 
         public bool Validate(CatalogXmlValidator catalogValidator)
         {

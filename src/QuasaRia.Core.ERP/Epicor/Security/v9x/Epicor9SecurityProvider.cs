@@ -11,6 +11,6 @@ namespace QuasaRia.Core.ERP.Epicor.Security.v9x
         public override string UserTableSchema => "dbo";
         public override string SecurityGroupTableSchema => "dbo";
 
-        public Epicor9SecurityProvider(IDataProvider dataProivder) : base(dataProivder) {}
+        public Epicor9SecurityProvider(IDataProvider dataProvider) : base(dataProvider) {}
     }
 }

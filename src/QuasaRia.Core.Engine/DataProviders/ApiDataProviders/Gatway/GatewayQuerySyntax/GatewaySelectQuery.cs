@@ -430,19 +430,19 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
             return fromSlices;
         }
 
-        private void JoinCriteriaToAPI(string parentTableAlias, IWhereClause criteria, List<GatewayJoinField> joinFeilds)
+        private void JoinCriteriaToAPI(string parentTableAlias, IWhereClause criteria, List<GatewayJoinField> joinFields)
         {
-            GatewayJoinField joinFeild = null;
+            GatewayJoinField joinField = null;
             switch (criteria)
             {
                 case OnColumns clause:
                     // Reverse order for LookupJoinFields
                     if (clause.Left.Table.Alias == parentTableAlias)
                     {
-                        joinFeild = new GatewayJoinField();
-                        joinFeild.FactColumn = clause.Left.ColumnName;
-                        joinFeild.LookupColumn = clause.Right.ColumnName;
-                        joinFeild.DataType = clause.Left.DataSourceDataType.FullName;
+                        joinField = new GatewayJoinField();
+                        joinField.FactColumn = clause.Left.ColumnName;
+                        joinField.LookupColumn = clause.Right.ColumnName;
+                        joinField.DataType = clause.Left.DataSourceDataType.FullName;
                     }
                     
                     break;
@@ -452,18 +452,18 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
 
                 // For a range join only the start column is used as the lookup key.
                 case BetweenColumns clause:
-                    joinFeild = new GatewayJoinField();
-                    joinFeild.FactColumn = clause.Column.ColumnName;
-                    joinFeild.LookupColumn = clause.StartColumn.ColumnName;
-                    joinFeild.DataType = clause.Column.DataSourceDataType.FullName;
+                    joinField = new GatewayJoinField();
+                    joinField.FactColumn = clause.Column.ColumnName;
+                    joinField.LookupColumn = clause.StartColumn.ColumnName;
+                    joinField.DataType = clause.Column.DataSourceDataType.FullName;
                     break;
 
                 default:
                     throw new FeatureNotSupportedInDataSourceException($"Gateway API: Unsupported join criteria : {criteria}", gatewayDataSource.Name);
             }
 
-            if(joinFeild != null)
-                joinFeilds.Add(joinFeild);
+            if(joinField != null)
+                joinFields.Add(joinField);
         }
 
         private List<GatewaySqlTable> MultiDimensionalConditionalClauseListToAPI(List<IWhereClause> whereClauses, List<GatewayErpTable> erpQueryTables)
@@ -583,14 +583,14 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
                         var column = columns[i];
                         if (column != null)
                         {
-                            var columnClasue = filters[i];
+                            var columnClause = filters[i];
 
                             if (sb.Length > 0)
                             {
                                 sb.Append(" or ");
                             }
 
-                            sb.Append(ToDataSourceString(columnClasue, column));
+                            sb.Append(ToDataSourceString(columnClause, column));
 
                             lookupTable.ColumnTypes[column.ColumnName] = column.DataSourceDataType.FullName;
                         }

@@ -170,13 +170,13 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Pritenex.PritenexQ
                     result.Append("\t\"nwFilter\": ");
                     // All top-level filters are ANDed together; a single filter is written without
                     // the $and wrapper.
-                    var conjuction = new PritenexAnd();
+                    var conjunction = new PritenexAnd();
                     foreach (var whereClause in whereClauses)
                     {
-                        conjuction.Where(whereClause);
+                        conjunction.Where(whereClause);
                     }
 
-                    result.Append(conjuction.ToQuery(dataSource, parameterCollection));
+                    result.Append(conjunction.ToQuery(dataSource, parameterCollection));
                 }
 
 
