@@ -242,12 +242,12 @@ namespace QuasaRia.Core.Repository.Database
             /// Enums are stored as their integer value, so renumbering FolderType members would
             /// change the meaning of stored rows.
             /// </summary>
-            public void AddFolderTypeParamerter(DbCommand cmd, FolderType folderType)
+            public void AddFolderTypeParameter(DbCommand cmd, FolderType folderType)
             {
                 AddParameter(cmd, "type", (int)folderType, DbType.Int32);
             }
 
-            public void AddParentFolderTypeParamerter(DbCommand cmd, FolderType folderType)
+            public void AddParentFolderTypeParameter(DbCommand cmd, FolderType folderType)
             {
                 AddParameter(cmd, "parentType", (int)folderType, DbType.Int32);
             }

@@ -386,7 +386,7 @@ namespace QuasaRia.Core.Repository.Database.Maintenance
 				repository.CommandParameters.AddIdParameter(createRootCommand, Guid.NewGuid());
 				repository.CommandParameters.AddModifiedByParameter(createRootCommand, new SystemUser());
 				repository.CommandParameters.AddNameParameter(createRootCommand, FolderType.Root.Description());
-				repository.CommandParameters.Folders.AddFolderTypeParamerter(createRootCommand, FolderType.Root);
+				repository.CommandParameters.Folders.AddFolderTypeParameter(createRootCommand, FolderType.Root);
 				createRootCommand.CommandText = scriptProvider.RepositoryScript(repository.DatabaseProviderName, "Folders.CreateRootFolder.sql");
 				createRootCommand.ExecuteNonQuery();
 			}
@@ -414,8 +414,8 @@ namespace QuasaRia.Core.Repository.Database.Maintenance
 					createCommand.Connection = dbConnection;
 					repository.CommandParameters.AddNameParameter(createCommand, system.Child.Description());
 					repository.CommandParameters.AddModifiedByParameter(createCommand, new SystemUser());
-					repository.CommandParameters.Folders.AddFolderTypeParamerter(createCommand, system.Child);
-					repository.CommandParameters.Folders.AddParentFolderTypeParamerter(createCommand, system.Parent);
+					repository.CommandParameters.Folders.AddFolderTypeParameter(createCommand, system.Child);
+					repository.CommandParameters.Folders.AddParentFolderTypeParameter(createCommand, system.Parent);
 					repository.CommandParameters.AddIdParameter(createCommand, Guid.NewGuid());
 					createCommand.ExecuteNonQuery();
 				}

@@ -580,7 +580,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                     DbCommand cmd = this.repository.DbProviderFactory.CreateCommand();
                     cmd.Connection = connection;
                     cmd.CommandText = sql;
-                    CommandParameters.Folders.AddFolderTypeParamerter(cmd, folderType);
+                    CommandParameters.Folders.AddFolderTypeParameter(cmd, folderType);
                     using (DbDataReader reader = cmd.ExecuteReader()) {
                         //you can only have one active one of each spceial folder
                         if (reader.Read() && !reader.GetBoolean("Deleted")) {
