@@ -60,9 +60,7 @@ public class ReportBreadcrumbTrail : QuasaRiaServicesComponentBase
                 __builder.CloseElement();
                 __builder.OpenElement(11, "span");
                 __builder.AddAttribute(12, "class", "fw-bold");
-                // Report is cast to the concrete Report type to read Name, so any other
-                // implementation would throw here.
-                __builder.AddContent(13, ((QuasaRia.Core.Reports.Report)activeReport.Report).Name);
+                __builder.AddContent(13, activeReport.Report.Name);
                 __builder.CloseElement();
                 __builder.CloseElement();
             }
@@ -73,7 +71,7 @@ public class ReportBreadcrumbTrail : QuasaRiaServicesComponentBase
                 __builder.AddAttribute(16, "title", "Report name");
                 __builder.OpenElement(17, "span");
                 __builder.AddAttribute(18, "class", "fw-bold");
-                __builder.AddContent(19, ((QuasaRia.Core.Reports.Report)activeReport.Report).Name);
+                __builder.AddContent(19, activeReport.Report.Name);
                 __builder.CloseElement();
                 __builder.CloseElement();
             }

@@ -185,7 +185,7 @@ public class Report : QuasaRiaServicesComponentBase, IDisposable
         if (eventArgs.IsInitialBlankReportRun)
         {
             ViewModel.ReportLoaded = true;
-            ViewModel.ReportName = ((QuasaRia.Core.Reports.Report)activeReport.Report).Name;
+            ViewModel.ReportName = activeReport.Report.Name;
 
             if (dataGridViewModel.ValidationMessages.Any())
             {

@@ -174,7 +174,7 @@ namespace QuasaRia.WebReader.Components.Reports.ReportSelector.ViewModels
             reportItem.IsUserFavouriteReport = !reportItem.IsUserFavouriteReport;
 
             // override children
-            this.FavouritesFolderItemViewModel.Children = ((IEnumerable<ReportSelectorItemViewModel>)this.AllItems)
+            this.FavouritesFolderItemViewModel.Children = this.AllItems
                 .Where(x => x.ItemType == ReportSelectorItemType.Report && x.IsUserFavouriteReport).ToList();
 
             // request update to UI
@@ -259,7 +259,7 @@ namespace QuasaRia.WebReader.Components.Reports.ReportSelector.ViewModels
 
                 // Sorting by ItemType descending groups types by their enum value before ordering
                 // by SearchText within each group.
-                this.SearchResults = ((IEnumerable<ReportSelectorItemViewModel>)this.AllItems)
+                this.SearchResults = this.AllItems
                     .Where(function)
                     .OrderByDescending(x => x.ItemType)
                     .ThenBy(x => x.SearchText).ToList();
