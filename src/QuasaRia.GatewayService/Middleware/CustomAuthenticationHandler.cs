@@ -40,8 +40,7 @@ public class CustomAuthenticationHandler : IAuthenticationHandler
 
         var identity = new ClaimsIdentity(AuthScheme);
         var principal = new ClaimsPrincipal(identity);
-        var authenticationResult = AuthenticateResult.Success(new AuthenticationTicket(principal, AuthScheme));
-        return authenticationResult;
+        return AuthenticateResult.Success(new AuthenticationTicket(principal, AuthScheme));
     }
 
     public Task ChallengeAsync(AuthenticationProperties? properties)

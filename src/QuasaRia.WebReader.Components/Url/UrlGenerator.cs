@@ -30,8 +30,7 @@ namespace QuasaRia.WebReader.Components.Url
         public string BuildOpenReportUrl(Guid reportId)
         {
             // Open a report into the WebReader.
-            var openReport = QueryHelpers.AddQueryString("report", "reportId", reportId.ToString());
-            return openReport;
+            return QueryHelpers.AddQueryString("report", "reportId", reportId.ToString());
         }
 
         public string BuildOpenReportUrlForDrillThrough(Guid reportId, Guid drillThroughEventId)
@@ -109,8 +108,7 @@ namespace QuasaRia.WebReader.Components.Url
             var qb = new QueryBuilder();
             qb.Add("nwrefreshtoken", pritenexRefreshTokenProvider.RefreshToken.RawData);
             qb.Add("repositoryUrl", repositoryServerProvider.ServerUrl);
-            string url = $"login-pritenex-token{qb}";
-            return url;
+            return $"login-pritenex-token{qb}";
         }
 
         /// <summary>

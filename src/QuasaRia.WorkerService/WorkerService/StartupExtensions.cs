@@ -105,8 +105,7 @@ public static class StartupExtensions
                                   .AddProfile<Core.Engine.ClassMappings>()
                                   .AddProfile<SchedulerClassMappings>();
 
-            var mapper = mappingsBuilder.Build();
-            return mapper;
+            return mappingsBuilder.Build();
         });
     }
 }

@@ -254,8 +254,7 @@ public class DataGridViewModelFactory
     private ColumnFormat GetColumnFormat(ColumnHeader columnHeader)
     {
         var isColumnSelector = columnHeader.ColumnType == ColumnType.Value;
-        var columnFormat = ReportFormatting.ColumnFormat(columnHeader.Tuple, isColumnSelector);
-        return columnFormat;
+        return ReportFormatting.ColumnFormat(columnHeader.Tuple, isColumnSelector);
     }
 
     /// <summary>

@@ -45,8 +45,7 @@ namespace QuasaRia.WebReader.Components.MemberSelection.SingleMemberSelection
                 // the opposite of the checkbox.
                 var includeInactiveMembers = !this.IncludeInactiveMembers;
                 var includeCalculatedMembers = true;
-                var membersInDimension = MemberHelper.GetMembersFromDimensionForReport(report, dimension, includeInactiveMembers, includeCalculatedMembers, cancellationToken.CancellationToken, memberFilter);
-                return membersInDimension;
+                return MemberHelper.GetMembersFromDimensionForReport(report, dimension, includeInactiveMembers, includeCalculatedMembers, cancellationToken.CancellationToken, memberFilter);
             };
         }
 

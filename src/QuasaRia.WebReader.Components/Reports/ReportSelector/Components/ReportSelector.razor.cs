@@ -224,13 +224,12 @@ namespace QuasaRia.WebReader.Components.Reports.ReportSelector.Components
         {
             // The icon shows the layout you would switch to: card mode shows the list icon and
             // list mode shows the grid icon. Any other mode throws while rendering.
-            var result = viewModel.ItemDisplayMode switch
+            return viewModel.ItemDisplayMode switch
             {
                 ReportSelectorItemDisplayMode.CardView => "fa-solid fa-table-list",
                 ReportSelectorItemDisplayMode.ListView => "fa-solid fa-table-cells-large",
                 _ => throw new NotImplementedException(viewModel.ItemDisplayMode.ToString())
             };
-            return result;
         }
         #endregion
 
