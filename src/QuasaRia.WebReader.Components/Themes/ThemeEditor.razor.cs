@@ -50,7 +50,7 @@ public partial class ThemeEditor : QuasaRiaServicesComponentBase
         ThemeViewModel themeViewModel = new ThemeViewModel
         {
             Name = "Custom Theme",
-            Version = 4
+            Version = ThemeVersion.Current
         };
 
         foreach (ThemeCustomPropertyInfo themePropertyInfo in this.viewModel)

@@ -74,7 +74,7 @@ public class ThemeService
         ThemeViewModel customTheme = new ThemeViewModel
         {
             Name = "Custom Theme",
-            Version = 4,
+            Version = ThemeVersion.Current,
         };
 
         IEnumerable<ThemeCustomPropertyInfo> properties = ThemeCustomPropertyAttribute.BuildThemeCustomPropertyInfo(customTheme);

@@ -14,7 +14,7 @@ public class ThemeViewModel
 
     /// <summary>
     /// Checked by ThemeVersion.IsThemeInvalid when the theme is read back; every built-in and
-    /// generated theme here sets 4.
+    /// generated theme here sets ThemeVersion.Current.
     /// </summary>
     public int Version { get; set; }
     public string Name { get; set; }

@@ -8,7 +8,7 @@ public static class PritenexDefaultTheme
     public static ThemeViewModel Theme = new()
     {
         Name = "Pritenex Default",
-        Version = 4,
+        Version = ThemeVersion.Current,
         Logo = "/img/logo/logo-darkbg.svg",
         LogoNarrow = "/img/logo/submark.svg",
 

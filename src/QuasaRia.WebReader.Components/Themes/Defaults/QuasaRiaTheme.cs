@@ -15,7 +15,7 @@ public static class QuasaRiaTheme
     {
         Name = "QuasaRia Default",
         
-        Version = 4,
+        Version = ThemeVersion.Current,
 
         Logo = ApplicationInfo.Instance.SplashImageURL,
         LogoNarrow =  "/img/logo/submark.svg",

@@ -80,7 +80,7 @@ public class ThemeListenerService : IAsyncDisposable
         return new ThemeViewModel
         {
             Name = "Pritenex Dynamic Theme",
-            Version = 4,
+            Version = ThemeVersion.Current,
 
             BackgroundColour = nwTheme.NwExternalCard,
             OnBackgroundColour = nwTheme.NwExternalCardText,
