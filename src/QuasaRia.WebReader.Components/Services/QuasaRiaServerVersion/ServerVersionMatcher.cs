@@ -35,10 +35,10 @@ public class ServerVersionMatcher
             // throws here rather than returning false.
             var serverVersion = new Version(serverInfo.ServerVersion);
             var waypoint = new Version(3, 1);
-            var fullyVersioned = new QuasaRiaServerVersionComparer();
+            var versionComparer = new QuasaRiaServerVersionComparer();
             // A server at exactly 3.1 matches because the comparison is inclusive, and anything
             // later, such as 4.0, matches as well.
-            return fullyVersioned.Compare(serverVersion, waypoint) >= 0;
+            return versionComparer.Compare(serverVersion, waypoint) >= 0;
         });
     }
 
@@ -53,9 +53,9 @@ public class ServerVersionMatcher
             var serverVersion = new Version(serverInfo.ServerVersion);
             var lastWaypoint = new Version(3, 1);
             var nextWaypoint = new Version(3, 2);
-            var fullyVersioned = new QuasaRiaServerVersionComparer();
-            return fullyVersioned.Compare(serverVersion, lastWaypoint) >= 0 &&
-                   fullyVersioned.Compare(serverVersion, nextWaypoint) < 0;
+            var versionComparer = new QuasaRiaServerVersionComparer();
+            return versionComparer.Compare(serverVersion, lastWaypoint) >= 0 &&
+                   versionComparer.Compare(serverVersion, nextWaypoint) < 0;
         });
     }
 }
