@@ -477,7 +477,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
 							}
 							catch { }
 							ExcelAppDisableUpdatesHelper.EnableExcelAppUpdates(excelApp);
-							HackForFC2524(activeWindow);
+							RefreshExcelHandlesByZooming(activeWindow);
 						}
 					}
 
@@ -1427,7 +1427,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
 			}
 		}
 
-		void HackForFC2524(ComObjectWrapper<Microsoft.Office.Interop.Excel.Window> activeWindow)
+		void RefreshExcelHandlesByZooming(ComObjectWrapper<Microsoft.Office.Interop.Excel.Window> activeWindow)
 		{
 			//Really bizarre, but appears necessary to get excel to update its handles.  After everything is complete,
 			//	zooming in/out (Ctrl + (Thumb mouse button forward/back OR numkeypad *+-)) acts to clear some out.
