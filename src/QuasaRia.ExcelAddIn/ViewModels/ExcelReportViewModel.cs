@@ -1432,7 +1432,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
 			//Really bizarre, but appears necessary to get excel to update its handles.  After everything is complete,
 			//	zooming in/out (Ctrl + (Thumb mouse button forward/back OR numkeypad *+-)) acts to clear some out.
 			//	Note: Zoom has to change markedly. I tried 110% to 100%, it not enough to do anything.
-			var hierarchiesPlugin = ((OlapReport)Report)?.PluginManager.GetIfExists<HierarchiesPlugin>();
+			var hierarchiesPlugin = Report?.PluginManager.GetIfExists<HierarchiesPlugin>();
 			var activeHierarchy = hierarchiesPlugin?.ActiveHierarchy();
 
 			if (activeHierarchy?.ExpandCollapseEnabled != true)

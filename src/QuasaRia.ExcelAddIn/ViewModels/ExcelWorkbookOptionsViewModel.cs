@@ -184,7 +184,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
 
                 if (needToSetPassword)
                 {
-                    var p = (string)changePasswordView.ViewModel.NewPassword?.ConvertToUnsecureString();
+                    var p = changePasswordView.ViewModel.NewPassword?.ConvertToUnsecureString();
                     // An empty new password is stored as null, which clears protection and means
                     // the next change does not ask for an old password.
                     PlanningProtectionPassword = String.IsNullOrEmpty(p) ? null : p;
@@ -199,7 +199,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
                     {
                         var validationResults = changePasswordView.ViewModel.Validate().ToList();
 
-                        var oldPassword = (string)changePasswordView.ViewModel.OldPassword?.ConvertToUnsecureString();
+                        var oldPassword = changePasswordView.ViewModel.OldPassword?.ConvertToUnsecureString();
 
                         // Compared against the stored password only when one was set; an empty
                         // old-password box gives null, so it never matches a non-empty stored

@@ -196,7 +196,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
                             // example, 1.2345 becomes 1.235 and -1.2345 becomes -1.235. The cast
                             // to decimal throws OverflowException for doubles outside the decimal
                             // range.
-                            p.NewValue = (decimal)Math.Round((decimal)excelValueNumeric, 3, MidpointRounding.AwayFromZero);
+                            p.NewValue = Math.Round((decimal)excelValueNumeric, 3, MidpointRounding.AwayFromZero);
 
                             // An unchanged value is left out of the list. NewValue has still been
                             // set on the planning cell.

@@ -121,9 +121,9 @@ namespace QuasaRia.Excel.AddIn.ViewModels
         {
             get
             {
-                // EffectiveMember may not be a Member, for example when no value is resolved. In
-                // that case there is no code value to show, and null is returned.
-                var member = ExcelVariableDimension.VariableMember.EffectiveMember as Member;
+                // EffectiveMember is null when no value is resolved. In that case there is no
+                // code value to show, and null is returned.
+                var member = ExcelVariableDimension.VariableMember.EffectiveMember;
 
                 if (member == null)
                 {
@@ -141,7 +141,7 @@ namespace QuasaRia.Excel.AddIn.ViewModels
         {
             get
             {
-                var member = LibraryVariableDimension.VariableMember.EffectiveMember as Member;
+                var member = LibraryVariableDimension.VariableMember.EffectiveMember;
 
                 if (member == null)
                 {
