@@ -1602,7 +1602,7 @@ public bool CanRemoveCaption()
 
                     UIFactory uiFactory = IocContainer.Instance.Get<UIFactory>();
                     var successful = uiFactory.ShowModalView(
-                        (UserControl)columnHeadingView,
+                        columnHeadingView,
                         "Set Column Caption",
                         columnHeadingView.ViewModel.Validate,
                         null,
@@ -1678,7 +1678,7 @@ public void EditDimensionOrMemberCaptions()
             while (!saved)
             {
                 var successful = uiFactory.ShowModalView(
-                    (UserControl)elementCaptionsView,
+                    elementCaptionsView,
                     "Edit Dimension/Member Captions",
                     elementCaptionsView.ViewModel.Validate,
                     null,
@@ -1851,7 +1851,7 @@ public void EditDrillThroughs()
                     {
                         var uiFactory = IocContainer.Instance.Get<UIFactory>();
                         var result = uiFactory.ShowModalView(
-                            (UserControl)view,
+                            view,
                             "Edit Drill Throughs",
                             view.ViewModel.Validate,
                             null,
@@ -2057,7 +2057,7 @@ public void ShowRowsAndColumnsDialog()
 
                 var uiFactory = IocContainer.Instance.Get<UIFactory>();
                 if (uiFactory.ShowModalView(
-                    (UserControl)view,
+                    view,
                     "Rows and Columns",
                     viewModel.Validate,
                     null,
@@ -2107,7 +2107,7 @@ public void EditRowTotals()
                 rowTotalsView.ViewModel.SetReport(Report);
                 var uiFactory = IocContainer.Instance.Get<UIFactory>();
                 var result = uiFactory.ShowModalView(
-                    (UserControl)rowTotalsView,
+                    rowTotalsView,
                     "Row Subtotals & Grand Total",
                     rowTotalsView.ViewModel.ValidateRowSubtotals,
                     null,
@@ -2131,7 +2131,7 @@ public void EditRowTotals()
                 columnTotalsView.ViewModel.SetReport(Report);
                 var uiFactory = IocContainer.Instance.Get<UIFactory>();
                 var result = uiFactory.ShowModalView(
-                    (UserControl)columnTotalsView,
+                    columnTotalsView,
                     "Column Subtotals & Grand Total",
                     columnTotalsView.ViewModel.ValidateColumnSubtotals,
                     null,
@@ -2182,7 +2182,7 @@ public void EditRowTotals()
 
                 var result =
                     uiFactory.ShowModalView(
-                        (UserControl)view,
+                        view,
                         "Hierarchies",
                         null,
                         closingButtonClick,
@@ -2224,7 +2224,7 @@ public void EditRowTotals()
                     var editView = new EditReportTitleView(Report);
                     var uiFactory = IocContainer.Instance.Get<UIFactory>();
                     var result = uiFactory.ShowModalView(
-                        (UserControl)editView,
+                        editView,
                         "Report Title",
                         editView.ViewModel.Validate,
                         null,
@@ -2253,7 +2253,7 @@ public void ShowManageSelectionsDialog()
                 view.SetReport(Report);
                 var ioc = IocContainer.Instance;
                 var uiFactory = ioc.Get<UIFactory>();
-                if (uiFactory.ShowModalView((UserControl)view, "Add/Remove Filters",
+                if (uiFactory.ShowModalView(view, "Add/Remove Filters",
                                             null, null, null, true, ResizeMode.CanResize, false))
                 {
                     using (new QuasaRiaWaitCursor())
@@ -2282,7 +2282,7 @@ public void ShowManageSelectionsDialog()
             var statusView = new ReportStatusView();
             statusView.ViewModel.RefreshStatistics(Report, LastQueryResult.Statistics);
             var uiFactory = IocContainer.Instance.Get<UIFactory>();
-            uiFactory.ShowModalView((UserControl)statusView, "Report Statistics",
+            uiFactory.ShowModalView(statusView, "Report Statistics",
                                     null, null, null, false, ResizeMode.CanResize, false);
         });
     }
@@ -2308,7 +2308,7 @@ public void ChangeReportPermissions()
                     viewModel.Initialize();
                 }
 
-                if (uiFactory.ShowModalView((UserControl)permissionsView, "Change Permissions",
+                if (uiFactory.ShowModalView(permissionsView, "Change Permissions",
                                             viewModel.Validate, null, ResizeMode.NoResize, false))
                 {
                     using (new QuasaRiaWaitCursor())
@@ -2329,7 +2329,7 @@ public void ChangeReportPermissions()
                 view.ViewModel.SetReport(Report);
                 var ioc = IocContainer.Instance;
                 var uiFactory = ioc.Get<UIFactory>();
-                if (uiFactory.ShowModalView((UserControl)view, "Available Fields",
+                if (uiFactory.ShowModalView(view, "Available Fields",
                                             null, null, null, true, ResizeMode.CanResize, false))
                 {
                     view.ViewModel.Save();
@@ -2349,7 +2349,7 @@ public void ChangeReportPermissions()
                 view.ViewModel.SetReport(Report);
                 var ioc = IocContainer.Instance;
                 var uiFactory = ioc.Get<UIFactory>();
-                if (uiFactory.ShowModalView((UserControl)view, "Available Field Items",
+                if (uiFactory.ShowModalView(view, "Available Field Items",
                                             null, null, null, true, ResizeMode.CanResize, false))
                 {
                     view.ViewModel.Save();
@@ -2366,7 +2366,7 @@ public void EditReportProperties()
                 var view = IocContainer.Instance.Get<ReportPropertiesView>();
                 view.ViewModel.SetReport(Report, ReportPathName);
                 var uiFactory = IocContainer.Instance.Get<UIFactory>();
-                if (uiFactory.ShowModalView((UserControl)view, "Report Properties",
+                if (uiFactory.ShowModalView(view, "Report Properties",
                                             view.ViewModel.Validate, null, ResizeMode.CanResize, false))
                 {
                     if (view.ViewModel.Save())
@@ -2390,7 +2390,7 @@ public void EditReportProperties()
 
             var uiFactory = IocContainer.Instance.Get<UIFactory>();
 
-            if (uiFactory.ShowModalView((UserControl)view, "Edit Report Description", null, null, null, true, ResizeMode.CanResize, false))
+            if (uiFactory.ShowModalView(view, "Edit Report Description", null, null, null, true, ResizeMode.CanResize, false))
             {
                 ReportChanged = true;
                 view.ViewModel.Save();
@@ -2417,7 +2417,7 @@ public void EditVariables(bool designMode)
             // and saves nothing.
             while (!result)
             {
-                if (uiFactory.ShowModalView((UserControl)view, "Variables",
+                if (uiFactory.ShowModalView(view, "Variables",
                                             view.ViewModel.Validate,
                                             view.ViewModel.ValidationSelection,
                                             ResizeMode.CanResize,
@@ -2489,7 +2489,7 @@ public void GenerateCommonItemList()
                 debugSqlView.ViewModel.SetReport(Report);
                 var uiFactory = IocContainer.Instance.Get<UIFactory>();
                 uiFactory.ShowModalView(
-                    (UserControl)debugSqlView,
+                    debugSqlView,
                     "Report Queries",
                     null,
                     null,
@@ -2531,7 +2531,7 @@ public void EditBuckets()
                 var result = false;
                 while (!result)
                 {
-                    if (uiFactory.ShowModalView((UserControl)view, "Edit Buckets", view.ViewModel.Validate,
+                    if (uiFactory.ShowModalView(view, "Edit Buckets", view.ViewModel.Validate,
                                                 null, ResizeMode.CanResize, true))
                     {
                         using (new QuasaRiaWaitCursor())
@@ -2561,7 +2561,7 @@ public void ViewDimensionSecurity()
             securityView.ViewModel.SetReport(Report);
             var ioc = IocContainer.Instance;
             var uiFactory = ioc.Get<UIFactory>();
-            uiFactory.ShowModalView((UserControl)securityView, "Report Dimension Security",
+            uiFactory.ShowModalView(securityView, "Report Dimension Security",
                                     null, null, null, true, ResizeMode.CanResize, false);
         });
     }
@@ -2599,7 +2599,7 @@ public void ViewLibrary()
             var uiFactory = IocContainer.Instance.Get<UIFactory>();
             // Subscribing to a parent-child hierarchy makes hierarchies the active type before the
             // library changes are saved.
-            if (uiFactory.ShowModalView((UserControl)view, "Library",
+            if (uiFactory.ShowModalView(view, "Library",
                                         null, null, null, true, ResizeMode.CanResize, false))
                 {
                     // If the library object was a hierarchy, set it to active.
@@ -2772,7 +2772,7 @@ public void PlanningScenariosChanged(IEnumerable<PlanningScenario> scenarios)
 
             promptView.ViewModel.MaxLength = 12;
             if (uiFactory.ShowModalView(
-                    (UserControl)promptView,
+                    promptView,
                     "Submit Planning Value",
                     null,
                     null,
@@ -2901,7 +2901,7 @@ public void PlanningScenariosChanged(IEnumerable<PlanningScenario> scenarios)
             var validationMessage = new ValidationMessagesView(validationMessages);
 
             uiFactory.ShowModalView(
-                (UserControl)validationMessage,
+                validationMessage,
                 "Diagnose Planning Submission",
                 null,
                 null,
@@ -3648,7 +3648,7 @@ private void ClearAllColumnSorts()
             var result = false;
             while (!result)
             {
-                if (uiFactory.ShowModalView((UserControl)calcView, "Calculations", calcView.ViewModel.Validate,
+                if (uiFactory.ShowModalView(calcView, "Calculations", calcView.ViewModel.Validate,
                                             calcView.ViewModel.ValidationSelection, ResizeMode.CanResize, true))
                 {
                     using (new QuasaRiaWaitCursor())
@@ -3686,7 +3686,7 @@ private void ClearAllColumnSorts()
             var result = false;
             while (!result)
             {
-                if (uiFactory.ShowModalView((UserControl)calcDimView,
+                if (uiFactory.ShowModalView(calcDimView,
                                             "Calculated Fields",
                                             calcDimView.ViewModel.Validate,
                                             calcDimView.ViewModel.ValidationSelection,
@@ -4011,7 +4011,7 @@ private void ViewColumnDetails()
                         var ioc = IocContainer.Instance;
                         var uiFactory = ioc.Get<UIFactory>();
 
-                        uiFactory.ShowModalView((UserControl)detailsView, "Column Details",
+                        uiFactory.ShowModalView(detailsView, "Column Details",
                                                 null, null, null, false, ResizeMode.CanResize, false);
                     }
                 }
@@ -4027,7 +4027,7 @@ private void ViewColumnDetails()
                 statusView.ViewModel.ShowCalculationErrorsOnly = true;
                 statusView.ViewModel.RefreshStatistics(Report, LastQueryResult.Statistics);
                 var uiFactory = IocContainer.Instance.Get<UIFactory>();
-                uiFactory.ShowModalView((UserControl)statusView, "Calculation Errors",
+                uiFactory.ShowModalView(statusView, "Calculation Errors",
                                         null, null, null, false, ResizeMode.CanResize, false);
             });
     }
