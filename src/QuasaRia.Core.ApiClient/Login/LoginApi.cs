@@ -36,16 +36,14 @@ namespace QuasaRia.Core.ApiClient.Login
 
         public async Task<QuasaRiaServerApiResult<LoginResultModel>> DoLoginPritenexRefreshToken(LoginRequestPritenexTokensModel loginModel)
         {
-            var result = await ApiPostAsync<LoginResultModel>(LoginPritenexRefreshTokenCommandRelativeUrl, loginModel);
-            return result;
+            return await ApiPostAsync<LoginResultModel>(LoginPritenexRefreshTokenCommandRelativeUrl, loginModel);
         }
         
         public async Task<QuasaRiaServerApiResult<LoginResultModel>> SignInChallengeResponse(string response)
         {
             // The challenge response string itself is posted as the request body, with no wrapping
             // model.
-            var result = await ApiPostAsync<LoginResultModel>(SignInChallengeResponseRelativeUrl, response);
-            return result;
+            return await ApiPostAsync<LoginResultModel>(SignInChallengeResponseRelativeUrl, response);
         }
 
         public async Task<QuasaRiaServerApiResult<LoginResultModel>> DoLoginQuasaRiaAuthenticationAsync(string username, string password, string machineName)
@@ -60,9 +58,7 @@ namespace QuasaRia.Core.ApiClient.Login
                 ApplicationCode = ApplicationInfo.Instance.ApplicationCode
             };
 
-            var result = await ApiPostAsync<LoginResultModel>(LoginCommandRelativeUrl, request);
-
-            return result;
+            return await ApiPostAsync<LoginResultModel>(LoginCommandRelativeUrl, request);
         }
 
         /// <summary>

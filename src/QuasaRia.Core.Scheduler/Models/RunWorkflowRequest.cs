@@ -106,15 +106,13 @@ namespace QuasaRia.Core.Scheduler.Models
             string serializedWorkflow = serializer.Serialize(workflow);
 
             // RunNowRequested is left false here; callers must set it for user-initiated runs.
-            var message = new RunWorkflowRequest()
+            return new RunWorkflowRequest()
             {
                 WorkflowId = workflow.Id,
                 SerializedWorkflow = serializedWorkflow,
                 DateScheduled = dateScheduled,
                 RunAsUserId = workflow.RunAs,
             };
-
-            return message;
         }
 
         /// <inheritdoc/>

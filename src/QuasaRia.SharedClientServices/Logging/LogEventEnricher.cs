@@ -123,7 +123,7 @@ namespace QuasaRia.SharedClientServices.Logging
         private static IReadOnlyCollection<KeyValuePair<string, string>> GetStaticProperties()
         {
             // For sinks that want [Key, Value] pairs
-            var props = new HashSet<KeyValuePair<string, string>>
+            return new HashSet<KeyValuePair<string, string>>
             {
                 // Add App wide property of FC app type e.g. 'AppName' => 'Cloud'
                 new KeyValuePair<string, string>("AppName", ApplicationInfo.Instance.ApplicationCode.ToString()),
@@ -134,8 +134,6 @@ namespace QuasaRia.SharedClientServices.Logging
                 // Add App wide property of the machine name
                 new KeyValuePair<string, string>("MachineName", Environment.MachineName)
             };
-
-            return props;
         }
     }
 }

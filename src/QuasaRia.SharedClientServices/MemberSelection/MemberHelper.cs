@@ -155,10 +155,8 @@ namespace QuasaRia.SharedClientServices.MemberSelection
             };
             var members = report.Schema.GetMembers(getMembersArgs);
 
-            List<Member> returnMemberList = members.Where(m => m.Visible
+            return members.Where(m => m.Visible
                     && (m is CalculatedMember) == false && (m is IVariableMember) == false).ToList();
-
-            return returnMemberList;
         }
     }
 }

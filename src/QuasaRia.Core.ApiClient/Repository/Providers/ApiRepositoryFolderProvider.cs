@@ -88,9 +88,7 @@ namespace QuasaRia.Core.ApiClient.Repository.Providers
         {
             var folderModel = Execute(() => folderApi.ListContents(path, propertyName, propertyValue, includeSerializedObject), "RepositoryFolders.ListContents");
 
-            var folder = folderModel.Map<FolderContents>();
-
-            return folder;
+            return folderModel.Map<FolderContents>();
         }
 
         public void Move(string path, string newPath, IRepositoryUser user)

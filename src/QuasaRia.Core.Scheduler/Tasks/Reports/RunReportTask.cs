@@ -124,8 +124,7 @@ namespace QuasaRia.Core.Scheduler.Tasks.Reports
                     Func<string> reportNameTokenHandler = () =>
                     {
                         var folderResult = folderApi.Get(reportObjectDescriptor.FolderId.ToString());
-                        var tmp = "\\" + folderResult.Result.FullPath().Replace("/", "\\") + "\\" + report.Name;
-                        return tmp;
+                        return "\\" + folderResult.Result.FullPath().Replace("/", "\\") + "\\" + report.Name;
                     };
 
                     titlePlugin.AddExternalTokenHandler(Olap.Reports.Title.TitleToken.ReportName, reportNameTokenHandler);
@@ -137,8 +136,7 @@ namespace QuasaRia.Core.Scheduler.Tasks.Reports
                 // Runs synchronously with no progress reporting, but still honours the workflow's
                 // cancellation token.
                 var result = reportRunner.RunSync(report, new NullNotifyProgress(), runArgs.ThreadCancellationToken);
-                var taskResult = new RunReportTaskResult(report, result);
-                return taskResult;
+                return new RunReportTaskResult(report, result);
             }
             finally
             {

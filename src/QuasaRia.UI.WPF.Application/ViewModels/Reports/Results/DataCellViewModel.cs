@@ -120,8 +120,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
             {
                 // When the style has no font, or the font has no face, the system message font
                 // family is used.
-                string face = font?.FontFace ?? SystemFonts.MessageFontFamily.ToString();
-                return face;
+                return font?.FontFace ?? SystemFonts.MessageFontFamily.ToString();
             }
         }
 
