@@ -3,6 +3,7 @@ using System.ComponentModel;
 using QuasaRia.Core.Reports.Olap.Selections;
 using QuasaRia.Core.Security.Claims;
 using QuasaRia.Excel.AddIn.SidePanels;
+using QuasaRia.Excel.AddIn.ViewModels;
 using Newtonsoft.Json;
 
 namespace QuasaRia.Excel.AddIn.Models
@@ -76,10 +77,10 @@ namespace QuasaRia.Excel.AddIn.Models
 		}
 
 		/// <summary>
-		/// 250 and 400 apply only when the JSON omits the field; a stored value overrides them.
+		/// The default task pane size applies only when the JSON omits the field; a stored value overrides it.
 		/// </summary>
 		[JsonProperty]
-		private int reportControlPaneHeight = 250;
+		private int reportControlPaneHeight = ExcelReportViewModel.DefaultTaskPaneHeight;
 
 		public int ReportControlPaneHeight
 		{
@@ -88,7 +89,7 @@ namespace QuasaRia.Excel.AddIn.Models
 		}
 
 		[JsonProperty]
-		private int reportControlPaneWidth = 400;
+		private int reportControlPaneWidth = ExcelReportViewModel.DefaultTaskPaneWidth;
 
 		public int ReportControlPaneWidth
 		{
