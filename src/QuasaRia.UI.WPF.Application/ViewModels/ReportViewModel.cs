@@ -2922,10 +2922,10 @@ private async Task<OlapQueryResult> RunReportAsync()
     {
         this.logger.LogDebug("Running report: {ReportName}", Report.Name);
         ReportStartTime = $"Report started at: {DateTime.Now:HH:mm:ss}";
-        var imd = new ReportRunNotifyProgress(this.UpdateReportStatus);
+        var notifyProgress = new ReportRunNotifyProgress(this.UpdateReportStatus);
 
         OlapQueryResult result =
-          await IocContainer.Instance.Get<OlapReportRunner>().RunAsync(this.Report, imd, this.reportRunCancellationToken);
+          await IocContainer.Instance.Get<OlapReportRunner>().RunAsync(this.Report, notifyProgress, this.reportRunCancellationToken);
 
         var resultText = ReportRunLog.CreateLogMessage(this.Report.Name, this.ReportType, result);
         this.logger.LogInformation(resultText);
