@@ -5,7 +5,7 @@ using Xceed.Wpf.AvalonDock.Layout;
 namespace QuasaRia.UI.WPF.Application.Layout
 {
     /// <summary>
-    /// Ilayoutupdatestrategy implementation that places playlists panel in the left tab group and opens new side panels in the same tab.
+    /// ILayoutUpdateStrategy implementation that places playlists panel in the left tab group and opens new side panels in the same tab.
     /// </summary>
     /// <seealso cref="ILayoutUpdateStrategy" />
     class LayoutInitializer : ILayoutUpdateStrategy
