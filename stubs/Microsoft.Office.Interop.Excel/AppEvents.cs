@@ -1,4 +1,4 @@
-// Stand-in for the Excel application event delegates that the project's own Ribbon1.cs does not declare.
+// Stand-in for the Excel application event delegates that the project's own OfficeInteropTypes.cs does not declare.
 namespace Microsoft.Office.Interop.Excel
 {
     public delegate void AppEvents_WorkbookOpenEventHandler(Workbook Wb);
