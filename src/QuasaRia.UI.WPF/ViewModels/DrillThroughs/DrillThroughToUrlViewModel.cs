@@ -438,7 +438,7 @@ namespace QuasaRia.UI.WPF.ViewModels.DrillThroughs
 
                     value = value.Replace(")", "");
 
-                    int networkLevel = 0;
+                    int bracketDepth = 0;
                     bool foundFunctionMarkers = false;
                     // Scans right from the caret for the end of the argument. It stops at any
                     // brace, or at the first character after the bracket depth returns to zero
@@ -447,19 +447,19 @@ namespace QuasaRia.UI.WPF.ViewModels.DrillThroughs
                     for (; charIndex < stringToInsertInto.Length; charIndex++)
                     {
                         if ((new char[] { '{', '}' }).Contains(stringToInsertInto[charIndex]) ||
-                            ((networkLevel <= 0) && foundFunctionMarkers))
+                            ((bracketDepth <= 0) && foundFunctionMarkers))
                         {
                             break;
                         }
                         else if (stringToInsertInto[charIndex] == '(')
                         {
                             foundFunctionMarkers = true;
-                            networkLevel++;
+                            bracketDepth++;
                         }
                         else if (stringToInsertInto[charIndex] == ')')
                         {
                             foundFunctionMarkers = true;
-                            networkLevel--;
+                            bracketDepth--;
                         }
                     }
 

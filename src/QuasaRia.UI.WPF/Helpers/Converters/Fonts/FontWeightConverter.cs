@@ -15,7 +15,7 @@ namespace QuasaRia.UI.WPF.Helpers.Converters.Fonts
         {
             FontWeight fontWeight = FontWeights.Normal;
 
-            QuasaRia.Core.Olap.Reports.Formatting.Fonts.FontStyle fontPolish = Core.Olap.Reports.Formatting.Fonts.FontStyle.Regular;
+            QuasaRia.Core.Olap.Reports.Formatting.Fonts.FontStyle fontStyleType = Core.Olap.Reports.Formatting.Fonts.FontStyle.Regular;
             // Reads the same font style as the italic converter, so the two together cover italic
             // bold.
             if (value is BaseCellView)
@@ -23,16 +23,16 @@ namespace QuasaRia.UI.WPF.Helpers.Converters.Fonts
                 var cell = (BaseCellView)value;
                 if (cell.HasCombinedFormatStyle)
                 {
-                    fontPolish = cell.CellFormats.CombinedFormatStyle.Font.FontStyle;
+                    fontStyleType = cell.CellFormats.CombinedFormatStyle.Font.FontStyle;
                 }
             }
             else if (value is Core.Olap.Reports.Formatting.Fonts.FontStyle)
             {
-                fontPolish = (Core.Olap.Reports.Formatting.Fonts.FontStyle)value;
+                fontStyleType = (Core.Olap.Reports.Formatting.Fonts.FontStyle)value;
             }
 
             // Bold and italic bold both give bold weight; italic alone stays normal.
-            if (fontPolish == Core.Olap.Reports.Formatting.Fonts.FontStyle.Bold || fontPolish == Core.Olap.Reports.Formatting.Fonts.FontStyle.BoldItalic)
+            if (fontStyleType == Core.Olap.Reports.Formatting.Fonts.FontStyle.Bold || fontStyleType == Core.Olap.Reports.Formatting.Fonts.FontStyle.BoldItalic)
             {
                 fontWeight = FontWeights.Bold;
             }
