@@ -80,15 +80,14 @@ namespace QuasaRia.UI.WPF.Helpers.FindReplace
                             {
                                 var replacementUniqueName = uniqueName.Replace(findText, replaceText);
                                 var dimension =
-                                    Report.Schema.GetDimension(Report.CubeUniqueName, replacementUniqueName) as
-                                        Dimension;
+                                    Report.Schema.GetDimension(Report.CubeUniqueName, replacementUniqueName);
                                 if (dimension == null)
                                     throw new System.Exception("New dimension name " + replacementUniqueName +
                                                                " (replacing " + uniqueName + ") does not exist");
                                 dim = dimension;
                                 uniqueName = replacementUniqueName;
                                 oldMember = Report.Schema.GetMemberByCode(Report.CubeUniqueName, dim,
-                                    member.CodeValue, false) as Member;
+                                    member.CodeValue, false);
                                 replaceHappened = true;
                             }
                             var oldName = member.ToExpression();
@@ -99,7 +98,7 @@ namespace QuasaRia.UI.WPF.Helpers.FindReplace
                             if (oldName.Contains(findText))
                             {
                                 var newCode = replaceText.Split(new[] {"].["}, System.StringSplitOptions.RemoveEmptyEntries).Last().Replace("]","");
-                                var newMember = Report.Schema.GetMemberByCode(Report.CubeUniqueName, dim, new Variant(newCode), false) as Member;
+                                var newMember = Report.Schema.GetMemberByCode(Report.CubeUniqueName, dim, new Variant(newCode), false);
                                 if (null == newMember)
                                     throw new System.Exception("New member name " + newCode + " (replacing " + oldName + ") does not exist");
                                 oldMember = newMember;

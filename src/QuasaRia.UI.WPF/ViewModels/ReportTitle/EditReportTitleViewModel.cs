@@ -334,7 +334,7 @@ namespace QuasaRia.UI.WPF.ViewModels.ReportTitle
                 }
             }
 
-            var fmt = titlePlugin.Format as TitleFormat;
+            var fmt = titlePlugin.Format;
             // Works on a copy so that cancelling leaves the plugin's format untouched. With no
             // format on the plugin, a default one is used.
             var clonedFormat = (TitleFormat)fmt?.Clone() ?? new TitleFormat();

@@ -52,7 +52,7 @@ namespace QuasaRia.UI.WPF.Views.NewReport
         {
             // Page names come from the wizard markup and must match the strings below. Pages that
             // are not listed move on with no check.
-            var page = ((WizardPage)((Wizard)sender).CurrentPage).Name;
+            var page = ((Wizard)sender).CurrentPage.Name;
             if (page == "SelectCube")
             {
                 // Setting Cancel keeps the wizard on the current page when the step fails.
