@@ -170,9 +170,7 @@ namespace QuasaRia.UI.WPF.Helpers
 			var major = buildNumber[0];
 			var minor = buildNumber[1];
 			var queryString = "?documentID=" + documentID + "&culture=" + cultureName + "&major=" + major + "&minor=" + minor;
-			var requestUrl = baseUrl + queryString;
-
-			return requestUrl;
+			return baseUrl + queryString;
 		}
 
 		private static string GetCurrentUserCulture()

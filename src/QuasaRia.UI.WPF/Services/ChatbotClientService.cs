@@ -52,8 +52,7 @@ namespace QuasaRia.UI.WPF.Services
             // Replaces any query that was part of the configured server URL.
             uriBuilder.Query = queryString.ToString();
 
-            Uri fullUrl = uriBuilder.Uri;
-            return fullUrl;
+            return uriBuilder.Uri;
         }
 
     }

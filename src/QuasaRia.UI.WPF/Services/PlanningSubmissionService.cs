@@ -636,10 +636,7 @@ namespace QuasaRia.UI.WPF.Services
                     KeyColumnNames = new[] { header.KeyColumnName }
                 } };
 
-                Entity headerTableClone = clone;
-                Tuple<Entity, DataTable> inserts = System.Tuple.Create(headerTableClone, tableToInsert);
-
-                return inserts;
+                return System.Tuple.Create(clone, tableToInsert);
             }
             else
             {

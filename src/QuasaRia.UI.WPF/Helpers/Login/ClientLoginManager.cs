@@ -757,9 +757,7 @@ namespace QuasaRia.UI.WPF.Helpers.Login
 
             var view = new ChangePasswordView(changePasswordFirstTimeLoginViewModel);
 
-            bool result = IocContainer.Instance.Get<UIFactory>().ShowModalView(view, "Change Password", changePasswordFirstTimeLoginViewModel.Validate);
-
-            return result;
+            return IocContainer.Instance.Get<UIFactory>().ShowModalView(view, "Change Password", changePasswordFirstTimeLoginViewModel.Validate);
         }
 
         /// <summary>

@@ -206,8 +206,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
                             string.Join(", ", CalculatedMember.UserDependencies.Select(cm => cm.Name));
                     // The explicit carriage return and line feed start the member list on its own
                     // line.
-                    string runsAfterMessage = "As well as those in the expression terms, this calculation runs after: \r\n" + expressionHasRunAfterMembers;
-                    return runsAfterMessage;
+                    return "As well as those in the expression terms, this calculation runs after: \r\n" + expressionHasRunAfterMembers;
                 }
 
                 return expressionHasRunAfterMembers;

@@ -991,8 +991,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
 
             MemberHelper.HandleConstantMembers(members, selectedDimension.Dimension);
 
-            var retVal = members.OrderBy(m => m.CodeValue).ToList();
-            return retVal;
+            return members.OrderBy(m => m.CodeValue).ToList();
         }
 
         private void RecursiveGetMembers(IEnumerable<HierarchyNodeViewModel> nodes, List<Member> flattenedHierarchyMemberList)
@@ -1142,9 +1141,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
 
         private bool CanMoveNodeShallower()
         {
-            var retVal = !ReadOnly && SelectedNode != null && SelectedNode.ParentNode != null;
-
-            return retVal;
+            return !ReadOnly && SelectedNode != null && SelectedNode.ParentNode != null;
         }
 
         private void MoveNodeShallower()

@@ -72,8 +72,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Planning
                 // Reads cubePlanningDescriptors, which is only assigned when a planning data
                 // provider exists; the && short-circuits first, so the empty-provider case never
                 // touches the null field.
-                bool retValue = hasPlanningDataProviders && cubePlanningDescriptors.Any();
-                return retValue;
+                return hasPlanningDataProviders && cubePlanningDescriptors.Any();
             }
         }
 

@@ -152,8 +152,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Planning
 
         public PlanningScope ToPlanningScope()
         {
-           var scope = new PlanningScope{UserGroupIds = UserGroupIds, Selection = Selection.Selection};
-            return scope;
+            return new PlanningScope{UserGroupIds = UserGroupIds, Selection = Selection.Selection};
         }
         /// <summary>
         /// Fails when no user or group is checked; selection errors are added after validating the

@@ -660,9 +660,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
         {
             var playlistViewModel = (RegressionTestViewModel)parameter;
             // A null parameter gives false, so the command is disabled when no playlist is bound.
-            var result = playlistViewModel?.HasPlaylistItems ?? false;
-
-            return result;
+            return playlistViewModel?.HasPlaylistItems ?? false;
         }
 
         private void OpenPlaylistInternal()

@@ -197,8 +197,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                     return null; 
                 }
 
-                var result = $"(Total duration: {Duration.ToSecondsString()})";
-                return result; 
+                return $"(Total duration: {Duration.ToSecondsString()})";
             }
         }
         

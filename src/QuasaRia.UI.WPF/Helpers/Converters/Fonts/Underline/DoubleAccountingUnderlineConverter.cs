@@ -36,8 +36,7 @@ namespace QuasaRia.UI.WPF.Helpers.Converters.Fonts.Underline
                 underlineHeight = 1;
             }
 
-            var bottomMargin = new Thickness(0, 0, 0, underlineHeight);
-            return bottomMargin;
+            return new Thickness(0, 0, 0, underlineHeight);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

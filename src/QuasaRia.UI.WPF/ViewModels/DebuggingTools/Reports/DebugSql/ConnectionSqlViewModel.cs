@@ -254,8 +254,7 @@ namespace QuasaRia.UI.WPF.ViewModels.DebuggingTools.Reports.DebugSql
                 OlapReportSpec reportSpec = (OlapReportSpec)report.GenerateReportSpec();
                 // The thread token is passed to the provider so it can stop the query itself. The
                 // task token only stops the task if it has not started yet.
-                DataSet dataSet = this.dataProvider.GenerateDebugDataSet(reportSpec, cancellationToken.CancellationToken);
-                return dataSet;
+                return this.dataProvider.GenerateDebugDataSet(reportSpec, cancellationToken.CancellationToken);
             }, cancellationTokenSource.Token);
         }
 
