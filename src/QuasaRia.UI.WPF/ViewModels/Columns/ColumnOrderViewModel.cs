@@ -291,7 +291,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Columns
             var acrossColumns = acrossCollection.AllColumns;
             // Above 2000 across columns, only the down columns are listed, which keeps the tab
             // usable for very wide reports.
-            if (acrossColumns.Count > 2000)
+            if (acrossColumns.Count > AcrossAxis.MaxColumnCount)
             {
                 acrossColumns = Array.Empty<ColumnDefinition>();
             }

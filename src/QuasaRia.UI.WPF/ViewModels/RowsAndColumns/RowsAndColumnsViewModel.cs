@@ -32,7 +32,7 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns
         private int selectedTabIndex = 0; // 0 = pivot, 1 = Column Order, 2 = Allowable Columns
 
         public static string TooManyColumnsGeneratedMessage =>
-            TooManyColumnsException.GetErrorMessage(2000);
+            TooManyColumnsException.GetErrorMessage(AcrossAxis.MaxColumnCount);
 
         public PivotViewModel PivotViewModel { get; }
 
