@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using QuasaRia.Core.Olap.Reports.Formatting.Conditionals;
 using QuasaRia.UI.WPF.ViewModels.Formatting.ConditionalFormatting;
+using QuasaRia.UI.WPF.ViewModels.Formatting.Defaults;
 using QuasaRia.UI.WPF.ViewModels.Columns;
 using QuasaRia.UI.WPF.ViewModels.Selections.ValueSelections;
 using QuasaRia.Core.Reports.Olap.Columns;
@@ -56,7 +57,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Columns
         {
             // An unset width is shown as 100 without being stored; the stored value stays null
             // until the user edits it.
-            get => columnFormat.ColumnWidth ?? 100;
+            get => columnFormat.ColumnWidth ?? DefaultColumnFormatViewModel.DefaultColumnWidth;
             set
             {
                 if (ColumnWidth != value)

@@ -20,7 +20,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Rows
         public int RowHeight
         {
             // When no height is stored, 25 is shown as the default.
-            get => rowFormat.RowHeight ?? 25;
+            get => rowFormat.RowHeight ?? DefaultRowFormatViewModel.DefaultRowHeight;
             set
             {
                 // Compared against the shown value, so setting 25 on a row with no stored height
