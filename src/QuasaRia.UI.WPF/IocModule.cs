@@ -75,12 +75,10 @@ namespace QuasaRia.UI.WPF
             // container and then reused.
             services.AddSingleton(_ =>
             {
-                var mappings = new MappingsBuilder()
+                return new MappingsBuilder()
                     .AddProfile<Core.ApiClient.Models.ClassMappings>()
                     .AddProfile<Core.Engine.ClassMappings>()
                     .Build();
-
-                return mappings;
             });
 
             // The provider factories are registered in the container before SQL Server and SAP

@@ -223,14 +223,13 @@ namespace QuasaRia.UI.WPF.Dialogs
             var windowInteropHelper = new WindowInteropHelper(this);
             var screen = System.Windows.Forms.Screen.FromHandle(windowInteropHelper.Handle);
 
-            var result = new WindowGeometry
+            return new WindowGeometry
             {
                 ScreenId = ScreenId(screen),
                 Location = new Point(Left, Top),
                 Size = new Point(Width, Height),
                 Maximized = WindowState == WindowState.Maximized
             };
-            return result;
         }
 
         #region Event Handling

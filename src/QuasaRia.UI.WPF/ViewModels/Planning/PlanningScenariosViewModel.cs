@@ -342,10 +342,8 @@ namespace QuasaRia.UI.WPF.ViewModels.Planning
             };
 
             var title = isNew ? "Add Planning Scenario" : "Edit Planning Scenario";
-            var bResult = uiFactory.ShowModalView(view, title, okButtonClicked, null,
+            return uiFactory.ShowModalView(view, title, okButtonClicked, null,
                 resizeMode: System.Windows.ResizeMode.NoResize);
-
-            return bResult;
         }
 
         private void DeletePlanningScenario(object parameter)
