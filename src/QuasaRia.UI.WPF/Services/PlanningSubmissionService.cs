@@ -172,7 +172,7 @@ namespace QuasaRia.UI.WPF.Services
             IEnumerable<PlanningScenario> scenarios = report.PluginManager.Get<PlanningPlugin>().PlanningScenarios();
             // Every cell must hold a PlanningScenarioMember, or First() throws. Distinct collapses
             // equal members so that each scenario is handled once.
-            List<PlanningScenarioMember> scnearioMembers =
+            List<PlanningScenarioMember> scenarioMembers =
                 planningCells.Select(c => c.ExpandedTuple.First(m => m is PlanningScenarioMember))
                     .Distinct()
                     .Cast<PlanningScenarioMember>()
@@ -188,9 +188,9 @@ namespace QuasaRia.UI.WPF.Services
                 expTupleDims.Except(inferredMemberDims).Where(d => (d is DataDimension || d is LookupDimension)
                                                                    && !(d is PlanningScenarioDimension)).ToList();
 
-            foreach (PlanningScenarioMember scnearioMem in scnearioMembers)
+            foreach (PlanningScenarioMember scenarioMem in scenarioMembers)
             {
-                string memberCode = scnearioMem.CodeValue.GetValueAsString();
+                string memberCode = scenarioMem.CodeValue.GetValueAsString();
                 PlanningScenario scenario = scenarios.FirstOrDefault(s => s.Code == memberCode);
 
                 // A scenario is limited only on its first submission while LimitDimensions is on.

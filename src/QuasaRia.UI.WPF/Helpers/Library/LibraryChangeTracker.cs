@@ -123,13 +123,13 @@ namespace QuasaRia.UI.WPF.Helpers.Library
             var serializer = new GenericJsonSerializer<ILibraryObject>(TypeNameHandling.Objects);
             foreach (ILibraryObjectViewModel lo in changedLibraryObjects)
             {
-                ILibraryObject origibal;
-                if (lo.IsSubscribedFromLibrary && this.libraryObjects.TryGetValue(lo.Id, out origibal))
+                ILibraryObject original;
+                if (lo.IsSubscribedFromLibrary && this.libraryObjects.TryGetValue(lo.Id, out original))
                 {
                     var context = new OlapResetNonPersistablesEventArgs(this.report, IocContainer.Instance.Get<QuasaRia.Core.Security.SecurityInfo.ISecurityInfo>());
 
                     // create a deep clone of the original library object
-                    ILibraryObject originalObjectClone = (ILibraryObject)origibal.Clone();
+                    ILibraryObject originalObjectClone = (ILibraryObject)original.Clone();
                     LibraryPlugin.ResetLibraryObjectNonPersistables(originalObjectClone, context);
                     string serializedOriginalObject = serializer.Serialize(originalObjectClone);
 
@@ -140,7 +140,7 @@ namespace QuasaRia.UI.WPF.Helpers.Library
 
                     if (serializedOriginalObject != serializedChangedObject)
                     {
-                        changes.Add(new ChangedLibraryObject(origibal, lo.LibraryObject));
+                        changes.Add(new ChangedLibraryObject(original, lo.LibraryObject));
                     }
                 }
             }

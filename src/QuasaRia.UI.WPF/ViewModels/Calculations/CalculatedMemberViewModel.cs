@@ -26,7 +26,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
     /// </summary>
     public abstract class CalculatedMemberViewModel : CalculationBuilderViewModel, IDataErrorInfo
     {
-        private string nameValidationMesssage;
+        private string nameValidationMessage;
         private string captionValidationMessage;
 
 
@@ -123,7 +123,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
         {
             // Only messages that are not blank are joined, one per line, so a field with no error
             // adds nothing.
-            return new string[] { nameValidationMesssage, captionValidationMessage, expressionValidationMessage }.JoinNonNullOrWhitespace(Environment.NewLine);
+            return new string[] { nameValidationMessage, captionValidationMessage, expressionValidationMessage }.JoinNonNullOrWhitespace(Environment.NewLine);
         }
 
         /// <summary>
@@ -131,12 +131,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
         /// </summary>
         public string NameValidationMessage
         {
-            get => nameValidationMesssage;
+            get => nameValidationMessage;
             set
             {
-                if (value != nameValidationMesssage)
+                if (value != nameValidationMessage)
                 {
-                    nameValidationMesssage = value;
+                    nameValidationMessage = value;
                     RaisePropertyChanged(() => NameValidationMessage);
                     RaisePropertyChanged(() => NameHasValidationErrors);
                     RaisePropertyChanged(() => ValidationMessage);
@@ -148,7 +148,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
         /// <summary>
         /// Gets a value indicating whether the name has errors.
         /// </summary>
-        public bool NameHasValidationErrors => !string.IsNullOrWhiteSpace(nameValidationMesssage);
+        public bool NameHasValidationErrors => !string.IsNullOrWhiteSpace(nameValidationMessage);
 
         /// <summary>
         /// Gets or sets the validation message for the caption.

@@ -131,7 +131,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
       }
     }
 
-    public virtual bool SelectedDimensionCanRetreiveAllSelectedItems => SelectedDimension != null;
+    public virtual bool SelectedDimensionCanRetrieveAllSelectedItems => SelectedDimension != null;
 
     public virtual int CalculationPriority
     {

@@ -64,7 +64,7 @@ namespace QuasaRia.UI.WPF.ViewModels.ColumnHeadings
         private bool advanced;
         private ColumnDefinition columnDefinition;
         private ColumnHeaderFormatViewModel columnHeaderFormatViewModel;
-        private bool formatEditted;
+        private bool formatEdited;
 
         public List<ParameterisingTextMacro> TextFunctionItems { get; } = new List<ParameterisingTextMacro>();
 
@@ -444,7 +444,7 @@ namespace QuasaRia.UI.WPF.ViewModels.ColumnHeadings
         public void Save()
         {
             // Writes the format back only if the modal format dialog was confirmed at least once.
-            if (this.formatEditted)
+            if (this.formatEdited)
             {
                 report.Formatting.SavePlacedFormat((IHasPlacementTuple)this.columnHeaderFormatViewModel.Format);
             }
@@ -470,7 +470,7 @@ namespace QuasaRia.UI.WPF.ViewModels.ColumnHeadings
             {
                 // Saves the format view model only on OK. The previews are then refreshed one by
                 // one, because none of them raise change events on their own.
-                this.formatEditted = true;
+                this.formatEdited = true;
                 ((FormatView)view).Format.Save();
 
                 RaisePropertyChanged(() => this.FontFamily);

@@ -319,18 +319,18 @@ namespace QuasaRia.UI.WPF.ViewModels.DrillThroughs
                             // them and they end up only as omit-value rows, never as member
                             // mappings.
                             remainingDimensions.AddRange(targetReportDimensions.OfType<MeasuresDimension>());
-                            foreach (var targerReportDimension in targetReportDimensions.Except(remainingDimensions))
+                            foreach (var targetReportDimension in targetReportDimensions.Except(remainingDimensions))
                             {
                                 // Matching uses Dimension equality, so a target dimension maps
                                 // only to the identical source dimension, not to one with a
                                 // similar name.
-                                Dimension srcDim = SourceReportDimensions.FirstOrDefault(d => d == targerReportDimension);
+                                Dimension srcDim = SourceReportDimensions.FirstOrDefault(d => d == targetReportDimension);
                                 if (srcDim != null)
                                 {
                                     var sourceReportDimension = new DrillThroughOnMembersCriteria
                                     {
                                         SourceDimensionUniqueName = srcDim.UniqueName,
-                                        TargetDimensionUniqueName = targerReportDimension.UniqueName
+                                        TargetDimensionUniqueName = targetReportDimension.UniqueName
                                     };
                                     DrillThroughToReport.AddCriteria(sourceReportDimension);
                                     var drillOnDimensionRow = new DrillThroughOnMembersCriteriaViewModel(sourceReportDimension,

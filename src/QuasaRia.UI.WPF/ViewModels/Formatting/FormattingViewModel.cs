@@ -158,7 +158,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting
                     selectedRowFormat = value;
                     RaisePropertyChanged(() => SelectedRowFormat);
                     RaisePropertyChanged(() => HasSelectedRowFormat);
-                    RaisePropertyChanged(() => SelectedRowFormatCondtions);
+                    RaisePropertyChanged(() => SelectedRowFormatConditions);
                 }
             }
         }
@@ -167,7 +167,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting
         /// Null unless the selected row format is conditional, which the view can use to hide the
         /// condition editor.
         /// </summary>
-        public ConditionalFormatCollectionViewModel SelectedRowFormatCondtions => (SelectedRowFormat as ConditionalRowFormatViewModel)?.FormatConditions;
+        public ConditionalFormatCollectionViewModel SelectedRowFormatConditions => (SelectedRowFormat as ConditionalRowFormatViewModel)?.FormatConditions;
 
         public ObservableCollection<CellFormatViewModel> CellFormats { get; } = new ObservableCollection<CellFormatViewModel>();
 
@@ -183,7 +183,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting
                     selectedCellFormat = value;
                     RaisePropertyChanged(() => SelectedCellFormat);
                     RaisePropertyChanged(() => HasSelectedCellFormat);
-                    RaisePropertyChanged(() => SelectedCellFormatCondtions);
+                    RaisePropertyChanged(() => SelectedCellFormatConditions);
                 }
             }
         }
@@ -191,7 +191,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting
         /// <summary>
         /// Null unless the selected cell format is conditional.
         /// </summary>
-        public ConditionalFormatCollectionViewModel SelectedCellFormatCondtions => (SelectedCellFormat as ConditionalCellFormatViewModel)?.FormatConditions;
+        public ConditionalFormatCollectionViewModel SelectedCellFormatConditions => (SelectedCellFormat as ConditionalCellFormatViewModel)?.FormatConditions;
 
         public MessagePanelViewModel MessagePanelViewModel { get; } = new MessagePanelViewModel();
 

@@ -160,7 +160,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
         {
             // Blank messages are dropped, so one message can be shown per line without empty lines
             // between them.
-            return new[] { nameValidationMesssage, captionValidationMessage, aggregationValidationMessage }.JoinNonNullOrWhitespace(System.Environment.NewLine);
+            return new[] { nameValidationMessage, captionValidationMessage, aggregationValidationMessage }.JoinNonNullOrWhitespace(System.Environment.NewLine);
         }
 
         public override void Validate()

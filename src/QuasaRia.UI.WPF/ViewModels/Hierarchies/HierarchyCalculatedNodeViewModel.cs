@@ -365,7 +365,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
 
         protected override string GenerateValidationMessage()
         {
-            return new[] { nameValidationMesssage, captionValidationMessage, expressionValidationMessage }.JoinNonNullOrWhitespace(System.Environment.NewLine);
+            return new[] { nameValidationMessage, captionValidationMessage, expressionValidationMessage }.JoinNonNullOrWhitespace(System.Environment.NewLine);
         }
 
         private void QueueExpressionValidationTask()

@@ -9,7 +9,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
     [DebuggerDisplay("{Label}")]
     public class HierarchyLabelNodeViewModel : HierarchyNodeViewModel
     {
-        private const string _whitepaceIdentifier = "(whitespace)";
+        private const string _whitespaceIdentifier = "(whitespace)";
 
         [TrackChangeProperty]
         public string Label
@@ -21,7 +21,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
                 // Only an exactly empty caption maps to the marker; spaces are shown as they are.
                 if (_label == string.Empty)
                 {
-                    _label = _whitepaceIdentifier;
+                    _label = _whitespaceIdentifier;
                 }
 
                 return _label;
@@ -31,7 +31,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
                 string _labelToSet = value ?? string.Empty;
                 // Removing the marker makes round-tripping the displayed text store an empty
                 // caption; e.g. "(whitespace)" is saved as "".
-                _labelToSet = _labelToSet.Replace(_whitepaceIdentifier, "");
+                _labelToSet = _labelToSet.Replace(_whitespaceIdentifier, "");
 
                 // Compared against the displayed label, so setting "" on an empty caption sees
                 // "(whitespace)" versus "" and writes again.

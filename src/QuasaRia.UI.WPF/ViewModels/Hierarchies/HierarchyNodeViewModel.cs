@@ -23,7 +23,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
     {
         protected OlapReport report;
         protected ParentChildHierarchyViewModel hierarchyViewModel;
-        protected string nameValidationMesssage;
+        protected string nameValidationMessage;
         protected string captionValidationMessage;
 
         private readonly UniqueNameValidator uniqueNameValidator = new UniqueNameValidator();
@@ -181,12 +181,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
 
         public string NameValidationMessage
         {
-            get { return nameValidationMesssage; }
+            get { return nameValidationMessage; }
             set
             {
-                if (value != nameValidationMesssage)
+                if (value != nameValidationMessage)
                 {
-                    nameValidationMesssage = value;
+                    nameValidationMessage = value;
                     RaisePropertyChanged(() => NameValidationMessage);
                     RaiseErrorEvents();
                 }
@@ -220,7 +220,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
                 switch (columnName)
                 {
                     case nameof(Name):
-                        return nameValidationMesssage;
+                        return nameValidationMessage;
                     case nameof(Caption):
                         return captionValidationMessage;
                     default:
@@ -350,7 +350,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
 
         protected virtual string GenerateValidationMessage()
         {
-            return new[] { nameValidationMesssage, captionValidationMessage }.JoinNonNullOrWhitespace(Environment.NewLine);
+            return new[] { nameValidationMessage, captionValidationMessage }.JoinNonNullOrWhitespace(Environment.NewLine);
         }
 
         /// <summary>

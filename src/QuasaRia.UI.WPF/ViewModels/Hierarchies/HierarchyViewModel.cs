@@ -26,7 +26,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
     {
         #region Fields
         protected OlapReport report;
-        protected string nameValidationMesssage;
+        protected string nameValidationMessage;
         protected bool isActive;
         protected bool changed;
         protected bool isSubscribedFromLibrary;
@@ -129,12 +129,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
         /// </value>
         public string NameValidationMessage
         {
-            get { return this.nameValidationMesssage; }
+            get { return this.nameValidationMessage; }
             set
             {
-                if (value != this.nameValidationMesssage)
+                if (value != this.nameValidationMessage)
                 {
-                    this.nameValidationMesssage = value;
+                    this.nameValidationMessage = value;
                     // Every property derived from the name message is raised here, because WPF
                     // bindings to ValidationMessage and HasValidationErrors have no other way to
                     // learn that they changed.
@@ -154,7 +154,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
         /// </value>
         public bool NameHasValidationErrors
         {
-            get { return !string.IsNullOrWhiteSpace(this.nameValidationMesssage); }
+            get { return !string.IsNullOrWhiteSpace(this.nameValidationMessage); }
         }
 
         /// <summary>
@@ -453,7 +453,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies
         {
             // Subclasses override this to add their own messages. Null or whitespace entries are
             // dropped when the messages are joined with line breaks.
-            var messages = new[] { nameValidationMesssage };
+            var messages = new[] { nameValidationMessage };
             return messages.JoinNonNullOrWhitespace(Environment.NewLine);
         }
 

@@ -191,13 +191,13 @@ namespace QuasaRia.UI.WPF.ViewModels.Library
 
             if (newSubscriptions.Any())
             {
-                var librarObjectsResult = IocContainer.Instance
+                var libraryObjectsResult = IocContainer.Instance
                     .Get<QuasaRiaServerApi>()
                     .RepositoryObjects.GetRepositoryObjectDescriptors(newSubscriptions.Select(s => s.RepositoryObjectId.ToString()), true);
 
-                if (librarObjectsResult.ResultOk)
+                if (libraryObjectsResult.ResultOk)
                 {
-                    var librarObjectsById = librarObjectsResult.Result.ToUniqueDictionary(d => d.Id);
+                    var libraryObjectsById = libraryObjectsResult.Result.ToUniqueDictionary(d => d.Id);
 
                     if (libraryPlugin == null)
                     {
@@ -206,7 +206,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Library
 
                     foreach (var subscription in newSubscriptions)
                     {
-                        if (librarObjectsById.TryGetValue(subscription.RepositoryObjectId, out var libraryDescriptor))
+                        if (libraryObjectsById.TryGetValue(subscription.RepositoryObjectId, out var libraryDescriptor))
                         {
                             subscription.RepositoryObjectExists = !libraryDescriptor.Deleted;
                         }
@@ -230,7 +230,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Library
 
                         foreach (var newSubscribedObject in group)
                         {
-                            if (librarObjectsById.TryGetValue(newSubscribedObject.Id, out var libraryDescriptor))
+                            if (libraryObjectsById.TryGetValue(newSubscribedObject.Id, out var libraryDescriptor))
                             {
                                 IEnumerable<Core.Validation.ValidationMessage> errorMessages = null;
                                 var repositoryObject = SerializedObject.Deserialize<RepositoryLibraryObject>(libraryDescriptor.Id.ToString(), libraryDescriptor.Name, libraryDescriptor.SerializedObject, serializer, out errorMessages);
@@ -263,7 +263,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Library
                 }
                 else
                 {
-                    MessagePanelWriter.SetMessageAndLog("An unexpected error occurred while retrieving the library items.", MessagePanelViewModel, librarObjectsResult);
+                    MessagePanelWriter.SetMessageAndLog("An unexpected error occurred while retrieving the library items.", MessagePanelViewModel, libraryObjectsResult);
                     errors.AddRange(AvailableLibraryObjects.Where(o => o.IsNewlySubscribed).Select(ns => ns.Name));
                 }
             }

@@ -460,7 +460,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Repository
                 item.IsSelected = false;
             });
 
-            this.OnSelectedItemsChagned();
+            this.OnSelectedItemsChanged();
         }
 
         /// <summary>
@@ -468,7 +468,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Repository
         /// so that the ribbon will update the toolbar item state.  Also the RenameItem
         /// can change state.
         /// </summary>
-        public void OnSelectedItemsChagned()
+        public void OnSelectedItemsChanged()
         {
             this.RaisePropertyChanged(() => this.SelectedItems);
             this.RaisePropertyChanged(() => this.CanRenameItem);
@@ -804,7 +804,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Repository
                 this.ClearSelectedItems();
                 this.SelectedFolderContents.Add(vm);
                 vm.IsSelected = true;
-                this.OnSelectedItemsChagned();
+                this.OnSelectedItemsChanged();
             }
         }
 

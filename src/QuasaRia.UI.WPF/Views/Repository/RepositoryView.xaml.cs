@@ -80,7 +80,7 @@ namespace QuasaRia.UI.WPF.Views.Repository
 
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            ViewModel.OnSelectedItemsChagned();
+            ViewModel.OnSelectedItemsChanged();
         }
 
         private void ColumnHeaderClickedHandler(object sender, RoutedEventArgs e)

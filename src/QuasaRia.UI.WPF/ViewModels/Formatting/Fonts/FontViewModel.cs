@@ -51,7 +51,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Fonts
 
         protected FontSize selectedFontSize;
 
-        private int MinimumnFontSize = 6;
+        private int MinimumFontSize = 6;
         private int MaximumFontSize = 72;
 
         protected ColorSetting fontColorStyle;
@@ -219,7 +219,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.Fonts
 
             // Only whole sizes from 6 to 72 are offered. A stored size outside that range is left
             // with no selection.
-            for (int i = MinimumnFontSize; i <= MaximumFontSize; i++)
+            for (int i = MinimumFontSize; i <= MaximumFontSize; i++)
             {
                 var fontSize = new FontSize() { Size = i };
                 FontSizes.Add(fontSize);

@@ -364,7 +364,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies.Import
 
                     var reportProviders = IocContainer.Instance.Get<IDataProviderCollection>();
                     var connectionIds = report.Selections.ConnectionSelection();
-                    var hiearchyImporters = new Dictionary<HierarchyImporterSetting, IHierarchyImporter>();
+                    var hierarchyImporters = new Dictionary<HierarchyImporterSetting, IHierarchyImporter>();
                     foreach(ConnectionMember connectionMember in reportProviders.ConnectionDimension.Members)
                     {
                         if(connectionIds.Contains(connectionMember))
@@ -384,11 +384,11 @@ namespace QuasaRia.UI.WPF.ViewModels.Hierarchies.Import
                                     // setting shared by several connections creates one instance.
                                     // ImportOptionsAvailable is set from each newly created
                                     // importer, so the last importer created decides it.
-                                    if(!hiearchyImporters.TryGetValue(hierarchyImporterSetting, out hierarchyImporter))
+                                    if(!hierarchyImporters.TryGetValue(hierarchyImporterSetting, out hierarchyImporter))
                                     {
                                         hierarchyImporter = (IHierarchyImporter)
                                             Activator.CreateInstance(hierarchyImporterSetting.AssemblyName, hierarchyImporterSetting.TypeName).Unwrap();
-                                        hiearchyImporters[hierarchyImporterSetting] = hierarchyImporter;
+                                        hierarchyImporters[hierarchyImporterSetting] = hierarchyImporter;
                                         this.ImportOptionsAvailable = hierarchyImporter.AllowHierarchyTrimming;
                                     }
 

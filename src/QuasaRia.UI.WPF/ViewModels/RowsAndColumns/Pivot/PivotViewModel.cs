@@ -495,7 +495,7 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns.Pivot
             }
 
             // Get the previous down dimensions because we want to preserve any caption settings and sorts that the user may have set
-            var origDimmesions = new List<GridDimensionViewModel>(DownDimensions);
+            var origDimensions = new List<GridDimensionViewModel>(DownDimensions);
 
             DownDimensions.Clear();
 
@@ -504,7 +504,7 @@ namespace QuasaRia.UI.WPF.ViewModels.RowsAndColumns.Pivot
                 var captionType = CaptionType.None;
                 var sortOrder = SortOrder.Unspecified;
 
-                var origDim = origDimmesions.FirstOrDefault(d => d.Dimension == downDimension);
+                var origDim = origDimensions.FirstOrDefault(d => d.Dimension == downDimension);
                 if (origDim != null)
                 {
                     captionType = origDim.CaptionType;

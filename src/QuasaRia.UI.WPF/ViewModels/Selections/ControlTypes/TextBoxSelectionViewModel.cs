@@ -363,7 +363,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections.ControlTypes
                     // leaving the box parses at once instead of waiting up to 750 ms.
                     if (this.ExpressionParsed == false)
                     {
-                        this.PareseAndUpdateUI();
+                        this.ParseAndUpdateUI();
                     }
                 }
 
@@ -408,13 +408,13 @@ namespace QuasaRia.UI.WPF.ViewModels.Selections.ControlTypes
                         {
                             // This runs on the caller's synchronization context when one was
                             // present, so property change notifications come from the UI thread.
-                            this.PareseAndUpdateUI();
+                            this.ParseAndUpdateUI();
                         }
                     }
                 }, this.expressionValidationTaskTokenSource.Token, TaskContinuationOptions.None, continuationScheduler);
         }
 
-        private void PareseAndUpdateUI()
+        private void ParseAndUpdateUI()
         {
             if (this.ParseExpression(this.expression))
             {

@@ -479,7 +479,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
             }
         }
 
-        private async Task<bool> RunPlayliststAsync(IEnumerable<RegressionTestViewModel> playlists)
+        private async Task<bool> RunPlaylistsAsync(IEnumerable<RegressionTestViewModel> playlists)
         {
             // As with the item version, the StartNew token only prevents a task that has not
             // started yet. Cancelling a playlist that is already running depends on the
@@ -513,7 +513,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                 PlaylistStartTime = $"Playlists started at: {DateTime.Now:HH:mm:ss}";
 
                 //Run the playlist asynchronously
-                await RunPlayliststAsync(playlists);
+                await RunPlaylistsAsync(playlists);
             }
             catch (AggregateException ex)
             {

@@ -38,7 +38,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables.VariableDimensions
         protected Core.Reports.Olap.OlapReport report;
         private string validationMessage;
         private string nameValidationMessage;
-        private string duplidateMemberNamesMessage;
+        private string duplicateMemberNamesMessage;
         private string variantTypeValidationMessage;
         protected bool disposed;
         protected string fcClipboardIdentifier;
@@ -182,12 +182,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Variables.VariableDimensions
 
         public string DuplicateMemberNamesMessage
         {
-            get { return duplidateMemberNamesMessage; }
+            get { return duplicateMemberNamesMessage; }
             set
             {
-                if (duplidateMemberNamesMessage != value)
+                if (duplicateMemberNamesMessage != value)
                 {
-                    duplidateMemberNamesMessage = value;
+                    duplicateMemberNamesMessage = value;
                     RaisePropertyChanged(() => DuplicateMemberNamesMessage);
                 }
             }

@@ -76,11 +76,11 @@ namespace QuasaRia.UI.WPF.ViewModels.Repository.Objects.Library
                     var dimUniqueName = NameUtils.GetDimensionUniqueNameFromAttribute(requiredDimension);
                     if (reportDimensions.TryGetValue(dimUniqueName, out Dimension hasAttributesDim))
                     {
-                        var attributeAccesor = hasAttributesDim as IHasAttributes;
-                        if (attributeAccesor == null)
+                        var attributeAccessor = hasAttributesDim as IHasAttributes;
+                        if (attributeAccessor == null)
                             result = false; // should never happen
                         else
-                            result =  attributeAccesor.Attributes.Any(a => a.UniqueName.Equals (requiredDimension, StringComparison.OrdinalIgnoreCase));
+                            result =  attributeAccessor.Attributes.Any(a => a.UniqueName.Equals (requiredDimension, StringComparison.OrdinalIgnoreCase));
                     }
                     else
                         result = false; //should never happen
