@@ -1383,9 +1383,9 @@ namespace QuasaRia.UI.WPF.Services
                 // Strings longer than 200 characters are cut to their first 200 before being
                 // stored. For example, a 250-character caption is written as its first 200
                 // characters. A value without a value (HasValue false) is stored as DBNull.
-                if (val is string strVal && strVal.Length > 200)
+                if (val is string strVal && strVal.Length > PlanningDatabaseSchema.MaximumStringColumnLength)
                 {
-                    val = strVal.Substring(0, 200);
+                    val = strVal.Substring(0, PlanningDatabaseSchema.MaximumStringColumnLength);
                 }
                 row[col] = val;
             }

@@ -182,9 +182,9 @@ namespace QuasaRia.UI.WPF.Helpers.Excel
             string result = null;
 
             int hierarchyDepth = ExcelInterop.HierarchyDepth(report);
-            if(hierarchyDepth > 8)
+            if(hierarchyDepth > ExcelInterop.MaxExcelOutlineDepth)
             {
-                result = string.Format("The hierarchy depth ({0}) in the results for report '{1}' exceeds the maximum supported by Excel ({2}). ", hierarchyDepth, report.Name, 8) +
+                result = string.Format("The hierarchy depth ({0}) in the results for report '{1}' exceeds the maximum supported by Excel ({2}). ", hierarchyDepth, report.Name, ExcelInterop.MaxExcelOutlineDepth) +
                     "The data will still be exported however the grouping will not be applied.";
             }
             return result;

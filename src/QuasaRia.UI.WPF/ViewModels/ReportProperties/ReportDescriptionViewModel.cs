@@ -131,7 +131,7 @@ namespace QuasaRia.UI.WPF.ViewModels.ReportProperties
         /// </summary>
         private static string TruncateSummary(string value)
         {
-            var maximumLength = 200;
+            var maximumLength = Core.Reports.ReportProperties.MaxSummaryLength;
             if (value?.Length > maximumLength)
             {
                 value = value.Truncate(maximumLength, Truncator.FixedNumberOfCharacters, TruncateFrom.Right);
