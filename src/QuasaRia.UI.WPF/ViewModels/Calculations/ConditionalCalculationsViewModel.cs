@@ -190,7 +190,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Calculations
             {
                 ConditionalCalculationViewModel calcVm = null;
                 var filterSelectionsViewModel = new SelectionsViewModel(report, true, false) { CanEditVariables = false };
-                filterSelectionsViewModel.SelectorWidth = 200;
+                filterSelectionsViewModel.SelectorWidth = SelectionsViewModel.DefaultSelectorWidth;
                 var selections = new List<ISelection>();
 
                 if (HasSelectedExpression)
