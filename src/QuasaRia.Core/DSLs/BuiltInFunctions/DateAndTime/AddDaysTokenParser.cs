@@ -31,13 +31,13 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
 
         public Expression Parse(DslParser<T> parser)
         {
-            var file = parser.DiscardToken();
-            parser.DiscardOpenParenthesisToken(openParenthesisToken, file);
-            var dateString = parser.ParseNextTokenToDslDateTime(file, DateParameterName);
+            var functionNameToken = parser.DiscardToken();
+            parser.DiscardOpenParenthesisToken(openParenthesisToken, functionNameToken);
+            var dateString = parser.ParseNextTokenToDslDateTime(functionNameToken, DateParameterName);
             // The comma error names the date parameter, the one it follows.
-            parser.DiscardCommaToken(commaToken, file, DateParameterName);
-            var years = parser.ParseNextTokenToDslDecimal(file, DaysParameterName);
-            parser.DiscardCloseParenthesisToken(closeParenthesisToken, file);
+            parser.DiscardCommaToken(commaToken, functionNameToken, DateParameterName);
+            var years = parser.ParseNextTokenToDslDecimal(functionNameToken, DaysParameterName);
+            parser.DiscardCloseParenthesisToken(closeParenthesisToken, functionNameToken);
             return Expression.Call(dateString, dslDateTimeAddDaysMethod, years);
         }
     }

@@ -38,18 +38,18 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
 
         public Expression Parse(DslParser<T> parser)
         {
-            var file = parser.DiscardToken();
-            parser.DiscardOpenParenthesisToken(openParenthesisToken, file);
+            var functionNameToken = parser.DiscardToken();
+            parser.DiscardOpenParenthesisToken(openParenthesisToken, functionNameToken);
 
             // Arguments are read in fixed order year, month, day, each comma error naming the
             // parameter before it.
-            var yearExpression = parser.ParseNextTokenToDslDecimal(file, YearParameterName);
-            parser.DiscardCommaToken(commaToken, file, YearParameterName);
-            var monthExpression = parser.ParseNextTokenToDslDecimal(file, MonthParameterName);
-            parser.DiscardCommaToken(commaToken, file, MonthParameterName);
-            var dayExpression = parser.ParseNextTokenToDslDecimal(file, DayParameterName);
+            var yearExpression = parser.ParseNextTokenToDslDecimal(functionNameToken, YearParameterName);
+            parser.DiscardCommaToken(commaToken, functionNameToken, YearParameterName);
+            var monthExpression = parser.ParseNextTokenToDslDecimal(functionNameToken, MonthParameterName);
+            parser.DiscardCommaToken(commaToken, functionNameToken, MonthParameterName);
+            var dayExpression = parser.ParseNextTokenToDslDecimal(functionNameToken, DayParameterName);
 
-            parser.DiscardCloseParenthesisToken(closeParenthesisToken, file);
+            parser.DiscardCloseParenthesisToken(closeParenthesisToken, functionNameToken);
 
             var createDateTimeExpression =
                 Expression.Call(dslDateTimeTryCreateDateTimeMethod, yearExpression, monthExpression, dayExpression);

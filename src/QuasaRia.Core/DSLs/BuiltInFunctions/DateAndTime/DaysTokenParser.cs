@@ -37,12 +37,12 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
 
         public Expression Parse(DslParser<T> parser)
         {
-            var file = parser.DiscardToken();
-            parser.DiscardOpenParenthesisToken(openParenthesisToken, file);
-            var firstDate = parser.ParseNextTokenToDslDateTime(file, FirstDateParameterName);
-            parser.DiscardCommaToken(commaToken, file, FirstDateParameterName);
-            var secondDate = parser.ParseNextTokenToDslDateTime(file, SecondDateParameterName);
-            parser.DiscardCloseParenthesisToken(closeParenthesisToken, file);
+            var functionNameToken = parser.DiscardToken();
+            parser.DiscardOpenParenthesisToken(openParenthesisToken, functionNameToken);
+            var firstDate = parser.ParseNextTokenToDslDateTime(functionNameToken, FirstDateParameterName);
+            parser.DiscardCommaToken(commaToken, functionNameToken, FirstDateParameterName);
+            var secondDate = parser.ParseNextTokenToDslDateTime(functionNameToken, SecondDateParameterName);
+            parser.DiscardCloseParenthesisToken(closeParenthesisToken, functionNameToken);
             // firstDate and secondDate go in written order, so swapping them in the formula swaps
             // their roles in Days.
             var daysMethod = Expression.Call(dslDateTimeDaysMethod, firstDate, secondDate);

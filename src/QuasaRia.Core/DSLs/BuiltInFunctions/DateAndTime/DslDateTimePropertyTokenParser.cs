@@ -27,10 +27,10 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
 
         public Expression Parse(DslParser<T> parser)
         {
-            var file = parser.DiscardToken();
-            parser.DiscardOpenParenthesisToken(openParenthesisToken, file);
-            var dateString = parser.ParseNextTokenToDslDateTime(file, DateParameterName);
-            parser.DiscardCloseParenthesisToken(closeParenthesisToken, file);
+            var functionNameToken = parser.DiscardToken();
+            parser.DiscardOpenParenthesisToken(openParenthesisToken, functionNameToken);
+            var dateString = parser.ParseNextTokenToDslDateTime(functionNameToken, DateParameterName);
+            parser.DiscardCloseParenthesisToken(closeParenthesisToken, functionNameToken);
             // The property is read off the parsed date expression at evaluation time.
             return Expression.Property(dateString, DslDateProperty);
         }

@@ -28,9 +28,9 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
 
         public Expression Parse(DslParser<T> parser)
         {
-            var file = parser.DiscardToken();
-            parser.DiscardOpenParenthesisToken(openParenthesisToken, file);
-            var dateString = parser.ParseNextTokenToDslDateTime(file, DateParameterName);
+            var functionNameToken = parser.DiscardToken();
+            parser.DiscardOpenParenthesisToken(openParenthesisToken, functionNameToken);
+            var dateString = parser.ParseNextTokenToDslDateTime(functionNameToken, DateParameterName);
 
             Expression months;
             // When the date is followed directly by the closing parenthesis, the offset defaults
@@ -42,11 +42,11 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
             else
             {
                 // Any other token must be a comma, after which a decimal month offset is required.
-                parser.DiscardCommaToken(commaToken, file, DateParameterName);
-                months = parser.ParseNextTokenToDslDecimal(file, AddMonthsParameterName);
+                parser.DiscardCommaToken(commaToken, functionNameToken, DateParameterName);
+                months = parser.ParseNextTokenToDslDecimal(functionNameToken, AddMonthsParameterName);
             }
 
-            parser.DiscardCloseParenthesisToken(closeParenthesisToken, file);
+            parser.DiscardCloseParenthesisToken(closeParenthesisToken, functionNameToken);
 
             return Expression.Call(dateString, dslDateTimeEDateMethod, months);
         }

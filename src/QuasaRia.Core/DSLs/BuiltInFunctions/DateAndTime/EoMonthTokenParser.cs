@@ -28,9 +28,9 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
 
         public Expression Parse(DslParser<T> parser)
         {
-            var file = parser.DiscardToken();
-            parser.DiscardOpenParenthesisToken(openParenthesisToken, file);
-            var dateString = parser.ParseNextTokenToDslDateTime(file, DateParameterName);
+            var functionNameToken = parser.DiscardToken();
+            parser.DiscardOpenParenthesisToken(openParenthesisToken, functionNameToken);
+            var dateString = parser.ParseNextTokenToDslDateTime(functionNameToken, DateParameterName);
 
             Expression months;
             // An omitted month offset defaults to zero, so a single argument passes zero months to
@@ -43,11 +43,11 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
             {
                 // Otherwise a comma and a decimal offset must follow; the comma error names the
                 // date parameter.
-                parser.DiscardCommaToken(commaToken, file, DateParameterName);
-                months = parser.ParseNextTokenToDslDecimal(file, AddMonthsParameterName);
+                parser.DiscardCommaToken(commaToken, functionNameToken, DateParameterName);
+                months = parser.ParseNextTokenToDslDecimal(functionNameToken, AddMonthsParameterName);
             }
 
-            parser.DiscardCloseParenthesisToken(closeParenthesisToken, file);
+            parser.DiscardCloseParenthesisToken(closeParenthesisToken, functionNameToken);
 
             return Expression.Call(dateString, dslDateTimeEoMonthMethod, months);
         }

@@ -25,9 +25,9 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
 
         public Expression Parse(DslParser<T> parser)
         {
-            var file = parser.DiscardToken();
-            parser.DiscardOpenParenthesisToken(openParenthesisToken, file);
-            parser.DiscardCloseParenthesisToken(closeParenthesisToken, file);
+            var functionNameToken = parser.DiscardToken();
+            parser.DiscardOpenParenthesisToken(openParenthesisToken, functionNameToken);
+            parser.DiscardCloseParenthesisToken(closeParenthesisToken, functionNameToken);
             // DateTime.Today is read in the tree, so the date is taken when the expression runs,
             // not when it is parsed.
             var todayProperty = Expression.Property(null, typeof(DateTime), nameof(DateTime.Today));

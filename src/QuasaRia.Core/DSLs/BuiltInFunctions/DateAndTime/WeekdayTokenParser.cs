@@ -30,9 +30,9 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
 
         public Expression Parse(DslParser<T> parser)
         {
-            var file = parser.DiscardToken();
-            parser.DiscardOpenParenthesisToken(openParenthesisToken, file);
-            var dateString = parser.ParseNextTokenToDslDateTime(file, DateParameterName);
+            var functionNameToken = parser.DiscardToken();
+            parser.DiscardOpenParenthesisToken(openParenthesisToken, functionNameToken);
+            var dateString = parser.ParseNextTokenToDslDateTime(functionNameToken, DateParameterName);
 
             Expression mode;
             // With no second argument the mode defaults to one; any other next token must be a
@@ -43,11 +43,11 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
             }
             else
             {
-                parser.DiscardCommaToken(commaToken, file, DateParameterName);
-                mode = parser.ParseNextTokenToDslDecimal(file, ModeParameterName);
+                parser.DiscardCommaToken(commaToken, functionNameToken, DateParameterName);
+                mode = parser.ParseNextTokenToDslDecimal(functionNameToken, ModeParameterName);
             }
 
-            parser.DiscardCloseParenthesisToken(closeParenthesisToken, file);
+            parser.DiscardCloseParenthesisToken(closeParenthesisToken, functionNameToken);
 
             return Expression.Call(dateString, dslDateTimeWeekdayMethod, mode);
         }

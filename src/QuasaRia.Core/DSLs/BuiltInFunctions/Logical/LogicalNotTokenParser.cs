@@ -28,10 +28,10 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.Logical
         {
             // DiscardToken returns the function-name token, which every later call takes so errors
             // can point back at it.
-            var file = parser.DiscardToken();
-            parser.DiscardOpenParenthesisToken(openParenthesisToken, file);
-            var expression = parser.ParseNextTokenToDslBoolean(file, ExpressionParameterName);
-            parser.DiscardCloseParenthesisToken(closeParenthesisToken, file);
+            var functionNameToken = parser.DiscardToken();
+            parser.DiscardOpenParenthesisToken(openParenthesisToken, functionNameToken);
+            var expression = parser.ParseNextTokenToDslBoolean(functionNameToken, ExpressionParameterName);
+            parser.DiscardCloseParenthesisToken(closeParenthesisToken, functionNameToken);
             return Expression.Call(expression, dslBooleanLogicalNotMethod);
         }
     }

@@ -32,15 +32,15 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.String
         public Expression Parse(DslParser<T> parser)
         {
             Expression dslString;
-            var file = parser.DiscardToken();
+            var functionNameToken = parser.DiscardToken();
             // The display name is taken before parsing on, for use in the no-argument error
             // message.
-            var functionName = file.Token.GetDisplayName();
-            parser.DiscardOpenParenthesisToken(openParenthesisToken, file);
+            var functionName = functionNameToken.Token.GetDisplayName();
+            parser.DiscardOpenParenthesisToken(openParenthesisToken, functionNameToken);
 
             // Reads comma-separated string arguments up to the closing parenthesis.
             var arguments =
-                parser.ParseArgumentsToDslString(file, TextParameterName, commaToken, closeParenthesisToken);
+                parser.ParseArgumentsToDslString(functionNameToken, TextParameterName, commaToken, closeParenthesisToken);
 
             // Empty argument lists are rejected at parse time instead of building an empty array.
             if (arguments.Any())
@@ -54,7 +54,7 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.String
             {
                 throw DslParser<T>.NewDslParserException("The '" + functionName +
                                                          "' function requires at least one argument to be passed to it.",
-                    file);
+                    functionNameToken);
             }
 
             return dslString;

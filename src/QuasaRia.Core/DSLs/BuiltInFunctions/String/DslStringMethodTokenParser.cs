@@ -27,10 +27,10 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.String
 
         public Expression Parse(DslParser<T> parser)
         {
-            var file = parser.DiscardToken();
-            parser.DiscardOpenParenthesisToken(openParenthesisToken, file);
-            var dslString = parser.ParseNextTokenToDslString(file, TextParameterName);
-            parser.DiscardCloseParenthesisToken(closeParenthesisToken, file);
+            var functionNameToken = parser.DiscardToken();
+            parser.DiscardOpenParenthesisToken(openParenthesisToken, functionNameToken);
+            var dslString = parser.ParseNextTokenToDslString(functionNameToken, TextParameterName);
+            parser.DiscardCloseParenthesisToken(closeParenthesisToken, functionNameToken);
             // DslStringMethod is called as an instance method on the parsed string, so it must
             // take no parameters.
             return Expression.Call(dslString, DslStringMethod);

@@ -44,14 +44,14 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.String
 
         public Expression Parse(DslParser<T> parser)
         {
-            var file = parser.DiscardToken();
-            parser.DiscardOpenParenthesisToken(openParenthesisToken, file);
+            var functionNameToken = parser.DiscardToken();
+            parser.DiscardOpenParenthesisToken(openParenthesisToken, functionNameToken);
             // The value may be of any parsed type, so it is boxed to object and checked at run
             // time.
-            var value = parser.ParseFunctionParameterToken(file, ValueParameterName);
-            parser.DiscardCommaToken(commaToken, file, ValueParameterName);
-            var format = parser.ParseNextTokenToDslString(file, FormatParameterName);
-            parser.DiscardCloseParenthesisToken(closeParenthesisToken, file);
+            var value = parser.ParseFunctionParameterToken(functionNameToken, ValueParameterName);
+            parser.DiscardCommaToken(commaToken, functionNameToken, ValueParameterName);
+            var format = parser.ParseNextTokenToDslString(functionNameToken, FormatParameterName);
+            parser.DiscardCloseParenthesisToken(closeParenthesisToken, functionNameToken);
             return Expression.Call(toStringMethod, Expression.Convert(value, typeof(object)), format);
         }
 
