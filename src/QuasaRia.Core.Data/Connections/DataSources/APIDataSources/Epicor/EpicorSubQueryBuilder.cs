@@ -147,7 +147,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
             // the parent alias of the outermost join.
             string fromTableID = this.ProcessTableReference(fromTableRef, null); 
 
-            bool ugh = false;
+            bool calculatedColumnAdded = false;
 
             string[] aggregateFunctionsOpen =
             {
@@ -213,7 +213,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
                                 {
                                     this.AddCalculatedColumn(columnName, columnName, calculatedColumn.Expressions[SqlDialect.TSql], false);
 
-                                    ugh = true;
+                                    calculatedColumnAdded = true;
 
                                     EpicorColumn colLookup = this.dataSource.FindColumn(this.ColumnDatatypeLookupEntity.Name, columnName, true);
                                     ColumnLookup.Add(colLookup);
@@ -346,7 +346,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
 
                                     this.AddCalculatedColumn(columnAlias, columnAlias, formula, isGroupBy);
 
-                                    ugh = true;
+                                    calculatedColumnAdded = true;
 
                                     EpicorColumn colLookup = this.dataSource.FindColumn(this.ColumnDatatypeLookupEntity.Name, columnAlias, true);
                                     ColumnLookup.Add(colLookup);
@@ -373,7 +373,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
 
             // The calculated-field table is added once per subquery, and only when at least one
             // calculated column was emitted.
-            if (ugh)
+            if (calculatedColumnAdded)
             {
                 _ = this.Baq.AddCalculatedTable(this.SubQueryGuid);
             }
