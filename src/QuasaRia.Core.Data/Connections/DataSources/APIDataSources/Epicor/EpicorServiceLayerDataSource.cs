@@ -522,8 +522,8 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
             Dictionary<string, string> result = new Dictionary<string, string>();
             switch (expression)
             {
-                case QuerySpecification querySelectSpecificationedColumns:
-                    foreach (SelectElement selElement in querySelectSpecificationedColumns.SelectElements)
+                case QuerySpecification querySpecification:
+                    foreach (SelectElement selElement in querySpecification.SelectElements)
                     {
                         switch (selElement)
                         {
