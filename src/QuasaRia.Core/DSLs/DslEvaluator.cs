@@ -91,9 +91,7 @@ namespace QuasaRia.Core.DSLs
         {
             Contract.RequiresNotNull(this.function, "Must call Compile() first.");
 
-            TOutput output = this.function(input);
-
-            return output;
+            return this.function(input);
         }
 
         /// <summary>

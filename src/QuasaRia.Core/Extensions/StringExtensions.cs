@@ -207,8 +207,7 @@ namespace QuasaRia.Core.Extensions
 			}
 			using (var sha = SHA512.Create())
 			{
-				var hashString = BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(salt + input))).Replace("-", String.Empty);
-				return hashString;
+				return BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(salt + input))).Replace("-", String.Empty);
 			}
 		}
 

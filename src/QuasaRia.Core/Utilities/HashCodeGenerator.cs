@@ -13,8 +13,7 @@ namespace QuasaRia.Core.Utilities
                 if (obj != null)
                     hashCode = (hashCode * 2179) + obj.GetHashCode();
             }
-            int newHashCode = hashCode;
-            return (newHashCode != 0) ? newHashCode : baseHashCode;
+            return (hashCode != 0) ? hashCode : baseHashCode;
         }
 
         public static int Generate(params object[] objects)

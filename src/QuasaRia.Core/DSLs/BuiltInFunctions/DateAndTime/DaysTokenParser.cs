@@ -45,8 +45,7 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.DateAndTime
             parser.DiscardCloseParenthesisToken(closeParenthesisToken, functionNameToken);
             // firstDate and secondDate go in written order, so swapping them in the formula swaps
             // their roles in Days.
-            var daysMethod = Expression.Call(dslDateTimeDaysMethod, firstDate, secondDate);
-            return daysMethod;
+            return Expression.Call(dslDateTimeDaysMethod, firstDate, secondDate);
         }
     }
 }

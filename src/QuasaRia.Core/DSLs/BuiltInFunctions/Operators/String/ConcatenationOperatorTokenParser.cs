@@ -71,8 +71,7 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.Operators.String
 
             // Put the L and the R into an array to match the Concat method's parameter
             NewArrayExpression newArrayExpression = Expression.NewArrayInit(typeof(DslString), left, right);
-            Expression expression = Expression.Call(ConcatenationOperatorTokenParser<T>.dslStringConcatMethod, newArrayExpression);
-            return expression;
+            return Expression.Call(ConcatenationOperatorTokenParser<T>.dslStringConcatMethod, newArrayExpression);
         }
     }
 }
