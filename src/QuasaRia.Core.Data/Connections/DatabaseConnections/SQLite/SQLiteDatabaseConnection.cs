@@ -109,8 +109,7 @@ namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite
             builder.JournalMode = SQLiteJournalModeEnum.Memory;
             builder.PageSize = 65536;
 
-            ConnectionStringSettings result = new ConnectionStringSettings(Name, builder.ConnectionString, ProviderName);
-            return result;
+            return new ConnectionStringSettings(Name, builder.ConnectionString, ProviderName);
         }
         
         public override DataSourceException CreateDatabaseConnectionException(string message, System.Exception innerException = null)

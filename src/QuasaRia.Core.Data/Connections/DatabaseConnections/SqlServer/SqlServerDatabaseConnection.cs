@@ -211,8 +211,7 @@ namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SqlServer
             builder.TrustServerCertificate = TrustSSLServerCertificate;
 
             // The returned connection string holds the decrypted password in plain text.
-            ConnectionStringSettings result = new ConnectionStringSettings(Name, builder.ConnectionString, ProviderName);
-            return result;
+            return new ConnectionStringSettings(Name, builder.ConnectionString, ProviderName);
         }
 
 

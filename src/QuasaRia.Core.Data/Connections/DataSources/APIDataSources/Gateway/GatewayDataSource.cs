@@ -76,9 +76,8 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway
             // holds the calling thread until the gateway replies; failures arrive wrapped in an
             // AggregateException.
             var task = Task.Run(() => GetEntityMetaDataFromDataSourceAsync(entities));
-            var result = task.Result;
 
-            return result;
+            return task.Result;
         }
 
         private async Task<Dictionary<Entity, IEnumerable<Column>>> 
@@ -124,8 +123,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway
                 try
                 {
                     var client = IocContainer.Instance.Get<IGatewayServiceApiClient>();
-                    var result = await client.ExecuteQueryAsync(commandModel, cancellationToken);
-                    return result;
+                    return await client.ExecuteQueryAsync(commandModel, cancellationToken);
                 }
                 catch (Exception ex)
                 {

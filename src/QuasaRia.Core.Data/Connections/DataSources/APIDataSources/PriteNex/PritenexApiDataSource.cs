@@ -105,9 +105,8 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex
         public override string AggregateColumn(SetFunction function, Column column, string alias)
         {
             string columnExpression = column.ToQuery(this, new QueryParameterCollection(this));
-            string aggregatedSyntax = string.Format(DataSourceProperties.Template(function), columnExpression);
 
-            return aggregatedSyntax;
+            return string.Format(DataSourceProperties.Template(function), columnExpression);
         }
         public override string CalculatedColumnExpression(CalculatedColumn calculatedColumn)
         {
@@ -143,8 +142,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex
             // The query is adjusted before sending so parameters and data-source rewrites are
             // applied to the body posted to the aggregate endpoint.
             query = this.DataSourceProperties.AdjustQuery(query, this, queryParameters);
-            string result = await ExecuteApiPostRequest(AggregateApiRelativeUrl, query, cancellationToken);
-            return result;
+            return await ExecuteApiPostRequest(AggregateApiRelativeUrl, query, cancellationToken);
         }
 
         public override string ViewExpression(QuasaRia.Core.Data.Entities.View view)
@@ -363,8 +361,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Pritenex
             try
             {
                 var apiResponse = await this.httpClient.SendAsync(request, cancellationToken);
-                string result = await ProcessApiResponse(apiResponse, body);
-                return result;
+                return await ProcessApiResponse(apiResponse, body);
             }
             catch (OperationCanceledException)
             {
