@@ -130,8 +130,7 @@ namespace QuasaRia.Core.Helpers
             // messages.
             var exceptionsText = Exceptions.Select(e => e.ToString()).JoinNonNullOrWhitespace(newLineString);
 
-            var text = new[] { MessageText, exceptionsText, reportNameInformation, QuasaRiaVersion() }.JoinNonNullOrWhitespace(newLineString + newLineString);
-            return text;
+            return new[] { MessageText, exceptionsText, reportNameInformation, QuasaRiaVersion() }.JoinNonNullOrWhitespace(newLineString + newLineString);
         }
 
         /// <summary>
@@ -148,8 +147,7 @@ namespace QuasaRia.Core.Helpers
             // mailto links short.
             var encodedText = Uri.EscapeDataString(text);
 
-            var link = $"mailto:{mailTo}?subject={encodedSubject}&body={encodedText}";
-            return link;
+            return $"mailto:{mailTo}?subject={encodedSubject}&body={encodedText}";
         }
 
         private string QuasaRiaVersion()
@@ -157,8 +155,7 @@ namespace QuasaRia.Core.Helpers
             var version = ApplicationInfo.Instance.BuildVersion;
             // The leading newline adds an extra blank line before the version line in the joined
             // text.
-            var versionInformation = $"{Environment.NewLine}QuasaRia Version: {version}.";
-            return versionInformation;
+            return $"{Environment.NewLine}QuasaRia Version: {version}.";
         }
 
         /// <summary>
