@@ -141,7 +141,7 @@ namespace QuasaRia.Core.Catalog
             XmlSchemaSet schemaSet = new XmlSchemaSet();
             schemaSet.Add(null, XmlReader.Create(new StringReader(CatalogXmlSchema())));
 
-            using (TextReader reader = new StringReader(catalogXml) as TextReader )
+            using (TextReader reader = new StringReader(catalogXml))
             {
                 try
                 {

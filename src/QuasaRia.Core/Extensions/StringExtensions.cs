@@ -152,9 +152,9 @@ namespace QuasaRia.Core.Extensions
 					{
 						using (var memoryStream = new System.IO.MemoryStream())
 						{
-							using (var cryptoStream = new CryptoStream((System.IO.Stream)memoryStream, encryptor, CryptoStreamMode.Write))
+							using (var cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
 							{
-								using (var streamWriter = new System.IO.StreamWriter((System.IO.Stream)cryptoStream, Encoding.UTF8))
+								using (var streamWriter = new System.IO.StreamWriter(cryptoStream, Encoding.UTF8))
 								{
 									streamWriter.Write(plainText);
 								}
@@ -184,9 +184,9 @@ namespace QuasaRia.Core.Extensions
 					{
 						using (var memoryStream = new System.IO.MemoryStream(cipherTextBytes))
 						{
-							using (var cryptoStream = new CryptoStream((System.IO.Stream)memoryStream, decryptor, CryptoStreamMode.Read))
+							using (var cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
 							{
-								using (var streamReader = new System.IO.StreamReader((System.IO.Stream)cryptoStream, Encoding.UTF8))
+								using (var streamReader = new System.IO.StreamReader(cryptoStream, Encoding.UTF8))
 								{
 									return streamReader.ReadToEnd();
 								}

@@ -18,7 +18,7 @@ namespace QuasaRia.Core.Utilities
 
         public static int Generate(params object[] objects)
         {
-            return Generate((IEnumerable<object>)objects, 1);
+            return Generate(objects, 1);
         }
     }
 }

@@ -50,7 +50,7 @@ namespace QuasaRia.Core.DSLs.DataTypes
         else
         {
           // Dynamic dispatch picks the Variant constructor matching the value's runtime type.
-          return new Variant((dynamic)dslDataType.DynamicValue);
+          return new Variant(dslDataType.DynamicValue);
         }
       }
       else
