@@ -51,7 +51,7 @@ namespace QuasaRia.Core.QuasaRiaServerApi
             ApiCredentials = tokenSet ?? new TokenSetModel();
             accessTokenExpiresUtc = ApiCredentials.AccessTokenValidForSeconds > 0
                 ? DateTime.UtcNow.AddSeconds(ApiCredentials.AccessTokenValidForSeconds)
-                : (DateTime?)null;
+                : null;
             HttpClient.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(ApiCredentials.AccessToken)
                 ? null
                 : new AuthenticationHeaderValue("Bearer", ApiCredentials.AccessToken);

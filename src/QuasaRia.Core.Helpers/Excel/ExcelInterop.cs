@@ -1087,7 +1087,7 @@ namespace QuasaRia.Core.Helpers.Excel
 
                     var excelWidth = Math.Min(
                         MaxExcelColumnWidth,
-                        (double)columnWidth);
+                        columnWidth);
                     worksheetWrapper.SetColumnWidth(column, excelWidth);
                 }
 

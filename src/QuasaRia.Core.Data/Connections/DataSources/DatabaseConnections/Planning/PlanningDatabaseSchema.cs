@@ -1314,7 +1314,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections.Plannin
             string columnSeparator = "," + Environment.NewLine;
 
             var formattedNamesAndDataTypeSpecifications = StringExtensions.JoinNonNullOrWhitespace(
-                table.Columns.Select(c => dataSourceProperties.FormatIdentifier(c.ColumnName) + " " + dataTypeSpecification((Column)c)), columnSeparator);
+                table.Columns.Select(c => dataSourceProperties.FormatIdentifier(c.ColumnName) + " " + dataTypeSpecification(c)), columnSeparator);
 
             sql.AppendLine(formattedNamesAndDataTypeSpecifications);
             
