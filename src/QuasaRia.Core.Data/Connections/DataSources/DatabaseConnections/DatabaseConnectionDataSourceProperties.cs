@@ -49,7 +49,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.DatabaseConnections
             DateTime asOfDate = queryParameters.AsOfDateParameter.VariantValue.GetValueAsDateTime();
 
             // Advance the date by one day: 
-            // JIRA Ticket #7805 - The As-of date needs to be in between (inclusively) the represented 
+            // The As-of date needs to be in between (inclusively) the represented 
             // month's start and end date. Currently, it's set to the cutoff date which is maxDate - 1. 
             asOfDate = asOfDate.AddDays(1);
 
