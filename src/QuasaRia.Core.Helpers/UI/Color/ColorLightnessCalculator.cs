@@ -18,7 +18,7 @@ namespace QuasaRia.Core.Helpers.UI.Color
         /// value between 0 and 1, where 0 equals to black and 1 equals to the white color.
         /// </summary>
         /// <param name="r">The red value component.</param>
-        /// <param name="g">The gree value component.</param>
+        /// <param name="g">The green value component.</param>
         /// <param name="b">The blue value component.</param>
         /// <returns>The perceived value between 0 and 1.</returns>
         public static float CalculatePerceivedLightness(byte r, byte g, byte b)
@@ -31,12 +31,12 @@ namespace QuasaRia.Core.Helpers.UI.Color
 
             // Step 1 - Convert the RGB components to 0-1 values.
             float red = r / 255F;
-            float gree = g / 255F;
+            float green = g / 255F;
             float blue = b / 255F;
 
             // Step 2 - Compute the luminance value:
             var rLinear = ConvertRGBToLinear(red);
-            var gLinear = ConvertRGBToLinear(gree);
+            var gLinear = ConvertRGBToLinear(green);
             var bLinear = ConvertRGBToLinear(blue);
 
             // White (255,255,255) gives y = 1 and L* = 116 - 16 = 100, so the method returns 1.
