@@ -131,11 +131,7 @@ namespace QuasaRia.Core.Catalog
             public const string UniversalUniqueKeyColumn = "universalUniqueKeyColumn";
             public const string BackgroundColorHexCode = "backgroundColorHexCode";
             public const string TextColorHexCode = "textColorHexCode";
-            /// <summary>
-            /// The constant's identifier is spelled differently from its value; the value
-            /// "allowMultipleSelectedValues" is what gets matched in the XML.
-            /// </summary>
-            public const string AllowMultipleSeelctedValues = "allowMultipleSelectedValues";
+            public const string AllowMultipleSelectedValues = "allowMultipleSelectedValues";
             public const string ControlType = "controlType";
             public const string IsDefault = "isDefault";
             public const string UnionedMeasureGroup = "unionedMeasureGroup";
