@@ -421,9 +421,7 @@ namespace QuasaRia.Core.Helpers.Excel
                 return;
             }
 
-            // Despite the name, this is the number of rows in the column's data range, taken from
-            // X.
-            int columnSpan = bottomMostCell.X - topMostCell.X + 1;
+            int rowSpan = bottomMostCell.X - topMostCell.X + 1;
 
             // clone the format - Top column always has no bottom borders
             using (var rangeTopCell = worksheetWrapper.Range(topMostCell, topMostCell))
@@ -437,11 +435,11 @@ namespace QuasaRia.Core.Helpers.Excel
             // cell has no bottom border, the middle cells have neither, and the bottom cell has no
             // top border. With a single row, the bottom cell is also the top cell, so it is
             // formatted twice and the later format wins.
-            if (columnSpan > 2)
+            if (rowSpan > 2)
             {
                 // clone the format - Middle columns no top or bottom borders
                 Point first = new Point(topMostCell.X + 1, topMostCell.Y);
-                Point last = new Point(topMostCell.X + columnSpan - 2, topMostCell.Y);
+                Point last = new Point(topMostCell.X + rowSpan - 2, topMostCell.Y);
                 using (var rangeMiddles = worksheetWrapper.Range(first, last))
                 {
                     var midColFormat = (FormatStyle)formatStyle.Clone();
@@ -451,7 +449,7 @@ namespace QuasaRia.Core.Helpers.Excel
                 }
             }
 
-            Point bottomCell = new Point(topMostCell.X + columnSpan - 1, topMostCell.Y);
+            Point bottomCell = new Point(topMostCell.X + rowSpan - 1, topMostCell.Y);
             using (var rangeBottomCell = worksheetWrapper.Range(bottomCell, bottomCell))
             {
                 // clone the format - Bottom column always has no top borders
