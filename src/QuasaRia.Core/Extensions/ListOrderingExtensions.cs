@@ -48,20 +48,20 @@ namespace QuasaRia.Core.Extensions
 		private static void Move<T>(int numSpaces, IList<T> collection, IEnumerable<T> objectsToMove, Action<int, int> moveFunction)
 		{
 			var indexedCollection = collection.Select((item, i) => new { Item = item, Ordinal = i });
-			var tobeMoved = new List<ToBeMoved<T>>();
+			var toBeMoved = new List<ToBeMoved<T>>();
 			foreach (var index in indexedCollection)
 			{
 				var objectToMove = objectsToMove.FirstOrDefault(o => index.Item.Equals(o));
 				if (objectsToMove.Any(o => index.Item.Equals(o)))
 				{
-					tobeMoved.Add(new ToBeMoved<T> { OriginalItem = index.Item, NewItem = objectToMove, Ordinal = index.Ordinal });
+					toBeMoved.Add(new ToBeMoved<T> { OriginalItem = index.Item, NewItem = objectToMove, Ordinal = index.Ordinal });
 				}
 			}
 			if (numSpaces > 0)
 			{
-				tobeMoved.Reverse();
+				toBeMoved.Reverse();
 			}
-			foreach (var move in tobeMoved)
+			foreach (var move in toBeMoved)
 			{
 				if (moveFunction == null)
 				{

@@ -46,7 +46,7 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.String
 
             parser.DiscardCommaToken(commaToken, token, LengthParameterName);
 
-            var newTextExpresion = parser.ParseNextTokenToDslString(token, NewTextParameterName);
+            var newTextExpression = parser.ParseNextTokenToDslString(token, NewTextParameterName);
 
             parser.DiscardCloseParenthesisToken(closeParenthesisToken, token);
 
@@ -56,7 +56,7 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.String
                 oldTextExpression,
                 startIndexExpression,
                 lengthExpression,
-                newTextExpresion);
+                newTextExpression);
         }
 
         /// <summary>

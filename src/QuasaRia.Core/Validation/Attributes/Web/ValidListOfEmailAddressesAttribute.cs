@@ -16,12 +16,12 @@ namespace QuasaRia.Core.Validation.Attributes.Web
         {
             if (value is string emailsString && !string.IsNullOrEmpty(emailsString))
             {
-                return TryParseListofEmails(emailsString, out var _);
+                return TryParseListOfEmails(emailsString, out var _);
             }
             return true;
         }
 
-        public static bool TryParseListofEmails(string listAsString, out IEnumerable<string> emails)
+        public static bool TryParseListOfEmails(string listAsString, out IEnumerable<string> emails)
         {
             bool isValid = true;
             var list = new List<string>();

@@ -23,11 +23,7 @@ namespace QuasaRia.Core.Security.ClaimTypes.ReportDesign.Calculations
 		[Description("Add Calculation")]
 		public string AddCalculation => BaseNamespace + "AddCalculation";
 
-		/// <summary>
-		/// The property name's spelling differs from the claim suffix; the stored string uses
-		/// "AddConditionalCalculation".
-		/// </summary>
 		[Description("Add Conditional Calculation")]
-		public string AddConditiionalCalculation => BaseNamespace + "AddConditionalCalculation";
+		public string AddConditionalCalculation => BaseNamespace + "AddConditionalCalculation";
 	}
 }
