@@ -112,10 +112,10 @@ namespace QuasaRia.Core.Data.Columns.Calculated
                     }
                     else if (currentChar == '\'')
                     {
-                        var delimterContent = ReadToEndDelimeter('\'', expressionStr, ref currentCharIdx);
+                        var delimiterContent = ReadToEndDelimeter('\'', expressionStr, ref currentCharIdx);
                         // Quotes are put back around the literal; text inside quotes is never
                         // scanned for brackets.
-                        sb.AppendFormat("'{0}'", delimterContent);
+                        sb.AppendFormat("'{0}'", delimiterContent);
                     }
                     else
                     {

@@ -176,16 +176,16 @@ namespace QuasaRia.Core.Data.Connections.DataSources
             {
                 // get columns from the data source for the ones that are not already cached
                 // filtering on AutoDiscoverFields is the responsibility of the subclass DataSource
-                var dataSourcefields = GetEntityMetaDataFromDataSource(nonCachedEntities);
+                var dataSourceFields = GetEntityMetaDataFromDataSource(nonCachedEntities);
 
                 // These fields might be cached including unique keys if the entities flows in from a data source browser
-                dataSourcefields.ForEach(kvp => result[kvp.Key] = kvp.Value);
+                dataSourceFields.ForEach(kvp => result[kvp.Key] = kvp.Value);
 
                 // if we need to we can write these fields to the cache at this point for future use
-                if (UseSchemaMetaDataCacheOnServer && dataSourcefields.Any())
+                if (UseSchemaMetaDataCacheOnServer && dataSourceFields.Any())
                 {
                     // this is where the expensive refresh it happens
-                    WritePersistentSchemaCache(dataSourcefields);
+                    WritePersistentSchemaCache(dataSourceFields);
                 }
             }
 

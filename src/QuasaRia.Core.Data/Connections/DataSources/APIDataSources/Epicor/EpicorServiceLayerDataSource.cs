@@ -461,11 +461,11 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
         /// Recursively iterates through the tree produced by the T-SQL parser for SELECT statements and builds up
         /// a list of the referenced tables in the join.
         /// </summary>
-        /// <param name="sqlTableorJoin">Object represenationg the table reference or qualified JOIN (a JOIN of JOINs of tables).</param>
+        /// <param name="sqlTableOrJoin">Object represenationg the table reference or qualified JOIN (a JOIN of JOINs of tables).</param>
         /// <param name="result">The final list of tables joined in the query (in no particular order - order isn't important for the purposes here).</param>
-        private void RecursiveBuildTableListFromQualifiedJoins(object sqlTableorJoin, List<Table> result)
+        private void RecursiveBuildTableListFromQualifiedJoins(object sqlTableOrJoin, List<Table> result)
         {
-            switch (sqlTableorJoin)
+            switch (sqlTableOrJoin)
             {
                 case QualifiedJoin qualifiedJoin:
                     RecursiveBuildTableListFromQualifiedJoins(qualifiedJoin.FirstTableReference, result);
@@ -478,7 +478,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
 
                 default:
                     throw new FeatureNotSupportedInDataSourceException(
-                        "Column discovery not supported for table reference type: "+sqlTableorJoin.GetType().Name,
+                        "Column discovery not supported for table reference type: "+sqlTableOrJoin.GetType().Name,
                         Name);
             }
         }
@@ -616,7 +616,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
         {
             string username = this.username;
             Guid subQueryGuid = Guid.NewGuid();
-            IceTablesetsDynamicQueryDesignerRow intialSetupRow = new IceTablesetsDynamicQueryDesignerRow(
+            IceTablesetsDynamicQueryDesignerRow initialSetupRow = new IceTablesetsDynamicQueryDesignerRow(
                 queryID: queryName,
                 authorID: username,
                 company: this.DefaultCompany,
@@ -953,7 +953,7 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
 
             var dynamicBAQ = new
             {
-                DynamicQueryDesignerRow = new IceTablesetsDynamicQueryDesignerRow[] { intialSetupRow },
+                DynamicQueryDesignerRow = new IceTablesetsDynamicQueryDesignerRow[] { initialSetupRow },
                 Ice_Tablesets_QueryCtrlDesigner_ = new IceTablesetsQueryCtrlDesignerRow[] { control1, control2, control3 },
                 Ice_Tablesets_QueryParamDesigner_ = new IceTablesetsQueryParameterDesignerRow[] { param1, param2, param3 },
                 Ice_Tablesets_QuerySubQueryDesigner_ = new IceTablesetsQuerySubQueryDesignerRow[] { subQuery },
