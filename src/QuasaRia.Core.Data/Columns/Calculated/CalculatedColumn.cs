@@ -112,7 +112,7 @@ namespace QuasaRia.Core.Data.Columns.Calculated
                     }
                     else if (currentChar == '\'')
                     {
-                        var delimiterContent = ReadToEndDelimeter('\'', expressionStr, ref currentCharIdx);
+                        var delimiterContent = ReadToEndDelimiter('\'', expressionStr, ref currentCharIdx);
                         // Quotes are put back around the literal; text inside quotes is never
                         // scanned for brackets.
                         sb.AppendFormat("'{0}'", delimiterContent);
@@ -196,7 +196,7 @@ namespace QuasaRia.Core.Data.Columns.Calculated
                     }
                     else if (currentChar == '\'')
                     {
-                        ReadToEndDelimeter('\'', expressionStr, ref currentCharIdx);
+                        ReadToEndDelimiter('\'', expressionStr, ref currentCharIdx);
                     }
                     else
                     {
@@ -209,9 +209,9 @@ namespace QuasaRia.Core.Data.Columns.Calculated
             return dependsOnColumns;
         }
 
-        private Column ReadToEndColumnIdentifier(char delimeter, string expression, ref int currentCharIdx)
+        private Column ReadToEndColumnIdentifier(char delimiter, string expression, ref int currentCharIdx)
         {
-            var columnName = this.ReadToEndDelimeter(delimeter, expression, ref currentCharIdx);
+            var columnName = this.ReadToEndDelimiter(delimiter, expression, ref currentCharIdx);
             //
             // The expression "string" of '[ColumnName]' will be sent to function so the client can properly format the column
             // name as it has to do that as the magner in which databases and tables should be cited can be different depending
@@ -230,16 +230,16 @@ namespace QuasaRia.Core.Data.Columns.Calculated
         /// Starts past the opening delimiter and leaves the index just past the closing one; no
         /// escape for a delimiter inside is recognized.
         /// </summary>
-        private string ReadToEndDelimeter(char delimeter, string expression, ref int currentCharIdx)
+        private string ReadToEndDelimiter(char delimiter, string expression, ref int currentCharIdx)
         {
             StringBuilder sb = new StringBuilder();
-            bool gotEndDelimeter = false;
+            bool gotEndDelimiter = false;
             currentCharIdx++;
-            while (!gotEndDelimeter && currentCharIdx < expression.Length)
+            while (!gotEndDelimiter && currentCharIdx < expression.Length)
             {
                 var currentChar = expression[currentCharIdx];
-                gotEndDelimeter = currentChar == delimeter;
-                if (!gotEndDelimeter)
+                gotEndDelimiter = currentChar == delimiter;
+                if (!gotEndDelimiter)
                 {
                     sb.Append(currentChar);
                 }
@@ -247,9 +247,9 @@ namespace QuasaRia.Core.Data.Columns.Calculated
             }
             // An unclosed bracket or quote at the end of the expression ends here with a parse
             // exception.
-            if (!gotEndDelimeter)
+            if (!gotEndDelimiter)
             {
-                throw new CalculatedColumnParseException(Table.ToString(), ColumnName, $@"A calculated column is an end delimeter: ({delimeter}).");
+                throw new CalculatedColumnParseException(Table.ToString(), ColumnName, $@"A calculated column is an end delimeter: ({delimiter}).");
             }
 
             return sb.ToString();
