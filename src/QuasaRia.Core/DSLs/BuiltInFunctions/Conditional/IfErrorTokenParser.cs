@@ -1,5 +1,5 @@
 using System;
-using LINC = System.Linq.Expressions;
+using LINQ = System.Linq.Expressions;
 using System.Reflection;
 using QuasaRia.Core.Contracts;
 using QuasaRia.Core.DSLs.DataTypes;
@@ -26,7 +26,7 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.Conditional
     }
 
 
-    public LINC.Expression Parse(DslParser<T> parser)
+    public LINQ.Expression Parse(DslParser<T> parser)
     {
       //1. discard function name
       DslToken<T> functionToken = parser.DiscardToken();
@@ -36,7 +36,7 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.Conditional
       parser.DiscardOpenParenthesisToken(openParenthesisToken, functionToken);
 
       //3. parsing of the function's first parameter:
-      LINC.Expression dslDataTypeExpression = parser.ParseFunctionParameterToken(functionToken, ExpressionParameterName);
+      LINQ.Expression dslDataTypeExpression = parser.ParseFunctionParameterToken(functionToken, ExpressionParameterName);
       // Both parameters must be present and share one IDslDataType type, so either branch can
       // stand in for the other.
       Contract.RequiresNotNull(dslDataTypeExpression, ExpressionParameterName);
@@ -44,7 +44,7 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.Conditional
       // 4. Discard comma
       parser.DiscardCommaToken(commaToken, functionToken, ExpressionParameterName);
 
-      LINC.Expression ifError = parser.ParseFunctionParameterToken(functionToken, IfErrorParameterName);
+      LINQ.Expression ifError = parser.ParseFunctionParameterToken(functionToken, IfErrorParameterName);
       Contract.RequiresNotNull(ifError, IfErrorParameterName);
 
       // 5. discard closing parenthesis
@@ -77,7 +77,7 @@ namespace QuasaRia.Core.DSLs.BuiltInFunctions.Conditional
       }
       // Only HasError is tested, so an error in ifError itself is passed through unchanged when it
       // is chosen.
-      return LINC.Expression.Condition(LINC.Expression.Property(dslDataTypeExpression, iDslDataTypeHasErrorProperty), ifError, dslDataTypeExpression);
+      return LINQ.Expression.Condition(LINQ.Expression.Property(dslDataTypeExpression, iDslDataTypeHasErrorProperty), ifError, dslDataTypeExpression);
     }
 
     #region PropertyInfo - to make the code easier to read
