@@ -145,7 +145,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
                 // Bold is set for both Bold and BoldItalic, and CellFontStyle sets italic for both
                 // Italic and BoldItalic, so a BoldItalic font sets both.
                 FontWeight weight = FontWeights.Normal;
-                if (hasCombinedFormatStyle)
+                if (hasCombinedFormatStyle && font != null)
                 {
                     Core.Olap.Reports.Formatting.Fonts.FontStyle fontStyle = font.FontStyle;
                     if (fontStyle == Core.Olap.Reports.Formatting.Fonts.FontStyle.Bold || fontStyle == Core.Olap.Reports.Formatting.Fonts.FontStyle.BoldItalic)
@@ -161,7 +161,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
             get
             {
                 FontStyle style = FontStyles.Normal;
-                if (hasCombinedFormatStyle)
+                if (hasCombinedFormatStyle && font != null)
                 {
                     Core.Olap.Reports.Formatting.Fonts.FontStyle fontStyle = font.FontStyle;
                     if (fontStyle == Core.Olap.Reports.Formatting.Fonts.FontStyle.Italic || fontStyle == Core.Olap.Reports.Formatting.Fonts.FontStyle.BoldItalic)
@@ -194,7 +194,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
             get
             {
                 TextDecorationCollection decorations = null;
-                if (hasCombinedFormatStyle)
+                if (hasCombinedFormatStyle && font != null)
                 {
                     // Only the plain Single type maps to a text decoration. The accounting types
                     // are drawn as bottom-edge lines through the thickness properties, so they
@@ -216,7 +216,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
                 int thickness = 0;
                 // Accounting underlines are drawn only under cells whose value text is non-empty,
                 // so blank cells in an underlined row show no line.
-                if (hasCombinedFormatStyle && cellHasValue)
+                if (hasCombinedFormatStyle && cellHasValue && font != null)
                 {
                     UnderlineType underlineType = font.UnderlineType;
                     // Both the single and double accounting types turn on the first line. The
@@ -236,7 +236,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
             get
             {
                 int thickness = 0;
-                if (hasCombinedFormatStyle && cellHasValue && font.UnderlineType == UnderlineType.DoubleAccounting)
+                if (hasCombinedFormatStyle && cellHasValue && font != null && font.UnderlineType == UnderlineType.DoubleAccounting)
                     thickness = 1;
 
                 return new Thickness(0, 0, 0, thickness);
@@ -260,7 +260,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
             get
             {
                 bool has = false;
-                if (hasCombinedFormatStyle)
+                if (hasCombinedFormatStyle && font != null)
                 {
                     has = font.UnderlineType == UnderlineType.SingleAccounting ||
                           font.UnderlineType == UnderlineType.DoubleAccounting;
