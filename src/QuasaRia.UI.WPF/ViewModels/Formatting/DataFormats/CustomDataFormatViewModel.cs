@@ -27,9 +27,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.DataFormats
                 if (selectedFormatString != value)
                 {
                     selectedFormatString = value;
-                    // A null selection throws here, because value is dereferenced.
-                    customDataFormat.DotNetCustomFormatString = value.DotNetFormatString;
-                    customDataFormat.ExcelCustomFormatString = value.ExcelFormatString;
+                    // A null selection clears the combo box but keeps the stored patterns.
+                    if (value != null)
+                    {
+                        customDataFormat.DotNetCustomFormatString = value.DotNetFormatString;
+                        customDataFormat.ExcelCustomFormatString = value.ExcelFormatString;
+                    }
                     RaisePropertyChanged(() => CustomFormatString);
                     RaisePropertyChanged(() => SelectedFormatString);
                     RaisePropertyChanged(() => Example);

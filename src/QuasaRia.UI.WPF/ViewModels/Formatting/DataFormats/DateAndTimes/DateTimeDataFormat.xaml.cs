@@ -27,10 +27,12 @@ namespace QuasaRia.UI.WPF.ViewModels.Formatting.DataFormats.DateAndTimes
                 if (this.selectedFormatString != value)
                 {
                     this.selectedFormatString = value;
-                    // A null value throws here, so clearing the combo box selection is not
-                    // supported.
-                    dateTimeDataFormat.DotNetDateTimeFormatString = value.DotNetFormatString;
-                    dateTimeDataFormat.ExcelDateTimeFormatString = value.ExcelFormatString;
+                    // A null selection clears the combo box but keeps the stored patterns.
+                    if (value != null)
+                    {
+                        dateTimeDataFormat.DotNetDateTimeFormatString = value.DotNetFormatString;
+                        dateTimeDataFormat.ExcelDateTimeFormatString = value.ExcelFormatString;
+                    }
 
                     this.RaisePropertyChanged(() => this.SelectedFormatString);
                     this.RaisePropertyChanged(() => this.Example);
