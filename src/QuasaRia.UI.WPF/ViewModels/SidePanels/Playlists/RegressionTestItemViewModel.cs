@@ -364,6 +364,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                                 if (threadCancellationToken.IsCancellationRequested)
                                 {
                                     result.StatusCode = StatusCode.NotRun;
+                                    StatusCode = StatusCode.NotRun;
                                 }
                                 else
                                 {
@@ -455,6 +456,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
                         stopWatch.Stop();
                         result.Duration = stopWatch.Elapsed;
                     }
+                    StatusCode = StatusCode.RunWithErrors;
                     result.StatusCode = StatusCode.RunWithErrors;
                     result.Exception = ex;
                 }
