@@ -77,7 +77,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
 
         /// <summary>
         /// A result that exists but carries no report data counts as having no result, which also
-        /// hides its message and duration.
+        /// hides its duration; its message still shows.
         /// </summary>
         public bool HasResult { get { return Result?.ReportResults != null; } }
 
@@ -151,7 +151,7 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
             get
             {
                 var retVal = String.Empty;
-                if (HasResult)
+                if (Result != null)
                 {
                     var showVersionMessage = false;
                     if (Result.Exception != null)
