@@ -81,27 +81,25 @@ namespace QuasaRia.Core.Olap.Elements.Dimensions.Attributes
         private MetadataLookupAttributeMember GetOrCreateMemberFromCode(ref Variant codeValue,
             ref Variant captionValue)
         {
-            // The lookup runs outside the lock, so two threads missing the same code at once can
-            // both reach Add, which throws on the duplicate key.
-            if (!membersByCodeValue.TryGetValue(codeValue, out MetadataLookupAttributeMember attributeMember))
+            //The members will be loaded asynchronously. This could lead to cross-thread access so lock the
+            //currently loaded members.
+            lock (membersByCodeValueSyncRoot)
             {
-                attributeMember = new MetadataLookupAttributeMember
+                if (!membersByCodeValue.TryGetValue(codeValue, out MetadataLookupAttributeMember attributeMember))
                 {
-                    UniqueName = CreateChildUniqueName(codeValue.GetValueAsString()),
-                    Dimension = this,
-                    IsDatabaseMember = false,
-                    CodeValue = codeValue,
-                    CaptionValue = captionValue
-                };
-                //The members will be loaded asynchronously. This could lead to cross-thread access so lock the
-                //currently loaded members.
-                lock (membersByCodeValueSyncRoot)
-                {
+                    attributeMember = new MetadataLookupAttributeMember
+                    {
+                        UniqueName = CreateChildUniqueName(codeValue.GetValueAsString()),
+                        Dimension = this,
+                        IsDatabaseMember = false,
+                        CodeValue = codeValue,
+                        CaptionValue = captionValue
+                    };
                     membersByCodeValue.Add(codeValue, attributeMember);
                 }
-            }
 
-            return attributeMember;
+                return attributeMember;
+            }
         }
     }
 }
