@@ -2,10 +2,15 @@ using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using QuasaRia.Core.IoC;
 using QuasaRia.Core.Olap.Reports.DrillThroughs;
+using QuasaRia.Core.Olap.Reports.Formatting;
+using QuasaRia.Core.Olap.Reports.Formatting.Borders;
 using QuasaRia.Core.Olap.Reports.Formatting.DataFormats.DatesAndTimes;
+using QuasaRia.Core.Olap.Reports.Formatting.Defaults;
+using QuasaRia.Core.Olap.Reports.Results;
 using QuasaRia.Core.Olap.Reports.Serialization;
 using QuasaRia.Core.Olap.Reports.Title;
 using QuasaRia.Core.Reports.Olap;
+using QuasaRia.Core.Reports.Olap.Plugins;
 using QuasaRia.Core.Validation;
 using Xunit;
 
@@ -71,6 +76,17 @@ namespace QuasaRia.Tests.Olap
             var message = drillThrough.Validate(new OlapReport()).Single();
 
             Assert.Equal((ValidationLevel.Error, "Please select a report to drill to."), (message.Level, message.Message));
+        }
+
+        [Fact]
+        public void RowStyleWithoutColumnStyleKeepsTheRowBorders()
+        {
+            var row = new FormatStyle();
+            row.Border.TopBorder.LineStyle = BorderLineStyle.Double;
+
+            var style = new EffectiveFormatStyle(null, row, null, true, false, true, false);
+
+            Assert.Equal((BorderLineStyle.Double, BorderLineStyle.Inherit), (style.CombinedFormatStyle.Border.TopBorder.LineStyle, style.CombinedFormatStyle.Border.BottomBorder.LineStyle));
         }
     }
 }

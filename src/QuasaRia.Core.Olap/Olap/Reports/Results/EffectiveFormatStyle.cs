@@ -77,6 +77,11 @@ namespace QuasaRia.Core.Olap.Reports.Results
             }
         }
 
+        private Border ColumnBorder
+        {
+            get { return this.columnFormatStyle?.Border ?? new Border(); }
+        }
+
         public FormatStyle CombinedFormatStyle
         {
             get { return this.combinedFormatStyle; }
@@ -271,8 +276,7 @@ namespace QuasaRia.Core.Olap.Reports.Results
                         result = result.Merge(this.columnFormatStyle);
                     }
 
-                    // Assumes that when a row style is present, a column style is present too. The
-                    // border helpers read the column border without a null check.
+                    // Without a column style, sides the row leaves as Inherit stay Inherit.
                     this.SetBorderFromRowFormat(border);
                 }
                 else if (this.columnFormatStyle != null)
@@ -307,7 +311,7 @@ namespace QuasaRia.Core.Olap.Reports.Results
             {
                 if (this.rowFormatStyle.Border.LeftBorder.LineStyle == BorderLineStyle.Inherit)
                 {
-                    border.LeftBorder.Merge(this.columnFormatStyle.Border.LeftBorder);
+                    border.LeftBorder.Merge(this.ColumnBorder.LeftBorder);
                 }
                 else
                 {
@@ -316,7 +320,7 @@ namespace QuasaRia.Core.Olap.Reports.Results
 
                 if (this.rowFormatStyle.Border.InsideVerticalBorder.LineStyle == BorderLineStyle.Inherit)
                 {
-                    border.RightBorder.Merge(this.columnFormatStyle.Border.RightBorder);
+                    border.RightBorder.Merge(this.ColumnBorder.RightBorder);
                 }
                 else
                 {
@@ -327,7 +331,7 @@ namespace QuasaRia.Core.Olap.Reports.Results
             {
                 if (this.rowFormatStyle.Border.RightBorder.LineStyle == BorderLineStyle.Inherit)
                 {
-                    border.RightBorder.Merge(this.columnFormatStyle.Border.RightBorder);
+                    border.RightBorder.Merge(this.ColumnBorder.RightBorder);
                 }
                 else
                 {
@@ -336,7 +340,7 @@ namespace QuasaRia.Core.Olap.Reports.Results
 
                 if (this.rowFormatStyle.Border.InsideVerticalBorder.LineStyle == BorderLineStyle.Inherit)
                 {
-                    border.LeftBorder.Merge(this.columnFormatStyle.Border.LeftBorder);
+                    border.LeftBorder.Merge(this.ColumnBorder.LeftBorder);
                 }
                 else
                 {
@@ -347,8 +351,8 @@ namespace QuasaRia.Core.Olap.Reports.Results
             {
                 if (this.rowFormatStyle.Border.InsideVerticalBorder.LineStyle == BorderLineStyle.Inherit)
                 {
-                    border.LeftBorder.Merge(this.columnFormatStyle.Border.LeftBorder);
-                    border.RightBorder.Merge(this.columnFormatStyle.Border.RightBorder);
+                    border.LeftBorder.Merge(this.ColumnBorder.LeftBorder);
+                    border.RightBorder.Merge(this.ColumnBorder.RightBorder);
                 }
                 else
                 {
@@ -368,11 +372,11 @@ namespace QuasaRia.Core.Olap.Reports.Results
             {
                 if (this.isLastRow)
                 {
-                    border.BottomBorder.Merge(this.columnFormatStyle.Border.BottomBorder);
+                    border.BottomBorder.Merge(this.ColumnBorder.BottomBorder);
                 }
                 else
                 {
-                    border.BottomBorder.Merge(this.columnFormatStyle.Border.InsideHorizontalBorder);
+                    border.BottomBorder.Merge(this.ColumnBorder.InsideHorizontalBorder);
                 }
             }
             else
@@ -391,11 +395,11 @@ namespace QuasaRia.Core.Olap.Reports.Results
             {
                 if (this.isFirstRow)
                 {
-                    border.TopBorder.Merge(this.columnFormatStyle.Border.TopBorder);
+                    border.TopBorder.Merge(this.ColumnBorder.TopBorder);
                 }
                 else
                 {
-                    border.TopBorder.Merge(this.columnFormatStyle.Border.InsideHorizontalBorder);
+                    border.TopBorder.Merge(this.ColumnBorder.InsideHorizontalBorder);
                 }
             }
             else
