@@ -88,5 +88,18 @@ namespace QuasaRia.Tests.Olap
 
             Assert.Equal((BorderLineStyle.Double, BorderLineStyle.Inherit), (style.CombinedFormatStyle.Border.TopBorder.LineStyle, style.CombinedFormatStyle.Border.BottomBorder.LineStyle));
         }
+
+        [Fact]
+        public void FirstRowAndColumnOfABlockTakeTheInsideBorders()
+        {
+            var defaults = new Border();
+            defaults.InsideHorizontalBorder.LineStyle = BorderLineStyle.Continuous;
+            defaults.InsideVerticalBorder.LineStyle = BorderLineStyle.Double;
+            var style = new EffectiveFormatStyle(new FormatStyle(), null, null, true, false, true, false);
+
+            style.ApplyDefaultLabelBorder(defaults, true, false, true, false);
+
+            Assert.Equal((BorderLineStyle.Continuous, BorderLineStyle.Double), (style.CombinedFormatStyle.Border.BottomBorder.LineStyle, style.CombinedFormatStyle.Border.RightBorder.LineStyle));
+        }
     }
 }

@@ -117,8 +117,8 @@ namespace QuasaRia.Core.Olap.Reports.Results
 
         /// <summary>
         /// Fills in only the borders that are still Inherit, and only from default borders
-        /// that are set. Outer edges take the matching outer border, and interior cells take the
-        /// inside border on their bottom or right side. Assumes a combined style exists.
+        /// that are set. Outer edges take the matching outer border, and cells not on the last row or
+        /// column take the inside border on their bottom or right side. Assumes a combined style exists.
         /// </summary>
         public void ApplyDefaultLabelBorder(Border defaultBorder, bool isFirstRow, bool isLastRow, bool isFirstColumn, bool isLastColumn)
         {
@@ -136,7 +136,7 @@ namespace QuasaRia.Core.Olap.Reports.Results
             }
 
             // A single-row cell is both first and last, so it never receives the inside border.
-            if (!isFirstRow && !isLastRow 
+            if (!isLastRow
                 && defaultBorder.InsideHorizontalBorder.LineStyle != BorderLineStyle.Inherit
                 && this.combinedFormatStyle.Border.BottomBorder.LineStyle == BorderLineStyle.Inherit)
             {
@@ -157,7 +157,7 @@ namespace QuasaRia.Core.Olap.Reports.Results
                 this.combinedFormatStyle.Border.RightBorder.Merge(defaultBorder.RightBorder);
             }
 
-            if (!isFirstColumn && !isLastColumn && defaultBorder.InsideVerticalBorder.LineStyle != BorderLineStyle.Inherit
+            if (!isLastColumn && defaultBorder.InsideVerticalBorder.LineStyle != BorderLineStyle.Inherit
                 && this.combinedFormatStyle.Border.RightBorder.LineStyle == BorderLineStyle.Inherit)
             {
                 this.combinedFormatStyle.Border.RightBorder.Merge(defaultBorder.InsideVerticalBorder);
