@@ -101,5 +101,18 @@ namespace QuasaRia.Tests.Olap
 
             Assert.Equal((BorderLineStyle.Continuous, BorderLineStyle.Double), (style.CombinedFormatStyle.Border.BottomBorder.LineStyle, style.CombinedFormatStyle.Border.RightBorder.LineStyle));
         }
+
+        [Fact]
+        public void SubscribingAFormatTheReportHasNoDefaultForReportsItNotFound()
+        {
+            var report = new OlapReport();
+            report.Formatting.SetDefaultFormats(new[] { new DefaultColumnFormat { FormatType = DefaultFormatType.Column } });
+            var labels = new DefaultColumnFormat { FormatType = DefaultFormatType.LabelColumn };
+
+            var notFound = new FormattingPlugin { OlapReport = report }.Subscribe(new[] { labels, new DefaultColumnFormat { FormatType = DefaultFormatType.Column } });
+
+            Assert.Same(labels, notFound.Single());
+            Assert.Equal(DefaultFormatType.Column, report.Formatting.DefaultFormats.Single().FormatType);
+        }
     }
 }

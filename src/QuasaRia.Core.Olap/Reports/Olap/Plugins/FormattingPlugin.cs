@@ -59,7 +59,7 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
 
         /// <summary>
         /// Applies each subscribed library format to the report by replacing the report's default
-        /// format, in the order given.
+        /// format, in the order given; formats with no matching default format are returned.
         /// </summary>
         public IEnumerable<ILibraryObject> Subscribe(IEnumerable<ILibraryObject> libraryObjects)
         {
@@ -74,6 +74,12 @@ namespace QuasaRia.Core.Reports.Olap.Plugins
                 // InvalidCastException and stops the loop partway, leaving earlier formats already
                 // replaced.
                 var defaultFormat = (DefaultFormat) libraryObject;
+
+                if (!formats.Any(f => f.FormatType == defaultFormat.FormatType))
+                {
+                    notFound.Add(libraryObject);
+                    continue;
+                }
 
                 OlapReport.Formatting.ReplaceDefaultFormat(defaultFormat);
 
