@@ -70,5 +70,19 @@ namespace QuasaRia.Tests.InMemory
             cache.Add(new TupleValue(T(M(region, "North")), new Variant(1m)), false);
             Assert.Throws<TupleCacheException>(() => cache.ValueForTuple(T(M(region, "North")), true));
         }
+
+        [Fact]
+        public void MemberAfterARefusedTupleIsStoredAndFound()
+        {
+            var cache = new TupleCache(new Dimension[] { region });
+            var time = new DataDimension { UniqueName = "[Time]" };
+
+            // North is given ID 1 before the tuple is refused, so South's first row carries ID 2.
+            Assert.Throws<TupleCacheException>(() => cache.Add(new TupleValue(T(M(region, "North"), M(time, "2024")), new Variant(1m)), false));
+            cache.Add(new TupleValue(T(M(region, "South")), new Variant(2m)), false);
+            cache.PrepareForRetrieval();
+
+            Assert.Equal(2m, cache.ValueForTuple(T(M(region, "South")), true));
+        }
     }
 }

@@ -72,11 +72,11 @@ namespace QuasaRia.Core.Engine.InMemory
                 var idx = index[d];
                 var cellVal = value.StorageKey[d];
                 // Unspecified (-1) dimensions are not indexed. Each member ID N lives in
-                // index[d][N-1], so IDs are expected to arrive sequentially from 1 per dimension,
-                // as IDGenerator hands them out.
+                // index[d][N-1]; IDs that skip ahead (an ID given out but never stored) get the
+                // missing lists added first.
                 if (cellVal != UnspecifiedIndicator)
                 {
-                    if (idx.Count < cellVal)
+                    while (idx.Count < cellVal)
                     {
                         idx.Add(new List<int>());
                     }
