@@ -345,7 +345,7 @@ namespace QuasaRia.Core.Engine
             {
                 //The total has to be injected for all columns except when the ColumnRollupMember
                 //is present, as with the Total column(s) with a '+' aggregation.
-                if (!acrossColumnTuples.OfType<ColumnRollupMember>().Any())
+                if (!distinctAcrossTuple.OfType<ColumnRollupMember>().Any())
                 {
                     TypedOlapTuple<Member> tupleBase = new TypedOlapTuple<Member>();
 

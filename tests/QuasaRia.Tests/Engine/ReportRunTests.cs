@@ -158,6 +158,22 @@ namespace QuasaRia.Tests.Engine
         }
 
         [Fact]
+        public void TotalColumnIsLeftToTheColumnPassOnTheGrandTotalRow()
+        {
+            var report = SalesReport(true);
+            Sql("UPDATE Orders SET Amount = -30.5 WHERE RegionId = 'S'");
+            var hierarchies = report.PluginManager.Get<HierarchiesPlugin>();
+            hierarchies.ActiveHierarchyType = HierarchiesPlugin.ReportActiveHierarchyType.Subtotals;
+            var subtotals = new SubtotalHierarchy();
+            subtotals.AcrossAxisAllMember.Visible = true;
+            hierarchies.SetSubtotalHierarchy(subtotals);
+            var result = IocContainer.Instance.Get<OlapReportRunner>().RunSync(report, new NullNotifyProgress(), new ThreadCancellationToken());
+
+            // The column pass leaves a zero total blank; the row pass writes no cell of the total column.
+            Assert.Equal(new[] { "North|30.5|30.5", "South|-30.5|-30.5", "Grand Total|0.0|" }, result.ResultsView.ToDataTable().Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
+        }
+
+        [Fact]
         public void AndFilterWithAMeasuresPartStillFiltersTheRows()
         {
             var report = SalesReport(true);
