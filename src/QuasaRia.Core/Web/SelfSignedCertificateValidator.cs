@@ -9,8 +9,9 @@ using QuasaRia.Core.Logging;
 namespace QuasaRia.Core.Web
 {
     /// <summary>
-    /// Accepts a server certificate when its chain builds without errors, or when the chain reports
-    /// an untrusted root and the certificate's thumbprint matches CertificateThumbprint.
+    /// Accepts a server certificate when its chain builds without errors and it names the host, or
+    /// when the chain reports an untrusted root and the certificate's thumbprint matches
+    /// CertificateThumbprint.
     /// </summary>
     public class SelfSignedCertificateValidator
     {
@@ -25,7 +26,8 @@ namespace QuasaRia.Core.Web
                 chain.ChainPolicy.VerificationFlags = X509VerificationFlags.NoFlag;
                 // Revocation is not checked, so no revocation status can appear in ChainStatus.
                 chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-                chain.Build(new X509Certificate2(certificate));
+                // A chain that builds without errors leaves ChainStatus empty.
+                certWithNoParentIsValid = chain.Build(new X509Certificate2(certificate)) && !sslPolicyErrors.HasFlag(SslPolicyErrors.RemoteCertificateNameMismatch);
 
                 if (chain.ChainStatus.Any())
                 {
