@@ -27,9 +27,12 @@ namespace QuasaRia.Core.ApiClient
             Contract.RequiresNotNull(jsonSerializerSettings, nameof(jsonSerializerSettings));
 
             serializerSettings = jsonSerializerSettings;
+            serializerSettings.SerializationBinder = messageTypesBinder;
         }
 
-        protected readonly JsonSerializerSettings serializerSettings = new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.Auto };
+        private static readonly ServerMessageTypesBinder messageTypesBinder = new ServerMessageTypesBinder();
+
+        protected readonly JsonSerializerSettings serializerSettings = new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.Auto, SerializationBinder = messageTypesBinder };
 
         public QuasaRiaServerControllerApi(QuasaRiaServerApiConnection apiConnection)
         {

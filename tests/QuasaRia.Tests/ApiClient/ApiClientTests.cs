@@ -5,7 +5,9 @@ using System.Threading.Tasks;
 using QuasaRia.Core.ApiClient.Commands;
 using QuasaRia.Core.ApiClient.Folders;
 using QuasaRia.Core.ApiClient.Login;
+using QuasaRia.Core.ApiClient;
 using QuasaRia.Core.ApiClient.Models.RepositoryObjects;
+using QuasaRia.Core.ApiClient.Relationships;
 using QuasaRia.Core.ApiClient.RepositoryObjects;
 using QuasaRia.Core.ApiClient.SchemaCache;
 using QuasaRia.Core.Data.Columns;
@@ -20,6 +22,8 @@ using QuasaRia.Core.Applications;
 using QuasaRia.Core.CommonInterfaces.Application;
 using QuasaRia.Core.QuasaRiaServerApi;
 using QuasaRia.Core.Repository.Folders;
+using QuasaRia.Core.Repository.Relationships;
+using Newtonsoft.Json;
 using QuasaRia.Core.Web;
 using Xunit;
 
@@ -96,6 +100,27 @@ namespace QuasaRia.Tests.ApiClient
             var ping = await new QuasaRiaServerCommandApi(connection).PingAuthorized();
             Assert.False(ping.ResultOk);
             Assert.True(ping.RequiresLogin);
+        }
+
+        [Fact]
+        public async Task AnAnswerNamingATypeOutsideTheServerMessagesIsRefused()
+        {
+            await server.StopAsync();
+            await server.StartAsync("--QuasaRiaServer:SystemSettings:EmailSettings:$type=System.Text.StringBuilder, System.Private.CoreLib");
+            server.Connect(connection);
+            connection.SaveTokens((await new LoginApi(connection).DoLoginQuasaRiaAuthenticationAsync("Admin", Password, "test")).Result.TokenSet);
+
+            Assert.IsType<Relationship>(new QuasaRiaServerRelationshipsApi(connection).GetRelationships(RelationshipType.Member).Result.First());
+            Assert.IsType<JsonSerializationException>(Assert.Throws<AggregateException>(() => new ServerAnswer(connection).Get("Api/EmailSettings")).InnerException);
+        }
+
+        private class ServerAnswer : QuasaRiaServerControllerApi
+        {
+            public ServerAnswer(QuasaRiaServerApiConnection apiConnection) : base(apiConnection)
+            {
+            }
+
+            public object Get(string relativeUri) => ApiGet<object>(relativeUri).Result;
         }
     }
 }
