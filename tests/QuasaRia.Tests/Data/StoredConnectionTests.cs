@@ -9,6 +9,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Connections.DataSources;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.SapBusinessOneServiceLayer;
 using QuasaRia.Core.Data.Connections.DatabaseConnections;
 using QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite;
 using QuasaRia.Core.Data.Connections.DatabaseConnections.SqlServer;
@@ -102,6 +103,22 @@ namespace QuasaRia.Tests.Data
             var stored = (SqlServerDatabaseConnection)serializer.Deserialize(json.ToString(), out _);
 
             Assert.Equal("Pa55-word!", stored.DecryptPassword(stored.EncryptedPassword));
+        }
+
+        [Fact]
+        public void ASapBusinessOneLoginPasswordIsStoredEncryptedAndAPlainOneStoredBeforeIsStillRead()
+        {
+            var services = new ServiceCollection().AddLogging().AddSingleton<QuasaRia.Core.Web.IHttpClientFactory, QuasaRia.Web.Core.Http.HttpClientFactory>();
+            IocContainerFactory.InitializeStaticIocContainer(services);
+            IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
+            var serializer = new GenericJsonSerializer<DataSource>();
+            var json = Newtonsoft.Json.Linq.JObject.Parse(serializer.Serialize(new SapB1ServiceLayerDataSource { Name = "B1", TemporaryUsername = "manager", TemporaryPassword = "Pa55-word!" }));
+
+            Assert.DoesNotContain("Pa55-word!", json.ToString());
+            Assert.Equal("Pa55-word!", ((SapB1ServiceLayerDataSource)serializer.Deserialize(json.ToString(), out _)).TemporaryPassword);
+            json.Remove("encryptedTemporaryPassword");
+            json["TemporaryPassword"] = "Pa55-word!";
+            Assert.Equal("Pa55-word!", ((SapB1ServiceLayerDataSource)serializer.Deserialize(json.ToString(), out _)).TemporaryPassword);
         }
 
         [Fact]

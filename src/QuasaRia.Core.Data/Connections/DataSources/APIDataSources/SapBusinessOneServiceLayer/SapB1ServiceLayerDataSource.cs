@@ -51,6 +51,9 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.SapBusinessO
 		[JsonProperty]
 		private string selfSignedCertificateThumbprint;
 
+		[JsonProperty]
+		private string encryptedTemporaryPassword;
+
 		private bool useWindowAuthentication;
 
 		private bool entitiesLoaded = false;
@@ -428,8 +431,20 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.SapBusinessO
 		[JsonProperty]
 		public string TemporaryUsername { get; set; }
 
-		[JsonProperty]
-		public string TemporaryPassword { get; set; }
+		/// <summary>
+		/// Stored encrypted, as encryptedTemporaryPassword.
+		/// </summary>
+		public string TemporaryPassword
+		{
+			get => this.encryptedTemporaryPassword == null ? null : this.DecryptPassword(this.encryptedTemporaryPassword);
+			set => this.encryptedTemporaryPassword = this.EncryptPassword(value);
+		}
+
+		/// <summary>
+		/// Reads the plain password that configurations saved before held.
+		/// </summary>
+		[JsonProperty("TemporaryPassword")]
+		private string PlainTemporaryPassword { set => this.TemporaryPassword = value; }
 
 		public virtual SqlDialect SqlDialect => SqlDialect.TSql;
 
