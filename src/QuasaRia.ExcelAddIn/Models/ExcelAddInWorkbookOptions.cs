@@ -1,4 +1,5 @@
 using QuasaRia.Core.Extensions;
+using QuasaRia.Core.RepositoryObjects.Users;
 using QuasaRia.Excel.AddIn.Models.LinkedFilters;
 using Newtonsoft.Json;
 
@@ -65,15 +66,21 @@ namespace QuasaRia.Excel.AddIn.Models
 		}
 
 		/// <summary>
-		/// Written into the workbook JSON with the other options.
+		/// Written into the workbook JSON with the other options, encrypted.
 		/// </summary>
 		[JsonProperty]
-		private string planningProtectionPassword;
+		private string encryptedPlanningProtectionPassword;
+
+		/// <summary>
+		/// Reads the plain password that workbooks saved before held.
+		/// </summary>
+		[JsonProperty("planningProtectionPassword")]
+		private string PlainPlanningProtectionPassword { set { PlanningProtectionPassword = value; } }
 
 		public string PlanningProtectionPassword
 		{
-			get { return planningProtectionPassword; }
-			set { planningProtectionPassword = value; }
+			get { return encryptedPlanningProtectionPassword?.Decrypt(Phrases.Stuff); }
+			set { encryptedPlanningProtectionPassword = value?.Encrypt(Phrases.Stuff); }
 		}
 	}
 }
