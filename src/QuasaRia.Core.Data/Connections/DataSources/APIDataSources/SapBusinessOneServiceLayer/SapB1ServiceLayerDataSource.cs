@@ -436,8 +436,8 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.SapBusinessO
 		/// </summary>
 		public string TemporaryPassword
 		{
-			get => this.encryptedTemporaryPassword == null ? null : this.DecryptPassword(this.encryptedTemporaryPassword);
-			set => this.encryptedTemporaryPassword = this.EncryptPassword(value);
+			get => this.encryptedTemporaryPassword?.Decrypt(this.important);
+			set => this.encryptedTemporaryPassword = value?.Encrypt(this.important);
 		}
 
 		/// <summary>
