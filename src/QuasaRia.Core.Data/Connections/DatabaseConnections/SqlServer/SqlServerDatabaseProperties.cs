@@ -171,12 +171,12 @@ namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SqlServer
             }
             else if (columnType == typeof(float))
             {
-                // .NET float is mapped to SQL float and double to real, as written.
-                dataTypeSpecification = "float";
+                // .NET float (4 bytes) is mapped to SQL real and double (8 bytes) to float.
+                dataTypeSpecification = "real";
             }
             else if (columnType == typeof(double))
             {
-                dataTypeSpecification = "real";
+                dataTypeSpecification = "float";
             }
             else if (columnType == typeof(decimal))
             {
