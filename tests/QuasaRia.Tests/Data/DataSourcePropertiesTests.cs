@@ -1,5 +1,7 @@
+using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Columns;
 using QuasaRia.Core.Data.Connections.DatabaseConnections.SqlServer;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.SapBusinessOneServiceLayer;
 using Xunit;
 
 namespace QuasaRia.Tests.Data
@@ -13,6 +15,12 @@ namespace QuasaRia.Tests.Data
 
             Assert.Equal("float NOT NULL", properties.DataTypeSpecification(new Column { DataSourceDataType = typeof(double) }));
             Assert.Equal("real NOT NULL", properties.DataTypeSpecification(new Column { DataSourceDataType = typeof(float) }));
+        }
+
+        [Fact]
+        public void SapB1ServiceLayerTakesTheMaximum()
+        {
+            Assert.Equal("MAX({0})", new SapB1ServiceLayerDataSourceProperties().Template(SetFunction.Max));
         }
     }
 }

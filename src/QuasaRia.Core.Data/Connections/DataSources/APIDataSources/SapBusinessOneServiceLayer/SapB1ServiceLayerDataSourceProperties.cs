@@ -49,13 +49,14 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.SapBusinessO
         }
 
         /// <summary>
-        /// Only SetFunction.Sum has a template; any other value throws.
+        /// Only SetFunction.Sum and SetFunction.Max have a template; any other value throws.
         /// </summary>
         public override string Template(SetFunction function)
         {
             switch (function)
             {
                 case SetFunction.Sum: return "SUM({0})";
+                case SetFunction.Max: return "MAX({0})";
                 default: throw new InvalidOperationException("Set function has not been implemented: " + function.ToString());
             }
         }
