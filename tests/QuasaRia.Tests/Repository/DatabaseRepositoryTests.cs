@@ -87,5 +87,27 @@ namespace QuasaRia.Tests.Repository
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void SavingASingleVersionObjectWithoutCommentsKeepsItsComments()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
+            try
+            {
+                var repository = CreateRepository(file);
+                var system = new SystemUser();
+                var folder = repository.Folders.GetSpecialFolder(FolderType.Root).Id.ToString();
+                var setting = new LastUpload();
+                repository.RepositoryObjects.Save(folder, setting, system, "first");
+
+                repository.RepositoryObjects.Save(folder, setting, system);
+
+                Assert.Equal("first", repository.RepositoryObjects.GetRepositoryObjectDescriptor(setting.Id.ToString(), false).Comments);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }

@@ -64,9 +64,6 @@ namespace QuasaRia.Core.Repository.Database.Updaters
 
         void UpdateWithoutHistory(DbConnection dbConnection, DbTransaction transaction)
         {
-            // The in-place path always binds comments, so a null here becomes an empty string and
-            // the comments column is overwritten even if SetComments was never called.
-            comments = comments ?? "";
             var repositoryScript = new ScriptProvider()
                 .RepositoryScript(connection.ConnectionStringSettings().ProviderName,
                     "Objects.UpdateRepositoryObjectWithoutHistory.sql");
