@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using QuasaRia.Core.Catalog;
+using QuasaRia.Core.Catalog.SerializedObjects.Dimensions;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.DimensionLinks.Criteria;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatable;
@@ -131,6 +132,19 @@ namespace QuasaRia.Tests.Catalog
             Assert.Equal(typeof(decimal), provider.MappedDataSourceDataType(amount));
             var paths = provider.FindAllLinksToDimension(new[] { new DimensionLink { TargetDimensionName = "Store" } }, "Region");
             Assert.Equal(new[] { "Store>Region", "Store>City>Region" }, paths.Select(p => string.Join(">", p.Select(l => l.TargetDimensionName))));
+        }
+
+        [Fact]
+        public void ResetClonedDimensionOwnsItsAttributes()
+        {
+            var provider = Provider("Regions");
+            var dimension = (DataDimension)provider.Dimension("Region");
+            dimension.Attributes.Add(new QuasaRia.Core.Catalog.NonSerializedObjects.Attributes.Attribute { Dimension = dimension });
+            var clone = (DataDimension)dimension.Clone();
+
+            clone.ResetNonPersistables(provider, null);
+
+            Assert.Same(clone, clone.Attributes.Single().Dimension);
         }
 
         [Fact]

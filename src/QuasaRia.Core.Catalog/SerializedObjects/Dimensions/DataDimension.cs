@@ -106,6 +106,8 @@ namespace QuasaRia.Core.Catalog.SerializedObjects.Dimensions
         /// </summary>
         public override void ResetNonPersistables(ICatalogProvider catalogProvider, object state)
         {
+            base.ResetNonPersistables(catalogProvider, state);
+
             var entityTable = catalogProvider.DatabaseTable(TableName);
 
             Table = entityTable;
