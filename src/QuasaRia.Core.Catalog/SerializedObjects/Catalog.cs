@@ -7,6 +7,7 @@ using QuasaRia.Core.Catalog.SerializedObjects.DataSources;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions;
 using QuasaRia.Core.Catalog.SerializedObjects.Dimensions.Lookups;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures;
+using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Relatable;
 using QuasaRia.Core.Catalog.SerializedObjects.Measures.MeasureGroups.Standalone;
 using QuasaRia.Core.Catalog.SerializedObjects.Modules;
@@ -125,18 +126,20 @@ namespace QuasaRia.Core.Catalog.SerializedObjects
             // serializer sets it otherwise.
             foreach (MeasureGroup measureGroup in MeasureGroups)
             {
-                measureGroup.ResetNonPersistables(catalogProvider, this);
+                measureGroup.ResetNonPersistables(catalogProvider, new MeasureGroupResetNonPersistablesArgs());
 
                 // Keys are lower-cased so lookups ignore case; a later group with the same name
                 // replaces the earlier one.
                 measureGroupsByName[measureGroup.Name.ToLower()] = measureGroup;
             }
 
-            // Reset the cubes.
+            // Reset the cubes with the modules by name, the state a cube expects.
+            var modulesByName = new Dictionary<string, Module>();
+            Modules?.ForEach(m => modulesByName[m.Name] = m);
             foreach (Cube cube in Cubes)
             {
                 // Cubes are reset last, after the measure group index is built.
-                cube.ResetNonPersistables(catalogProvider, this);
+                cube.ResetNonPersistables(catalogProvider, modulesByName);
             }
 
             // Let's find the module ordinals.

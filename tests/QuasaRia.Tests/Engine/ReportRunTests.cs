@@ -358,5 +358,17 @@ namespace QuasaRia.Tests.Engine
 
             Assert.Equal(new[] { "new" }, result.ResultsView.ToDataTable().Rows.Cast<DataRow>().Select(r => r["9 - Message"]));
         }
+
+        [Fact]
+        public void DeserializedShopCatalogResetsItsMeasureGroupsAndItsCubeWithItsModules()
+        {
+            Sql("CREATE TABLE Regions (Id TEXT, Name TEXT); CREATE TABLE Orders (RegionId TEXT, Amount REAL)");
+            var xml = string.Format(QuasaRia.Tests.Catalog.CatalogProviderTests.Catalog, "Regions");
+            var catalog = (QuasaRia.Core.Catalog.SerializedObjects.Catalog)new System.Xml.Serialization.XmlSerializer(typeof(QuasaRia.Core.Catalog.SerializedObjects.Catalog)).Deserialize(new StringReader(xml));
+
+            catalog.ResetNonPersistables(new CatalogProvider(this.database, new CatalogXmlNavigator(xml, true), null), null);
+
+            Assert.Equal("Sales", catalog.Cubes.Single().Modules.Single().Name);
+        }
     }
 }
