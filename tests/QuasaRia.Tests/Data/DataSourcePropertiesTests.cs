@@ -18,6 +18,12 @@ namespace QuasaRia.Tests.Data
         }
 
         [Fact]
+        public void SqlServerStoresBinaryValuesLongerThanOneByte()
+        {
+            Assert.Equal("varbinary(max) NOT NULL", new SqlServerDatabaseProperties().DataTypeSpecification(new Column { DataSourceDataType = typeof(byte[]) }));
+        }
+
+        [Fact]
         public void SapB1ServiceLayerTakesTheMaximum()
         {
             Assert.Equal("MAX({0})", new SapB1ServiceLayerDataSourceProperties().Template(SetFunction.Max));

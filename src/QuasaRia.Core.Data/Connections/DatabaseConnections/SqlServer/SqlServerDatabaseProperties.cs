@@ -194,7 +194,7 @@ namespace QuasaRia.Core.Data.Connections.DatabaseConnections.SqlServer
             }
             else if (columnType == typeof(byte[]))
             {
-                dataTypeSpecification = "varbinary";
+                dataTypeSpecification = "varbinary(max)";
             }
             else if (columnType == typeof(Guid))
             {
