@@ -238,7 +238,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Captions.ElementCaptions
         public bool Save()
         {
             var success = true;
-            ExecuteSafely(() =>
+            var completed = ExecuteSafely(() =>
             {
                 // Library objects are saved before the report is touched. If any save fails, the
                 // method returns early and the report keeps its old captions.
@@ -303,7 +303,7 @@ namespace QuasaRia.UI.WPF.ViewModels.Captions.ElementCaptions
                 report.OnCaptionsChanged(this, new CaptionsChangedEventArgs(elementCaptions));
             });
 
-            return success;
+            return success && completed;
         }
 
         public RelayCommand MoveCaptionUpCommand { get; private set; }
@@ -571,20 +571,22 @@ namespace QuasaRia.UI.WPF.ViewModels.Captions.ElementCaptions
         /// <summary>
         /// Every action clears the message panel first, so only messages from the latest action are
         /// shown. Exceptions are logged and shown in the panel instead of being thrown to the
-        /// caller.
+        /// caller, which gets false.
         /// </summary>
-        private void ExecuteSafely(Action action)
+        private bool ExecuteSafely(Action action)
         {
             try
             {
                 MessagePanelViewModel.Clear();
                 action();
+                return true;
             }
             catch (Exception ex)
             {
                 IocContainer.Instance.Get<ILogger<ElementCaptionsViewModel>>().LogError(ex, "An unexpected error occurred when editing element captions"); 
 
                 MessagePanelViewModel.SetError(new[] { ex }, null);
+                return false;
             }
         }
     }
