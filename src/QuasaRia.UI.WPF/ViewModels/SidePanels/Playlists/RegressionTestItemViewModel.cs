@@ -259,8 +259,9 @@ namespace QuasaRia.UI.WPF.ViewModels.SidePanels.Playlists
             benchmarkDirty = true;
             RaisePropertyChanged(() => HasBenchmarkDisplayString);
             // Result is used without a null check, so this may only be called after a run has set
-            // Result; accepting a new benchmark marks the current run as passing.
+            // Result; accepting a new benchmark marks the current run, and its display, as passing.
             Result.StatusCode = StatusCode.RunOK;
+            StatusCode = StatusCode.RunOK;
             OnResultChanged();
         }
 
