@@ -552,6 +552,7 @@ namespace QuasaRia.UI.WPF.Application.ViewModels.Reports.Results
                 RaisePropertyChanged(() => BenchmarkValue);
                 RaisePropertyChanged(() => HorizontalAlignment);
                 RaisePropertyChanged(() => VerticalAlignment);
+                RaisePropertyChanged(() => TextAlignment);
                 // The flag is cleared only after every notification has been raised. A later
                 // RefreshExpandedState then skips the full refresh until a hidden refresh sets the
                 // flag again.
