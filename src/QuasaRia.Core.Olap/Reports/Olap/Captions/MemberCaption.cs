@@ -55,7 +55,7 @@ namespace QuasaRia.Core.Reports.Olap.Captions
 
         public static MemberCaption Get(CaptionType captionType)
         {
-            // Any value other than Code or CodeAndCaption, including Empty, falls back to the
+            // Any value other than Code or CodeAndCaption, including None, falls back to the
             // Caption preset.
             var result = Caption;
             if (captionType == CaptionType.Code)

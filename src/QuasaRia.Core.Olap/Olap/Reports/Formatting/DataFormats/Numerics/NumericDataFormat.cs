@@ -141,7 +141,7 @@ namespace QuasaRia.Core.Olap.Reports.Formatting.DataFormats.Numerics
         }
 
         /// <summary>
-        /// Only the indicators that are still Default are filled in from other. Decimal places and
+        /// Only the indicators that are still Inherit are filled in from other. Decimal places and
         /// the thousands separator are never merged. A non-numeric other changes nothing.
         /// </summary>
         public override void Merge(DataFormat other)
