@@ -4,11 +4,16 @@ using System.Linq;
 using System.Security.Claims;
 using System.Threading;
 using Microsoft.Extensions.DependencyInjection;
+using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite;
 using QuasaRia.Core.Data.Parameters;
+using QuasaRia.Core.Engine.Schema.Lookups;
 using QuasaRia.Core.IoC;
 using QuasaRia.Core.Olap.DataProviders;
 using QuasaRia.Core.Olap.DimensionSecurity;
+using QuasaRia.Core.Olap.Elements.Dimensions.Attributes;
+using QuasaRia.Core.Olap.Elements.Dimensions.Lookups;
+using QuasaRia.Core.Olap.Elements.Members.Data;
 using QuasaRia.Core.Olap.Reports.Serialization;
 using QuasaRia.Core.Olap.Schema;
 using QuasaRia.Core.Olap.Selections;
@@ -95,6 +100,25 @@ namespace QuasaRia.Tests.Engine
             {
                 File.Delete(file);
             }
+        }
+
+        /// <summary>
+        /// A security rule on a lookup dimension still narrows its member list when a report selection also picks its members.
+        /// </summary>
+        [Fact]
+        public void EverySelectionOnALookupDimensionRestrictsItsMembers()
+        {
+            var address = new LookupDimension { UniqueName = "[Address]" };
+            address.CodeAttributeDimension = address.CaptionAttributeDimension = new LookupAttributeDimension { UniqueName = "[Address].[Code]", ParentDimension = address };
+            address.SetMembers(new[] { "A", "B", "C" }.Select(c => (DimensionMember)address.CreateNonDatabaseMember(new Variant(c), new Variant(c))).ToList());
+            var report = new SingleDimensionSelection(address);
+            var rule = new SingleDimensionSelection(address);
+            report.AddRange(address.Members.Where(m => m.UniqueName != "[Address].[C]"));
+            rule.AddRange(address.Members.Where(m => m.UniqueName != "[Address].[A]"));
+
+            var members = new LookupDimensionHelper(address, new ISelection[] { report, rule }).GetFilteredMembers(address);
+
+            Assert.Equal(new[] { "[Address].[B]" }, members.Select(m => m.UniqueName));
         }
     }
 }

@@ -68,10 +68,10 @@ namespace QuasaRia.Core.Engine.Schema.Lookups
 			if (selections.Any())
 			{
 				var membersList = new List<Member>();
-				// Only the first selection touching the lookup dimension itself tests member
-				// codes; every other relevant selection is treated as an attribute filter.
-				ISelection dimensionMemberSelection = selections.FirstOrDefault(s => s.Dimensions.Contains(lookupDimension));
-				IEnumerable<ISelection> attributeSelections = selections.Where(s => s != dimensionMemberSelection);
+				// Every selection touching the lookup dimension itself tests member codes; every
+				// other relevant selection is treated as an attribute filter.
+				IEnumerable<ISelection> dimensionMemberSelections = selections.Where(s => s.Dimensions.Contains(lookupDimension));
+				IEnumerable<ISelection> attributeSelections = selections.Where(s => !s.Dimensions.Contains(lookupDimension));
 				IEnumerable<AttributeDimension> attributes = lookupDimension.Attributes;
 				var nonDefaultGroupMembers = new List<Member>(lookupDimension.Members);
 				// The null and empty-string members join the candidates so that selections of
@@ -84,13 +84,9 @@ namespace QuasaRia.Core.Engine.Schema.Lookups
 				foreach (Member lookupDimensionMember in nonDefaultGroupMembers)
 				{
 					// check the dimension member
-					bool isAllowed = true;
-					if (dimensionMemberSelection != null)
-					{
-						// A member must pass the dimension selection and every attribute
-						// selection; the loops stop at the first failure.
-						isAllowed = dimensionMemberSelection.ContainsMembers(new TypedOlapTuple<Member>(lookupDimensionMember), RelatedMemberVariableComparison.Exact, MissingDimensionHandling.Optional);
-					}
+					// A member must pass every dimension selection and every attribute
+					// selection; the checks stop at the first failure.
+					bool isAllowed = dimensionMemberSelections.All(s => s.ContainsMembers(new TypedOlapTuple<Member>(lookupDimensionMember), RelatedMemberVariableComparison.Exact, MissingDimensionHandling.Optional));
 					// check the attribute values
 					for (int selectionIndex = 0; isAllowed && selectionIndex < attributeSelections.Count(); selectionIndex++)
 					{
