@@ -71,10 +71,10 @@ namespace QuasaRia.Core.Engine.InMemory
             {
                 var idx = index[d];
                 var cellVal = value.StorageKey[d];
-                // Unspecified (-1) dimensions are not indexed. Each member ID N lives in
+                // Negative indicator values (-1, -2, -3) are not indexed. Each member ID N lives in
                 // index[d][N-1]; IDs that skip ahead (an ID given out but never stored) get the
                 // missing lists added first.
-                if (cellVal != UnspecifiedIndicator)
+                if (cellVal >= 0)
                 {
                     while (idx.Count < cellVal)
                     {
@@ -278,7 +278,7 @@ namespace QuasaRia.Core.Engine.InMemory
                     for (var i = 0; i < storageKey.Length; i++)
                     {
                         var colValueIdx = storageKey[i];
-                        if (colValueIdx != UnspecifiedIndicator)
+                        if (colValueIdx >= 0)
                         {
                             var list = index[i][colValueIdx - 1];
                             // Overwrites the row number in place instead of removing it, keeping
