@@ -89,6 +89,29 @@ namespace QuasaRia.Tests.Repository
         }
 
         [Fact]
+        public void MovingAFolderIntoItselfOrItsSubfolderIsRefused()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
+            try
+            {
+                var repository = CreateRepository(file);
+                var system = new SystemUser();
+                var root = repository.Folders.GetSpecialFolder(FolderType.Root);
+                var folder = repository.Folders.Create(root.Id.ToString(), "A", system);
+                var child = repository.Folders.Create(folder.Id.ToString(), "B", system);
+
+                Assert.Throws<RepositoryException>(() => repository.Folders.Move(folder.Id.ToString(), folder.Id.ToString("B"), system));
+                Assert.Throws<RepositoryException>(() => repository.Folders.Move(folder.Id.ToString(), child.Id.ToString(), system));
+
+                Assert.Equal(root.Id, repository.Folders.Get(folder.Id.ToString(), system).ParentId);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void SavingASingleVersionObjectWithoutCommentsKeepsItsComments()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");

@@ -245,9 +245,9 @@ namespace QuasaRia.Core.Repository.Database.Providers {
         public override void Move(string path, string newPath, IRepositoryUser user) {
             Guid folderGuid = Guid.Parse(path);
             Guid newParentGuid = Guid.Parse(newPath);
-            // The paths are compared as strings, so the same guid written with different case or
-            // braces gets past this check.
-            if (path == newPath) {
+            // The parsed guids are compared, so the same guid written with different case or
+            // braces is refused too.
+            if (folderGuid == newParentGuid) {
                 throw new RepositoryException("You cannot move a folder into itself.", null, LogLevel.Warning);
             }
             if (folderGuid == Guid.Empty || newParentGuid == Guid.Empty) {
@@ -259,6 +259,13 @@ namespace QuasaRia.Core.Repository.Database.Providers {
             }
             if (!securityProvider.HasPermission(user, newParentGuid, PermissionType.CreateModify)) {
                 throw new RepositoryException(user.Name + " does not have permissions to alter the target folder.", null, LogLevel.Warning);
+            }
+            // Walking up from the target by parent id finds the folder when the target is one of
+            // its subfolders, which would make the folder its own ancestor.
+            for (Guid? ancestorId = newParentGuid; ancestorId != null; ancestorId = this.GetFolder(ancestorId.Value, new SystemUser(), securityProvider)?.ParentId) {
+                if (ancestorId == folderGuid) {
+                    throw new RepositoryException("You cannot move a folder into one of its subfolders.", null, LogLevel.Warning);
+                }
             }
             RepositoryFolder folder = this.Get(path, user);
             if (folder.FolderType != FolderType.NormalFolder) {
