@@ -112,6 +112,39 @@ namespace QuasaRia.Tests.Repository
         }
 
         [Fact]
+        public void RenamingOrMovingACachedFolderDropsItsOldNameAndPath()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
+            try
+            {
+                var repository = CreateRepository(file);
+                repository.CacheExpirySeconds = 60;
+                var system = new SystemUser();
+                var root = repository.Folders.GetSpecialFolder(FolderType.Root).Id.ToString();
+                var folder = repository.Folders.Create(root, "Old", system).Id.ToString();
+                var child = repository.Folders.Create(folder, "C", system).Id.ToString();
+                var target = repository.Folders.Create(root, "Target", system).Id.ToString();
+                Assert.NotNull(repository.Folders.Get(root, "Old", system));
+                Assert.EndsWith("Old/C", repository.Folders.Get(child, system).FullPath());
+
+                repository.Folders.Rename(folder, "New", system);
+                Assert.Null(repository.Folders.Get(root, "Old", system));
+                Assert.EndsWith("New/C", repository.Folders.Get(child, system).FullPath());
+
+                repository.Folders.Edit(folder, "Edited", null, system);
+                Assert.Null(repository.Folders.Get(root, "New", system));
+
+                repository.Folders.Move(folder, target, system);
+                Assert.Null(repository.Folders.Get(root, "Edited", system));
+                Assert.EndsWith("Target/Edited/C", repository.Folders.Get(child, system).FullPath());
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void SavingASingleVersionObjectWithoutCommentsKeepsItsComments()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");

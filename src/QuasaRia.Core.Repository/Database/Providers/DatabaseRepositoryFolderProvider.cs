@@ -293,9 +293,9 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                 }
             }
             logger.LogInformation("Folder " + folder.Name + " moved to " + newPath + ".");
-            // Only the moved folder's id entry is removed; its old parent/NAME key stays until it
-            // expires.
-            this.RemoveFromCache(folderGuid);
+            // The move changes the folder's parent/NAME key and the path of every folder below it,
+            // so the whole cache is cleared rather than only the folder's id entry.
+            this.ClearCache();
         }
 
         public override RepositoryFolder Copy(string path, string newPath, IRepositoryUser user) {
@@ -359,7 +359,9 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                         .SetModifiedBy(user.Name)
                         .Update(null, null);
             logger.LogInformation("Folder " + path + " renamed to " + newName + ".");
-            this.RemoveFromCache(folderGuid);
+            // The rename changes the folder's parent/NAME key and the path of every folder below
+            // it, so the whole cache is cleared rather than only the folder's id entry.
+            this.ClearCache();
         }
 
         public override bool Exists(string parentFolderPath, string name) {
@@ -387,7 +389,8 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                         .SetDescription(description)
                         .Update(null, null);
             logger.LogInformation("Edited folder " + path + ".");
-            this.RemoveFromCache(folderGuid);
+            // The name may change, so the whole cache is cleared as for a rename.
+            this.ClearCache();
         }
 
         private List<RepositoryFolder> ListContentsSubFolders(DbConnection connection, RepositoryFolder parentFolder) {
