@@ -145,6 +145,28 @@ namespace QuasaRia.Tests.Repository
         }
 
         [Fact]
+        public void LookingUpAMissingFolderFindsNothing()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
+            try
+            {
+                var repository = CreateRepository(file);
+                var system = new SystemUser();
+                string missing = Guid.NewGuid().ToString();
+
+                Assert.Null(repository.Folders.Get(missing, system));
+                Assert.Null(repository.Folders.ListContents(missing, system));
+                repository.CacheExpirySeconds = 60;
+                Assert.Null(repository.Folders.Get(missing, system));
+                Assert.False(repository.Folders.Exists(missing, "A"));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void SavingASingleVersionObjectWithoutCommentsKeepsItsComments()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");

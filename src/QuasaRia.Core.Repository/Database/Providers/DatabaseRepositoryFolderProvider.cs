@@ -154,7 +154,8 @@ namespace QuasaRia.Core.Repository.Database.Providers {
 
         public override RepositoryFolder Get(string folderPath, IRepositoryUser user) {
             RepositoryFolder folder = null;
-            // Guid.Parse throws on text that is not a guid; only the empty guid yields null.
+            // Guid.Parse throws on text that is not a guid; the empty guid, or one with no folder,
+            // yields null.
             Guid? thisFolderGuid = Guid.Parse(folderPath);
             if (thisFolderGuid != Guid.Empty) {
                 folder = GetFolder(thisFolderGuid.Value, user, this.repository.RepositorySecurityProvider());
@@ -197,6 +198,11 @@ namespace QuasaRia.Core.Repository.Database.Providers {
             // Reading the parent through GetFolder applies the read check to the folder being
             // listed.
             RepositoryFolder parentFolder = GetFolder(pathGuid, user, securityProvider);
+            // A folder that does not exist has no contents either, so null is returned as for
+            // the empty guid.
+            if (parentFolder == null) {
+                return null;
+            }
             using (DbConnection connection = this.repository.GetConnection()) {
                 try {
                     connection.Open();
@@ -652,8 +658,8 @@ namespace QuasaRia.Core.Repository.Database.Providers {
             // ReSharper disable once RedundantNameQualifier
             RepositoryFolder folder = this.GetFromOrAddToCache(folderId, () => this.GetFolderUncached(folderId, repositorySecurityProvider, transaction));
             // Special folders are readable by everyone; other folders need Read, checked on every
-            // call including cache hits.
-            bool hasPermission = folder.FolderType.IsSpecialFolder() || repositorySecurityProvider.HasPermission(user, folderId, PermissionType.Read);
+            // call including cache hits. A folder that does not exist is returned as null.
+            bool hasPermission = folder == null || folder.FolderType.IsSpecialFolder() || repositorySecurityProvider.HasPermission(user, folderId, PermissionType.Read);
             if (!hasPermission) {
                 throw new RepositoryException(user.Name + " does not have permissions to view this folder", null, LogLevel.Warning);
             }
@@ -684,9 +690,12 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                 cmd.CommandText = sql;
                 CommandParameters.AddIdParameter(cmd, folderId);
                 using (DbDataReader reader = cmd.ExecuteReader()) {
-                    // When no row is found the folder keeps only its id and default values.
+                    // When no row is found there is no folder, so null is returned and nothing is
+                    // cached.
                     if (reader.Read()) {
                         this.ExtractFolderProperties(folder, reader);
+                    } else {
+                        folder = null;
                     }
                 }
             } catch (Exception ex) {
@@ -698,7 +707,7 @@ namespace QuasaRia.Core.Repository.Database.Providers {
                     connection.Dispose();
                 }
             }
-            if (folder.ParentId != null) {
+            if (folder?.ParentId != null) {
                 // Parents are loaded by recursion up to the root as the system user, so reading a
                 // folder loads its whole chain of ancestors.
                 folder.ParentFolder = GetFolder(folder.ParentId.Value, new SystemUser(), repositorySecurityProvider);
