@@ -4,9 +4,12 @@ using System.Linq;
 using System.Threading;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
 using QuasaRia.Core.Data;
 using QuasaRia.Core.Data.Columns;
+using QuasaRia.Core.Data.Columns.Api.Epicor;
 using QuasaRia.Core.Data.Connections.DatabaseConnections.SQLite;
+using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway;
 using QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Gateway.Models;
 using QuasaRia.Core.Data.Entities;
@@ -85,6 +88,35 @@ namespace QuasaRia.Tests.Engine
             var command = new GenericJsonSerializer<GatewayQueryCommandModel>().Deserialize(query.ToQuery(source, new QueryParameterCollection(source)), out _);
 
             Assert.Equal("(NoStock eq true or NoStock eq false) and (startswith(Code,'Ab'))", command.ErpTables.Single().Filter);
+        }
+
+        [Fact]
+        public void EpicorFilterOnUnselectedUserDefinedFieldJoinsItsCompanionTable()
+        {
+            var source = NewEpicorSource();
+            var orders = new Table("Erp", "OrderHed") { Alias = "OrderHed" };
+            var orderNum = new EpicorColumn(orders, "OrderNum") { DataSourceDataType = typeof(int), VariantType = VariantType.Integer };
+            var shipVia = new EpicorColumn(orders, "ShipVia_c") { DataSourceDataType = typeof(string), VariantType = VariantType.String, IsUserDefined = true };
+            source.InjectCachedColumns(orders, new[] { orderNum, shipVia });
+            var syntax = source.QuerySyntax();
+            var query = syntax.SelectQuery().From(orders);
+            query.Select(orderNum, "OrderNum");
+            query.Where(syntax.Where.OnValue(shipVia, new Variant("UPS"), WhereOperator.Equal));
+
+            var baq = JObject.Parse(query.ToQuery(source, new QueryParameterCollection(source)));
+
+            Assert.Contains(baq["TableList"], t => (string)t["TableID"] == "OrderHed_ud" && (string)t["DBTableName"] == "OrderHed_UD");
+            Assert.Contains(baq["RelationList"], r => (string)r["ParentTableID"] == "OrderHed" && (string)r["ChildTableID"] == "OrderHed_ud");
+            Assert.Equal("OrderHed_ud", (string)baq["WhereClauseList"].Single(w => (string)w["FieldName"] == "ShipVia_c")["TableID"]);
+        }
+
+        private static EpicorServiceLayerDataSource NewEpicorSource()
+        {
+            var services = new ServiceCollection().AddLogging().AddSingleton<IAppSettings>(new AppSettings(new ConfigurationBuilder().Build())).AddSingleton<QuasaRia.Core.Web.IHttpClientFactory, QuasaRia.Web.Core.Http.HttpClientFactory>();
+            IocContainerFactory.InitializeStaticIocContainer(services);
+            IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
+            QuasaRia.Core.Logging.StaticLoggerFactory.SetLoggerFactory(IocContainer.Instance.Get<Microsoft.Extensions.Logging.ILoggerFactory>());
+            return new EpicorServiceLayerDataSource { Name = "Epicor", DefaultCompany = "EPIC06" };
         }
 
         [Fact]

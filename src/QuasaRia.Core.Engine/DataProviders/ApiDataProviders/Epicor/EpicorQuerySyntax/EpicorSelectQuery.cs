@@ -152,7 +152,8 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Epicor.EpicorQuery
 
         /// <summary>
         /// Moves every selected user-defined field onto a companion table joined to its base table,
-        /// because such fields are read from that table.
+        /// because such fields are read from that table. A user-defined field in the WHERE clause
+        /// gets that companion table and join as well.
         /// </summary>
         private void AddUserDefinedFieldTables()
         {
@@ -214,13 +215,35 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Epicor.EpicorQuery
                     }
                 }
             }
+
+            // A user-defined field that is only filtered on needs the companion table and its
+            // join too, because the WHERE redirection points its rows at that table.
+            foreach (Table table in joins.Select(j => j.To).Prepend(this.FromTable).OfType<Table>().ToList())
+            {
+                HashSet<string> whereColumnNames = new HashSet<string>();
+                foreach (var whereClause in whereClauses)
+                {
+                    ColumnsInWhereClausesForEntityRecursive(whereClause, table, whereColumnNames);
+                }
+                if (whereColumnNames.Any(c => epicorServiceLayerDataSource.FindColumn(table.Name, c, false)?.IsUserDefined == true))
+                {
+                    AddUDTableIfRequired(table);
+                }
+            }
         }
 
         private Entity AddUDTableIfRequired(Entity table)
         {
-            // Relies on the first loop having registered the companion table. First throws
-            // otherwise.
-            var udTable = udTables.First(t => t.Name == baq.TableNameWithUD(table.Name));
+            // The companion table is registered here when no selected column registered it.
+            var udTable = udTables.FirstOrDefault(t => t.Name == baq.TableNameWithUD(table.Name));
+            if (udTable == null)
+            {
+                udTable = table.Clone() as Table;
+                udTable.Alias = baq.TableAliasWithUD(table.Alias);
+                udTable.MainTableInQuery = false;
+                udTable.Name = baq.TableNameWithUD(table.Name);
+                udTables.Add(udTable);
+            }
             // At most one join is added per companion table.
             if (!joins.Any(j => j.To == udTable))
             {
