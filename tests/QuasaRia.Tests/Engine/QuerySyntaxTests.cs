@@ -110,6 +110,22 @@ namespace QuasaRia.Tests.Engine
             Assert.Equal("OrderHed_ud", (string)baq["WhereClauseList"].Single(w => (string)w["FieldName"] == "ShipVia_c")["TableID"]);
         }
 
+        [Fact]
+        public void EpicorViewWithTwoStarsSelectsEachTablesOwnColumns()
+        {
+            var source = NewEpicorSource();
+            var orders = new Table("Erp", "OrderHed");
+            var customers = new Table("Erp", "Customer");
+            var view = new View { Name = "OrderCustomers" };
+            source.InjectCachedColumns(orders, new[] { "OrderNum", "CustNum" }.Select(c => new EpicorColumn(orders, c) { DataSourceDataType = typeof(string), VariantType = VariantType.String }));
+            source.InjectCachedColumns(customers, new[] { "CustNum", "Name" }.Select(c => new EpicorColumn(customers, c) { DataSourceDataType = typeof(string), VariantType = VariantType.String }));
+            source.InjectCachedColumns(view, new[] { "OrderNum", "CustNum", "Name" }.Select(c => new EpicorColumn(view, c) { DataSourceDataType = typeof(string), VariantType = VariantType.String }));
+
+            var builder = source.SQLToBAQ("select o.*, c.* from Erp.OrderHed o inner join Erp.Customer c on o.CustNum = c.CustNum", view, out _);
+
+            Assert.Equal(new[] { "o.OrderNum", "o.CustNum", "c.Name" }, builder.Baq.ColumnList.Select(c => c.TableID + "." + c.FieldName));
+        }
+
         private static EpicorServiceLayerDataSource NewEpicorSource()
         {
             var services = new ServiceCollection().AddLogging().AddSingleton<IAppSettings>(new AppSettings(new ConfigurationBuilder().Build())).AddSingleton<QuasaRia.Core.Web.IHttpClientFactory, QuasaRia.Web.Core.Http.HttpClientFactory>();

@@ -192,15 +192,16 @@ namespace QuasaRia.Core.Data.Connections.DataSources.ApiDataSources.Epicor
 
 
                         // Can pass in list of column names as Calcualted Entity might include UD. Used to handle UD
-                        if (this.SelectStarColumnList == null)
+                        IEnumerable<string> starColumnList = this.SelectStarColumnList;
+                        if (starColumnList == null)
                         {
                             IEnumerable<Column> tableColumns = this.dataSource.GetEntityMetaData(table).Columns;
 
-                            this.SelectStarColumnList = tableColumns.Select(c => c.ColumnName);
+                            starColumnList = tableColumns.Select(c => c.ColumnName);
                         }
 
 
-                        foreach (var columnName in this.SelectStarColumnList)
+                        foreach (var columnName in starColumnList)
                         {
                             if(!columnsConsidered.Contains(columnName))
                             {
