@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
@@ -601,9 +602,9 @@ namespace QuasaRia.Core.DSLs
         {
             Expression linqExpression;
 
-            // Uses decimal.TryParse with the current culture, so the accepted decimal separator
-            // depends on that culture.
-            if (decimal.TryParse(this.LookaheadFirst.Value, out decimal value))
+            // Number tokens are written with a dot whatever the culture, so they are read with the
+            // invariant culture.
+            if (decimal.TryParse(this.LookaheadFirst.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal value))
             {
                 linqExpression = Expression.Constant(new DslDecimal(value));
                 this.DiscardToken();

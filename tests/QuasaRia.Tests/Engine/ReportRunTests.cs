@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Security.Claims;
 using System.Text;
@@ -227,6 +228,24 @@ namespace QuasaRia.Tests.Engine
             Assert.Equal(new[] { "Member not found: '[Measures].[Cost]'." }, validator.Validate(Calc("[Measures].[Amount] - [Measures].[Cost]")).Select(m => m.Message));
             Assert.Equal(new[] { "A calculation must have at least one non-empty expression." }, validator.Validate(Calc(" ")).Select(m => m.Message));
             Assert.Equal(new[] { "The parentheses at position 1 contain more than one result, and it is not clear how to combine them. Are you missing a 'plus' sign?" }, validator.Validate(Calc("([Measures].[Amount] 2)")).Select(m => m.Message));
+        }
+
+        [Fact]
+        public void CalculationReadsADotAsTheDecimalPointUnderACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var evaluator = new CalculationEvaluator(new OlapReport());
+                evaluator.Compile("1.5 * 2");
+
+                Assert.Equal(3m, evaluator.Evaluate(null).GetValueAsDecimal());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
