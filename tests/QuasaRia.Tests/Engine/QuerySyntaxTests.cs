@@ -90,6 +90,29 @@ namespace QuasaRia.Tests.Engine
             Assert.Equal("(NoStock eq true or NoStock eq false) and (startswith(Code,'Ab'))", command.ErpTables.Single().Filter);
         }
 
+        [Theory]
+        [InlineData(GatewayDataSourceProviderEnum.ODataV2, "Weight gt 1.5 and (Qty eq 1 or Qty eq 2)")]
+        [InlineData(GatewayDataSourceProviderEnum.ODataV4, "Weight gt 1.5 and Qty in (1,2)")]
+        public void GatewayODataFilterLeavesNumbersUnquoted(GatewayDataSourceProviderEnum provider, string filter)
+        {
+            var services = new ServiceCollection().AddLogging().AddSingleton<QuasaRia.Core.Web.IHttpClientFactory, QuasaRia.Web.Core.Http.HttpClientFactory>();
+            IocContainerFactory.InitializeStaticIocContainer(services);
+            IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
+            var source = new GatewayDataSource { Name = "Gateway", DataSourceProviderIdentifier = provider };
+            var items = new Table(string.Empty, "Items") { Alias = "Items", MainTableInQuery = true };
+            var weight = new Column(items, "Weight") { DataSourceDataType = typeof(decimal) };
+            var qty = new Column(items, "Qty") { DataSourceDataType = typeof(int) };
+            var syntax = source.QuerySyntax();
+            var query = syntax.SelectQuery().From(items);
+            query.Select(qty, "Qty");
+            query.Where(syntax.Where.Conjunctions.Or().Where(syntax.Where.OnValue(weight, new Variant(1.5m), WhereOperator.GreaterThan)));
+            query.Where(syntax.Where.Conjunctions.Or().Where(syntax.Where.OnMultipleValues(qty, WhereOperator.In, new Member[] { new AttributeMember { CodeValue = new Variant(1) }, new AttributeMember { CodeValue = new Variant(2) } })));
+
+            var command = new GenericJsonSerializer<GatewayQueryCommandModel>().Deserialize(query.ToQuery(source, new QueryParameterCollection(source)), out _);
+
+            Assert.Equal(filter, command.ErpTables.Single().Filter);
+        }
+
         [Fact]
         public void EpicorFilterOnUnselectedUserDefinedFieldJoinsItsCompanionTable()
         {

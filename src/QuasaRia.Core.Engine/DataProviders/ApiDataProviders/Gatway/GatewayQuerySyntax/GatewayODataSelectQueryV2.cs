@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using QuasaRia.Core.Collections;
@@ -120,6 +121,12 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
                     break;
                 case VariantType.Guid:
                     formattedVariant = "guid'" + variant.ToString() + "'";
+                    break;
+                case VariantType.Integer:
+                case VariantType.Decimal:
+                case VariantType.Double:
+                    // Numbers are unquoted, with a dot for the decimal point, e.g. Amount gt 1.5.
+                    formattedVariant = Convert.ToString(variant.Value(), CultureInfo.InvariantCulture);
                     break;
                 default:
                     // Single quotes are doubled so values such as O'Brien stay inside the string

@@ -5,6 +5,8 @@ using QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gateway.GatewayQuerySy
 using QuasaRia.Core.Engine.DataProviders.DatabaseDataProviders.SqlQuerySyntax.Where;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Factories;
 using QuasaRia.Core.Engine.DataProviders.QueryGeneration.QuerySyntax.Where;
+using System;
+using System.Globalization;
 using System.Linq;
 
 namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuerySyntax
@@ -58,8 +60,9 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
                     }
                     else
                     {
-                        // it will generate something like: "City in ('London','Berlin')"
-                        oDataWhereCondition = columnNamePrefix + onMultipleValues.Column.ColumnName + " in (" + string.Join(",", onMultipleValues.Values.Select(v => string.Format("'{0}'", (v.CodeValue.ToString() ?? string.Empty).Replace("'", "''")))) + ")";
+                        // it will generate something like: "City in ('London','Berlin')", or "Qty in (1,2.5)"
+                        // for numbers, which are left unquoted.
+                        oDataWhereCondition = columnNamePrefix + onMultipleValues.Column.ColumnName + " in (" + string.Join(",", onMultipleValues.Values.Select(v => v.CodeValue.IsNumberType ? Convert.ToString(v.CodeValue.Value(), CultureInfo.InvariantCulture) : string.Format("'{0}'", (v.CodeValue.ToString() ?? string.Empty).Replace("'", "''")))) + ")";
 
                         if (onMultipleValues.Operation == WhereOperator.NotIn)
                         {
