@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -111,6 +112,33 @@ namespace QuasaRia.Tests.Engine
             var command = new GenericJsonSerializer<GatewayQueryCommandModel>().Deserialize(query.ToQuery(source, new QueryParameterCollection(source)), out _);
 
             Assert.Equal(filter, command.ErpTables.Single().Filter);
+        }
+
+        [Fact]
+        public void GatewayODataV2DateFilterKeepsItsColonsUnderACultureWithAnotherTimeSeparator()
+        {
+            var services = new ServiceCollection().AddLogging().AddSingleton<QuasaRia.Core.Web.IHttpClientFactory, QuasaRia.Web.Core.Http.HttpClientFactory>();
+            IocContainerFactory.InitializeStaticIocContainer(services);
+            IocContainer.Instance.InjectRootServiceProvider(services.BuildServiceProvider());
+            var source = new GatewayDataSource { Name = "Gateway", DataSourceProviderIdentifier = GatewayDataSourceProviderEnum.ODataV2 };
+            var items = new Table(string.Empty, "Items") { Alias = "Items", MainTableInQuery = true };
+            var shipped = new Column(items, "Shipped") { DataSourceDataType = typeof(DateTime) };
+            var syntax = source.QuerySyntax();
+            var query = syntax.SelectQuery().From(items);
+            query.Select(shipped, "Shipped");
+            query.Where(syntax.Where.Conjunctions.Or().Where(syntax.Where.OnValue(shipped, new Variant(new DateTime(2020, 1, 31, 14, 5, 0)), WhereOperator.GreaterThan)));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("da-DK");
+            try
+            {
+                var command = new GenericJsonSerializer<GatewayQueryCommandModel>().Deserialize(query.ToQuery(source, new QueryParameterCollection(source)), out _);
+
+                Assert.Equal("Shipped gt datetime'2020-01-31T14:05:00'", command.ErpTables.Single().Filter);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -117,7 +117,7 @@ namespace QuasaRia.Core.Engine.DataProviders.ApiDataProviders.Gatway.GatewayQuer
                 case VariantType.DateTime:
                     // V2 datetime literal with no fraction or offset, e.g.
                     // datetime'2020-01-31T14:05:00'.
-                    formattedVariant = "datetime'" + variant.GetValueAsDateTime().ToString("yyyy-MM-ddTHH:mm:ss") + "'";
+                    formattedVariant = "datetime'" + variant.GetValueAsDateTime().ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) + "'";
                     break;
                 case VariantType.Guid:
                     formattedVariant = "guid'" + variant.ToString() + "'";
