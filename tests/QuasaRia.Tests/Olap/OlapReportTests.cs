@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using QuasaRia.Core.IoC;
@@ -66,6 +67,24 @@ namespace QuasaRia.Tests.Olap
 
             Assert.Equal(("3", "15", "3", "6"), (Shown(new TimeDataFormat(), "The hour, using a 12-hour clock from 1 to 12"), Shown(new TimeDataFormat(), "The hour, using a 24-hour clock from 0 to 23"), Shown(new TimeDataFormat(), "The minute, from 0 through 59"), Shown(new TimeDataFormat(), "The second, from 0 through 59")));
             Assert.Equal(("5", "12"), (Shown(new DateDataFormat(), "Month from 1 - 12"), Shown(new DateDataFormat(), "The year from 0 - 99")));
+        }
+
+        [Fact]
+        public void AmPmPresetsGiveTheSpreadsheetItsAmPmCode()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                string Excel(DateTimeDataFormat format, string dotNet) => format.BuiltInFormatStrings.Single(s => s.DotNetFormatString == dotNet).ExcelFormatString;
+
+                Assert.Equal("AM/PM", Excel(new TimeDataFormat(), "tt"));
+                Assert.All(new[] { Excel(new TimeDataFormat(), "t"), Excel(new TimeDataFormat(), "T"), Excel(new DateDataFormat(), "f"), Excel(new DateDataFormat(), "F") }, f => Assert.EndsWith("AM/PM", f));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

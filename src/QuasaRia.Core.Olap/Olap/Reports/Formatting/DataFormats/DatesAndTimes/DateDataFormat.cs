@@ -13,12 +13,14 @@ namespace QuasaRia.Core.Olap.Reports.Formatting.DataFormats.DatesAndTimes
 
             var timeFormat = CultureInfo.CurrentCulture.DateTimeFormat;
             var shortDateString = timeFormat.ShortDatePattern;
-            var shortTimeString = timeFormat.ShortTimePattern;
+            // The time strings are spreadsheet formats, where the AM/PM designator is written
+            // "AM/PM", not "tt".
+            var shortTimeString = timeFormat.ShortTimePattern.Replace("tt", "AM/PM");
             // Removing the long time pattern from the full pattern leaves the date part. Any
             // separator between the two stays behind.
             var timelessLongDate = timeFormat.FullDateTimePattern.Replace(timeFormat.LongTimePattern, string.Empty);
-            // "tt" is removed, but the space before it stays.
-            var shortStyleLongTime = timeFormat.LongTimePattern.Replace("tt", string.Empty);
+            // As above, "tt" becomes the spreadsheet's "AM/PM".
+            var shortStyleLongTime = timeFormat.LongTimePattern.Replace("tt", "AM/PM");
 
             // Localized date/time
             builtInFormatStrings.Add(new BuiltInFormatString("d", shortDateString, "Localized short date"));

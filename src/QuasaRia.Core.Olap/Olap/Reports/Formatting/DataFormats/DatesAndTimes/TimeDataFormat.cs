@@ -15,9 +15,9 @@ namespace QuasaRia.Core.Olap.Reports.Formatting.DataFormats.DatesAndTimes
             Description = "Time formats allow formatting of date/time columns a time value.";
 
             var timeFormat = CultureInfo.CurrentCulture.DateTimeFormat;
-            var shortTimeString = timeFormat.ShortTimePattern;
-            // AM/PM is removed, so a 12-hour culture loses its designator in "T".
-            var longTimeString = timeFormat.LongTimePattern.Replace("tt", string.Empty);
+            // These are spreadsheet formats, where the AM/PM designator is written "AM/PM", not "tt".
+            var shortTimeString = timeFormat.ShortTimePattern.Replace("tt", "AM/PM");
+            var longTimeString = timeFormat.LongTimePattern.Replace("tt", "AM/PM");
 
             builtInFormatStrings.Add(new BuiltInFormatString("t", shortTimeString, "Short time"));
             builtInFormatStrings.Add(new BuiltInFormatString("T", longTimeString, "Long time"));
@@ -36,7 +36,7 @@ namespace QuasaRia.Core.Olap.Reports.Formatting.DataFormats.DatesAndTimes
             builtInFormatStrings.Add(new BuiltInFormatString("%s", "s", "The second, from 0 through 59"));
             builtInFormatStrings.Add(new BuiltInFormatString("ss", "ss", "The second, from 00 through 59"));
 
-            builtInFormatStrings.Add(new BuiltInFormatString("tt", "tt", "The AM/PM designator"));
+            builtInFormatStrings.Add(new BuiltInFormatString("tt", "AM/PM", "The AM/PM designator"));
         }
     }
 }
